@@ -1,0 +1,7 @@
+public interface AOTCreator
+{
+	/// <summary>
+	/// Returns all generated content as one string.
+	/// </summary>
+	string Generate();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// As a subclass, it also matches a type search for AOTCloneAttribute.
+/// </summary>
+public class AOTResetAttribute : AOTCloneAttribute
+{
+}

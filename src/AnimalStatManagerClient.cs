@@ -1,0 +1,98 @@
+using FibreGeneratorRuntime;
+using HurtworldSDK;
+
+using Oxide.Core;
+using UnityEngine;
+using uLink;
+using Debug = UnityEngine.Debug;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
+using Network = uLink.Network;
+using NetworkPlayer = uLink.NetworkPlayer;
+using RPC = uLink.RPCAttribute;
+
+/// <summary>
+/// Client-only counterpart of AnimalStatManager: it wires hitboxes and plays the death without any
+/// server logic.
+/// </summary>
+public class AnimalStatManagerClient : HurtMonoBehavior
+{
+  public void Awake()
+  {
+  
+    var eStat = this.GetComponent<EntityStats>();
+
+    // Hitboxes use this view and these stats, as in AnimalStatManager, so client-side hit
+    // reporting resolves to this entity.
+    foreach (var hitbox in this.GetComponentsInChildren<HitboxIdentifier>())
+    {
+      hitbox.NetworkView = this.networkView;
+      hitbox.Stats = eStat;
+    }
+  }
+    
+    [RPC]
+    public void NetDie(EHitboxItem hitbox, Vector3 impactVector, NetworkMessageInfo info)
+    {
+
+      // The death is accepted only from the server, so other clients cannot trigger it.
+      if (info.sender != NetworkPlayer.server)
+        return;
+
+      var go = this.gameObject;
+      var eventSource = Network.isServer ? EEventExecutionSource.Server : (this.networkView.isOwner ? EEventExecutionSource.OwnerClient : EEventExecutionSource.ProxyClient);
+
+      // The local state is zeroed before visuals so that UI and AI read the entity as dead at
+      // once.
+      if (eventSource != EEventExecutionSource.ReplayTickClient)
+      {
+        EntityStats componentInParent = go.GetComponent<EntityStats>();
+        if (componentInParent != null)
+        {
+          IEntityFluidEffect fluidEffect = componentInParent.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
+          if (fluidEffect != null)
+          {
+            fluidEffect.SetValue(0f, null);
+          }
+          componentInParent.StopMetabolism();
+        }
+        AIEntity aIEntity = go.GetComponent<AIEntity>();
+        if (aIEntity != null)
+        {
+          aIEntity.IsThinking = false;
+        }
+        if (Network.isClient)
+        {
+          IMovementResultHandler componentByInterface = go.GetComponentByInterface<IMovementResultHandler>();
+          if (componentByInterface != null)
+          {
+            componentByInterface.Die();
+          }
+          RagdollManager component = go.GetComponent<RagdollManager>();
+
+          if (component != null)
+          {
+            HitboxHistoryManager component2 = go.GetComponent<HitboxHistoryManager>();
+            Transform activeHitbox = null;
+            if (component2 != null)
+            {
+              activeHitbox = component2.GetHitboxTransform(hitbox);
+            }
+            HNetworkView hnetworkView = go.HNetworkView();
+            if (hnetworkView.isMine && !Network.isServer)
+            {
+              RefTrackedBehavior<EntityReferenceCache>.GetByTransform(go.transform).RenderManager.AnimationInputs.SetFirstPerson(false);
+            }
+            // Unlike the server-side version, this does not move the camera onto the ragdoll.
+            component.GoRagdoll(activeHitbox, impactVector);
+          }
+          NetMovementDeterministicWaypointClient component3 = go.GetComponent<NetMovementDeterministicWaypointClient>();
+          if (component3 != null)
+          {
+            component3.Stop();
+          }
+        }
+        // OnDead is sent whether or not a receiver exists on this object.
+        go.SendMessage("OnDead", SendMessageOptions.DontRequireReceiver);
+      }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Utility
+{
+    internal class LineOfSightCheck
+    {
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members here.
+/// </summary>
+public class CVar
+{
+}

@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[SDKScriptAttribute(Full = true)]
+[RequireComponent(typeof(CharacterController))]
+public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterControllerGrounded
+{
+	public float CurrentHeight
+	{
+		get
+		{
+			return this._characterController.height;
+		}
+	}
+
+	public void Awake()
+	{
+		this._transform = base.transform;
+		this._characterController = base.GetComponent<CharacterController>();
+		this._radius = this._characterController.radius;
+	}
+
+	/// <summary>
+	/// Snaps the controller to ground before moving, then undoes moves that came out much faster
+	/// than requested.
+	/// </summary>
+	public Vector3 Move(Vector3 velocity, float deltaTime, out bool IsGrounded, out Vector3 groundPlane, bool snapToGround)
+	{
+		Vector3 startPosition = this._transform.position;
+		this._isGrounded = false;
+		this._velocity = velocity;
+		int playerMoveSlow = LayerMaskManager.PlayerMoveSlow;
+		float num;
+		IsGrounded = this.GroundCast(startPosition, out groundPlane, out num, playerMoveSlow);
+		float num2 = num;
+		// num3 is the speed away from the ground plane; above MinLeavingVelocity the character is
+		// treated as leaving the ground, like a jump.
+		float num3 = Vector3.Dot(this._velocity, groundPlane);
+		Vector3 zero = Vector3.zero;
+		// num4 is the feet's height above ground; snapping only pulls down from less than
+		// StepHeight above.
+		float num4 = startPosition.y + this.PositionToFeetYDistance - num2;
+		if (snapToGround)
+		{
+			bool flag = num3 > this.MinLeavingVelocity;
+			if (!flag)
+			{
+				if (IsGrounded)
+				{
+					if (num4 < 0f && num4 > -this.StepHeight)
+					{
+						zero = new Vector3(startPosition.x, num2 - this.PositionToFeetYDistance, startPosition.z) - startPosition;
+						this._velocity = Mathfx.QuakeClip(this._velocity, groundPlane, 1.011f);
+					}
+				}
+				else if (num4 < 0.1f)
+				{
+					zero = new Vector3(startPosition.x, num2 - this.PositionToFeetYDistance, startPosition.z) - startPosition;
+					this._velocity = Mathfx.QuakeClip(this._velocity, groundPlane, 1.011f);
+					IsGrounded = true;
+				}
+			}
+			else
+			{
+				IsGrounded = false;
+			}
+		}
+		// Once collisions are off, two more calls are skipped before they are switched back on;
+		// each completed move resets the count to 2.
+		if (!this._characterController.detectCollisions)
+		{
+			if (!this._characterController.enabled)
+			{
+				return this._velocity;
+			}
+			if (this._countDown > 0)
+			{
+				this._countDown--;
+				return this._velocity;
+			}
+			this._characterController.detectCollisions = true;
+		}
+		this._characterController.Move(this._velocity * deltaTime + zero);
+		Vector3 position = this._transform.position;
+		Vector3 b = position - startPosition;
+		Vector3 vector = b / deltaTime;
+		float correctionMarginOfError = this.CorrectionMarginOfError;
+		bool flag2 = false;
+		// A horizontal speed more than CorrectionMarginOfError above the request is taken as a
+		// collision push-out, and the move is reverted.
+		if (Mathf.Abs(vector.z) > Mathf.Abs(this._velocity.z) + correctionMarginOfError)
+		{
+			this._transform.position = startPosition;
+			flag2 = true;
+		}
+		if (!flag2 && Mathf.Abs(vector.x) > Mathf.Abs(this._velocity.x) + correctionMarginOfError)
+		{
+			this._transform.position = startPosition;
+			flag2 = true;
+		}
+		// Upward gain beyond the request is kept only on the server, with headroom and with the
+		// three rays clear; otherwise it reverts and vertical speed is zeroed.
+		if (!flag2 && vector.y > Mathf.Abs(this._velocity.y) + correctionMarginOfError)
+		{
+			if (!uLink.Network.isServer)
+			{
+				this._transform.position = startPosition;
+				this._velocity.y = 0f;
+			}
+			else if (!this.CanStandUp(2f))
+			{
+				this._transform.position = startPosition;
+				this._velocity.y = 0f;
+			}
+			else if (!this.MoveWasLegal(startPosition, position))
+			{
+				this._transform.position = startPosition;
+				this._velocity.y = 0f;
+			}
+		}
+		if (!flag2)
+		{
+			// When actual vertical travel is under half the requested speed, velocity takes the
+			// observed value so blocked falls or jumps don't build up speed.
+			if ((this._velocity.y < 0f && this._velocity.y < vector.y * 2f) || (this._velocity.y > 0f && this._velocity.y > vector.y * 2f))
+			{
+				this._velocity.y = vector.y;
+			}
+		}
+		this._countDown = 2;
+		return this._velocity;
+	}
+
+	/// <summary>
+	/// Casts rays from bottom, middle and top of the capsule along the move; any hit means the move
+	/// passed through geometry.
+	/// </summary>
+	private bool MoveWasLegal(Vector3 oldPos, Vector3 newPos)
+	{
+		LayerMask mask = LayerMaskManager.PlayerMoveSlow;
+		Vector3 direction = newPos - oldPos;
+		float magnitude = direction.magnitude;
+		float num = this._characterController.height / 2f;
+		float y = this._characterController.center.y + num;
+		float num2 = this._characterController.center.y - num;
+		return !Physics.Raycast(oldPos + Vector3.up * num2, direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * (num + num2), direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * y, direction, magnitude, mask, QueryTriggerInteraction.Ignore);
+	}
+
+	public EMaterialType GetGroundedMaterial()
+	{
+		EMaterialType result = EMaterialType.Dirt;
+		if (this.LastGroundedTouch.Transform == null)
+		{
+			return result;
+		}
+		return Singleton<EffectManager>.Instance.GetMaterial(this.LastGroundedTouch);
+	}
+
+	public void SetHeight(float height)
+	{
+		// The centre sits FootOffset above half the height, so the bottom stays FootOffset above
+		// the transform.
+		float d = height / 2f + this.FootOffset;
+		this._characterController.height = height;
+		this._characterController.center = Vector3.up * d;
+	}
+
+	public bool CanStandUp(float p)
+	{
+		LayerMask playerStandUp = LayerMaskManager.PlayerStandUp;
+		float radius = this._characterController.radius;
+		Vector3 origin = this._transform.position + this._characterController.center - Vector3.up * this._characterController.height / 2f + Vector3.up * radius;
+		GameObject gameObject = base.gameObject;
+		// Casts the bottom sphere up by p minus the diameter, so a clear cast means a capsule p
+		// tall fits; hits on this object are ignored.
+		int num = Physics.SphereCastNonAlloc(origin, radius, Vector3.up, CharacterControllerSlow._hitBuffer, p - radius * 2f, playerStandUp, QueryTriggerInteraction.Ignore);
+		for (int i = 0; i < num; i++)
+		{
+			if (CharacterControllerSlow._hitBuffer[i].collider.gameObject != gameObject)
+			{
+				return false;
+			}
+		}
+		if (!uLink.Network.isServer)
+		{
+			return true;
+		}
+		// Server only: a door at or above foot level (within 0.5) within 4 units (squared 16) that
+		// began closing in the last second blocks standing.
+		Dictionary<Transform, DoorSingle>.Enumerator enumerator = DoorSingle.GetEnumerator();
+		float time = Time.time;
+		while (enumerator.MoveNext())
+		{
+			DoorSingleServer doorSingleServer = (DoorSingleServer)enumerator.Current.Value;
+			Vector3 position = doorSingleServer.transform.position;
+			if (origin.y <= position.y + 0.5f)
+			{
+				if (time - doorSingleServer.LastCloseStart <= 1f)
+				{
+					float sqrMagnitude = (doorSingleServer.transform.position - origin).sqrMagnitude;
+					if (sqrMagnitude <= 16f)
+					{
+						return false;
+					}
+				}
+			}
+		}
+		return true;
+	}
+
+	public void EmptyMove()
+	{
+		this._characterController.Move(Vector3.zero);
+	}
+
+	public void OnControllerColliderHit(ControllerColliderHit hit)
+	{
+		// Contacts with normal y above 0.7 count as ground; each one also clips the stored
+		// velocity along the surface.
+		if (hit.normal.y > 0.7f && !this._isGrounded)
+		{
+			this._isGrounded = true;
+		}
+		this._velocity = Mathfx.QuakeClip(this._velocity, hit.normal, 1f);
+	}
+
+	private bool GroundCast(Vector3 currentPosition, out Vector3 groundPlane, out float hitPoint, int mask)
+	{
+		RaycastHit raycastHit;
+		RaycastHit raycastHit2;
+		Vector3 b = currentPosition + Vector3.up * (this.StepHeight + 2f * this._radius + 1f);
+		groundPlane = Vector3.up;
+		// -9999 marks that no ground height was found.
+		hitPoint = -9999f;
+		float num = currentPosition.y + this.PositionToFeetYDistance;
+		float num2 = this.StepHeight + this._radius * 6f;
+		// Below height 2 the cast starts and reaches 0.5 lower, so it doesn't begin inside a low
+		// ceiling when crouched.
+		if (this.CurrentHeight < 2f)
+		{
+			num2 -= 0.5f;
+			b.y -= 0.5f;
+		}
+		if (!Physics.SphereCast(b, this._radius + this.StepRadiusIncrease, Vector3.down, out raycastHit, num2, mask))
+		{
+			return false;
+		}
+		this.LastGroundedTouch = new HitInfo(raycastHit);
+		Vector3 point = raycastHit.point;
+		if (point.y > num + this.StepHeight && !Physics.SphereCast(b, this._radius - this.StepRadiusIncrease, Vector3.down, out raycastHit, this._radius * 4f + 1f, mask))
+		{
+			return false;
+		}
+		this.LastGroundedTouch = new HitInfo(raycastHit);
+		Vector3 normal = raycastHit.normal;
+		if (normal.y > 0.7f)
+		{
+			Vector3 point2 = raycastHit.point;
+			// Walkable ground at or below the feet fills groundPlane and hitPoint yet returns
+			// false; Move's snap branch uses them to pull the character down.
+			if (point2.y <= currentPosition.y + this.PositionToFeetYDistance)
+			{
+				groundPlane = raycastHit.normal;
+				hitPoint = raycastHit.point.y;
+				return false;
+			}
+		}
+		Vector3 point3 = raycastHit.point;
+		Vector3 a = new Vector3(point3.x - b.x, 0f, raycastHit.point.z - b.z);
+		a.Normalize();
+		if (!raycastHit.collider.Raycast(new Ray(raycastHit.point + a * 0.1f + Vector3.up, Vector3.down), out raycastHit2, 1.5f))
+		{
+			Vector3 normal2 = raycastHit.normal;
+			if (normal2.y > 0.7f)
+			{
+				Vector3 point4 = raycastHit.point;
+				if (point4.y >= num)
+				{
+					groundPlane = raycastHit.normal;
+					hitPoint = raycastHit.point.y;
+					return true;
+				}
+			}
+			return false;
+		}
+		Vector3 normal3 = raycastHit2.normal;
+		if (normal3.y > 0.7f)
+		{
+			Vector3 point5 = raycastHit2.point;
+			if (point5.y >= num - this.PullDownOffset)
+			{
+				Vector3 normal4 = raycastHit.normal;
+				if (Math.Abs(normal4.y - raycastHit2.normal.y) < 0.05f)
+				{
+					float y = b.y + -raycastHit.distance - (this._radius + this.StepRadiusIncrease);
+					groundPlane = raycastHit.normal;
+					hitPoint = y;
+				}
+				else
+				{
+					groundPlane = raycastHit2.normal;
+					hitPoint = raycastHit2.point.y;
+				}
+				return true;
+			}
+		}
+		Vector3 normal5 = raycastHit.normal;
+		if (normal5.y > 0.7f)
+		{
+			Vector3 point6 = raycastHit.point;
+			if (point6.y >= currentPosition.y + this.PositionToFeetYDistance)
+			{
+				groundPlane = raycastHit.normal;
+				hitPoint = raycastHit.point.y;
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public HitInfo LastGroundedTouch;
+
+	private Transform _transform;
+
+	private CharacterController _characterController;
+
+	private bool _isGrounded;
+
+	private Vector3 _velocity;
+
+	public float PositionToFeetYDistance;
+
+	private float _radius;
+
+	private static RaycastHit[] _hitBuffer = new RaycastHit[20];
+
+	private Vector3 _lastHitLocation;
+
+	private int _countDown;
+
+	public float PullDownOffset = 0.2f;
+
+	public float StepHeight = 0.5f;
+
+	public float StepRadiusIncrease = 0.2f;
+
+	public float MinLeavingVelocity = 5f;
+
+	public float FootOffset = 0.1f;
+
+	public float CorrectionMarginOfError = 5f;
+}

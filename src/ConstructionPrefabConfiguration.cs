@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[SDKScript]
+public class ConstructionPrefabConfiguration : ScriptableObject
+{
+}

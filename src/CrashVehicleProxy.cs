@@ -1,0 +1,27 @@
+using UnityEngine;
+using uLink;
+
+public class CrashVehicleProxy : VehicleProxyBase
+{
+    public override void ReadStateUpdate(uLink.BitStream stream)
+    {
+
+    }
+
+    protected override void UpdateAnimationData()
+    {
+
+    }
+
+    [uLink.RPC]
+    public void GetUpFromCrash()
+    {
+        float num = Vector3.Dot(transform.forward, Vector3.up);
+        bool flag = num < 0f;
+        // Picks animation index 8 when the body's forward points below horizontal, else 7.
+        if (_driverAnimationInputs != null)
+        {
+            _driverAnimationInputs.SetInt("vehicleindex", ((!flag) ? 7 : 8));
+        }
+    }
+}

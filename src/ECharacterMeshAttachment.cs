@@ -1,0 +1,45 @@
+public enum ECharacterMeshAttachment
+{
+	/// <summary>
+	/// None is 0 and the default; values follow declared order up to Spanner at 37, so add new
+	/// members at the end.
+	/// </summary>
+	None,
+	PickaxeStone,
+	Pistol,
+	Bow,
+	Builder,
+	Boltaction,
+	Axe,
+	PickaxeIron,
+	PickaxeTitranium,
+	RifleHunting,
+	RifleCammoA,
+	AxeGolden,
+	AxeRusty,
+	Mallet,
+	BowAfrican,
+	BowTropical,
+	Backpack,
+	StoneHatchet,
+	AssaultRifle,
+	Owrong,
+	MouldyOwrong,
+	RawSteak,
+	CookedSteak,
+	RancidSteak,
+	Shotgun,
+	Torch,
+	Spear,
+	Beacon,
+	PickaxeMondinium,
+	PickaxeUltranium,
+	Dynamite,
+	SpearGreen,
+	SpearCold,
+	SpearMolten,
+	BorBackpack,
+	BorRadBackpack,
+	AssaultRifleSemi,
+	Spanner
+}

@@ -1,0 +1,7 @@
+public enum EConfigOwnership
+{
+	/// <summary>
+	/// This is the only member, so Server (0) is also the default.
+	/// </summary>
+	Server
+}

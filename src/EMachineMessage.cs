@@ -1,0 +1,10 @@
+/// <summary>
+/// Sent through IClientMachineComponent.SendMachineMessage, which takes an optional object payload.
+/// </summary>
+public enum EMachineMessage
+{
+    Broken = 0,
+    Fixed = 1,
+    Temperature = 2,
+    Speed = 3,
+}

@@ -1,0 +1,14 @@
+using uLink;
+using UnityEngine;
+
+/// <summary>
+/// Sends OnNetInstantiate with the server as sender so an object that was never
+/// network-instantiated still runs that setup.
+/// </summary>
+public class FakeNetworkInstantiate : HurtMonoBehavior
+{
+    public void Start()
+    {
+        gameObject.SendMessage("OnNetInstantiate", new NetworkMessageInfo(NetworkPlayer.server));
+    }
+}

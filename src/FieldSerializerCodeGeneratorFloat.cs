@@ -1,0 +1,22 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+public class FieldSerializerCodeGeneratorFloat : FieldSerializerCodeGenerator<Single>
+{
+	public const string TypeName = "Single";
+
+	/// <summary>
+	/// With cast set, the field is converted to Single before writing. Reading assigns without a
+	/// cast.
+	/// </summary>
+	public override void GenerateWrite( FieldInfo field, AOTTemplate generator, bool cast = false )
+	{
+		generator.Append( "stream.Write{0}({1}{2});", TypeName, (cast) ? "(Single)" : string.Empty, field.Name );
+	}
+
+	public override void GenerateRead( FieldInfo field, AOTTemplate generator )
+	{
+		generator.Append( "{0} = stream.Read{1}();", field.Name, TypeName );
+	}
+}

@@ -1,0 +1,523 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// The window registers itself in Awake, so only windows that have been instantiated can be found
+/// through WindowManager.
+/// </summary>
+[SDKScript(Full = true)]
+public abstract class SimpleWindow<T> : HurtMonoBehavior, ISimpleWindow where T : SimpleWindow<T>
+{
+	[Header("Window Properties")]
+	[LocalizationKey]
+	public string WindowTitleKey;
+
+	public string WindowIdentifierKey;
+
+	public SimpleWindowPlacementType PlacementType;
+
+	public bool CanvasAlpha;
+
+	public HurtUIBuilder BuilderOverride;
+
+	public UnityEvent OnWindowOpened;
+
+	public UnityEvent OnWindowClosed;
+
+	protected RectTransform RectTransform;
+
+	public virtual bool IsOpen { [SDKIgnoreMethod] get; [SDKIgnoreMethod] private set; }
+
+	private bool _initialised;
+
+	private CanvasGroup _canvasGroup;
+
+
+
+
+	private Canvas _canvas;
+
+	protected virtual void Awake()
+	{
+		WindowManager.RegisterWindow(this);
+
+		// The Canvas is cached here because OverrideCanvasSorting and ResetCanvasSorting depend on
+		// it after Awake.
+		_canvas = gameObject.GetOrAddComponent<Canvas>();
+		gameObject.GetOrAddComponent<CanvasSettings>();
+
+		gameObject.GetOrAddComponent<GraphicRaycaster>();
+
+		if (CanvasAlpha)
+		{
+			_canvasGroup = gameObject.GetOrAddComponent<CanvasGroup>();
+		}
+
+		RectTransform = GetComponent<RectTransform>();
+
+		switch (PlacementType)
+		{
+			case SimpleWindowPlacementType.SidebarLeft:
+			{
+				RectTransform.SetParent(Singleton<UIReferenceTracker>.Instance.LeftColumnContainer);
+				RectTransform.anchoredPosition = Vector3.zero;
+				break;
+			}
+			case SimpleWindowPlacementType.SidebarRight:
+			{
+				RectTransform.SetParent(Singleton<UIReferenceTracker>.Instance.RightColumnContainer);
+				RectTransform.anchoredPosition = Vector3.zero;
+				break;
+			}
+			case SimpleWindowPlacementType.Floating:
+			{
+				RectTransform.SetParent(Singleton<UIReferenceTracker>.Instance.FloatingWindowContainer);
+				RectTransform.anchoredPosition = Vector3.zero;
+				break;
+			}
+			case SimpleWindowPlacementType.DynamicFloating:
+			{
+				// Dynamic floating windows keep their local layout, because worldPositionStays is
+				// false; the other placements reset their anchored position.
+				RectTransform.SetParent(Singleton<UIFocusManager>.Instance.transform, false);
+				break;
+			}
+		}
+
+		Initialise();
+
+		if (IsOpen)
+		{
+			Open();
+		}
+		else
+		{
+			// A CanvasAlpha window stays active while hidden, so its Update keeps running, but
+			// Think does not, because IsOpen gates it.
+			if (CanvasAlpha)
+			{
+				_canvasGroup.alpha = 0;
+			}
+			else
+			{
+				gameObject.SetActive(false);
+			}
+		}
+	}
+
+	protected virtual void Update()
+	{
+		// Initialisation happens lazily and only once, whether it is triggered from Awake, Update,
+		// Open or WindowManager.
+		Initialise();
+
+		if (!IsOpen)
+		{
+			return;
+		}
+
+		Think();
+	}
+
+	[SDKIgnoreMethod]
+	public virtual void Think()
+	{
+	}
+
+	[SDKIgnoreMethod]
+	public void Initialise()
+	{
+		if (_initialised)
+		{
+			return;
+		}
+
+		_initialised = true;
+
+		InitialiseInternal();
+	}
+
+	public virtual bool ShouldLockInput()
+	{
+		return false;
+	}
+
+	public virtual bool ShouldLockInput4RealThisTime()
+	{
+		return true;
+	}
+
+	protected virtual void InitialiseInternal()
+	{
+	}
+
+	[CanBeNull]
+	[SDKIgnoreMethod]
+	public HurtUIBuilder GetUIBuilder()
+	{
+		if (BuilderOverride != null)
+		{
+			return BuilderOverride;
+		}
+
+		// The cast to UnityEngine.Object uses Unity's null check, which also treats a destroyed
+		// RefList as null.
+		if ((UnityEngine.Object)Singleton<RuntimeAssetManager>.Instance.RefList == (UnityEngine.Object)null)
+		{
+			return null;
+		}
+		return Singleton<RuntimeAssetManager>.Instance.RefList.UIBuilder;
+	}
+
+	[SDKIgnoreMethod]
+	public virtual bool HasFocus()
+	{
+		return IsOpen;
+	}
+
+	[SDKIgnoreMethod]
+	public string GetWindowIdentifierKey()
+	{
+		return WindowIdentifierKey;
+	}
+
+	[SDKIgnoreMethod]
+	public GameObject GetGameObject()
+	{
+		return gameObject;
+	}
+
+	[SDKIgnoreMethod]
+	public virtual string GetWindowTitle()
+	{
+		if (!string.IsNullOrEmpty(WindowTitleKey))
+		{
+			return LocalizationUtilities.TryTranslation(WindowTitleKey).ToUpper();
+		}
+
+		// With no title key set, the class name is used as the localisation key.
+		return LocalizationUtilities.TryTranslation(GetType().Name).ToUpper();
+	}
+
+	protected virtual void OnOpen()
+	{
+	}
+
+	protected virtual void OnClose()
+	{
+	}
+
+	public void OverrideCanvasSorting(int sortingOrder)
+	{
+		_canvas.overrideSorting = true;
+		_canvas.sortingOrder = sortingOrder;
+	}
+
+	public void ResetCanvasSorting()
+	{
+		_canvas.overrideSorting = false;
+	}
+
+	public void Close()
+	{
+		// OpenWindows is updated before the callbacks run, so handlers see the window as already
+		// closed.
+		WindowManager.OpenWindows.Remove(this);
+		OnClose();
+
+		OnWindowClosed?.Invoke();
+
+		IsOpen = false;
+		// This also checks that _canvasGroup exists, unlike Open, so Close still works if
+		// CanvasAlpha was switched on after Awake.
+		if (CanvasAlpha && _canvasGroup)
+		{
+			_canvasGroup.alpha = 0f;
+		}
+		else
+		{
+			gameObject.SetActive(false);
+		}
+	}
+
+	public void Open()
+	{
+		gameObject.SetActive(true);
+		if (CanvasAlpha)
+		{
+			_canvasGroup.alpha = 1f;
+		}
+
+		Initialise();
+		IsOpen = true;
+		// Open does not check whether the window is already open, so calling it twice adds this
+		// window to OpenWindows twice.
+		WindowManager.OpenWindows.Add(this);
+		OnOpen();
+
+		OnWindowOpened?.Invoke();
+	}
+
+	public string GetPath(Transform current)
+	{
+		if (current.parent == null)
+		{
+			return "/" + current.name;
+		}
+		return GetPath(current.parent) + "/" + current.name;
+	}
+
+	public virtual void OnDisable()
+	{
+	}
+}
+
+public class WindowManager : Singleton<WindowManager>
+{
+	public static List<ISimpleWindow> OpenWindows = new List<ISimpleWindow>();
+	private static List<GameObject> _queuedInstantiateWindows = new List<GameObject>();
+	private static List<GameObject> _temporaryWindows = new List<GameObject>();
+
+	private static List<ISimpleWindow> _allWindows = new List<ISimpleWindow>();
+
+	private static Dictionary<GameObject, GameObject> _prefabResolution = new Dictionary<GameObject, GameObject>();
+
+	public static bool AnyWindowsFocused()
+	{
+		foreach (ISimpleWindow openWindow in OpenWindows)
+		{
+			if (openWindow.HasFocus())
+			{
+				return true;
+			}
+		}
+
+		return false;
+	}
+
+	public static bool IsLeftWindowOpen()
+	{
+		for (int i = 0; i < OpenWindows.Count; i++)
+		{
+			Type checkType = OpenWindows[i].GetType();
+
+			if (typeof(InteractionWindowBase<>).IsSubclassOfRawGeneric(checkType) || 
+			    typeof(ModalWindowBase<>).IsSubclassOfRawGeneric(checkType))
+			{
+				return true;
+			}
+		}
+
+		return false;
+	}
+
+	public static void CloseLeftWindow()
+	{
+		// The loop runs backwards, and the bounds check is there because Close removes entries and
+		// may close other windows too.
+		for (int i = OpenWindows.Count - 1; i >= 0; i--)
+		{
+			if (i >= OpenWindows.Count)
+			{
+				continue;
+			}
+
+			Type checkType = OpenWindows[i].GetType();
+			
+			if (typeof(InteractionWindowBase<>).IsSubclassOfRawGeneric(checkType) || 
+			    typeof(ModalWindowBase<>).IsSubclassOfRawGeneric(checkType))
+			{
+				OpenWindows[i].Close();
+			}
+		}
+	}
+	
+	
+	[RuntimeInitializeOnLoadMethod]
+	public static void Initialise()
+	{
+		OpenWindows.Clear();
+	}
+
+	public static T GetWindow<T>(bool missingIsFine = false) where T : class, ISimpleWindow
+	{
+		return GetWindow(typeof(T), missingIsFine) as T;
+	}
+
+    /// <summary>
+    /// This returns the first registered window whose type can be assigned to windowType, so a base
+    /// type matches any subclass that is registered.
+    /// </summary>
+    public static ISimpleWindow GetWindow(Type windowType, bool missingIsFine = false)
+    {
+        for (int i = 0; i < _allWindows.Count; i++)
+        {
+            ISimpleWindow window = _allWindows[i];
+            Type type = window.GetType();
+
+            if (windowType.IsAssignableFrom(type))
+            {
+                return window;
+            }
+        }
+        
+        if( missingIsFine == false)
+        {
+            Debug.LogError($"Failed to get SimpleWindow of type {windowType}");
+        }
+
+        return null;
+    }
+    
+    public static void RegisterWindow(ISimpleWindow window)
+    {
+	    if (_allWindows.Contains(window))
+	    {
+		    Debug.LogWarning("Attempted to double register window "+window);
+		    return;
+	    }
+	    _allWindows.Add(window);
+    }
+
+    public static void OnReset()
+    {
+        for( int i = 0; i < _temporaryWindows.Count; i++)
+        {
+            GameObject tW = _temporaryWindows[i];
+            // The comparison with false uses Unity's bool conversion, so destroyed objects are
+            // skipped.
+            if( tW == false)
+            {
+                continue;
+            }
+
+            GameObject resolution = null;
+            
+            if (_prefabResolution.TryGetValue(tW, out resolution) == false)
+            {
+                continue;
+            }
+            
+            ISimpleWindow window = resolution.GetComponentByInterface<ISimpleWindow>();
+            _allWindows.Remove(window);
+            Destroy(resolution);
+        }
+
+        _prefabResolution.Clear();
+        _temporaryWindows.Clear();
+    }
+
+    public static GameObject ResolveWindowFromPrefab(GameObject window)
+    {
+	    GameObject output;
+	    if( _prefabResolution.TryGetValue(window, out output) == false)
+	    {
+		    return null;
+	    }
+	    return output;
+    }
+
+    public static void RegisterPrefabResolution(GameObject prefab, GameObject instantiatedObject)
+    {
+        _prefabResolution[prefab] = instantiatedObject;
+    }
+
+    /// <summary>
+    /// This must run on the server. The client matches windowKey against the translated,
+    /// upper-cased window title, so it depends on the client's language.
+    /// </summary>
+    public void OpenWindowRemote(uLink.NetworkPlayer player, string windowKey)
+    {
+	    if (!uLink.Network.isServer)
+	    {
+		    Debug.LogError("Cannot call this on a client!");
+		    return;
+	    }
+
+	    this.RPC("OpenWindowRemoteClient", player, windowKey);
+    }
+
+    [RPC]
+    private void OpenWindowRemoteClient(string windowKey)
+    {
+	    foreach (ISimpleWindow window in _allWindows)
+	    {
+		    if (windowKey == window.GetWindowTitle())
+		    {
+			    window.Open();
+			    return;
+		    }
+	    }
+	    
+	    Debug.LogWarning("Server attempted to open window, couldn't find it: "+windowKey);
+    }
+
+    public void InitializeWindows()
+    {
+	    if (Singleton<GameManager>.Instance.HeadlessBuild == false)
+	    {
+		    // load all windows in at once, so we can resolve cross-references
+		    List<ISimpleWindow> returnList = new List<ISimpleWindow>();
+		    Singleton<RuntimeHurtDB>.Instance.GetOrderedGameObjectsWithComponent(returnList);
+
+		    for (int i = 0; i < returnList.Count; i++)
+		    {
+			    if (returnList[i] == null)
+			    {
+				    continue;
+			    }
+
+			    GameObject windowObject = returnList[i].GetGameObject();
+
+			    var windowComponent = returnList[i];
+
+			    if (windowComponent != null)
+			    {
+				    _temporaryWindows.Add(windowObject);
+				    _queuedInstantiateWindows.Add(windowObject);
+			    }
+			    else
+			    {
+				    Debug.LogError("Failed to find ISimpleWindow on " + windowObject.name, windowObject);
+			    }
+		    }
+
+		    for (int i = 0; i < _queuedInstantiateWindows.Count; i++)
+		    {
+			    // Instantiating each window calls its Awake, which registers it. The
+			    // prefab-to-instance map is what lets OnReset destroy these windows again.
+			    GameObject instantiated = Instantiate(_queuedInstantiateWindows[i]);
+
+			    RegisterPrefabResolution(_queuedInstantiateWindows[i], instantiated);
+
+			    instantiated.GetComponentByInterface<ISimpleWindow>().Initialise();
+		    }
+
+		    _queuedInstantiateWindows.Clear();
+	    }
+    }
+    
+    /// <summary>
+    /// This iterates backwards for the same reason as CloseLeftWindow: Close removes entries while
+    /// the loop is running.
+    /// </summary>
+    public static void TryClose<T>() where T : ISimpleWindow
+    {
+	    for (int i = OpenWindows.Count - 1; i >= 0; i--)
+	    {
+		    if (i >= OpenWindows.Count)
+		    {
+			    continue;
+		    }
+
+		    if (OpenWindows[i] is T)
+		    {
+			    OpenWindows[i].Close();
+		    }
+	    }
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class GenericRelationshipBuilder : RelationshipBuilderBase
+{
+    public override AIIRelationship GenerateRelationship(ITrackedObject trackedObject)
+    {
+        var gameObject = trackedObject.GetGameObject();
+        if (!gameObject)
+        {
+            Debug.LogError(string.Format("Tracked Object {0}: GameObject was null.", trackedObject));
+            return null;
+        }
+
+        var uid = trackedObject.GetUID();
+
+        // Objects are recognised as players by their GameObject name. Player relationships start
+        // as Enemy with float.MinValue, which the first clamp raises to -100.
+        if (gameObject.name.Contains("PlayerServer"))
+        {
+            return new AIRelationshipSingularCreature(uid, ERelationshipTag.Enemy, float.MinValue);
+        }
+
+        // Objects with no IPerceivableObject component get no relationship.
+        var perceivableObject = gameObject.GetComponentByInterface<IPerceivableObject>();
+        if (perceivableObject == null)
+        {
+            return null;
+        }
+
+        return new AiRelationshipSingularObject(uid, ERelationshipTag.Uncategorised, 0f);
+    }
+}

@@ -1,0 +1,7 @@
+using Hurtworld;
+using UnityEngine;
+
+[SDKScript]
+public class GroundMarker : HurtMonoBehavior {
+	
+}

@@ -1,0 +1,11 @@
+using ParadoxNotion.Serialization.FullSerializer;
+
+using UnityEngine;
+
+[SDKScript]
+public abstract class HurtDataBaseScriptableObject : ScriptableObject
+{
+    public virtual void OnEnable()
+    {
+    }
+}

@@ -1,0 +1,23 @@
+/// <summary>
+/// The values are implicit, so Once is 0 and Loop is 1; inserting a member above Loop renumbers it.
+/// </summary>
+public enum EAmbientBlendType
+{
+    Once,
+    Loop
+};
+
+public interface IAmbientSource
+{
+    /// <summary>
+    /// Weight has both a getter and a setter, but volume can only be set through this interface.
+    /// </summary>
+    float GetWeight();
+    void SetWeight(float weight);
+    void SetVolume(float volume);
+    EAmbientBlendType GetBlendType();
+    void Think(float deltaTime);
+    void CleanUp();
+
+    string Label { get; set; }
+}

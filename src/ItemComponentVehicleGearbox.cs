@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using ParadoxNotion.Design;
+
+/// <summary>
+/// Fits a gearbox: the server receives the gear list and the client proxy only learns that one is
+/// present.
+/// </summary>
+[Name("Vehicles/Gearbox")]
+public class ItemComponentVehicleGearbox : ItemComponentBase
+{
+	[AllowDerived]
+	public List<GearCache> Gears = new List<GearCache>();
+
+	public override ItemComponentBase Clone()
+	{
+		ItemComponentVehicleGearbox obj = new ItemComponentVehicleGearbox();
+		obj.Gears.Clear();
+		for (int i = 0; i < Gears.Count; i++)
+		{
+			// The gear list is shared by reference here, while CopyTo clones each entry.
+			obj.Gears.Add(Gears[i]);
+		}
+		return obj;
+	}
+
+	public void CopyTo(ItemComponentVehicleGearbox target)
+	{
+		ItemComponentVehicleGearbox itemComponentVehicleGearbox = target as ItemComponentVehicleGearbox;
+		if (itemComponentVehicleGearbox == null)
+		{
+			UnityEngine.Debug.LogError("Mismatching type in overriden copy method ItemComponentVehicleGearbox");
+			return;
+		}
+		itemComponentVehicleGearbox.Gears.Clear();
+		for (int i = 0; i < Gears.Count; i++)
+		{
+			itemComponentVehicleGearbox.Gears.Add(Gears[i].TryClone());
+		}
+	}
+
+	public override void Reset()
+	{
+		if (Gears != null)
+		{
+			Gears.Clear();
+		}
+	}
+
+	public override void WriteFrequent(uLink.BitStream stream)
+	{
+	}
+
+	public override void ReadFrequent(uLink.BitStream stream)
+	{
+	}
+
+	public override void WriteFull(uLink.BitStream stream)
+	{
+	}
+
+	public override void ReadFull(uLink.BitStream stream)
+	{
+	}
+
+	public override void InitGear(GearSession session)
+	{
+		if (session.ExecutionSource == EEventExecutionSource.StandardTickServer)
+		{
+			IVehiclePowered component = session.Handler.GetComponent<IVehiclePowered>();
+			component.SetHasGearbox(state: true);
+			// Hands over this component's own list, so the vehicle holds the same instance.
+			component.SetGears(Gears);
+		}
+		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
+		{
+			// The client proxy can be missing, so it is null-checked, unlike the server component.
+			IVehicleProxy component2 = session.Handler.GetComponent<IVehicleProxy>();
+			if (component2 != null)
+			{
+				component2.SetHasGearbox(value: true);
+			}
+		}
+	}
+
+	public override void TeardownGear(GearSession session)
+	{
+		if (session.ExecutionSource == EEventExecutionSource.StandardTickServer)
+		{
+			// Teardown clears only the flag; the gear list passed on fit is left with the vehicle.
+			session.Handler.GetComponent<IVehiclePowered>().SetHasGearbox(state: false);
+		}
+		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
+		{
+			IVehicleProxy component = session.Handler.GetComponent<IVehicleProxy>();
+			if (component != null)
+			{
+				component.SetHasGearbox(value: false);
+			}
+		}
+	}
+}

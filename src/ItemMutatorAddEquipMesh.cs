@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.NSFW;
+using UnityEngine.NSFW.MeshContent;
+
+/// <summary>
+/// Appends the mesh group even if it is null or already present.
+/// </summary>
+public class ItemMutatorAddEquipMesh : ItemMutatorBase
+{
+  public MeshAttachmentConfigGroup MeshGroup;
+
+  public override void ProcessBase(ItemObject item, SpawnEventSourceData sourceData, HurtRandom random)
+  {
+    ItemComponentEquipMeshAttachments component = item.GetOrAddUniqueComponent<ItemComponentEquipMeshAttachments>();
+    component.MeshAttachmentGroups.Add(MeshGroup);
+  }
+
+  public override string ToString()
+  {
+    return string.Format("AddEquipMesh " + (MeshGroup != null ? MeshGroup.name : "Nothing selected"));
+  }
+}

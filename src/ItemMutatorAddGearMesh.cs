@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.NSFW;
+using UnityEngine.NSFW.MeshContent;
+
+/// <summary>
+/// Same as the equip mesh mutator, but targets the gear mesh component.
+/// </summary>
+public class ItemMutatorAddGearMesh : ItemMutatorBase
+{
+  public MeshAttachmentConfigGroup MeshGroup;
+
+  public override void ProcessBase(ItemObject item, SpawnEventSourceData sourceData, HurtRandom random)
+  {
+    ItemComponentGearMeshAttachments component = item.GetOrAddUniqueComponent<ItemComponentGearMeshAttachments>();
+    component.MeshAttachmentGroups.Add(MeshGroup);
+  }
+
+  public override string ToString()
+  {
+    return string.Format("AddGearMesh " + (MeshGroup != null ? MeshGroup.name : "Nothing selected"));
+  }
+}

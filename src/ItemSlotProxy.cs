@@ -1,0 +1,23 @@
+using UnityEngine;
+using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq;
+
+/// <summary>
+/// Copies its serialised settings onto the ItemSlot it creates.
+/// </summary>
+public class ItemSlotProxy : SlotProxy<ItemSlot>
+    {
+        public int SlotNumber;
+
+        protected override GameObject GetDefaultPrefab()
+        {
+            var uiManager = GetUIBuilder();
+            // Returns null when no UI builder is available.
+            return uiManager == null ? null : uiManager.ItemSlot.Prefab;
+        }
+
+        protected override void Copy(ItemSlot slot)
+        {
+            slot.DisableTooltips = DisableTooltips;
+            slot.SlotNumber = SlotNumber;
+        }
+    }

@@ -1,0 +1,4 @@
+public class LogLine
+{
+	public string Text = string.Empty;
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+public class LootTreeNodePickerGroup : LootTreeNodeBase
+{
+	public LootTreeNodePicker Picker = new LootTreeNodePicker();
+
+	public override void ExecuteLootRoll( HurtRandom random, List<LootConfigSimple> items, SpawnEventSourceData sourceData )
+	{
+		if( Picker == null )
+		{
+			return;
+		}
+
+		// Picks one child by source level; a null result would throw on the next line.
+		LootTreeNodeBase child = Picker.Pick( sourceData.Level, random );
+
+		child.ExecuteLootRoll( random, items, sourceData );
+	}
+}

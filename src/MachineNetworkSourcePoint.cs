@@ -1,0 +1,5 @@
+public class MachineNetworkSourcePoint
+{
+    public IResourcePortEndHandler Handler;
+    public EAdjacentListCodes Direction;
+}

@@ -1,0 +1,279 @@
+using System;
+using UnityEngine;
+using uLink;
+
+/// <summary>
+/// Client-side prediction for the owning player: simulates ahead, and on a differing server state
+/// rewinds, replays to the present, and hides the snap with a decaying visual offset.
+/// </summary>
+public class NetMovementClientOwner : NetworkEntityComponentBase
+{
+	private EntityReferenceCache _refCache;
+
+	private Vector3 _correctionOffset;
+
+	private NetworkEntityManagerPlayerOwner _networkManagerOwner;
+
+	private readonly HistoryBufferSeq<NetMovementServerPlayerOwned.ServerOwnedState> _serverOwnedHistory;
+
+	private readonly HistoryBufferSeq<CharMotorRewindDependantState> _rewindDependantHistory;
+
+	private readonly PlayerMovementRenderOutputs _movementOutputs = new PlayerMovementRenderOutputs();
+
+	public float CorrectionSpeed = 3f;
+
+	public NetMovementClientOwner()
+	{
+		// 200 ticks of history; older corrections cannot be replayed and snap instead.
+		_serverOwnedHistory = new HistoryBufferSeq<NetMovementServerPlayerOwned.ServerOwnedState>(200);
+		_rewindDependantHistory = new HistoryBufferSeq<CharMotorRewindDependantState>(200);
+	}
+
+	public void Awake()
+	{
+		_refCache = GetComponent<EntityReferenceCache>();
+		_networkManagerOwner = GetComponent<NetworkEntityManagerPlayerOwner>();
+	}
+
+	protected override void NetworkStart()
+	{
+		base.NetworkStart();
+		_refCache.Transform.localRotation = Quaternion.identity;
+		_correctionOffset = Vector3.zero;
+		NetMovementServerPlayerOwned.ServerOwnedState data = _serverOwnedHistory.GetForSave(0).Data;
+		data.Position = _refCache.Transform.position;
+		data.Velocity = Vector3.zero;
+		data.IsCrouching = _refCache.Motor.State.IsCrouching;
+		data.IsSighted = _refCache.Motor.State.SightedState;
+		data.IsFirstPerson = _refCache.Motor.State.Perspective == EPerspective.FirstPerson;
+	}
+
+	private void Update()
+	{
+		ReduceOffset();
+	}
+
+	public void UpdateToTick(double EntityTimeFluid)
+	{
+		// Splits fluid time into a tick and a fraction, e.g. 41.25 gives ticks 41 and 42 blended
+		// at 0.25.
+		int num = Math.Max(0, (int)EntityTimeFluid);
+		double num2 = EntityTimeFluid - (double)num;
+		VehiclePassenger insideVehicle = _refCache.Motor.InsideVehicle;
+		int time = num + 1;
+		int time2 = num;
+		NetMovementServerPlayerOwned.ServerOwnedState time3 = _serverOwnedHistory.GetTime(time2, true);
+		NetMovementServerPlayerOwned.ServerOwnedState time4 = _serverOwnedHistory.GetTime(time, true);
+		CharMotorRewindDependantState time5 = _rewindDependantHistory.GetTime(time2, true);
+		CharMotorRewindDependantState time6 = _rewindDependantHistory.GetTime(time, true);
+		// Rendering is skipped when the earlier tick has no state or both ticks resolve to the
+		// same entry.
+		if (time3 == null || time3 == time4)
+		{
+			return;
+		}
+		Vector3 renderPosition;
+		Vector3 velocity;
+		float crouchHeight;
+		float sightedAmount;
+		float sprintAmount;
+		if (time4 != null)
+		{
+			float num3 = (float)num2;
+			Vector3 vector = Vector3.Lerp(time3.Position, time4.Position, num3);
+			if (vector.IsNan())
+			{
+				Debug.Log("_lastRenderPosition velocity nan" + vector);
+			}
+			if (_correctionOffset.IsNan())
+			{
+				Debug.Log("OffsetTransform velocity nan" + _correctionOffset);
+				_correctionOffset = Vector3.zero;
+			}
+			if (insideVehicle == null)
+			{
+				renderPosition = vector + _correctionOffset;
+			}
+			else
+			{
+				renderPosition = _refCache.Transform.position;
+			}
+			velocity = Vector3.Lerp(time5.PreMoveVelocity, time6.PreMoveVelocity, num3);
+			crouchHeight = Mathf.Lerp(time5.CrouchHeight, time6.CrouchHeight, num3);
+			sightedAmount = Mathf.Lerp(time5.SightedAmount, time6.SightedAmount, num3);
+			sprintAmount = Mathf.Lerp(time5.SprintAmount, time6.SprintAmount, num3);
+		}
+		else
+		{
+			// Next tick not yet simulated: hold the latest state with no interpolation.
+			if (insideVehicle == null)
+			{
+				renderPosition = time3.Position + _correctionOffset;
+			}
+			else
+			{
+				renderPosition = _refCache.Transform.position;
+			}
+			velocity = time3.Velocity;
+			crouchHeight = time5.CrouchHeight;
+			sightedAmount = time5.SightedAmount;
+			sprintAmount = time5.SprintAmount;
+			DebugHelper.Dump("Capping out client buffer", 187, DebugLoggingLevel.High);
+		}
+		if (insideVehicle != null)
+		{
+			velocity = Vector3.zero;
+		}
+		Vector3 direction = _refCache.InputController.GetDirectionVector();
+		Quaternion aimRotation = _refCache.Motor.State.AimRotation;
+		_refCache.Motor.UpdateInputDirection(ref aimRotation, ref direction, false);
+		if (_refCache.Motor.InsideVehicle != null)
+		{
+			_refCache.Motor.InsideVehicle.SendInput(ref _refCache.Motor.InputControls);
+		}
+		_refCache.PlayerCamera.UpdateCameraRender(renderPosition, aimRotation, Quaternion.LookRotation(direction), _refCache.Motor.RootRotationXCache, crouchHeight, sightedAmount, _refCache.Motor.GetPerspective() == EPerspective.FirstPerson);
+		_movementOutputs.Position = renderPosition;
+		_movementOutputs.AimDirection = Vector3.forward;
+		_movementOutputs.RenderFacingDirection = _refCache.PlayerCamera.RenderData.RootRotation;
+		_movementOutputs.RenderUpDownRotation = _refCache.PlayerCamera.RenderData.FireRotationWorldSpace.eulerAngles.x;
+		_movementOutputs.CrouchHeight = crouchHeight;
+		_movementOutputs.SightedAmount = sightedAmount;
+		_movementOutputs.Velocity = velocity;
+		_movementOutputs.IsGrounded = time5.IsGrounded;
+		_movementOutputs.IsInWater = time5.IsInWater;
+		// A jump counts as active for the first three ticks after it.
+		_movementOutputs.IsJump = time5.TicksSinceJump < 3;
+		_movementOutputs.SprintAmount = sprintAmount;
+		_refCache.RenderManager.UpdateMovementRendererData(_movementOutputs);
+	}
+
+	private void ReduceOffset()
+	{
+		if (_correctionOffset != Vector3.zero)
+		{
+			// Step is proportional to the offset's size, so it decays roughly exponentially; at
+			// speed 3 and 1/60 s per frame about 5% is removed per frame.
+			_correctionOffset = Vector3.MoveTowards(_correctionOffset, Vector3.zero, CorrectionSpeed * Time.deltaTime * _correctionOffset.magnitude);
+		}
+	}
+
+	public void ReadOwnerUpdate(int messageTime, BitStream stream, BitPacker packer, NetworkMessageInfo info)
+	{
+		Vector3 p = stream.ReadVector3();
+		Vector3 v = stream.ReadVector3();
+		bool b = packer.ReadBit();
+		bool b2 = packer.ReadBit();
+		bool b3 = packer.ReadBit();
+		if (_refCache.Motor.InsideVehicle != null)
+		{
+			return;
+		}
+		int entityTime = NetworkManager.EntityTime;
+		// Rendered position before correction, used to compute the offset that keeps the view
+		// continuous.
+		Vector3 vector = _refCache.Transform.position + _correctionOffset;
+		int num = messageTime - entityTime;
+		// Too old to replay: adopt the server state directly without offset smoothing.
+		if (num < -100 || num < -_serverOwnedHistory.MaxHistory)
+		{
+			_refCache.Transform.position = p;
+			_refCache.Motor.CurrentVelocity = v;
+			return;
+		}
+		NetMovementServerPlayerOwned.ServerOwnedState data = _serverOwnedHistory.GetForSave(messageTime).Data;
+		// Within 0.1 units in position and velocity with matching flags counts as agreement, so no
+		// rewind happens.
+		if ((data.Position - p).sqrMagnitude < 0.01f && (data.Velocity - v).sqrMagnitude < 0.01f && data.IsCrouching == b && data.IsFirstPerson == b2 && data.IsSighted == b3)
+		{
+			return;
+		}
+		if (InstantDebug.IsDebug)
+		{
+			DebugHelper.Dump("Executing a correction: " + num, 12, DebugLoggingLevel.High);
+		}
+		data.Position = p;
+		data.Velocity = v;
+		data.IsCrouching = b;
+		data.IsFirstPerson = b2;
+		data.IsSighted = b3;
+		// History is patched first so the rewind starts from the authoritative state.
+		_networkManagerOwner.RewindMovement(messageTime);
+		_refCache.Transform.position = p;
+		_refCache.Motor.CurrentVelocity = v;
+		_refCache.Motor.State.IsCrouching = b;
+		_refCache.Motor.State.SightedState = b3;
+		_refCache.Motor.ChangePerspective(b2 ? EPerspective.FirstPerson : EPerspective.ThirdPerson);
+		// Replays ticks until entity time is back where it was before the rewind.
+		while (NetworkManager.EntityTime < entityTime)
+		{
+			_networkManagerOwner.ReplayMovement();
+		}
+		_correctionOffset = vector - _refCache.Transform.position;
+		// Errors over 5 units are snapped rather than smoothed.
+		if (_correctionOffset.sqrMagnitude > 25f)
+		{
+			_correctionOffset = Vector3.zero;
+		}
+	}
+
+	public void Rewind(int time)
+	{
+		CharMotorRewindDependantState time2 = _rewindDependantHistory.GetTime(time, false);
+		_refCache.Motor.State.SetValuesFrom(time2);
+		NetMovementServerPlayerOwned.ServerOwnedState time3 = _serverOwnedHistory.GetTime(time, false);
+		_refCache.Motor.CurrentVelocity = time3.Velocity;
+	}
+
+	public void SaveRewindState()
+	{
+		CharMotorRewindDependantState data = _rewindDependantHistory.GetForSave(NetworkManager.EntityTime).Data;
+		data.SetValuesFrom(_refCache.Motor.State);
+	}
+
+	public void SaveServerHistory()
+	{
+		NetMovementServerPlayerOwned.ServerOwnedState data = _serverOwnedHistory.GetForSave(NetworkManager.EntityTime).Data;
+		data.Position = _refCache.Transform.position;
+		data.Velocity = _refCache.Motor.CurrentVelocity;
+		data.IsCrouching = _refCache.Motor.State.IsCrouching;
+		data.IsFirstPerson = _refCache.Motor.State.Perspective == EPerspective.FirstPerson;
+		data.IsSighted = _refCache.Motor.State.SightedState;
+	}
+
+	public void Tick(float tickSize, ref InputControls input)
+	{
+		if (_refCache.Motor == null)
+		{
+			Debug.LogError("_character was null!", this);
+			return;
+		}
+		Vector3 position = _refCache.Transform.position;
+		_refCache.Motor.InputControls = input;
+		_refCache.Motor.Simulate(tickSize);
+		Vector3 position2 = _refCache.Transform.position;
+		Vector3 vector = position2 - position;
+		// Movement that heads into the offset consumes it per axis, so walking toward the
+		// corrected spot removes the visual gap; movement away leaves it unchanged.
+		if (Mathf.Abs(_correctionOffset.x) > Mathf.Abs(_correctionOffset.x + vector.x))
+		{
+			_correctionOffset.x = Mathf.Max(Mathf.Abs(_correctionOffset.x) - Mathf.Abs(vector.x), 0f) * Mathf.Sign(_correctionOffset.x);
+		}
+		if (Mathf.Abs(_correctionOffset.z) > Mathf.Abs(_correctionOffset.z + vector.z))
+		{
+			_correctionOffset.z = Mathf.Max(Mathf.Abs(_correctionOffset.z) - Mathf.Abs(vector.z), 0f) * Mathf.Sign(_correctionOffset.z);
+		}
+		if (Mathf.Abs(_correctionOffset.y) > Mathf.Abs(_correctionOffset.y + vector.y))
+		{
+			_correctionOffset.y = Mathf.Max(Mathf.Abs(_correctionOffset.y) - Mathf.Abs(vector.y), 0f) * Mathf.Sign(_correctionOffset.y);
+		}
+		// Saved after simulating, so each tick's history holds its post-move state, which is what
+		// replay compares against.
+		SaveServerHistory();
+		SaveRewindState();
+	}
+
+	public void ResetOffset()
+	{
+		_correctionOffset = Vector3.zero;
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+/// <summary>
+/// Marker for lists shown as reorderable in the editor.
+/// </summary>
+public class ReorderableListAttribute : Attribute { }

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Slow Frequency
+/// </summary>
+public class SFreqAttribute : Attribute
+{
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Full frequency
+/// </summary>
+public class SFullAttribute : Attribute
+{
+}

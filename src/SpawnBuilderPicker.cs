@@ -1,0 +1,8 @@
+using ParadoxNotion;
+
+/// <summary>
+/// Picks a spawn builder by spawn level.
+/// </summary>
+public class SpawnBuilderPicker : ObjectPicker<SpawnObjectBuilder>
+{
+}

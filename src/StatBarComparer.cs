@@ -1,0 +1,31 @@
+using System.Collections;
+using Hurtworld.Scripting;
+using System;
+using System.Collections.Generic;
+using ParadoxNotion.Serialization;
+using UnityEngine;
+
+
+
+[SDKScript(NoMethods = false)]
+public class StatBarComparer : IComparer<StatBar>
+{
+    /// <summary>
+    /// Lower Priority sorts first; ties are broken by FluidEffectKeyId.
+    /// </summary>
+    public int Compare(StatBar x, StatBar y)
+    {
+        if (x.Priority < y.Priority)
+            return -1;
+
+        if (x.Priority > y.Priority)
+            return 1;
+
+        if (x.Type.FluidEffectKeyId > y.Type.FluidEffectKeyId)
+            return 1;
+
+        // Never returns 0, so even equal bars compare as ordered.
+        return -1;
+
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Assets/Construction/Prefab Config Surface")]
+public class SurfacePrefabConfiguration : ConstructionPrefabConfiguration
+{
+	public LayerMask Mask = (LayerMask)6356992;
+}

@@ -1,0 +1,25 @@
+using ParadoxNotion.Design;
+using UnityEngine;
+
+[Name("Skybox Modifiers/TOD_NightParameters/AmbientColorModifier")]
+[SDKScript(Full = false, InheritOveride = "SkyboxModifier<UnityEngine.Color>")]
+public class TOD_NightParametersAmbientColorModifier : SkyboxModifier<Color>
+{
+	/// <summary>
+	/// Other stack types are ignored. Repeated calls on the same stack add their weights together
+	/// until ClearStack resets them again.
+	/// </summary>
+	public override void Apply<T>(SkyboxStackBase<T> stackBase, float weight)
+	{
+		if (!(stackBase is TOD_NightParametersStack tOD_NightParametersStack))
+		{
+			return;
+		}
+		if (tOD_NightParametersStack.AmbientColorModifiers.ContainsKey(this))
+		{
+			tOD_NightParametersStack.AmbientColorModifiers[this] += weight;
+			return;
+		}
+		tOD_NightParametersStack.AmbientColorModifiers[this] = weight;
+	}
+}

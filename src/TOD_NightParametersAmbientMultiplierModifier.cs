@@ -1,0 +1,24 @@
+using ParadoxNotion.Design;
+
+[Name("Skybox Modifiers/TOD_NightParameters/AmbientMultiplierModifier")]
+[SDKScript(Full = false, InheritOveride = "SkyboxModifier<System.Single>")]
+public class TOD_NightParametersAmbientMultiplierModifier : SkyboxModifier<float>
+{
+	/// <summary>
+	/// Other stack types are ignored. Repeated calls on the same stack add their weights together
+	/// until ClearStack resets them again.
+	/// </summary>
+	public override void Apply<T>(SkyboxStackBase<T> stackBase, float weight)
+	{
+		if (!(stackBase is TOD_NightParametersStack tOD_NightParametersStack))
+		{
+			return;
+		}
+		if (tOD_NightParametersStack.AmbientMultiplierModifiers.ContainsKey(this))
+		{
+			tOD_NightParametersStack.AmbientMultiplierModifiers[this] += weight;
+			return;
+		}
+		tOD_NightParametersStack.AmbientMultiplierModifiers[this] = weight;
+	}
+}

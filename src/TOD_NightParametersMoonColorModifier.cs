@@ -1,0 +1,25 @@
+using ParadoxNotion.Design;
+using UnityEngine;
+
+[Name("Skybox Modifiers/TOD_NightParameters/MoonColorModifier")]
+[SDKScript(Full = false, InheritOveride = "SkyboxModifier<UnityEngine.Color>")]
+public class TOD_NightParametersMoonColorModifier : SkyboxModifier<Color>
+{
+	/// <summary>
+	/// Other stack types are ignored. Repeated calls on the same stack add their weights together
+	/// until ClearStack resets them.
+	/// </summary>
+	public override void Apply<T>(SkyboxStackBase<T> stackBase, float weight)
+	{
+		if (!(stackBase is TOD_NightParametersStack tOD_NightParametersStack))
+		{
+			return;
+		}
+		if (tOD_NightParametersStack.MoonColorModifiers.ContainsKey(this))
+		{
+			tOD_NightParametersStack.MoonColorModifiers[this] += weight;
+			return;
+		}
+		tOD_NightParametersStack.MoonColorModifiers[this] = weight;
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using Valhalla;
+
+[SDKScriptAttribute( Full = true )]
+public class TerritoryControlMarkerProxy : HurtMonoBehavior {
+	public int PVPPointsAccum;
+
+	public void ClaimPoints() {
+		RPC( "ClaimPoints", uLink.RPCMode.Server );
+	}
+
+	[RPC]
+	public void UpdatePointAccum( short points ) {
+		PVPPointsAccum = points;
+	}
+}

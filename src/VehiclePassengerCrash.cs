@@ -1,0 +1,45 @@
+using uLink;
+using UnityEngine;
+
+/// <summary>
+/// Seat that never allows a voluntary exit: CanExit always returns false, so EnsureEmpty kills the
+/// rider unless they are removed by other means.
+/// </summary>
+public class VehiclePassengerCrash : VehiclePassenger
+{
+	public override bool CanExit(out Vector3 exitPosition, bool force)
+	{
+		GetExitPosition(out exitPosition);
+		return false;
+	}
+
+	/// <summary>
+	/// Replaces the base tick, so there is no exit countdown or tooltip here; only the velocity
+	/// copy remains.
+	/// </summary>
+	public override void FixedUpdate()
+	{
+		if (uLink.Network.isServer && Passenger != null)
+		{
+			EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
+			if (byTransform == null)
+			{
+				Debug.LogWarningFormat(Passenger, "Passenger {0} wasn't null but didn't have ref cache? FUCKING HOW", Passenger.name);
+			}
+			byTransform.Motor.Set_currentVelocity(_vehicle.GetVelocity());
+		}
+	}
+
+	[uLink.RPC]
+	public void ShowCrawlMessage()
+	{
+		ControlMappingQuery controlMappingQuery = Singleton<OptionsManager>.Instance.ControlMappingQuery;
+		string mapping = controlMappingQuery.GetMapping("MoveForwards");
+		string mapping2 = controlMappingQuery.GetMapping("MoveBackwards");
+		string mapping3 = controlMappingQuery.GetMapping("StrafeLeft");
+		string mapping4 = controlMappingQuery.GetMapping("StrafeRight");
+		string text = LocalizationUtilities.TryTranslation("UI/Vehicles/Crash Vehicle Tooltip");
+		// The movement keys are passed to the format in the order forward, left, back, right.
+		Singleton<AlertPanelManager>.Instance.TipAlert("VehiclePassenger", text.SafeFormat(mapping, mapping3, mapping2, mapping4), 999);
+	}
+}
