@@ -21,7 +21,7 @@ internal class AIActionCarnivoreEat : AIBaseAction, IIntentionEat
 
     public override EThinkSpeed Think(float deltaTime)
     {
-        if (_status == EAIActionStatus.InProgress && _target != null)
+        if (_status == EAIActionStatus.Running && _target != null)
         {
             if (_childAction == null)
             {

@@ -22,12 +22,12 @@ public class AIActionExploreAerial : AIBaseAction, IIntentionExplore
     {
         // Decays by 1 per 20 seconds of think time, never below 0.2.
         _magnitude = Mathf.Clamp(_magnitude -= deltaTime / 20, 0.2f, float.MaxValue);
-        if (_childAction == null && _status == EAIActionStatus.InProgress)
+        if (_childAction == null && _status == EAIActionStatus.Running)
         {
             _magnitude = 0.2f;
             _childAction = GetWanderAction();
         }
-        if (_childAction.GetStatus() != EAIActionStatus.InProgress)
+        if (_childAction.GetStatus() != EAIActionStatus.Running)
         {
             DestroyAction(_childAction);
             _childAction = null;

@@ -35,7 +35,7 @@ public class AIActionExploreGround : AIBaseAction, IIntentionExplore
         // Decays by 1 every 20 seconds of think time, never below 0.2.
         _magnitude = Mathf.Clamp(_magnitude - deltaTime / 20, 0.2f, float.MaxValue);
 
-        if (_childAction == null && _status == EAIActionStatus.Inactive)
+        if (_childAction == null && _status == EAIActionStatus.Running)
         {
             _magnitude = 0.2f;
             _childAction = GetRandomExploreAction();
@@ -43,7 +43,7 @@ public class AIActionExploreGround : AIBaseAction, IIntentionExplore
 
         // The child is kept only while it is still running; any finished or impossible child is
         // destroyed and cleared below.
-        if (_childAction.GetStatus() == EAIActionStatus.Inactive)
+        if (_childAction.GetStatus() == EAIActionStatus.Running)
         {
             return _childAction.Think(deltaTime);
         }

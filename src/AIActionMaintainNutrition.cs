@@ -32,7 +32,7 @@ public class AIActionMaintainNutrition : AIBaseAction, IIntentionMaintainNutriti
         // Moves 10% toward zero per think, e.g. 0.1 becomes 0.09.
         _additive = Mathf.Lerp(_additive, 0, 0.1f);
 
-        if (_status == EAIActionStatus.Inactive)
+        if (_status == EAIActionStatus.Running)
         {
             if (_childAction == null)
             {
@@ -60,7 +60,7 @@ public class AIActionMaintainNutrition : AIBaseAction, IIntentionMaintainNutriti
                     // Completed returns Frame so the next food search starts on the following
                     // frame.
                     return EThinkSpeed.Frame;
-                case EAIActionStatus.Inactive:
+                case EAIActionStatus.Running:
                     return childSpeed;
                 default:
                     return EThinkSpeed.Frame;

@@ -37,7 +37,7 @@ public class AIActionNavigateAerial : AIBaseAction, IIntentionNavigate
 
     public override EThinkSpeed Think(float deltaTime)
     {
-        if (_status == EAIActionStatus.Inactive)
+        if (_status == EAIActionStatus.Running)
         {
             // The child is destroyed and recreated each think so every move aims at a freshly
             // computed waypoint.
@@ -69,7 +69,7 @@ public class AIActionNavigateAerial : AIBaseAction, IIntentionNavigate
                     DestroyAction(_childAction);
                     _childAction = null;
                     return EThinkSpeed.Frame;
-                case EAIActionStatus.Inactive:
+                case EAIActionStatus.Running:
                     return childSpeed;
 
                 default:

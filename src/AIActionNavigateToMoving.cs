@@ -67,7 +67,7 @@ public class AIActionNavigateToMoving : AIBaseAction, IIntentionNavigateToMoving
         }
         EAIActionStatus childStatus = _childAction.GetStatus();
 
-        if (childStatus != EAIActionStatus.Inactive)
+        if (childStatus != EAIActionStatus.Running)
         {
             return GiveUp(childStatus);
         }

@@ -31,7 +31,7 @@ public class AIActionRestGround : AIBaseAction, IIntentionRest, IAIRootIntention
 
 		// When rest runs out, walks to a random point up to 20 units away on x and 50 on z. The
 		// advanced adapter is used when present. Urgency is Normal or High at random.
-		bool result = _moveAdapterAdv != null ? _moveAdapterAdv.MoveTowards(_entity.transform.position + new Vector3(Random.Range(-20, 20), 0, Random.Range(-50, 50)), Random.value > .5f ? EAIIntentionUrgency.Normal : EAIIntentionUrgency.High) : _moveAdapter.MoveTowards(_entity.transform.position + new Vector3(Random.Range(-20, 20), 0, Random.Range(-50, 50)), Random.value > .5f ? EAIIntentionUrgency.Normal : EAIIntentionUrgency.High);
+		bool result = _moveAdapterAdv != null ? _moveAdapterAdv.MoveTowards(_entity.transform.position + new Vector3(Random.Range(-20, 20), 0, Random.Range(-50, 50)), Random.value > .5f ? EAIIntentionUrgency.Normal : EAIIntentionUrgency.Urgent) : _moveAdapter.MoveTowards(_entity.transform.position + new Vector3(Random.Range(-20, 20), 0, Random.Range(-50, 50)), Random.value > .5f ? EAIIntentionUrgency.Normal : EAIIntentionUrgency.Urgent);
 		// The next rest lasts 30 to 99 seconds, since integer Random.Range excludes the maximum.
 		_restTimeLeft += Random.Range(30, 100);
 		return EThinkSpeed.Slow;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Gameframe.EntityTracking;
 
 using Hurtworld;
 
@@ -89,7 +88,7 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
     /// <summary>
     /// Succeeds when any one sensor perceives the point.
     /// </summary>
-    public bool CanPerceiveEvent(Vector3 position, float volume)
+    public bool CanPerceiveEvent(Vector3 position, float volume = 1f)
     {
         for (int i = 0; i < this._sensors.Length; i++)
         {
@@ -347,7 +346,7 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
             }
             if (relationship is AiRelationshipSingularObject)
             {
-                if (relationship.RelationshipType == ERelationshipTag.Neutral)
+                if (relationship.RelationshipType == ERelationshipTag.Uncategorised)
                 {
                     Debug.DrawLine(this._transform.position, relationship.LastKnownPosition, new Color(0.2f, 0.2f, 0.2f, 0.2f));
                 }

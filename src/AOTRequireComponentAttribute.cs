@@ -6,4 +6,13 @@ using System;
 public class AOTRequireComponentAttribute : AOTCloneAttribute
 {
 	public Type Type;
+
+	public AOTRequireComponentAttribute()
+	{
+	}
+
+	public AOTRequireComponentAttribute(Type type)
+	{
+		Type = type;
+	}
 }

@@ -208,7 +208,7 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
         LevelSingleton<BiomeManager>.LevelInstance.FillGenerateBiomeData(VectorExtensions.xz(_dropPoint), _cellDataBuffer);
         HurtBiome HurtBiome = null;
         float num = 0f;
-        foreach(KeyValuePair<HurtBiome, BiomeCellData.BiomeStrengthData> keyValuePair in this._cellDataBuffer.Result) {
+        foreach(KeyValuePair<HurtBiome, BiomeCellData.BiomeStrengthData> keyValuePair in _cellDataBuffer.Result) {
             // Overlay biomes are skipped; the strongest base biome picks the loot, and the first
             // BiomeLoot entry that lists it wins.
             if(keyValuePair.Value.BlendMode != HurtBiomeGridMapping.EBiomeBlendMode.Overlay && keyValuePair.Value.Value > num) {

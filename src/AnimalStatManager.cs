@@ -1,5 +1,3 @@
-using FibreGeneratorRuntime;
-using HurtworldSDK;
 
 using System;
 using System.Collections;
@@ -13,7 +11,7 @@ using NetworkMessageInfo = uLink.NetworkMessageInfo;
 using Network = uLink.Network;
 using NetworkPlayer = uLink.NetworkPlayer;
 using RPCMode = uLink.RPCMode;
-using RPC = uLink.RPCAttribute;
+using RPC = uLink.RPC;
 
 /// <summary>
 /// Server-side creature logic: starts a timed kill on low-level players who stay in view, and on
@@ -159,7 +157,7 @@ public class AnimalStatManager : HurtMonoBehavior
             return;
 
         // The _dead flag makes death handling run once, even if Died is published more than once.
-        if (!this._dead && typeData.EventType == EEntityEventType.Died)
+        if (!this._dead && typeData.EventType == EEntityEventType.Die)
         {
             this._dead = true;
             // Horizontal knockback is capped at 20 on x and z, and the vertical part is fixed at
@@ -291,7 +289,7 @@ public class AnimalStatManager : HurtMonoBehavior
             return;
 
         var go = this.gameObject;
-        var eventSource = Network.isServer ? EEventExecutionSource.Server : (this.networkView.isOwner ? EEventExecutionSource.OwnerClient : EEventExecutionSource.ProxyClient);
+        var eventSource = Network.isServer ? EEventExecutionSource.StandardTickServer : (this.networkView.isOwner ? EEventExecutionSource.StandardTickClient : EEventExecutionSource.StandardTickProxy);
 
       if (eventSource != EEventExecutionSource.ReplayTickClient)
       {

@@ -1,5 +1,3 @@
-using FibreGeneratorRuntime;
-using HurtworldSDK;
 
 using Oxide.Core;
 using UnityEngine;
@@ -8,7 +6,7 @@ using Debug = UnityEngine.Debug;
 using NetworkMessageInfo = uLink.NetworkMessageInfo;
 using Network = uLink.Network;
 using NetworkPlayer = uLink.NetworkPlayer;
-using RPC = uLink.RPCAttribute;
+using RPC = uLink.RPC;
 
 /// <summary>
 /// Client-only counterpart of AnimalStatManager: it wires hitboxes and plays the death without any
@@ -39,7 +37,7 @@ public class AnimalStatManagerClient : HurtMonoBehavior
         return;
 
       var go = this.gameObject;
-      var eventSource = Network.isServer ? EEventExecutionSource.Server : (this.networkView.isOwner ? EEventExecutionSource.OwnerClient : EEventExecutionSource.ProxyClient);
+      var eventSource = Network.isServer ? EEventExecutionSource.StandardTickServer : (this.networkView.isOwner ? EEventExecutionSource.StandardTickClient : EEventExecutionSource.StandardTickProxy);
 
       // The local state is zeroed before visuals so that UI and AI read the entity as dead at
       // once.

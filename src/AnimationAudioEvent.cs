@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using HurtworldDLLs;
 
 /// <summary>
 /// Plays a sound once per state entry when normalized time reaches NormalizedTime, slightly early

@@ -7,6 +7,8 @@ using UnityEngine;
 [SDKScript(Full = true)]
 public static class AttachmentPointTypeManager
 {
+    public const string REMOVAL_POINT = "RemovalPoint";
+
     private static readonly SymmetricDictionary<ushort, string> _typeIDMapping;
 
     /// <summary>

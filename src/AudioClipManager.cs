@@ -49,11 +49,11 @@ public class AudioClipManager : Singleton<AudioClipManager>
         //Initialize footsteps
         //Terrain Footsteps
         FootstepSounds = new AudioClip[Enum.GetValues(typeof(EMaterialType)).Length][];
-        FootstepSounds[(int) EMaterialType.BrushGrass]      = GrassFootsteps;
-        FootstepSounds[(int) EMaterialType.BrushTrees]      = WoodFootsteps;
-        FootstepSounds[(int) EMaterialType.BrushSnow]       = SnowFootsteps;
-        FootstepSounds[(int) EMaterialType.ZoneSandRock]    = RockFootsteps;
-        FootstepSounds[(int) EMaterialType.ZoneSandRockyLava] = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Grass]      = GrassFootsteps;
+        FootstepSounds[(int) EMaterialType.Wood]      = WoodFootsteps;
+        FootstepSounds[(int) EMaterialType.Snow]       = SnowFootsteps;
+        FootstepSounds[(int) EMaterialType.Sand]    = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Stone] = RockFootsteps;
 
         // Three parallel tables indexed by (int)EMaterialType: impact, mined impact and
         // destruction clips.
@@ -121,7 +121,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
         // Null or empty clip lists fall back to grass footsteps.
         if (footstepClips == null || footstepClips.Length == 0)
         {
-            footstepClips = FootstepSounds[(int)EMaterialType.BrushGrass];
+            footstepClips = FootstepSounds[(int)EMaterialType.Grass];
         }
 
         return footstepClips[UnityEngine.Random.Range(0, footstepClips.Length)];
@@ -132,7 +132,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
     {
         // A null entry falls back to the grass impact clips; an empty one falls back to the normal
         // impact clips for the same material.
-        AudioClip[] meleeClips = (goodHit ? _materialSoundConfigMined : _materialSoundConfig)[(int)type] ?? _materialSoundConfig[(int)EMaterialType.BrushGrass];
+        AudioClip[] meleeClips = (goodHit ? _materialSoundConfigMined : _materialSoundConfig)[(int)type] ?? _materialSoundConfig[(int)EMaterialType.Grass];
         if (meleeClips.Length == 0)
         {
             meleeClips = _materialSoundConfig[(int)type];
@@ -145,7 +145,7 @@ public class AudioClipManager : Singleton<AudioClipManager>
     {
         // A null entry falls back to grass destruction clips; an empty one uses the material's
         // impact clips instead.
-        AudioClip[] destroyClips = _materialSoundConfigDestroy[(int)type] ?? _materialSoundConfigDestroy[(int)EMaterialType.BrushGrass];
+        AudioClip[] destroyClips = _materialSoundConfigDestroy[(int)type] ?? _materialSoundConfigDestroy[(int)EMaterialType.Grass];
         if (destroyClips.Length == 0)
         {
             destroyClips = _materialSoundConfig[(int)type];

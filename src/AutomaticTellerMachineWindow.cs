@@ -47,7 +47,7 @@ public class AutomaticTellerMachineWindow : MachineWindow<AutomaticTellerMachine
 
         // Set every tick, so the storage view only accepts items currently placed in the proxy
         // slots.
-        this.UIStorage.SlotFilter = SlotFilter;
+        UIStorage.SlotFilter = SlotFilter;
         
     }
 
@@ -110,7 +110,7 @@ public class AutomaticTellerMachineWindow : MachineWindow<AutomaticTellerMachine
 
     protected override void OnClose() {
 
-        this.UIStorage.SlotFilter = null;
+        UIStorage.SlotFilter = null;
 
     }
 }

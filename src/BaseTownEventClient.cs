@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using uLink;
 
 [SDKScript(Full = true)]
 public class BaseTownEventClient<T> : HurtMonoBehavior where T : BaseTownEventDataContainer {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using uLink;
 using UnityEngine.UI;
 
 public class BedMachineClient : HurtMonoBehavior, IMachine

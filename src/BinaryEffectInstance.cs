@@ -1,5 +1,4 @@
 using System;
-using HurtworldSDK;
 using UnityEngine;
 
 /// <summary>

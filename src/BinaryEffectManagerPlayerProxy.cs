@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using uLink;
-using HurtworldSDK;
 
 using UnityEngine;
 using BitStream = uLink.BitStream;
-using RPC = uLink.RPCAttribute;
+using RPC = uLink.RPC;
 
 /// <summary>
 /// Binary effect view for other players, filled only by server sync.

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using uLink;
-using HurtworldSDK;
 
 using UnityEngine;
 using BitStream = uLink.BitStream;
-using RPC = uLink.RPCAttribute;
+using RPC = uLink.RPC;
 
 /// <summary>
 /// Binary effect view for non-player proxies. It has the same sync format as the player proxy.

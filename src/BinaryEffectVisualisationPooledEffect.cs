@@ -1,4 +1,3 @@
-using HurtworldSDK;
 
 using UnityEngine;
 

@@ -43,7 +43,7 @@ public class BiomeObject : SlowUpdater, IBiomeAffectedObject
 		var eventTypeEventData = eventData as IEventTypeEventData;
 		if (eventTypeEventData == null)
 			return;
-		if (eventTypeEventData.EventType == EntityEventType.Died)
+		if (eventTypeEventData.EventType == EEntityEventType.Die)
 			OnEntityDie.Invoke(this);
 	}
 

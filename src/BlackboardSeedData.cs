@@ -1,7 +1,4 @@
 using System;
-using Blackboard;
-using Common.SDKScript;
-using Multiplayer;
 using NodeCanvas.Framework;
 using NodeCanvas.Framework.Internal;
 using UnityEngine;

@@ -91,13 +91,13 @@ public class BulletProjectilePhysics : HurtMonoBehavior
 		if (info.HitboxIdentifier != null)
 		{
 			// With headshots off, a head hitbox counts as body, so head multipliers never apply.
-			info.HitBox = ((!AllowHeadshots && info.HitboxIdentifier.Item == EHitboxItem.Head) ? EHitboxItem.Body : info.HitboxIdentifier.Item);
+			info.HitBox = ((!AllowHeadshots && info.HitboxIdentifier.Item == EHitboxItem.Head) ? EHitboxItem.Chest : info.HitboxIdentifier.Item);
 		}
 		// A confirmed hint overrides the raycast's hitbox, point and transform so the server uses
 		// the attacker's view of the entity.
 		if (hint != null)
 		{
-			info.HitBox = ((!AllowHeadshots && hint.Hitbox == EHitboxItem.Head) ? EHitboxItem.Body : hint.Hitbox);
+			info.HitBox = ((!AllowHeadshots && hint.Hitbox == EHitboxItem.Head) ? EHitboxItem.Chest : hint.Hitbox);
 			// The hint stores the hit as an offset from the entity, so the point follows the
 			// entity's server position.
 			info.Point = hint.ServerTransform.position + hint.ImpactPositionEntityOffset;

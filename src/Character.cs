@@ -1,4 +1,3 @@
-using HurtworldDLLs;
 using UnityEngine;
 
 /// <summary>

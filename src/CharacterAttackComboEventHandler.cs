@@ -1,4 +1,3 @@
-using Multiplayer;
 using NodeCanvas.Framework;
 using UnityEngine;
 using Variable = NodeCanvas.Framework.Variable;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using uLink;
 
 /// <summary>
 /// Per-character weapon attack driver. It fires instant and projectile attacks, handles recoil and
@@ -252,7 +253,7 @@ public class CharacterAttackConfiguration : HurtMonoBehavior {
         _frameEventCount = 0;
     }
 
-    public void SetRecoilData(float recoilAmount, float horizontalDrift, float recoilIndex, bool forRender) {
+    public void SetRecoilData(float recoilAmount, float horizontalDrift, float recoilIndex, bool forRender = false) {
         if (forRender) {
             RenderRecoilData.x = recoilAmount;
             RenderRecoilData.y = horizontalDrift;

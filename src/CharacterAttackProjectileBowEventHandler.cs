@@ -1,5 +1,3 @@
-using Multiplayer;
-using NodeCanvas.Blackboard;
 using NodeCanvas.Framework;
 using UnityEngine;
 using Variable = NodeCanvas.Framework.Variable;

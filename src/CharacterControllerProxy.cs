@@ -25,6 +25,13 @@ public partial class CharacterControllerProxy : HurtMonoBehavior, ICharacterCont
 		return material;
 	}
 
+	public Vector3 Move(Vector3 velocity, float deltaTime, out bool IsGrounded, out Vector3 groundPlane, bool snapToGround)
+	{
+		IsGrounded = true;
+		groundPlane = Vector3.up;
+		return velocity;
+	}
+
 	public void SetHeight(float p)
 	{
 	}

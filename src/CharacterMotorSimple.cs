@@ -360,7 +360,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 					}
 				}
 			}
-			else if (rotationLockLevel <= EVehicleRotationLockLevel.HeadlookFree)
+			else if (rotationLockLevel <= EVehicleRotationLockLevel.EquipLocked)
 			{
 				aimDirection = clampedRotation;
 				RotationToAimDirectionCache = aimDirection;
@@ -368,7 +368,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 				RootRotationXCache = Quaternion.identity;
 				ClampedLookDirectionEuler = AimRotationEulerCache;
 			}
-			if (rotationLockLevel == EVehicleRotationLockLevel.Free)
+			if (rotationLockLevel == EVehicleRotationLockLevel.Unrestricted)
 			{
 				RootRotationXCache = Quaternion.AngleAxis(AimRotationEulerCache.y, Vector3.up);
 			}
@@ -409,7 +409,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 	private void SimulateVehicle(float time)
 	{
 		RunMouseLogic(time);
-		if (InsideVehicle.GetRotationLockLevel() == EVehicleRotationLockLevel.Free)
+		if (InsideVehicle.GetRotationLockLevel() == EVehicleRotationLockLevel.Unrestricted)
 		{
 			Config.CrouchHeightSpring.RK4Spring(_state.IsCrouching ? 0 : 1, ref _state.CrouchHeight, ref _state.CrouchVelocity, time);
 		}

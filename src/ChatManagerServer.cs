@@ -52,7 +52,7 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 			}
 			if (!string.IsNullOrEmpty(serverConfig.GreetingMessage))
 			{
-				SendChatMessage(new ServerChatMessage(serverConfig.GreetingMessage, bold: true), session.Player);
+				SendChatMessage(new ServerChatMessage(serverConfig.GreetingMessage, showAnnouncement: true), session.Player);
 			}
 		}
 	}

@@ -19,7 +19,7 @@ public class ChatScroller : SlowUpdater
 	public override void Start()
 	{
 		base.Start();
-		_chatWindow = WindowManager.GetWindow<ChatWindow>(create: false);
+		_chatWindow = WindowManager.GetWindow<ChatWindow>(missingIsFine: false);
 		_chatWindow.OnWindowOpened.AddListener(ShowButtons);
 		_chatWindow.OnWindowClosed.AddListener(HideButtons);
 	}

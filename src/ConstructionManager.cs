@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 
 using uLink;
-using RotationGizmo;
 using Pathfinding;
 using Pathfinding.RVO;
 

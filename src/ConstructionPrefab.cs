@@ -61,6 +61,11 @@ public abstract class ConstructionPrefab : HurtMonoBehavior
         }
     }
 
+    private void LateDestroy()
+    {
+        Singleton<HNetworkManager>.Instance.NetDestroy(networkView);
+    }
+
     public virtual List<AttachmentPoint> GetCurrentLocalPoints()
     {
         if (CurrentAttachments == null) return null;

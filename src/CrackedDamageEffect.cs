@@ -1,5 +1,4 @@
 using UnityEngine;
-using Multiworld;
 
 /// <summary>
 /// Server subscribes to damage events and sends a crack level to clients; clients map it to one

@@ -211,6 +211,32 @@ public partial class Crafter : BaseMachine<Crafter>
         this.InvalidateServer();
     }
 
+    /// <summary>
+    /// True when the storage holds every crafting material count times over, and the upgrade
+    /// source when the recipe has one.
+    /// </summary>
+    public bool CanCraftItem(ICraftable recipe, int count)
+    {
+        if (recipe == null)
+        {
+            return false;
+        }
+        ItemGeneratorDynamicAsset upgradeSource = recipe.GetUpgradeSource();
+        if (upgradeSource != null && !this.Storage.HasItem(upgradeSource, count))
+        {
+            return false;
+        }
+        List<LootConfigSimple> craftingMaterials = recipe.GetCraftingMaterials();
+        for (int i = 0; i < craftingMaterials.Count; i++)
+        {
+            if (!this.Storage.HasItem(craftingMaterials[i].Item, craftingMaterials[i].Count * count))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
     private void CreateAndGiveItem(ICraftable recipe)
     {
         KeyValuePair<ItemObjectMutatorStack, ItemGeneratorConfigurationBlock> keyValuePair;

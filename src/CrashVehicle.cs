@@ -199,7 +199,7 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         // Column centre sits 1.1 above the pivot, so the spheres are centred at 0.46, 1.1 and
         // 1.74.
         Vector3 vector = transform.position + Vector3.up * 1.1f;
-        if (PhysicsHelpers.IsInRock(vector, matchChunkSize: false))
+        if (PhysicsHelpers.IsInRock(vector, debug: false))
         {
             return false;
         }

@@ -38,7 +38,7 @@ public class DeathEventHandler : MonoBehaviour
     {
         IEventTypeEventData eventType = eventData as IEventTypeEventData;
         // _invoked makes sure only the first Died event raises OnDeath until the flag is reset.
-        if (eventType != null && !_invoked && eventType.EventType == EEventType.Died)
+        if (eventType != null && !_invoked && eventType.EventType == EEntityEventType.Die)
         {
             _invoked = true;
             OnDeath.SafeInvoke();

@@ -67,7 +67,7 @@ public class DisabledTransformStore : Singleton<DisabledTransformStore>
         }
     }
 
-    public void SetStored(Transform trans, bool isStored, bool destroyOnReset)
+    public void SetStored(Transform trans, bool isStored, bool destroyOnReset = false)
     {
         if (isStored)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Multiplayer;
 using uLink;
-using uLinkPooling;
 using UnityEngine;
 
 [SDKScript(Full = true, NoMethods = false)]

@@ -20,7 +20,7 @@ public class DoorPillboxClient : DoorPillbox
     {
         IsOpen = isOpen;
         SetState(isOpen);
-        _usable.DisplayData.InteractionVerb = IsOpen ? EInteractionVerb.PushToClose : EInteractionVerb.PullToOpenHeavy;
+        _usable.DisplayData.InteractionVerb = IsOpen ? EInteractionVerb.Close : EInteractionVerb.Open;
 
         var sound = isOpen ? OpenSoundConfig : CloseSoundConfig;
         if(sound == null)

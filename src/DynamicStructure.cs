@@ -1,4 +1,5 @@
 using UnityEngine;
+using uLink;
 
 [SDKScript]
 [ScriptDoc("Defines a structure which can be constructed.")]

@@ -17,5 +17,8 @@ public enum EEntityEventType
 	Disassembled,
 	Disassembling,
 	EquipStatChanged,
-	Mitigated
+	Mitigated,
+	None,
+	PickedUp,
+	Respawn
 }

@@ -6,5 +6,6 @@ public enum EEventExecutionSource
 	StandardTickProxy,
 	StandardTickClient,
 	StandardTickServer,
-	ReplayTickClient
+	ReplayTickClient,
+	ReplayTicksIndependent
 }

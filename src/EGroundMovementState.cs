@@ -7,5 +7,6 @@ public enum EGroundMovementState
 	Fleeing,
 	AttackChase,
 	RangeAttackSetup,
-	Wandering
+	Wandering,
+	MoveClose
 }

@@ -6,4 +6,5 @@ public enum EPoseContext
     WorldItem = 0,
     Icon = 1,
     CraftingIcon = 2,
+    InHands = 3,
 }

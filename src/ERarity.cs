@@ -14,4 +14,8 @@ public enum ERarity : byte
     Legendary = 3,
     [ExplicitLocalizationKey("ItemRarities/Unique")]
     Unique = 4,
+    /// <summary>
+    /// No rarity (shown without a tint); kept out of the 0 to 4 range.
+    /// </summary>
+    None = byte.MaxValue,
 }

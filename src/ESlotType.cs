@@ -1,5 +1,5 @@
 /// <summary>
-/// Int-backed. The built-in slots use 0 and 8 to 83, and fifty mod slots occupy 187001 to 187050.
+/// Int-backed. The built-in slots use 0 and 8 to 85, and fifty mod slots occupy 187001 to 187050.
 /// </summary>
 public enum ESlotType
 {
@@ -87,6 +87,8 @@ public enum ESlotType
     MozzyWeapon = 81,
     MozzyAmmo = 82,
     BarraEngine = 83,
+    Clothes = 84,
+    OuterShoulder = 85,
     /// <summary>
     /// 187050 exceeds the ushort maximum of 65535, so these values only fit in an int or wider; an
     /// unchecked cast to short or ushort truncates them.

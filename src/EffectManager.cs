@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using UnityEngine;
+using uLink;
 using UnityEngine.Audio;
 
 /// <summary>

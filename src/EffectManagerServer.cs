@@ -73,7 +73,7 @@ public class EffectManagerServer : Singleton<EffectManagerServer>
 		UnreliableRPC("SetCrosshairWipe", player, value, alpha, velocity);
 	}
 
-	public void TriggerEffectAsset(ImpulseEffectAsset impulseEffectAsset, ImpulseEffectContext context, NetworkPlayer? sourcePlayer, bool playOnSource = true, bool playOnProxies = true)
+	public void TriggerEffectAsset(ImpulseEffectAsset impulseEffectAsset, ImpulseEffectContext context, NetworkPlayer? sourcePlayer = null, bool playOnSource = true, bool playOnProxies = true)
 	{
 		if (impulseEffectAsset == null)
 		{

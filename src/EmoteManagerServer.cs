@@ -28,7 +28,7 @@ public class EmoteManagerServer : EmoteManagerCommon
     private void StatsOnOnEventPublished(EntityEventData eventData, EntityEffectSourceData sourceData)
     {
         // Taking a hit cancels the emote at once, with no exit delay on the server.
-        if (eventData is IEventTypeEventData eventTypeEventData && eventTypeEventData.EventType == EEntityEventType.Hit)
+        if (eventData is IEventTypeEventData eventTypeEventData && eventTypeEventData.EventType == EEntityEventType.Damaged)
         {
             if (CurrentlyEmoting)
             {

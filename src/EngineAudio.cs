@@ -1,5 +1,4 @@
 using System;
-using Pellatia.Networking.Messages;
 using uLink;
 using UnityEngine;
 using Rewired;

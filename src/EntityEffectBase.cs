@@ -21,11 +21,11 @@ public abstract class EntityEffectBase : IEntityEffect, IRefCounted
         return _sourceKey ?? this;
     }
     
-    public bool CheckFriendlyFire(bool applyToFriendly, EntityEffectSourceData sourceData, EntityStats target)
+    public bool CheckFriendlyFire(bool checkHostileFire, EntityEffectSourceData sourceData, EntityStats target)
     {
-        // The team check runs only when friendly fire is off, the effect is not marked for
-        // friendlies, and the source is a different object than the target.
-        if (!applyToFriendly && !Singleton<GameManager>.Instance.ServerConfig.FriendlyFire && sourceData.EntitySource != null && sourceData.EntitySource != target.gameObject)
+        // The team check runs only when friendly fire is off, checkHostileFire is not set,
+        // and the source is a different object than the target.
+        if (!checkHostileFire && !Singleton<GameManager>.Instance.ServerConfig.FriendlyFire && sourceData.EntitySource != null && sourceData.EntitySource != target.gameObject)
         {
             EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(target.transform);
             EntityReferenceCache byTransform2 = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(sourceData.EntitySource.transform);

@@ -591,7 +591,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
 
         if (newEvent is EntityEventDataEntityEffect effectData)
         {
-            if (effectData.Type == EEntityFluidEventType.AddEntityEffect)
+            if (effectData.Type == EEntityFluidEventType.ApplyEntityEffect)
             {
                 IEntityEffect effect = effectData.Effect;
                 if (effect == null) return;
@@ -772,8 +772,8 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
         }
         enumerator.Dispose();
         
-        RemoveRPCsByName(nameof(RPCSyncProxyBinaryEffects));
-        RPCS(nameof(RPCSyncProxyBinaryEffects), uLink.RPCMode.OthersGroup, true, lease);
+        RemoveRPCsByName(nameof(BinaryEffectManagerProxy.RPCSyncProxyBinaryEffects));
+        RPCS(nameof(BinaryEffectManagerProxy.RPCSyncProxyBinaryEffects), uLink.RPCMode.OthersGroup, true, lease);
     }
 
     private bool TryRemoveBinaryEffect(EntityBinaryEffect effectIndex)

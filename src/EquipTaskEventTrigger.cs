@@ -38,7 +38,7 @@ public class EquipTaskEventTrigger : ActionTask
     ///</summary>
     public bool IsSatisfied(out float deltaLeftOnExecute)
     {
-        if (Mode == ETaskEventTriggerMode.At)
+        if (Mode == ETaskEventTriggerMode.Trigger)
         {
             // Positive once elapsed time is past the trigger point; the overshoot is returned,
             // e.g. elapsed 0.6 and trigger 0.5 give 0.1.
@@ -108,7 +108,7 @@ public class EquipTaskEventTrigger : ActionTask
     public override void OnCorrection()
     {
         // Marks the trigger as already fired so it is not fired again after a correction.
-        if (Mode == ETaskEventTriggerMode.At && _state.GetNormalizedTime() > _triggerValueTemp)
+        if (Mode == ETaskEventTriggerMode.Trigger && _state.GetNormalizedTime() > _triggerValueTemp)
         {
             _hasFired = true;
         } else if (Mode == ETaskEventTriggerMode.Between && _state.GetNormalizedTime() > _triggerValueEndTemp)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using uLink;
-using AtlasData;
 
 [SDKScript]
 public class ExplicitItemContainerServer : HurtMonoBehavior, IPostProxyResolutionCallback

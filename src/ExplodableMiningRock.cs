@@ -25,7 +25,7 @@ public class ExplodableMiningRock : HurtMonoBehavior
     private void StatsOnOnEventPublished(EntityEventData eventData, EntityEffectSourceData sourceData)
     {
         IEventTypeEventData typeEventData = eventData as IEventTypeEventData;
-        if(typeEventData != null && typeEventData.EventType == EEntityEventType.Destroyed)
+        if(typeEventData != null && typeEventData.EventType == EEntityEventType.Die)
         {
             DoExplode();
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using System.Collections;
 
-using Multiworld;
 
 /// <summary>
 /// Server-side explosion. Spheres are cast along radial directions, and each hit damages entities

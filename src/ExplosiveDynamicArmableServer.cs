@@ -76,7 +76,7 @@ public class ExplosiveDynamicArmableServer : ExplosiveDynamicServer
 
 	private void UpdateInteractDisplayData()
 	{
-		this._usable.DisplayData.InteractionVerb = ((!this.IsArmed) ? EInteractionVerb.ArmExplosive : EInteractionVerb.DiffuseExplosive);
+		this._usable.DisplayData.InteractionVerb = ((!this.IsArmed) ? EInteractionVerb.Arm : EInteractionVerb.Diffuse);
 		this._usable.DisplayData.HoldEndTime = this._actionTime;
 		// A hold start of -1 tells clients that no hold bar should be shown.
 		this._usable.DisplayData.HoldStartTime = ((this._actionTime <= 0f) ? -1f : Time.time);

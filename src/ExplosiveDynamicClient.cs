@@ -100,7 +100,7 @@ public class ExplosiveDynamicClient : HurtMonoBehavior
 		this.IsArmed = isArmed;
 		if (this._usable != null)
 		{
-			this._usable.DisplayData.InteractionVerb = ((!this.IsArmed) ? EInteractionVerb.ArmExplosive : EInteractionVerb.DiffuseExplosive);
+			this._usable.DisplayData.InteractionVerb = ((!this.IsArmed) ? EInteractionVerb.Arm : EInteractionVerb.Diffuse);
 		}
 	}
 

@@ -1,6 +1,4 @@
 using System.Collections;
-using Gameframe.Audio;
-using Gameframe.EntityTracking;
 using UnityEngine;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using UnityEngine;
+using uLink;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

@@ -3,13 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Construction;
-using Events.LevelEvents;
-using Gameplay.Entities;
-using Gameplay.Entities.Events;
-using Gameplay.StatusEffect;
 using HurtworldSerialization;
-using Items.Purchases;
 using JetBrains.Annotations;
 using Modding;
 using Oxide.Core;
@@ -1094,7 +1088,7 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
 		// index lookups are rebuilt before the pools are created. Servers strip proxies last.
 		try
 		{
-			LevelWorkshopConfiguration configuration = LevelRootRegister.LevelInstance.LevelWorkshopConfiguration;
+			var configuration = LevelRootRegister.LevelInstance.LevelWorkshopConfiguration;
 
 			if (configuration != null)
 			{
@@ -1265,7 +1259,7 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
                 yield break;
             }
         }
-        LevelWorkshopConfiguration configuration = levelRoot.LevelWorkshopConfiguration;
+        var configuration = levelRoot.LevelWorkshopConfiguration;
 
         Version sdkBuildVersion = new Version(configuration.LastBuiltVersion);
 
@@ -1614,7 +1608,7 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
 		}
 
 		Debug.Log("Failed to connect to server - " + errorText);
-		PromptPanel.Instance.State = (error == NetworkConnectionError.ConnectionBanned) ? PromptPanel.PromptState.Banned : PromptPanel.PromptState.ConnectionFailed;
+		PromptPanel.Instance.State = (error == NetworkConnectionError.ConnectionBanned) ? PromptPanel.PromptState.Kicked : PromptPanel.PromptState.ConnectionFailed;
 		GameState = EGameState.Ready;
 	}
 
@@ -2356,6 +2350,12 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
     private void AddPlayerToQueue(PlayerSession session)
     {
         _playerQueue.Add(session);
+    }
+
+    // Admins and reserved slots go straight in; anyone else waits while the server is full or others are already waiting.
+    private bool ShouldQueue(PlayerSession session)
+    {
+        return !session.IsAdmin && !_reservedSlots.Contains(session.SteamId) && (_activePlayerCount >= ServerConfig.MaxPlayers || _playerQueue.Count > 0);
     }
 
     private IEnumerator PlayerLoadedAsync(PlayerSession session)

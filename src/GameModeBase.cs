@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HurtWorld;
 using UnityEngine;
 
 [ResolveProxyReferences(SceneOnly = true), SDKScript(Exclude = true)]

@@ -1,5 +1,4 @@
 using System.Collections;
-using Gameframe.Audio;
 using UnityEngine;
 
 /// <summary>

@@ -21,7 +21,7 @@ public class GenericRollGroup<TItemType>
   /// Results are appended to buffer, never cleared here. boostAmount blends each record from base
   /// to boosted weight.
   /// </summary>
-  public void Roll(List<TItemType> buffer, HurtRandom random, float boostAmount)
+  public void Roll(List<TItemType> buffer, HurtRandom random, float boostAmount = 0f)
   {
     if (Records.Count == 0)
       return;

@@ -20,14 +20,14 @@ public class GrowingPlantUsable : BaseUsableDevice
         base.OnNetInstantiate();
         DisplayData.InteractionVerb = EInteractionVerb.Gather;
         DisplayData.BlockedReason = EInteractionBlockedReason.NotRipeYet;
-        SyncDisplayData(verbOnly: true);
+        SyncDisplayData(isLight: true);
     }
 
     private void OnRipe()
     {
         DisplayData.InteractionVerb = EInteractionVerb.Gather;
         DisplayData.BlockedReason = EInteractionBlockedReason.None;
-        SyncDisplayData(verbOnly: true);
+        SyncDisplayData(isLight: true);
         _isRipe = true;
     }
 

@@ -1,5 +1,4 @@
 using System;
-using DeepCore;
 using UnityEngine;
 
 /// <summary>

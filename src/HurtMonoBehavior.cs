@@ -294,6 +294,17 @@ public class HurtMonoBehavior : MonoBehaviour
 		Singleton<HNetworkManager>.Instance.RemoveAllRPCs(networkView);
 	}
 
+	/// <summary>
+	/// A dead player never has authority; the view's owner always does; anyone else needs the
+	/// permission of the object's usable.
+	/// </summary>
+	public bool HasAuthority(uLink.NetworkPlayer player)
+	{
+		PlayerStatManager stats = GameManagerUtilities.GetPlayerEntity(player).GetComponent<PlayerStatManager>();
+		IUsable usable = gameObject.GetComponentByInterface<IUsable>();
+		return !stats.Dead && (networkView.owner == player || (usable != null && usable.IsAllowed(stats.RefCache.InteractServer)));
+	}
+
 	public virtual void DestroyPooled()
 	{
 		Singleton<GameObjectPool>.Instance.ReturnObject(gameObject);

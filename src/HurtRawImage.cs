@@ -19,7 +19,7 @@ public class HurtRawImage : UnityEngine.UI.RawImage
     Texture Fallback { get { return _currentInfo == null ? null : _currentInfo.Fallback; } }
     RenderTexture SourceTexture { get { return _currentInfo == null ? null : _currentInfo.Texture; } }
 
-    public void SetSource(ItemRenderManager.ItemRenderInfo source)
+    public void SetSource(ItemRenderManager.ItemRenderInfo source = null)
     {
         if (_currentInfo == source)
         {

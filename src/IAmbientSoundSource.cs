@@ -1,12 +1,3 @@
-/// <summary>
-/// The values are implicit, so Once is 0 and Loop is 1; inserting a member above Loop renumbers it.
-/// </summary>
-public enum EAmbientBlendType
-{
-    Once,
-    Loop
-};
-
 public interface IAmbientSource
 {
     /// <summary>

@@ -13,10 +13,10 @@ public interface ICreatureAttackBehavior
 	List<IEntityEffect> EntityEffects { get; set; }
 
 	// Token: 0x06000051 RID: 81
-	bool AttackServer(Vector3 target, Vector3 targetVelocity);
+	bool AttackServer(Vector3 target, Vector3 targetVelocity = default(Vector3));
 
 	// Token: 0x06000052 RID: 82
-	void AttackClient(Vector3 target, Vector3 targetVelocity, bool doAnimation = true);
+	void AttackClient(Vector3 target, Vector3 targetVelocity = default(Vector3), bool doAnimation = true);
 
 	// Token: 0x06000053 RID: 83
 	void PreAttack(Vector3 target, Vector3 targetVelocity);

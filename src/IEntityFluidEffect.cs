@@ -21,7 +21,7 @@ public interface IEntityFluidEffect : IEventPublisher
 	bool RemoveContinuousEffect(object sourceKey);
 
 	// Token: 0x06001CCE RID: 7374
-	void AddImpactMultiplier(object sourceKey, float multiplier, bool compounding, bool applyNegative = true, bool applyPosite = true, float min = -3.4028235E+38f, float max = 3.4028235E+38f);
+	void AddImpactMultiplier(object sourceKey, float multiplier, bool compounding = false, bool applyNegative = true, bool applyPosite = true, float min = -3.4028235E+38f, float max = 3.4028235E+38f);
 
 	// Token: 0x06001CCF RID: 7375
 	bool RemoveImpactMultiplier(object sourceKey);

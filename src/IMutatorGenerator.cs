@@ -6,5 +6,5 @@ public interface IMutatorGenerator<out T>
 {
 	// Token: 0x06001EB1 RID: 7857
 	[Pure]
-	T GenerateValue(SpawnEventSourceData source, HurtRandom random, float weight);
+	T GenerateValue(SpawnEventSourceData source, HurtRandom random, float weight = 1f);
 }

@@ -13,5 +13,5 @@ public interface IProjectileImpactBehavior
 	Vector3 ImpactServer(HitInfo hitInfo, Vector3 velocity, GameObject source, int eventHash);
 
 	// Token: 0x06001EE2 RID: 7906
-	Vector3 ImpactClient(HitInfo hit, Vector3 velocity, GameObject source);
+	Vector3 ImpactClient(HitInfo hit, Vector3 velocity, GameObject source = null);
 }

@@ -5,10 +5,10 @@ using UnityEngine;
 public interface IVehiclePowered : IVehicle
 {
 	// Token: 0x06001F9E RID: 8094
-	void SetHasEngine(bool hasEngine);
+	void SetHasEngine(bool state);
 
 	// Token: 0x06001F9F RID: 8095
-	void SetHasGearbox(bool hasGearbox);
+	void SetHasGearbox(bool state);
 
 	// Token: 0x06001FA0 RID: 8096
 	void SetSecondsPerFuel(float seconds);
@@ -17,7 +17,7 @@ public interface IVehiclePowered : IVehicle
 	void SetThrottleTorque(float torque);
 
 	// Token: 0x06001FA2 RID: 8098
-	void SetHasTailRotor(bool has);
+	void SetHasTailRotor(bool state);
 
 	// Token: 0x06001FA3 RID: 8099
 	void SetGears(List<GearCache> gears);
@@ -29,5 +29,5 @@ public interface IVehiclePowered : IVehicle
 	void SetPowered(bool powered);
 
 	// Token: 0x06001FA6 RID: 8102
-	void SetHasRockets(bool b);
+	void SetHasRockets(bool state);
 }

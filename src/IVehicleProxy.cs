@@ -2,8 +2,8 @@
 public interface IVehicleProxy
 {
 	// Token: 0x06001FA9 RID: 8105
-	void SetHasGearbox(bool val);
+	void SetHasGearbox(bool value);
 
 	// Token: 0x06001FAA RID: 8106
-	void SetHasTailRotor(bool val);
+	void SetHasTailRotor(bool value);
 }

@@ -43,8 +43,8 @@ public class ImpactBehaviorPlayImpulseEffect : BaseImpactBehavior
 		}
 		if (PlaySerializedOnSourceOwner != null)
 		{
-			// This copy is serialized with no prediction and still skips the attacker's owner.
-			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(PlaySerializedOnSourceOwner, context2, skipTarget, serializable: true, doPrediction: false);
+			// This copy is sent only to the attacker's owner, not to proxies.
+			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(PlaySerializedOnSourceOwner, context2, skipTarget, playOnSource: true, playOnProxies: false);
 		}
 	}
 }

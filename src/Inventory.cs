@@ -1131,7 +1131,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
         }
         var move = this.CanMoveItem(sourceInventory, targetSlot, sourceSlot);
         if ((forceMove == false) &&
-            (move != EMoveTestResult.OK && move != EMoveTestResult.ValidSwap))
+            (move != EMoveTestResult.Valid && move != EMoveTestResult.ValidSwap))
         {
             return;
         }

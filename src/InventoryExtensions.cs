@@ -40,7 +40,7 @@ public static partial class InventoryExtensions
 
             var item = Singleton<GlobalItemManager>.Instance.CreateItem(itemGenerator, itemGenerator.DataProvider.MaxStackSize);
 
-            storage.GiveItemServer(item, slot.SlotNumber, slot.SlotNumber, spawn:false);
+            storage.GiveItemServer(item, slot.SlotNumber, slot.SlotNumber, canFillReadonly:false);
         }
 
         // A single invalidate after the loop takes the place of one per given item.
@@ -450,6 +450,24 @@ public static partial class InventoryExtensions
     {
         var slot = storage.GetSlotIndexFromKey(slotKey);
         return slot >= 0 && storage.CanPut(slot);
+    }
+
+    public static bool CanPut(this Inventory storage, int slotNumber)
+    {
+        if (!storage.Enabled)
+        {
+            return false;
+        }
+        return storage.GetSlotConf(slotNumber).CanPut;
+    }
+
+    public static bool CanTake(this Inventory storage, int slotNumber)
+    {
+        if (!storage.Enabled)
+        {
+            return false;
+        }
+        return storage.GetSlotConf(slotNumber).CanTake;
     }
 
     public static bool CanPut(this Inventory storage, Coord slotCoord)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ShipsInverted.PartiallySerialize.OdinStyle;
 using UnityEngine;
 using uLink;
 

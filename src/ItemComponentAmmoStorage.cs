@@ -73,7 +73,7 @@ public class ItemComponentAmmoStorage : ItemComponentBase, IItemComponentPreSimu
 
     public override void InitEquip(EquipSession session) {
         // Remote copies do nothing here, so the checks against Remote further down never fail.
-        if (session.ExecutionSource == EEventExecutionSource.Remote)
+        if (session.ExecutionSource == EEventExecutionSource.StandardTickProxy)
             return;
         session.AmmoStorage = this;
         session.WeaponAmmoCountVariable = session.StateMachine.localBlackboard.GetVariable<int>("WeaponAmmoCount");
@@ -89,7 +89,7 @@ public class ItemComponentAmmoStorage : ItemComponentBase, IItemComponentPreSimu
             // the synced server state in PreSimulateEquip.
             session.Handler.RefCache.Storage.Invalidated += this.StorageOnInvalidated;
         }
-        if (session.ExecutionSource != EEventExecutionSource.Remote) {
+        if (session.ExecutionSource != EEventExecutionSource.StandardTickProxy) {
             session.PreSimulatedComponents.Add(this);
             session.PostSimulatedComponents.Add(this);
         }
@@ -107,7 +107,7 @@ public class ItemComponentAmmoStorage : ItemComponentBase, IItemComponentPreSimu
     }
 
     public override void TeardownEquip(EquipSession session) {
-        if (session.ExecutionSource == EEventExecutionSource.Remote)
+        if (session.ExecutionSource == EEventExecutionSource.StandardTickProxy)
             return;
 
         session.Handler.RefCache.Storage.Invalidated -= this.StorageOnInvalidated;

@@ -21,7 +21,7 @@ public class ItemComponentDataProvider : ItemComponentBase, IItemComponentRarity
 	[LocalizationKey]
 	public string DescriptionKey;
 
-	public SolnoVioMonitorComponents.ERarity Rarity;
+	public ERarity Rarity;
 
 	/// <summary>
 	/// Defaults to 255 but is zeroed by Reset, so pooled instances rely on being filled by a copy
@@ -111,7 +111,7 @@ public class ItemComponentDataProvider : ItemComponentBase, IItemComponentRarity
 		this.NameKey = null;
 		this.CategoryKey = null;
 		this.DescriptionKey = null;
-		this.Rarity = SolnoVioMonitorComponents.ERarity.Common;
+		this.Rarity = ERarity.Common;
 		this.MaxStackSize = 0;
 		this.DropsOnDeath = false;
 		this.AmberValue = 0;
@@ -149,7 +149,7 @@ public class ItemComponentDataProvider : ItemComponentBase, IItemComponentRarity
 		return this.OptionalSlotTypes.Contains(type) || this.RequiredSlotType == type;
 	}
 
-	public SolnoVioMonitorComponents.ERarity GetRarity()
+	public ERarity GetRarity()
 	{
 		return this.Rarity;
 	}

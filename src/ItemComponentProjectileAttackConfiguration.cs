@@ -84,7 +84,7 @@ public class ItemComponentProjectileAttackConfiguration : ItemComponentBase, IIt
         session.Handler.RewindState.RecoilIndex = 0;
 
         // Sessions with no execution source do not run post-simulation.
-        if (session.ExecutionSource != EEventExecutionSource.None)
+        if (session.ExecutionSource != EEventExecutionSource.StandardTickProxy)
         {
             session.PostSimulatedComponents.Add(this);
         }

@@ -56,7 +56,7 @@ public class ItemComponentScope : ItemComponentBase, IItemComponentPostSimulated
 
     public override void InitEquip(EquipSession session)
     {
-        if (session.ExecutionSource == EEventExecutionSource.None)
+        if (session.ExecutionSource == EEventExecutionSource.StandardTickProxy)
         {
             return;
         }
@@ -79,7 +79,7 @@ public class ItemComponentScope : ItemComponentBase, IItemComponentPostSimulated
 
     public override void TeardownEquip(EquipSession session)
     {
-        if (session.ExecutionSource == EEventExecutionSource.None)
+        if (session.ExecutionSource == EEventExecutionSource.StandardTickProxy)
         {
             return;
         }

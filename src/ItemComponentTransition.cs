@@ -139,7 +139,7 @@ public class ItemComponentTransition : ItemComponentBase
 			}
 			// Time accumulates only while the effect value is within MinValue..MaxValue, both ends
 			// inclusive.
-			float value = fluidEffect.GetValue(checkNegator: true);
+			float value = fluidEffect.GetValue(recalc: true);
 			float num = TransitionAccumulatorList[i];
 			if (value <= entityStatResourceTransition.MaxValue && value >= entityStatResourceTransition.MinValue)
 			{

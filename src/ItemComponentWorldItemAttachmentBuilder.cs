@@ -1,4 +1,3 @@
-using ComponentBind;
 using ParadoxNotion.Design;
 using UnityEngine;
 

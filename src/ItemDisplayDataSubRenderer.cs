@@ -41,7 +41,7 @@ public class ItemDisplayDataSubRenderer : MonoBehaviour, IOnChildRenderReceiver
 				{
 					// The shadow mode is set to Off when the options shadow quality is anything
 					// other than Off, and to On only when it is Off.
-					_renderer.shadowCastingMode = ((Singleton<OptionsManager>.Instance.CurrentOptions.ShadowQuality != OptionsManager.ShadowQuality.Off) ? ShadowCastingMode.Off : ShadowCastingMode.On);
+					_renderer.shadowCastingMode = ((Singleton<OptionsManager>.Instance.CurrentOptions.ShadowQuality != OptionsConfiguration.EShadowQuality.Off) ? ShadowCastingMode.Off : ShadowCastingMode.On);
 				}
 				else
 				{

@@ -439,7 +439,7 @@ public static class ItemExtensions
         for (int i = 0; i < obj.Generator.DataProvider.OptionalSlotTypes.Count; i++)
         {
             ESlotType type = obj.Generator.DataProvider.OptionalSlotTypes[i];
-            if ((type >= ESlotType.Head && type <= ESlotType.Utility) || type == ESlotType.OuterShoulder)
+            if ((type >= ESlotType.HeadSlot && type <= ESlotType.BackpackSlot) || type == ESlotType.OuterShoulder)
             {
                 return true;
             }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.NSFW;
-using UnityEngine.NSFW.MeshContent;
 
 /// <summary>
 /// Appends the mesh group even if it is null or already present.

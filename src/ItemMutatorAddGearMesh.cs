@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.NSFW;
-using UnityEngine.NSFW.MeshContent;
 
 /// <summary>
 /// Same as the equip mesh mutator, but targets the gear mesh component.

@@ -3,10 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PathologicalGames;
-using ReluProtocol;
 using Steamworks;
-using TheForest.Utils;
-using TheForest.Utils.Attributes;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -241,7 +238,7 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 		int itemRenderHeight = consumer.GetItemRenderHeight();
 		// Item objects use the in-hands pose and everything else uses the default icon pose; the
 		// size ratio is reduced first so sizes with the same aspect share a buffer.
-		ItemDisplayDataManager.BakeBuffer bakeBuffer = DisplayDataManager.GetBufferKeyForObject(componentSource, (componentSource is ItemObject) ? EPoseContext.InHands : EPoseContext.DefaultIcon, new Coord(itemRenderWidth, itemRenderHeight).Reduce());
+		ItemDisplayDataManager.BakeBuffer bakeBuffer = DisplayDataManager.GetBufferKeyForObject(componentSource, (componentSource is ItemObject) ? EPoseContext.InHands : EPoseContext.Icon, new Coord(itemRenderWidth, itemRenderHeight).Reduce());
 		EIconQuality currentQualityLevel = GetCurrentQualityLevel();
 		return new RenderKey(bakeBuffer, itemRenderWidth, itemRenderHeight, currentQualityLevel);
 	}
@@ -312,7 +309,7 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 					Debug.Log("Requested zero size render (in queue)! " + consumer);
 					yield return null;
 				}
-				displayDataJob.SetData(producer, (!(producer is ItemObject)) ? EPoseContext.DefaultIcon : EPoseContext.InHands, new Coord(renderWidth, renderHeight).Reduce());
+				displayDataJob.SetData(producer, (!(producer is ItemObject)) ? EPoseContext.Icon : EPoseContext.InHands, new Coord(renderWidth, renderHeight).Reduce());
 				ItemDisplayDataManager.DisplayDataBakeJob jobActual = DisplayDataManager.RequestItemDisplayData(displayDataJob);
 				int jobFrameCount = 0;
 				// A bake that takes longer than 60 frames ends the coroutine. That item is lost

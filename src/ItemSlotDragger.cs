@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using UnityEngine.UI; using System.Collections.Generic; using Assets.Scripts.UI; using Assets.Scripts.Utilities; using StateData.Item.DaggerFish; using Assets.Scripts.Gameplay.Interaction.Data; using Assets.Scripts.World; using StateData; using UnityEngine.Events; using uLink;
+using System.Linq; using UnityEngine.UI; using System.Collections.Generic; using UnityEngine.Events; using uLink;
 
 [SDKScript]
 public class ItemSlotDragger : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler, IPointerUpHandler

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using UnityEngine.UI; using System.Collections.Generic;
+using System.Linq; using UnityEngine.UI; using System.Collections.Generic;
 
 /// <summary>
 /// Holds a canvas group and target alpha, but invalidation does nothing.

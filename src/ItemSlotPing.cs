@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using Assets.Scripts.UI; using Assets.Scripts.Utilities; using StateData;
-
+using System.Linq; 
 /// <summary>
 /// A fading highlight laid under a slot; at most one per slot RectTransform, taken from the object
 /// pool.

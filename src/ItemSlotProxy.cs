@@ -1,5 +1,5 @@
 using UnityEngine;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq;
+using System.Linq;
 
 /// <summary>
 /// Copies its serialised settings onto the ItemSlot it creates.

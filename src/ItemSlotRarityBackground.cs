@@ -1,8 +1,7 @@
 using System;
-using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using System.Collections.Generic;
+using System.Linq; using System.Collections.Generic;
 
 /// <summary>
 /// Tints the slot background with the item's rarity colour.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using System.Collections.Generic;
+using System.Linq; using System.Collections.Generic;
 
 /// <summary>
 /// Progress bar for items that expose IIconSlider.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using UnityEngine.UI; using System.Collections.Generic;
+using System.Linq; using UnityEngine.UI; using System.Collections.Generic;
 
 /// <summary>
 /// Schedules a delayed tooltip on hover over empty, non-clothing slots.
@@ -18,7 +18,7 @@ public class ItemSlotTipHelper : ItemSlotComponent, IPointerEnterHandler, IPoint
         public void OnPointerEnter(PointerEventData eventData)
         {
             // Slots holding an item and Clothes slots get no delayed tip.
-            if (!Slot.IsEmpty() || Slot.GetSlotType() == SlotType.Clothes) return;
+            if (!Slot.IsEmpty() || Slot.GetSlotType() == ESlotType.Clothes) return;
 
             // Cancelling first means quick re-entries never queue more than one call.
             CancelInvoke();

@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using Assets.Scripts.UI; using Assets.Scripts.Utilities; using StateData;
-
+using System.Linq; 
 /// <summary>
 /// Shows the item tooltip on hover and refreshes it if the slot's item changes while hovered.
 /// </summary>

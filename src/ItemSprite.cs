@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using System;
+using System.Linq; using System;
 
 /// <summary>
 /// Draws a slot's item icon from the render manager and fades it when the slot is not visible.

@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.UI.Slots; using Assets.Scripts.Gameplay; using Assets.Scripts.State; using Assets.Scripts.Network; using Assets.Scripts.Realtime.Dependencies; using System.Linq; using Assets.Scripts.UI; using Assets.Scripts.Utilities; using StateData;
-
+using System.Linq; 
 /// <summary>
 /// Two-panel tooltip window: the hovered item and an optional comparison item.
 /// </summary>

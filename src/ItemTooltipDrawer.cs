@@ -40,7 +40,7 @@ public class ItemTooltipDrawer : SlowUpdater, IItemUpdateSubscriber
         }
     }
 
-    public void SetItem(float delay, IItemComponentObject item, IItemComponentObject toCompare, bool showIcon)
+    public void SetItem(float delay, IItemComponentObject item, IItemComponentObject toCompare, bool showIcon = false)
     {
         // Hovering the same item again keeps the running or shown tooltip instead of restarting
         // the delay.

@@ -1,4 +1,3 @@
-using evtador.framework;
 using UnityEngine;
 
 /// <summary>

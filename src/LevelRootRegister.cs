@@ -17,7 +17,7 @@ public class LevelRootRegister : LevelSingleton<LevelRootRegister>
 		// FlyCamera.
 		if (!Singleton<GameManager>.HasInstance())
 		{
-			Instantiate(Resources.Load("DefaultCamera")).AddComponent<FlyCamera>();
+			Instantiate(Resources.Load<GameObject>("DefaultCamera")).AddComponent<FlyCamera>();
 		}
 		else
 		{

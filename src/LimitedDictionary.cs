@@ -188,6 +188,22 @@ public class LimitedDictionary<TK, TV>
         return -1;
     }
 	
+    /// <summary>
+    /// The stored key instance that equals key, or the default when there is none.
+    /// </summary>
+    public TK GetKey(TK key)
+    {
+        foreach(var k in _keyQueue)
+        {
+            if(k.Equals(key))
+            {
+                return k;
+            }
+        }
+
+        return default(TK);
+    }
+
     public bool Contains(TV value)
     {
         return _lookup.ContainsValue(value);

@@ -4,7 +4,7 @@ using System.Linq;
 
 public static class LocalizationUtilities
 {
-	public static string TryTranslation(Enum enumValue)
+	public static string TryTranslation(this Enum enumValue)
 	{
 		var attribute = enumValue.GetAttributeOfType<ExplicitLocalizationKeyAttribute>();
 		if (attribute != null)
@@ -14,7 +14,7 @@ public static class LocalizationUtilities
 		return TryTranslation(enumValue.ToString());
 	}
 
-	public static string TryTranslation(string term)
+	public static string TryTranslation(this string term)
 	{
 		if (string.IsNullOrEmpty(term))
 		{
@@ -31,7 +31,7 @@ public static class LocalizationUtilities
 		return result;
 	}
 
-	public static string CleanUp(string s)
+	public static string CleanUp(this string s)
 	{
 		if (string.IsNullOrEmpty(s))
 		{
@@ -53,7 +53,7 @@ public static class LocalizationUtilities
 		return s.Substring(lastslash + 1);
 	}
 
-	public static bool TryTranslation(string term, out string result)
+	public static bool TryTranslation(this string term, out string result)
 	{
 		bool success = I2.Loc.LocalizationManager.TryGetTranslation(term, out result);
 		return success;

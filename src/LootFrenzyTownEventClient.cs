@@ -1,4 +1,5 @@
 using UnityEngine;
+using uLink;
 using UnityEngine.UI;
 
 [SDKScript(Full = true)]

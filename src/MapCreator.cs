@@ -1,4 +1,3 @@
-using Belnodor.Proxies;
 using UnityEngine;
 
 [SDKScript(Full = true)]

@@ -206,7 +206,7 @@ public class MapWindow:SimpleWindow<MapWindow> {
     }
 
 
-    public void ScrollToPosition(Vector3 worldPos, bool instant) {
+    public void ScrollToPosition(Vector3 worldPos, bool instant = false) {
         var playerMapPos = worldPos.xz();
         var root = LevelSingleton<LevelRootRegister>.LevelInstance;
         Bounds mapBounds = new Bounds(root.CenterOfMap, root.Size);

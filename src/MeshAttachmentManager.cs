@@ -184,7 +184,7 @@ public class MeshAttachmentManager : MonoBehaviour
 	/// attaches the group's compatible configs. A type already in _activeMasks is skipped, so
 	/// defaults are removed only once per type. AlwaysShow is never masked.
 	/// </summary>
-	public void AddMeshConfigGroup(MeshAttachmentConfigGroup configGroup, MeshAttachmentMask mask, int boneOverride = -1)
+	public void AddMeshConfigGroup(MeshAttachmentConfigGroup configGroup, MeshAttachmentMask mask = null, int boneOverride = -1)
 	{
 		if (configGroup == null)
 		{

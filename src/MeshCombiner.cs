@@ -251,7 +251,7 @@ public static class MeshCombiner
 		}
 	}
 
-	public static BakeJob CreateJob(RenderReferenceBase consumer, ELODState LODlevel, Mesh mesh, bool isStatic)
+	public static BakeJob CreateJob(RenderReferenceBase consumer, ELODState LODlevel, Mesh mesh, bool isStatic = true)
 	{
 		BakeJob job = Singleton<ClassInstancePool>.Instance.GetNewInstance<BakeJob>();
 		BakeJobKey key = Singleton<ClassInstancePool>.Instance.GetNewInstance<BakeJobKey>();

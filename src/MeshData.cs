@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Frankfort.Threading;
 
 /// <summary>
 /// Holds the combined vertex streams of several attachments; Triangles and Materials share indexes,

@@ -33,13 +33,6 @@ public class MethodParameterReader
 					_usesNetworkMessageInfo = true;
 					break;
 				}
-				if (parameterInfo.ParameterType == typeof(UnityEngine.NetworkMessageInfo))
-				{
-					// The Unity type is flagged as info for slot counting, but still falls through
-					// to the codec lookup.
-					Debug.LogError("UnityEngine.NetworkMessageInfo detected on RPC, you must use uLink.NetworkMessageInfo yo");
-					_usesNetworkMessageInfo = true;
-				}
 			}
 			BitStreamCodec bitStreamCodec = BitStreamCodec.Find(parameterInfo.ParameterType.TypeHandle);
 			if (bitStreamCodec == null || bitStreamCodec.deserializer == null)

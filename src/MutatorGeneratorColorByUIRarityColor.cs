@@ -1,4 +1,3 @@
-using HurtworldRPGKit.Scripting.Mutators;
 using ParadoxNotion.Design;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HurtworldRPGKit.Scripting.Mutators;
 using ParadoxNotion.Design;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HurtworldRPGKit.Scripting.Mutators;
 using ParadoxNotion.Design;
 using UnityEngine;
 

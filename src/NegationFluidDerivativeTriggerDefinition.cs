@@ -1,5 +1,4 @@
 using UnityEngine;
-using ComponentBind;
 using ParadoxNotion.Design;
 
 public class NegationFluidDerivativeTriggerDefinition : FluidDerivativeTriggerDefinition

@@ -329,7 +329,7 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 	/// <summary>
 	/// Sets up a two-node leap path to the target and returns its duration, capped by the deadline.
 	/// </summary>
-	public float LeapTowards(Vector3 target, EAIIntentionUrgency urgency, float deadLine)
+	public float LeapTowards(Vector3 target, EAIIntentionUrgency urgency, float deadLine = float.MaxValue)
 	{
 		Urgency = urgency;
 		_currentFullSpeed = CalculateSpeed(Urgency);

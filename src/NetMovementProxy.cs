@@ -99,7 +99,7 @@ public class NetMovementProxy : NetworkEntityComponentBase
 		int num = (int)EntityTimeFluid;
 		double frac = EntityTimeFluid - (double)num;
 		// With a locked vehicle rotation the seat drives placement and snapshots are ignored.
-		if (_refCache.Motor.InsideVehicle != null && _refCache.Motor.InsideVehicle.GetRotationLockLevel() != VehicleRotationLock.None)
+		if (_refCache.Motor.InsideVehicle != null && _refCache.Motor.InsideVehicle.GetRotationLockLevel() != EVehicleRotationLockLevel.Unrestricted)
 		{
 			UpdateRenderer();
 			return;
@@ -186,7 +186,7 @@ public class NetMovementProxy : NetworkEntityComponentBase
 		Transform transform = _refCache.Motor.InsideVehicle.transform;
 		Vector3 seatOffset = _refCache.Motor.InsideVehicle.GetSeatOffset();
 		Quaternion rotation = transform.rotation;
-		if (_refCache.Motor.InsideVehicle.GetRotationLockLevel() == VehicleRotationLock.None)
+		if (_refCache.Motor.InsideVehicle.GetRotationLockLevel() == EVehicleRotationLockLevel.Unrestricted)
 		{
 			_movementOutputs.RenderFacingDirection = rotation * Quaternion.AngleAxis(eulerAngles.y, Vector3.up);
 			_movementOutputs.RenderUpDownRotation = eulerAngles.x;

@@ -1,4 +1,3 @@
-using IxvaBex.Weapons;
 using System.Collections.Generic;
 using uLink;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Networking;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

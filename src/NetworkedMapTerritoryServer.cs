@@ -1,4 +1,3 @@
-using Assets.Scripts.Networking;
 using System;
 using UnityEngine;
 using uLink;

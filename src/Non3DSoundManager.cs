@@ -36,7 +36,7 @@ public class Non3DSoundManager : Singleton<Non3DSoundManager>
             var weight = source.GetWeight();
             switch (blend)
             {
-                case EAmbientBlendType.Sum:
+                case EAmbientBlendType.Normalize:
                     totalSum += weight;
                 break;
 
@@ -55,7 +55,7 @@ public class Non3DSoundManager : Singleton<Non3DSoundManager>
             var blendType = currentSource.GetBlendType();
 
             //Summable items aren't greedy, so they share overall volume for summable
-            if ((blendType == EAmbientBlendType.Sum))
+            if ((blendType == EAmbientBlendType.Normalize))
             {
                 float weight = (this.AmbientSources[i].GetWeight());
                 // Division binds before the subtraction, so greedy weight is taken off the share

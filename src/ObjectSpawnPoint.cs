@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using AtlasData;
 
 [SDKScript(Full = true)]
 public class ObjectSpawnPoint : RefTrackedBehavior<ObjectSpawnPoint>

@@ -4,12 +4,6 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
-public interface IOptionsComponent
-{
-    void SetData(FieldInfo fieldInfo, HurtworldOptionAttribute optionAttribute);
-    void GetValueFromConfig();
-}
-
 /// <summary>
 /// Base class for an options widget bound through reflection to one field of the options menu's
 /// temporary config.

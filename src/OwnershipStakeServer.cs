@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using uLink;
 
 public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>, IComponentSerializable, IItemUpdateSubscriber
 {
@@ -33,7 +34,7 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 	{
 		this._usableBase = gameObject.GetComponentByInterface<IUsable>();
 		this._storage = gameObject.GetComponent<Inventory>();
-		this._storage.Invalidated += new InvalidatedEventHandler(this.StorageOnInvalidated);
+		this._storage.Invalidated += new Inventory.InvalidatedEventHandler(this.StorageOnInvalidated);
 		if (!this.IsTerritoryControlTotem)
 		{
 			this._mapMarkerObject = base.GetComponent<MapMarkerObject>();
@@ -82,7 +83,7 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		base.OnDestroy();
 		if (this._storage != null && !this._storage.Equals(null))
 		{
-			this._storage.Invalidated -= new InvalidatedEventHandler(this.StorageOnInvalidated);
+			this._storage.Invalidated -= new Inventory.InvalidatedEventHandler(this.StorageOnInvalidated);
 		}
 	}
 

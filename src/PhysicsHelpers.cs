@@ -73,6 +73,46 @@ public static class PhysicsHelpers
 		return hit;
 	}
 
+	/// <summary>
+	/// Casts against a collider copy that sits at the world origin as if it were posed at position,
+	/// rotation and uniform scale: the cast is moved into the copy's frame and the hit moved back.
+	/// A cast that misses the collider but passes within tolerance of its bounds still hits, at the
+	/// bounds point closest to where it passes.
+	/// </summary>
+	public static bool CastColliderFromSettings(Vector3 position, Quaternion rotation, float scale, Collider collider, Vector3 origin, Vector3 direction, float distance, RaycastSettings castSettings, out RaycastHit castResult, float tolerance)
+	{
+		castResult = default(RaycastHit);
+		if (collider == null)
+		{
+			return false;
+		}
+		float invScale = scale != 0f ? 1f / scale : 1f;
+		Quaternion inverse = Quaternion.Inverse(rotation);
+		Ray localRay = new Ray(inverse * (origin + castSettings.Point1 - position) * invScale, inverse * direction);
+		float localDistance = distance * invScale;
+		RaycastHit localHit;
+		if (!collider.Raycast(localRay, out localHit, localDistance))
+		{
+			Bounds bounds = collider.bounds;
+			bounds.Expand(tolerance * 2f * invScale);
+			float enter;
+			if (!bounds.IntersectRay(localRay, out enter) || enter > localDistance)
+			{
+				return false;
+			}
+			Vector3 passPoint = localRay.GetPoint(enter);
+			localHit.collider = collider;
+			localHit.point = collider.ClosestPointOnBounds(passPoint);
+			localHit.normal = (passPoint - localHit.point).normalized;
+			localHit.distance = enter;
+		}
+		castResult = localHit;
+		castResult.point = position + rotation * (localHit.point * scale);
+		castResult.normal = rotation * localHit.normal;
+		castResult.distance = localHit.distance * scale;
+		return true;
+	}
+
 	public static bool CastWorldFromSettingsWithCheatRadius(Vector3 origin, Vector3 direction, float distance, RaycastSettings castSettings, out RaycastHit castResult, int cheatLayerMask, int allLayerMask)
 	{
 		RaycastHit rayHit;

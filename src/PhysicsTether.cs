@@ -1,4 +1,3 @@
-using Pellatia.Networking.Messages;
 using UnityEngine;
 
 /// <summary>

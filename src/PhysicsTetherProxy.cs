@@ -1,6 +1,5 @@
-using DeepCore;
-using DeepCore.Presentation.GUI;
 using UnityEngine;
+using uLink;
 
 /// <summary>
 /// Draws a line between two networked objects and stretches a box collider along it. Ends resolve

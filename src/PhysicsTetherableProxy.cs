@@ -1,5 +1,3 @@
-using DeepCore;
-using DeepCore.Presentation.GUI;
 using UnityEngine;
 
 
@@ -119,26 +117,4 @@ public class PhysicsTetherableRigidbody : HurtMonoBehavior, IPhysicsTetherable
 	{
 		//Unused
 	}
-}
-
-/// <summary>
-/// Something a tether can pull: a body, a local attach point and a way to receive force.
-/// </summary>
-public interface IPhysicsTetherable
-{
-	Rigidbody GetRigidbody();
-	Vector3 GetTetherPosition();
-	
-	HNetworkView GetNetworkView();
-	
-	void NotifyForce(Vector3 tetherableForce);
-}
-
-/// <summary>
-/// Only supplies where the line should be drawn for a networked object.
-/// </summary>
-public interface IPhysicsTetherableProxy
-{
-	Transform GetVisualTransform();
-	Vector3 GetTransformOffset();
 }

@@ -147,7 +147,7 @@ public class PlayerCamera : HurtMonoBehavior
         
         // Only third person with a locked seat hands the camera to the vehicle. Fire values were
         // already set above, so they keep the player's own aim.
-        if(isInsideVehicle && !inputData.isFPS && _refCache.Motor.InsideVehicle.GetRotationLockLevel() != PassengerCamconController.RotationLockLevel.Free)
+        if(isInsideVehicle && !inputData.isFPS && _refCache.Motor.InsideVehicle.GetRotationLockLevel() != EVehicleRotationLockLevel.Unrestricted)
         {
             _refCache.Motor.InsideVehicle.GetVehicleCamera(inputData.lookDirection, insideRotation, out data.CamPositionWorldSpace, 
                 out data.CamRotationWorldSpace, out data.CamPivotWorldSpace);
@@ -158,13 +158,13 @@ public class PlayerCamera : HurtMonoBehavior
     {
         EquiptmentRewindDependantState state = _refCache.EquipHandlerSim.RewindState; 
         
-        UpdateCamDataForPerspective(SimData, _refCache.Motor.State.Perspective == EPlayerPerspective.EP_FPS || state.IsForceFirstPerson);
+        UpdateCamDataForPerspective(SimData, _refCache.Motor.State.Perspective == EPerspective.FirstPerson || state.IsForceFirstPerson);
     }
 
     /// <summary>
     /// Pass null to use the shared scratch CamData. The object written is returned either way.
     /// </summary>
-    public CamData UpdateCamDataForPerspective(CamData toWrite, bool isFps)
+    public CamData UpdateCamDataForPerspective(CamData toWrite = null, bool isFps = true)
     {
         if (toWrite == null)
             toWrite = _tempCamData;

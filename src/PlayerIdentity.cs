@@ -41,7 +41,7 @@ public class PlayerIdentity
   /// <summary>
   /// Fills PlayerStateBytes with state from the world entity - the most up to date representation of the player
   /// </summary>
-  public void WriteFromEntity( bool takeItems )
+  public void WriteFromEntity( bool takeItems = false )
   {
     // Errors are logged and swallowed, so a failed write keeps the previous PlayerStateByes.
     try {

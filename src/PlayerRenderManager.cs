@@ -122,7 +122,7 @@ public class PlayerRenderManager : HurtMonoBehavior, IItemUpdateSubscriber
 		// Only the owner hides its third-person meshes in first-person perspective, so that body
 		// is not drawn while in first person.
 		if (!IsOwner) return;
-		if (_refCache.Motor.GetPerspective() == PlayerMovement.EPawnPerspective.FPS)
+		if (_refCache.Motor.GetPerspective() == EPerspective.FirstPerson)
 			MeshManager.DisableRenderers();
 		else
 			MeshManager.EnableRenderers();

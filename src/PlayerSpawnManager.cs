@@ -10,6 +10,17 @@ using Steamworks;
 public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
 {
     /// <summary>
+    /// Spawn choice sent by the spawn window as an int; GameModeSurvival.SpawnOptionSelected reads
+    /// 0 as random, 1 as bed (home) and 2 as buyback.
+    /// </summary>
+    public enum ESpawnOption
+    {
+        Random = 0,
+        Bed = 1,
+        Buyback = 2,
+    }
+
+    /// <summary>
     /// unordered set of spawn points
     /// </summary>
     private HashSet<ISpawnPoint> _spawnPoints = new HashSet<ISpawnPoint>();
@@ -202,7 +213,7 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
         refCache.EquipHandlerServer.SetEquipOverride(true, false);
         // Stat triggers are held off for 10 seconds of scene time while the saved stats are
         // applied.
-        refCache.PlayerStatManager.SuspendStatTriggers(GameManager.GetSceneTime() + 10f);
+        refCache.PlayerStatManager.SuspendStatTriggers(GameManager.GetSceneTime() + 10);
 
         // assumes not yet connected
         inventory.SetMaxCapacity();

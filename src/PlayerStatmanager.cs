@@ -158,7 +158,7 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>, IPlayerS
         {
             // Checked before Dead is set, so a second Death event is ignored once DieServer has
             // run on the server.
-            if (Dead == false && damageEventData.EventType == EEntityEventType.Death)
+            if (Dead == false && damageEventData.EventType == EEntityEventType.Die)
             {
                 // Passes -250, which TriggerEquipDamage turns into 250 / 5 = 50 wear on each
                 // equipped item.

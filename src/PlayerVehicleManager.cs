@@ -1,5 +1,3 @@
-using DeepCore;
-using DeepCore.GUI;
 using UnityEngine;
 using uLink;
 
@@ -56,8 +54,8 @@ public class PlayerVehicleManager : HurtMonoBehavior {
 		// Enter must run after the perspective switch, and the equip override only applies if
 		// entering succeeded.
 		bool isEntering = passenger.EnterVehicle(motor);
-		if (isEntering && passenger.GetRotationLockLevel() >= EVehicleMovementType.LockedDriving) {
-			EquippedHandlerBase heldHandler = _refCache.EquipHandlerSim ?? _refCache.EquipHandlerProxy;
+		if (isEntering && passenger.GetRotationLockLevel() >= EVehicleRotationLockLevel.EquipLocked) {
+			EquippedHandlerBase heldHandler = _refCache.EquipHandlerSim ?? (EquippedHandlerBase)_refCache.EquipHandlerProxy;
 			heldHandler.SetEquipOverride(true, true);
 		}
 		if (motor.networkView.isOwner && uLink.Network.isClient && isEntering) {
@@ -80,7 +78,7 @@ public class PlayerVehicleManager : HurtMonoBehavior {
 			Debug.Log("Couldnt exit vehicle, network view was null");
 			return;
 		}
-		EquippedHandlerBase heldHandler = _refCache.EquipHandlerSim ?? _refCache.EquipHandlerProxy;
+		EquippedHandlerBase heldHandler = _refCache.EquipHandlerSim ?? (EquippedHandlerBase)_refCache.EquipHandlerProxy;
 		heldHandler.SetEquipOverride(false, true);
 		VehiclePassenger passenger = vehicle.GetComponent<VehiclePassenger>();
 		bool cachePerspective = false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using uLink;
 
 /// <summary>
 /// Pool and RPC binding cache for one HNetworkView prefab. Every config entry that resolves to the

@@ -112,7 +112,7 @@ public class PostEffectManager : Singleton<PostEffectManager>
 		{
 			// Deferred shading reads normals from the G-buffer, while other paths take them from
 			// the camera.
-			if (config.RenderingPath == RenderingPath.DeferredShading)
+			if (config.RenderingPath == OptionsConfiguration.ERenderPath.Deferred)
 			{
 				_amplifyOcclusion.ApplyMethod = AmplifyOcclusionBase.ApplicationMethod.Deferred;
 				_amplifyOcclusion.PerPixelNormals = AmplifyOcclusionBase.PerPixelNormalSource.GBuffer;

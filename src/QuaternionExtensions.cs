@@ -35,4 +35,14 @@ public static class QuaternionExtensions
 
         return true;
     }
+
+    /// <summary>
+    /// False for a rotation with a NaN or infinite component or a zero length, which the engine
+    /// cannot use.
+    /// </summary>
+    public static bool IsValid( this Quaternion q )
+    {
+        float sum = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
+        return !float.IsNaN( sum ) && !float.IsInfinity( sum ) && sum > 1e-6f;
+    }
 }

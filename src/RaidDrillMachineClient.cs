@@ -1,12 +1,5 @@
 using UnityEngine;
 
-public enum ERaidDrillJamChance
-{
-    Low,
-    Medium,
-    High,
-}
-
 public class RaidDrillMachineClient : BaseMachine<RaidDrillMachineClient>
 {
     public GameObject Drillbit;
@@ -65,7 +58,7 @@ public class RaidDrillMachineClient : BaseMachine<RaidDrillMachineClient>
         }
 
         Jammed = jammed;
-        SendMessageToComponents(Jammed ? EMachineMessage.Jammed : EMachineMessage.Unjammed, null);
+        SendMessageToComponents(Jammed ? EMachineMessage.Broken : EMachineMessage.Fixed, null);
     }
 
     protected override float Think(float tickSize)

@@ -57,10 +57,10 @@ public class RaidDrillStatManager : SlowUpdater
             return;
 
         // Any of these ends the drill once; Dead blocks repeat events.
-        if(damageEventData.EventType == EEntityEventType.Death || damageEventData.EventType == EEntityEventType.Disassembled || damageEventData.EventType == EEntityEventType.Explode)
+        if(damageEventData.EventType == EEntityEventType.Die || damageEventData.EventType == EEntityEventType.Disassembled || damageEventData.EventType == EEntityEventType.Explode)
         {
             Dead = true;
-            if (damageEventData.EventType == EEntityEventType.Disassembled || damageEventData.EventType == EEntityEventType.Death)
+            if (damageEventData.EventType == EEntityEventType.Disassembled || damageEventData.EventType == EEntityEventType.Die)
             {
                 _raidDrill.Despawn();
                 Inventory inventory = gameObject.GetComponent<Inventory>();

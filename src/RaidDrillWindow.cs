@@ -1,4 +1,3 @@
-using ObjectModel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -13,7 +13,7 @@ public static class RectExtensions
     /// unchanged.
     /// </summary>
     [Pure]
-    public static Rect Encapsulate( Rect rect, Vector2 point )
+    public static Rect Encapsulate( this Rect rect, Vector2 point )
     {
         if ( rect.Contains( point ) )
         {

@@ -75,7 +75,7 @@ public class ResourceNode : HurtMonoBehavior
             }
         }
 
-        else if (eventTypeEventData.EventType == EEntityEventType.Death && !Indestructable)
+        else if (eventTypeEventData.EventType == EEntityEventType.Die && !Indestructable)
         {
             // The short delay lets the current event finish before the network object is
             // destroyed.

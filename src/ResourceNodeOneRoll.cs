@@ -30,7 +30,7 @@ public class ResourceNodeOneRoll : HurtMonoBehavior
 
         if (!uLink.Network.isServer) return;
 
-        if (eventTypeEventData.EventType == EEntityEventType.Death)
+        if (eventTypeEventData.EventType == EEntityEventType.Die)
         {
             Inventory inv = null;
             bool autocollect = false;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using SDK;
 
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;

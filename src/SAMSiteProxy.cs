@@ -6,8 +6,8 @@ using uLink;
 public class SAMSiteProxy : HurtMonoBehavior
 {
     public Color DormantLightColor = Color.blue;
-    public Color AlertLightColor = MonitorComponents.Colors.yellow;
-    public Color AttackingLightColor = MonitorComponents.Colors.red;
+    public Color AlertLightColor = Color.yellow;
+    public Color AttackingLightColor = Color.red;
 
     public Transform SwivelTransform;
     public Transform PitchTransform;

@@ -19,7 +19,7 @@ public class SceneLocationGroupSpawner : HurtMonoBehavior
     bool _hasSearched;
     public LootTree LootTree;
     public int SpawnSourceLevel;
-    public AtlasData.ERarity SpawnSourceRarity;
+    public ERarity SpawnSourceRarity;
 
     private void Awake()
     {

@@ -24,7 +24,7 @@ public class SignServer : HurtMonoBehavior, IComponentSerializable {
         IEventTypeEventData eventTypeEventData = eventData as IEventTypeEventData;
         if (eventTypeEventData != null)
         {
-            if (eventTypeEventData.EventType == EEntityEvent.Destroy)
+            if (eventTypeEventData.EventType == EEntityEventType.Die)
             {
                 Singleton<HNetworkManager>.Instance.NetDestroy(networkView);
             }

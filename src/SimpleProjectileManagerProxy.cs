@@ -39,7 +39,7 @@ public class SimpleProjectileManagerProxy : HurtMonoBehavior, IExpirableProjecti
 		_eventHash = 0;
 	}
 	
-	public void Launch(Vector3 fromPosition, Quaternion initialRotation, Vector3 initialVelocity, NetworkEntityManagerBase source, int eventHash, float launchDelay)
+	public void Launch(Vector3 fromPosition, Quaternion initialRotation, Vector3 initialVelocity, NetworkEntityManagerBase source, int eventHash, float launchDelay = 0f)
 	{
 		_transform.position = fromPosition;
 		_transform.rotation = initialRotation;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using HurtDB;
 using ParadoxNotion.Design;
 using ParadoxNotion.Serialization;
 using UnityEngine;
-using IPostProxyResolutionCallback = Modding.IPostProxyResolutionCallback;
+using Frankfort.Threading;
 using Object = UnityEngine.Object;
 
 [HurtDBPublish]

@@ -60,7 +60,7 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
         IEventTypeEventData eventTypeEventData = eventData as IEventTypeEventData;
         if (eventTypeEventData != null)
         {
-            if (eventTypeEventData.EventType == EEntityEventType.Destroyed)
+            if (eventTypeEventData.EventType == EEntityEventType.Die)
             {
                 this.CrateDestroyed(sourceData);
             }

@@ -352,7 +352,7 @@ public class SpawnConfiguration : ISerializationCallbackReceiver
         return Singleton<ClassInstancePool>.Instance.GetNewInstance<CellSpawnRecord>();
     }
 
-    public CellSpawnRecord GetCell(int cell, bool createCellIfNull)
+    public CellSpawnRecord GetCell(int cell, bool createCellIfNull = true)
     {
         CellSpawnRecord cellEntry;
         if (!_cellData.TryGetValue(cell, out cellEntry))

@@ -83,7 +83,7 @@ public class SpawnMutatorCreatureHealth : SpawnMutatorBase
                     if (eff == null)
                         continue;
 
-                    if (eff.Type != EntityEventDataEntityEffect.EffectType.Apply)
+                    if (eff.Type != EEntityFluidEventType.ApplyEntityEffect)
                         continue;
 
                     EntityEffectFluidBasic healthApply = eff.Effect as EntityEffectFluidBasic;

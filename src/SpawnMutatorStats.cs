@@ -87,7 +87,7 @@ public class SpawnMutatorStatMaxSetter : SpawnMutatorStatSetter
                         if (eff == null)
                             continue;
 
-                        if (eff.Type != EntityEventDataEntityEffect.EffectType.Apply)
+                        if (eff.Type != EEntityFluidEventType.ApplyEntityEffect)
                             continue;
 
                         EntityEffectFluidBasic healthApply = eff.Effect as EntityEffectFluidBasic;

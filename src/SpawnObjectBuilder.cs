@@ -7,7 +7,6 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using uLink;
-using Valhalla;
 
 /// <summary>
 /// Builds spawned objects: either spawns its own Prefab or delegates through PrefabPicker, then

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Valhalla;
 
 /*
  *	Spawns objects around the locus of the GO

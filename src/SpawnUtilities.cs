@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Valhalla;
 
 [SDKScriptAttribute( Full = true )]
 public static class SpawnUtilities {

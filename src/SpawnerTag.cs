@@ -1,4 +1,3 @@
-using Valhalla;
 
 /*  Used for tracing spawns back to their spawner
  */

@@ -1,5 +1,4 @@
 using System.Collections;
-using Hurtworld.Scripting;
 using System;
 using System.Collections.Generic;
 using ParadoxNotion.Serialization;

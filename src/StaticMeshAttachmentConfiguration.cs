@@ -1,4 +1,3 @@
-using HurtDB;
 using UnityEngine;
 
 [HurtDBPublish]

@@ -75,7 +75,7 @@ public class StorageSlotConfig
 
 		if( !AllowAnyRequirements )
 		{
-			if( data.RequiredSlotType != ESlotType.Unresolved && !SlotRestrictions.Contains( data.RequiredSlotType ) )
+			if( data.RequiredSlotType != ESlotType.None && !SlotRestrictions.Contains( data.RequiredSlotType ) )
 			{
 				return false;
 			}

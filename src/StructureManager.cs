@@ -115,10 +115,10 @@ public abstract class StructureManager : SlowUpdaterRefTracked<StructureManager>
         SetModified();
     }
 
-    public abstract ItemObject RemoveAttachmentServer(Vector3 anchorPosition, bool createRefundItem);
-    public abstract ItemObject RemoveAttachmentServer(long cell, bool createRefundItem);
+    public virtual ItemObject RemoveAttachmentServer(Vector3 anchorPosition, bool createRefundItem) { return null; }
+    public virtual ItemObject RemoveAttachmentServer(long cell, bool createRefundItem) { return null; }
 
-    protected abstract void SetModified();
+    protected virtual void SetModified() { }
 
     // Un-render and remove an attachment
     protected ItemObject RemoveAttachmentInternal(long cell, bool refundItem)

@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EntityStats;
 using HurtworldSerialization;
 using UnityEngine;
+using uLink;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

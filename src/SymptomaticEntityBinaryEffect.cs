@@ -1,4 +1,3 @@
-using Hurtworld.Scripting;
 using ParadoxNotion.Serialization;
 using UnityEngine;
 

@@ -57,7 +57,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = sunColorModifier.Key;
 			float value2 = SunColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -89,7 +89,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = lightColorModifier.Key;
 			float value2 = LightColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -116,7 +116,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = rayColorModifier.Key;
 			float value2 = RayColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -143,7 +143,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = skyColorModifier.Key;
 			float value2 = SkyColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -170,7 +170,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = cloudColorModifier.Key;
 			float value2 = CloudColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -197,7 +197,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = fogColorModifier.Key;
 			float value2 = FogColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -224,7 +224,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 		{
 			SkyboxModifier<Color> key2 = ambientColorModifier.Key;
 			float value2 = AmbientColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Additive)
+			if (key2.Type == SkyboxModifierType.Add)
 			{
 				color2 += key2.Value * value2;
 			}
@@ -257,7 +257,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 			{
 				SkyboxModifier<float> key2 = lightIntensityModifier.Key;
 				float value2 = LightIntensityModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Additive)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					num3 += key2.Value * value2;
 				}
@@ -290,7 +290,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 			{
 				SkyboxModifier<float> key2 = shadowStrengthModifier.Key;
 				float value2 = ShadowStrengthModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Additive)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					num3 += key2.Value * value2;
 				}
@@ -320,7 +320,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 			{
 				SkyboxModifier<float> key2 = ambientMultiplierModifier.Key;
 				float value2 = AmbientMultiplierModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Additive)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					num3 += key2.Value * value2;
 				}
@@ -350,7 +350,7 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 			{
 				SkyboxModifier<float> key2 = reflectionMultiplierModifier.Key;
 				float value2 = ReflectionMultiplierModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Additive)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					num3 += key2.Value * value2;
 				}

@@ -38,4 +38,15 @@ public class TOD_FogParameters {
     /// </summary>
     [Range(0.0f, 64.0f), Reload]
     public float HeightScatteringFalloff;
+
+    /// <summary>
+    /// Blended by TOD_FogParametersStack like the fields above.
+    /// </summary>
+    public float HeightBias;
+
+    public float StartFogDistance;
+
+    public float EndFogDistance;
+
+    public float SkyboxFog;
 }

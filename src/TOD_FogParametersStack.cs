@@ -42,7 +42,7 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -88,7 +88,7 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -130,7 +130,7 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -170,7 +170,7 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}

@@ -37,7 +37,7 @@ public class TOD_LightParametersStack : SkyboxStackBase<TOD_LightParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -83,7 +83,7 @@ public class TOD_LightParametersStack : SkyboxStackBase<TOD_LightParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}

@@ -40,7 +40,7 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -88,7 +88,7 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -131,7 +131,7 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -174,7 +174,7 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}
@@ -218,7 +218,7 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 
 				float value2 = current2.Value;
 
-				if (key2.Type == SkyboxModifierType.Override)
+				if (key2.Type == SkyboxModifierType.Add)
 				{
 					result3 += key2.Value * value2;
 				}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Valhalla;
 
 [StripComponentOnClient]
 public class TeleporterEntrance : HurtMonoBehavior

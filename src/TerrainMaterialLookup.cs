@@ -1,6 +1,5 @@
 using MadMaps.Common.Collections;
 using UnityEngine;
-using SDK;
 
 [SDKScript(Full = true)]
 public class TerrainMaterialLookup : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Linq;
 using ParadoxNotion.Services;
 using uLink;
 using UnityEngine;
-using Valhalla;
 
 /// <summary>
 /// Capture point: claims ownership cells within OwnershipBounds, accumulates PVP points for the

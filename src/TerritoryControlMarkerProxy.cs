@@ -1,5 +1,5 @@
 using UnityEngine;
-using Valhalla;
+using uLink;
 
 [SDKScriptAttribute( Full = true )]
 public class TerritoryControlMarkerProxy : HurtMonoBehavior {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Valhalla;
 
 [SDKScriptAttribute]
 public class TownEventDirector : SingletonSlowUpdater<TownEventDirector> {

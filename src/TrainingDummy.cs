@@ -73,7 +73,7 @@ public class TrainingDummy : HurtMonoBehavior
         _sourceData.EntitySource = gameObject;
         _sourceData.HasLocation = true;
         _sourceData.Location = transform.position;
-        _sourceData.Hitbox = ((!IsHeadshot) ? EHitboxItem.Body : EHitboxItem.Head);
+        _sourceData.Hitbox = ((!IsHeadshot) ? EHitboxItem.Chest : EHitboxItem.Head);
         _sourceData.Velocity = stats.transform.position - transform.position;
         // Normal points from the target back towards the dummy.
         _sourceData.Normal = -_sourceData.Velocity.normalized;

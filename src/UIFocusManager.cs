@@ -1,4 +1,3 @@
-using MonitorComponents;
 using Rewired;
 using UnityEngine;
 

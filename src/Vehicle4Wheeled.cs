@@ -1,8 +1,4 @@
 using UnityEngine;
-using DeepCore.Vehicle;
-using DeepCore;
-using DeepCore.GUI;
-using DeepCore.Controller;
 
 
 	/// <summary>

@@ -1,4 +1,3 @@
-using DeepCore;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using HurtworldTwitchSDK;
-using DeepCore;
-using DeepCore.Presentation.GUI;
 using UnityEngine;
 
 /// <summary>
@@ -71,14 +68,14 @@ public class VehicleAttachmentManager : HurtMonoBehavior, IItemUpdateSubscriber
 	/// <summary>
 	/// An unknown key does nothing.
 	/// </summary>
-	public void SetAttachmentVisible(KeyObject attachmentKey, bool isVisible)
+	public void SetAttachmentVisible(KeyObject attachmentKey, bool visible)
 	{
 		List<VehicleAttachment> cache;
 		if (_attachments.TryGetValue(attachmentKey, out cache))
 		{
 			for (int i = 0; i < cache.Count; i++)
 			{
-				cache[i].SetActive.Invoke(isVisible);
+				cache[i].SetActive.Invoke(visible);
 			}
 		}
 	}
@@ -99,7 +96,7 @@ public class VehicleAttachmentManager : HurtMonoBehavior, IItemUpdateSubscriber
 		return -1;
 	}
 
-	public void EquipMeshAttachmentGroup(MeshAttachmentConfigGroup attachment, MeshAttachmentMask mask, int boneOverride = -1)
+	public void EquipMeshAttachmentGroup(MeshAttachmentConfigGroup attachment, MeshAttachmentMask mask = null, int boneOverride = -1)
 	{
 		MeshManager.AddMeshConfigGroup(attachment, mask, boneOverride);
 	}

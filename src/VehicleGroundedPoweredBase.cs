@@ -305,7 +305,7 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		nonBufferedRPCLease.Stream.WriteByte(QuantizeRPM(GetFrontRPM()));
 		// Engine RPM goes out on the 0–5000 scale, so the quantised value only uses 125–250.
 		nonBufferedRPCLease.Stream.WriteByte(QuantizeRPM(_normalizedEngineRPM * 5000f, 5000f));
-		RPCS("RPCStateUpdate", uLink.RPCMode.Others, reliable: false, nonBufferedRPCLease);
+		RPCS("RPCStateUpdate", uLink.RPCMode.Others, isReliable: false, nonBufferedRPCLease);
 	}
 
 	protected byte QuantizeRPM(float rpm, float maxRpm = 200f)

@@ -216,9 +216,9 @@ public class VehicleHelicopterProxy : VehicleProxyBase, IVehicleProxy
     {
     }
 
-    public void SetEffectsMute(bool muted)
+    public void SetEffectsMute(bool mute)
     {
-        _effectsMuted = muted;
+        _effectsMuted = mute;
         if (_effectsMuted)
         {
             // Muting stops engine audio at once; StartEngine and StopEngine do nothing while

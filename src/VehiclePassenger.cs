@@ -227,7 +227,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		if (ForceThirdPersonCamera)
 		{
 			passenger.ChangePerspective(EPerspective.ThirdPerson);
-			passenger.LockPerspective(for_lock: true);
+			passenger.LockPerspective(p: true);
 		}
 		if (this.PostOnEnter != null)
 		{
@@ -253,7 +253,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		Oxide.Core.Interface.CallHook("IOnExitVehicle", passenger.networkView.Owner, this);
 		if (ForceThirdPersonCamera)
 		{
-			passenger.LockPerspective(for_lock: false);
+			passenger.LockPerspective(p: false);
 		}
 		_characterMotor = null;
 		EntityStats byTransform = RefTrackedBehavior<EntityStats>.GetByTransform(_vehicleTransform);
@@ -358,7 +358,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	{
 		// At this lock level or higher, only the parent's yaw is applied to the look direction, so
 		// the camera orbit ignores the vehicle's pitch and roll.
-		if (RotationLockLevel >= EVehicleRotationLockLevel.LookYawUnlockedRootIndependent)
+		if (RotationLockLevel >= EVehicleRotationLockLevel.RootLocked)
 		{
 			float y = parentRotation.eulerAngles.y;
 			Quaternion quaternion = Quaternion.Euler(0f, y, 0f);
@@ -409,6 +409,21 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	public Transform GetVehicleTransform()
 	{
 		return _vehicleTransform;
+	}
+
+	/// <summary>
+	/// Without force, the exit search runs at most once per _exitCheckTimeout (0.5 s); calls in
+	/// between answer false.
+	/// </summary>
+	public virtual bool CanExit(out Vector3 exitPosition, bool force)
+	{
+		if (!force && Time.time - _lastExitCheck < _exitCheckTimeout)
+		{
+			exitPosition = Vector3.zero;
+			return false;
+		}
+		_lastExitCheck = Time.time;
+		return GetExitPosition(out exitPosition);
 	}
 
 	/// <summary>
@@ -487,7 +502,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	{
 		if (Passenger != null)
 		{
-			Passenger.GetComponent<EquippedHandlerBase>().SetEquipOverride(set_value: false, immediate: true);
+			Passenger.GetComponent<EquippedHandlerBase>().SetEquipOverride(isOverriden: false, weaponOnly: true);
 			ExitVehicle(Passenger.GetComponent<CharacterMotorSimple>(), GetVelocity(), base.transform.position);
 		}
 	}
@@ -513,7 +528,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 			}
 			if (flag && !killPassenger)
 			{
-				Passenger.GetComponent<EquippedHandlerBase>().SetEquipOverride(set_value: false, immediate: true);
+				Passenger.GetComponent<EquippedHandlerBase>().SetEquipOverride(isOverriden: false, weaponOnly: true);
 				ExitVehicle(Passenger.GetComponent<CharacterMotorSimple>(), GetVelocity(), exitPosition);
 			}
 			else

@@ -126,7 +126,7 @@ public class VehiclePlayerAnimator : HurtMonoBehavior
 			Debug.LogError("VehiclePlayerAnimator already had this animator!", animator);
 		}
 		_animators.Add(animator);
-		animator.SetInVehicle(in_vehicle: true);
+		animator.SetInVehicle(inVehicle: true);
 	}
 
 	public void DeregisterAnimator(CharacterAnimationInputs animator)
@@ -135,7 +135,7 @@ public class VehiclePlayerAnimator : HurtMonoBehavior
 		{
 			Debug.LogError("VehiclePlayerAnimator failed to remove this animator!", animator);
 		}
-		animator.SetInVehicle(in_vehicle: false);
+		animator.SetInVehicle(inVehicle: false);
 	}
 
 	private void Update()

@@ -161,7 +161,7 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
 
         if (!this.Dead && uLink.Network.isServer)
         {
-            if (effectTypeEvent.EventType == EEntityEventType.Died)
+            if (effectTypeEvent.EventType == EEntityEventType.Die)
             {
                 this.KillVehicle();
             }

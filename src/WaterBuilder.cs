@@ -48,7 +48,7 @@ public class WaterBuilder : MonoBehaviour
 		    // water material needs.
 		    bool hasDepthTexture = currentOptions.EyeAdaptation ||
 		                           currentOptions.AtmosphericScattering || 
-		                           currentOptions.RenderingPath == OptionsConfiguration.ERenderingPath.Deferred ||
+		                           currentOptions.RenderingPath == OptionsConfiguration.ERenderPath.Deferred ||
 		                           currentOptions.ShadowQuality != OptionsConfiguration.EShadowQuality.Off ||
 								   currentOptions.SSAOOn;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using evtador.framework;
-using NetGen;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
-using HurtworldManagedCS.Publish;
 using UnityEngine;
 
 namespace Modding
@@ -249,8 +248,8 @@ namespace Modding
             }
 
             var sprites = assetBundle.LoadAllAssets<Sprite>();
-            // Sprites stay loaded for the lifetime of the bundle.
-            SpriteResourceLoader.AddSprites(sprites, keepLoaded:true);
+            // Sprites are unloaded on game reset, like the mods themselves.
+            SpriteResourceLoader.AddSprites(sprites, unloadOnReset:true);
             return (ushort) config.BuildNumber;
         }
 

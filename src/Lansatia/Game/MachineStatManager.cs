@@ -50,7 +50,7 @@ namespace Lansatia.Game
 
             // Dead is set before any side effects so that re-entrant events during teardown return
             // early.
-            if (eventTypeEventData.EventType == EEntityEventType._Undefined || eventTypeEventData.EventType == EEntityEventType.Disassembled || eventTypeEventData.EventType == EEntityEventType.Explode)
+            if (eventTypeEventData.EventType == EEntityEventType.Die || eventTypeEventData.EventType == EEntityEventType.Disassembled || eventTypeEventData.EventType == EEntityEventType.Explode)
             {
                 Dead = true;
 

@@ -42,7 +42,7 @@ namespace Lansatia.Game
                 if(!Dead)
                 {
                     // An undefined event type is treated as fatal, as an overheat is.
-                    if(eventTypeEventData.EventType == EEntityEventType._Undefined || eventTypeEventData.EventType == EEntityEventType.Overheat)
+                    if(eventTypeEventData.EventType == EEntityEventType.Die || eventTypeEventData.EventType == EEntityEventType.Overheat)
                     {
                         DieServer();
                     }

@@ -1,5 +1,4 @@
 using System;
-using DevilPlain.DataBase;
 using Items.ItemGenerationTypes.Manager;
 using ParadoxNotion.Design;
 using ParadoxNotion.Serialization;

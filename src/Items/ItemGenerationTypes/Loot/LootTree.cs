@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DevilPlain.DataBase;
 using Items.ItemGenerationTypes.Manager;
-using Items.SinkManager.Enhancement;
 using ParadoxNotion.Design;
 using ParadoxNotion.Serialization;
 using UnityEngine;

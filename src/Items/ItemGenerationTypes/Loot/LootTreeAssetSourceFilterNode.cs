@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FogSkill.Pooling;
 using Items.ItemGenerationTypes.Manager;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FogSkill.Util;
 using Items.ItemGenerationTypes.Loot;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -60,7 +60,7 @@ namespace Lansatia.Game.Stats
 			{
 				CachedEvent = new EntityEventDataEntityEffect();
 			}
-			CachedEvent.Type = remove ? EEntityFluidEventType.Remove : EEntityFluidEventType.Add;
+			CachedEvent.Type = remove ? EEntityFluidEventType.RemoveEntityEffect : EEntityFluidEventType.ApplyEntityEffect;
 			Calculate(value);
 			return GroupContainer;
 		}

@@ -17,7 +17,7 @@ namespace Lansatia.Game.Stats
         /// because the first matching cast wins. A comparer of a different type becomes null, so no
         /// colour is applied. Unknown types give an empty string.
         /// </summary>
-        public static string GetDescriptionString(this IEntityEffect effect, IEntityEffect comparer, bool includePlus)
+        public static string GetDescriptionString(this IEntityEffect effect, IEntityEffect comparer = null, bool includePlus = false)
         {
             EntityEffectFluid effectFluid = effect as EntityEffectFluid;
             if (effectFluid != null)

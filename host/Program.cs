@@ -1,0 +1,22 @@
+// The example host: does the engine player's part for a headless dedicated server. It builds the objects that the
+// startup scene holds, then runs the frame loop until the game quits. The command line reaches the game unchanged,
+// so `-exec "cmd;cmd"` and autoexec.cfg go through GameManager.RunStartupCommands.
+using UnityEngine;
+
+internal static class Program
+{
+    private static void Main()
+    {
+        var scene = new GameObject("Startup");
+        scene.SetActive(false);
+        scene.AddComponent<GameManager>().HeadlessBuild = true;
+        scene.AddComponent<SteamworksManagerClient>().IsHeadlessServer = true;
+        scene.AddComponent<ConsoleManager>();
+        scene.AddComponent<ChatManagerServer>();
+        scene.AddComponent<BanManager>();
+        scene.AddComponent<GameSerializer>();
+        scene.AddComponent<TimeManager>();
+        scene.SetActive(true);
+        EngineLoop.Run();
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Root intention to keep the creature fed.
+/// </summary>
+public interface IIntentionMaintainNutrition : IAIRootIntention, IAIPriorityCalculator, IAIIntention
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks item components that take part in item comparison tooltips.
+/// </summary>
+public interface IItemComponentComparable
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the component that holds a structure's colliders.
+/// </summary>
+public interface IStructureCollider
+{
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// A parameterless change notification.
+/// </summary>
+public delegate void VoidEventHandler();

@@ -1,0 +1,46 @@
+// Stand-in for Steamworks.NET enums (Steam service): the constants src names, as value types.
+using System;
+
+namespace Steamworks
+{
+	public enum EResult
+	{
+		k_EResultOK = 1,
+		k_EResultFail = 2,
+		k_EResultNoConnection = 3,
+	}
+
+	[Flags]
+	public enum EItemState
+	{
+		k_EItemStateInstalled = 4,
+		k_EItemStateNeedsUpdate = 8,
+	}
+
+	public enum EItemUpdateStatus
+	{
+		k_EItemUpdateStatusInvalid = 0,
+	}
+
+	public enum EAuthSessionResponse
+	{
+		k_EAuthSessionResponseOK = 0,
+	}
+
+	public enum EBeginAuthSessionResult
+	{
+		k_EBeginAuthSessionResultOK = 0,
+		k_EBeginAuthSessionResultDuplicateRequest = 2,
+	}
+
+	public enum EServerMode
+	{
+		eServerModeAuthenticationAndSecure = 3,
+	}
+
+	public enum EMatchMakingServerResponse
+	{
+		eServerResponded = 0,
+		eNoServersListedOnMasterServer = 2,
+	}
+}

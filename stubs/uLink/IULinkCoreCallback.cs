@@ -1,0 +1,41 @@
+// Stand-in for uLink.IULinkCoreCallback and the event types it passes (uLink networking library): the handlers that
+// Network calls on the game (set as Network.coreCallback).
+using System.Net;
+
+namespace uLink
+{
+	public interface IULinkCoreCallback
+	{
+		void uLink_OnServerInitialized();
+		void uLink_OnServerUninitialized();
+		void uLink_OnConnectedToServer();
+		void uLink_OnDisconnectedFromServer(NetworkDisconnection mode);
+		void uLink_OnFailedToConnect(NetworkConnectionError error);
+		void uLink_OnPlayerConnected(NetworkPlayer player);
+		void uLink_OnPlayerDisconnected(NetworkPlayer player);
+		void uLink_OnPreBufferedRPCs(NetworkBufferedRPC[] bufferedRPCs);
+		void uLink_OnPlayerApproval(NetworkPlayerApproval approval);
+		void uLink_OnSecurityInitialized(NetworkPlayer player);
+		void uLink_OnSecurityUninitialized(NetworkPlayer player);
+		void uLink_OnPreStartNetwork(NetworkStartEvent startEvent);
+		void OnDDOSAttackerDetected(NetworkEndPoint endpoint);
+	}
+
+	public class NetworkBufferedRPC { }
+
+	public class NetworkPlayerApproval { }
+
+	public class NetworkStartEvent { }
+
+	public class NetworkEndPoint
+	{
+		public IPAddress ipAddress { get; }
+		public int port { get; }
+
+		public NetworkEndPoint(IPAddress ipAddress, int port)
+		{
+			this.ipAddress = ipAddress;
+			this.port = port;
+		}
+	}
+}
