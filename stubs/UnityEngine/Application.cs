@@ -27,14 +27,18 @@ namespace UnityEngine
 
         internal static bool HasLogListeners { get { return logMessageReceived != null || logMessageReceivedThreaded != null; } }
 
+        // As in the engine, a message logged from inside a log handler is printed but raises no handler again.
+        [ThreadStatic] static bool _inLogHandler;
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
+            if (_inLogHandler) return;
+            _inLogHandler = true;
             try {
                 logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
                 logMessageReceived?.Invoke(condition, stackTrace, type);
             } catch (Exception e) {
                 Console.Error.WriteLine("Exception in log handler: " + e);
-            }
+            } finally { _inLogHandler = false; }
         }
 
         public static string dataPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "Data"); } }
