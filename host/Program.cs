@@ -3,13 +3,15 @@
 // so `-exec "cmd;cmd"` and autoexec.cfg go through GameManager.RunStartupCommands.
 using UnityEngine;
 
-internal static class Program
+public static class Program
 {
-    private static void Main()
+    /// <summary>The startup scene: made inactive, set up as the scene file would, then woken at once.</summary>
+    public static GameManager BuildStartupScene()
     {
         var scene = new GameObject("Startup");
         scene.SetActive(false);
-        scene.AddComponent<GameManager>().HeadlessBuild = true;
+        var game = scene.AddComponent<GameManager>();
+        game.HeadlessBuild = true;
         scene.AddComponent<SteamworksManagerClient>().IsHeadlessServer = true;
         scene.AddComponent<ConsoleManager>();
         scene.AddComponent<ChatManagerServer>();
@@ -17,6 +19,12 @@ internal static class Program
         scene.AddComponent<GameSerializer>();
         scene.AddComponent<TimeManager>();
         scene.SetActive(true);
+        return game;
+    }
+
+    private static void Main()
+    {
+        BuildStartupScene();
         EngineLoop.Run();
     }
 }

@@ -217,10 +217,6 @@ public partial class Crafter : BaseMachine<Crafter>
     /// </summary>
     public bool CanCraftItem(ICraftable recipe, int count)
     {
-        if (recipe == null)
-        {
-            return false;
-        }
         ItemGeneratorDynamicAsset upgradeSource = recipe.GetUpgradeSource();
         if (upgradeSource != null && !this.Storage.HasItem(upgradeSource, count))
         {
