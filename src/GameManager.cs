@@ -294,6 +294,7 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
 	{
         StartCoroutine(RuntimeExec());
         StartCoroutine(PingLimit());
+        StartCoroutine(SteamHeartbeat());
         // assign any root-levels to dontdestroyonload
         Transform[] rootTransforms = FindObjectsOfType<Transform>();
 
