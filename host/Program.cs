@@ -18,6 +18,13 @@ public static class Program
         scene.AddComponent<BanManager>();
         scene.AddComponent<GameSerializer>();
         scene.AddComponent<TimeManager>();
+        scene.AddComponent<HNetworkManager>();
+        scene.AddComponent<GlobalItemManager>();
+        // The scene's network view: its fixed id is assigned when the server starts.
+        scene.AddComponent<HNetworkView>();
+        var view = scene.AddComponent<AssignManualView>();
+        view.ID = 1;
+        view.ServerPrefab = view.ClientPrefab = scene;
         scene.SetActive(true);
         return game;
     }

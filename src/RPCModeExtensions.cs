@@ -1,6 +1,7 @@
 /// <summary>
-/// What an RPC mode asks for, read from its name: the *Buffered modes are buffered for late
-/// joiners, Server, All* and Auth also run on the server, and the *ExceptOwner modes skip the owner.
+/// What an RPC mode asks for, read from its name: the *Buffered modes and Auth (the game's
+/// authorised-group state, sent on buffered leases) are buffered for late joiners, Server, All*
+/// and Auth also run on the server, and the *ExceptOwner modes skip the owner.
 /// </summary>
 public static class RPCModeExtensions
 {
@@ -8,7 +9,8 @@ public static class RPCModeExtensions
 	{
 		return mode == uLink.RPCMode.OthersBuffered
 			|| mode == uLink.RPCMode.AllBuffered
-			|| mode == uLink.RPCMode.OthersExceptOwnerBuffered;
+			|| mode == uLink.RPCMode.OthersExceptOwnerBuffered
+			|| mode == uLink.RPCMode.Auth;
 	}
 
 	public static bool IncludesServer(this uLink.RPCMode mode)

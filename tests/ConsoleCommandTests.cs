@@ -1,40 +1,265 @@
+using System;
 using System.IO;
 using System.Linq;
+using uLink;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+
+/// <summary>The headless start-up scene, started (state Ready).</summary>
+static class ConsoleScene
+{
+    public static HeadlessServer Start()
+    {
+        var server = new HeadlessServer();
+        server.Frames(2);
+        return server;
+    }
+}
 
 public class ConsoleCommandTests
 {
-    
-    public ConsoleCommandTests(ITestOutputHelper o) { }
-    class W { public void WriteLine(string s) { File.AppendAllText("/tmp/hb/cct_probe.txt", s + "\n"); } }
-    W _out2 = new W();
+    [Theory]
+    [InlineData("bogus x", "Unknown command: bogus")]
+    [InlineData("VERSION", "Game version: 1.0.0.6")]
+    [InlineData("savepath \"C:/My Saves/\"", "Set savepath to C:/My Saves/")]
+    [InlineData("maxplayers lots", "Exception executing command: ")]
+    public void DispatcherMatchesCaseInsensitivelyKeepsQuotedArgsAndReportsUnknownAndFailingCommands(string command, string expected)
+    {
+        using (var server = ConsoleScene.Start())
+            Assert.Contains(server.Run(command), l => l.StartsWith(expected));
+    }
 
     [Fact]
-    public void Probe()
+    public void HostWithoutMapBundleLogsMissingMapAndForceQuits()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            Assert.Contains("Invalid format. Expected: host <port> <map> <loadgame>", server.Run("host"));
+            server.Run("host 12871");
+            server.Frames(60);
+            Assert.Contains("Steam GameServer initialized", server.Log);
+            Assert.Contains(server.Log, l => l.StartsWith("Map doesn't exist at path ") && l.EndsWith("maps/nullius.win64.map"));
+            Assert.True(Application._quitRequested);
+            Assert.NotEqual(EGameState.Hosting, server.Game.GameState);
+            Assert.False(Network.isServer);
+        }
+    }
+
+    [Fact]
+    public void QuitWithSecondsShutsDownAfterCountdownUnlessCancelled()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            try
+            {
+                Network.InitializeServer(10, 12871);
+                server.Run("quit 1");
+                server.Frames(10);
+                server.Run("cancelquit");
+                server.Frames(700);
+                Assert.False(Application._quitRequested);
+
+                Assert.Contains(server.Run("quit 400"), l => l.StartsWith("Will Auto Shutdown at "));
+                server.Run("quit 1");
+                server.Frames(10);
+                Assert.False(Application._quitRequested);
+                server.Frames(700);
+                Assert.True(Application._quitRequested);
+            }
+            finally { if (Network.isServer) Network.Disconnect(); }
+        }
+    }
+
+    [Fact]
+    public void QuitWithoutSecondsQuitsAtOnce()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            server.Run("quit");
+            server.Frames(1);
+            Assert.True(Application._quitRequested);
+        }
+    }
+
+    [Fact]
+    public void TimelockIsAcceptedOnlyInReadyStateAndReportsOpenOrClosed()
     {
         using (var server = new HeadlessServer())
         {
-            server.Frames(3);
-            foreach (var c in new[] { "version", "dumpcmdargs", "servername t", "maxplayers 10", "ban 123", "unban 123", "unban 55", "addadmin 42", "ban 42",
-                "bogus x", "friendlyfire", "friendlyfire 1", "timelock 8 20", "kick 1 x", "adminmessage hi", "greetingmessage",
-                "greetingmessage Hello There", "mapurl http://X", "daylength 5", "checkid", "dumpleaks", "unloadassets", "dumploadbalancer", "playerid",
-                "deletepreference Foo", "deleteprefs", "maxplayers 500", "connectionqueuesize 400", "sendbuffersize 1000", "networkloglevel debug",
-                "structuredecayfrequency 10", "savepath \"C:/My Saves/\"", "savepath ./", "quit 60", "cancelquit" })
-            {
-                var lines = server.Run(c);
-                _out2.WriteLine("> " + c + "\n   " + string.Join("\n   ", lines));
-            }
-            _out2.WriteLine("maxplayers=" + server.Game.ServerConfig.MaxPlayers + " q=" + server.Game.ServerConfig.ConnectionQueueSize);
-            int n = server.Log.Count;
-            server.Frames(40);
-            _out2.WriteLine(string.Join("\n", server.Log.Skip(n)));
-            _out2.WriteLine("quit=" + Application._quitRequested);
-            var h = server.Run("host 12871");
-            server.Frames(60);
-            _out2.WriteLine(string.Join("\n", server.Log.Skip(n)));
-            _out2.WriteLine("quit=" + Application._quitRequested + " state=" + server.Game.GameState);
+            int h = DateTime.Now.Hour;
+            Assert.Contains(server.Run($"timelock {h} {(h + 2) % 24}"), l => l.StartsWith("Can't change timelock while server is running"));
+            server.Frames(1);
+            Assert.Contains("Start can't equal end time", server.Run("timelock 25 30"));
+            Assert.Contains("Timelock set, server is currently: Open", server.Run($"timelock {h} {(h + 2) % 24}"));
+            Assert.False(server.Game.IsTimelockClosed);
+            Assert.Contains("Timelock set, server is currently: Closed", server.Run($"timelock {(h + 2) % 24} {h}"));
+            Assert.True(server.Game.IsTimelockClosed);
+            Assert.Equal((h + 2) % 24, server.Game.ServerConfig.TimeLockStartHour);
         }
+    }
+
+    public static TheoryData<string, string, Func<GameManager, object>, object> Setters =>
+        new TheoryData<string, string, Func<GameManager, object>, object>
+        {
+            { "friendlyfire 0", "Set friendlyfire to 0", g => g.ServerConfig.FriendlyFire, false },
+            { "startbaselimit 3", "Set startbaselimit to 3", g => g.ServerConfig.MaxStarterBaseDeployments, 3 },
+            { "afkkicktime 120", "Set AFK kick time to 120", g => g.ServerConfig.AfkKickTime, 120f },
+            { "chatspambudget 90", "Set chatspambudget to 90", g => g.ServerConfig.ChatSpamBudget, 90f },
+            { "mapurl http://Maps.Example/M.png", "Set MapURL to http://Maps.Example/M.png", g => g.ServerConfig.MapURL, "http://Maps.Example/M.png" },
+            { "bhopfriction 1", "Set bhopfriction to 1", g => g.ServerConfig.BHopFriction, true },
+            { "wipeinterval 3600", "Set WipeInterval to 3600", g => g.ServerConfig.WipeInterval, 3600 },
+            { "greetingmessage Hello There", "Set Server Greeting Message to Hello There", g => g.ServerConfig.GreetingMessage, "Hello There" },
+            { "servername My Server", null, g => g.ServerConfig.GameName, "My Server" },
+            { "maxping 250", null, g => g.ServerConfig.MaxPing, 250 },
+            { "combatlogtimeout 5000", null, g => g.ServerConfig.CombatLogTimeout, 1000f },
+            { "loadbalancerframebudget 10", null, g => g.ServerConfig.FrameBudget, 50f },
+            { "deferredspawnframebudget 250", null, g => g.ServerConfig.DeferredSpawnFrameBudget, 100f },
+            { "creativemode 1", null, g => g.ServerConfig.CreativeMode, true },
+            { "structuredecaydamage 2 8", "Set StructureDecayDamage to 2-8", g => ConstructionManager.StructureDecayDamage, new Vector2(2, 8) },
+            { "sendbuffersize 20000", "Set sendbuffersize to 20000", g => Network.config.sendBufferSize, 20000 },
+            { "networkloglevel debug", "Network log level set to: DEBUG", g => NetworkLog.minLevel, NetworkLogLevel.Debug },
+        };
+
+    [Theory]
+    [MemberData(nameof(Setters))]
+    public void SettingCommandsStoreTheValue(string command, string expectedLine, Func<GameManager, object> read, object expected)
+    {
+        var decay = ConstructionManager.StructureDecayDamage;
+        var logLevel = NetworkLog.minLevel;
+        try
+        {
+            using (var server = ConsoleScene.Start())
+            {
+                var lines = server.Run(command);
+                if (expectedLine != null) Assert.Contains(expectedLine, lines);
+                Assert.Equal(expected, read(server.Game));
+            }
+        }
+        finally
+        {
+            ConstructionManager.StructureDecayDamage = decay;
+            NetworkLog.minLevel = logLevel;
+        }
+    }
+
+    [Fact]
+    public void SettingCommandsWithoutArgumentPrintTheCurrentValue()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            server.Run("maxping 250");
+            server.Run("servername My Server");
+            Assert.Contains("maxping = 250", server.Run("maxping"));
+            Assert.Contains("Server name: My Server", server.Run("servername"));
+        }
+    }
+
+    [Fact]
+    public void HeadlessOnlySettingIsRefusedOnClient()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            server.Game.HeadlessBuild = false;
+            var before = server.Game.ServerConfig.MapURL;
+            Assert.Contains("Cannot use command on client!", server.Run("mapurl http://m.example/x"));
+            Assert.Equal(before, server.Game.ServerConfig.MapURL);
+        }
+    }
+
+    [Fact]
+    public void NetworkServerOnlyCommandNeedsAServer()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            try
+            {
+                Assert.Contains("Must be executed on server", server.Run("jumpqueue 76561198000000001"));
+                Network.InitializeServer(10, 12871);
+                Assert.Contains("Player not in queue", server.Run("jumpqueue 76561198000000001"));
+            }
+            finally { if (Network.isServer) Network.Disconnect(); }
+        }
+    }
+
+    [Theory]
+    [InlineData("version", "Protocl version: 189")]
+    [InlineData("checkid", "True")]
+    [InlineData("unloadassets", "Unloaded assets, current Mono memory allocated: ")]
+    [InlineData("dumploadbalancer", "You need to enable Monitoring Performance")]
+    public void DiagnosticCommandsPrintTheirReport(string command, string expectedStart)
+    {
+        using (var server = ConsoleScene.Start())
+            Assert.Contains(server.Run(command), l => l.StartsWith(expectedStart));
+    }
+
+    [Fact]
+    public void DumpLeaksListsBitStreamAndGenericPools()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            var report = server.Run("dumpleaks").Single();
+            Assert.Contains("BitStream Counts:", report);
+            Assert.Contains("Generic Pools:", report);
+            Assert.Contains("PooledIntList : ", report);
+        }
+    }
+
+    [Fact]
+    public void DumpCmdArgsListsTheProcessArguments()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            var expected = "Command line arguments:" + string.Concat(Environment.GetCommandLineArgs().Select(a => "\n" + a));
+            Assert.Contains(expected, server.Run("dumpcmdargs"));
+        }
+    }
+
+    [Fact]
+    public void DeletePreferenceRemovesKeyWithSpacesAndCaseAndDeletePrefsClearsAll()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            ConfigurationManager.SetString("Chat Colour", "red");
+            Assert.Contains("Deleted key with name 'Chat Colour'", server.Run("deletepreference Chat Colour"));
+            Assert.False(ConfigurationManager.HasKey("Chat Colour"));
+            Assert.Contains("No key with name 'Chat Colour' found!", server.Run("deletepreference Chat Colour"));
+
+            ConfigurationManager.SetString("GameName", "Kept?");
+            Assert.Contains("Deleted all player preferences.", server.Run("deleteprefs"));
+            Assert.False(ConfigurationManager.HasKey("GameName"));
+        }
+    }
+
+    [Fact]
+    public void PlayerIdPrintsAndCopiesTheLocalId()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            Assert.Contains("LocalId: 0(Copied to clipboard)", server.Run("playerid"));
+            Assert.Equal("0", TextEditor.Clipboard);
+        }
+    }
+
+    [Fact]
+    public void NoLevelSmokeSequenceFromStartupCommands()
+    {
+        File.WriteAllText("autoexec.cfg", "version;dumpcmdargs;servername t;maxplayers 10;ban 123;unban 123;quit");
+        File.Delete("banlist.txt");
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                server.Frames(3);
+                Assert.Contains("Game version: 1.0.0.6", server.Log);
+                Assert.Contains(server.Log, l => l.StartsWith("Command line arguments:"));
+                Assert.Equal("t", server.Game.ServerConfig.GameName);
+                Assert.Equal(10, server.Game.ServerConfig.MaxPlayers);
+                Assert.Contains("User banned 123", server.Log);
+                Assert.Contains("User unbanned", server.Log);
+                Assert.Empty(File.ReadAllLines("banlist.txt"));
+                Assert.True(Application._quitRequested);
+            }
+        }
+        finally { File.Delete("autoexec.cfg"); File.Delete("banlist.txt"); }
     }
 }

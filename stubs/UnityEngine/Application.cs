@@ -25,6 +25,9 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
 
+        // Tests: handlers of a previous run's (destroyed) scene would otherwise keep receiving every log line.
+        internal static void ResetLogListeners() { logMessageReceived = null; logMessageReceivedThreaded = null; }
+
         internal static bool HasLogListeners { get { return logMessageReceived != null || logMessageReceivedThreaded != null; } }
 
         // As in the engine, a message logged from inside a log handler is printed but raises no handler again.

@@ -102,6 +102,7 @@ namespace UnityEngine
             _invokes.Clear(); _destroys.Clear();
             Time.ResetAll();
             Application._quitRequested = false;
+            Application.ResetLogListeners();
         }
         #endregion
 

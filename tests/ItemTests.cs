@@ -1,0 +1,112 @@
+using System.Linq;
+using uLink;
+using UnityEngine;
+using Xunit;
+
+public class ItemTests
+{
+    [Theory]
+    [InlineData(new[] { 120 }, new[] { 50, 50, 20 })]
+    [InlineData(new[] { 30, 30 }, new[] { 50, 10 })]
+    [InlineData(new[] { 50, 1 }, new[] { 50, 1 })]
+    public void GivenItemsFillPartStacksFirstThenNewStacksOfMaxSize(int[] gives, int[] stacks)
+    {
+        using (var world = new ItemWorld())
+        {
+            var storage = world.Storage(10);
+            world.Host(storage);
+            foreach (int count in gives)
+                GlobalItemManager.Instance.GiveItem(world.Rope, count, storage);
+
+            Assert.Equal(stacks, ItemWorld.Stacks(storage));
+        }
+    }
+
+    [Fact]
+    public void MoveItemRpcMovesAStackIntoAnotherStorageAndMergesOnAMatchingStack()
+    {
+        using (var world = new ItemWorld())
+        {
+            var target = world.Storage(10);
+            var source = world.Storage(11);
+            world.Host(target, source);
+            var moved = world.Stack(source, 0, 7);
+            world.Stack(source, 1, 48);
+            world.Stack(target, 4, 45);
+
+            NetworkTests.Move(target, source, 0, 2);
+            Assert.Same(moved, target.GetSlot(2));
+            Assert.Same(target, moved.GetContainer());
+            Assert.Null(source.GetSlot(0));
+
+            NetworkTests.Move(target, source, 1, 4);
+            Assert.Equal(50, target.GetSlot(4).StackSize);
+            Assert.Equal(43, source.GetSlot(1).StackSize);
+        }
+    }
+
+    [Fact]
+    public void SavedItemLoadsBackUnderItsIdAndNewItemsGetHigherIds()
+    {
+        using (var world = new ItemWorld())
+        {
+            var storage = world.Storage(10);
+            world.Host(storage);
+            world.Stack(storage, 0, 1);
+            var saved = world.Stack(storage, 1, 17);
+
+            // As GameSerializer writes an item record into the save's item block and reads it back after a restart.
+            var pool = HNetworkManager.Instance.BitStreamPool;
+            var record = pool.GetFrameLease();
+            var block = pool.GetFrameLease();
+            ItemSerializer.WriteFullItemWithAssetGuid(record.Stream, saved);
+            block.WriteBitStream(record.Stream);
+            GlobalItemManager.Instance.Reset();
+            var read = new BitStream(block.Stream._data.Take(block.Stream.ByteLength).ToArray(), false).ReadBitStreamFrameLease();
+            var loaded = ItemSerializer.ReadFullItemWithAssetGuid(read.Stream);
+            GlobalItemManager.Instance.SetMaxItemId(loaded.ItemId);
+
+            Assert.Equal(saved.ItemId, loaded.ItemId);
+            Assert.Same(world.Rope, loaded.Generator);
+            Assert.Equal(17, loaded.StackSize);
+            Assert.Same(loaded, GlobalItemManager.Instance.GetItem(saved.ItemId, false));
+            Assert.True(GlobalItemManager.Instance.CreateItem(world.Rope).ItemId > loaded.ItemId);
+        }
+    }
+
+    [Theory]
+    [InlineData("dumpitemsubs", "dumpitemsubs must be run on server by an admin")]
+    [InlineData("dumpemptyitemsubs", "dumpemptyitemsubs must be run on server by an admin")]
+    [InlineData("dumpambersubs", "dumpambersubs must be run on server by an admin")]
+    [InlineData("checkitemsubpooling", "checkitemsubpooling must be run on server by an admin")]
+    [InlineData("g rope 5", "Must be client connected to a server.")]
+    public void ItemCommandsAreRefusedOutsideTheirNetworkRole(string command, string refusal)
+    {
+        using (var server = new HeadlessServer())
+        {
+            server.Frames(1);
+            Assert.Contains(refusal, server.Run(command));
+        }
+    }
+
+    [Fact]
+    public void ItemSubscriptionDumpsListStakeFuelAndUnwatchedItems()
+    {
+        using (var world = new ItemWorld())
+        {
+            var storage = world.Stake(10);
+            world.Host(storage);
+            var fuel = world.Stack(storage, 0, 5);
+            var loose = world.Stack(storage, 1, 2);
+            world.Server.Frames(2);
+
+            string subs = string.Join("\n", world.Server.Run("dumpitemsubs"));
+            Assert.Contains(fuel + ": 1", subs);
+            Assert.DoesNotContain(loose.ToString(), subs);
+            string empty = string.Join("\n", world.Server.Run("dumpemptyitemsubs"));
+            Assert.Contains(loose.ToString(), empty);
+            Assert.DoesNotContain(fuel + "\n", empty);
+            Assert.Contains("Checked 1 subscription sets, 0 errors", world.Server.Run("checkitemsubpooling"));
+        }
+    }
+}

@@ -1,0 +1,238 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using HurtworldSerialization;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+public class PersistenceTests
+{
+    [Theory]
+    [InlineData(0)]
+    [InlineData(7)]
+    [InlineData(100000)]
+    public void CompressorRoundTripKeepsBytesBehindLengthPrefix(int size)
+    {
+        var data = new byte[size];
+        new System.Random(size).NextBytes(data);
+        var packed = Compressor.Compress(data);
+        Assert.Equal(size, BitConverter.ToInt32(packed, 0));
+        Assert.Equal(data, Compressor.Decompress(packed));
+        if (size > 0) Assert.ThrowsAny<Exception>(() => Compressor.Decompress(packed.Take(packed.Length / 2).ToArray()));
+    }
+
+    /// <summary>
+    /// Enters the hosting state the level load would reach. The day/night clock reads the level's sky settings, which
+    /// no level provides here, so it is taken off the state-change event first.
+    /// </summary>
+    internal static void Host(HeadlessServer server)
+    {
+        foreach (var d in server.Game.OnGameStateChange.GetInvocationList())
+            if (d.Target is TimeManager) server.Game.OnGameStateChange -= (GameManager.GameStateChangeEvent)d;
+        server.Game.GameState = EGameState.Hosting;
+    }
+
+    static string TempSaveDir()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "savetest_" + Guid.NewGuid().ToString("N")) + "/";
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>Runs frames until the save thread has written the file (it polls every 500 ms).</summary>
+    static bool WaitForFile(HeadlessServer server, string path)
+    {
+        for (int i = 0; i < 25 && !File.Exists(path); i++) { server.Frames(); Thread.Sleep(100); }
+        server.Frames();
+        return File.Exists(path);
+    }
+
+    [Fact]
+    public void SaveServerWritesSaveIntoSavePathAndLoadServerRestoresPlayers()
+    {
+        var dir = TempSaveDir();
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                server.Frames(2);
+                Assert.Contains("Set savepath to " + dir, server.Run("savepath " + dir));
+                Assert.Contains("Must be executed on the server", server.Run("saveserver world1"));
+                var id = new CSteamID(76561198000000001UL);
+                server.Game.GetIdentifierMap()[id] = new PlayerIdentity { SteamId = id, Name = "Alice", StarterBaseCount = 2, PlayerStateByes = new byte[] { 1, 2, 3 } };
+                Host(server);
+
+                Assert.Contains("Starting game save to file " + dir + "world1.hwb", server.Run("saveserver world1"));
+                Assert.True(WaitForFile(server, dir + "world1.hwb"));
+                Assert.Contains("Writing to disk completed from background thread", server.Log);
+
+                server.Game.GetIdentifierMap().Clear();
+                var lines = server.Run("loadserver world1");
+                Assert.Contains("Saved with version 1.0.0.6", lines);
+                Assert.Contains(lines, l => l.StartsWith("World Load Complete: 1 Players, 0 Items, 0 Constructions."));
+                var loaded = server.Game.GetIdentity(id.m_SteamID);
+                Assert.Equal("Alice", loaded.Name);
+                Assert.Equal(2, loaded.StarterBaseCount);
+                Assert.Equal(new byte[] { 1, 2, 3 }, loaded.PlayerStateByes);
+            }
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AutosaveWritesMapSaveOnlyWhenEnabled(bool enabled)
+    {
+        var dir = TempSaveDir();
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                server.Frames(2);
+                server.Run("savepath " + dir);
+                server.Run("autosaveenabled " + (enabled ? "1" : "0"));
+                server.Game.ServerConfig.Map = "testmap";
+                Host(server);
+                Time.maximumDeltaTime = 600f;
+                EngineLoop.RunFrame(501f);
+                Assert.Equal(enabled, WaitForFile(server, dir + "autosave_testmap.hwb"));
+            }
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void LoadingSaveFromIncompatibleVersionMovesItToWipeBackupsAndQuits()
+    {
+        var dir = TempSaveDir();
+        var wipeDir = Path.GetFullPath(Path.Combine(Application.dataPath, "..", "WipeBackups"));
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                server.Frames(2);
+                server.Run("savepath " + dir);
+                var stream = new uLink.BitStream(false);
+                stream.Write(new Version(0, 9, 0, 0));
+                File.WriteAllBytes(dir + "old.hwb", Compressor.Compress(stream));
+                Host(server);
+
+                var lines = server.Run("loadserver old");
+                Assert.Contains("The server has been wiped. Your old saves are now in /WipeBackups/", lines);
+                Assert.False(File.Exists(dir + "old.hwb"));
+                Assert.Single(Directory.GetFiles(wipeDir, "*_wipeBackup.hwb"));
+                Assert.True(Application._quitRequested);
+            }
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+            if (Directory.Exists(wipeDir)) Directory.Delete(wipeDir, true);
+        }
+    }
+
+    [Fact]
+    public void OverdueWipeScheduleShutsDownHostingServer()
+    {
+        using (var server = new HeadlessServer())
+        {
+            server.Frames(2);
+            server.Run("wipeinterval 3600");
+            server.Run("autowipe 1");
+            server.Run("setlastwipe 0 1 1 2020");
+            Host(server);
+            server.Frames();
+            Assert.Contains("Shutting down due to scheduled wipe.", server.Log);
+        }
+    }
+
+    [Theory]
+    [InlineData(true, "setlastwipe 0 1 1 2020", 1577836800)]
+    [InlineData(true, "setlastwipe 13 15 6 2021", 1623762000)]
+    [InlineData(true, "setlastwipe 0 31 2 2020", -1)]
+    [InlineData(true, "setlastwipe 5", -1)]
+    [InlineData(false, "setlastwipe 0 1 1 2020", -1)]
+    public void SetLastWipeStoresUtcStampOnlyOnHeadlessServerWithValidDate(bool headless, string command, int expected)
+    {
+        using (var server = new HeadlessServer())
+        {
+            server.Frames(2);
+            server.Game.HeadlessBuild = headless;
+            var lines = server.Run(command);
+            Assert.Equal(expected, GameSerializer.Instance.CurrentSaveCreationTimestamp);
+            if (expected < 0) Assert.Contains(lines, l => l.StartsWith(headless ? "Expected in UTC" : "setlastwipe can only be changed on server!"));
+        }
+    }
+
+    [Fact]
+    public void BackupCopiesSaveIntoAutosaveBackupsWithStamp()
+    {
+        using (var server = new HeadlessServer())
+        {
+            try
+            {
+                SerializationUtilities.Backup("bk_missing");
+                Assert.Contains("Couldnt find data save", server.Log);
+                File.WriteAllBytes("bk_test.hwb", new byte[] { 9, 8, 7 });
+                SerializationUtilities.Backup("bk_test");
+                var copy = Assert.Single(Directory.GetFiles("AutosaveBackups", "bk_test_*.hwb"));
+                Assert.Equal(new byte[] { 9, 8, 7 }, File.ReadAllBytes(copy));
+                Assert.True(File.Exists("bk_test.hwb"));
+            }
+            finally
+            {
+                File.Delete("bk_test.hwb");
+                if (Directory.Exists("AutosaveBackups")) Directory.Delete("AutosaveBackups", true);
+            }
+        }
+    }
+
+    [Fact]
+    public void ClientTakesServerSettingsOnlyFromServer()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var sent = new ServerConfig { BHopFriction = true, MapEnabled = false, MapURL = "http://maps.example/m.png", ItemPingEnabled = false };
+            var stream = new uLink.BitStream(false);
+            sent.WriteToStreamForClient(stream);
+            var client = server.Game.ServerConfig;
+
+            server.Game.ReadServerConfig(new uLink.BitStream(stream._data, false), new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(3)));
+            Assert.True(client.MapEnabled);
+
+            server.Game.ReadServerConfig(new uLink.BitStream(stream._data, false), new uLink.NetworkMessageInfo(uLink.NetworkPlayer.server));
+            Assert.Equal((true, false, "http://maps.example/m.png", false), (client.BHopFriction, client.MapEnabled, client.MapURL, client.ItemPingEnabled));
+        }
+    }
+
+    [Fact]
+    public void OptionsPersistAcrossRunsThroughPlayerPrefs()
+    {
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                var options = Singleton<OptionsManager>.Instance;
+                options.Mixer = new UnityEngine.Audio.AudioMixer();
+                var config = options.CurrentOptions;
+                config.MasterVolume = 37f;
+                config.EnableChatSounds = !config.EnableChatSounds;
+                options.SetNewConfiguration(config);
+                PlayerPrefs.ResetCache();
+                EngineLoop.Reset();
+
+                var reloaded = Singleton<OptionsManager>.Instance.CurrentOptions;
+                Assert.Equal(37f, reloaded.MasterVolume);
+                Assert.Equal(config.EnableChatSounds, reloaded.EnableChatSounds);
+            }
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey("HWConfig");
+            PlayerPrefs.DeleteKey("UnitySelectMonitor");
+        }
+    }
+}
