@@ -7,16 +7,9 @@ using System;
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = false)]
 public class PoolAttribute : Attribute
 {
-	/// <summary>The size used when a type has no attribute (see ClassInstancePool.GetTypePool).</summary>
-	private const int DefaultInitialPool = 5;
-
 	public int InitialPool { get; private set; }
 
 	public bool Lazy { get; private set; }
-
-	public PoolAttribute() : this(DefaultInitialPool)
-	{
-	}
 
 	public PoolAttribute(int initialPool, bool lazy = true)
 	{
