@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Helpers for arrays, lists and other collections, and the auth-ticket hash of a byte array.
@@ -12,11 +11,6 @@ public static class ArrayExtensions
 		T temp = a;
 		a = b;
 		b = temp;
-	}
-
-	public static bool IsNullOrEmpty<T>(this IList<T> list)
-	{
-		return list == null || list.Count == 0;
 	}
 
 	public static bool IsNullOrEmpty<T>(this List<T> list)

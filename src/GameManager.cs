@@ -1699,6 +1699,7 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
 		session.IsAdmin = false;
 
 		_steamIdSession[steamId] = session;
+		_playerSessions[player] = session;
 		// Sessions are also keyed by a hash of the auth ticket. The disconnect code rebuilds this
 		// key from the same buffer, so the buffer must not change while the session lives.
 		_userTokenMap[authTicketBuffer.ComputeHash()] = session;

@@ -20,11 +20,6 @@ public static class GameObjectExtensions
 		return component;
 	}
 
-	public static T GetOrAddComponent<T>(this Component component) where T : Component
-	{
-		return component.gameObject.GetOrAddComponent<T>();
-	}
-
 	public static Component GetOrAddComponent(this GameObject go, Type type)
 	{
 		Component component = go.GetComponent(type);

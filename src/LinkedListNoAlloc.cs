@@ -91,24 +91,6 @@ public class LinkedListNoAlloc<T>
         count--;
     }
 
-    public void RemoveFirst()
-    {
-        if (first == null)
-        {
-            throw new InvalidOperationException("The list is empty.");
-        }
-        Remove(first);
-    }
-
-    public void RemoveLast()
-    {
-        if (first == null)
-        {
-            throw new InvalidOperationException("The list is empty.");
-        }
-        Remove(first.back);
-    }
-
     /// <summary>
     /// The first node holding value, or null.
     /// </summary>

@@ -70,11 +70,6 @@ public static class VectorExtensions
 		return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z);
 	}
 
-	public static bool IsNan(this Vector2 v)
-	{
-		return float.IsNaN(v.x) || float.IsNaN(v.y);
-	}
-
 	/// <summary>
 	/// NaN components become 0.
 	/// </summary>

@@ -44,7 +44,8 @@ public class PersistenceTests
     /// <summary>Runs frames until the save thread has written the file (it polls every 500 ms).</summary>
     static bool WaitForFile(HeadlessServer server, string path)
     {
-        for (int i = 0; i < 25 && !File.Exists(path); i++) { server.Frames(); Thread.Sleep(100); }
+        // The save thread reports back to the main thread once the file is fully written.
+        for (int i = 0; i < 50 && !server.Log.Contains("Writing to disk completed from background thread"); i++) { server.Frames(); Thread.Sleep(100); }
         server.Frames();
         return File.Exists(path);
     }

@@ -24,9 +24,6 @@ namespace BKSystem.IO
 			}
 		}
 
-		// Length and position are in bits.
-		public long Length { get { return _length; } }
-
 		public long Position
 		{
 			get { return _position; }

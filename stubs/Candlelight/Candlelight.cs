@@ -1,5 +1,5 @@
 // Stand-in for Candlelight (HyperText UI library and its core helpers): the HyperText component keeps its text;
-// ColorHSV and StringX.ToHexString convert colours for real.
+// ColorHSV converts colours for real.
 using System;
 using UnityEngine;
 
@@ -61,14 +61,6 @@ namespace Candlelight
 		}
 	}
 
-	public static class StringX
-	{
-		// "#RRGGBBAA", as rich-text colour tags take it.
-		public static string ToHexString(Color32 color)
-		{
-			return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", color.r, color.g, color.b, color.a);
-		}
-	}
 }
 
 namespace Candlelight.UI

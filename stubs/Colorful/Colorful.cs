@@ -17,10 +17,8 @@ namespace Colorful
 
 	public class BrightnessContrastGamma : MonoBehaviour
 	{
-		public float Brightness;
 		public float Contrast;
 		public Vector3 ContrastCoeff = new Vector3(0.5f, 0.5f, 0.5f);
-		public float Gamma = 1f;
 	}
 
 	public class Vintage : MonoBehaviour
@@ -31,8 +29,6 @@ namespace Colorful
 			Toaster,
 		}
 
-		public InstragramFilter Filter;
-		public float Amount = 1f;
 	}
 
 	public class VintageFast : MonoBehaviour

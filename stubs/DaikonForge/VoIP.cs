@@ -107,10 +107,6 @@ namespace DaikonForge.VoIP
 			Buffer.BlockCopy(source, sourceIndex * size, _items, destinationIndex * size, count);
 		}
 
-		public void CopyTo(int sourceIndex, T[] destination, int destinationIndex, int count)
-		{
-			Array.Copy(_items, sourceIndex, destination, destinationIndex, count);
-		}
 	}
 
 	public static class TempArray<T>

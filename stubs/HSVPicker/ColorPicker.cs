@@ -9,7 +9,6 @@ public class ColorPicker : MonoBehaviour
 	private Color _color = Color.red;
 
 	public ColorChangedEvent onValueChanged = new ColorChangedEvent();
-	public HSVChangedEvent onHSVChanged = new HSVChangedEvent();
 
 	public Color CurrentColor
 	{

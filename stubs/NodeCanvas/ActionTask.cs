@@ -11,7 +11,6 @@ namespace NodeCanvas.Framework
 	{
 		[NonSerialized] private Status _status = Status.Resting;
 
-		public Status status { get { return _status; } }
 		public bool isRunning { get { return _status == Status.Running; } }
 		///Time the action has been running (sum of the deltas it was ticked with).
 		public float elapsedTime { get; private set; }
@@ -31,8 +30,6 @@ namespace NodeCanvas.Framework
 			return _status;
 		}
 
-		///Ends with success.
-		public void EndAction() { EndAction(true); }
 		///Ends the running action: true success, false failure, null interrupted (back to Resting).
 		public void EndAction(bool? success) {
 			if (_status != Status.Running) { return; }

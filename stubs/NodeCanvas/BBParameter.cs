@@ -55,7 +55,6 @@ namespace NodeCanvas.Framework
 		[SerializeField] private T _value;
 
 		public BBParameter() { }
-		public BBParameter(T value) { _value = value; }
 
 		public override Type varType { get { return typeof(T); } }
 

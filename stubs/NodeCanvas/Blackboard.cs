@@ -7,13 +7,8 @@ namespace NodeCanvas.Framework
 {
 	public interface IBlackboard
 	{
-		Dictionary<string, Variable> variables { get; }
 		Variable GetVariable(string varName, Type ofType = null);
-		Variable<T> GetVariable<T>(string varName);
-		T GetValue<T>(string varName);
-		Variable SetValue(string varName, object value);
 		Variable AddVariable(string varName, Type type);
-		Variable<T> AddVariable<T>(string varName);
 	}
 
 	///Binds a BBParameter field to a blackboard variable only (inspector hint).

@@ -9,8 +9,6 @@ namespace NodeCanvas.Framework
 	{
 		[SerializeField] private bool _invert;
 
-		public bool invert { get { return _invert; } set { _invert = value; } }
-
 		///Binds agent and blackboard and returns OnCheck (inverted when set); false when the task can't bind.
 		public bool CheckCondition(Component agent, IBlackboard blackboard) {
 			if (!Set(agent, blackboard)) { return false; }

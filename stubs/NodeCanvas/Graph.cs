@@ -40,26 +40,6 @@ namespace NodeCanvas.Framework
 		///Delta of the current UpdateGraph call.
 		public float deltaTime { get; private set; }
 
-		///Adds a node of type T (it becomes the prime node if there is none).
-		public T AddNode<T>() where T : Node, new() {
-			var node = new T();
-			node.graph = this;
-			_nodes.Add(node);
-			if (_primeNode == null) { _primeNode = node; }
-			node.OnValidate(this);
-			return node;
-		}
-
-		///Connects source to target with a new connection of the type the graph uses.
-		public Connection ConnectNodes(Node sourceNode, Node targetNode) {
-			var connection = (Connection)Activator.CreateInstance(connectionType);
-			connection.sourceNode = sourceNode;
-			connection.targetNode = targetNode;
-			sourceNode.outConnections.Add(connection);
-			targetNode.inConnections.Add(connection);
-			return connection;
-		}
-
 		[Serializable]
 		private class GraphData
 		{
@@ -166,21 +146,6 @@ namespace NodeCanvas.Framework
 			OnGraphStarted();
 		}
 
-		///Ticks the running graph once.
-		public void UpdateGraph(float delta) {
-			if (!isRunning) { return; }
-			deltaTime = delta;
-			elapsedTime += delta;
-			OnGraphUpdate();
-		}
-
-		public void Pause() {
-			if (!isRunning) { return; }
-			isRunning = false;
-			isPaused = true;
-			OnGraphPaused();
-		}
-
 		public void Stop(bool success = true) {
 			if (!isRunning && !isPaused) { return; }
 			isRunning = false;
@@ -244,7 +209,6 @@ namespace NodeCanvas.Framework
 		///The given name, else the type name.
 		public string name { get { return string.IsNullOrEmpty(_name) ? GetType().Name : _name; } set { _name = value; } }
 		public Graph graph { get { return _graph; } set { _graph = value; } }
-		public List<Connection> inConnections { get { return _inConnections; } }
 		public List<Connection> outConnections { get { return _outConnections; } }
 		public Status status { get { return _status; } protected set { _status = value; } }
 		public Component graphAgent { get { return _graph != null ? _graph.agent : null; } }
@@ -263,7 +227,6 @@ namespace NodeCanvas.Framework
 		[SerializeField] private Node _targetNode;
 		[SerializeField] private bool _isDisabled;
 
-		public Node sourceNode { get { return _sourceNode; } set { _sourceNode = value; } }
 		public Node targetNode { get { return _targetNode; } set { _targetNode = value; } }
 		public Graph graph { get { return _sourceNode != null ? _sourceNode.graph : null; } }
 		public bool isActive { get { return !_isDisabled; } set { _isDisabled = !value; } }

@@ -10,8 +10,6 @@ namespace NodeCanvas.Framework
 	///What owns and runs tasks (a graph): the agent and blackboard they work with.
 	public interface ITaskSystem
 	{
-		Component agent { get; }
-		IBlackboard blackboard { get; }
 	}
 
 	public interface ITaskAssignable { Task task { get; set; } }

@@ -17,7 +17,5 @@ namespace Oxide.Core.Libraries.Covalence
 	// A plug-in's view of a connected player; nothing here creates one.
 	public interface IPlayer
 	{
-		string Id { get; }
-		string Name { get; }
 	}
 }

@@ -21,8 +21,6 @@ namespace Rewired
 	public struct InputActionEventData
 	{
 		public InputActionEventType eventType;
-		public int actionId;
-		public string actionName;
 		internal bool buttonValue;
 
 		public bool GetButton() { return buttonValue; }

@@ -5,13 +5,10 @@ namespace Steamworks
 {
 	public struct CSteamID : IEquatable<CSteamID>, IComparable<CSteamID>
 	{
-		public static readonly CSteamID Nil = new CSteamID();
 
 		public ulong m_SteamID;
 
 		public CSteamID(ulong ulSteamID) { m_SteamID = ulSteamID; }
-
-		public bool IsValid() { return m_SteamID != 0; }
 
 		public bool Equals(CSteamID other) { return m_SteamID == other.m_SteamID; }
 		public override bool Equals(object obj) { return obj is CSteamID other && Equals(other); }

@@ -3,7 +3,6 @@ namespace Steamworks
 {
 	public struct DownloadItemResult_t
 	{
-		public AppId_t m_unAppID;
 		public PublishedFileId_t m_nPublishedFileId;
 		public EResult m_eResult;
 	}
@@ -13,19 +12,16 @@ namespace Steamworks
 		public UGCQueryHandle_t m_handle;
 		public EResult m_eResult;
 		public uint m_unNumResultsReturned;
-		public uint m_unTotalMatchingResults;
 	}
 
 	public struct GameRichPresenceJoinRequested_t
 	{
-		public CSteamID m_steamIDFriend;
 		public string m_rgchConnect;
 	}
 
 	public struct GameServerChangeRequested_t
 	{
 		public string m_rgchServer;
-		public string m_rgchPassword;
 	}
 
 	public struct SteamServersConnected_t
@@ -35,7 +31,6 @@ namespace Steamworks
 	public struct SteamServerConnectFailure_t
 	{
 		public EResult m_eResult;
-		public bool m_bStillRetrying;
 	}
 
 	public struct SteamServersDisconnected_t

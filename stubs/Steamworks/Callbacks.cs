@@ -27,11 +27,6 @@ namespace Steamworks
 			lock (_lock) { (gameServer ? _server : _client).Add(cb); }
 		}
 
-		internal static void Unregister(ICallbackBase cb)
-		{
-			lock (_lock) { _server.Remove(cb); _client.Remove(cb); }
-		}
-
 		internal static void Post(object payload, bool gameServer)
 		{
 			lock (_lock) { (gameServer ? _pendingServer : _pendingClient).Enqueue(payload); }
@@ -50,11 +45,6 @@ namespace Steamworks
 		internal static void Wait(ICallResultBase cr)
 		{
 			lock (_lock) { if (!_waiting.Contains(cr)) _waiting.Add(cr); }
-		}
-
-		internal static void Cancel(ICallResultBase cr)
-		{
-			lock (_lock) { _waiting.Remove(cr); }
 		}
 
 		internal static void Run(bool gameServer)
@@ -111,9 +101,6 @@ namespace Steamworks
 		public static Callback<T> Create(DispatchDelegate func) { return new Callback<T>(func, false); }
 		public static Callback<T> CreateGameServer(DispatchDelegate func) { return new Callback<T>(func, true); }
 
-		public void Unregister() { CallbackDispatcher.Unregister(this); }
-		public void Dispose() { Unregister(); }
-
 		Type CallbackDispatcher.ICallbackBase.PayloadType { get { return typeof(T); } }
 		void CallbackDispatcher.ICallbackBase.Dispatch(object payload) { _func?.Invoke((T)payload); }
 	}
@@ -135,9 +122,6 @@ namespace Steamworks
 			_call = hAPICall;
 			CallbackDispatcher.Wait(this);
 		}
-
-		public void Cancel() { CallbackDispatcher.Cancel(this); }
-		public void Dispose() { Cancel(); }
 
 		ulong CallbackDispatcher.ICallResultBase.Call { get { return _call.m_SteamAPICall; } }
 		void CallbackDispatcher.ICallResultBase.Complete(object payload, bool ioFailure) { _func?.Invoke((T)payload, ioFailure); }

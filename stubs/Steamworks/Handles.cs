@@ -24,8 +24,6 @@ namespace Steamworks
 
 	public struct UGCUpdateHandle_t
 	{
-		public ulong m_UGCUpdateHandle;
-		public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; }
 	}
 
 	public struct UGCQueryHandle_t
@@ -83,16 +81,8 @@ namespace Steamworks
 		private ushort m_usQueryPort;
 		private uint m_unIP;
 
-		public void Init(uint ip, ushort usQueryPort, ushort usConnectionPort)
-		{
-			m_unIP = ip;
-			m_usQueryPort = usQueryPort;
-			m_usConnectionPort = usConnectionPort;
-		}
-
 		public uint GetIP() { return m_unIP; }
 		public ushort GetQueryPort() { return m_usQueryPort; }
-		public ushort GetConnectionPort() { return m_usConnectionPort; }
 
 		public string GetConnectionAddressString()
 		{
@@ -124,7 +114,6 @@ namespace Steamworks
 
 	public struct SteamUGCDetails_t
 	{
-		public PublishedFileId_t m_nPublishedFileId;
 		public EResult m_eResult;
 	}
 }

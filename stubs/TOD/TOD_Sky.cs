@@ -8,7 +8,6 @@ public class TOD_CycleParameters
 {
 	public float Hour = 12f;
 	public float Latitude;
-	public float Longitude;
 }
 
 [Serializable]
@@ -62,9 +61,6 @@ public class TOD_Sky : MonoBehaviour, ISkybox
 	}
 
 	public Vector3 SunDirection { get { return transform.TransformDirection(GetSunRayDirection()); } }
-
-	// The moon is kept opposite the sun.
-	public Vector3 MoonDirection { get { return -SunDirection; } }
 
 	// Equinox sun: hour angle from the cycle hour, altitude and azimuth from the latitude.
 	private void UpdateCelestials()

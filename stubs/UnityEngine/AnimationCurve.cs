@@ -35,7 +35,6 @@ namespace UnityEngine
 
         public Keyframe[] keys { get { return m_Keys.ToArray(); } set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); } }
         public int length { get { return m_Keys.Count; } }
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
         public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
         public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
@@ -47,14 +46,6 @@ namespace UnityEngine
             Sort();
             return m_Keys.FindIndex(k => k.time == key.time);
         }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            m_Keys.Add(key);
-            Sort();
-            return m_Keys.FindIndex(k => k.time == key.time);
-        }
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
         // Sets both tangents of the key to the mean of the slopes to its neighbours; src only passes weight 0.
         public void SmoothTangents(int index, float weight)
         {
@@ -98,18 +89,10 @@ namespace UnityEngine
             }
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        }
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application, RuntimePlatform and SystemLanguage (Unity engine API): paths, platform facts, log events and the quit request.
+// Stand-in for UnityEngine.Application and RuntimePlatform (Unity engine API): paths, platform facts, log events and the quit request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,9 +10,6 @@ namespace UnityEngine
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
     }
-    public enum SystemLanguage { English = 10, Unknown = 42 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
     public static class Application
     {
@@ -54,40 +51,18 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath
-        {
-            get { string p = Path.Combine(Path.GetTempPath(), "UnityCache"); Directory.CreateDirectory(p); return p; }
-        }
 
-        public static bool isBatchMode { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isConsolePlatform { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static string version { get; internal set; } = "1.0";
-        public static string unityVersion { get { return "5.6.0f3"; } }
-        public static string productName { get; internal set; } = "Game";
-        public static string companyName { get; internal set; } = "";
-        public static string identifier { get { return ""; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         // Licence check: the stand-in answers false; only tests may set it.
         public static bool genuine { get; internal set; }
-        public static bool genuineCheckAvailable { get { return true; } }
 
         public static void Quit() { _quitRequested = true; }
-        public static void Quit(int exitCode) { _quitRequested = true; }
         internal static void RaiseQuitting() { quitting?.Invoke(); }
-        public static void OpenURL(string url) { }
         public static void CaptureScreenshot(string filename) { }
-        public static void CaptureScreenshot(string filename, int superSize) { }
 
         public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { _stackTraceTypes[logType] = stackTraceType; }
         public static StackTraceLogType GetStackTraceLogType(LogType logType)

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
@@ -34,7 +33,6 @@ namespace UnityEngine
     {
         public readonly bool showAlpha, hdr;
         public readonly float minBrightness, maxBrightness, minExposureValue, maxExposureValue;
-        public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
         public ColorUsageAttribute(bool showAlpha, bool hdr, float minBrightness, float maxBrightness, float minExposureValue, float maxExposureValue)
         {
             this.showAlpha = showAlpha; this.hdr = hdr; this.minBrightness = minBrightness; this.maxBrightness = maxBrightness;
@@ -59,7 +57,6 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
@@ -72,8 +69,6 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisallowMultipleComponent : Attribute { }
@@ -88,7 +83,6 @@ namespace UnityEngine
     {
         public RuntimeInitializeLoadType loadType { get; private set; }
         public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
     }
 
     public interface ISerializationCallbackReceiver
@@ -105,7 +99,6 @@ namespace UnityEngine.Serialization
     {
         readonly string m_oldName;
         public FormerlySerializedAsAttribute(string oldName) { m_oldName = oldName; }
-        public string oldName { get { return m_oldName; } }
     }
 }
 

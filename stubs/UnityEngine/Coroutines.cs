@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine coroutine and yield types (Unity engine API): Coroutine, YieldInstruction, WaitFor*, CustomYieldInstruction, AsyncOperation; EngineLoop resumes them.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -14,7 +13,6 @@ namespace UnityEngine
         internal object Waiting;
         internal double ResumeAt;
         internal bool Finished;
-        internal Coroutine Parent;
         internal Coroutine() { }
     }
 
@@ -33,36 +31,12 @@ namespace UnityEngine
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly double _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.RealtimeDouble + time; }
-        public override bool keepWaiting { get { return Time.RealtimeDouble < _until; } }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return _predicate(); } }
-    }
 
     // Loads in the stand-in finish at once, so an operation is done when it is made.
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
         public float progress { get; internal set; } = 1f;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { value?.Invoke(this); }
-            remove { }
-        }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class StackTraceUtility
     {
         public static string ExtractStackTrace() { return new StackTrace(1, true).ToString(); }
-        public static string ExtractStringFromException(object exception) { return exception?.ToString() ?? ""; }
     }
 
     public static class Debug
@@ -18,7 +17,6 @@ namespace UnityEngine
         static readonly object _lock = new object();
 
         public static bool isDebugBuild { get { return true; } }
-        public static bool developerConsoleVisible { get; set; }
 
         internal static void Write(LogType type, string message, string stackTrace)
         {
@@ -51,22 +49,12 @@ namespace UnityEngine
             if (exception == null) return;
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-        public static void LogAssertion(object message) { Write(LogType.Assert, Str(message), null); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), null); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, Str(message), null); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), null); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

@@ -360,10 +360,6 @@ namespace UnityEngine
             foreach (var e in _invokes) if (ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method)) e.Cancelled = true;
             _invokes.RemoveAll(e => e.Cancelled);
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return _invokes.Any(e => !e.Cancelled && ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method));
-        }
         static void RunInvokes()
         {
             foreach (var e in _invokes.Where(x => x.At <= Time._time + 1e-6).OrderBy(x => x.At).ToList()) {

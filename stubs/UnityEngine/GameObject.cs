@@ -34,7 +34,6 @@ namespace UnityEngine
         public string tag { get { return _tag; } set { _tag = value ?? "Untagged"; } }
         public bool CompareTag(string tag) { return _tag == tag; }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public bool activeInHierarchy
         {
             get
@@ -52,11 +51,6 @@ namespace UnityEngine
             _activeSelf = value;
             bool now = activeInHierarchy;
             if (was != now) EngineLoop.HierarchyActivationChanged(this, now);
-        }
-        public void SetActiveRecursively(bool state)
-        {
-            SetActive(state);
-            foreach (var c in _transform._children.ToArray()) c._gameObject.SetActiveRecursively(state);
         }
 
         #region Components
@@ -128,11 +122,7 @@ namespace UnityEngine
             foreach (var c in _components) if (!c._destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return _components.Where(c => !c._destroyed).OfType<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) { return _components.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray(); }
-        public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -159,60 +149,23 @@ namespace UnityEngine
             foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
             return default(T);
         }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive)
         {
             foreach (var g in SelfAndAncestors(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
             return default(T);
         }
-        public Component GetComponentInParent(Type type)
-        {
-            foreach (var g in SelfAndAncestors(false)) { var c = g.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray(); }
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
-        public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive) { return SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
         #endregion
 
         #region Messages
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Deliver(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var g in SelfAndAncestors(true).ToList()) any |= Deliver(g, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var g in SelfAndDescendants(false).ToList()) any |= Deliver(g, methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         static bool Deliver(GameObject g, string methodName, object value)
@@ -232,31 +185,6 @@ namespace UnityEngine
         #endregion
 
         #region Find
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            string path = name.TrimStart('/');
-            int slash = path.IndexOf('/');
-            string first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (var o in LiveSnapshot()) {
-                if (!(o is GameObject g) || !g.activeInHierarchy) continue;
-                if (slash < 0) { if (g.name == path) return g; continue; }
-                if (g.name != first || (name.StartsWith("/") && g._transform._parent != null)) continue;
-                var t = g._transform.Find(path.Substring(slash + 1));
-                if (t != null && t._gameObject.activeInHierarchy) return t._gameObject;
-            }
-            return null;
-        }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var o in LiveSnapshot()) if (o is GameObject g && g._tag == tag && g.activeInHierarchy) return g;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return LiveSnapshot().OfType<GameObject>().Where(g => g._tag == tag && g.activeInHierarchy).ToArray();
-        }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

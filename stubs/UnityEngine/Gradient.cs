@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Gradient, GradientColorKey and GradientAlphaKey (Unity engine API): colour gradients evaluated by blending keys.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -29,9 +28,6 @@ namespace UnityEngine
         [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public GradientMode mode { get; set; }
-        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])m_ColorKeys.Clone(); } set { m_ColorKeys = value.OrderBy(k => k.time).ToArray(); } }
-        public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); } set { m_AlphaKeys = value.OrderBy(k => k.time).ToArray(); } }
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {

@@ -12,8 +12,6 @@ namespace UnityEngine
         internal bool _startQueued;
         internal bool _onEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
         public static void print(object message) { Debug.Log(message); }
 
         // Called by GameObject when activation of the hierarchy or the enabled flag changes.
@@ -45,7 +43,6 @@ namespace UnityEngine
             if (_gameObject == null || !_gameObject.activeInHierarchy) return null;
             return EngineLoop.StartCoroutine(this, routine, methodName);
         }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.Routine == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c.MethodName == methodName); }
@@ -56,9 +53,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
         #endregion
 
         internal static MethodInfo FindMethod(Type t, string name)

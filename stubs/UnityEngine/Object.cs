@@ -57,8 +57,6 @@ namespace UnityEngine
         public override int GetHashCode() { return _instanceId; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        internal bool IsAlive { get { return !_destroyed; } }
-
         internal void MarkDestroyed()
         {
             if (_destroyed) return;
@@ -111,7 +109,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
         public static void DestroyObject(Object obj) { Destroy(obj); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
         internal virtual void DestroyNow() { MarkDestroyed(); }
 
@@ -126,7 +123,6 @@ namespace UnityEngine
 
         #region Find
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
         public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -140,7 +136,6 @@ namespace UnityEngine
         {
             return LiveSnapshot().Where(o => Matches(o, type, includeInactive)).ToArray();
         }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfType<T>(true); }
 
         static bool Matches(Object o, Type type, bool includeInactive)
         {
@@ -157,12 +152,10 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false, null, null); }
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Clone(original, parent, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
         #endregion
     }
 }

@@ -30,10 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public static void InitState(int seed) { lock (_lock) _s = Seeded(seed); }
-        public static int seed { get { return (int)_s.s0; } set { InitState(value); } }
-        public static State state { get { lock (_lock) return _s; } set { lock (_lock) _s = value; } }
-
         public static float value { get { return (Next() & 0x7FFFFFu) / 8388607f; } }
         public static float Range(float min, float max) { return min + (max - min) * value; }
         public static int Range(int min, int max)
@@ -71,9 +67,6 @@ namespace UnityEngine
             }
         }
         public static Color ColorHSV() { return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f); }
-        public static Color ColorHSV(float hueMin, float hueMax) { return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f); }
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax) { return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f); }
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax) { return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f); }
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
         {
             var c = Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value), true);

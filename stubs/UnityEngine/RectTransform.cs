@@ -1,12 +1,9 @@
 // Stand-in for UnityEngine.RectTransform (Unity engine API): a Transform with anchors, pivot and size; keeps values and computes rect and corners.
-using System;
 
 namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
         Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
@@ -39,11 +36,6 @@ namespace UnityEngine
         {
             get { var r = AnchorReference; return new Vector2(_localPosition.x - r.x, _localPosition.y - r.y); }
             set { var r = AnchorReference; localPosition = new Vector3(r.x + value.x, r.y + value.y, _localPosition.z); }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, _localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(_localPosition.x, _localPosition.y, value.z); }
         }
         public Rect rect
         {
@@ -90,27 +82,5 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var pr = ParentRect;
-            int i = (int)axis;
-            var sd = _sizeDelta;
-            sd[i] = size - (_anchorMax[i] - _anchorMin[i]) * (i == 0 ? pr.width : pr.height);
-            sizeDelta = sd;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            var min = _anchorMin; var max = _anchorMax;
-            min[axis] = a; max[axis] = a;
-            _anchorMin = min; _anchorMax = max;
-            var sd = _sizeDelta; sd[axis] = size; _sizeDelta = sd;
-            var ap = anchoredPosition;
-            ap[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-            anchoredPosition = ap;
-        }
-        public void ForceUpdateRectTransforms() { }
     }
 }

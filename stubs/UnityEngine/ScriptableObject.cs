@@ -8,14 +8,6 @@ namespace UnityEngine
         public ScriptableObject() { }
 
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies()) {
-                foreach (var t in a.GetTypes())
-                    if ((t.Name == className || t.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;

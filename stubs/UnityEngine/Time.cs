@@ -14,21 +14,11 @@ namespace UnityEngine
 
         public static float time { get { return _inFixedTimeStep ? _fixedTime : _time; } }
         public static float deltaTime { get { return _inFixedTimeStep ? _fixedDeltaTime : _deltaTime; } }
-        public static float unscaledTime { get { return _unscaledTime; } }
-        public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
-        public static float fixedTime { get { return _fixedTime; } }
-        public static float fixedUnscaledTime { get { return _fixedUnscaledTime; } }
         public static float fixedDeltaTime { get { return _fixedDeltaTime; } set { _fixedDeltaTime = value <= 0f ? 0.0001f : value; } }
         public static float fixedUnscaledDeltaTime { get { return _timeScale > 0f ? _fixedDeltaTime / _timeScale : _fixedDeltaTime; } }
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get { return _timeScale; } set { _timeScale = value < 0f ? 0f : value; } }
-        public static int frameCount { get { return _frameCount; } }
         public static float realtimeSinceStartup { get { return (float)_clock.Elapsed.TotalSeconds; } }
-        internal static double RealtimeDouble { get { return _clock.Elapsed.TotalSeconds; } }
-        public static float timeSinceLevelLoad { get { return time - _levelLoadTime; } }
-        public static float smoothDeltaTime { get { return _smoothDeltaTime; } }
-        public static bool inFixedTimeStep { get { return _inFixedTimeStep; } }
-        public static int captureFramerate { get; set; }
 
         internal static void ResetAll()
         {
@@ -36,6 +26,5 @@ namespace UnityEngine
             _fixedDeltaTime = 0.02f; _timeScale = 1f; _frameCount = 0; _inFixedTimeStep = false;
             maximumDeltaTime = 1f / 3f;
         }
-        internal static void MarkLevelLoaded() { _levelLoadTime = _time; }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
         protected internal Transform() { }
 
         public bool hasChanged { get; set; } = true;
-        public int hierarchyCapacity { get; set; }
-        public int hierarchyCount { get { int n = 1; foreach (var c in _children) n += c.hierarchyCount; return n; } }
 
         internal void CopyLocalFrom(Transform o)
         {
@@ -56,7 +54,6 @@ namespace UnityEngine
         }
         static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-        public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t._parent) if (t == p) return true;
@@ -76,7 +73,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) { return Find(n); }
         public int GetSiblingIndex() { return _parent != null ? _parent._children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
         {
@@ -132,11 +128,8 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
@@ -144,12 +137,6 @@ namespace UnityEngine
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
         }
 
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
@@ -159,22 +146,13 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = _localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             if (relativeTo == Space.Self) axis = TransformDirection(axis);
             rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

@@ -18,7 +18,6 @@ namespace uLink
 		public NetworkPlayer sender { get; }
 		/// <summary>The server time (NetworkTime.serverTime) at which the message was sent.</summary>
 		public double rawServerTimestamp { get; }
-		public double timestamp => rawServerTimestamp;
 
 		public NetworkMessageInfo(NetworkPlayer sender) : this(sender, NetworkTime.serverTime) { }
 

@@ -51,7 +51,6 @@ namespace UnityEngine
 		private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 		private readonly Dictionary<int, AnimatorStateInfo> _states = new Dictionary<int, AnimatorStateInfo>();
 
-
 		/// <summary>Stable hash of the name (CRC-32 of its UTF-8 bytes).</summary>
 		public static int StringToHash(string name)
 		{
@@ -84,16 +83,12 @@ namespace UnityEngine
 		public float GetFloat(int id) { float v; _floats.TryGetValue(id, out v); return v; }
 		public void SetBool(string name, bool value) { _bools[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { _bools[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
 		public bool GetBool(int id) { bool v; _bools.TryGetValue(id, out v); return v; }
 		public void SetInteger(string name, int value) { _ints[StringToHash(name)] = value; }
 		public void SetInteger(int id, int value) { _ints[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
 		public int GetInteger(int id) { int v; _ints.TryGetValue(id, out v); return v; }
 		public void SetTrigger(string name) { _triggers.Add(StringToHash(name)); }
-		public void SetTrigger(int id) { _triggers.Add(id); }
 		public void ResetTrigger(string name) { _triggers.Remove(StringToHash(name)); }
-		public void ResetTrigger(int id) { _triggers.Remove(id); }
 		public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)

@@ -23,11 +23,6 @@ namespace UnityEngine
 		public int channels { get; private set; } = 1;
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 
-		internal static AudioClip Create(string name, int lengthSamples, int channels, int frequency)
-		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, _data = new float[lengthSamples * channels] };
-		}
-
 		/// <summary>Copies samples from offsetSamples on, wrapping round the clip.</summary>
 		public bool GetData(float[] data, int offsetSamples)
 		{
@@ -110,6 +105,5 @@ namespace UnityEngine.Audio
 		private readonly Dictionary<string, float> _params = new Dictionary<string, float>();
 		/// <summary>Exposed parameters kept by name.</summary>
 		public bool SetFloat(string name, float value) { _params[name] = value; return true; }
-		public bool GetFloat(string name, out float value) { return _params.TryGetValue(name, out value); }
 	}
 }

@@ -28,14 +28,11 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData
 	{
 		public BaseEventData(EventSystem eventSystem) { }
-		public bool used { get; private set; }
-		public void Use() { used = true; }
 	}
 
 	public struct RaycastResult
 	{
 		public GameObject gameObject { get; set; }
-		public float distance { get; set; }
 	}
 
 	public class PointerEventData : BaseEventData

@@ -8,7 +8,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 	[Serializable]
 	public abstract class UnityEventBase
@@ -42,12 +41,10 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEvent<T0, T1> : UnityEventBase<UnityAction<T0, T1>>
 	{
-		public void Invoke(T0 arg0, T1 arg1) { foreach (var l in Snapshot()) l(arg0, arg1); }
 	}
 
 	[Serializable]
 	public abstract class UnityEvent<T0, T1, T2> : UnityEventBase<UnityAction<T0, T1, T2>>
 	{
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var l in Snapshot()) l(arg0, arg1, arg2); }
 	}
 }

@@ -36,7 +36,6 @@ namespace UnityEngine.SceneManagement
 	/// <summary>The one scene holding every object made at run time.</summary>
 	public struct Scene
 	{
-		public string name { get { return ""; } }
 
 		public void GetRootGameObjects(List<GameObject> rootGameObjects)
 		{

@@ -51,10 +51,8 @@ namespace UnityEngine
 			public MinMaxCurve(float constant) { constantMin = constant; constantMax = constant; }
 			public float constantMin { get; set; }
 			public float constantMax { get; set; }
-			public float constant { get { return constantMax; } set { constantMin = value; constantMax = value; } }
 			/// <summary>Constant curves only: the constant (the upper one of two).</summary>
 			public float Evaluate(float time) { return constantMax; }
-			public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
 		}
 
 		public struct MinMaxGradient
@@ -63,9 +61,7 @@ namespace UnityEngine
 			public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; }
 			public Color colorMin { get; set; }
 			public Color colorMax { get; set; }
-			public Color color { get { return colorMax; } set { colorMin = value; colorMax = value; } }
 			public Color Evaluate(float time) { return colorMax; }
-			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
 		}
 
 		public struct MainModule
@@ -76,8 +72,6 @@ namespace UnityEngine
 			public int maxParticles { get { return _s.maxParticles; } set { _s.maxParticles = value; } }
 			public ParticleSystemSimulationSpace simulationSpace { get { return _s.simulationSpace; } set { _s.simulationSpace = value; } }
 			public MinMaxGradient startColor { get { return _s.startColor; } set { _s.startColor = value; } }
-			public MinMaxCurve startSize { get { return _s.startSize; } set { _s.startSize = value; } }
-			public MinMaxCurve startLifetime { get { return _s.startLifetime; } set { _s.startLifetime = value; } }
 			public float startSpeedMultiplier { get { return _s.startSpeed.constantMax; } set { _s.startSpeed = new MinMaxCurve(value); } }
 			public float startSizeMultiplier { get { return _s.startSize.constantMax; } set { _s.startSize = new MinMaxCurve(value); } }
 			public float startLifetimeMultiplier { get { return _s.startLifetime.constantMax; } set { _s.startLifetime = new MinMaxCurve(value); } }

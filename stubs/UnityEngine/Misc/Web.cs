@@ -31,7 +31,6 @@ namespace UnityEngine
 		public string error { get { return "Network access is not available"; } }
 		public string text { get { return ""; } }
 		public Texture2D texture { get { return null; } }
-		public bool isDone { get { return true; } }
 		public override bool keepWaiting { get { return false; } }
 
 		/// <summary>Form-style escaping: spaces become '+', other reserved bytes %XX.</summary>

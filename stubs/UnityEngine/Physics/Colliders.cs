@@ -17,7 +17,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
-		public PhysicMaterial material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
 		/// <summary>World bounds of the shape (a point at the position for shapes without a size).</summary>
@@ -76,7 +75,6 @@ namespace UnityEngine
 
 	public class TerrainCollider : Collider
 	{
-		public TerrainData terrainData { get; set; }
 	}
 
 	public class CharacterController : Collider

@@ -83,8 +83,6 @@ namespace UnityEngine
 		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
 		public Collider collider { get; internal set; }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
 	public class Joint : Component

@@ -6,7 +6,6 @@ namespace UnityEngine
 		public LightType type { get; set; } = LightType.Point;
 		public float intensity { get; set; } = 1f;
 		public Color color { get; set; } = Color.white;
-		public float range { get; set; } = 10f;
 		public float spotAngle { get; set; } = 30f;
 	}
 

@@ -31,23 +31,12 @@ namespace UnityEngine
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
 		public void SetFloat(string name, float value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetFloat(int nameID, float value) { _props.Set(nameID, value); }
-		public float GetFloat(string name) { return _props.Get<float>(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return _props.Get<float>(nameID); }
-		public void SetInt(string name, int value) { _props.Set(Shader.PropertyToID(name), (float)value); }
-		public void SetInt(int nameID, int value) { _props.Set(nameID, (float)value); }
-		public int GetInt(string name) { return (int)_props.Get<float>(Shader.PropertyToID(name)); }
-		public int GetInt(int nameID) { return (int)_props.Get<float>(nameID); }
 		public void SetColor(string name, Color value) { _props.Set(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { _props.Set(nameID, value); }
 		public Color GetColor(string name) { return _props.Get<Color>(Shader.PropertyToID(name)); }
-		public Color GetColor(int nameID) { return _props.Get<Color>(nameID); }
 		public void SetVector(string name, Vector4 value) { _props.Set(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { _props.Set(nameID, value); }
 		public void SetTexture(string name, Texture value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetTexture(int nameID, Texture value) { _props.Set(nameID, value); }
-		public Texture GetTexture(string name) { return _props.Get<Texture>(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { return _props.Get<Texture>(nameID); }
 		public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
 	}
 
@@ -56,17 +45,9 @@ namespace UnityEngine
 		private readonly ShaderPropertyStore _props = new ShaderPropertyStore();
 		public void Clear() { _props.Values.Clear(); }
 		public void SetFloat(string name, float value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetFloat(int nameID, float value) { _props.Set(nameID, value); }
-		public float GetFloat(string name) { return _props.Get<float>(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return _props.Get<float>(nameID); }
-		public void SetInt(string name, int value) { _props.Set(Shader.PropertyToID(name), (float)value); }
 		public void SetColor(string name, Color value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetColor(int nameID, Color value) { _props.Set(nameID, value); }
-		public Color GetColor(string name) { return _props.Get<Color>(Shader.PropertyToID(name)); }
 		public void SetVector(string name, Vector4 value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetVector(int nameID, Vector4 value) { _props.Set(nameID, value); }
 		public void SetTexture(string name, Texture value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void SetTexture(int nameID, Texture value) { _props.Set(nameID, value); }
 		internal void CopyFrom(MaterialPropertyBlock other) { _props.Values.Clear(); foreach (var kv in other._props.Values) _props.Values[kv.Key] = kv.Value; }
 	}
 
@@ -92,11 +73,8 @@ namespace UnityEngine
 		}
 
 		public static void SetGlobalFloat(string name, float value) { _globals.Set(PropertyToID(name), value); }
-		public static void SetGlobalFloat(int nameID, float value) { _globals.Set(nameID, value); }
 		public static void SetGlobalVector(string name, Vector4 value) { _globals.Set(PropertyToID(name), value); }
-		public static void SetGlobalVector(int nameID, Vector4 value) { _globals.Set(nameID, value); }
 		public static void EnableKeyword(string keyword) { _globalKeywords.Add(keyword); }
-		public static void DisableKeyword(string keyword) { _globalKeywords.Remove(keyword); }
 		public static void WarmupAllShaders() { }
 	}
 }

@@ -39,16 +39,10 @@ namespace UnityEngine
 		public void SetVertices(List<Vector3> inVertices) { _vertices = inVertices.ToArray(); }
 		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
 		public void SetTangents(List<Vector4> inTangents) { tangents = inTangents.ToArray(); }
-		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 		public void SetUVs(int channel, List<Vector2> uvs)
 		{
 			if (channel == 0) uv = uvs.ToArray();
 			var l = new List<Vector4>(); foreach (var u in uvs) l.Add(new Vector4(u.x, u.y, 0f, 0f)); _uvChannels[channel] = l;
-		}
-		public void SetUVs(int channel, List<Vector4> uvs)
-		{
-			if (channel == 0) { var a = new Vector2[uvs.Count]; for (int i = 0; i < a.Length; i++) a[i] = new Vector2(uvs[i].x, uvs[i].y); uv = a; }
-			_uvChannels[channel] = new List<Vector4>(uvs);
 		}
 
 		public void Clear()
@@ -139,7 +133,5 @@ namespace UnityEngine
 	{
 		private Mesh _mesh;
 		public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; } }
-		/// <summary>Unity hands out an instance copy on first access; here the same mesh is shared.</summary>
-		public Mesh mesh { get { if (_mesh == null) _mesh = new Mesh(); return _mesh; } set { _mesh = value; } }
 	}
 }

@@ -9,10 +9,8 @@ namespace UnityEngine
 		private MaterialPropertyBlock _block;
 
 		public bool enabled { get; set; } = true;
-		public bool isVisible { get { return false; } }
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-		public int sortingOrder { get; set; }
 
 		public Material sharedMaterial
 		{
@@ -23,14 +21,12 @@ namespace UnityEngine
 		/// <summary>The renderer's own array (as in Unity, callers writing into it without assigning back change nothing there; here they do).</summary>
 		public Material[] sharedMaterials { get { return _materials; } set { _materials = value ?? new Material[0]; } }
 		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-		public Material[] materials { get { return _materials; } set { _materials = value ?? new Material[0]; } }
 
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
 		{
 			if (properties == null) { _block = null; return; }
 			_block = new MaterialPropertyBlock(); _block.CopyFrom(properties);
 		}
-
 
 		/// <summary>World bounds of the mesh (from the MeshFilter) under this transform, or a point at the position.</summary>
 		public virtual Bounds bounds { get { return WorldBounds(LocalMeshBounds()); } }
@@ -85,10 +81,7 @@ namespace UnityEngine
 	public class LineRenderer : Renderer
 	{
 		private Vector3[] _positions = new Vector3[0];
-		public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
-		public Vector3 GetPosition(int index) { return _positions[index]; }
 		public void SetPositions(Vector3[] positions) { _positions = (Vector3[])positions.Clone(); }
-		public Color startColor { get; set; } = Color.white;
 	}
 
 	public class TrailRenderer : Renderer { }

@@ -38,16 +38,6 @@ namespace UnityEngine
 		public Bounds bounds { get { return new Bounds(size * 0.5f, size); } }
 		public void RefreshPrototypes() { }
 
-		/// <summary>Heights are 0..1 fractions of size.y, indexed [y, x] as in Unity.</summary>
-		internal void SetHeights(int xBase, int yBase, float[,] heights)
-		{
-			for (int y = 0; y < heights.GetLength(0); y++)
-				for (int x = 0; x < heights.GetLength(1); x++)
-					if (yBase + y < _heights.GetLength(0) && xBase + x < _heights.GetLength(1)) _heights[yBase + y, xBase + x] = heights[y, x];
-		}
-
-		internal void SetHeightmapResolution(int resolution) { _heights = new float[resolution, resolution]; }
-
 		internal float GetInterpolatedHeight(float x, float y)
 		{
 			int n = _heights.GetLength(0) - 1;

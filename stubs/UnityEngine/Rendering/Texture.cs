@@ -25,7 +25,6 @@ namespace UnityEngine
 
 		public TextureFormat format { get; private set; }
 
-		private Color GetPixel(int x, int y) { return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
 		private void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
 		public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
 		public void SetPixels(Color[] colors) { Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length)); }
@@ -38,9 +37,6 @@ namespace UnityEngine
 
 		public bool Resize(int width, int height) { base.width = width; base.height = height; _pixels = new Color[width * height]; return true; }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public void Compress(bool highQuality) { }
 
 		/// <summary>Copies from the active render texture, which holds no drawn pixels here: the block reads as clear (black, transparent).</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -100,7 +96,6 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			base.width = width; base.height = height; this.depth = depth; this.format = format;
@@ -110,7 +105,6 @@ namespace UnityEngine
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		private bool _created;
-		public bool Create() { _created = true; return true; }
 		public void Release() { _created = false; }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
@@ -125,14 +119,6 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		public Texture2D texture { get; set; }
-		public Rect rect { get; set; }
-		public Vector2 pivot { get; set; }
-		public Bounds bounds { get; set; }
 
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot, bounds = new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0f)) };
-		}
 	}
 }

@@ -71,8 +71,6 @@ namespace UnityEngine.UI
 		public virtual Material material { get; set; }
 		public virtual bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public int depth { get { return -1; } }
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
 		public CanvasRenderer canvasRenderer
 		{

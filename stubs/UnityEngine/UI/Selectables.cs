@@ -27,7 +27,6 @@ namespace UnityEngine.UI
 		public Graphic targetGraphic { get; set; }
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
-		public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
 	}
 
 	public class Button : Selectable

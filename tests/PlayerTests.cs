@@ -1,0 +1,252 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Steamworks;
+using uLink;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The headless server listening (uLink server state, Steam game server with its auth callbacks), players joining
+/// through the transport's connect callback with the login data a client writes: SteamID, auth ticket, name.
+/// </summary>
+public sealed class Lobby : IDisposable
+{
+    public const ulong Bob = 76561198000000101UL;
+    public readonly HeadlessServer Server = new HeadlessServer();
+    public GameManager Game => Server.Game;
+
+    public Lobby(bool steam = true, params string[] commands)
+    {
+        Server.Frames(2);
+        foreach (var command in commands) Server.Run(command);
+        if (steam) SteamworksManagerClient.Instance.InitializeServer();
+        Network.InitializeServer(Game.ServerConfig.MaxPlayers + Game.ServerConfig.ConnectionQueueSize, 12871);
+    }
+
+    /// <summary>The Hosting state without a level: entering it through the setter needs the level's sky parameters.</summary>
+    public void MarkHosting() =>
+        typeof(GameManager).GetField("_gameState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, EGameState.Hosting);
+
+    public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob") =>
+        Network.AcceptConnection("10.0.0.5", steamId, new byte[] { 1, 2, 3, 4 }, name);
+
+    /// <summary>The client's RPCClientReady, sent once it has loaded the level.</summary>
+    public void Ready(NetworkPlayer player) =>
+        typeof(GameManager).GetMethod("RPCClientReady", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, new object[] { new NetworkMessageInfo(player) });
+
+    /// <summary>Connected, Steam ticket validated, admitted while hosting: what comes before the level is needed.</summary>
+    public NetworkPlayer Admitted(ulong steamId = Bob)
+    {
+        var player = Connect(steamId);
+        Server.Frames(2);
+        Ready(player);
+        Server.Frames(2);
+        return player;
+    }
+
+    public static string[] AdminIf(bool admin) => admin ? new[] { $"addadmin {Bob}" } : new string[0];
+
+    public string Kick(string reason) => Server.Log.FirstOrDefault(l => l.StartsWith("Kicked player ") && l.Contains(" for " + reason));
+
+    public void Dispose()
+    {
+        if (Network.isServer) Network.Disconnect();
+        Server.Dispose();
+    }
+}
+
+public class PlayerTests
+{
+    [Fact]
+    public void JoiningPlayerGetsIdentityValidatedSessionAndASlotOnceHosting()
+    {
+        using (var lobby = new Lobby())
+        {
+            var player = lobby.Connect(name: "<b>Bob</b>");
+            Assert.Contains($"Creating new identity for steamid {Lobby.Bob}", lobby.Server.Log);
+            var session = lobby.Game.GetSession(player);
+            Assert.Equal("Bob", session.Identity.Name);
+            Assert.Same(session.Identity, lobby.Game.GetIdentity(Lobby.Bob));
+
+            lobby.Server.Frames(2);
+            Assert.Equal(EAuthSessionResponse.k_EAuthSessionResponseOK, session.ValidationResponse);
+
+            lobby.Ready(player);
+            lobby.Server.Frames(5);
+            Assert.False(session.IsActiveSlot);
+            lobby.MarkHosting();
+            lobby.Server.Frames(2);
+            Assert.True(session.IsActiveSlot);
+            Assert.Same(session, session.Identity.ConnectedSession);
+            Assert.DoesNotContain(lobby.Server.Log, l => l.StartsWith("Kicked player "));
+            Assert.True(player.isConnected);
+        }
+    }
+
+    [Theory]
+    [InlineData("banned", "Unknown", "You are banned from this server")]
+    [InlineData("longname", "Unknown", "Name is too long")]
+    [InlineData("twice", "Unknown", "Active session with same SteamID")]
+    [InlineData("family", "Bob", "Family sharing not allowed")]
+    [InlineData("nosteam", "Bob", "Steam verification timed out")]
+    public void RefusedJoinIsLoggedAsKickWithTheReasonAndClosed(string refusal, string loggedName, string reason)
+    {
+        System.IO.File.Delete("banlist.txt");
+        try
+        {
+            using (var lobby = new Lobby(steam: refusal != "nosteam", refusal == "banned" ? new[] { $"ban {Lobby.Bob}" } : new string[0]))
+            {
+                var first = refusal == "twice" ? lobby.Connect() : default(NetworkPlayer);
+                var player = lobby.Connect(name: refusal == "longname" ? new string('x', 33) : "Bob");
+                if (refusal == "family") lobby.Game.SteamTicketValidationResponse(new CSteamID(Lobby.Bob), new CSteamID(Lobby.Bob + 1), EAuthSessionResponse.k_EAuthSessionResponseOK);
+                if (refusal == "nosteam") lobby.Ready(player);
+                lobby.Server.Frames(refusal == "nosteam" ? 700 : 30);
+
+                Assert.StartsWith($"Kicked player {loggedName}(10.0.0.5) for {reason}", lobby.Kick(reason));
+                Assert.False(player.isConnected);
+                Assert.Null(lobby.Game.GetSession(player));
+                if (refusal == "twice") Assert.True(first.isConnected);
+            }
+        }
+        finally { System.IO.File.Delete("banlist.txt"); }
+    }
+
+    [Fact]
+    public void FullServerQueuesPlayersPromotesOnLeaveAndJumpQueueSkips()
+    {
+        using (var lobby = new Lobby(true, "maxplayers 1", "addadmin 76561198000000109"))
+        {
+            lobby.MarkHosting();
+            var first = lobby.Admitted(Lobby.Bob);
+            var second = lobby.Admitted(Lobby.Bob + 1);
+            var third = lobby.Admitted(Lobby.Bob + 2);
+            var admin = lobby.Admitted(Lobby.Bob + 8);
+            Assert.True(lobby.Game.GetSession(first).IsActiveSlot);
+            Assert.True(lobby.Game.GetSession(admin).IsActiveSlot);
+            Assert.False(lobby.Game.GetSession(second).IsActiveSlot);
+            Assert.Equal(2, lobby.Game.GetQueueSize());
+
+            Network.CloseConnection(first, true);
+            Network.CloseConnection(admin, true);
+            lobby.Server.Frames(1);
+            Assert.True(lobby.Game.GetSession(second).IsActiveSlot);
+            Assert.False(lobby.Game.GetSession(third).IsActiveSlot);
+
+            Assert.Contains("Player jumped", lobby.Server.Run($"jumpqueue {Lobby.Bob + 2}"));
+            Assert.True(lobby.Game.GetSession(third).IsActiveSlot);
+            Assert.Equal(0, lobby.Game.GetQueueSize());
+        }
+    }
+
+    [Fact]
+    public void DisconnectLogsAndKeepsTheBodySoRejoinIsRefusedAsCombatLog()
+    {
+        using (var lobby = new Lobby())
+        {
+            lobby.MarkHosting();
+            var player = lobby.Admitted();
+            var identity = lobby.Game.GetSession(player).Identity;
+
+            Network.CloseConnection(player, true);
+            Assert.Contains("Player disconnected - Bob", lobby.Server.Log);
+            Assert.Null(lobby.Game.GetSession(player));
+            Assert.NotNull(identity.ConnectedSession);
+
+            var again = lobby.Connect();
+            lobby.Server.Frames(30);
+            Assert.NotNull(lobby.Kick("Combat log player still in world"));
+            Assert.False(again.isConnected);
+        }
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void KickByIdPrefixDisconnectsPlayerButNeverAnAdmin(bool admin)
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(admin)))
+        {
+            lobby.MarkHosting();
+            var player = lobby.Admitted();
+            lobby.Server.Run("kick 765611980000001 cheating hard");
+            lobby.Server.Frames(30);
+
+            Assert.Equal(!admin, lobby.Kick("cheating hard") != null);
+            Assert.Equal(admin, player.isConnected);
+            if (admin) Assert.Contains($"Failed to kick player {Lobby.Bob} for cheating hard as they had admin rights!", lobby.Server.Log);
+        }
+    }
+
+    [Theory]
+    [InlineData("maxping 100", 500, false, true)]
+    [InlineData("maxping 100", 50, false, false)]
+    [InlineData("maxping 100", 500, true, false)]
+    [InlineData("maxping 999", 5000, false, false)]
+    public void PingCheckKicksNonAdminsAboveMaxPingAfterFiveMinutes(string maxPing, int ping, bool admin, bool kicked)
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(admin).Append(maxPing).ToArray()))
+        {
+            lobby.MarkHosting();
+            var player = lobby.Admitted();
+            // Set when the join completes, which needs the level.
+            lobby.Game.GetSession(player).ConnectionTime = Time.time;
+            Network.GetPeer(player.id).ping = ping;
+
+            Time.maximumDeltaTime = 10f;
+            for (int i = 0; i < 34; i++) EngineLoop.RunFrame(10f);
+            Assert.Null(lobby.Kick("Your ping is too high to play on this server"));
+            for (int i = 0; i < 14; i++) EngineLoop.RunFrame(10f);
+
+            Assert.Equal(kicked, lobby.Kick("Your ping is too high to play on this server") != null);
+            Assert.Equal(!kicked, player.isConnected);
+        }
+    }
+
+    [Theory]
+    [InlineData("rcon", true)]
+    [InlineData("rcon", false)]
+    [InlineData("chat", true)]
+    [InlineData("chat", false)]
+    public void RemoteCommandsRunOnlyForAdmins(string channel, bool admin)
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(admin)))
+        {
+            lobby.MarkHosting();
+            var info = new NetworkMessageInfo(lobby.Admitted());
+            int start = lobby.Server.Log.Count;
+            if (channel == "rcon") ConsoleManager.Instance.RCON("friendlyfire 0", info);
+            else ChatManagerServer.Instance.SendPlayerMessage("/friendlyfire 0", info);
+            var logged = lobby.Server.Log.Skip(start).ToList();
+
+            Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
+            Assert.Equal(admin && channel == "rcon", logged.Contains($"RCON EXECUTE Bob({Lobby.Bob}): friendlyfire 0"));
+            if (channel == "rcon" && admin)
+            {
+                var reply = typeof(ConsoleManager).GetField("_tempCapture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ConsoleManager.Instance).ToString();
+                Assert.Contains("SVR>>Set friendlyfire to 0", reply);
+            }
+            if (!admin) Assert.Empty(logged);
+        }
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ServerStatusIsSentOnlyToAdmins(bool admin)
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(admin)))
+        {
+            lobby.MarkHosting();
+            var info = new NetworkMessageInfo(lobby.Admitted());
+            lobby.Server.Run("crpcl 1");
+            HNetworkManager.Instance.FlushRPCDump();
+
+            lobby.Game.GetServerStatus(info);
+            int start = lobby.Server.Log.Count;
+            HNetworkManager.Instance.FlushRPCDump();
+
+            Assert.Equal(admin, lobby.Server.Log.Skip(start).Any(l => l.StartsWith("RPC dump:") && l.Contains(" ServerStatus")));
+        }
+    }
+}
