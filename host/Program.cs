@@ -18,6 +18,7 @@ public static class Program
         scene.AddComponent<BanManager>();
         scene.AddComponent<GameSerializer>();
         scene.AddComponent<TimeManager>();
+        scene.AddComponent<AFKManager>();
         scene.AddComponent<HNetworkManager>();
         scene.AddComponent<GlobalItemManager>();
         // The scene's network view: its fixed id is assigned when the server starts.

@@ -104,9 +104,7 @@ public class BitStreamPool
         {
             Debug.Log("Frame lease stream pool exceeded by " + (_frameLeaseIndex - _frameLeasePool.Length));
         }
-        // This resets to 0, not -1, so after the first frame GetFrameLease starts at slot 1 and
-        // slot 0 is no longer handed out.
-        _frameLeaseIndex = 0;
+        _frameLeaseIndex = -1;
     }
     
     public BitStreamPooled GetBufferedRPCLease( int location )

@@ -53,7 +53,7 @@ public class HistoryBufferNonSeq<T> where T : IResetable, new()
         for (int i = 0; i < Data.Length; i++)
         {
             var c = Data[i];
-            c.Time = 0;
+            c.Time = -1;
             c.Data.Reset();
         }
 

@@ -84,9 +84,10 @@ public class PlayerIdentity
     playerIdentity.Name = this.Name;
     playerIdentity.StarterBaseCount = this.StarterBaseCount;
     playerIdentity.SteamId = this.SteamId;
-    // The state bytes are copied so the clone and the original never share one buffer; Sleeper,
-    // Customisation and Clan are not copied.
+    // The state bytes are copied so the clone and the original never share one buffer; Sleeper
+    // and Clan are not copied.
     playerIdentity.PlayerStateByes = this.PlayerStateByes != null ? (byte[])this.PlayerStateByes.Clone() : null;
+    playerIdentity.Customisation = this.Customisation;
     return playerIdentity;
   }
 

@@ -17,6 +17,12 @@ public class RefTrackedBehavior<T> : HurtMonoBehavior where T : MonoBehaviour
 	[System.NonSerialized]
 	private Transform _trackedTransform;
 
+	// Each tracked type reports its live count to the console's leak dump.
+	static RefTrackedBehavior()
+	{
+		LeakTracker.RegisteredLeakers[typeof(T)] = () => _instances.Count.ToString();
+	}
+
 	public static T GetByTransform(Transform trans)
 	{
 		T result;

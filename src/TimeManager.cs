@@ -22,17 +22,17 @@ public class TimeManager : Singleton<TimeManager>
 
     public bool UpdateClientTime;
 
-    // the level's start time (stored as a day fraction) expressed in minutes
+    // the level's start time (stored as a day fraction) expressed in seconds
     // assumes a day length of 24 hours
     private float _initialTimeOffset
     {
         get
         {
-            return LevelSingleton<LevelRootRegister>.LevelInstance.SkyboxParameters.StartTime * 24f * 60f;
+            return LevelSingleton<LevelRootRegister>.LevelInstance.SkyboxParameters.StartTime * 24f * 60f * 60f;
         }
         set
         {
-            LevelSingleton<LevelRootRegister>.LevelInstance.SkyboxParameters.StartTime = value / 60f / 24f;
+            LevelSingleton<LevelRootRegister>.LevelInstance.SkyboxParameters.StartTime = value / 60f / 60f / 24f;
         }
     }
 
@@ -269,14 +269,16 @@ public class TimeManager : Singleton<TimeManager>
 
         if (newState == EGameState.Hosting)
         {
-            // push the time parameters, then start the heartbeat coroutine
+            // start from the level's time, push the time parameters, then start the heartbeat coroutine
+            ServerStartGameTime = new GameTime(InitialTimeOffset);
             InvalidateTimeParamters();
             // Started only on entering Hosting; the loop never stops on its own.
             base.StartCoroutine(Heartbeat());
         }
         else if (newState == EGameState.ClientReady)
         {
-            // send request to server for clock values
+            // start from the level's time, then send request to server for clock values
+            ServerStartGameTime = new GameTime(InitialTimeOffset);
             RPC("RPCClientRequestSync", uLink.RPCMode.Server);
         }
 

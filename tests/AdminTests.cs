@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Steamworks;
 using uLink;
 using UnityEngine;
@@ -121,5 +122,24 @@ public class AdminTests
             }
             finally { if (Network.isServer) Network.Disconnect(); }
         }
+    }
+
+    [Fact]
+    public void TestBanRunsTheBanNotificationScriptWithTheAttackerAddress()
+    {
+        bool madeData = !Directory.Exists("Data");
+        Directory.CreateDirectory("Data");
+        File.WriteAllText("handle_ddos_ip.sh", "echo blocked $1");
+        try
+        {
+            using (var server = ConsoleScene.Start())
+            {
+                var lines = server.Run("testban");
+                Assert.Contains(lines, l => l.StartsWith("Running ban notification script: ") && l.EndsWith("/../handle_ddos_ip.sh 98.235.179.2"));
+                Assert.Contains("blocked 98.235.179.2\n", lines);
+                Assert.Equal("Done", lines.Last());
+            }
+        }
+        finally { File.Delete("handle_ddos_ip.sh"); if (madeData) Directory.Delete("Data"); }
     }
 }

@@ -122,4 +122,60 @@ public class ChatTests
             Assert.False(console.LogLines.HasTime(head - 200));
         }
     }
+    [Fact]
+    public void ClientReadsEveryChatMessageKindAsTheServerWroteIt()
+    {
+        using (var server = new HeadlessServer())
+        {
+            try
+            {
+                server.Frames(2);
+                server.Game.OnServerInitialized = delegate { };
+                uLink.Network.InitializeServer(10, 12871);
+                var (info, steamId) = Join(server);
+                var session = server.Game.GetSession(info.sender);
+                var sent = new IChatMessage[]
+                {
+                    new ServerChatMessage("hello", Color.red, false),
+                    new PlayerChatMessage(steamId, "hi", Color.green, Color.blue, "TAG", Color.yellow),
+                    new PlayerDeathMessage { PlayerName = "Bob", SteamID = steamId, SourceDescriptionKey = "a", HitboxKey = "b", EntitySourceKey = "c" },
+                    new PlayerConnectionMessage(session),
+                    new PlayerDisconnectionMessage(session),
+                    new ItemPingMessage(steamId, 12),
+                };
+                var chat = new GameObject("Chat").AddComponent<ChatManagerClient>();
+                foreach (var message in sent)
+                {
+                    var stream = new uLink.BitStream(false);
+                    message.Serialize(stream);
+                    chat.ReceiveChatMessage(stream);
+                }
+                Assert.Equal(sent, chat.ChatHistory);
+            }
+            finally { uLink.Network.Disconnect(); }
+        }
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ItemPingIsLoggedOnlyWhenEnabled(bool enabled)
+    {
+        File.Delete("chatlog.txt");
+        using (var world = new ItemWorld())
+        {
+            try
+            {
+                var storage = world.Storage(10);
+                world.Host(storage);
+                var item = world.Stack(storage, 0, 3);
+                var (info, _) = Join(world.Server);
+                world.Server.Game.ServerConfig.ItemPingEnabled = enabled;
+                ChatManagerServer.Instance.SendPlayerItemPing(item.ItemId, info);
+                Assert.Equal(enabled ? 1 : 0, ChatLogLines());
+                if (enabled) Assert.EndsWith("Item Ping: " + item.ItemId, File.ReadAllLines("chatlog.txt")[0]);
+            }
+            finally { File.Delete("chatlog.txt"); }
+        }
+    }
 }

@@ -205,6 +205,17 @@ public class ConsoleCommandTests
     }
 
     [Fact]
+    public void DumpLeaksCountsRefTrackedBehavioursTheServerTicks()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.Hosting);
+            server.Frames(1);
+            Assert.Contains("\tNetworkEntityManagerBase : 0", server.Run("dumpleaks").Single());
+        }
+    }
+
+    [Fact]
     public void DumpCmdArgsListsTheProcessArguments()
     {
         using (var server = ConsoleScene.Start())
@@ -261,5 +272,27 @@ public class ConsoleCommandTests
             }
         }
         finally { File.Delete("autoexec.cfg"); File.Delete("banlist.txt"); }
+    }
+
+    [Fact]
+    public void RuntimeExecFileRunsOnlyWhileHostingThenIsDeleted()
+    {
+        File.WriteAllText("runtimeexec.cfg", "maxping 300;friendlyfire 0");
+        try
+        {
+            using (var server = ConsoleScene.Start())
+            {
+                server.Frames(220);
+                Assert.True(File.Exists("runtimeexec.cfg"));
+                Assert.True(server.Game.ServerConfig.FriendlyFire);
+
+                typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.Hosting);
+                server.Frames(220);
+                Assert.False(File.Exists("runtimeexec.cfg"));
+                Assert.Equal(300, server.Game.ServerConfig.MaxPing);
+                Assert.False(server.Game.ServerConfig.FriendlyFire);
+            }
+        }
+        finally { File.Delete("runtimeexec.cfg"); }
     }
 }

@@ -147,3 +147,131 @@ public class NetworkTests
         }
     }
 }
+
+/// <summary>A networked prefab's component with one RPC, as game scripts declare them.</summary>
+public class RpcCounter : HurtMonoBehavior
+{
+    public int Total;
+
+    [uLink.RPC]
+    void Add(int amount, NetworkMessageInfo info) { Total += amount; }
+}
+
+public class NetworkPoolTests
+{
+    [Fact]
+    public void FrameLeasePoolHandsOutTheSameStreamsEveryFrame()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var pool = HNetworkManager.Instance.BitStreamPool;
+            server.Game.ReportFrameEnded();
+            var first = Enumerable.Range(0, 500).Select(_ => pool.GetFrameLease()).ToList();
+            server.Game.ReportFrameEnded();
+            var second = Enumerable.Range(0, 500).Select(_ => pool.GetFrameLease()).ToList();
+            Assert.True(first.SequenceEqual(second));
+        }
+    }
+
+    [Fact]
+    public void PooledPrefabRoutesRpcsAndIsReusedAfterNetDestroy()
+    {
+        using (var server = new HeadlessServer())
+        {
+            try
+            {
+                server.Frames(1);
+                Network.InitializeServer(10, 12871);
+                var prefab = new GameObject("Crate");
+                prefab.AddComponent<HNetworkView>();
+                var config = prefab.AddComponent<NetworkInstantiateConfig>();
+                config.PoolServer = true;
+                config.InitialPoolServer = 1;
+                prefab.AddComponent<RpcCounter>();
+                NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
+                NetworkObjectPool.Instance.InitializePools(true);
+
+                var manager = HNetworkManager.Instance;
+                var first = manager.NetInstantiate(config, new Vector3(1, 0, 0), Quaternion.identity).GetComponent<HNetworkView>();
+                var counter = first.GetComponent<RpcCounter>();
+                counter.RPC("Add", RPCMode.Server, 2);
+                counter.RPC("Add", RPCMode.Server, 3);
+                Assert.Equal(5, counter.Total);
+
+                manager.NetDestroy(first);
+                Assert.False(first.gameObject.activeSelf);
+                Assert.True(first.viewID.isUnassigned);
+
+                var second = manager.NetInstantiate(config, new Vector3(7, 0, 0), Quaternion.identity).GetComponent<HNetworkView>();
+                Assert.Same(first, second);
+                Assert.True(second.gameObject.activeSelf);
+                Assert.Equal(7f, second.transform.position.x);
+                Assert.Same(second, manager.FindView(second.viewID));
+                Assert.Equal(HNetworkManager.GLOBAL_GROUP, second.GroupId);
+            }
+            finally { Network.Disconnect(); }
+        }
+    }
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void NetworkProfilerTakesOnlyAdminSubscribers(bool admin)
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(admin)))
+        {
+            lobby.MarkHosting();
+            var info = new NetworkMessageInfo(lobby.Admitted());
+            var profiler = HNetworkProfiler.Instance;
+            int start = lobby.Server.Log.Count;
+            profiler.RequestLogging(info);
+            Assert.Equal(admin ? info.sender : NetworkPlayer.unassigned, profiler.LoggingTarget);
+            profiler.StopLogging(info);
+            var logged = lobby.Server.Log.Skip(start).ToList();
+            Assert.Equal(admin, logged.Contains("Logging enabled"));
+            Assert.Equal(admin, logged.Contains("Logging disabled"));
+        }
+    }
+    [Fact]
+    public void PlayerCellTrackerJoinsTheFiveByFiveCellsAroundAndLeavesThemAfterMoving()
+    {
+        using (var lobby = new Lobby())
+        {
+            var player = lobby.Connect();
+            var body = new GameObject("Body");
+            var view = body.AddComponent<HNetworkView>();
+            view.ViewID = new HNetworkViewID(900);
+            view.Owner = player;
+            var tracker = body.AddComponent<NetworkCullCellTrackerPlayerOwned>();
+            tracker.CellCooldownPeriod = 0;
+            var grid = NetworkCullManager.Instance.Grid;
+            int home = grid.GetCell(new Vector3(100, 0, 100));
+            body.transform.position = new Vector3(100, 0, 100);
+
+            tracker.SlowUpdate(0);
+            lobby.Server.Frames(30);
+            var data = HNetworkManager.Instance.GetPlayerData(player);
+            var joined = data.FullSubscriptions.Concat(data.PartialSubscriptions).OrderBy(c => c).ToArray();
+            Assert.Equal(25, joined.Length);
+            Assert.Equal(home + grid.GetOffset(-2, -2), joined.First());
+            Assert.Equal(home + grid.GetOffset(2, 2), joined.Last());
+            Assert.Equal(home, view.GroupId);
+
+            body.transform.position = new Vector3(5000, 0, 5000);
+            tracker.SlowUpdate(0);
+            lobby.Server.Frames(60);
+            Assert.DoesNotContain(home, data.FullSubscriptions.Concat(data.PartialSubscriptions));
+            Assert.Equal(25, data.FullSubscriptions.Count + data.PartialSubscriptions.Count);
+        }
+    }
+    [Fact]
+    public void ProxyHistoryClearedAtSpawnHasNoSnapshotBeforeTheFirstOneReceived()
+    {
+        var history = new HistoryBufferNonSeq<NetMovementProxyState>();
+        history.Clear();
+        history.GetForSave(100).Position = new Vector3(5, 0, 5);
+
+        Assert.False(history.FindTime(99.5, out var upper, out var lower));
+        Assert.Null(lower);
+        Assert.Equal(100, upper.Time);
+    }
+}

@@ -62,7 +62,7 @@ public class PersistenceTests
                 Assert.Contains("Set savepath to " + dir, server.Run("savepath " + dir));
                 Assert.Contains("Must be executed on the server", server.Run("saveserver world1"));
                 var id = new CSteamID(76561198000000001UL);
-                server.Game.GetIdentifierMap()[id] = new PlayerIdentity { SteamId = id, Name = "Alice", StarterBaseCount = 2, PlayerStateByes = new byte[] { 1, 2, 3 } };
+                server.Game.GetIdentifierMap()[id] = new PlayerIdentity { SteamId = id, Name = "Alice", StarterBaseCount = 2, PlayerStateByes = new byte[] { 1, 2, 3 }, Customisation = new PlayerMeshSetup { BaseMeshIndex = 2, HairIndex = 4, BeardIndex = 1 } };
                 Host(server);
 
                 Assert.Contains("Starting game save to file " + dir + "world1.hwb", server.Run("saveserver world1"));
@@ -77,6 +77,51 @@ public class PersistenceTests
                 Assert.Equal("Alice", loaded.Name);
                 Assert.Equal(2, loaded.StarterBaseCount);
                 Assert.Equal(new byte[] { 1, 2, 3 }, loaded.PlayerStateByes);
+                Assert.Equal(new PlayerMeshSetup { BaseMeshIndex = 2, HairIndex = 4, BeardIndex = 1 }, loaded.Customisation);
+            }
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void SavedWorldObjectComesBackFromLoadWithItsInventory()
+    {
+        var dir = TempSaveDir();
+        try
+        {
+            using (var world = new ItemWorld())
+            {
+                world.Server.Run("savepath " + dir);
+                // A saveable network prefab as the asset database holds it: a box with a storage.
+                var prefab = new GameObject("Box");
+                prefab.SetActive(false);
+                prefab.AddComponent<HNetworkView>();
+                var config = prefab.AddComponent<NetworkInstantiateConfig>();
+                prefab.AddComponent<GameObjectSerializer>();
+                prefab.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+                NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
+                NetworkObjectPool.Instance.InitializePools(true);
+                RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "box-guid", Name = "Box", Object = prefab, Type = typeof(GameObject) });
+                world.Host();
+                Host(world.Server);
+                // Instances copy the inactive prefab; the level would hold them active.
+                var box = HNetworkManager.Instance.NetInstantiate(config, new Vector3(1, 2, 3), Quaternion.identity);
+                box.SetActive(true);
+                var storage = box.GetComponent<Inventory>();
+                storage.SetCapacity(6);
+                world.Stack(storage, 4, 17);
+
+                world.Server.Run("saveserver w");
+                Assert.True(WaitForFile(world.Server, dir + "w.hwb"));
+                HNetworkManager.Instance.NetDestroy(box.GetComponent<HNetworkView>());
+                world.Server.Frames();
+                GlobalItemManager.Instance.Reset();
+
+                Assert.Contains(world.Server.Run("loadserver w"), l => l.StartsWith("World Load Complete: 0 Players, 1 Items, 0 Constructions."));
+                var loaded = UnityEngine.Object.FindObjectsOfType<Inventory>(true).Single(i => i.gameObject != prefab);
+                Assert.Equal(new Vector3(1, 2, 3), loaded.transform.position);
+                Assert.Equal(6, loaded.Capacity);
+                Assert.Equal((world.Rope, 17), (loaded.GetSlot(4).Generator, loaded.GetSlot(4).StackSize));
             }
         }
         finally { Directory.Delete(dir, true); }

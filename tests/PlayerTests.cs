@@ -249,4 +249,91 @@ public class PlayerTests
             Assert.Equal(admin, lobby.Server.Log.Skip(start).Any(l => l.StartsWith("RPC dump:") && l.Contains(" ServerStatus")));
         }
     }
+
+    [Fact]
+    public void SteamListingTakesNameMaxPlayersAndCountsWhileHosting()
+    {
+        using (var lobby = new Lobby(true, "maxplayers 40"))
+        {
+            lobby.MarkHosting();
+            lobby.Admitted();
+            lobby.Server.Run("servername Listed Server");
+
+            Assert.Equal("Listed Server", SteamGameServer.ServerName);
+            Assert.Equal(40, SteamGameServer.MaxPlayerCount);
+            Assert.Equal("1", SteamGameServer.KeyValues["rpmc"]);
+            Assert.Equal("0", SteamGameServer.KeyValues["queuesize"]);
+            Assert.Equal("Bob", SteamGameServer.UserData[new CSteamID(Lobby.Bob)]);
+            Assert.Equal("Listed Server", ConfigurationManager.GetString("GameName"));
+            ConfigurationManager.DeleteKey("GameName");
+        }
+    }
+
+    [Fact]
+    public void ClosedTimelockRefusesJoinsAndIsShownInTheListedName()
+    {
+        int h = DateTime.Now.Hour;
+        using (var lobby = new Lobby(true, $"timelock {(h + 2) % 24} {h}"))
+        {
+            lobby.MarkHosting();
+            lobby.Server.Run("servername Locked");
+            Assert.StartsWith("Locked [TIMELOCK] Opens In: ", SteamGameServer.ServerName);
+
+            var player = lobby.Connect();
+            lobby.Server.Frames(2);
+            Assert.False(player.isConnected);
+            Assert.Null(lobby.Game.GetSession(player));
+            ConfigurationManager.DeleteKey("GameName");
+        }
+    }
+
+    [Fact]
+    public void BanKicksTheConnectedPlayer()
+    {
+        System.IO.File.Delete("banlist.txt");
+        try
+        {
+            using (var lobby = new Lobby())
+            {
+                lobby.MarkHosting();
+                var player = lobby.Admitted();
+                Assert.Contains($"User banned {Lobby.Bob}", lobby.Server.Run($"ban {Lobby.Bob}"));
+                lobby.Server.Frames(30);
+                Assert.NotNull(lobby.Kick("Banned from server"));
+                Assert.False(player.isConnected);
+            }
+        }
+        finally { System.IO.File.Delete("banlist.txt"); }
+    }
+
+    [Fact]
+    public void QuitWhileHostingKicksEveryPlayerWithServerRestartingThenQuits()
+    {
+        using (var lobby = new Lobby())
+        {
+            lobby.MarkHosting();
+            var first = lobby.Admitted();
+            var second = lobby.Admitted(Lobby.Bob + 1);
+            lobby.Server.Run("quit");
+            lobby.Server.Frames(60);
+
+            Assert.False(first.isConnected || second.isConnected);
+            Assert.Equal(2, lobby.Server.Log.Count(l => l.StartsWith("Kicked player Bob(10.0.0.5) for Server Restarting")));
+            Assert.True(Application._quitRequested);
+        }
+    }
+
+    [Theory]
+    [InlineData(new string[0], 0u, 12881, null)]
+    [InlineData(new[] { "bindip 10.1.2.3", "queryport 12999", "serveraccounttoken tok1" }, 0x0A010203u, 12999, "tok1")]
+    public void SteamGameServerStartsOnBoundIpQueryPortAndTokenOrAnonymous(string[] commands, uint ip, int queryPort, string token)
+    {
+        using (var lobby = new Lobby(true, commands))
+        {
+            Assert.Equal(ip, GameServer.IP);
+            Assert.Equal(queryPort, GameServer.QueryPort);
+            Assert.Equal(token, SteamGameServer.LogOnToken);
+            Assert.True(SteamGameServer.BLoggedOn());
+        }
+    }
 }

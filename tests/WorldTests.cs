@@ -92,13 +92,31 @@ public class WorldTests
 
     #region Day and night (H18)
 
-    static TimeManager HostTime()
+    static TimeManager HostTime(float startTime = 0f)
     {
         uLink.Network.isServer = true;
         var level = new GameObject("Level").AddComponent<LevelRootRegister>();
-        // Offset 0 matches the clock's initial start time, so settime lands exactly.
-        level.SkyboxParameters.StartTime = 0f;
+        // The level's start time as a fraction of the day.
+        level.SkyboxParameters.StartTime = startTime;
         return TimeManager.Instance;
+    }
+
+    [Fact]
+    public void HostingStartsTheClockAtTheLevelsStartTimeAndSetTimeLandsFromThere()
+    {
+        using (var server = new HeadlessServer())
+        {
+            try
+            {
+                // As GameManager.Host: the clock counts from now, then the level hosts.
+                HostTime(0.25f).SeedTime(uLink.NetworkTime.serverTime);
+                server.Game.GameState = EGameState.Hosting;
+                Assert.Matches(@"^6:[01]:\d+ on day 0$", server.Run("time").Single());
+                Assert.Contains(server.Run("settime 0.5"), l => Regex.IsMatch(l, @"^Set time to 12:0:\d+ on day \d+$"));
+                Assert.Equal(0.5f, LevelSingleton<LevelRootRegister>.LevelInstance.SkyboxParameters.StartTime, 2);
+            }
+            finally { uLink.Network.isServer = false; }
+        }
     }
 
     [Fact]

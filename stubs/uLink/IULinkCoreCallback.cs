@@ -19,6 +19,7 @@ namespace uLink
 		void uLink_OnSecurityUninitialized(NetworkPlayer player);
 		void uLink_OnPreStartNetwork(NetworkStartEvent startEvent);
 		void OnDDOSAttackerDetected(NetworkEndPoint endpoint);
+		void ReportFrameEnded();
 	}
 
 	public class NetworkBufferedRPC { }

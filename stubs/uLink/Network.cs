@@ -51,7 +51,8 @@ namespace uLink
 		public static bool isServer { get; internal set; }
 		public static bool isClient { get; internal set; }
 		public static NetworkConfig config { get; } = new NetworkConfig();
-		public static IULinkCoreCallback coreCallback { get; set; }
+		static IULinkCoreCallback _coreCallback;
+		public static IULinkCoreCallback coreCallback { get { return _coreCallback; } set { _coreCallback = value; NetworkFrameEnd.Ensure(); } }
 		public static int maxConnections { get; private set; }
 		public static NetworkPlayer player { get; private set; } = NetworkPlayer.unassigned;
 
