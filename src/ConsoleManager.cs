@@ -1630,14 +1630,14 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                 LootTree theItem;
 
                 // A number is used as an index into the ordered loot trees when it is in range.
-                // Otherwise the trees are searched by exact name, using the second argument.
+                // Otherwise the trees are searched by exact name.
                 if (int.TryParse(splitList[1], out id) && id < configs.Count)
                 {
                     theItem = configs[id];
                 }
                 else
                 {
-                    theItem = configs.FirstOrDefault(x => x.name.ToLower() == splitList[2].ToLower());
+                    theItem = configs.FirstOrDefault(x => x.name.ToLower() == splitList[1].ToLower());
                 }
 
                 if (theItem == null)
@@ -1645,8 +1645,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                     Debug.Log("No config found");
                     return;
                 }
-                int quality = splitList.Length > 3 ? ushort.Parse(splitList[2]) : 0;
-                int rarity = splitList.Length > 4 ? int.Parse(splitList[3]) : 0;
+                int quality = splitList.Length > 2 ? ushort.Parse(splitList[2]) : 0;
+                int rarity = splitList.Length > 3 ? int.Parse(splitList[3]) : 0;
 
                 GlobalItemManager.Instance.GiveLootRollClient(
                     configs.IndexOf(theItem), (ushort)quality, rarity);

@@ -295,4 +295,20 @@ public class ConsoleCommandTests
         }
         finally { File.Delete("runtimeexec.cfg"); }
     }
+
+    [Fact]
+    public void GrollFindsLootTreeByName()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            var tree = ScriptableObject.CreateInstance<Items.ItemGenerationTypes.Loot.LootTree>();
+            tree.name = "Crate";
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-guid", Name = "Crate", Object = tree, Type = typeof(Items.ItemGenerationTypes.Loot.LootTree) });
+            typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.ClientPlaying);
+            Assert.Contains("No config found", server.Run("groll barrel"));
+            var lines = server.Run("groll crate");
+            Assert.DoesNotContain("No config found", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("Invalid format"));
+        }
+    }
 }
