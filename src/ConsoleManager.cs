@@ -1889,7 +1889,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                         }
                     }
 
-                    Debug.LogFormat("Name: {0}\nPosition: {1}\nPosition: {2}\nManually Managed: {3}\nGroupID: {4}\nOwner: {4}\n",
+                    Debug.LogFormat("Name: {0}\nPosition: {1}\nManually Managed: {2}\nGroupID: {3}\nOwner: {4}\n",
                         view.gameObject.name,
                         view.transform.position,
                         (view.ManuallyManaged ? "true" : "false"),
@@ -2262,15 +2262,12 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                 ushort level = 0;
                 ushort seed = (ushort)UnityEngine.Random.Range(0, ushort.MaxValue);
 
-                // The argument positions here are checked one step off from the ones read. With
-                // three arguments, reading splitList[3] throws and the catch prints the usage
-                // text.
-                if (splitList.Length >= 3)
+                if (splitList.Length > 3)
                 {
                     level = ushort.Parse(splitList[3]);
                 }
 
-                if (splitList.Length >= 4)
+                if (splitList.Length > 4)
                 {
                     seed = ushort.Parse(splitList[4]);
                 }

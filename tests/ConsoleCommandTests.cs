@@ -311,4 +311,29 @@ public class ConsoleCommandTests
             Assert.DoesNotContain(lines, l => l.StartsWith("Invalid format"));
         }
     }
+
+    [Fact]
+    public void SpawnbTakesLevelAndSeedAsOptionalArguments()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            Assert.DoesNotContain(server.Run("spawnb crate 0 5"), l => l.StartsWith("Incorrect format"));
+            Assert.Contains(server.Run("spawnb crate 0 x"), l => l.StartsWith("Incorrect format"));
+        }
+    }
+
+    [Fact]
+    public void QueryViewLabelsEachValue()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            Network.InitializeServer(10, 12871);
+            try
+            {
+                var report = server.Run("queryview 1").First(l => l.StartsWith("Name: "));
+                Assert.Contains("\nManually Managed: true\nGroupID: 0\nOwner: server\n", report);
+            }
+            finally { Network.Disconnect(); }
+        }
+    }
 }
