@@ -797,16 +797,8 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
 
     private static Inventory GetAdminStorage(NetworkMessageInfo info)
     {
-        if (!Network.isServer)
-        {
-            return null;
-        }
-        PlayerSession session = Singleton<GameManager>.Instance.GetSession(info.sender);
-        if (session == null || !session.IsAdmin || session.WorldPlayerEntity == null)
-        {
-            return null;
-        }
-        return session.WorldPlayerEntity.Storage;
+        PlayerSession session = HNetworkManager.GetSpawnedAdmin(info);
+        return session == null ? null : session.WorldPlayerEntity.Storage;
     }
 
     #endregion

@@ -1053,6 +1053,15 @@ public class HNetworkManager : Singleton<HNetworkManager>
 
     private static Transform GetAdminSpawnPoint(NetworkMessageInfo info)
     {
+        PlayerSession session = GetSpawnedAdmin(info);
+        return session == null ? null : session.WorldPlayerEntity.transform;
+    }
+
+    /// <summary>
+    /// The sender's session on the server when the sender is an admin with a player in the world, else null.
+    /// </summary>
+    public static PlayerSession GetSpawnedAdmin(NetworkMessageInfo info)
+    {
         if (!Network.isServer)
         {
             return null;
@@ -1062,7 +1071,7 @@ public class HNetworkManager : Singleton<HNetworkManager>
         {
             return null;
         }
-        return session.WorldPlayerEntity.transform;
+        return session;
     }
 
     #endregion

@@ -44,7 +44,6 @@ public class ChatTests
             try
             {
                 server.Frames(2);
-                server.Game.OnServerInitialized = delegate { };
                 uLink.Network.InitializeServer(10, 12871);
                 var (info, steamId) = Join(server);
                 for (int i = 0; i < 20; i++) ChatManagerServer.Instance.SendPlayerMessage("<b>hi</b> " + i, info);
@@ -66,7 +65,6 @@ public class ChatTests
             {
                 server.Frames(2);
                 Assert.Contains("Must be executed on the server!", server.Run("mute 1 60"));
-                server.Game.OnServerInitialized = delegate { };
                 uLink.Network.InitializeServer(10, 12871);
                 var (info, steamId) = Join(server);
                 Assert.Contains("No player found with ID 5", server.Run("mute 5 60"));
@@ -130,7 +128,6 @@ public class ChatTests
             try
             {
                 server.Frames(2);
-                server.Game.OnServerInitialized = delegate { };
                 uLink.Network.InitializeServer(10, 12871);
                 var (info, steamId) = Join(server);
                 var session = server.Game.GetSession(info.sender);
