@@ -16,7 +16,7 @@ public class ConstructionPrefabStructureDeployer : ConstructionPrefabServer
 	public override bool HasBuildAuthority()
 	{
 		PlayerIdentity identity = Singleton<GameManager>.Instance.GetIdentity(base.OwnerPlayer.HNetworkView().owner);
-		if (identity.StarterBaseCount > Singleton<GameManager>.Instance.ServerConfig.MaxStarterBaseDeployments)
+		if (identity.StarterBaseCount >= Singleton<GameManager>.Instance.ServerConfig.MaxStarterBaseDeployments)
 		{
 			Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Start Base Limit Reached", base.networkView.owner);
 			return false;

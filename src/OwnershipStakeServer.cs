@@ -624,8 +624,8 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		data.Color = ((!this.IsDestroying) ? Color.white : Color.red);
 		float num = (!this.IsTerritoryControlTotem) ? ((float)uLink.NetworkTime.serverTime + this.TimeTilDeauth) : -1f;
 		// Expiry during decay uses the remaining decay time; e.g. DestroyTime 10800 and
-		// DestroyTimer -800 give 11600 s.
-		data.ExpireTime = ((!this.IsDestroying) ? num : ((float)uLink.NetworkTime.serverTime + Mathf.Abs(OwnershipStakeServer.DestroyTime - this.DestroyTimer)));
+		// DestroyTimer -800 give 10000 s.
+		data.ExpireTime = ((!this.IsDestroying) ? num : ((float)uLink.NetworkTime.serverTime + Mathf.Abs(OwnershipStakeServer.DestroyTime + this.DestroyTimer)));
 		data.MaxDistance = ((!this.IsDestroying) ? float.MaxValue : OwnershipStakeServer.UnderAttackCooldownTime);
 		this._mapMarkerObject.InvalidateAuth();
 		this._mapMarkerObject.InvalidateInfrequent();

@@ -193,8 +193,8 @@ public class RecyclerMachine : BaseMachine<RecyclerMachine>, IObjectComponentIco
     }
 
     /// <summary>
-    /// Recurses into materials that have their own recipe. The nested call passes the material
-    /// count, not multiplied by stackSize.
+    /// Recurses into materials that have their own recipe, with the material count for the whole
+    /// stack.
     /// </summary>
     private void BreakdownItem(ItemGeneratorAsset item, int stackSize) {
         if (stackSize == 0) {
@@ -208,7 +208,7 @@ public class RecyclerMachine : BaseMachine<RecyclerMachine>, IObjectComponentIco
 
         foreach (LootConfigSimple material in recipe.Materials) {
             if (_recipeLookup.ContainsKey(material.Item)) {
-                BreakdownItem(material.Item, material.Count);
+                BreakdownItem(material.Item, material.Count * stackSize);
             } else if (ExpectedOutputs.ContainsKey(material.Item)) {
                 // Integer division truncates, e.g. 3 per craft, stack 5, output 2 gives 7.
                 ExpectedOutputs[material.Item] += (material.Count * stackSize) / recipe.StackSizeOutput;

@@ -42,7 +42,7 @@ public class ResourceNodeOneRoll : HurtMonoBehavior
                 inv = sourceData.EntitySource.GetComponent<Inventory>();
 
                 if (inv != null)
-                    autocollect = Vector3.Distance(inv.transform.position, sourceData.EntitySource.transform.position) < MaxAutocollectDistance || sourceData.ForceAutoCollect;
+                    autocollect = Vector3.Distance(inv.transform.position, transform.position) < MaxAutocollectDistance || sourceData.ForceAutoCollect;
 
                 EntityReferenceCache cache = EntityReferenceCache.GetByTransform(sourceData.EntitySource.transform);
                 if (cache != null)

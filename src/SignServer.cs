@@ -40,7 +40,7 @@ public class SignServer : HurtMonoBehavior, IComponentSerializable {
         // The buffered label RPC is replaced so players who join later receive only the current
         // text.
         RemoveRPCsByName("UpdateSignProxy");
-        RPC("UpdateSignProxy", RPCMode.All, Label);
+        RPC("UpdateSignProxy", RPCMode.AllBuffered, Label);
     }
 
     [uLink.RPC]

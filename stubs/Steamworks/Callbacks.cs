@@ -84,6 +84,16 @@ namespace Steamworks
 		{
 			lock (_lock) { (gameServer ? _pendingServer : _pendingClient).Clear(); }
 		}
+
+		// Tests: forget every handler and pending result, as a new process would.
+		internal static void Clear()
+		{
+			lock (_lock)
+			{
+				_client.Clear(); _server.Clear(); _pendingClient.Clear(); _pendingServer.Clear();
+				_callResults.Clear(); _waiting.Clear();
+			}
+		}
 	}
 
 	public sealed class Callback<T> : CallbackDispatcher.ICallbackBase

@@ -1,0 +1,92 @@
+using System.Linq;
+using Items.ItemGenerationTypes.Loot;
+using Items.ItemGenerationTypes.Manager;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Server-side jobs that run on objects built in code: gathering (H16), vehicles (H12), AI creatures (H13) and
+/// spawning (H14, H2). Events reach the game as the entity's stats publish them.
+/// </summary>
+public class CreatureTests
+{
+    /// <summary>A loot tree that rolls one rope per roll, and the loot calculator that rolls it.</summary>
+    static LootTree OneRope(ItemWorld world)
+    {
+        new GameObject("Loot").AddComponent<LootCalculator>();
+        world.Server.Frames(1);
+        var tree = ScriptableObject.CreateInstance<LootTree>();
+        tree.Root = new LootTreeNodeRollGroup { RollCount = 1, RollWithoutReplacement = true, Children = { new LootTreeNodeItemGenerator { LootResult = world.Rope, MinStack = 1, MaxStack = 1, SiblingProbability = 1f } } };
+        tree.Root.Validate();
+        return tree;
+    }
+
+    static void Publish(EntityStats stats, EEntityEventType type, EntityEffectSourceData source) =>
+        stats.HandleEvent(new EntityEventDataRaiseEvent { EventType = type }, source);
+
+    static int Count(Inventory storage) =>
+        Enumerable.Range(0, storage.Capacity).Select(storage.GetSlot).Where(i => i != null).Sum(i => i.StackSize);
+
+    #region Gathering (H16)
+
+    [Fact]
+    public void MiningRollsLootPerMineHealthAndCarriesTheRestIntoTheMinersInventory()
+    {
+        using (var world = new ItemWorld())
+        {
+            var miner = world.Storage(10);
+            world.Host(miner);
+            var node = new GameObject("Rock");
+            var stats = node.AddComponent<EntityStats>();
+            var resource = node.AddComponent<ResourceNode>();
+            resource.LootConfig = OneRope(world);
+            world.Server.Frames(1);
+
+            var hit = new EntityEffectSourceData { EntitySource = miner.gameObject, Location = Vector3.one, Value = -250f };
+            Publish(stats, EEntityEventType.Mined, hit);
+            Assert.Equal(2, Count(miner));
+            // 50 of the first hit carried over: 60 more makes the third roll.
+            hit.Value = -60f;
+            Publish(stats, EEntityEventType.Mined, hit);
+            Assert.Equal(3, Count(miner));
+        }
+    }
+
+    /// <summary>The network prefab that dropped items are spawned as, as the level's reference list names it.</summary>
+    static void WorldItemPrefab()
+    {
+        var prefab = new GameObject("WorldItem");
+        prefab.SetActive(false);
+        prefab.AddComponent<HNetworkView>();
+        var config = prefab.AddComponent<NetworkInstantiateConfig>();
+        prefab.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+        NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
+        NetworkObjectPool.Instance.InitializePools(true);
+        RuntimeAssetManager.Instance.RefList.WorldItemPrefab = config;
+    }
+
+    [Theory]
+    [InlineData(3f, false, 1)]    // the feller stands by the tree: the log goes into their inventory
+    [InlineData(40f, false, 0)]   // felled from afar: the log drops at the tree
+    [InlineData(40f, true, 1)]    // the source forces collection
+    public void FellingRollsOnceAndCollectsOnlyNearTheNodeOrWhenForced(float distance, bool force, int collected)
+    {
+        using (var world = new ItemWorld())
+        {
+            var feller = world.Storage(10);
+            world.Host(feller);
+            WorldItemPrefab();
+            feller.transform.position = new Vector3(distance, 0f, 0f);
+            var tree = new GameObject("Tree");
+            var stats = tree.AddComponent<EntityStats>();
+            tree.AddComponent<ResourceNodeOneRoll>().LootConfig = OneRope(world);
+
+            Publish(stats, EEntityEventType.Die, new EntityEffectSourceData { EntitySource = feller.gameObject, Location = Vector3.up, ForceAutoCollect = force });
+
+            Assert.Equal(collected, Count(feller));
+            Assert.Equal(1 - collected, Object.FindObjectsOfType<Inventory>(true).Count(i => i != feller && Count(i) == 1));
+        }
+    }
+
+    #endregion
+}
