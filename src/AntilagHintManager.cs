@@ -157,7 +157,7 @@ public class AntilagHintManager : SingletonSlowUpdater<AntilagHintManager>
     {
         // Packs time into 11 bits, view into 11 and event into 8. Negative inputs give negative
         // parts, and values that differ by 2048 collide.
-        var hash = time % 2048 + ((viewId % 2048) << 11) + ((eventIndex % 256) << 19); // 2048 * 2048 * 256 = exactly 30 bits
+        var hash = time % 2048 + ((viewId % 2048) << 11) + ((eventIndex % 256) << 22); // 2048 * 2048 * 256 = exactly 30 bits
         // Zero is reserved as the invalid hash, so it is moved to 1.
         if (hash == 0)
         {

@@ -1,0 +1,69 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Stats, effects and combat (H20, H21): damage through fluid effects, binary effects that carry
+/// effects for their lifetime, and the antilag hint hashes that pair client hints with shots.
+/// </summary>
+public class CombatTests
+{
+    static EntityEffectFluid Fluid(EntityFluidEffectKey key, EEntityEffectFluidModifierType type, float amount)
+    {
+        return new EntityEffectFluid(key, type, amount);
+    }
+
+    [Fact]
+    public void BinaryEffectAppliesItsStartEffectsUntilItRunsOutAndDamageTakesImpactMultipliers()
+    {
+        using (var server = new HeadlessServer())
+        {
+            try
+            {
+                uLink.Network.isServer = true;
+                var entity = new GameObject("Entity");
+                entity.AddComponent<HNetworkView>();
+                var stats = entity.AddComponent<EntityStats>();
+                var key = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+                var health = new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = key };
+                stats.AddFluidEffect(health);
+                health.Initialise(stats);
+
+                // Bleeding drains health while it lasts; its start event goes through HandleEvent.
+                var bleeding = ScriptableObject.CreateInstance<AppliedEntityBinaryEffect>();
+                bleeding.StartEvent = new EntityEventGroup(new EntityEventDataEntityEffect
+                {
+                    Type = EEntityFluidEventType.ApplyEntityEffect,
+                    Effect = Fluid(key, EEntityEffectFluidModifierType.Continuous, -2f)
+                });
+                stats.AddBinaryEffect(bleeding, 3f);
+                Assert.Equal(-2f, health.GetVelocity());
+
+                // A vulnerability of +50 % makes a 30 point hit take 45.
+                Fluid(key, EEntityEffectFluidModifierType.ImpactMultiplier, 0.5f).Apply(stats);
+                float fraction = Fluid(key, EEntityEffectFluidModifierType.AddValueWithMods, -30f).Apply(stats);
+                Assert.Equal(55f, health.Value, 3);
+                Assert.Equal(-0.45f, fraction, 3);
+                // A pure add ignores the multiplier; health stops at its minimum.
+                Fluid(key, EEntityEffectFluidModifierType.AddValuePure, -80f).Apply(stats);
+                Assert.Equal(0f, health.Value);
+
+                stats.SlowUpdate(3.5f);
+                Assert.False(stats.HasBinaryEffect(bleeding));
+                Assert.Equal(0f, health.GetVelocity());
+            }
+            finally { uLink.Network.isServer = false; }
+        }
+    }
+
+    [Theory]
+    [InlineData(256, 0, 0, 1)]
+    [InlineData(1, 1, 257, 0)]
+    [InlineData(300, 3, 44, 4)]
+    public void AntilagHintHashesOfDifferentShotsInOneTickDiffer(int viewA, int eventA, int viewB, int eventB)
+    {
+        // 11 bits of tick, 11 of view id and 8 of event index: distinct shots must not share a hash,
+        // or one player's hint overwrites another's and the hit is denied.
+        Assert.NotEqual(AntilagHintManager.CalculateHash(100, viewA, eventA), AntilagHintManager.CalculateHash(100, viewB, eventB));
+        Assert.Equal(AntilagHintManager.CalculateHash(100, viewA, eventA), AntilagHintManager.CalculateHash(100 + 2048, viewA, eventA));
+    }
+}

@@ -1,0 +1,150 @@
+using Items.ItemGenerationTypes.Loot;
+using Items.ItemGenerationTypes.Manager;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Town events (H17), vehicle claims (H12) and appearance (H23) on a hosting server with an admitted player.</summary>
+public class EventTests
+{
+    static GameObject NetworkPrefab<T>(string name) where T : Component
+    {
+        var prefab = new GameObject(name);
+        prefab.SetActive(false);
+        prefab.AddComponent<HNetworkView>();
+        NetworkObjectPool.Instance.NetworkPrefabObjects.Add(prefab.AddComponent<NetworkInstantiateConfig>());
+        prefab.AddComponent<T>();
+        return prefab;
+    }
+
+    /// <summary>The asset database's rope and amber, and the script reference list with the map marker prefab.</summary>
+    static ItemGeneratorStaticAsset Items(Site site, HackyScriptReferencesList refs, string name = "Rope")
+    {
+        var rope = ScriptableObject.CreateInstance<ItemGeneratorStaticAsset>();
+        rope.name = name;
+        rope.DataProvider.MaxStackSize = 50;
+        RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "0f1e-" + name, Name = name, Object = rope, Type = rope.GetType() });
+        GlobalItemManager.Instance.Initialize();
+        new GameObject("Loot").AddComponent<LootCalculator>();
+        refs.NetworkedMapMarker = NetworkPrefab<NetworkedMapMarkerServer>("Marker");
+        RuntimeAssetManager.Instance.RefListProxy = refs;
+        RuntimeAssetManager.Instance.ResolveProxies();
+        site.Lobby.Server.Frames(1);
+        return rope;
+    }
+
+    static GameObject Owned(GameObject g, Site site)
+    {
+        g.AddComponent<HNetworkView>().Owner = site.Player;
+        g.AddComponent<EntityStats>();
+        g.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+        return g;
+    }
+
+    static EntityReferenceCache Hero(Site site)
+    {
+        var hero = Site.Inactive("Hero", g => Owned(g, site).AddComponent<EntityReferenceCache>().gameObject.AddComponent<PlayerStatManager>()).GetComponent<EntityReferenceCache>();
+        hero.PlayerStatManager.AttachedIdentity = site.Hand.OwnerIdentity;
+        hero.Storage.SetCapacity(10);
+        return hero;
+    }
+
+    static ControlTownEvent ControlPoint(Site site, ItemGeneratorAsset reward)
+    {
+        var container = new GameObject("Town").AddComponent<ControlTownEventDataContainer>();
+        container.ControlPointCollider = new GameObject("Point").AddComponent<ColliderPlayerTracker>();
+        container.EventParticipantColliderPlayerTracker = new GameObject("Area").AddComponent<ColliderPlayerTracker>();
+        container.NetworkObjectPrefab = NetworkPrefab<ControlTownEvent>("Control");
+        // Live after 1 s; idle time counts from 101 s and must pass 50 s.
+        (container.StartDelay, container.ShutdownStartTime, container.ShowdownInactiveRequiredTime, container.CaptureTime) = (1f, 100f, 50f, 30f);
+        container.RewardLoot = ScriptableObject.CreateInstance<LootTree>();
+        container.RewardLoot.Root = new LootTreeNodeRollGroup { RollCount = 1, Children = { new LootTreeNodeItemGenerator { LootResult = reward, MinStack = 3, MaxStack = 3, SiblingProbability = 1f } } };
+        NetworkObjectPool.Instance.InitializePools(true);
+        return (ControlTownEvent)container.CreateNetworkVersion();
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ControlPointGoesToALonePlayerHoldingItForTheCaptureTimeElseTheEventEndsAfterTheIdleTime(bool playerComes)
+    {
+        using (var site = new Site())
+        {
+            var rope = Items(site, ScriptableObject.CreateInstance<HackyScriptReferencesList>());
+            var hero = Hero(site);
+            var ev = ControlPoint(site, rope);
+            var container = (ControlTownEventDataContainer)ev.DataContainer;
+            (PlayerIdentity winner, bool done) = (null, false);
+            ev.OnCompleted += id => (winner, done) = (id, true);
+            if (playerComes) container.EventParticipantColliderPlayerTracker.AddStats(hero);
+            ev.Activate();
+            Assert.True(MapManagerServer.Instance._markerLookup.ContainsKey(container.MapMarker));
+            Assert.Equal(Vector3.one * 40f, container.MapMarker.Scale);
+            if (!playerComes)
+            {
+                for (int i = 0; i < 16; i++, Assert.Equal(i == 16, done)) ev.SlowUpdate(10f);
+                return;
+            }
+            Assert.Equal(new[] { hero }, ev.PlayersInEvent);
+            ev.SlowUpdate(2f);
+            container.ControlPointCollider.AddStats(hero);
+            ev.SlowUpdate(20f);
+            Assert.Null(winner);
+            ev.SlowUpdate(11f);
+            Assert.Same(site.Hand.OwnerIdentity, winner);
+            Assert.Equal(3, hero.Storage.CountItem(rope));
+            Assert.False(MapManagerServer.Instance._markerLookup.ContainsKey(container.MapMarker));
+        }
+    }
+
+    [Theory]
+    [InlineData(5, true, 0)]
+    [InlineData(4, false, 4)]
+    public void ClaimingAVehicleTakesItsAmberInsuranceCostAndShowsItsMapMarkerToTheOwnerOnly(int amber, bool claimed, int amberLeft)
+    {
+        using (var site = new Site())
+        {
+            var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+            refs.AmberItem = Items(site, refs, "Amber");
+            NetworkObjectPool.Instance.InitializePools(true);
+            var hero = Hero(site);
+            var identity = site.Hand.OwnerIdentity;
+            identity.ConnectedSession.WorldPlayerEntity = hero;
+            hero.Storage.GiveItemServer(GlobalItemManager.Instance.CreateItem(refs.AmberItem, amber));
+            var car = Site.Inactive("Car", g =>
+            {
+                Owned(g, site).AddComponent<Rigidbody>();
+                g.AddComponent<VehicleStatManager>().AmberInsuranceCost = 5;
+                (g.AddComponent<VehicleOwnership>().VehicleType, g.GetComponent<VehicleOwnership>().MarkerData) = ("Car", new MapMarkerData());
+            }).GetComponent<VehicleOwnership>();
+            car.OnNetInstantiate();
+            site.Send(car, "RPCToggleClaim");
+            Assert.Equal(claimed ? identity : null, car.GetOwner());
+            var group = HNetworkManager.Instance.GetNetworkGroup(car.MarkerData.NetworkObject.networkView.PrivateGroupId);
+            Assert.Equal((claimed, claimed, claimed), (car.StatManager.Owned, car.MarkerData.AuthorisedPlayers.Contains(identity), group?.SubscribedPlayers.Contains(site.Player) == true));
+            Assert.Equal(amberLeft, hero.Storage.CountItem(refs.AmberItem));
+            Assert.Equal(claimed, VehicleOwnershipManager.Instance.HasClaim(identity));
+        }
+    }
+
+    [Theory]
+    [InlineData(1, -1, 1)]
+    [InlineData(2, -1, -1)]
+    [InlineData(0, 0, -1)]
+    public void CustomisationFromThePlayerIsCheckedAgainstTheOptionsAndStoredOnTheIdentity(int hair, int beard, int storedHair)
+    {
+        using (var site = new Site())
+        {
+            var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+            var look = ScriptableObject.CreateInstance<PlayerCustomisationConfig>();
+            (look.HairOptions, look.FacialOptions) = (new SkinnedMeshAttachmentConfiguration[2], new SkinnedMeshAttachmentConfiguration[0]);
+            refs.PlayerCustomisationConfig = ScriptableObject.CreateInstance<PlayerCustomisationOptions>();
+            refs.PlayerCustomisationConfig.Configs = new[] { look };
+            Items(site, refs);
+            var hero = Hero(site);
+            var manager = hero.gameObject.AddComponent<PlayerCustomisationManager>();
+            manager.RPCSyncCustomisation(new PlayerMeshSetup { BaseMeshIndex = 0, HairIndex = hair, BeardIndex = beard });
+            var stored = site.Hand.OwnerIdentity.Customisation;
+            Assert.Equal((0, storedHair, -1, stored), (stored.BaseMeshIndex, stored.HairIndex, stored.BeardIndex, manager.Config));
+        }
+    }
+}
