@@ -6,16 +6,6 @@ using Xunit;
 /// <summary>Town events (H17), vehicle claims (H12) and appearance (H23) on a hosting server with an admitted player.</summary>
 public class EventTests
 {
-    static GameObject NetworkPrefab<T>(string name) where T : Component
-    {
-        var prefab = new GameObject(name);
-        prefab.SetActive(false);
-        prefab.AddComponent<HNetworkView>();
-        NetworkObjectPool.Instance.NetworkPrefabObjects.Add(prefab.AddComponent<NetworkInstantiateConfig>());
-        prefab.AddComponent<T>();
-        return prefab;
-    }
-
     /// <summary>The asset database's rope and amber, and the script reference list with the map marker prefab.</summary>
     static ItemGeneratorStaticAsset Items(Site site, HackyScriptReferencesList refs, string name = "Rope")
     {
@@ -25,7 +15,7 @@ public class EventTests
         RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "0f1e-" + name, Name = name, Object = rope, Type = rope.GetType() });
         GlobalItemManager.Instance.Initialize();
         new GameObject("Loot").AddComponent<LootCalculator>();
-        refs.NetworkedMapMarker = NetworkPrefab<NetworkedMapMarkerServer>("Marker");
+        refs.NetworkedMapMarker = WorldTests.NetworkPrefab<NetworkedMapMarkerServer>("Marker");
         RuntimeAssetManager.Instance.RefListProxy = refs;
         RuntimeAssetManager.Instance.ResolveProxies();
         site.Lobby.Server.Frames(1);
@@ -53,7 +43,7 @@ public class EventTests
         var container = new GameObject("Town").AddComponent<ControlTownEventDataContainer>();
         container.ControlPointCollider = new GameObject("Point").AddComponent<ColliderPlayerTracker>();
         container.EventParticipantColliderPlayerTracker = new GameObject("Area").AddComponent<ColliderPlayerTracker>();
-        container.NetworkObjectPrefab = NetworkPrefab<ControlTownEvent>("Control");
+        container.NetworkObjectPrefab = WorldTests.NetworkPrefab<ControlTownEvent>("Control");
         // Live after 1 s; idle time counts from 101 s and must pass 50 s.
         (container.StartDelay, container.ShutdownStartTime, container.ShowdownInactiveRequiredTime, container.CaptureTime) = (1f, 100f, 50f, 30f);
         container.RewardLoot = ScriptableObject.CreateInstance<LootTree>();

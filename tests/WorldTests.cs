@@ -282,7 +282,7 @@ public class WorldTests
     #endregion
     #region Town events (H17)
 
-    static GameObject NetworkPrefab<T>(string name) where T : Component
+    internal static GameObject NetworkPrefab<T>(string name) where T : Component
     {
         var prefab = new GameObject(name);
         prefab.SetActive(false);
