@@ -126,9 +126,8 @@ public class BiomeManager : LevelSingleton<BiomeManager>
                 case HurtBiomeGridMapping.EBiomeBlendMode.Normalize:
                 {
                     // Normalize weights share what greedy biomes leave; with normal 0.2 and greedy
-                    // 0.5, 0.2 becomes (0.2/0.2)/(1-0.5)=2. When greedy total is 1 this divides by
-                    // zero.
-                    data.Result.Add(cached.Key, new BiomeCellData.BiomeStrengthData((cached.Value.Value / totalNormalWeight) / (1f - totalGreedyWeight), HurtBiomeGridMapping.EBiomeBlendMode.Normalize));
+                    // 0.5, 0.2 becomes (0.2/0.2)*(1-0.5)=0.5.
+                    data.Result.Add(cached.Key, new BiomeCellData.BiomeStrengthData((cached.Value.Value / totalNormalWeight) * (1f - totalGreedyWeight), HurtBiomeGridMapping.EBiomeBlendMode.Normalize));
                 }
                 break;
                 case HurtBiomeGridMapping.EBiomeBlendMode.Greedy:

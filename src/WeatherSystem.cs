@@ -252,9 +252,8 @@ public class WeatherSystem : RefTrackedBehavior<WeatherSystem>
 		if (uLink.Network.isServer)
 		{
 			float timeAlive = (float)uLink.NetworkTime.serverTime - _creationTime;
-			// Lifetime counts from creation, so the warning time comes out of the rolled duration,
-			// not added to it.
-			if (timeAlive > _lifetime)
+			// The rolled duration counts from the end of the warning time.
+			if (timeAlive > WarningTime + _lifetime)
 			{
 				HNetworkManager.Instance.NetDestroy(this.networkView);
 			}

@@ -1,0 +1,97 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Weather and biomes (H19): the biome grid weights the game blends for each cell.
+/// </summary>
+public class WeatherTests
+{
+    static HurtBiome Biome(string name)
+    {
+        var biome = ScriptableObject.CreateInstance<HurtBiome>();
+        biome.name = name;
+        return biome;
+    }
+
+    static HurtBiomeGridMapping Mapping(HurtBiomeGridMapping.EBiomeBlendMode mode, int cell, byte weight)
+    {
+        var mapping = new HurtBiomeGridMapping { BlendMode = mode };
+        mapping[cell] = weight;
+        return mapping;
+    }
+
+    [Fact]
+    public void NormalizeBiomeSharesOnlyWhatTheGreedyBiomeLeavesInACell()
+    {
+        EngineLoop.Reset();
+        try
+        {
+            var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
+            var data = ScriptableObject.CreateInstance<BiomeManagerData>();
+            data.GridSize = 10;
+            data.BaseHurtBiome = Biome("Base");
+            manager.Data = data;
+            manager.Initialize();
+
+            var position = new Vector2(25f, -35f);
+            int cell = manager.GridManager.GetCell(position.x0z());
+            var greedy = Biome("Greedy");
+            var normal = Biome("Normal");
+            data.BiomeGridDictionary.Add(greedy, Mapping(HurtBiomeGridMapping.EBiomeBlendMode.Greedy, cell, 102));
+            data.BiomeGridDictionary.Add(normal, Mapping(HurtBiomeGridMapping.EBiomeBlendMode.Normalize, cell, 51));
+
+            var result = new BiomeCellData();
+            manager.FillGenerateBiomeData(position, result);
+
+            // Greedy claims 102/255 = 0.4 first; the lone normalize biome gets the remaining 0.6.
+            Assert.Equal(0.6f, result.Result[normal].Value, 3);
+        }
+        finally
+        {
+            EngineLoop.Reset();
+        }
+    }
+
+    static void Sync(WeatherSystem system, float age)
+    {
+        typeof(WeatherSystem).GetMethod("RPCSyncProxy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(system, new object[] { (float)uLink.NetworkTime.serverTime - age, 300f });
+    }
+
+    [Fact]
+    public void WeatherSystemLastsItsWarningPlusItsRolledDurationAndFadesBeforeItEnds()
+    {
+        using (var server = new HeadlessServer())
+        {
+            server.Frames(1);
+            uLink.Network.InitializeServer(10, 12871);
+            try
+            {
+                var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
+                manager.Data = ScriptableObject.CreateInstance<BiomeManagerData>();
+                manager.Data.BaseHurtBiome = ScriptableObject.CreateInstance<HurtBiome>();
+                manager.Initialize();
+                var prefab = WorldTests.NetworkPrefab<WeatherSystem>("Storm");
+                prefab.GetComponent<WeatherSystem>().Biome = ScriptableObject.CreateInstance<HurtBiome>();
+                var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+                refs.NetworkedMapMarker = WorldTests.NetworkPrefab<NetworkedMapMarkerServer>("Marker");
+                typeof(RuntimeAssetManager).GetProperty("RefList").SetValue(RuntimeAssetManager.Instance, refs);
+                var config = prefab.GetComponent<NetworkInstantiateConfig>();
+                config.PoolServer = true;
+                config.InitialPoolServer = 1;
+                NetworkObjectPool.Instance.InitializePools(true);
+                var system = HNetworkManager.Instance.NetInstantiate(config, Vector3.zero, Quaternion.identity).GetComponent<WeatherSystem>();
+                server.Frames(2);
+                // The timing RPC: created 120 s warning + 270 s ago, rolled for a 300 s event; ends past 420 s.
+                Sync(system, 390f);
+                Assert.InRange(system.CurrentStrength, 0.01f, 0.99f);
+                server.Frames(2);
+                Assert.True(system.gameObject.activeSelf);
+                Sync(system, 430f);
+                server.Frames(2);
+                Assert.False(system.gameObject.activeSelf);
+            }
+            finally { uLink.Network.Disconnect(); }
+        }
+    }
+}
