@@ -96,8 +96,7 @@ public class ServerManager : Singleton<ServerManager> {
             server.Updated = true;
         }
         else {
-            // New entries are not flagged Updated here.
-            _serverInfo.Add(new GameServerInfo(details));
+            _serverInfo.Add(new GameServerInfo(details) { Updated = true });
         }
 
         // Re-sorting after every single response keeps the list ordered while results stream in;
