@@ -7,10 +7,6 @@ using Xunit;
 
 public class AdminTests
 {
-    /// <summary>The Hosting state without a level: entering it through the setter needs the level's sky parameters.</summary>
-    static void MarkHosting(GameManager game) =>
-        typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(game, EGameState.Hosting);
-
     [Fact]
     public void AddAdminMakesIdAdminAndAdminsCannotBeBanned()
     {
@@ -75,7 +71,7 @@ public class AdminTests
         {
             Assert.Contains("Must be executed on the server", server.Run("kick 7656 cheating"));
             Assert.Empty(server.Run("adminmessage hello"));
-            MarkHosting(server.Game);
+            server.SetState(EGameState.Hosting);
             Assert.Contains("No player found with that code.", server.Run("kick 7656 cheating"));
         }
     }
@@ -112,7 +108,7 @@ public class AdminTests
             try
             {
                 Network.InitializeServer(20, 12871);
-                MarkHosting(server.Game);
+                server.SetState(EGameState.Hosting);
                 Assert.Contains("Can't increase max players while a server is running", server.Run("maxplayers 30"));
                 server.Run("maxplayers 15");
                 Assert.Equal(15, server.Game.ServerConfig.MaxPlayers);

@@ -209,7 +209,7 @@ public class ConsoleCommandTests
     {
         using (var server = ConsoleScene.Start())
         {
-            typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.Hosting);
+            server.SetState(EGameState.Hosting);
             server.Frames(1);
             Assert.Contains("\tNetworkEntityManagerBase : 0", server.Run("dumpleaks").Single());
         }
@@ -286,7 +286,7 @@ public class ConsoleCommandTests
                 Assert.True(File.Exists("runtimeexec.cfg"));
                 Assert.True(server.Game.ServerConfig.FriendlyFire);
 
-                typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.Hosting);
+                server.SetState(EGameState.Hosting);
                 server.Frames(220);
                 Assert.False(File.Exists("runtimeexec.cfg"));
                 Assert.Equal(300, server.Game.ServerConfig.MaxPing);
@@ -304,7 +304,7 @@ public class ConsoleCommandTests
             var tree = ScriptableObject.CreateInstance<Items.ItemGenerationTypes.Loot.LootTree>();
             tree.name = "Crate";
             RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-guid", Name = "Crate", Object = tree, Type = typeof(Items.ItemGenerationTypes.Loot.LootTree) });
-            typeof(GameManager).GetField("_gameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(server.Game, EGameState.ClientPlaying);
+            server.SetState(EGameState.ClientPlaying);
             Assert.Contains("No config found", server.Run("groll barrel"));
             var lines = server.Run("groll crate");
             Assert.DoesNotContain("No config found", lines);

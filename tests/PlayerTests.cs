@@ -26,7 +26,7 @@ public sealed class Lobby : IDisposable
 
     /// <summary>The Hosting state without a level: entering it through the setter needs the level's sky parameters.</summary>
     public void MarkHosting() =>
-        typeof(GameManager).GetField("_gameState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, EGameState.Hosting);
+        Server.SetState(EGameState.Hosting);
 
     public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob") =>
         Network.AcceptConnection("10.0.0.5", steamId, new byte[] { 1, 2, 3, 4 }, name);
