@@ -26,11 +26,6 @@ public class HNetworkManager : Singleton<HNetworkManager>
     /// </summary>
     public const int FIRST_DYNAMIC_VIEW_ID = 1024;
 
-    /// <summary>
-    /// Deferred spawns sent to each player per frame.
-    /// </summary>
-    public int DeferredSpawnsPerFrame = 20;
-
     public readonly ViewLogger Logger = new ViewLogger();
 
     private BitStreamPool _bitStreamPool;
@@ -689,10 +684,12 @@ public class HNetworkManager : Singleton<HNetworkManager>
     /// </summary>
     private void Update()
     {
+        // The deferredspawnframebudget setting: spawns sent to each player per frame.
+        float budget = Singleton<GameManager>.Instance.ServerConfig.DeferredSpawnFrameBudget;
         foreach (var pair in _players)
         {
             NetworkPlayerData playerData = pair.Value;
-            for (int i = 0; i < DeferredSpawnsPerFrame && playerData.DeferredSpawns.Count > 0; i++)
+            for (int i = 0; i < budget && playerData.DeferredSpawns.Count > 0; i++)
             {
                 HNetworkView view = playerData.DeferredSpawns.Dequeue();
                 if (!WasDestroyed(view))
