@@ -3,6 +3,7 @@ using System.Linq;
 using uLink;
 using UnityEngine;
 using UnityEngine.Events;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Server side of a usable world object. Touching is a precondition for use; the two sets track

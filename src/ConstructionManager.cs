@@ -8,6 +8,7 @@ using Pathfinding.RVO;
 
 using UnityEngine;
 using Pathfinding.RVO.Sampled;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 /// <summary>
 /// Owns structure bookkeeping on both server and client: attachment point counts per type and cell,
 /// ownership cells, one StructureManager per 40m ownership cell, locked removal points and the

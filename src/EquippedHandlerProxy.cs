@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using uLink;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Remote copy of a player's equipment. It rebuilds timing from proxy updates, replays state

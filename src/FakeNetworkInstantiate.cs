@@ -1,5 +1,6 @@
 using uLink;
 using UnityEngine;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Sends OnNetInstantiate with the server as sender so an object that was never

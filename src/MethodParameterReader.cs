@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using uLink;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Built once per RPC method; decodes the wire arguments into a reused array, so the returned array
@@ -32,6 +33,13 @@ public class MethodParameterReader
 				{
 					_usesNetworkMessageInfo = true;
 					break;
+				}
+				if (parameterInfo.ParameterType == typeof(UnityEngine.NetworkMessageInfo))
+				{
+					// The Unity type is flagged as info for slot counting, but still falls through
+					// to the codec lookup.
+					Debug.LogError("UnityEngine.NetworkMessageInfo detected on RPC, you must use uLink.NetworkMessageInfo yo");
+					_usesNetworkMessageInfo = true;
 				}
 			}
 			BitStreamCodec bitStreamCodec = BitStreamCodec.Find(parameterInfo.ParameterType.TypeHandle);

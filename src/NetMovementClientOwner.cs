@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using uLink;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Client-side prediction for the owning player: simulates ahead, and on a differing server state

@@ -1,5 +1,6 @@
 using UnityEngine;
 using uLink;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Client-side view of a networked world item that plays its rigidbody motion TickOffset ticks

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using uLink;
 using UnityEngine;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Server only, manages vehicle ownership object

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using uLink;
 using UnityEngine;
+using NetworkMessageInfo = uLink.NetworkMessageInfo;
 
 /// <summary>
 /// Client wrapper, let's the client know what vehicles it owns
