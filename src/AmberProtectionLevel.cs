@@ -1,10 +1,8 @@
 /// <summary>
-/// Bits of ItemComponentAmberProtectionStorage.IsProtected.
+/// Bits of ItemComponentAmberProtectionStorage.IsProtected (a byte field, so these are byte
+/// constants). Bit 1 marks the item as protected; 0 is unprotected.
 /// </summary>
-[System.Flags]
-public enum AmberProtectionLevel : byte
+public static class AmberProtectionLevel
 {
-    None = 0,
-    IsProtected = 1,
-    IsComplete = 2,
+    public const byte IsComplete = 2;
 }

@@ -50,10 +50,10 @@ public class AudioClipManager : Singleton<AudioClipManager>
         //Terrain Footsteps
         FootstepSounds = new AudioClip[Enum.GetValues(typeof(EMaterialType)).Length][];
         FootstepSounds[(int) EMaterialType.Grass]      = GrassFootsteps;
-        FootstepSounds[(int) EMaterialType.Wood]      = WoodFootsteps;
+        FootstepSounds[(int) EMaterialType.Wood]       = WoodFootsteps;
         FootstepSounds[(int) EMaterialType.Snow]       = SnowFootsteps;
-        FootstepSounds[(int) EMaterialType.Sand]    = RockFootsteps;
-        FootstepSounds[(int) EMaterialType.Stone] = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Sand]       = RockFootsteps;
+        FootstepSounds[(int) EMaterialType.Stone]      = RockFootsteps;
 
         // Three parallel tables indexed by (int)EMaterialType: impact, mined impact and
         // destruction clips.

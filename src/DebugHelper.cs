@@ -1,23 +1,17 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Debug drawing and on-screen debug lines. A dumped line is kept under its key and replaced by
-/// the next dump with the same key, so per-frame values show as one updating line.
+/// Debug drawing and on-screen debug lines. A dumped line goes to the InstantDebug overlay under its
+/// key and replaces the last dump with the same key, so per-frame values show as one updating line.
 /// </summary>
 public static class DebugHelper
 {
-	private static readonly Dictionary<int, string> _lines = new Dictionary<int, string>();
-
 	public static void Dump(string message, int key, DebugLoggingLevel level)
 	{
-		if (level == DebugLoggingLevel.None)
+		// While the overlay is off nothing is shown, so no overlay is made for the line.
+		if (InstantDebug.IsDebug)
 		{
-			return;
-		}
-		lock (_lines)
-		{
-			_lines[key] = message;
+			InstantDebug.Instance.SetData(key, message, level);
 		}
 	}
 

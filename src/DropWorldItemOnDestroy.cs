@@ -13,7 +13,7 @@ public class DropWorldItemOnDestroy : HurtMonoBehavior
         {
             ItemObject inst = Singleton<GlobalItemManager>.Instance.CreateItem(Item, 1);
             // Offset is rotated with the object, so it stays relative to the object's facing.
-            GlobalItemManager.SpawnWorldItem(inst, transform.position + transform.rotation * PositionOffset, Vector3.zero);
+            WorldItemServer.SpawnWorldItem(inst, transform.position + transform.rotation * PositionOffset);
         }
     }
 }

@@ -28,7 +28,6 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
 
     private readonly Dictionary<int, ItemObject> _items = new Dictionary<int, ItemObject>();
     private readonly Dictionary<int, HashSet<object>> _subscribers = new Dictionary<int, HashSet<object>>();
-    private readonly Dictionary<int, HNetworkView> _equippedViews = new Dictionary<int, HNetworkView>();
     private readonly HashSet<ItemObject> _dirtyItems = new HashSet<ItemObject>();
     private readonly List<ItemObject> _dirtyBuffer = new List<ItemObject>();
     private readonly HashSet<int> _missingItems = new HashSet<int>();
@@ -62,7 +61,6 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
     {
         _items.Clear();
         _subscribers.Clear();
-        _equippedViews.Clear();
         _dirtyItems.Clear();
         _missingItems.Clear();
         _maxItemId = 0;
@@ -268,7 +266,6 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
         }
         int itemId = item.ItemId;
         _items.Remove(itemId);
-        _equippedViews.Remove(itemId);
         _dirtyItems.Remove(item);
         _missingItems.Remove(itemId);
         HashSet<object> subscribers;
@@ -375,11 +372,16 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
 
     public static GameObject SpawnWorldItem(ItemObject item, Vector3 position, Vector3 velocity, bool forceKinematic = false)
     {
+        return SpawnWorldItem(item, position, velocity, Random.rotation, forceKinematic);
+    }
+
+    public static GameObject SpawnWorldItem(ItemObject item, Vector3 position, Vector3 velocity, Quaternion rotation, bool forceKinematic)
+    {
         if (item == null)
         {
             return null;
         }
-        return WorldItemServer.SpawnWorldItem(item, position, velocity, Random.rotation, forceKinematic);
+        return WorldItemServer.SpawnWorldItem(item, position, velocity, rotation, forceKinematic);
     }
 
     /// <summary>
@@ -518,7 +520,6 @@ public class GlobalItemManager : Singleton<GlobalItemManager>
         {
             return;
         }
-        _equippedViews[item.ItemId] = view;
         NetworkGroupData group = Singleton<HNetworkManager>.Instance.GetNetworkGroupData(view);
         if (group != null)
         {

@@ -1045,7 +1045,7 @@ public class HNetworkManager : Singleton<HNetworkManager>
             Debug.Log("No spawn builder named " + query);
             return;
         }
-        builder.Spawn(spawner.position + spawner.forward * 3f, spawner.rotation, level);
+        builder.Spawn(spawner.position + spawner.forward * 3f, spawner.rotation, level, seed);
     }
 
     private static Transform GetAdminSpawnPoint(NetworkMessageInfo info)

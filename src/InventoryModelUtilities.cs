@@ -8,10 +8,7 @@ public static class InventoryModelUtilities
     /// </summary>
     public enum EGenericInventorySlotType
     {
-        PlayerHotbar_First = 0,
-        PlayerHotbar_End = 7,
         PlayerGear_First = 8,
         PlayerGear_End = 15,
-        PlayerBackpack_First = 36,
     }
 }

@@ -431,7 +431,7 @@ public static class ItemExtensions
     }
 
     /// <summary>
-    /// Head through Utility in the enum, plus OuterShoulder, count as player gear slots, so this
+    /// HeadSlot through BackpackSlot in the enum, plus OuterShoulder, count as player gear slots, so this
     /// relies on the enum's ordering.
     /// </summary>
     public static bool IsPlayerGearSlotType(this ItemObject obj)

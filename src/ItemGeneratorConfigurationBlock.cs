@@ -36,19 +36,4 @@ public abstract class ItemGeneratorConfigurationBlock
     {
         return GetType().FullName.GetHashCode();
     }
-
-    public override int GetHashCode()
-    {
-        return GetType().GetHashCode();
-    }
-
-    public override bool Equals(object obj)
-    {
-        return obj != null && obj.GetType() == GetType();
-    }
-
-    public override string ToString()
-    {
-        return GetType().Name;
-    }
 }

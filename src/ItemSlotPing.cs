@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using System.Linq; 
+using System.Linq;
+
 /// <summary>
 /// A fading highlight laid under a slot; at most one per slot RectTransform, taken from the object
 /// pool.

@@ -1,7 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using System.Linq; 
+using System.Linq;
+
 /// <summary>
 /// Shows the item tooltip on hover and refreshes it if the slot's item changes while hovered.
 /// </summary>

@@ -1,7 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using System.Linq; 
+using System.Linq;
+
 /// <summary>
 /// Two-panel tooltip window: the hovered item and an optional comparison item.
 /// </summary>

@@ -135,7 +135,7 @@ public class RaidDrillMachineServer : BaseMachine<RaidDrillMachineServer>
 
         var drillPos = transform.TransformPoint(0, 0.1080017f, -1.187012f);
 
-        WorldItemServer.SpawnWorldItem(GlobalItemManager.Instance.CreateItem(Configuration.DrillItem, 1),
+        GlobalItemManager.SpawnWorldItem(GlobalItemManager.Instance.CreateItem(Configuration.DrillItem, 1),
                                          drillPos,
                                          Vector3.zero,
                                          rot,

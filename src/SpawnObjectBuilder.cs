@@ -121,7 +121,7 @@ public class SpawnObjectBuilder : HurtDataBaseScriptableObject, ISerializationCa
 		}
 	}
 
-	public GameObject Spawn( Vector3 position, Quaternion rotation, ushort level = 1 ) {
+	public GameObject Spawn( Vector3 position, Quaternion rotation, ushort level = 1, ushort? seed = null ) {
 		ushort instId = 0;
 		GameObject prefab_to_spawn = Prefab;
 		if ( PrefabPicker == null || PrefabPicker.Mapping == null || PrefabPicker.Mapping.Count == 0 ) {	// no picker, use this
@@ -155,7 +155,7 @@ public class SpawnObjectBuilder : HurtDataBaseScriptableObject, ISerializationCa
 
 		// Packs the level into the low 16 bits and a random seed into the high 16 bits; see
 		// SpawnUtilities.PackInitialData.
-		int spawndata = SpawnUtilities.PackInitialData( level, (ushort)( Random.value * ushort.MaxValue ) );
+		int spawndata = SpawnUtilities.PackInitialData( level, seed ?? (ushort)( Random.value * ushort.MaxValue ) );
 		GameObject spawn = Singleton<HNetworkManager>.Instance.NetInstantiate( uLink.NetworkPlayer.server, cfg, position, rotation, spawndata, instId, false );
 
 		return spawn;

@@ -115,10 +115,10 @@ public abstract class StructureManager : SlowUpdaterRefTracked<StructureManager>
         SetModified();
     }
 
-    public virtual ItemObject RemoveAttachmentServer(Vector3 anchorPosition, bool createRefundItem) { return null; }
-    public virtual ItemObject RemoveAttachmentServer(long cell, bool createRefundItem) { return null; }
+    public abstract ItemObject RemoveAttachmentServer(Vector3 anchorPosition, bool createRefundItem);
+    public abstract ItemObject RemoveAttachmentServer(long cell, bool createRefundItem);
 
-    protected virtual void SetModified() { }
+    protected abstract void SetModified();
 
     // Un-render and remove an attachment
     protected ItemObject RemoveAttachmentInternal(long cell, bool refundItem)

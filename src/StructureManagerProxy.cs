@@ -175,4 +175,20 @@ public class StructureManagerProxy : StructureManager
     {
         _isAuth = isAuth;
     }
+
+    // Removals and the modified time belong to the server's copy.
+    public override ItemObject RemoveAttachmentServer(Vector3 anchorPosition, bool createRefundItem)
+    {
+        throw new NotSupportedException();
+    }
+
+    public override ItemObject RemoveAttachmentServer(long cell, bool createRefundItem)
+    {
+        throw new NotSupportedException();
+    }
+
+    protected override void SetModified()
+    {
+        throw new NotSupportedException();
+    }
 }

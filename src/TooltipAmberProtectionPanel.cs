@@ -60,7 +60,7 @@ public class TooltipAmberProtectionPanel : TooltipPanelBase
 			else
 			{
 				// Until the IsComplete bit is set, the protected label shows 0 as the amount.
-				bool isComplete = (protection.IsProtected & (byte)AmberProtectionLevel.IsComplete) != 0;
+				bool isComplete = (protection.IsProtected & AmberProtectionLevel.IsComplete) != 0;
 				AmberProtectionLabel.text = string.Format(
 					LocalizationUtilities.TryTranslation("UI/Tooltips/Amber Protection Protected Format"),
 					isComplete ? actualProtectionValue.ToString() : "0",

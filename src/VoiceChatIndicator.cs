@@ -10,17 +10,13 @@ public class VoiceChatIndicator : Singleton<VoiceChatIndicator>
 	/// </summary>
 	public GameObject Indicator;
 
-	public bool IsShown { get; private set; }
-
 	public void Show()
 	{
-		IsShown = true;
 		SetVisible(true);
 	}
 
 	public void Hide()
 	{
-		IsShown = false;
 		SetVisible(false);
 	}
 

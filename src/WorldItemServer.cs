@@ -192,6 +192,14 @@ public class WorldItemServer : HurtMonoBehavior, IRigidbodyInitialStateReceiver,
         return null;
     }
 
+    /// <summary>
+    /// Dropped at rest with a random rotation.
+    /// </summary>
+    public static GameObject SpawnWorldItem(ItemObject item, Vector3 position)
+    {
+        return SpawnWorldItem(item, position, Vector3.zero, UnityEngine.Random.rotation);
+    }
+
     public static GameObject SpawnWorldItem(ItemObject item, Vector3 position, Vector3 velocity, Quaternion rotation, bool forceKinematic = false, bool interactable = true)
     {
         // Uses the shared world item prefab unless the item's builder supplies an override.
