@@ -7,4 +7,6 @@ public enum EMachineMessage
     Fixed = 1,
     Temperature = 2,
     Speed = 3,
+    Jammed = 4,
+    Unjammed = 5,
 }

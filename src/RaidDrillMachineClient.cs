@@ -58,7 +58,7 @@ public class RaidDrillMachineClient : BaseMachine<RaidDrillMachineClient>
         }
 
         Jammed = jammed;
-        SendMessageToComponents(Jammed ? EMachineMessage.Broken : EMachineMessage.Fixed, null);
+        SendMessageToComponents(Jammed ? EMachineMessage.Jammed : EMachineMessage.Unjammed, null);
     }
 
     protected override float Think(float tickSize)
