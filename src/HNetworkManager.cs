@@ -12,7 +12,7 @@ using NetworkMessageInfo = uLink.NetworkMessageInfo;
 /// The game's layer over uLink: view ids, networked instantiation and destruction, network groups
 /// and their subscribed players, buffered RPCs and RPC delivery.
 /// RPCs addressed to this process are invoked at once on the [RPC] methods bound to the target
-/// view; messages for remote players go out through the transport, which has no remote peers here.
+/// view; messages for remote players are framed and handed to uLink.
 /// </summary>
 public class HNetworkManager : Singleton<HNetworkManager>
 {
@@ -856,7 +856,8 @@ public class HNetworkManager : Singleton<HNetworkManager>
     /// <summary>
     /// A call for this process runs at once on the bound [RPC] method of the view's component,
     /// reading its arguments from a copy of the stream, with this process as sender. A call for a
-    /// remote player is counted and handed to the transport.
+    /// remote player is counted, framed as BypassRPCReceived reads it and handed to uLink with its
+    /// reliability.
     /// </summary>
     public void SendRPC(HNetworkView view, string rpcName, NetworkPlayer target, BitStream stream, bool isReliable)
     {
@@ -887,7 +888,8 @@ public class HNetworkManager : Singleton<HNetworkManager>
         {
             view.SourceConfig.LogRPCCall(outgoing.RPCID, rpcName, view.name, stream.ByteLength);
         }
-        // No remote peers are reachable: the message ends here.
+        BitStream frame = BitStreamPooled.WriteRPCHeader(stream, view.ViewID, (byte)outgoing.RPCID, stream.ByteLength);
+        Network.SendBypassRPC(target, frame, isReliable);
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for uLink.Network (uLink networking library): the process's server/client state, its connections and the
 // core callback. The transport is not rebuilt: InitializeServer only enters the server state, Connect fails with no
-// peer to reach, and nothing is ever sent.
+// peer to reach, and a message handed to SendBypassRPC is only kept in its target's list of sent frames.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -43,6 +43,8 @@ namespace uLink
 			public object localData;
 			public int ping;
 			public readonly NetworkStatistics statistics = new NetworkStatistics();
+			/// <summary>Stand-in seam (no uLink counterpart): the frames handed to SendBypassRPC for this player, in order.</summary>
+			public readonly List<(byte[] frame, bool isReliable)> sent = new List<(byte[] frame, bool isReliable)>();
 		}
 
 		private static readonly Dictionary<int, Peer> _peers = new Dictionary<int, Peer>();
@@ -105,6 +107,14 @@ namespace uLink
 			peer.connected = false;
 			if (isServer) coreCallback?.uLink_OnPlayerDisconnected(target);
 			_peers.Remove(target.id);
+		}
+
+		/// <summary>Hands a message (its bytes from the start of the stream) to the transport for the target player.</summary>
+		public static void SendBypassRPC(NetworkPlayer target, BitStream stream, bool isReliable)
+		{
+			var frame = new byte[stream.ByteLength];
+			System.Buffer.BlockCopy(stream._data, 0, frame, 0, frame.Length);
+			GetPeer(target.id, true).sent.Add((frame, isReliable));
 		}
 
 		public static NetworkStatistics GetStatistics(NetworkPlayer target)
