@@ -68,11 +68,7 @@ public sealed class Site : IDisposable
     }
 
     /// <summary>A server RPC as it arrives from the player.</summary>
-    public void Send(Component target, string rpc, params object[] args)
-    {
-        var method = target.GetType().GetMethod(rpc, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-        method.Invoke(target, args.Concat(new object[] { new NetworkMessageInfo(Player) }).ToArray());
-    }
+    public void Send(Component target, string rpc, params object[] args) => Peer.Send(Player, target, rpc, args);
 
     /// <summary>The player walks up to the device and presses use.</summary>
     public void Use(GameObject device) { device.GetComponent<BaseUsableDevice>().StartTouch(Hand); Send(device.GetComponent<BaseUsableDevice>(), "StartUse", false); }

@@ -46,7 +46,7 @@ public class ChatTests
                 server.Frames(2);
                 uLink.Network.InitializeServer(10, 12871);
                 var (info, steamId) = Join(server);
-                for (int i = 0; i < 20; i++) ChatManagerServer.Instance.SendPlayerMessage("<b>hi</b> " + i, info);
+                for (int i = 0; i < 20; i++) Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "<b>hi</b> " + i);
                 var lines = File.ReadAllLines("chatlog.txt");
                 Assert.Equal(16, lines.Length);
                 Assert.EndsWith($"SteamID: {steamId} Name: Bob : hi 0", lines[0]);
@@ -69,11 +69,11 @@ public class ChatTests
                 var (info, steamId) = Join(server);
                 Assert.Contains("No player found with ID 5", server.Run("mute 5 60"));
                 Assert.Contains($"Muted player {steamId} for 60 seconds", server.Run($"mute {steamId} 60"));
-                ChatManagerServer.Instance.SendPlayerMessage("muted words", info);
+                Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "muted words");
                 Assert.Equal(0, ChatLogLines());
 
                 Assert.Contains($"Unmuted player {steamId}", server.Run($"unmute {steamId}"));
-                ChatManagerServer.Instance.SendPlayerMessage("free again", info);
+                Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "free again");
                 Assert.Equal(1, ChatLogLines());
             }
             finally { uLink.Network.Disconnect(); File.Delete("chatlog.txt"); }
@@ -140,12 +140,12 @@ public class ChatTests
                     new PlayerDisconnectionMessage(session),
                     new ItemPingMessage(steamId, 12),
                 };
-                var chat = new GameObject("Chat").AddComponent<ChatManagerClient>();
+                var chat = Peer.Bind(new GameObject("Chat").AddComponent<ChatManagerClient>(), 20);
                 foreach (var message in sent)
                 {
                     var stream = new uLink.BitStream(false);
                     message.Serialize(stream);
-                    chat.ReceiveChatMessage(stream);
+                    Peer.Send(uLink.NetworkPlayer.server, chat, "ReceiveChatMessage", stream);
                 }
                 Assert.Equal(sent, chat.ChatHistory);
             }
@@ -168,7 +168,7 @@ public class ChatTests
                 var item = world.Stack(storage, 0, 3);
                 var (info, _) = Join(world.Server);
                 world.Server.Game.ServerConfig.ItemPingEnabled = enabled;
-                ChatManagerServer.Instance.SendPlayerItemPing(item.ItemId, info);
+                Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerItemPing", item.ItemId);
                 Assert.Equal(enabled ? 1 : 0, ChatLogLines());
                 if (enabled) Assert.EndsWith("Item Ping: " + item.ItemId, File.ReadAllLines("chatlog.txt")[0]);
             }

@@ -17,6 +17,7 @@ public sealed class ClanWorld : IDisposable
     public ClanWorld()
     {
         World.Host(_storage = World.Storage(10));
+        Peer.Bind(ClanManager.Instance, 30);
         var construction = new GameObject("Construction", typeof(BoxCollider));
         construction.SetActive(false);
         construction.AddComponent<ConstructionManager>().MagicalAnchorRaycastCollider = construction.GetComponent<BoxCollider>();
@@ -47,7 +48,7 @@ public sealed class ClanWorld : IDisposable
         player.localData = body;
         return identity;
     }
-    public static NetworkMessageInfo From(PlayerIdentity identity) => new NetworkMessageInfo(identity.ConnectedSession.Player);
+    public static NetworkPlayer From(PlayerIdentity identity) => identity.ConnectedSession.Player;
     public ItemObject Charter(PlayerIdentity owner, int count = 1)
     {
         var generator = ScriptableObject.CreateInstance<ItemGeneratorStaticAsset>();
@@ -58,13 +59,13 @@ public sealed class ClanWorld : IDisposable
     }
     public Clan Create(PlayerIdentity owner, string name, string tag, ItemObject charter = null)
     {
-        ClanManager.Instance.RPCCreateClan(name, (charter ?? Charter(owner)).ItemId, tag, Color.red, "desc", From(owner));
+        Peer.Send(From(owner), ClanManager.Instance, "RPCCreateClan", name, (charter ?? Charter(owner)).ItemId, tag, Color.red, "desc");
         return owner.Clan;
     }
     public static void Enlist(Clan clan, PlayerIdentity admin, PlayerIdentity member)
     {
-        clan.RPCSubmitApplication(From(member));
-        clan.RPCAcceptApplication(member.SteamId.m_SteamID, From(admin));
+        Peer.Send(From(member), clan, "RPCSubmitApplication");
+        Peer.Send(From(admin), clan, "RPCAcceptApplication", member.SteamId.m_SteamID);
     }
     public OwnershipStakeServer Stake(PlayerIdentity owner, bool clanTotem = false)
     {
@@ -103,17 +104,17 @@ public class ClanTests
         {
             var clan = w.Create(w.Bob, "Wolves", "WLF");
             ulong ann = w.Ann.SteamId.m_SteamID, cid = w.Cid.SteamId.m_SteamID;
-            clan.RPCSubmitApplication(From(w.Ann));
-            clan.RPCSubmitApplication(From(w.Cid));
-            clan.RPCAcceptApplication(ann, From(w.Ann));
+            Peer.Send(From(w.Ann), clan, "RPCSubmitApplication");
+            Peer.Send(From(w.Cid), clan, "RPCSubmitApplication");
+            Peer.Send(From(w.Ann), clan, "RPCAcceptApplication", ann);
             Assert.Null(w.Ann.Clan);
-            clan.RPCAcceptApplication(ann, From(w.Bob));
+            Peer.Send(From(w.Bob), clan, "RPCAcceptApplication", ann);
             Assert.Same(clan, w.Ann.Clan);
-            clan.RPCDenyApplication(cid, From(w.Bob));
+            Peer.Send(From(w.Bob), clan, "RPCDenyApplication", cid);
             Assert.Equal(EClanRank.None, clan.GetClanRank(w.Cid));
             Enlist(clan, w.Bob, w.Dee);
-            clan.RPCPromoteToOfficer(ann, From(w.Bob));
-            clan.RPCSubmitApplication(From(w.Cid));
+            Peer.Send(From(w.Bob), clan, "RPCPromoteToOfficer", ann);
+            Peer.Send(From(w.Cid), clan, "RPCSubmitApplication");
             clan.AddPoints(7);
             // Saved as a world object and loaded back after a restart.
             var stream = HNetworkManager.Instance.BitStreamPool.GetFrameLease().Stream;
@@ -126,13 +127,13 @@ public class ClanTests
             Assert.Equal(new[] { EClanRank.Admin, EClanRank.Officer, EClanRank.Applicant, EClanRank.Recruit },
                 new[] { w.Bob, w.Ann, w.Cid, w.Dee }.Select(clan.GetClanRank));
             Assert.Equal((7, "WLF"), (clan.ClanPoints, clan.ClanTag));
-            clan.RPCDemoteToRecruit(ann, From(w.Bob));
+            Peer.Send(From(w.Bob), clan, "RPCDemoteToRecruit", ann);
             Assert.Equal(EClanRank.Recruit, clan.GetClanRank(w.Ann));
-            clan.RPCTransferOwnership(ann, From(w.Bob));
+            Peer.Send(From(w.Bob), clan, "RPCTransferOwnership", ann);
             Assert.Equal((EClanRank.Admin, EClanRank.Officer), (clan.GetClanRank(w.Ann), clan.GetClanRank(w.Bob)));
-            clan.RPCKickMember(w.Bob.SteamId.m_SteamID, From(w.Ann));
+            Peer.Send(From(w.Ann), clan, "RPCKickMember", w.Bob.SteamId.m_SteamID);
             Assert.Null(w.Bob.Clan);
-            clan.RPCDisbandClan(From(w.Ann));
+            Peer.Send(From(w.Ann), clan, "RPCDisbandClan");
             Assert.Null(w.Ann.Clan);
             Assert.Null(ClanManager.Instance.GetClan(clan.ClanGuid));
         }
@@ -147,13 +148,13 @@ public class ClanTests
             var (storage, marker) = (stake.GetComponent<Inventory>(), stake.GetComponent<MapMarkerObject>().Data);
             var cell = ConstructionUtilities.GetOwnershipCell(stake.transform.position);
             w.World.Stack(storage, 0, 2);
-            stake.AuthorizeServer(From(w.Bob));
-            stake.ChangeTerritoryNameServer("<b>Home</b>", From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "AuthorizeServer");
+            Peer.Send(From(w.Bob), stake, "ChangeTerritoryNameServer", "<b>Home</b>");
             Assert.Equal("Home", marker.Label);
             Assert.Contains(w.Bob, marker.AuthorisedPlayers);
-            stake.DeauthorizeServer(From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "DeauthorizeServer");
             Assert.False(stake.IsBuildAuthorized(w.Bob));
-            stake.AuthorizeServer(From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "AuthorizeServer");
             float period = OwnershipStakeServer.TimePerResource;
             w.World.Server.Frames(1);
             Assert.Equal(period * 2, stake.TimeTilDeauth, 0);
@@ -164,11 +165,11 @@ public class ClanTests
             stake.SlowUpdate(0.1f);
             Assert.True(stake.IsDestroying);
             Assert.Empty(stake.AuthorizedPlayers);
-            stake.AuthorizeServer(From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "AuthorizeServer");
             Assert.Empty(stake.AuthorizedPlayers);
             // The map marker counts down the decay left, as the stake window does (DestroyTime + timer).
             stake.SlowUpdate(1000f);
-            stake.ChangeTerritoryNameServer("Ruin", From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "ChangeTerritoryNameServer", "Ruin");
             Assert.Equal((float)NetworkTime.serverTime + OwnershipStakeServer.DestroyTime + stake.DestroyTimer, marker.ExpireTime, 0);
             Assert.Same(stake, ConstructionManager.Instance.OwnershipCells[cell]);
             stake.SlowUpdate(OwnershipStakeServer.DestroyTime);
@@ -186,14 +187,14 @@ public class ClanTests
             Enlist(clan, w.Bob, w.Ann);
             var stake = w.Stake(w.Bob, clanTotem: true);
             var marker = stake.GetComponent<MapMarkerObject>().Data;
-            stake.AuthorizeServer(From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "AuthorizeServer");
             Assert.True(stake.IsBuildAuthorized(w.Ann));
             Assert.Contains(w.Ann, marker.AuthorisedPlayers);
             Enlist(clan, w.Bob, w.Cid);
             Assert.Contains(w.Cid, marker.AuthorisedPlayers);
-            stake.RPCSetBuildPermissionRank((byte)EClanRank.Officer, From(w.Bob));
+            Peer.Send(From(w.Bob), stake, "RPCSetBuildPermissionRank", (byte)EClanRank.Officer);
             Assert.False(stake.IsBuildAuthorized(w.Ann));
-            clan.RPCDisbandClan(From(w.Bob));
+            Peer.Send(From(w.Bob), clan, "RPCDisbandClan");
             Assert.Empty(stake.AuthorizedClans);
         }
     }

@@ -59,7 +59,7 @@ public class CraftingTests
     }
 
     static void SetPowered<T>(BaseMachine<T> machine, bool powered, NetworkMessageInfo sender) where T : SlowUpdaterRefTracked<T> =>
-        typeof(BaseMachine<T>).GetMethod("SetPoweredServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(machine, new object[] { powered, sender });
+        Peer.Send(sender.sender, machine, "SetPoweredServer", powered);
 
     static void Frames(ItemWorld world, int count)
     {
@@ -77,7 +77,7 @@ public class CraftingTests
             var crafter = Machine<PlayerCrafter>(world, c => c.RecipeLists = new[] { List(Recipe(plank, world.Rope, 3)) }, out var sender);
             world.Stack(crafter.Storage, 0, 7);
 
-            crafter.RPCBeginCraftingServer(0, 0, count, sender);
+            Peer.Send(sender.sender, crafter, "RPCBeginCraftingServer", (byte)0, 0, count);
 
             Assert.Equal(planks, crafter.Storage.CountItem(plank));
             Assert.Equal(ropeLeft, crafter.Storage.CountItem(world.Rope));
@@ -127,7 +127,7 @@ public class CraftingTests
             if (planks > 0) recycler.Storage.SetSlot(0, GlobalItemManager.Instance.CreateItem(plank, planks));
             if (boxes > 0) recycler.Storage.SetSlot(1, GlobalItemManager.Instance.CreateItem(box, boxes));
 
-            recycler.RPCStartCraft(sender);
+            Peer.Send(sender.sender, recycler, "RPCStartCraft");
 
             Assert.Equal(0, recycler.Storage.CountItem(plank) + recycler.Storage.CountItem(box));
             Assert.Equal(rope, recycler.Storage.CountItem(world.Rope));
@@ -153,16 +153,16 @@ public class CraftingTests
             entity.Storage = pocket;
             GameManager.Instance.GetSession(sender.sender).WorldPlayerEntity = entity;
 
-            atm.WithdrawServer(47, sender);
+            Peer.Send(sender.sender, atm, "WithdrawServer", 47);
             Assert.Equal(53f, cash.Value);
             Assert.Equal(2, pocket.CountItem(twenty));
             Assert.Equal(7, pocket.CountItem(one));
 
-            atm.WithdrawServer(60, sender);
+            Peer.Send(sender.sender, atm, "WithdrawServer", 60);
             Assert.Equal(53f, cash.Value);
 
             var notes = Enumerable.Range(0, pocket.Capacity).Select(pocket.GetSlot).First(i => i != null && i.Generator == twenty);
-            atm.DepositServer(notes.ItemId, -1, -1, sender);
+            Peer.Send(sender.sender, atm, "DepositServer", notes.ItemId, -1, -1);
             Assert.Equal(93f, cash.Value);
             Assert.Equal(0, pocket.CountItem(twenty));
         }

@@ -106,7 +106,7 @@ public class EventTests
                 g.AddComponent<VehicleStatManager>().AmberInsuranceCost = 5;
                 (g.AddComponent<VehicleOwnership>().VehicleType, g.GetComponent<VehicleOwnership>().MarkerData) = ("Car", new MapMarkerData());
             }).GetComponent<VehicleOwnership>();
-            car.OnNetInstantiate();
+            Peer.Bind(car, 50).OnNetInstantiate();
             site.Send(car, "RPCToggleClaim");
             Assert.Equal(claimed ? identity : null, car.GetOwner());
             var group = HNetworkManager.Instance.GetNetworkGroup(car.MarkerData.NetworkObject.networkView.PrivateGroupId);
@@ -131,8 +131,8 @@ public class EventTests
             refs.PlayerCustomisationConfig.Configs = new[] { look };
             Items(site, refs);
             var hero = Hero(site);
-            var manager = hero.gameObject.AddComponent<PlayerCustomisationManager>();
-            manager.RPCSyncCustomisation(new PlayerMeshSetup { BaseMeshIndex = 0, HairIndex = hair, BeardIndex = beard });
+            var manager = Peer.Bind(hero.gameObject.AddComponent<PlayerCustomisationManager>(), 50);
+            site.Send(manager, "RPCSyncCustomisation", new PlayerMeshSetup { BaseMeshIndex = 0, HairIndex = hair, BeardIndex = beard });
             var stored = site.Hand.OwnerIdentity.Customisation;
             Assert.Equal((0, storedHair, -1, stored), (stored.BaseMeshIndex, stored.HairIndex, stored.BeardIndex, manager.Config));
         }

@@ -31,7 +31,7 @@ public class ItemActionTests
     }
 
     static void Pick(ItemObject item, string text) =>
-        GlobalItemManager.Instance.RPCItemContextMenu(item.ItemId, text, new NetworkMessageInfo(NetworkPlayer.server));
+        Peer.Send(NetworkPlayer.server, GlobalItemManager.Instance, "RPCItemContextMenu", item.ItemId, text);
 
     [Theory]
     [InlineData(2, 1)]
@@ -96,7 +96,7 @@ public class ItemActionTests
             var token = Put(storage, 1, tokenGen, 1);
             world.Server.Frames(1);
 
-            GlobalItemManager.Instance.RPCNameItem(target.ItemId, token.ItemId, name, new NetworkMessageInfo(NetworkPlayer.server));
+            Peer.Send(NetworkPlayer.server, GlobalItemManager.Instance, "RPCNameItem", target.ItemId, token.ItemId, name);
 
             Assert.Equal(stored, target.GetComponent<ItemComponentNameOverride>()?.NameKey);
             Assert.Equal(tokensLeft, storage.CountItem(tokenGen));

@@ -129,6 +129,28 @@ public class NetworkTests
     }
 
     [Fact]
+    public void RpcForAPlayerIsHandedToULinkFramedWithItsReliabilityAndReachesTheSameRpcFromThatPlayer()
+    {
+        using (var lobby = new Lobby())
+        {
+            var player = lobby.Connect();
+            var counter = Peer.Bind(new GameObject("Counter").AddComponent<RpcCounter>(), 20);
+            var sent = Network.GetPeer(player.id).sent;
+            int before = sent.Count;
+
+            counter.RPC("Add", player, 2);
+            counter.UnreliableRPC("Add", player, 5);
+            Assert.Equal(0, counter.Total);
+            var frames = sent.Skip(before).ToList();
+            Assert.Equal(new[] { true, false }, frames.Select(f => f.isReliable));
+
+            foreach (var (frame, _) in frames) lobby.Game.BypassRPCReceived(new BitStream(frame, false), player);
+            Assert.Equal(7, counter.Total);
+            Assert.Equal(player, counter.Sender);
+        }
+    }
+
+    [Fact]
     public void StakeFuelChangeKeepsOnlyTheLatestBufferedStateRpc()
     {
         using (var world = new ItemWorld())
@@ -153,8 +175,10 @@ public class RpcCounter : HurtMonoBehavior
 {
     public int Total;
 
+    public NetworkPlayer Sender;
+
     [uLink.RPC]
-    void Add(int amount, NetworkMessageInfo info) { Total += amount; }
+    void Add(int amount, NetworkMessageInfo info) { Total += amount; Sender = info.sender; }
 }
 
 public class NetworkPoolTests
@@ -221,11 +245,11 @@ public class NetworkPoolTests
         {
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
-            var profiler = HNetworkProfiler.Instance;
+            var profiler = Peer.Bind(HNetworkProfiler.Instance, 20);
             int start = lobby.Server.Log.Count;
-            profiler.RequestLogging(info);
+            Peer.Send(info.sender, profiler, "RequestLogging");
             Assert.Equal(admin ? info.sender : NetworkPlayer.unassigned, profiler.LoggingTarget);
-            profiler.StopLogging(info);
+            Peer.Send(info.sender, profiler, "StopLogging");
             var logged = lobby.Server.Log.Skip(start).ToList();
             Assert.Equal(admin, logged.Contains("Logging enabled"));
             Assert.Equal(admin, logged.Contains("Logging disabled"));

@@ -245,11 +245,13 @@ public class PersistenceTests
             var stream = new uLink.BitStream(false);
             sent.WriteToStreamForClient(stream);
             var client = server.Game.ServerConfig;
+            // The scene's view takes its fixed id once connected.
+            server.Game.GetComponent<AssignManualView>().Setup();
 
-            server.Game.ReadServerConfig(new uLink.BitStream(stream._data, false), new uLink.NetworkMessageInfo(new uLink.NetworkPlayer(3)));
+            Peer.Send(new uLink.NetworkPlayer(3), server.Game, "ReadServerConfig", stream);
             Assert.True(client.MapEnabled);
 
-            server.Game.ReadServerConfig(new uLink.BitStream(stream._data, false), new uLink.NetworkMessageInfo(uLink.NetworkPlayer.server));
+            Peer.Send(uLink.NetworkPlayer.server, server.Game, "ReadServerConfig", stream);
             Assert.Equal((true, false, "http://maps.example/m.png", false), (client.BHopFriction, client.MapEnabled, client.MapURL, client.ItemPingEnabled));
         }
     }

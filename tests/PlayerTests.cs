@@ -32,8 +32,7 @@ public sealed class Lobby : IDisposable
         Network.AcceptConnection("10.0.0.5", steamId, new byte[] { 1, 2, 3, 4 }, name);
 
     /// <summary>The client's RPCClientReady, sent once it has loaded the level.</summary>
-    public void Ready(NetworkPlayer player) =>
-        typeof(GameManager).GetMethod("RPCClientReady", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, new object[] { new NetworkMessageInfo(player) });
+    public void Ready(NetworkPlayer player) => Peer.Send(player, Game, "RPCClientReady");
 
     /// <summary>Connected, Steam ticket validated, admitted while hosting: what comes before the level is needed.</summary>
     public NetworkPlayer Admitted(ulong steamId = Bob)
@@ -215,8 +214,8 @@ public class PlayerTests
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
             int start = lobby.Server.Log.Count;
-            if (channel == "rcon") ConsoleManager.Instance.RCON("friendlyfire 0", info);
-            else ChatManagerServer.Instance.SendPlayerMessage("/friendlyfire 0", info);
+            if (channel == "rcon") Peer.Send(info.sender, ConsoleManager.Instance, "RCON", "friendlyfire 0");
+            else Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "/friendlyfire 0");
             var logged = lobby.Server.Log.Skip(start).ToList();
 
             Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
@@ -242,7 +241,7 @@ public class PlayerTests
             lobby.Server.Run("crpcl 1");
             HNetworkManager.Instance.FlushRPCDump();
 
-            lobby.Game.GetServerStatus(info);
+            Peer.Send(info.sender, lobby.Game, "GetServerStatus");
             int start = lobby.Server.Log.Count;
             HNetworkManager.Instance.FlushRPCDump();
 

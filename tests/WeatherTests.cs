@@ -52,11 +52,8 @@ public class WeatherTests
         }
     }
 
-    static void Sync(WeatherSystem system, float age)
-    {
-        typeof(WeatherSystem).GetMethod("RPCSyncProxy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(system, new object[] { (float)uLink.NetworkTime.serverTime - age, 300f });
-    }
+    static void Sync(WeatherSystem system, float age) =>
+        Peer.Send(uLink.NetworkPlayer.server, system, "RPCSyncProxy", (float)uLink.NetworkTime.serverTime - age, 300f);
 
     [Fact]
     public void WeatherSystemLastsItsWarningPlusItsRolledDurationAndFadesBeforeItEnds()
