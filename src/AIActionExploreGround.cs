@@ -73,6 +73,7 @@ public class AIActionExploreGround : AIBaseAction, IIntentionExplore
             return null;
         }
 
+        moveAction.SetData(toExplore, 2, EAIIntentionUrgency.Normal);
         return moveAction;
     }
 

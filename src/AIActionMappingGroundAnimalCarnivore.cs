@@ -1,6 +1,5 @@
 /// <summary>
-/// Ground carnivore table: like the aerial one, but with no navigate entry and with an eat action
-/// added.
+/// Ground carnivore table: like the aerial one, with ground actions and an eat action added.
 /// </summary>
 public class AIActionMappingGroundAnimalCarnivore : AIActionMappingBase<AIActionMappingGroundAnimalCarnivore>
 {
@@ -11,6 +10,7 @@ public class AIActionMappingGroundAnimalCarnivore : AIActionMappingBase<AIAction
 		this.AddRootMapping<IIntentionExplore, AIActionExploreGround>();
 		this.AddMapping<IIntentionWander, AIActionWanderGround>();
 		this.AddMapping<IIntentionMove, AIActionMoveGround>();
+		this.AddMapping<IIntentionNavigate, AIActionNavigateGround>();
 		this.AddMapping<IIntentionNavigateToMoving, AIActionNavigateToMoving>();
 		this.AddRootMapping<IIntentionDealWithThreats, AIActionDealWithThreats>();
 		this.AddMapping<IIntentionFlee, AIActionFlee>();

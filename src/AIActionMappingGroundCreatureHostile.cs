@@ -9,6 +9,7 @@ public class AIActionMappingGroundCreatureHostile : AIActionMappingBase<AIAction
 
 		this.AddRootMapping<IIntentionExplore, AIActionExploreGround>();
 		this.AddMapping<IIntentionMove, AIActionMoveGround>();
+		this.AddMapping<IIntentionNavigate, AIActionNavigateGround>();
 		this.AddMapping<IIntentionNavigateToMoving, AIActionNavigateToMoving>();
 		this.AddRootMapping<IIntentionDealWithThreats, AIActionDealWithThreats>();
 		this.AddMapping<IIntentionFlee, AIActionFlee>();

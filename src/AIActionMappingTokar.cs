@@ -7,6 +7,7 @@ public class AIActionMappingTokar : AIActionMappingBase<AIActionMappingTokar>
 		this.AddRootMapping<IIntentionExplore, AIActionExploreGround>();
 		this.AddMapping<IIntentionWander, AIActionWanderGround>();
 		this.AddMapping<IIntentionMove, AIActionMoveGround>();
+		this.AddMapping<IIntentionNavigate, AIActionNavigateGround>();
 		this.AddMapping<IIntentionNavigateToMoving, AIActionNavigateToMoving>();
 		this.AddRootMapping<IIntentionDealWithThreats, AIActionDealWithThreats>();
 		this.AddMapping<IIntentionFlee, AIActionFlee>();

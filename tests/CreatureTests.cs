@@ -89,4 +89,35 @@ public class CreatureTests
     }
 
     #endregion
+
+    #region AI creatures (H13)
+
+    [Fact]
+    public void GroundCreatureExploresThroughTheNavigateActionWhenItsHighestPriorityIsExplore()
+    {
+        using (var server = new HeadlessServer())
+        {
+            server.Frames(1);
+            var creature = new GameObject("Creature");
+            creature.SetActive(false);
+            creature.AddComponent<MemoryObject>();
+            creature.AddComponent<AIPerception>();
+            creature.AddComponent<NetMovementDeterministicWaypointCommon>();
+            creature.AddComponent<AIControlAdapterGroundMovement>();
+            creature.AddComponent<AIActionMappingGroundCreatureHostile>();
+            var entity = creature.AddComponent<AIEntity>();
+            creature.SetActive(true);
+            entity.OnNetInstantiate();
+
+            // Both loops start within a second; explore (0.2) ties rest (0.2) and comes first, threats are 0.
+            server.Frames(60);
+
+            var current = typeof(AIEntity).GetField("CurrentIntention", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entity);
+            Assert.IsType<AIActionExploreGround>(current);
+            // Each explore think creates a navigate action; with no navmesh path it gives up, and nothing throws.
+            Assert.DoesNotContain(server.Log, line => line.Contains("Exception"));
+        }
+    }
+
+    #endregion
 }
