@@ -17,6 +17,7 @@ public class AIActionMappingAerialAnimalCarnivore : AIActionMappingBase<AIAction
 		this.AddMapping<IIntentionFlee, AIActionFlee>();
 		this.AddMapping<IIntentionAttack, AIActionAttackAerial>();
 		this.AddRootMapping<IIntentionMaintainNutrition, AIActionMaintainNutrition>();
+		this.AddMapping<IIntentionFindFood, AIActionFindFood>();
 		this.AddRootMapping<IIntentionRest, AIActionRestAerial>();
 	}
 }

@@ -16,6 +16,7 @@ public class AIActionMappingGroundAnimalCarnivore : AIActionMappingBase<AIAction
 		this.AddMapping<IIntentionFlee, AIActionFlee>();
 		this.AddMapping<IIntentionAttack, AIActionAttackGround>();
 		this.AddRootMapping<IIntentionMaintainNutrition, AIActionMaintainNutrition>();
+		this.AddMapping<IIntentionFindFood, AIActionFindFood>();
 		this.AddMapping<IIntentionEat, AIActionCarnivoreEat>();
 		this.AddRootMapping<IIntentionRest, AIActionRestGround>();
 	}

@@ -14,6 +14,7 @@ public class AIActionMappingTokar : AIActionMappingBase<AIActionMappingTokar>
 		// Attacking a character and eating both resolve to the pack hunt action.
 		this.AddMapping<IIntentionAttackCharacter, AIActionAttackCharacterPack>();
 		this.AddRootMapping<IIntentionMaintainNutrition, AIActionMaintainNutrition>();
+		this.AddMapping<IIntentionFindFood, AIActionFindFood>();
 		this.AddMapping<IIntentionEat, AIActionAttackCharacterPack>();
 		this.AddRootMapping<IIntentionRest, AIActionRestGround>();
 	}

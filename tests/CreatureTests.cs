@@ -92,29 +92,54 @@ public class CreatureTests
 
     #region AI creatures (H13)
 
+    /// <summary>A ground creature with the given intention mapping, brought to life as the network brings it.</summary>
+    static AIEntity GroundCreature<TMapping>(HeadlessServer server) where TMapping : Component
+    {
+        server.Frames(1);
+        var creature = new GameObject("Creature");
+        creature.SetActive(false);
+        creature.AddComponent<MemoryObject>();
+        creature.AddComponent<AIPerception>();
+        creature.AddComponent<NetMovementDeterministicWaypointCommon>();
+        creature.AddComponent<AIControlAdapterGroundMovement>();
+        creature.AddComponent<TMapping>();
+        var entity = creature.AddComponent<AIEntity>();
+        creature.SetActive(true);
+        entity.OnNetInstantiate();
+        return entity;
+    }
+
+    static object CurrentIntention(AIEntity entity) =>
+        typeof(AIEntity).GetField("CurrentIntention", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entity);
+
     [Fact]
     public void GroundCreatureExploresThroughTheNavigateActionWhenItsHighestPriorityIsExplore()
     {
         using (var server = new HeadlessServer())
         {
-            server.Frames(1);
-            var creature = new GameObject("Creature");
-            creature.SetActive(false);
-            creature.AddComponent<MemoryObject>();
-            creature.AddComponent<AIPerception>();
-            creature.AddComponent<NetMovementDeterministicWaypointCommon>();
-            creature.AddComponent<AIControlAdapterGroundMovement>();
-            creature.AddComponent<AIActionMappingGroundCreatureHostile>();
-            var entity = creature.AddComponent<AIEntity>();
-            creature.SetActive(true);
-            entity.OnNetInstantiate();
+            var entity = GroundCreature<AIActionMappingGroundCreatureHostile>(server);
 
             // Both loops start within a second; explore (0.2) ties rest (0.2) and comes first, threats are 0.
             server.Frames(60);
 
-            var current = typeof(AIEntity).GetField("CurrentIntention", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entity);
-            Assert.IsType<AIActionExploreGround>(current);
+            Assert.IsType<AIActionExploreGround>(CurrentIntention(entity));
             // Each explore think creates a navigate action; with no navmesh path it gives up, and nothing throws.
+            Assert.DoesNotContain(server.Log, line => line.Contains("Exception"));
+        }
+    }
+
+    [Fact]
+    public void GroundCarnivoreSearchesForFoodWhenItsHighestPriorityIsNutrition()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var entity = GroundCreature<AIActionMappingGroundAnimalCarnivore>(server);
+
+            // Nutrition (1.0) outranks explore and rest (0.2) and threats (0).
+            server.Frames(60);
+
+            Assert.IsType<AIActionMaintainNutrition>(CurrentIntention(entity));
+            // Each nutrition think creates the find-food action; with no food perceived it is impossible, and nothing throws.
             Assert.DoesNotContain(server.Log, line => line.Contains("Exception"));
         }
     }
