@@ -123,8 +123,6 @@ public class AdminTests
     [Fact]
     public void TestBanRunsTheBanNotificationScriptWithTheAttackerAddress()
     {
-        bool madeData = !Directory.Exists("Data");
-        Directory.CreateDirectory("Data");
         File.WriteAllText("handle_ddos_ip.sh", "echo blocked $1");
         try
         {
@@ -136,6 +134,6 @@ public class AdminTests
                 Assert.Equal("Done", lines.Last());
             }
         }
-        finally { File.Delete("handle_ddos_ip.sh"); if (madeData) Directory.Delete("Data"); }
+        finally { File.Delete("handle_ddos_ip.sh"); }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NodeCanvas.Framework;
 using NodeCanvas.Framework.Internal;
 using NodeCanvas.StateMachines;
@@ -18,24 +19,22 @@ public class EquipTests
         public override void OnTransition(byte newState, float backDelta) => Transitions.Add((newState, backDelta));
     }
 
-    static EquipTickedState State(string name, float duration) =>
-        new EquipTickedState { name = name, Duration = new BBParameter<float> { value = duration } };
-
-    static void Connect(Node from, Node to)
-    {
-        var c = new FSMConnection { targetNode = to };
-        typeof(Connection).GetField("_sourceNode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(c, from);
-        from.outConnections.Add(c);
-    }
-
-    static (EquipFSM fsm, EquipSession session, RecordingHandler handler) Machine(params EquipTickedState[] states)
+    /// <summary>
+    /// The machine as its asset holds it: the graph's serialised data lists the states (name, duration), each holding a
+    /// transition to the next (the last to the first) with the state as its source, and the engine reads it back as it
+    /// loads the asset. setup then edits the loaded graph before it starts.
+    /// </summary>
+    static (EquipFSM fsm, EquipSession session, RecordingHandler handler) Machine(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
     {
         EngineLoop.Reset();
+        var written = new HashSet<int>();
+        string Node(int i) => !written.Add(i) ? $"{{\"$ref\":\"{i}\"}}" :
+            $"{{\"$id\":\"{i}\",\"$type\":\"EquipTickedState\",\"_name\":\"{states[i].name}\",\"Duration\":{{\"_value\":{states[i].duration.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}," +
+            $"\"_outConnections\":[{{\"$type\":\"NodeCanvas.StateMachines.FSMConnection\",\"_sourceNode\":{{\"$ref\":\"{i}\"}},\"_targetNode\":{Node((i + 1) % states.Length)}}}]}}";
+        var graph = $"{{\"nodes\":[{string.Join(",", Enumerable.Range(0, states.Length).Select(Node))}],\"primeNode\":{{\"$ref\":\"0\"}}}}";
         var fsm = ScriptableObject.CreateInstance<EquipFSM>();
-        fsm.localBlackboard = new BlackboardSource();
-        foreach (var s in states) { s.graph = fsm; fsm.allNodes.Add(s); }
-        for (var i = 0; i < states.Length; i++) { Connect(states[i], states[(i + 1) % states.Length]); }
-        fsm.primeNode = states[0];
+        JsonUtility.FromJsonOverwrite("{\"_serializedGraph\":" + Newtonsoft.Json.JsonConvert.ToString(graph) + "}", fsm);
+        setup?.Invoke(fsm);
         var handler = new GameObject("equip").AddComponent<RecordingHandler>();
         var session = new EquipSession { ExecutionSource = EEventExecutionSource.StandardTickServer, Handler = handler, StateMachine = fsm };
         fsm.StartGraph(handler, fsm.localBlackboard);
@@ -45,7 +44,7 @@ public class EquipTests
     [Fact]
     public void LeftoverTickTimeCarriesIntoTheNextStateAndTransitionsAreReportedWithTheirIndex()
     {
-        var (fsm, session, handler) = Machine(State("draw", 1f), State("idle", 2f));
+        var (fsm, session, handler) = Machine(null, ("draw", 1f), ("idle", 2f));
 
         fsm.Think(0.6f, session);
         fsm.Think(0.6f, session);
@@ -63,9 +62,7 @@ public class EquipTests
     [Fact]
     public void InheritingStateTakesOverThePreviousStatesProgressWhenSetFromServerData()
     {
-        var next = State("reload", 4f);
-        next.InheritNormalizedTime = true;
-        var (fsm, session, _) = Machine(State("aim", 2f), next);
+        var (fsm, session, _) = Machine(f => ((EquipTickedState)f.allNodes[1]).InheritNormalizedTime = true, ("aim", 2f), ("reload", 4f));
 
         fsm.Think(0.5f, session);
         fsm.SetStateData(2, 0.9f, carryNormalizedTime: true);
@@ -85,7 +82,7 @@ public class EquipTests
     [Fact]
     public void OneTickCrossingShortStatesReportsEachTransitionAndBumpsTheLoopIndexOnce()
     {
-        var (fsm, session, handler) = Machine(State("a", 0.2f), State("b", 0.2f), State("c", 1f));
+        var (fsm, session, handler) = Machine(null, ("a", 0.2f), ("b", 0.2f), ("c", 1f));
 
         fsm.Think(0.5f, session);
 
@@ -100,13 +97,12 @@ public class EquipTests
     [Fact]
     public void TimedTriggerFiresOnceWithTheTickTimeOfItsPoint()
     {
-        var fire = State("fire", 1f);
         var events = new RecordingEvent();
         var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, TriggerValue = new BBParameter<float> { value = 0.5f } };
         trigger.EventHandlers.Add(events);
-        fire.actionList = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
-        fire.actionList.actions.Add(trigger);
-        var (fsm, session, _) = Machine(fire, State("idle", 5f));
+        var actions = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
+        actions.actions.Add(trigger);
+        var (fsm, session, _) = Machine(f => ((EquipTickedState)f.allNodes[0]).actionList = actions, ("fire", 1f), ("idle", 5f));
         session.EntityTime = 100f;
 
         fsm.Think(0.3f, session);

@@ -1,6 +1,6 @@
 // Stand-in for DaikonForge VoIP (voice chat library): the voice controller base that the game's voice components
 // derive from (on the game's network behaviour base), packet wrapper and audio helpers; received packets are
-// counted and sequenced, nothing is played.
+// sequenced, nothing is played.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,7 +25,6 @@ namespace DaikonForge.VoIP
 	{
 		protected ulong nextExpectedIndex;
 		protected ulong nextFrameIndex;
-		internal int ReceivedPackets;
 
 		public abstract bool IsLocal { get; }
 
@@ -45,7 +44,6 @@ namespace DaikonForge.VoIP
 				return;
 			}
 			nextExpectedIndex = packet.Index + 1;
-			ReceivedPackets++;
 		}
 	}
 
@@ -157,14 +155,11 @@ namespace DaikonForge.VoIP
 		}
 	}
 
-	// Playback component: keeps the sample rate and counts buffered samples; there is no audio output.
+	// Playback component: there is no audio output, so nothing is buffered.
 	public class UnityAudioPlayer : MonoBehaviour
 	{
-		internal int SampleRate;
-		internal long BufferedSamples;
-
-		public void SetSampleRate(int rate) { SampleRate = rate; }
-		public void BufferAudio(BigArray<float> samples) { BufferedSamples += samples.Length; }
-		public void OnNetInstantiate() { BufferedSamples = 0; }
+		public void SetSampleRate(int rate) { }
+		public void BufferAudio(BigArray<float> samples) { }
+		public void OnNetInstantiate() { }
 	}
 }

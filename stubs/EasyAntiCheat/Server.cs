@@ -1,5 +1,5 @@
 // Stand-in for the EasyAntiCheat server SDK (anti-cheat service): EasyAntiCheatServer<T> is a no-op holder that
-// has no messages and sends no status updates; Log keeps its writer and level.
+// has no messages and sends no status updates; Log writes nothing and keeps its level.
 using System;
 using System.IO;
 
@@ -21,12 +21,7 @@ namespace EasyAntiCheat.Server
 
 	public class EasyAntiCheatServer<T> : IDisposable
 	{
-		private readonly Action<ClientStatusUpdate<T>> _statusHandler;
-
-		public EasyAntiCheatServer(Action<ClientStatusUpdate<T>> clientStatusHandler, int clientStatusTimeout, string serverName)
-		{
-			_statusHandler = clientStatusHandler;
-		}
+		public EasyAntiCheatServer(Action<ClientStatusUpdate<T>> clientStatusHandler, int clientStatusTimeout, string serverName) { }
 
 		public void HandleClientUpdates() { }
 
@@ -57,10 +52,8 @@ namespace EasyAntiCheat.Server.Hydra
 
 	public static class Log
 	{
-		internal static TextWriter Out;
-
 		public static LogLevel Level { get; set; }
 
-		public static void SetOut(TextWriter writer) { Out = writer; }
+		public static void SetOut(TextWriter writer) { }
 	}
 }

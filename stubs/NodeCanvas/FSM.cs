@@ -18,8 +18,6 @@ namespace NodeCanvas.StateMachines
 		public string currentStateName { get { return _currentState != null ? _currentState.name : null; } }
 		public string previousStateName { get { return _previousState != null ? _previousState.name : null; } }
 
-		protected override Type connectionType { get { return typeof(FSMConnection); } }
-
 		///Exits the current state and enters newState (also when it is the current one); false when not running or newState is null.
 		public bool EnterState(FSMState newState) {
 			if (!isRunning || newState == null) { return false; }
@@ -44,19 +42,6 @@ namespace NodeCanvas.StateMachines
 			EnterState(_previousState ?? primeNode as FSMState);
 		}
 
-		protected override void OnGraphUpdate() {
-			if (_currentState == null) { Stop(false); return; }
-			foreach (var anyState in allNodes.OfType<AnyState>()) { anyState.Execute(agent, blackboard); }
-			if (_currentState != null) { _currentState.Update(deltaTime); }
-		}
-
-		///Pausing keeps the state to resume in previousState.
-		protected override void OnGraphPaused() {
-			if (_currentState != null) { _currentState.Exit(); }
-			_previousState = _currentState;
-			_currentState = null;
-		}
-
 		protected override void OnGraphStoped() {
 			if (_currentState != null) { _currentState.Exit(); }
 			_previousState = null;
@@ -70,18 +55,19 @@ namespace NodeCanvas.StateMachines
 		///Customised: index of the state given by its machine (the equip machine numbers its ticked states from 1).
 		public int StateIndex;
 
-		public float elapsedTime { get; private set; }
+		///Delta of the current Update (0 on entering), handed to the state's actions.
+		protected float deltaTime { get; private set; }
 		public FSM FSM { get { return (FSM)graph; } }
 
 		public void Enter() {
-			elapsedTime = 0f;
+			deltaTime = 0f;
 			status = Status.Running;
 			OnEnter();
 		}
 
 		///Ticks the state: transitions are checked first; if none was taken and it still runs, OnUpdate.
-		public void Update(float deltaTime) {
-			elapsedTime += deltaTime;
+		public void Update(float delta) {
+			deltaTime = delta;
 			if (CheckTransitions()) { return; }
 			if (status != Status.Running) { return; }
 			OnUpdate();
@@ -140,7 +126,7 @@ namespace NodeCanvas.StateMachines
 		protected override void OnEnter() { OnUpdate(); }
 
 		protected override void OnUpdate() {
-			var result = _actionList.ExecuteAction(graphAgent, graphBlackboard, graph != null ? graph.deltaTime : 0f);
+			var result = _actionList.ExecuteAction(graphAgent, graphBlackboard, deltaTime);
 			if (!repeatStateActions && result != Status.Running) { Finish(result == Status.Success); }
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for NodeCanvas/ParadoxNotion (behaviour-graph library): NodeCanvas.Framework.Graph (an asset of nodes and connections with a
-// local blackboard, started/updated/stopped by its user), Node and Connection.
+// local blackboard, started and stopped by its user, which advances it itself: nothing here ticks a graph), Node and Connection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,10 +35,6 @@ namespace NodeCanvas.Framework
 		///Customised: false means the graph advances only when its user drives it (it is not ticked by an owner).
 		public bool RegisterForUpdates = true;
 		public bool isRunning { get; private set; }
-		public bool isPaused { get; private set; }
-		public float elapsedTime { get; private set; }
-		///Delta of the current UpdateGraph call.
-		public float deltaTime { get; private set; }
 
 		[Serializable]
 		private class GraphData
@@ -83,8 +79,6 @@ namespace NodeCanvas.Framework
 				UpdateReferences();
 			}
 		}
-
-		protected virtual Type connectionType { get { return typeof(Connection); } }
 
 		///Makes this graph own its nodes: nodes still shared with another graph are copied (with their connections, tasks and
 		///the local blackboard; engine objects stay shared); then the nodes are validated and the tasks get this graph as owner.
@@ -133,7 +127,7 @@ namespace NodeCanvas.Framework
 			}
 		}
 
-		///Starts (or resumes after Pause) the graph with the agent and blackboard; nodes are validated and bound to the blackboard.
+		///Starts the graph with the agent and blackboard; nodes are validated and bound to the blackboard.
 		public void StartGraph(Component newAgent, IBlackboard newBlackboard) {
 			if (isRunning) { return; }
 			_agent = newAgent;
@@ -141,21 +135,18 @@ namespace NodeCanvas.Framework
 			Validate();
 			foreach (var node in _nodes) { if (node != null) { BBParameter.SetBBFields(node, blackboard); } }
 			isRunning = true;
-			if (!isPaused) { elapsedTime = 0f; }
-			isPaused = false;
 			OnGraphStarted();
 		}
 
 		public void Stop(bool success = true) {
-			if (!isRunning && !isPaused) { return; }
+			if (!isRunning) { return; }
 			isRunning = false;
-			isPaused = false;
 			OnGraphStoped();
 		}
 
 		protected virtual void OnGraphStarted() { }
+		///Never called, since nothing here ticks a graph; graphs in src override it.
 		protected virtual void OnGraphUpdate() { }
-		protected virtual void OnGraphPaused() { }
 		protected virtual void OnGraphStoped() { }
 
 		///Copies an object tree field by field; engine objects (except those in the map) and immutable values are shared.
@@ -201,7 +192,6 @@ namespace NodeCanvas.Framework
 	public abstract class Node
 	{
 		[SerializeField] private string _name;
-		[SerializeField] private List<Connection> _inConnections = new List<Connection>();
 		[SerializeField] private List<Connection> _outConnections = new List<Connection>();
 		[NonSerialized] private Graph _graph;
 		[NonSerialized] private Status _status = Status.Resting;

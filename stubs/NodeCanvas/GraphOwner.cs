@@ -5,7 +5,6 @@ namespace NodeCanvas.Framework
 {
 	public abstract class GraphOwner : MonoBehaviour
 	{
-		public abstract Graph graph { get; set; }
 	}
 
 	public abstract class GraphOwner<T> : GraphOwner where T : Graph
@@ -14,6 +13,5 @@ namespace NodeCanvas.Framework
 
 		///The graph this owner holds.
 		public T behaviour { get { return _graph; } set { _graph = value; } }
-		public override Graph graph { get { return _graph; } set { _graph = (T)value; } }
 	}
 }

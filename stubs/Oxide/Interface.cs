@@ -1,12 +1,10 @@
-// Stand-in for Oxide.Core (plug-in host): no plug-ins are loaded, so Initialize only marks the host ready and
-// every CallHook answers null (no plug-in vetoes or overrides anything).
+// Stand-in for Oxide.Core (plug-in host): no plug-ins are loaded, so Initialize has nothing to load and every
+// CallHook answers null (no plug-in vetoes or overrides anything).
 namespace Oxide.Core
 {
 	public static class Interface
 	{
-		internal static bool Initialized;
-
-		public static void Initialize() { Initialized = true; }
+		public static void Initialize() { }
 
 		public static object CallHook(string hook, params object[] args) { return null; }
 	}

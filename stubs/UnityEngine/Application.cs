@@ -41,15 +41,15 @@ namespace UnityEngine
             } finally { _inLogHandler = false; }
         }
 
-        public static string dataPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "Data"); } }
-        public static string persistentDataPath
+        // As an engine's folders always exist, they are made where they are missing.
+        public static string dataPath { get { return Folder("Data"); } }
+        public static string persistentDataPath { get { return Folder("PersistentData"); } }
+
+        static string Folder(string name)
         {
-            get
-            {
-                string p = Path.Combine(Directory.GetCurrentDirectory(), "PersistentData");
-                Directory.CreateDirectory(p);
-                return p;
-            }
+            string p = Path.Combine(Directory.GetCurrentDirectory(), name);
+            Directory.CreateDirectory(p);
+            return p;
         }
 
         public static bool isEditor { get { return false; } }

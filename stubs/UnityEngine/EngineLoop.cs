@@ -37,17 +37,13 @@ namespace UnityEngine
         {
             if (deltaTime < 0f || float.IsNaN(deltaTime)) deltaTime = 0f;
             Time._frameCount++;
-            Time._unscaledDeltaTime = deltaTime;
-            Time._unscaledTime += deltaTime;
             float d = Math.Min(deltaTime, Time.maximumDeltaTime) * Time.timeScale;
             Time._deltaTime = d;
             Time._time += d;
-            Time._smoothDeltaTime = Time._frameCount == 1 ? d : Time._smoothDeltaTime + (d - Time._smoothDeltaTime) * 0.2f;
 
             RunStarts();
             while (Time.timeScale > 0f && Time._fixedTime + Time._fixedDeltaTime <= Time._time + 1e-5f) {
                 Time._fixedTime += Time._fixedDeltaTime;
-                Time._fixedUnscaledTime += Time.fixedUnscaledDeltaTime;
                 Time._inFixedTimeStep = true;
                 try {
                     ForEachBehaviour(m => m.FixedUpdate);

@@ -48,7 +48,6 @@ namespace UnityEngine
 		private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
 		private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
 		private readonly HashSet<int> _triggers = new HashSet<int>();
-		private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 		private readonly Dictionary<int, AnimatorStateInfo> _states = new Dictionary<int, AnimatorStateInfo>();
 
 		/// <summary>Stable hash of the name (CRC-32 of its UTF-8 bytes).</summary>
@@ -89,7 +88,7 @@ namespace UnityEngine
 		public int GetInteger(int id) { int v; _ints.TryGetValue(id, out v); return v; }
 		public void SetTrigger(string name) { _triggers.Add(StringToHash(name)); }
 		public void ResetTrigger(string name) { _triggers.Remove(StringToHash(name)); }
-		public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
+		public void SetLayerWeight(int layerIndex, float weight) { }
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{

@@ -1,5 +1,6 @@
-// Stand-in for Unity's audio API (AudioSource, AudioClip, AudioSettings, Microphone, filters, AudioMixer): settings kept, playback timed against the DSP clock, no sound made.
-using System.Collections.Generic;
+// Stand-in for Unity's audio API (AudioSource, AudioClip, AudioSettings, Microphone, filters, AudioMixer): settings kept, no sound made.
+// No clip here holds samples (no assets load), so a source counts as playing only while it loops or waits for its scheduled start,
+// until it is stopped or its scheduled end passes.
 using System.Diagnostics;
 using UnityEngine.Audio;
 
@@ -34,7 +35,6 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		private readonly Dictionary<AudioSourceCurveType, AnimationCurve> _curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
 		private bool _playing;
 		private double _startDsp;
 		private double? _endDsp;
@@ -78,7 +78,7 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public void Stop() { _playing = false; }
-		public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { _curves[type] = curve; }
+		public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
 	}
 
 	public sealed class AudioHighPassFilter : Behaviour
@@ -102,8 +102,6 @@ namespace UnityEngine.Audio
 
 	public class AudioMixer : Object
 	{
-		private readonly Dictionary<string, float> _params = new Dictionary<string, float>();
-		/// <summary>Exposed parameters kept by name.</summary>
-		public bool SetFloat(string name, float value) { _params[name] = value; return true; }
+		public bool SetFloat(string name, float value) { return true; }
 	}
 }

@@ -1,19 +1,20 @@
-// Stand-in for UnityEngine.EventSystems (Unity engine API): event data, handler interfaces, UIBehaviour and an EventSystem with no pointer input, so raycasts find nothing.
+// Stand-in for UnityEngine.EventSystems (Unity engine API): event data, handler interfaces (markers: with no pointer input, no event is
+// sent to a handler), UIBehaviour and an EventSystem whose raycasts find nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler { }
-	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
-	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+	public interface IPointerEnterHandler : IEventSystemHandler { }
+	public interface IPointerExitHandler : IEventSystemHandler { }
+	public interface IPointerDownHandler : IEventSystemHandler { }
+	public interface IPointerUpHandler : IEventSystemHandler { }
+	public interface IPointerClickHandler : IEventSystemHandler { }
+	public interface IBeginDragHandler : IEventSystemHandler { }
+	public interface IDragHandler : IEventSystemHandler { }
+	public interface IEndDragHandler : IEventSystemHandler { }
+	public interface IDropHandler : IEventSystemHandler { }
+	public interface IScrollHandler : IEventSystemHandler { }
 
 	public abstract class UIBehaviour : MonoBehaviour
 	{

@@ -5,9 +5,7 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		public TextAsset() : this("") { }
-		public TextAsset(string text) { this.text = text; }
-		public string text { get; private set; }
+		public string text { get; } = "";
 	}
 
 	/// <summary>Copy goes to an in-process clipboard (no system clipboard here).</summary>

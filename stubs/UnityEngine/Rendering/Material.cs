@@ -14,7 +14,6 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		private readonly ShaderPropertyStore _props = new ShaderPropertyStore();
-		private readonly HashSet<string> _keywords = new HashSet<string>();
 		private int _renderQueue = -1;
 
 		public Material(Shader shader) { this.shader = shader; }
@@ -22,7 +21,6 @@ namespace UnityEngine
 		{
 			shader = source.shader; name = source.name; _renderQueue = source._renderQueue; enableInstancing = source.enableInstancing;
 			foreach (var kv in source._props.Values) _props.Values[kv.Key] = kv.Value;
-			_keywords.UnionWith(source._keywords);
 		}
 
 		public Shader shader { get; set; }
@@ -37,7 +35,7 @@ namespace UnityEngine
 		public void SetVector(string name, Vector4 value) { _props.Set(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { _props.Set(nameID, value); }
 		public void SetTexture(string name, Texture value) { _props.Set(Shader.PropertyToID(name), value); }
-		public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
+		public void EnableKeyword(string keyword) { }
 	}
 
 	public sealed class MaterialPropertyBlock
@@ -55,8 +53,6 @@ namespace UnityEngine
 	{
 		private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
 		private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
-		private static readonly HashSet<string> _globalKeywords = new HashSet<string>();
-		private static readonly ShaderPropertyStore _globals = new ShaderPropertyStore();
 
 		/// <summary>Returns the shader object of that name (one per name); no shader sources exist here.</summary>
 		public static Shader Find(string name)
@@ -72,9 +68,10 @@ namespace UnityEngine
 			lock (_ids) { int id; if (!_ids.TryGetValue(name, out id)) { id = _ids.Count + 1; _ids[name] = id; } return id; }
 		}
 
-		public static void SetGlobalFloat(string name, float value) { _globals.Set(PropertyToID(name), value); }
-		public static void SetGlobalVector(string name, Vector4 value) { _globals.Set(PropertyToID(name), value); }
-		public static void EnableKeyword(string keyword) { _globalKeywords.Add(keyword); }
+		// Nothing draws, so global shader values have no reader.
+		public static void SetGlobalFloat(string name, float value) { }
+		public static void SetGlobalVector(string name, Vector4 value) { }
+		public static void EnableKeyword(string keyword) { }
 		public static void WarmupAllShaders() { }
 	}
 }

@@ -80,8 +80,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		private Vector3[] _positions = new Vector3[0];
-		public void SetPositions(Vector3[] positions) { _positions = (Vector3[])positions.Clone(); }
+		public void SetPositions(Vector3[] positions) { }
 	}
 
 	public class TrailRenderer : Renderer { }

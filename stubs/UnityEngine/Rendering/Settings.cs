@@ -47,8 +47,7 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		internal static int Level { get; private set; } = 3;
-		public static void SetQualityLevel(int index) { Level = index; }
+		public static void SetQualityLevel(int index) { }
 		public static int vSyncCount { get; set; }
 		public static BlendWeights blendWeights { get; set; } = BlendWeights.FourBones;
 		public static int masterTextureLimit { get; set; }

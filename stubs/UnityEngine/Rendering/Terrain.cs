@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Terrain, TerrainData, TerrainCollider, SplatPrototype and TreePrototype (Unity engine API): settings kept; heights sampled for real from the height map.
+// Stand-in for UnityEngine.Terrain, TerrainData, TerrainCollider, SplatPrototype and TreePrototype (Unity engine API): settings kept.
+// Nothing gives a terrain heights, so every terrain is flat at its own height.
 namespace UnityEngine
 {
 	public sealed class Terrain : Behaviour
@@ -18,18 +19,12 @@ namespace UnityEngine
 		public void Flush() { }
 		public static void SetNeighbors(Terrain left, Terrain top, Terrain right, Terrain bottom) { }
 
-		/// <summary>Height above the terrain's origin at a world point, interpolated bilinearly from the height map.</summary>
-		public float SampleHeight(Vector3 worldPosition)
-		{
-			if (terrainData == null) return 0f;
-			Vector3 local = worldPosition - GetPosition();
-			return terrainData.GetInterpolatedHeight(local.x / terrainData.size.x, local.z / terrainData.size.z);
-		}
+		/// <summary>Height above the terrain's origin at a world point: the terrain is flat.</summary>
+		public float SampleHeight(Vector3 worldPosition) { return 0f; }
 	}
 
 	public sealed class TerrainData : Object
 	{
-		private float[,] _heights = new float[1, 1];
 		public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
 		public float thickness { get; set; } = 1f;
 		public int alphamapResolution { get; set; } = 512;
@@ -37,17 +32,6 @@ namespace UnityEngine
 		public TreePrototype[] treePrototypes { get; set; } = new TreePrototype[0];
 		public Bounds bounds { get { return new Bounds(size * 0.5f, size); } }
 		public void RefreshPrototypes() { }
-
-		internal float GetInterpolatedHeight(float x, float y)
-		{
-			int n = _heights.GetLength(0) - 1;
-			if (n <= 0) return _heights[0, 0] * size.y;
-			float fx = Mathf.Clamp01(x) * n, fy = Mathf.Clamp01(y) * n;
-			int x0 = Mathf.Min((int)fx, n - 1), y0 = Mathf.Min((int)fy, n - 1);
-			float tx = fx - x0, ty = fy - y0;
-			float h = Mathf.Lerp(Mathf.Lerp(_heights[y0, x0], _heights[y0, x0 + 1], tx), Mathf.Lerp(_heights[y0 + 1, x0], _heights[y0 + 1, x0 + 1], tx), ty);
-			return h * size.y;
-		}
 	}
 
 	public sealed class SplatPrototype { }

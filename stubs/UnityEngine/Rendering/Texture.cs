@@ -20,10 +20,8 @@ namespace UnityEngine
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
-			base.width = width; base.height = height; format = textureFormat; _pixels = new Color[width * height];
+			base.width = width; base.height = height; _pixels = new Color[width * height];
 		}
-
-		public TextureFormat format { get; private set; }
 
 		private void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
 		public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
@@ -104,8 +102,7 @@ namespace UnityEngine
 		public static RenderTexture active { get; set; }
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
-		private bool _created;
-		public void Release() { _created = false; }
+		public void Release() { }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
 		{

@@ -10,9 +10,9 @@ namespace UnityEngine
 		public Color32 color;
 	}
 
+	// Nothing raycasts the canvas here, so no filter is asked.
 	public interface ICanvasRaycastFilter
 	{
-		bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
 	}
 
 	public sealed class CanvasRenderer : Component
@@ -164,31 +164,11 @@ namespace UnityEngine.UI
 		public abstract void ModifyMesh(VertexHelper vh);
 	}
 
-	public class Shadow : BaseMeshEffect
+	// Nothing builds a graphic's mesh here, so the effect only keeps its settings.
+	public class Shadow : UIBehaviour
 	{
 		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
 		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
 		public bool useGraphicAlpha { get; set; } = true;
-
-		/// <summary>Adds a copy of each triangle, offset by effectDistance and tinted, behind the original.</summary>
-		public override void ModifyMesh(VertexHelper vh)
-		{
-			if (!IsActive()) return;
-			var verts = new List<UIVertex>();
-			vh.GetUIVertexStream(verts);
-			var result = new List<UIVertex>(verts.Count * 2);
-			foreach (var v in verts)
-			{
-				var s = v;
-				s.position += new Vector3(effectDistance.x, effectDistance.y, 0f);
-				Color32 c = effectColor;
-				if (useGraphicAlpha) c.a = (byte)(c.a * v.color.a / 255);
-				s.color = c;
-				result.Add(s);
-			}
-			result.AddRange(verts);
-			vh.Clear();
-			vh.AddUIVertexTriangleStream(result);
-		}
 	}
 }
