@@ -28,8 +28,9 @@ public sealed class Lobby : IDisposable
     public void MarkHosting() =>
         Server.SetState(EGameState.Hosting);
 
-    public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob") =>
-        Network.AcceptConnection("10.0.0.5", steamId, new byte[] { 1, 2, 3, 4 }, name);
+    /// <summary>Joins with a ticket carrying steamId, whose licence Steam says owner owns (the player itself unless named).</summary>
+    public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob", ulong? owner = null) =>
+        Network.AcceptConnection("10.0.0.5", steamId, Server.Ticket(steamId, owner ?? steamId), name);
 
     /// <summary>The client's RPCClientReady, sent once it has loaded the level.</summary>
     public void Ready(NetworkPlayer player) =>
@@ -89,6 +90,7 @@ public class PlayerTests
     [InlineData("longname", "Unknown", "Name is too long")]
     [InlineData("twice", "Unknown", "Active session with same SteamID")]
     [InlineData("family", "Bob", "Family sharing not allowed")]
+    [InlineData("unlicensed", "Bob", "k_EAuthSessionResponseNoLicenseOrExpired")]
     [InlineData("nosteam", "Bob", "Steam verification timed out")]
     public void RefusedJoinIsLoggedAsKickWithTheReasonAndClosed(string refusal, string loggedName, string reason)
     {
@@ -98,9 +100,8 @@ public class PlayerTests
             using (var lobby = new Lobby(steam: refusal != "nosteam", refusal == "banned" ? new[] { $"ban {Lobby.Bob}" } : new string[0]))
             {
                 var first = refusal == "twice" ? lobby.Connect() : default(NetworkPlayer);
-                var player = lobby.Connect(name: refusal == "longname" ? new string('x', 33) : "Bob");
-                if (refusal == "family") lobby.Game.SteamTicketValidationResponse(new CSteamID(Lobby.Bob), new CSteamID(Lobby.Bob + 1), EAuthSessionResponse.k_EAuthSessionResponseOK);
-                if (refusal == "nosteam") lobby.Ready(player);
+                var player = lobby.Connect(name: refusal == "longname" ? new string('x', 33) : "Bob", owner: refusal == "family" ? Lobby.Bob + 1 : refusal == "unlicensed" ? 0 : (ulong?)null);
+                if (refusal == "nosteam" || refusal == "unlicensed") lobby.Ready(player);
                 lobby.Server.Frames(refusal == "nosteam" ? 700 : 30);
 
                 Assert.StartsWith($"Kicked player {loggedName}(10.0.0.5) for {reason}", lobby.Kick(reason));

@@ -19,17 +19,18 @@ namespace Steamworks
 
 	public enum EItemUpdateStatus
 	{
-		k_EItemUpdateStatusInvalid = 0,
 	}
 
 	public enum EAuthSessionResponse
 	{
 		k_EAuthSessionResponseOK = 0,
+		k_EAuthSessionResponseNoLicenseOrExpired = 2,
 	}
 
 	public enum EBeginAuthSessionResult
 	{
 		k_EBeginAuthSessionResultOK = 0,
+		k_EBeginAuthSessionResultInvalidTicket = 1,
 		k_EBeginAuthSessionResultDuplicateRequest = 2,
 	}
 
@@ -40,7 +41,6 @@ namespace Steamworks
 
 	public enum EMatchMakingServerResponse
 	{
-		eServerResponded = 0,
 		eNoServersListedOnMasterServer = 2,
 	}
 }

@@ -1,45 +1,32 @@
-// Stand-in for Steamworks.NET SteamAPI/GameServer/SteamClient (Steam service): initialisation succeeds without a
-// Steam client, no restart is requested, and RunCallbacks drains the stand-in's callback queue.
+// Stand-in for Steamworks.NET SteamAPI/GameServer/SteamClient (Steam service). Launching through Steam and the client's
+// sign-in are licence checks: RestartAppIfNecessary asks for a relaunch through Steam unless a test's own call sets
+// LaunchedBySteam, and Init fails (no Steam client runs here). The game server starts, and RunCallbacks drains the
+// stand-in's callback queue.
 namespace Steamworks
 {
 	public static class SteamAPI
 	{
-		internal static bool Initialized;
+		// Licence check: only a test's own call sets it.
+		internal static bool LaunchedBySteam;
 
-		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) { return false; }
+		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) { return !LaunchedBySteam; }
 
-		public static bool Init()
-		{
-			Initialized = true;
-			return true;
-		}
+		public static bool Init() { return false; }
 
 		public static void RunCallbacks() { CallbackDispatcher.Run(false); }
 
-		public static void Shutdown()
-		{
-			Initialized = false;
-			CallbackDispatcher.Reset(false);
-		}
+		public static void Shutdown() { CallbackDispatcher.Reset(false); }
 	}
 
 	public static class GameServer
 	{
-		internal static bool Initialized;
 		internal static uint IP;
-		internal static ushort GamePort;
 		internal static ushort QueryPort;
-		internal static EServerMode ServerMode;
-		internal static string Version;
 
 		public static bool Init(uint unIP, ushort usSteamPort, ushort usGamePort, ushort usQueryPort, EServerMode eServerMode, string pchVersionString)
 		{
 			IP = unIP;
-			GamePort = usGamePort;
 			QueryPort = usQueryPort;
-			ServerMode = eServerMode;
-			Version = pchVersionString;
-			Initialized = true;
 			return true;
 		}
 
@@ -47,7 +34,6 @@ namespace Steamworks
 
 		public static void Shutdown()
 		{
-			Initialized = false;
 			SteamGameServer.Reset();
 			CallbackDispatcher.Reset(true);
 		}
@@ -55,14 +41,12 @@ namespace Steamworks
 
 	public static class SteamClient
 	{
-		internal static SteamAPIWarningMessageHook_t WarningHook;
-		public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction) { WarningHook = pFunction; }
+		public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction) { }
 	}
 
 	public static class SteamGameServerUtils
 	{
-		internal static SteamAPIWarningMessageHook_t WarningHook;
-		public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction) { WarningHook = pFunction; }
+		public static void SetWarningMessageHook(SteamAPIWarningMessageHook_t pFunction) { }
 	}
 
 	public static class DllCheck

@@ -1,5 +1,7 @@
-// Stand-in for Steamworks.NET SteamGameServer (Steam server listing and ticket auth): setters keep their values;
-// BeginAuthSession accepts the ticket and queues a ValidateAuthTicketResponse_t for GameServer.RunCallbacks.
+// Stand-in for Steamworks.NET SteamGameServer (Steam server listing and ticket auth): setters keep the values the
+// listing shows. A joining player's ticket and licence are licence checks: BeginAuthSession refuses a ticket that does
+// not carry the player's SteamID, and the ValidateAuthTicketResponse_t it queues for GameServer.RunCallbacks refuses
+// the licence unless a test's own call names its owner in LicenceOwners.
 using System;
 using System.Collections.Generic;
 
@@ -7,25 +9,27 @@ namespace Steamworks
 {
 	public static class SteamGameServer
 	{
-		internal static string Product, ModDir, GameDescription, ServerName, MapName, LogOnToken;
-		internal static bool DedicatedServer, LoggedOn, HeartbeatsEnabled, PasswordProtected;
+		internal static string ServerName, LogOnToken;
+		internal static bool LoggedOn;
 		internal static int MaxPlayerCount;
 		internal static readonly Dictionary<string, string> KeyValues = new Dictionary<string, string>();
 		internal static readonly Dictionary<CSteamID, string> UserData = new Dictionary<CSteamID, string>();
 		internal static readonly HashSet<CSteamID> AuthSessions = new HashSet<CSteamID>();
+		// Licence check: who owns each player's licence, as only a test's own call names it; a player not named here,
+		// or named with the nil id as owner, holds none.
+		internal static readonly Dictionary<CSteamID, CSteamID> LicenceOwners = new Dictionary<CSteamID, CSteamID>();
 		private static uint _nextTicket = 1;
 
 		internal static void Reset()
 		{
 			LoggedOn = false;
-			HeartbeatsEnabled = false;
 			lock (AuthSessions) AuthSessions.Clear();
 		}
 
-		public static void SetProduct(string pszProduct) { Product = pszProduct; }
-		public static void SetModDir(string pszModDir) { ModDir = pszModDir; }
-		public static void SetGameDescription(string pszGameDescription) { GameDescription = pszGameDescription; }
-		public static void SetDedicatedServer(bool bDedicated) { DedicatedServer = bDedicated; }
+		public static void SetProduct(string pszProduct) { }
+		public static void SetModDir(string pszModDir) { }
+		public static void SetGameDescription(string pszGameDescription) { }
+		public static void SetDedicatedServer(bool bDedicated) { }
 
 		public static void LogOn(string pszToken)
 		{
@@ -44,12 +48,12 @@ namespace Steamworks
 
 		public static bool BLoggedOn() { return LoggedOn; }
 
-		public static void EnableHeartbeats(bool bActive) { HeartbeatsEnabled = bActive; }
+		public static void EnableHeartbeats(bool bActive) { }
 		public static void ForceHeartbeat() { }
 		public static void SetMaxPlayerCount(int cPlayersMax) { MaxPlayerCount = cPlayersMax; }
-		public static void SetPasswordProtected(bool bPasswordProtected) { PasswordProtected = bPasswordProtected; }
+		public static void SetPasswordProtected(bool bPasswordProtected) { }
 		public static void SetServerName(string pszServerName) { ServerName = pszServerName; }
-		public static void SetMapName(string pszMapName) { MapName = pszMapName; }
+		public static void SetMapName(string pszMapName) { }
 		public static void SetKeyValue(string pKey, string pValue) { lock (KeyValues) KeyValues[pKey] = pValue; }
 
 		public static bool BUpdateUserData(CSteamID steamIDUser, string pchPlayerName, uint uScore)
@@ -60,6 +64,10 @@ namespace Steamworks
 
 		public static EBeginAuthSessionResult BeginAuthSession(byte[] pAuthTicket, int cbAuthTicket, CSteamID steamID)
 		{
+			if (!AuthTicketWriter.Carries(pAuthTicket, cbAuthTicket, steamID))
+			{
+				return EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidTicket;
+			}
 			lock (AuthSessions)
 			{
 				if (!AuthSessions.Add(steamID))
@@ -67,11 +75,13 @@ namespace Steamworks
 					return EBeginAuthSessionResult.k_EBeginAuthSessionResultDuplicateRequest;
 				}
 			}
+			CSteamID owner;
+			bool licensed = LicenceOwners.TryGetValue(steamID, out owner) && owner.m_SteamID != 0;
 			CallbackDispatcher.Post(new ValidateAuthTicketResponse_t
 			{
 				m_SteamID = steamID,
-				m_OwnerSteamID = steamID,
-				m_eAuthSessionResponse = EAuthSessionResponse.k_EAuthSessionResponseOK
+				m_OwnerSteamID = licensed ? owner : steamID,
+				m_eAuthSessionResponse = licensed ? EAuthSessionResponse.k_EAuthSessionResponseOK : EAuthSessionResponse.k_EAuthSessionResponseNoLicenseOrExpired
 			}, true);
 			return EBeginAuthSessionResult.k_EBeginAuthSessionResultOK;
 		}
@@ -89,7 +99,12 @@ namespace Steamworks
 
 	internal static class AuthTicketWriter
 	{
-		// The ticket carries the owner's id; there is no signing service behind it.
+		// A ticket carries its owner's id in its first eight bytes; there is no signing service behind it.
+		internal static bool Carries(byte[] ticket, int length, CSteamID steamID)
+		{
+			return ticket != null && length >= 8 && length <= ticket.Length && BitConverter.ToUInt64(ticket, 0) == steamID.m_SteamID;
+		}
+
 		internal static HAuthTicket Write(CSteamID owner, byte[] pTicket, int cbMaxTicket, out uint pcbTicket, ref uint next, bool gameServer)
 		{
 			byte[] id = BitConverter.GetBytes(owner.m_SteamID);

@@ -10,14 +10,11 @@ namespace Steamworks
 		public delegate void ServerFailedToRespond(HServerListRequest hRequest, int iServer);
 		public delegate void RefreshComplete(HServerListRequest hRequest, EMatchMakingServerResponse response);
 
-		internal readonly ServerResponded OnServerResponded;
-		internal readonly ServerFailedToRespond OnServerFailedToRespond;
+		// No server ever responds here, so only the refresh's end is called.
 		internal readonly RefreshComplete OnRefreshComplete;
 
 		public ISteamMatchmakingServerListResponse(ServerResponded onServerResponded, ServerFailedToRespond onServerFailedToRespond, RefreshComplete onRefreshComplete)
 		{
-			OnServerResponded = onServerResponded;
-			OnServerFailedToRespond = onServerFailedToRespond;
 			OnRefreshComplete = onRefreshComplete;
 		}
 	}
@@ -28,15 +25,12 @@ namespace Steamworks
 		public delegate void RulesFailedToRespond();
 		public delegate void RulesRefreshComplete();
 
-		internal readonly RulesResponded OnRulesResponded;
+		// Rule queries never get an answer here, so only the failure is called.
 		internal readonly RulesFailedToRespond OnRulesFailedToRespond;
-		internal readonly RulesRefreshComplete OnRulesRefreshComplete;
 
 		public ISteamMatchmakingRulesResponse(RulesResponded onRulesResponded, RulesFailedToRespond onRulesFailedToRespond, RulesRefreshComplete onRulesRefreshComplete)
 		{
-			OnRulesResponded = onRulesResponded;
 			OnRulesFailedToRespond = onRulesFailedToRespond;
-			OnRulesRefreshComplete = onRulesRefreshComplete;
 		}
 	}
 

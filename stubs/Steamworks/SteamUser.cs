@@ -1,20 +1,16 @@
-// Stand-in for Steamworks.NET SteamUser/SteamFriends (Steam sign-in service): a fixed local account id, tickets
-// that carry that id, and rich-presence values kept as set.
-using System.Collections.Generic;
-
+// Stand-in for Steamworks.NET SteamUser/SteamFriends (Steam sign-in service). Client sign-in is a licence check and no
+// Steam client runs here: there is no signed-in account, so the id is nil, no ticket is issued, the name is empty and
+// rich presence is not set.
 namespace Steamworks
 {
 	public static class SteamUser
 	{
-		// First id of the individual-account range; there is no Steam sign-in behind this stand-in.
-		internal static CSteamID LocalSteamID = new CSteamID(76561197960265729UL);
-		private static uint _nextTicket = 1;
-
-		public static CSteamID GetSteamID() { return LocalSteamID; }
+		public static CSteamID GetSteamID() { return new CSteamID(); }
 
 		public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
 		{
-			return AuthTicketWriter.Write(LocalSteamID, pTicket, cbMaxTicket, out pcbTicket, ref _nextTicket, false);
+			pcbTicket = 0;
+			return HAuthTicket.Invalid;
 		}
 
 		public static void CancelAuthTicket(HAuthTicket hAuthTicket) { }
@@ -22,17 +18,10 @@ namespace Steamworks
 
 	public static class SteamFriends
 	{
-		internal static string PersonaName = "Player";
-		internal static readonly Dictionary<string, string> RichPresence = new Dictionary<string, string>();
+		public static string GetPersonaName() { return string.Empty; }
 
-		public static string GetPersonaName() { return PersonaName; }
+		public static bool SetRichPresence(string pchKey, string pchValue) { return false; }
 
-		public static bool SetRichPresence(string pchKey, string pchValue)
-		{
-			RichPresence[pchKey] = pchValue;
-			return true;
-		}
-
-		public static void ClearRichPresence() { RichPresence.Clear(); }
+		public static void ClearRichPresence() { }
 	}
 }
