@@ -23,16 +23,14 @@ namespace uLink
 
 		public readonly Deserializer deserializer;
 		public readonly Serializer serializer;
-		public readonly BitStreamTypeCode typeCode;
 
 		private static readonly object _lock = new object();
 		private static readonly Dictionary<Type, BitStreamCodec> _codecs = new Dictionary<Type, BitStreamCodec>();
 
-		public BitStreamCodec(Deserializer deserializer, Serializer serializer, BitStreamTypeCode typeCode)
+		public BitStreamCodec(Deserializer deserializer, Serializer serializer)
 		{
 			this.deserializer = deserializer;
 			this.serializer = serializer;
-			this.typeCode = typeCode;
 		}
 
 		static BitStreamCodec()
@@ -81,7 +79,7 @@ namespace uLink
 
 		private static void Add<T>(Func<BitStream, T> read, Action<BitStream, T> write)
 		{
-			_codecs[typeof(T)] = new BitStreamCodec((s, o) => read(s), (s, v, o) => write(s, (T)v), 0);
+			_codecs[typeof(T)] = new BitStreamCodec((s, o) => read(s), (s, v, o) => write(s, (T)v));
 		}
 
 		/// <summary>Registers the codec for T and, for value types, T? (a Boolean "has value" first); T[] is made on demand.</summary>
@@ -90,7 +88,7 @@ namespace uLink
 			lock (_lock)
 			{
 				if (!replaceExisting && _codecs.ContainsKey(typeof(T))) return;
-				_codecs[typeof(T)] = new BitStreamCodec(deserializer, serializer, typeCode);
+				_codecs[typeof(T)] = new BitStreamCodec(deserializer, serializer);
 				_codecs.Remove(typeof(T[]));
 				if (typeof(T).IsValueType) _codecs.Remove(typeof(Nullable<>).MakeGenericType(typeof(T)));
 			}
@@ -124,7 +122,7 @@ namespace uLink
 			{
 				var inner = Find(Enum.GetUnderlyingType(type));
 				return new BitStreamCodec((s, o) => Enum.ToObject(type, inner.deserializer(s, o)),
-					(s, v, o) => inner.serializer(s, Convert.ChangeType(v, Enum.GetUnderlyingType(type)), o), 0);
+					(s, v, o) => inner.serializer(s, Convert.ChangeType(v, Enum.GetUnderlyingType(type)), o));
 			}
 			if (type.IsArray && type.GetArrayRank() == 1)
 			{
@@ -145,14 +143,14 @@ namespace uLink
 					if (array == null) return;
 					var element = Find(elementType);
 					foreach (var item in array) element.serializer(s, item, o);
-				}, 0);
+				});
 			}
 			var nullableOf = Nullable.GetUnderlyingType(type);
 			if (nullableOf != null)
 			{
 				if (Find(nullableOf) == null) return null;
 				return new BitStreamCodec((s, o) => s.ReadBoolean() ? Find(nullableOf).deserializer(s, o) : null,
-					(s, v, o) => { s.WriteBoolean(v != null); if (v != null) Find(nullableOf).serializer(s, v, o); }, 0);
+					(s, v, o) => { s.WriteBoolean(v != null); if (v != null) Find(nullableOf).serializer(s, v, o); });
 			}
 			if ((type.Attributes & TypeAttributes.Serializable) != 0 && !type.IsAbstract && !type.IsInterface && !type.IsGenericTypeDefinition && !type.IsPointer)
 				return MakeFieldCodec(type);
@@ -174,7 +172,7 @@ namespace uLink
 			{
 				if (isClass) { s.WriteBoolean(v != null); if (v == null) return; }
 				foreach (var f in fields) FindOrThrow(f.FieldType).serializer(s, f.GetValue(v), o);
-			}, 0);
+			});
 		}
 	}
 }

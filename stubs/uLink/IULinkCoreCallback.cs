@@ -1,5 +1,5 @@
 // Stand-in for uLink.IULinkCoreCallback and the event types it passes (uLink networking library): the handlers that
-// Network calls on the game (set as Network.coreCallback).
+// Network calls on the game (set as Network.coreCallback); the event types are those the game's handlers take.
 using System.Net;
 
 namespace uLink
@@ -8,17 +8,10 @@ namespace uLink
 	{
 		void uLink_OnServerInitialized();
 		void uLink_OnServerUninitialized();
-		void uLink_OnConnectedToServer();
 		void uLink_OnDisconnectedFromServer(NetworkDisconnection mode);
 		void uLink_OnFailedToConnect(NetworkConnectionError error);
 		void uLink_OnPlayerConnected(NetworkPlayer player);
 		void uLink_OnPlayerDisconnected(NetworkPlayer player);
-		void uLink_OnPreBufferedRPCs(NetworkBufferedRPC[] bufferedRPCs);
-		void uLink_OnPlayerApproval(NetworkPlayerApproval approval);
-		void uLink_OnSecurityInitialized(NetworkPlayer player);
-		void uLink_OnSecurityUninitialized(NetworkPlayer player);
-		void uLink_OnPreStartNetwork(NetworkStartEvent startEvent);
-		void OnDDOSAttackerDetected(NetworkEndPoint endpoint);
 		void ReportFrameEnded();
 	}
 
