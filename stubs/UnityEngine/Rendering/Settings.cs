@@ -11,15 +11,21 @@ namespace UnityEngine
 		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
-	/// <summary>A headless screen: 1920x1080 at 60 Hz until SetResolution changes it.</summary>
+	/// <summary>A headless screen with three modes, the largest last: 1920x1080 at 60 Hz until SetResolution changes it.</summary>
 	public static class Screen
 	{
 		private static Resolution _current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		private static readonly Resolution[] _modes =
+		{
+			new Resolution { width = 800, height = 600, refreshRate = 60 },
+			new Resolution { width = 1280, height = 800, refreshRate = 60 },
+			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+		};
 		public static int width { get { return _current.width; } }
 		public static int height { get { return _current.height; } }
 		public static bool fullScreen { get; set; }
 		public static Resolution currentResolution { get { return _current; } }
-		public static Resolution[] resolutions { get { return new[] { new Resolution { width = 1920, height = 1080, refreshRate = 60 } }; } }
+		public static Resolution[] resolutions { get { return (Resolution[])_modes.Clone(); } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{

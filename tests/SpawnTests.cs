@@ -1,0 +1,166 @@
+using System;
+using uLink;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A hosting server with what the level would hold for spawning (H2): the survival game mode, the player entity
+/// prefab that the reference list names, and one random spawn point. Players join through to the end of the
+/// structure sync, after which the game mode spawns them.
+/// </summary>
+public sealed class Survival : IDisposable
+{
+    public readonly Lobby Lobby;
+    public static readonly Vector3 SpawnPoint = new Vector3(30, 4, 30);
+
+    public Survival(params string[] commands)
+    {
+        Lobby = new Lobby(true, commands);
+        Site.Inactive("Construction", go => go.AddComponent<ConstructionManager>().MagicalAnchorRaycastCollider = go.AddComponent<BoxCollider>());
+        new GameObject("Tracker").AddComponent<EntityTracker>();
+        var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+        refs.PlayerEntity = PlayerPrefab();
+        // The stat keys that death and respawn read.
+        var keys = refs.EntityEffectDatabase = ScriptableObject.CreateInstance<EntityFluidEffectKeyDatabase>();
+        (keys.Health, keys.Pace, keys.Speed) = (Key(), Key(), Key());
+        refs.NetworkedMapMarker = WorldTests.NetworkPrefab<NetworkedMapMarkerServer>("Marker");
+        var mode = ScriptableObject.CreateInstance<GameModeSurvivalConfiguration>();
+        mode.SleeperPrefab = new GameObject("Sleeper").AddComponent<SleeperServer>();
+        mode.SleeperPrefab.OfflinePlayerStats = mode.SleeperPrefab.gameObject.AddComponent<EntityStats>();
+        refs.DefaultConfiguration = mode;
+        RuntimeAssetManager.Instance.RefListProxy = refs;
+        RuntimeAssetManager.Instance.ResolveProxies();
+        NetworkObjectPool.Instance.InitializePools(true);
+        new GameObject("Level").AddComponent<LevelRootRegister>();
+        Assert.True(Lobby.Game.CheckGameMode());
+        new GameObject("Spawn").AddComponent<PlayerSpawnPoint>().transform.position = SpawnPoint;
+        // The level's spawn manager: a scene object with a fixed view id, its client half on the client prefab.
+        var client = new GameObject("SpawnManagerClient");
+        client.SetActive(false);
+        client.AddComponent<PlayerSpawnManagerClient>();
+        Site.Inactive("SpawnManager", go =>
+        {
+            var view = go.AddComponent<AssignManualView>();
+            (view.ID, view.ServerPrefab, view.ClientPrefab) = (3, go, client);
+            go.AddComponent<PlayerSpawnManager>();
+        }).GetComponent<AssignManualView>().Setup();
+        Lobby.MarkHosting();
+        Lobby.Server.Frames(1);
+    }
+
+    static EntityFluidEffectKey Key() => ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+
+    /// <summary>The player entity as its prefab holds it.</summary>
+    static NetworkInstantiateConfig PlayerPrefab()
+    {
+        var prefab = new GameObject("PlayerEntity");
+        prefab.SetActive(false);
+        prefab.AddComponent<HNetworkView>();
+        var config = prefab.AddComponent<NetworkInstantiateConfig>();
+        (config.PoolServer, config.InitialPoolServer) = (true, 2);
+        prefab.AddComponent<EntityReferenceCache>();
+        prefab.AddComponent<EntityStats>();
+        prefab.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+        prefab.AddComponent<CharacterMotorSimple>();
+        prefab.AddComponent<NetworkEntityManagerBase>();
+        prefab.AddComponent<EquippedHandlerServer>();
+        prefab.AddComponent<WorldItemInteractServer>();
+        prefab.AddComponent<PlayerStatManager>();
+        prefab.AddComponent<MemoryObjectPlayer>();
+        prefab.AddComponent<PlayerCustomisationManager>();
+        NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
+        return config;
+    }
+
+    /// <summary>Admitted, then the client reports its structures built, as it does before asking to spawn.</summary>
+    public NetworkPlayer Join(ulong steamId = Lobby.Bob)
+    {
+        var player = Lobby.Admitted(steamId);
+        ConstructionManager.Instance.StructureBuildCompleted(new NetworkMessageInfo(player));
+        Lobby.Server.Frames(3);
+        return player;
+    }
+
+    public EntityReferenceCache Entity(NetworkPlayer player) => Lobby.Game.GetSession(player).WorldPlayerEntity;
+
+    public void Dispose() => Lobby.Dispose();
+}
+
+public class SpawnTests
+{
+    [Fact]
+    public void JoinSpawnsTheEntityKillIsADeathForTheGameModeAndTheSpawnWindowRespawnsIt()
+    {
+        using (var world = new Survival())
+        {
+            var player = world.Join();
+            var entity = world.Entity(player);
+            var identity = world.Lobby.Game.GetIdentity(player);
+            Assert.Equal(Survival.SpawnPoint, entity.transform.position);
+            Assert.Same(identity, entity.PlayerStatManager.AttachedIdentity);
+            Assert.Equal(player, entity.networkView.owner);
+
+            // What the client's kill command sends.
+            world.Lobby.Game.KillPlayer(new NetworkMessageInfo(player));
+            world.Lobby.Server.Frames(10);
+            Assert.True(world.Lobby.Game.GameMode.IsDead(identity));
+            Assert.True(entity.transform.position.y < -1000f);
+            // The spawn manager's record of the calls it sent to players: the window opens after the respawn time.
+            var sent = PlayerSpawnManager.Instance.networkView.SourceConfig.NetworkProfilerData.Values;
+            Assert.DoesNotContain(sent, row => row.MethodName == "RPCOpenSpawnWindow");
+            // Past the respawn time, then one real second for the load balancer to tick the game mode.
+            world.Lobby.Server.Frames(200);
+            System.Threading.Thread.Sleep(1100);
+            world.Lobby.Server.Frames(2);
+            Assert.Contains(sent, row => row.MethodName == "RPCOpenSpawnWindow");
+
+            // The spawn window's random spawn choice.
+            PlayerSpawnManager.Instance.RPCSpawnOption(0, new NetworkMessageInfo(player));
+            Assert.Same(entity, world.Entity(player));
+            Assert.False(world.Lobby.Game.GameMode.IsDead(identity));
+            Assert.Equal(Survival.SpawnPoint, entity.transform.position);
+            Assert.Equal(1, entity.PlayerStatManager.LifeIndex);
+        }
+    }
+
+    [Fact]
+    public void AfkManagerKicksASpawnedNonAdminAfterTheAfkKickTime()
+    {
+        using (var world = new Survival("afkkicktime 60", $"addadmin {Lobby.Bob + 8}"))
+        {
+            var idle = world.Join();
+            var admin = world.Join(Lobby.Bob + 8);
+            Time.maximumDeltaTime = 10f;
+            for (int i = 0; i < 5; i++) EngineLoop.RunFrame(10f);
+            Assert.True(idle.isConnected);
+            for (int i = 0; i < 3; i++) EngineLoop.RunFrame(10f);
+            world.Lobby.Server.Frames(30);
+
+            Assert.Contains("Kicking player Bob for AFK", world.Lobby.Server.Log);
+            Assert.False(idle.isConnected);
+            Assert.True(admin.isConnected);
+        }
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TeleportRequestsMoveTheSenderOnlyForAnAdmin(bool admin)
+    {
+        using (var world = new Survival(Lobby.AdminIf(admin)))
+        {
+            var bob = world.Join();
+            var other = world.Join(Lobby.Bob + 1);
+            var there = new Vector3(90, 5, 90);
+            world.Entity(other).transform.position = there;
+            var info = new NetworkMessageInfo(bob);
+
+            // What the client's teleport command sends: to another player, then to a position.
+            world.Lobby.Game.TeleportPlayer($"{Lobby.Bob}", $"{Lobby.Bob + 1}", info);
+            Assert.Equal(admin ? there : Survival.SpawnPoint, world.Entity(bob).transform.position);
+            world.Lobby.Game.TeleportPlayerToPosition(new Vector3(7, 8, 9), info);
+            Assert.Equal(admin ? new Vector3(7, 8, 9) : Survival.SpawnPoint, world.Entity(bob).transform.position);
+            Assert.Equal(there, world.Entity(other).transform.position);
+        }
+    }
+}
