@@ -64,15 +64,31 @@ public class AdminTests
         finally { File.Delete("banlist.txt"); }
     }
 
+    /// <summary>Whether "adminmessage" sends a chat message to the players, as the RPC dump (crpcl) lists what is sent.</summary>
+    static bool AdminMessageSent(HeadlessServer server)
+    {
+        HNetworkManager.Instance.FlushRPCDump();
+        server.Run("adminmessage hello");
+        int start = server.Log.Count;
+        HNetworkManager.Instance.FlushRPCDump();
+        return server.Log.Skip(start).Any(l => l.StartsWith("RPC dump:") && l.Contains(" ReceiveChatMessage"));
+    }
+
     [Fact]
     public void KickAndAdminMessageNeedHostingState()
     {
-        using (var server = ConsoleScene.Start())
+        using (var lobby = new Lobby())
         {
-            Assert.Contains("Must be executed on the server", server.Run("kick 7656 cheating"));
-            Assert.Empty(server.Run("adminmessage hello"));
-            server.SetState(EGameState.Hosting);
-            Assert.Contains("No player found with that code.", server.Run("kick 7656 cheating"));
+            var server = lobby.Server;
+            var player = lobby.Admitted();
+            // Subscribed to the group of the scene's network view, whose broadcasts the chat sends.
+            HNetworkManager.Instance.AddPlayerToGroup(player, ChatManagerServer.Instance.networkView.GroupId);
+            server.Run("crpcl 1");
+            Assert.Contains("Must be executed on the server", server.Run("kick 999 cheating"));
+            Assert.False(AdminMessageSent(server));
+            lobby.MarkHosting();
+            Assert.Contains("No player found with that code.", server.Run("kick 999 cheating"));
+            Assert.True(AdminMessageSent(server));
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using uLink;
@@ -187,8 +188,21 @@ public class BuildingTests
             });
             go.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
             var kit = go.GetComponent<ConstructionPrefabStructureDeployer>();
-            typeof(ConstructionPrefabMover).GetField("TargetAttachmentPoint", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(go.GetComponent<ConstructionPrefabMover>(), new AttachmentPoint { Position = new Vector3(100, 5, 100) });
+            // The starter base the kit places, as the attachment registry holds it.
+            var starterBase = Site.Inactive("StarterBase", g =>
+            {
+                var a = g.AddComponent<StaticConstructionAttachment>();
+                a.Identifier = new ConstructionAttachmentIdentifier("StarterBase");
+                a.ConstructionConfiguration.ConstructionPrefab = go;
+                a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
+                a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
+                a.AttachmentPoints = new List<AttachmentPoint>();
+            }).GetComponent<StaticConstructionAttachment>();
+            ConstructionAttachmentManager.Instance.AddConstructionAttachment(starterBase);
+            kit.SetAttachmentIdentifier(starterBase.Identifier);
+            // The placement the player's client sends as it aims the kit.
+            go.GetComponent<ConstructionPrefabMover>().UpdatePositionServer(
+                ConstructionUtilities.GetCell(new Vector3(100, 5, 100)), ConstructionUtilities.GetRotationKey(Quaternion.identity), starterBase.LocalAttachmentPointType, 0);
             Assert.Equal(allowed, kit.HasBuildAuthority());
             if (allowed)
             {

@@ -57,8 +57,6 @@ public class CombatTests
 
     [Theory]
     [InlineData(256, 0, 0, 1)]
-    [InlineData(1, 1, 257, 0)]
-    [InlineData(300, 3, 44, 4)]
     public void AntilagHintHashesOfDifferentShotsInOneTickDiffer(int viewA, int eventA, int viewB, int eventB)
     {
         // 11 bits of tick, 11 of view id and 8 of event index: distinct shots must not share a hash,

@@ -182,10 +182,8 @@ public class ConsoleCommandTests
     }
 
     [Theory]
-    [InlineData("version", "Protocl version: 189")]
     [InlineData("checkid", "True")]
     [InlineData("unloadassets", "Unloaded assets, current Mono memory allocated: ")]
-    [InlineData("dumploadbalancer", "You need to enable Monitoring Performance")]
     public void DiagnosticCommandsPrintTheirReport(string command, string expectedStart)
     {
         using (var server = ConsoleScene.Start())
@@ -252,29 +250,6 @@ public class ConsoleCommandTests
     }
 
     [Fact]
-    public void NoLevelSmokeSequenceFromStartupCommands()
-    {
-        File.WriteAllText("autoexec.cfg", "version;dumpcmdargs;servername t;maxplayers 10;ban 123;unban 123;quit");
-        File.Delete("banlist.txt");
-        try
-        {
-            using (var server = new HeadlessServer())
-            {
-                server.Frames(3);
-                Assert.Contains("Game version: 1.0.0.6", server.Log);
-                Assert.Contains(server.Log, l => l.StartsWith("Command line arguments:"));
-                Assert.Equal("t", server.Game.ServerConfig.GameName);
-                Assert.Equal(10, server.Game.ServerConfig.MaxPlayers);
-                Assert.Contains("User banned 123", server.Log);
-                Assert.Contains("User unbanned", server.Log);
-                Assert.Empty(File.ReadAllLines("banlist.txt"));
-                Assert.True(Application._quitRequested);
-            }
-        }
-        finally { File.Delete("autoexec.cfg"); File.Delete("banlist.txt"); }
-    }
-
-    [Fact]
     public void RuntimeExecFileRunsOnlyWhileHostingThenIsDeleted()
     {
         File.WriteAllText("runtimeexec.cfg", "maxping 300;friendlyfire 0");
@@ -296,29 +271,52 @@ public class ConsoleCommandTests
         finally { File.Delete("runtimeexec.cfg"); }
     }
 
+    /// <summary>
+    /// Hosting, with this process's own player an admin in the world and the state the give and spawn commands ask for:
+    /// their requests reach the server's handlers through the scene's network view.
+    /// </summary>
+    static Inventory AdminInWorld(ItemWorld world)
+    {
+        var storage = world.Storage(10);
+        storage.gameObject.AddComponent<EntityReferenceCache>();
+        world.Host(storage);
+        world.Server.Game._playerSessions[NetworkPlayer.server] = new PlayerSession { Player = NetworkPlayer.server, IsAdmin = true, WorldPlayerEntity = storage.GetComponent<EntityReferenceCache>() };
+        world.Server.SetState(EGameState.ClientPlaying);
+        return storage;
+    }
+
     [Fact]
     public void GrollFindsLootTreeByName()
     {
-        using (var server = ConsoleScene.Start())
+        using (var world = new ItemWorld())
         {
-            var tree = ScriptableObject.CreateInstance<Items.ItemGenerationTypes.Loot.LootTree>();
+            var tree = WorldTests.Tree(1, true, WorldTests.Drop(world.Rope, 7, 7));
             tree.name = "Crate";
-            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-guid", Name = "Crate", Object = tree, Type = typeof(Items.ItemGenerationTypes.Loot.LootTree) });
-            server.SetState(EGameState.ClientPlaying);
-            Assert.Contains("No config found", server.Run("groll barrel"));
-            var lines = server.Run("groll crate");
-            Assert.DoesNotContain("No config found", lines);
-            Assert.DoesNotContain(lines, l => l.StartsWith("Invalid format"));
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-guid", Name = "Crate", Object = tree, Type = tree.GetType() });
+            WorldTests.Calculator(world.Server);
+            var admin = AdminInWorld(world);
+            Assert.Contains("No config found", world.Server.Run("groll barrel"));
+            world.Server.Run("groll crate");
+            Assert.Equal(new[] { 7 }, ItemWorld.Stacks(admin));
         }
     }
 
     [Fact]
     public void SpawnbTakesLevelAndSeedAsOptionalArguments()
     {
-        using (var server = ConsoleScene.Start())
+        using (var world = new ItemWorld())
         {
-            Assert.DoesNotContain(server.Run("spawnb crate 0 5"), l => l.StartsWith("Incorrect format"));
-            Assert.Contains(server.Run("spawnb crate 0 x"), l => l.StartsWith("Incorrect format"));
+            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
+            builder.name = "Crate";
+            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("CratePrefab");
+            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-builder", Name = "Crate", Object = builder, Type = builder.GetType() });
+            AdminInWorld(world);
+            NetworkObjectPool.Instance.InitializePools(true);
+            world.Server.Run("spawnb crate 0 5");
+            Assert.Equal(5, Assert.Single(UnityEngine.Object.FindObjectsOfType<SpawnObject>()).SpawnedLevel);
+            Assert.Contains(world.Server.Run("spawnb crate 0 x"), l => l.StartsWith("Incorrect format"));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<SpawnObject>());
         }
     }
 

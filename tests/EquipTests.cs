@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using NodeCanvas.Framework;
 using NodeCanvas.Framework.Internal;
 using NodeCanvas.StateMachines;
@@ -11,11 +11,15 @@ using Xunit;
 /// </summary>
 public class EquipTests
 {
-    class RecordingHandler : EquippedHandlerBase
+    /// <summary>
+    /// What the server's handler sends proxies: per transition the new state's index and the fraction of a tick, in
+    /// 128ths, at which it began; 127 in place of the index for the state's first event; the latest pair flagged by 128.
+    /// </summary>
+    static byte[] ProxyUpdate(EquippedHandlerServer handler)
     {
-        public readonly List<(byte state, float backDelta)> Transitions = new List<(byte, float)>();
-        public override StorageConfig GetStorageConfig() => null;
-        public override void OnTransition(byte newState, float backDelta) => Transitions.Add((newState, backDelta));
+        var stream = new uLink.BitStream(false);
+        handler.WriteProxyUpdate(stream);
+        return stream._data.Take(stream.ByteLength).ToArray();
     }
 
     static EquipTickedState State(string name, float duration) =>
@@ -28,7 +32,7 @@ public class EquipTests
         from.outConnections.Add(c);
     }
 
-    static (EquipFSM fsm, EquipSession session, RecordingHandler handler) Machine(params EquipTickedState[] states)
+    static (EquipFSM fsm, EquipSession session, EquippedHandlerServer handler) Machine(params EquipTickedState[] states)
     {
         EngineLoop.Reset();
         var fsm = ScriptableObject.CreateInstance<EquipFSM>();
@@ -36,7 +40,11 @@ public class EquipTests
         foreach (var s in states) { s.graph = fsm; fsm.allNodes.Add(s); }
         for (var i = 0; i < states.Length; i++) { Connect(states[i], states[(i + 1) % states.Length]); }
         fsm.primeNode = states[0];
-        var handler = new GameObject("equip").AddComponent<RecordingHandler>();
+        var entity = new GameObject("equip");
+        entity.AddComponent<Inventory>();
+        entity.AddComponent<NetworkEntityManagerBase>().EntityTime = 100;
+        entity.AddComponent<EntityReferenceCache>();
+        var handler = entity.AddComponent<EquippedHandlerServer>();
         var session = new EquipSession { ExecutionSource = EEventExecutionSource.StandardTickServer, Handler = handler, StateMachine = fsm };
         fsm.StartGraph(handler, fsm.localBlackboard);
         return (fsm, session, handler);
@@ -48,14 +56,13 @@ public class EquipTests
         var (fsm, session, handler) = Machine(State("draw", 1f), State("idle", 2f));
 
         fsm.Think(0.6f, session);
-        fsm.Think(0.6f, session);
+        fsm.Think(0.61f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(2, state);
-        Assert.Equal(0.1f, normalized, 3);
-        Assert.Single(handler.Transitions);
-        Assert.Equal(2, handler.Transitions[0].state);
-        Assert.Equal(0.2f, handler.Transitions[0].backDelta, 3);
+        Assert.Equal(0.105f, normalized, 3);
+        // Begun 0.21 s (4.2 ticks) before tick 100: 0.8 into the tick before 96.
+        Assert.Equal(new byte[] { 2 + 128, 102 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
         Assert.Equal("idle", fsm.GetStateByIndex(2));
     }
@@ -75,25 +82,18 @@ public class EquipTests
         Assert.Equal(0.25f, normalized, 3);
     }
 
-    class RecordingEvent : IEquipEventHandler
-    {
-        public readonly List<float> Times = new List<float>();
-        public void WarmEvent(EquipEventData data) { }
-        public void HandleEvent(EquipEventData data) => Times.Add(data.EntityTimeFluid);
-    }
-
     [Fact]
     public void OneTickCrossingShortStatesReportsEachTransitionAndBumpsTheLoopIndexOnce()
     {
         var (fsm, session, handler) = Machine(State("a", 0.2f), State("b", 0.2f), State("c", 1f));
 
-        fsm.Think(0.5f, session);
+        fsm.Think(0.51f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(3, state);
-        Assert.Equal(0.1f, normalized, 3);
-        Assert.Equal(new byte[] { 2, 3 }, handler.Transitions.ConvertAll(t => t.state));
-        Assert.Equal(0.1f, handler.Transitions[1].backDelta, 3);
+        Assert.Equal(0.11f, normalized, 3);
+        // Begun 0.31 s and 0.11 s (6.2 and 2.2 ticks) before tick 100.
+        Assert.Equal(new byte[] { 2, 102, 3 + 128, 102 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
     }
 
@@ -101,19 +101,17 @@ public class EquipTests
     public void TimedTriggerFiresOnceWithTheTickTimeOfItsPoint()
     {
         var fire = State("fire", 1f);
-        var events = new RecordingEvent();
-        var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, TriggerValue = new BBParameter<float> { value = 0.5f } };
-        trigger.EventHandlers.Add(events);
+        var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, Scope = ETaskEventExecutionScope.ServerOwnerProxySerialized, TriggerValue = new BBParameter<float> { value = 0.5f } };
         fire.actionList = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
         fire.actionList.actions.Add(trigger);
-        var (fsm, session, _) = Machine(fire, State("idle", 5f));
+        var (fsm, session, handler) = Machine(fire, State("idle", 5f));
         session.EntityTime = 100f;
 
-        fsm.Think(0.3f, session);
-        fsm.Think(0.3f, session);
-        fsm.Think(0.3f, session);
+        fsm.Think(0.31f, session);
+        fsm.Think(0.31f, session);
+        fsm.Think(0.31f, session);
 
-        Assert.Single(events.Times);
-        Assert.Equal(98f, events.Times[0], 3);
+        // Reached at 0.62 s, 0.12 s (2.4 ticks) before tick 100: 0.6 into the tick before 98.
+        Assert.Equal(new byte[] { 127 + 128, 76 }, ProxyUpdate(handler));
     }
 }

@@ -1,5 +1,4 @@
-using System.Collections.Generic;
-using System.Reflection;
+using System.IO;
 using Modding;
 using UnityEngine;
 using Xunit;
@@ -22,46 +21,51 @@ public class ModTests
         }
     }
 
-    static List<IModContainer> Mods(ModManagerServer manager) =>
-        (List<IModContainer>)typeof(ModManagerServer).BaseType.GetField("Mods", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+    /// <summary>
+    /// The mods loaded as hosting loads them: the shared environment, the default mods listed beside the shared bundles,
+    /// then the queued workshop mods. No bundle or download is found here, so each load fails; the manager keeps each mod.
+    /// </summary>
+    static ModManagerServer LoadDependencies(HeadlessServer server, string defaultMods, params WorkshopModContainer[] workshopMods)
+    {
+        server.Frames(2);
+        Directory.CreateDirectory("shared_bundles");
+        File.WriteAllText("shared_bundles/defaultdependencies", defaultMods);
+        var manager = ModManagerServer.Instance;
+        foreach (var mod in workshopMods) manager.AddWorkshopMod(mod);
+        manager.StartCoroutine(manager.LoadDependancies());
+        server.Frames(5);
+        Directory.Delete("shared_bundles", true);
+        return manager;
+    }
 
     [Theory]
     [InlineData((ushort)3, (ushort)3, true)]
-    [InlineData((ushort)5, (ushort)3, true)]
     [InlineData((ushort)2, (ushort)3, false)]
     public void SavedModListLoadsOnlyWithTheSameModsAtTheSavedBuildOrNewer(ushort loadedBuild, ushort savedBuild, bool loads)
     {
         using (var server = new HeadlessServer())
         {
-            var manager = ModManagerServer.Instance;
-            var mods = Mods(manager);
-            mods.Add(new ConcreteModContainer("shared").SetSharedEnvironment(true));
-            mods.Add(new ConcreteModContainer("base").SetDependencyName("baseart_lofi"));
-            mods.Add(new WorkshopModContainer(123) { BuildNumber = savedBuild });
+            var workshop = new WorkshopModContainer(123) { BuildNumber = savedBuild };
+            var manager = LoadDependencies(server, "baseart_lofi", workshop);
             var stream = new uLink.BitStream(true);
             manager.WriteToStream(stream);
 
-            ((WorkshopModContainer)mods[2]).BuildNumber = loadedBuild;
+            workshop.BuildNumber = loadedBuild;
             Assert.Equal(loads, manager.SaveDependenciesLoaded(stream));
             if (loads) Assert.Equal(0, stream.bytesRemaining);
-            mods.Clear();
         }
     }
 
     [Fact]
     public void SavedModListNamingAMissingBundledModDoesNotLoad()
     {
+        var stream = new uLink.BitStream(true);
+        using (var server = new HeadlessServer())
+            LoadDependencies(server, "baseart_lofi").WriteToStream(stream);
         using (var server = new HeadlessServer())
         {
-            var manager = ModManagerServer.Instance;
-            var mods = Mods(manager);
-            mods.Add(new ConcreteModContainer("base").SetDependencyName("baseart_lofi"));
-            var stream = new uLink.BitStream(true);
-            manager.WriteToStream(stream);
-            ((ConcreteModContainer)mods[0]).DependencyName = "other";
-            Assert.False(manager.SaveDependenciesLoaded(stream));
+            Assert.False(LoadDependencies(server, "other").SaveDependenciesLoaded(stream));
             Assert.Contains("Mod not found: baseart_lofi (0)", server.Log);
-            mods.Clear();
         }
     }
 

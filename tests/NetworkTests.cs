@@ -148,15 +148,6 @@ public class NetworkTests
     }
 }
 
-/// <summary>A networked prefab's component with one RPC, as game scripts declare them.</summary>
-public class RpcCounter : HurtMonoBehavior
-{
-    public int Total;
-
-    [uLink.RPC]
-    void Add(int amount, NetworkMessageInfo info) { Total += amount; }
-}
-
 public class NetworkPoolTests
 {
     [Fact]
@@ -187,16 +178,18 @@ public class NetworkPoolTests
                 var config = prefab.AddComponent<NetworkInstantiateConfig>();
                 config.PoolServer = true;
                 config.InitialPoolServer = 1;
-                prefab.AddComponent<RpcCounter>();
+                prefab.AddComponent<BasicPositionSync>();
                 NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
                 NetworkObjectPool.Instance.InitializePools(true);
 
                 var manager = HNetworkManager.Instance;
                 var first = manager.NetInstantiate(config, new Vector3(1, 0, 0), Quaternion.identity).GetComponent<HNetworkView>();
-                var counter = first.GetComponent<RpcCounter>();
-                counter.RPC("Add", RPCMode.Server, 2);
-                counter.RPC("Add", RPCMode.Server, 3);
-                Assert.Equal(5, counter.Total);
+                var sync = first.GetComponent<BasicPositionSync>();
+                sync.RPC("SyncPos", RPCMode.Server, new Vector3(2, 0, 0), Quaternion.identity, Vector3.one);
+                Assert.Equal(2f, first.transform.position.x);
+                sync.RPC("SyncPos", RPCMode.Server, new Vector3(3, 0, 0), Quaternion.identity, Vector3.one * 2);
+                Assert.Equal(new Vector3(3, 0, 0), first.transform.position);
+                Assert.Equal(Vector3.one * 2, first.transform.localScale);
 
                 manager.NetDestroy(first);
                 Assert.False(first.gameObject.activeSelf);

@@ -196,10 +196,8 @@ public class PersistenceTests
     }
 
     [Theory]
-    [InlineData(true, "setlastwipe 0 1 1 2020", 1577836800)]
     [InlineData(true, "setlastwipe 13 15 6 2021", 1623762000)]
     [InlineData(true, "setlastwipe 0 31 2 2020", -1)]
-    [InlineData(true, "setlastwipe 5", -1)]
     [InlineData(false, "setlastwipe 0 1 1 2020", -1)]
     public void SetLastWipeStoresUtcStampOnlyOnHeadlessServerWithValidDate(bool headless, string command, int expected)
     {

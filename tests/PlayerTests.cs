@@ -214,18 +214,18 @@ public class PlayerTests
         {
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
+            lobby.Server.Run("crpcl 1");
+            HNetworkManager.Instance.FlushRPCDump();
             int start = lobby.Server.Log.Count;
             if (channel == "rcon") ConsoleManager.Instance.RCON("friendlyfire 0", info);
             else ChatManagerServer.Instance.SendPlayerMessage("/friendlyfire 0", info);
             var logged = lobby.Server.Log.Skip(start).ToList();
+            HNetworkManager.Instance.FlushRPCDump();
 
             Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
             Assert.Equal(admin && channel == "rcon", logged.Contains($"RCON EXECUTE Bob({Lobby.Bob}): friendlyfire 0"));
-            if (channel == "rcon" && admin)
-            {
-                var reply = typeof(ConsoleManager).GetField("_tempCapture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ConsoleManager.Instance).ToString();
-                Assert.Contains("SVR>>Set friendlyfire to 0", reply);
-            }
+            // The command's output goes back to the sender in an AppendServerLog call.
+            Assert.Equal(admin && channel == "rcon", lobby.Server.Log.Skip(start + logged.Count).Any(l => l.StartsWith("RPC dump:") && l.Contains(" AppendServerLog")));
             if (!admin) Assert.Empty(logged);
         }
     }

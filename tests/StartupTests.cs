@@ -18,17 +18,17 @@ public class StartupTests
     [Fact]
     public void GenuineHeadlessBuildRunsAutoexecCommands()
     {
-        File.WriteAllText("autoexec.cfg", "version\nservername Test Server\n");
+        File.WriteAllText("autoexec.cfg", "version\nservername Test Server;quit\n");
         try
         {
             using (var server = new HeadlessServer())
             {
                 Assert.False(Application._quitRequested);
                 server.Frames(3);
-                System.Console.WriteLine(string.Join("\n", server.Log));
                 Assert.Equal(EGameState.Ready, server.Game.GameState);
                 Assert.Contains(server.Log, l => l.Contains("Game version: 1.0.0.6"));
                 Assert.Equal("Test Server", server.Game.ServerConfig.GameName);
+                Assert.True(Application._quitRequested);
             }
         }
         finally { File.Delete("autoexec.cfg"); }

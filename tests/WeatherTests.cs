@@ -75,7 +75,8 @@ public class WeatherTests
                 prefab.GetComponent<WeatherSystem>().Biome = ScriptableObject.CreateInstance<HurtBiome>();
                 var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
                 refs.NetworkedMapMarker = WorldTests.NetworkPrefab<NetworkedMapMarkerServer>("Marker");
-                typeof(RuntimeAssetManager).GetProperty("RefList").SetValue(RuntimeAssetManager.Instance, refs);
+                RuntimeAssetManager.Instance.RefListProxy = refs;
+                RuntimeAssetManager.Instance.ResolveProxies();
                 var config = prefab.GetComponent<NetworkInstantiateConfig>();
                 config.PoolServer = true;
                 config.InitialPoolServer = 1;

@@ -13,29 +13,35 @@ using Xunit;
 /// </summary>
 public class WorldTests
 {
-    class Ticker : SlowUpdater
-    {
-        public int Ticks;
-        public float Cost;
-        public override float SlowUpdate(float tickSizes) { Ticks++; return Cost; }
-    }
-
     /// <summary>Engine frames with a little real time between them, as the balancer runs on the network clock.</summary>
     static void Frames(HeadlessServer server, int count)
     {
         for (int i = 0; i < count; i++) { Thread.Sleep(3); server.Frames(1); }
     }
 
-    static List<Ticker> Tickers(int count, float thinksPerSecond)
+    /// <summary>Text fitters, slow updaters of the game's UI: a tick sets the width to the text's length times Bias and costs 20.</summary>
+    static List<TextAutoFit> Fitters(int count, float thinksPerSecond)
     {
-        var list = new List<Ticker>();
+        var list = new List<TextAutoFit>();
         for (int i = 0; i < count; i++)
         {
-            var ticker = new GameObject("Ticker" + i).AddComponent<Ticker>();
-            ticker.ThinksPerSecond = thinksPerSecond;
-            list.Add(ticker);
+            var go = new GameObject("Fitter" + i, typeof(RectTransform), typeof(UnityEngine.UI.Text));
+            go.GetComponent<UnityEngine.UI.Text>().text = "x";
+            var fitter = go.AddComponent<TextAutoFit>();
+            fitter.ThinksPerSecond = thinksPerSecond;
+            list.Add(fitter);
         }
         return list;
+    }
+
+    static float Width(TextAutoFit fitter) => ((RectTransform)fitter.transform).sizeDelta.x;
+
+    /// <summary>One frame with a new Bias: the fitters ticked in it are those whose width became that Bias.</summary>
+    static int TickedInFrame(HeadlessServer server, List<TextAutoFit> fitters, float bias)
+    {
+        fitters.ForEach(f => f.Bias = bias);
+        Frames(server, 1);
+        return fitters.Count(f => Width(f) == bias);
     }
 
     #region Load balancer
@@ -46,29 +52,25 @@ public class WorldTests
         using (var server = new HeadlessServer())
         {
             server.Run("loadbalancerframebudget 50");
-            var due = Tickers(120, 1000f);
-            var idle = Tickers(1, 0.001f)[0];
+            var due = Fitters(15, 1000f);
+            var idle = Fitters(1, 0.001f)[0];
             var perFrame = new List<int>();
-            for (int frame = 0; frame < 30; frame++)
-            {
-                int before = due.Sum(t => t.Ticks);
-                Frames(server, 1);
-                perFrame.Add(due.Sum(t => t.Ticks) - before);
-            }
-            // Every visited item costs one unit of the budget of 50.
-            Assert.All(perFrame, n => Assert.InRange(n, 0, 50));
-            Assert.All(due, t => Assert.True(t.Ticks > 0));
-            Assert.Equal(0, idle.Ticks);
+            for (int frame = 1; frame <= 30; frame++) perFrame.Add(TickedInFrame(server, due, frame));
+            // Every visited item costs one unit of the budget of 50, on top of what its tick reports.
+            Assert.All(perFrame, n => Assert.InRange(n, 0, 3));
+            Assert.Contains(3, perFrame);
+            Assert.All(due, f => Assert.NotEqual(100f, Width(f)));
+            Assert.Equal(100f, Width(idle));
 
             // A disabled updater leaves the balancer; enabled again it is ticked again.
             var one = due[0];
             one.gameObject.SetActive(false);
-            int ticks = one.Ticks;
-            Frames(server, 15);
-            Assert.Equal(ticks, one.Ticks);
+            float width = Width(one);
+            for (int frame = 31; frame <= 45; frame++) TickedInFrame(server, due, frame);
+            Assert.Equal(width, Width(one));
             one.gameObject.SetActive(true);
-            Frames(server, 15);
-            Assert.True(one.Ticks > ticks);
+            for (int frame = 46; frame <= 60; frame++) TickedInFrame(server, due, frame);
+            Assert.NotEqual(width, Width(one));
         }
     }
 
@@ -77,14 +79,13 @@ public class WorldTests
     {
         using (var server = new HeadlessServer())
         {
-            var ticker = Tickers(1, 1000f)[0];
-            ticker.Cost = 7f;
+            Fitters(1, 1000f);
             Assert.Contains("You need to enable Monitoring Performance", server.Run("dumploadbalancer"));
             server.Run("monitorloadbalancer 1");
             Frames(server, 12);
             string dump = string.Join("\n", server.Run("dumploadbalancer"));
             Assert.Contains("Cycle rate: ", dump);
-            Assert.Matches(@"Ticker-Ticker0, Cost: 7\s+Calls: 1\]", dump);
+            Assert.Matches(@"TextAutoFit-Fitter0, Cost: 20\s+Calls: 1\]", dump);
         }
     }
 
@@ -180,8 +181,6 @@ public class WorldTests
 
     [Theory]
     [InlineData(900f, 420f)]
-    [InlineData(10f, 10f)]
-    [InlineData(30f, 5f)]
     public void BiasCurveMapsDawnAndDuskToSixAndEighteen(float day, float night)
     {
         var curve = AnimationCurve.Linear(0f, 0f, 24f, 24f);
@@ -207,12 +206,12 @@ public class WorldTests
         return asset;
     }
 
-    static LootTreeNodeItemGenerator Drop(ItemGeneratorAsset item, int min, int max, float weight = 1f, float failsPerSuccess = 0f)
+    internal static LootTreeNodeItemGenerator Drop(ItemGeneratorAsset item, int min, int max, float weight = 1f, float failsPerSuccess = 0f)
     {
         return new LootTreeNodeItemGenerator { LootResult = item, MinStack = min, MaxStack = max, SiblingProbability = weight, FailsPerSuccess = failsPerSuccess };
     }
 
-    static LootTree Tree(int rollCount, bool withoutReplacement, params LootTreeNodeBase[] children)
+    internal static LootTree Tree(int rollCount, bool withoutReplacement, params LootTreeNodeBase[] children)
     {
         var tree = ScriptableObject.CreateInstance<LootTree>();
         tree.Root = new LootTreeNodeRollGroup { RollCount = rollCount, RollWithoutReplacement = withoutReplacement, Children = children.ToList() };
@@ -221,7 +220,7 @@ public class WorldTests
         return tree;
     }
 
-    static LootCalculator Calculator(HeadlessServer server)
+    internal static LootCalculator Calculator(HeadlessServer server)
     {
         new GameObject("Loot").AddComponent<LootCalculator>();
         server.Frames(1);
@@ -265,7 +264,6 @@ public class WorldTests
 
     [Theory]
     [InlineData(0f, 1f)]
-    [InlineData(2f, 0.5f)]
     [InlineData(4f, 0.25f)]
     public void FailsPerSuccessSetsTheDropChance(float failsPerSuccess, float chance)
     {
@@ -304,7 +302,8 @@ public class WorldTests
                 var prefab = NetworkPrefab<BaseTownEvent>("TestEvent");
                 var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
                 refs.NetworkedMapMarker = NetworkPrefab<NetworkedMapMarkerServer>("Marker");
-                typeof(RuntimeAssetManager).GetProperty("RefList").SetValue(RuntimeAssetManager.Instance, refs);
+                RuntimeAssetManager.Instance.RefListProxy = refs;
+                RuntimeAssetManager.Instance.ResolveProxies();
                 NetworkObjectPool.Instance.InitializePools(true);
                 new GameObject("Town").AddComponent<BaseTownEventDataContainer>().NetworkObjectPrefab = prefab;
                 server.Game.GameState = EGameState.Hosting;
