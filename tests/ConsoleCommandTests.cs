@@ -314,9 +314,11 @@ public class ConsoleCommandTests
             AdminInWorld(world);
             NetworkObjectPool.Instance.InitializePools(true);
             world.Server.Run("spawnb crate 0 5");
-            Assert.Equal(5, Assert.Single(UnityEngine.Object.FindObjectsOfType<SpawnObject>()).SpawnedLevel);
+            world.Server.Run("spawnb crate 0 6 9");
             Assert.Contains(world.Server.Run("spawnb crate 0 x"), l => l.StartsWith("Incorrect format"));
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<SpawnObject>());
+            var spawned = UnityEngine.Object.FindObjectsOfType<SpawnObject>().OrderBy(s => s.SpawnedLevel).ToArray();
+            Assert.Equal(new[] { 5, 6 }, spawned.Select(s => (int)s.SpawnedLevel));
+            Assert.Equal(9, spawned[1].SpawnedSeed);
         }
     }
 

@@ -129,6 +129,30 @@ public class NetworkTests
     }
 
     [Fact]
+    public void RpcForAPlayerIsHandedToULinkFramedWithItsReliabilityAndReachesTheSameRpcFromThatPlayer()
+    {
+        using (var lobby = new Lobby(true, Lobby.AdminIf(true)))
+        {
+            lobby.MarkHosting();
+            var player = lobby.Admitted();
+            var console = ConsoleManager.Instance;
+            var sent = Network.GetPeer(player.id).sent;
+            int before = sent.Count;
+
+            console.RPC("RCON", player, "maxping 250");
+            console.UnreliableRPC("RCON", player, "friendlyfire 0");
+            Assert.True(lobby.Game.ServerConfig.FriendlyFire);
+            var frames = sent.Skip(before).ToList();
+            Assert.Equal(new[] { true, false }, frames.Select(f => f.isReliable));
+
+            foreach (var (frame, _) in frames) lobby.Game.BypassRPCReceived(new BitStream(frame, false), player);
+            Assert.Equal(250, lobby.Game.ServerConfig.MaxPing);
+            Assert.False(lobby.Game.ServerConfig.FriendlyFire);
+            Assert.Contains($"RCON EXECUTE Bob({Lobby.Bob}): maxping 250", lobby.Server.Log);
+        }
+    }
+
+    [Fact]
     public void StakeFuelChangeKeepsOnlyTheLatestBufferedStateRpc()
     {
         using (var world = new ItemWorld())
@@ -214,11 +238,11 @@ public class NetworkPoolTests
         {
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
-            var profiler = HNetworkProfiler.Instance;
+            var profiler = Peer.Bind(HNetworkProfiler.Instance, 20);
             int start = lobby.Server.Log.Count;
-            profiler.RequestLogging(info);
+            Peer.Send(info.sender, profiler, "RequestLogging");
             Assert.Equal(admin ? info.sender : NetworkPlayer.unassigned, profiler.LoggingTarget);
-            profiler.StopLogging(info);
+            Peer.Send(info.sender, profiler, "StopLogging");
             var logged = lobby.Server.Log.Skip(start).ToList();
             Assert.Equal(admin, logged.Contains("Logging enabled"));
             Assert.Equal(admin, logged.Contains("Logging disabled"));

@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Steamworks;
 using uLink;
 using UnityEngine;
@@ -28,12 +28,12 @@ public sealed class Lobby : IDisposable
     public void MarkHosting() =>
         Server.SetState(EGameState.Hosting);
 
-    public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob") =>
-        Network.AcceptConnection("10.0.0.5", steamId, new byte[] { 1, 2, 3, 4 }, name);
+    /// <summary>Joins with a ticket carrying steamId, whose licence Steam says owner owns (the player itself unless named).</summary>
+    public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob", ulong? owner = null) =>
+        Network.AcceptConnection("10.0.0.5", steamId, Server.Ticket(steamId, owner ?? steamId), name);
 
     /// <summary>The client's RPCClientReady, sent once it has loaded the level.</summary>
-    public void Ready(NetworkPlayer player) =>
-        typeof(GameManager).GetMethod("RPCClientReady", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, new object[] { new NetworkMessageInfo(player) });
+    public void Ready(NetworkPlayer player) => Peer.Send(player, Game, "RPCClientReady");
 
     /// <summary>Connected, Steam ticket validated, admitted while hosting: what comes before the level is needed.</summary>
     public NetworkPlayer Admitted(ulong steamId = Bob)
@@ -89,6 +89,7 @@ public class PlayerTests
     [InlineData("longname", "Unknown", "Name is too long")]
     [InlineData("twice", "Unknown", "Active session with same SteamID")]
     [InlineData("family", "Bob", "Family sharing not allowed")]
+    [InlineData("unlicensed", "Bob", "k_EAuthSessionResponseNoLicenseOrExpired")]
     [InlineData("nosteam", "Bob", "Steam verification timed out")]
     public void RefusedJoinIsLoggedAsKickWithTheReasonAndClosed(string refusal, string loggedName, string reason)
     {
@@ -98,9 +99,8 @@ public class PlayerTests
             using (var lobby = new Lobby(steam: refusal != "nosteam", refusal == "banned" ? new[] { $"ban {Lobby.Bob}" } : new string[0]))
             {
                 var first = refusal == "twice" ? lobby.Connect() : default(NetworkPlayer);
-                var player = lobby.Connect(name: refusal == "longname" ? new string('x', 33) : "Bob");
-                if (refusal == "family") lobby.Game.SteamTicketValidationResponse(new CSteamID(Lobby.Bob), new CSteamID(Lobby.Bob + 1), EAuthSessionResponse.k_EAuthSessionResponseOK);
-                if (refusal == "nosteam") lobby.Ready(player);
+                var player = lobby.Connect(name: refusal == "longname" ? new string('x', 33) : "Bob", owner: refusal == "family" ? Lobby.Bob + 1 : refusal == "unlicensed" ? 0 : (ulong?)null);
+                if (refusal == "nosteam" || refusal == "unlicensed") lobby.Ready(player);
                 lobby.Server.Frames(refusal == "nosteam" ? 700 : 30);
 
                 Assert.StartsWith($"Kicked player {loggedName}(10.0.0.5) for {reason}", lobby.Kick(reason));
@@ -203,6 +203,23 @@ public class PlayerTests
         }
     }
 
+    /// <summary>The text of each AppendServerLog call sent to the player, read from the frames as the player's game reads them.</summary>
+    static List<string> ServerLogReplies(NetworkPlayer player, int skip)
+    {
+        var view = ConsoleManager.Instance.networkView;
+        var replies = new List<string>();
+        foreach (var (frame, _) in Network.GetPeer(player.id).sent.Skip(skip))
+        {
+            var stream = new BitStream(frame, false);
+            stream.ReadByte();
+            var viewId = new HNetworkViewID(stream);
+            int rpcId = stream.ReadByte();
+            stream.ReadInt32();
+            if (viewId.Id == view.viewID.Id && rpcId == view.RPCCache["AppendServerLog"].RPCID) replies.Add(stream.ReadString());
+        }
+        return replies;
+    }
+
     [Theory]
     [InlineData("rcon", true)]
     [InlineData("rcon", false)]
@@ -214,18 +231,17 @@ public class PlayerTests
         {
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
-            lobby.Server.Run("crpcl 1");
-            HNetworkManager.Instance.FlushRPCDump();
+            int sent = Network.GetPeer(info.sender.id).sent.Count;
             int start = lobby.Server.Log.Count;
-            if (channel == "rcon") ConsoleManager.Instance.RCON("friendlyfire 0", info);
-            else ChatManagerServer.Instance.SendPlayerMessage("/friendlyfire 0", info);
+            if (channel == "rcon") Peer.Send(info.sender, ConsoleManager.Instance, "RCON", "friendlyfire 0");
+            else Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "/friendlyfire 0");
             var logged = lobby.Server.Log.Skip(start).ToList();
-            HNetworkManager.Instance.FlushRPCDump();
+            var replies = ServerLogReplies(info.sender, sent);
 
             Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
             Assert.Equal(admin && channel == "rcon", logged.Contains($"RCON EXECUTE Bob({Lobby.Bob}): friendlyfire 0"));
-            // The command's output goes back to the sender in an AppendServerLog call.
-            Assert.Equal(admin && channel == "rcon", lobby.Server.Log.Skip(start + logged.Count).Any(l => l.StartsWith("RPC dump:") && l.Contains(" AppendServerLog")));
+            if (channel == "rcon" && admin) Assert.Contains("SVR>>Set friendlyfire to 0", Assert.Single(replies));
+            else Assert.Empty(replies);
             if (!admin) Assert.Empty(logged);
         }
     }
@@ -242,7 +258,7 @@ public class PlayerTests
             lobby.Server.Run("crpcl 1");
             HNetworkManager.Instance.FlushRPCDump();
 
-            lobby.Game.GetServerStatus(info);
+            Peer.Send(info.sender, lobby.Game, "GetServerStatus");
             int start = lobby.Server.Log.Count;
             HNetworkManager.Instance.FlushRPCDump();
 
