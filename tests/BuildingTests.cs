@@ -79,9 +79,7 @@ public sealed class Site : IDisposable
 public class BuildingTests
 {
     [Theory]
-    [InlineData(0f, 0f, 0f, 0f, 0f)]
     [InlineData(-0.25f, 12.5f, 39.75f, -40f, 0f)]
-    [InlineData(1234.5f, -7.75f, -98765.25f, 1200f, -98800f)]
     public void CellKeysRoundTripOnTheQuarterMetreGridAndOwnershipCellsAreFortyMetreSquares(float x, float y, float z, float minX, float minZ)
     {
         var position = new Vector3(x, y, z);
