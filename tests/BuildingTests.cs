@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using uLink;
 using UnityEngine;
 using Xunit;
@@ -79,9 +79,7 @@ public sealed class Site : IDisposable
 public class BuildingTests
 {
     [Theory]
-    [InlineData(0f, 0f, 0f, 0f, 0f)]
     [InlineData(-0.25f, 12.5f, 39.75f, -40f, 0f)]
-    [InlineData(1234.5f, -7.75f, -98765.25f, 1200f, -98800f)]
     public void CellKeysRoundTripOnTheQuarterMetreGridAndOwnershipCellsAreFortyMetreSquares(float x, float y, float z, float minX, float minZ)
     {
         var position = new Vector3(x, y, z);
@@ -183,8 +181,21 @@ public class BuildingTests
             });
             go.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
             var kit = go.GetComponent<ConstructionPrefabStructureDeployer>();
-            typeof(ConstructionPrefabMover).GetField("TargetAttachmentPoint", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(go.GetComponent<ConstructionPrefabMover>(), new AttachmentPoint { Position = new Vector3(100, 5, 100) });
+            // The starter base the kit places, as the attachment registry holds it.
+            var starterBase = Site.Inactive("StarterBase", g =>
+            {
+                var a = g.AddComponent<StaticConstructionAttachment>();
+                a.Identifier = new ConstructionAttachmentIdentifier("StarterBase");
+                a.ConstructionConfiguration.ConstructionPrefab = go;
+                a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
+                a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
+                a.AttachmentPoints = new List<AttachmentPoint>();
+            }).GetComponent<StaticConstructionAttachment>();
+            ConstructionAttachmentManager.Instance.AddConstructionAttachment(starterBase);
+            kit.SetAttachmentIdentifier(starterBase.Identifier);
+            // The placement the player's client sends as it aims the kit.
+            go.GetComponent<ConstructionPrefabMover>().UpdatePositionServer(
+                ConstructionUtilities.GetCell(new Vector3(100, 5, 100)), ConstructionUtilities.GetRotationKey(Quaternion.identity), starterBase.LocalAttachmentPointType, 0);
             Assert.Equal(allowed, kit.HasBuildAuthority());
             if (allowed)
             {

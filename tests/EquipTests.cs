@@ -12,11 +12,15 @@ using Xunit;
 /// </summary>
 public class EquipTests
 {
-    class RecordingHandler : EquippedHandlerBase
+    /// <summary>
+    /// What the server's handler sends proxies: per transition the new state's index and the fraction of a tick, in
+    /// 128ths, at which it began; 127 in place of the index for the state's first event; the latest pair flagged by 128.
+    /// </summary>
+    static byte[] ProxyUpdate(EquippedHandlerServer handler)
     {
-        public readonly List<(byte state, float backDelta)> Transitions = new List<(byte, float)>();
-        public override StorageConfig GetStorageConfig() => null;
-        public override void OnTransition(byte newState, float backDelta) => Transitions.Add((newState, backDelta));
+        var stream = new uLink.BitStream(false);
+        handler.WriteProxyUpdate(stream);
+        return stream._data.Take(stream.ByteLength).ToArray();
     }
 
     /// <summary>
@@ -24,7 +28,7 @@ public class EquipTests
     /// transition to the next (the last to the first) with the state as its source, and the engine reads it back as it
     /// loads the asset. setup then edits the loaded graph before it starts.
     /// </summary>
-    static (EquipFSM fsm, EquipSession session, RecordingHandler handler) Machine(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
+    static (EquipFSM fsm, EquipSession session, EquippedHandlerServer handler) Machine(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
     {
         EngineLoop.Reset();
         var written = new HashSet<int>();
@@ -35,7 +39,11 @@ public class EquipTests
         var fsm = ScriptableObject.CreateInstance<EquipFSM>();
         JsonUtility.FromJsonOverwrite("{\"_serializedGraph\":" + Newtonsoft.Json.JsonConvert.ToString(graph) + "}", fsm);
         setup?.Invoke(fsm);
-        var handler = new GameObject("equip").AddComponent<RecordingHandler>();
+        var entity = new GameObject("equip");
+        entity.AddComponent<Inventory>();
+        entity.AddComponent<NetworkEntityManagerBase>().EntityTime = 100;
+        entity.AddComponent<EntityReferenceCache>();
+        var handler = entity.AddComponent<EquippedHandlerServer>();
         var session = new EquipSession { ExecutionSource = EEventExecutionSource.StandardTickServer, Handler = handler, StateMachine = fsm };
         fsm.StartGraph(handler, fsm.localBlackboard);
         return (fsm, session, handler);
@@ -47,14 +55,13 @@ public class EquipTests
         var (fsm, session, handler) = Machine(null, ("draw", 1f), ("idle", 2f));
 
         fsm.Think(0.6f, session);
-        fsm.Think(0.6f, session);
+        fsm.Think(0.61f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(2, state);
-        Assert.Equal(0.1f, normalized, 3);
-        Assert.Single(handler.Transitions);
-        Assert.Equal(2, handler.Transitions[0].state);
-        Assert.Equal(0.2f, handler.Transitions[0].backDelta, 3);
+        Assert.Equal(0.105f, normalized, 3);
+        // Begun 0.21 s (4.2 ticks) before tick 100: 0.8 into the tick before 96.
+        Assert.Equal(new byte[] { 2 + 128, 102 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
         Assert.Equal("idle", fsm.GetStateByIndex(2));
     }
@@ -72,44 +79,35 @@ public class EquipTests
         Assert.Equal(0.25f, normalized, 3);
     }
 
-    class RecordingEvent : IEquipEventHandler
-    {
-        public readonly List<float> Times = new List<float>();
-        public void WarmEvent(EquipEventData data) { }
-        public void HandleEvent(EquipEventData data) => Times.Add(data.EntityTimeFluid);
-    }
-
     [Fact]
     public void OneTickCrossingShortStatesReportsEachTransitionAndBumpsTheLoopIndexOnce()
     {
         var (fsm, session, handler) = Machine(null, ("a", 0.2f), ("b", 0.2f), ("c", 1f));
 
-        fsm.Think(0.5f, session);
+        fsm.Think(0.51f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(3, state);
-        Assert.Equal(0.1f, normalized, 3);
-        Assert.Equal(new byte[] { 2, 3 }, handler.Transitions.ConvertAll(t => t.state));
-        Assert.Equal(0.1f, handler.Transitions[1].backDelta, 3);
+        Assert.Equal(0.11f, normalized, 3);
+        // Begun 0.31 s and 0.11 s (6.2 and 2.2 ticks) before tick 100.
+        Assert.Equal(new byte[] { 2, 102, 3 + 128, 102 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
     }
 
     [Fact]
     public void TimedTriggerFiresOnceWithTheTickTimeOfItsPoint()
     {
-        var events = new RecordingEvent();
-        var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, TriggerValue = new BBParameter<float> { value = 0.5f } };
-        trigger.EventHandlers.Add(events);
+        var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, Scope = ETaskEventExecutionScope.ServerOwnerProxySerialized, TriggerValue = new BBParameter<float> { value = 0.5f } };
         var actions = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
         actions.actions.Add(trigger);
-        var (fsm, session, _) = Machine(f => ((EquipTickedState)f.allNodes[0]).actionList = actions, ("fire", 1f), ("idle", 5f));
+        var (fsm, session, handler) = Machine(f => ((EquipTickedState)f.allNodes[0]).actionList = actions, ("fire", 1f), ("idle", 5f));
         session.EntityTime = 100f;
 
-        fsm.Think(0.3f, session);
-        fsm.Think(0.3f, session);
-        fsm.Think(0.3f, session);
+        fsm.Think(0.31f, session);
+        fsm.Think(0.31f, session);
+        fsm.Think(0.31f, session);
 
-        Assert.Single(events.Times);
-        Assert.Equal(98f, events.Times[0], 3);
+        // Reached at 0.62 s, 0.12 s (2.4 ticks) before tick 100: 0.6 into the tick before 98.
+        Assert.Equal(new byte[] { 127 + 128, 76 }, ProxyUpdate(handler));
     }
 }

@@ -131,22 +131,24 @@ public class NetworkTests
     [Fact]
     public void RpcForAPlayerIsHandedToULinkFramedWithItsReliabilityAndReachesTheSameRpcFromThatPlayer()
     {
-        using (var lobby = new Lobby())
+        using (var lobby = new Lobby(true, Lobby.AdminIf(true)))
         {
-            var player = lobby.Connect();
-            var counter = Peer.Bind(new GameObject("Counter").AddComponent<RpcCounter>(), 20);
+            lobby.MarkHosting();
+            var player = lobby.Admitted();
+            var console = ConsoleManager.Instance;
             var sent = Network.GetPeer(player.id).sent;
             int before = sent.Count;
 
-            counter.RPC("Add", player, 2);
-            counter.UnreliableRPC("Add", player, 5);
-            Assert.Equal(0, counter.Total);
+            console.RPC("RCON", player, "maxping 250");
+            console.UnreliableRPC("RCON", player, "friendlyfire 0");
+            Assert.True(lobby.Game.ServerConfig.FriendlyFire);
             var frames = sent.Skip(before).ToList();
             Assert.Equal(new[] { true, false }, frames.Select(f => f.isReliable));
 
             foreach (var (frame, _) in frames) lobby.Game.BypassRPCReceived(new BitStream(frame, false), player);
-            Assert.Equal(7, counter.Total);
-            Assert.Equal(player, counter.Sender);
+            Assert.Equal(250, lobby.Game.ServerConfig.MaxPing);
+            Assert.False(lobby.Game.ServerConfig.FriendlyFire);
+            Assert.Contains($"RCON EXECUTE Bob({Lobby.Bob}): maxping 250", lobby.Server.Log);
         }
     }
 
@@ -168,17 +170,6 @@ public class NetworkTests
             Assert.Equal("UpdateStateClient", buffered[0].RPCName);
         }
     }
-}
-
-/// <summary>A networked prefab's component with one RPC, as game scripts declare them.</summary>
-public class RpcCounter : HurtMonoBehavior
-{
-    public int Total;
-
-    public NetworkPlayer Sender;
-
-    [uLink.RPC]
-    void Add(int amount, NetworkMessageInfo info) { Total += amount; Sender = info.sender; }
 }
 
 public class NetworkPoolTests
@@ -211,16 +202,18 @@ public class NetworkPoolTests
                 var config = prefab.AddComponent<NetworkInstantiateConfig>();
                 config.PoolServer = true;
                 config.InitialPoolServer = 1;
-                prefab.AddComponent<RpcCounter>();
+                prefab.AddComponent<BasicPositionSync>();
                 NetworkObjectPool.Instance.NetworkPrefabObjects.Add(config);
                 NetworkObjectPool.Instance.InitializePools(true);
 
                 var manager = HNetworkManager.Instance;
                 var first = manager.NetInstantiate(config, new Vector3(1, 0, 0), Quaternion.identity).GetComponent<HNetworkView>();
-                var counter = first.GetComponent<RpcCounter>();
-                counter.RPC("Add", RPCMode.Server, 2);
-                counter.RPC("Add", RPCMode.Server, 3);
-                Assert.Equal(5, counter.Total);
+                var sync = first.GetComponent<BasicPositionSync>();
+                sync.RPC("SyncPos", RPCMode.Server, new Vector3(2, 0, 0), Quaternion.identity, Vector3.one);
+                Assert.Equal(2f, first.transform.position.x);
+                sync.RPC("SyncPos", RPCMode.Server, new Vector3(3, 0, 0), Quaternion.identity, Vector3.one * 2);
+                Assert.Equal(new Vector3(3, 0, 0), first.transform.position);
+                Assert.Equal(Vector3.one * 2, first.transform.localScale);
 
                 manager.NetDestroy(first);
                 Assert.False(first.gameObject.activeSelf);

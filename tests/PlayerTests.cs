@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Steamworks;
 using uLink;
 using UnityEngine;
@@ -203,6 +203,23 @@ public class PlayerTests
         }
     }
 
+    /// <summary>The text of each AppendServerLog call sent to the player, read from the frames as the player's game reads them.</summary>
+    static List<string> ServerLogReplies(NetworkPlayer player, int skip)
+    {
+        var view = ConsoleManager.Instance.networkView;
+        var replies = new List<string>();
+        foreach (var (frame, _) in Network.GetPeer(player.id).sent.Skip(skip))
+        {
+            var stream = new BitStream(frame, false);
+            stream.ReadByte();
+            var viewId = new HNetworkViewID(stream);
+            int rpcId = stream.ReadByte();
+            stream.ReadInt32();
+            if (viewId.Id == view.viewID.Id && rpcId == view.RPCCache["AppendServerLog"].RPCID) replies.Add(stream.ReadString());
+        }
+        return replies;
+    }
+
     [Theory]
     [InlineData("rcon", true)]
     [InlineData("rcon", false)]
@@ -214,18 +231,17 @@ public class PlayerTests
         {
             lobby.MarkHosting();
             var info = new NetworkMessageInfo(lobby.Admitted());
+            int sent = Network.GetPeer(info.sender.id).sent.Count;
             int start = lobby.Server.Log.Count;
             if (channel == "rcon") Peer.Send(info.sender, ConsoleManager.Instance, "RCON", "friendlyfire 0");
             else Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "/friendlyfire 0");
             var logged = lobby.Server.Log.Skip(start).ToList();
+            var replies = ServerLogReplies(info.sender, sent);
 
             Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
             Assert.Equal(admin && channel == "rcon", logged.Contains($"RCON EXECUTE Bob({Lobby.Bob}): friendlyfire 0"));
-            if (channel == "rcon" && admin)
-            {
-                var reply = typeof(ConsoleManager).GetField("_tempCapture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ConsoleManager.Instance).ToString();
-                Assert.Contains("SVR>>Set friendlyfire to 0", reply);
-            }
+            if (channel == "rcon" && admin) Assert.Contains("SVR>>Set friendlyfire to 0", Assert.Single(replies));
+            else Assert.Empty(replies);
             if (!admin) Assert.Empty(logged);
         }
     }
