@@ -2282,8 +2282,6 @@ public class GameManager : Singleton<GameManager>, IULinkCoreCallback
 
 		session.Identity.ConnectedSession = session;
 		HNetworkManager.Instance.AddPlayerToGroup(player, 2);
-		// The scene's own views (AssignManualView) are in group 0.
-		HNetworkManager.Instance.AddPlayerToGroup(player, 0);
 
 		StartCoroutine(ConstructionManager.Instance.InitClientStructures(session));
 

@@ -724,6 +724,8 @@ public class HNetworkManager : Singleton<HNetworkManager>
         }
         data.NetworkPlayer = player;
         data.Reset();
+        // Every client holds the scene's own views (AssignManualView, group 0).
+        AddPlayerToGroup(player, 0);
         return data;
     }
 

@@ -81,8 +81,6 @@ public class AdminTests
         {
             var server = lobby.Server;
             var player = lobby.Admitted();
-            // Subscribed to the group of the scene's network view, whose broadcasts the chat sends.
-            HNetworkManager.Instance.AddPlayerToGroup(player, ChatManagerServer.Instance.networkView.GroupId);
             server.Run("crpcl 1");
             Assert.Contains("Must be executed on the server", server.Run("kick 999 cheating"));
             Assert.False(AdminMessageSent(server));

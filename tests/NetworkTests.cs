@@ -267,7 +267,8 @@ public class NetworkPoolTests
             tracker.SlowUpdate(0);
             lobby.Server.Frames(30);
             var data = HNetworkManager.Instance.GetPlayerData(player);
-            var joined = data.FullSubscriptions.Concat(data.PartialSubscriptions).OrderBy(c => c).ToArray();
+            // The 25 cells around it, beside the scene's group 0 that every player holds.
+            var joined = data.FullSubscriptions.Concat(data.PartialSubscriptions).Where(c => c != 0).OrderBy(c => c).ToArray();
             Assert.Equal(25, joined.Length);
             Assert.Equal(home + grid.GetOffset(-2, -2), joined.First());
             Assert.Equal(home + grid.GetOffset(2, 2), joined.Last());
@@ -277,7 +278,7 @@ public class NetworkPoolTests
             tracker.SlowUpdate(0);
             lobby.Server.Frames(60);
             Assert.DoesNotContain(home, data.FullSubscriptions.Concat(data.PartialSubscriptions));
-            Assert.Equal(25, data.FullSubscriptions.Count + data.PartialSubscriptions.Count);
+            Assert.Equal(26, data.FullSubscriptions.Count + data.PartialSubscriptions.Count);
         }
     }
     [Fact]
