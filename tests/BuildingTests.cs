@@ -179,6 +179,7 @@ public class BuildingTests
                 g.AddComponent<ConstructionPrefabMover>();
                 g.AddComponent<ConstructionPrefabStructureDeployer>();
             });
+            Peer.Bind(go.GetComponent<ConstructionPrefabMover>(), 45);
             go.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
             var kit = go.GetComponent<ConstructionPrefabStructureDeployer>();
             // The starter base the kit places, as the attachment registry holds it.
@@ -194,7 +195,7 @@ public class BuildingTests
             ConstructionAttachmentManager.Instance.AddConstructionAttachment(starterBase);
             kit.SetAttachmentIdentifier(starterBase.Identifier);
             // The placement the player's client sends as it aims the kit.
-            go.GetComponent<ConstructionPrefabMover>().UpdatePositionServer(
+            site.Send(go.GetComponent<ConstructionPrefabMover>(), "UpdatePositionServer",
                 ConstructionUtilities.GetCell(new Vector3(100, 5, 100)), ConstructionUtilities.GetRotationKey(Quaternion.identity), starterBase.LocalAttachmentPointType, 0);
             Assert.Equal(allowed, kit.HasBuildAuthority());
             if (allowed)

@@ -48,12 +48,12 @@ public class HostAndDisplayCommandTests
                 lobby.Game.ServerConfig.Map = "oldmap";
                 PersistenceTests.Host(lobby.Server);
                 var player = lobby.Admitted();
-                // The scene view's record of the calls it sent to players (what the network profiler shows).
-                var sent = lobby.Game.networkView.SourceConfig.NetworkProfilerData.Values;
+                // What reaches the player: its frames stay with the test after the player is disconnected.
+                var sent = uLink.Network.GetPeer(player.id).sent;
 
                 lobby.Server.Run("changelevel newmap");
                 Assert.True(File.Exists(dir + "autosave_oldmap.hwb"));
-                Assert.Contains(sent, row => row.MethodName == "RPCForceReconnect" && row.CallAccumulator == 1);
+                Assert.Single(Peer.Sent(sent, lobby.Game, "RPCForceReconnect"));
                 lobby.Server.Frames(100);
                 Assert.False(player.isConnected);
                 Assert.Contains(lobby.Server.Log, l => l.StartsWith("Map doesn't exist at path ") && l.EndsWith("maps/newmap.win64.map"));

@@ -203,23 +203,6 @@ public class PlayerTests
         }
     }
 
-    /// <summary>The text of each AppendServerLog call sent to the player, read from the frames as the player's game reads them.</summary>
-    static List<string> ServerLogReplies(NetworkPlayer player, int skip)
-    {
-        var view = ConsoleManager.Instance.networkView;
-        var replies = new List<string>();
-        foreach (var (frame, _) in Network.GetPeer(player.id).sent.Skip(skip))
-        {
-            var stream = new BitStream(frame, false);
-            stream.ReadByte();
-            var viewId = new HNetworkViewID(stream);
-            int rpcId = stream.ReadByte();
-            stream.ReadInt32();
-            if (viewId.Id == view.viewID.Id && rpcId == view.RPCCache["AppendServerLog"].RPCID) replies.Add(stream.ReadString());
-        }
-        return replies;
-    }
-
     [Theory]
     [InlineData("rcon", true)]
     [InlineData("rcon", false)]
@@ -236,7 +219,7 @@ public class PlayerTests
             if (channel == "rcon") Peer.Send(info.sender, ConsoleManager.Instance, "RCON", "friendlyfire 0");
             else Peer.Send(info.sender, ChatManagerServer.Instance, "SendPlayerMessage", "/friendlyfire 0");
             var logged = lobby.Server.Log.Skip(start).ToList();
-            var replies = ServerLogReplies(info.sender, sent);
+            var replies = Peer.Sent(Network.GetPeer(info.sender.id).sent, ConsoleManager.Instance, "AppendServerLog", sent).Select(s => s.ReadString()).ToList();
 
             Assert.Equal(!admin, lobby.Game.ServerConfig.FriendlyFire);
             Assert.Equal(admin && channel == "rcon", logged.Contains($"RCON EXECUTE Bob({Lobby.Bob}): friendlyfire 0"));

@@ -16,7 +16,7 @@ public sealed class Survival : IDisposable
     public Survival(params string[] commands)
     {
         Lobby = new Lobby(true, commands);
-        Site.Inactive("Construction", go => go.AddComponent<ConstructionManager>().MagicalAnchorRaycastCollider = go.AddComponent<BoxCollider>());
+        Peer.Bind(Site.Inactive("Construction", go => go.AddComponent<ConstructionManager>().MagicalAnchorRaycastCollider = go.AddComponent<BoxCollider>()).GetComponent<ConstructionManager>(), 4);
         new GameObject("Tracker").AddComponent<EntityTracker>();
         var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
         refs.PlayerEntity = PlayerPrefab();
@@ -76,7 +76,7 @@ public sealed class Survival : IDisposable
     public NetworkPlayer Join(ulong steamId = Lobby.Bob)
     {
         var player = Lobby.Admitted(steamId);
-        ConstructionManager.Instance.StructureBuildCompleted(new NetworkMessageInfo(player));
+        Peer.Send(player, ConstructionManager.Instance, "StructureBuildCompleted");
         Lobby.Server.Frames(3);
         return player;
     }
@@ -101,21 +101,21 @@ public class SpawnTests
             Assert.Equal(player, entity.networkView.owner);
 
             // What the client's kill command sends.
-            world.Lobby.Game.KillPlayer(new NetworkMessageInfo(player));
+            Peer.Send(player, world.Lobby.Game, "KillPlayer");
             world.Lobby.Server.Frames(10);
             Assert.True(world.Lobby.Game.GameMode.IsDead(identity));
             Assert.True(entity.transform.position.y < -1000f);
-            // The spawn manager's record of the calls it sent to players: the window opens after the respawn time.
-            var sent = PlayerSpawnManager.Instance.networkView.SourceConfig.NetworkProfilerData.Values;
-            Assert.DoesNotContain(sent, row => row.MethodName == "RPCOpenSpawnWindow");
+            // What the spawn manager sent to the player: the window opens after the respawn time.
+            var sent = Network.GetPeer(player.id).sent;
+            Assert.Empty(Peer.Sent(sent, PlayerSpawnManager.Instance, "RPCOpenSpawnWindow"));
             // Past the respawn time, then one real second for the load balancer to tick the game mode.
             world.Lobby.Server.Frames(200);
             System.Threading.Thread.Sleep(1100);
             world.Lobby.Server.Frames(2);
-            Assert.Contains(sent, row => row.MethodName == "RPCOpenSpawnWindow");
+            Assert.Single(Peer.Sent(sent, PlayerSpawnManager.Instance, "RPCOpenSpawnWindow"));
 
             // The spawn window's random spawn choice.
-            PlayerSpawnManager.Instance.RPCSpawnOption(0, new NetworkMessageInfo(player));
+            Peer.Send(player, PlayerSpawnManager.Instance, "RPCSpawnOption", 0);
             Assert.Same(entity, world.Entity(player));
             Assert.False(world.Lobby.Game.GameMode.IsDead(identity));
             Assert.Equal(Survival.SpawnPoint, entity.transform.position);
@@ -153,12 +153,11 @@ public class SpawnTests
             var other = world.Join(Lobby.Bob + 1);
             var there = new Vector3(90, 5, 90);
             world.Entity(other).transform.position = there;
-            var info = new NetworkMessageInfo(bob);
 
             // What the client's teleport command sends: to another player, then to a position.
-            world.Lobby.Game.TeleportPlayer($"{Lobby.Bob}", $"{Lobby.Bob + 1}", info);
+            Peer.Send(bob, world.Lobby.Game, "TeleportPlayer", $"{Lobby.Bob}", $"{Lobby.Bob + 1}");
             Assert.Equal(admin ? there : Survival.SpawnPoint, world.Entity(bob).transform.position);
-            world.Lobby.Game.TeleportPlayerToPosition(new Vector3(7, 8, 9), info);
+            Peer.Send(bob, world.Lobby.Game, "TeleportPlayerToPosition", new Vector3(7, 8, 9));
             Assert.Equal(admin ? new Vector3(7, 8, 9) : Survival.SpawnPoint, world.Entity(bob).transform.position);
             Assert.Equal(there, world.Entity(other).transform.position);
         }
