@@ -1,5 +1,6 @@
-// Stand-in for uLink.IULinkCoreCallback and the event types it passes (uLink networking library): the handlers that
-// Network calls on the game (set as Network.coreCallback); the event types are those the game's handlers take.
+// Stand-in for uLink.IULinkCoreCallback (uLink networking library): the handlers Network calls on the game (set as
+// Network.coreCallback). The other types here only fill the parameters of game methods no stand-in calls (GameManager's
+// other uLink_ handlers, and OnDDOSAttackerDetected, whose end point keeps only its address).
 using System.Net;
 
 namespace uLink
@@ -8,7 +9,6 @@ namespace uLink
 	{
 		void uLink_OnServerInitialized();
 		void uLink_OnServerUninitialized();
-		void uLink_OnDisconnectedFromServer(NetworkDisconnection mode);
 		void uLink_OnFailedToConnect(NetworkConnectionError error);
 		void uLink_OnPlayerConnected(NetworkPlayer player);
 		void uLink_OnPlayerDisconnected(NetworkPlayer player);
@@ -24,12 +24,10 @@ namespace uLink
 	public class NetworkEndPoint
 	{
 		public IPAddress ipAddress { get; }
-		public int port { get; }
 
 		public NetworkEndPoint(IPAddress ipAddress, int port)
 		{
 			this.ipAddress = ipAddress;
-			this.port = port;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for uLink.Network (uLink networking library): the process's server/client state, its connections and the
 // core callback. The transport is not rebuilt: InitializeServer only enters the server state, Connect fails with no
-// peer to reach, and a message handed to SendBypassRPC is only kept in its target's list of sent frames.
+// peer to reach, and a message handed to SendBypassRPC for a connected player is only kept in that player's list of
+// sent frames.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -90,14 +91,13 @@ namespace uLink
 
 		public static void Disconnect()
 		{
-			bool wasServer = isServer, wasClient = isClient;
+			bool wasServer = isServer;
 			foreach (var peer in _peers.Values) peer.connected = false;
 			_peers.Clear();
 			isServer = false;
 			isClient = false;
 			player = NetworkPlayer.unassigned;
 			if (wasServer) coreCallback?.uLink_OnServerUninitialized();
-			else if (wasClient) coreCallback?.uLink_OnDisconnectedFromServer(NetworkDisconnection.Disconnected);
 		}
 
 		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification, int timeout = 0)
@@ -109,12 +109,14 @@ namespace uLink
 			_peers.Remove(target.id);
 		}
 
-		/// <summary>Hands a message (its bytes from the start of the stream) to the transport for the target player.</summary>
+		/// <summary>Hands a message (its bytes from the start of the stream) to the transport for a connected target.</summary>
 		public static void SendBypassRPC(NetworkPlayer target, BitStream stream, bool isReliable)
 		{
+			var peer = GetPeer(target.id);
+			if (peer == null || !peer.connected) return;
 			var frame = new byte[stream.ByteLength];
 			System.Buffer.BlockCopy(stream._data, 0, frame, 0, frame.Length);
-			GetPeer(target.id, true).sent.Add((frame, isReliable));
+			peer.sent.Add((frame, isReliable));
 		}
 
 		public static NetworkStatistics GetStatistics(NetworkPlayer target)
