@@ -3,7 +3,7 @@ using System;
 
 namespace Steamworks
 {
-	public struct CSteamID : IEquatable<CSteamID>, IComparable<CSteamID>
+	public struct CSteamID : IEquatable<CSteamID>
 	{
 
 		public ulong m_SteamID;
@@ -14,7 +14,6 @@ namespace Steamworks
 		public override bool Equals(object obj) { return obj is CSteamID other && Equals(other); }
 		public override int GetHashCode() { return m_SteamID.GetHashCode(); }
 		public override string ToString() { return m_SteamID.ToString(); }
-		public int CompareTo(CSteamID other) { return m_SteamID.CompareTo(other.m_SteamID); }
 
 		public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }
 		public static bool operator !=(CSteamID x, CSteamID y) { return !(x == y); }

@@ -1,4 +1,5 @@
-// Stand-in for Steamworks.NET enums (Steam service): the constants src names, as value types.
+// Stand-in for Steamworks.NET enums (Steam service): the constants src names, and those only the stand-ins give back (a
+// failed or unreachable workshop query, a refused licence or ticket, an empty server list), as value types.
 using System;
 
 namespace Steamworks

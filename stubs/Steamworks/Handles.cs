@@ -1,13 +1,12 @@
-// Stand-in for Steamworks.NET handle and id structs (Steam service): plain value wrappers with equality.
+// Stand-in for Steamworks.NET handle and id structs (Steam service): plain value wrappers with equality; AppId_t and
+// the UGC handles, which src only passes along, hold nothing.
 using System;
 
 namespace Steamworks
 {
 	public struct AppId_t
 	{
-		public uint m_AppId;
-		public AppId_t(uint value) { m_AppId = value; }
-		public override string ToString() { return m_AppId.ToString(); }
+		public AppId_t(uint value) { }
 	}
 
 	public struct PublishedFileId_t : IEquatable<PublishedFileId_t>
@@ -28,8 +27,6 @@ namespace Steamworks
 
 	public struct UGCQueryHandle_t
 	{
-		public ulong m_UGCQueryHandle;
-		public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; }
 	}
 
 	public struct SteamAPICall_t

@@ -1,7 +1,10 @@
-// Stand-in for Steamworks.NET SteamGameServer (Steam server listing and ticket auth): setters keep the values the
-// listing shows. A joining player's ticket and licence are licence checks: BeginAuthSession refuses a ticket that does
-// not carry the player's SteamID, and the ValidateAuthTicketResponse_t it queues for GameServer.RunCallbacks refuses
-// the licence unless a test's own call names its owner in LicenceOwners.
+// Stand-in for Steamworks.NET SteamGameServer (Steam server listing and ticket auth): nothing is listed; the server
+// name, player limit, key/values, each player's name (BUpdateUserData) and the log-on token are kept, the other setters
+// keep nothing. A token log-on and the server's own ticket are plain: LogOn takes any token and queues
+// SteamServersConnected_t, and GetAuthSessionTicket's ticket carries the nil id, unsigned. A joining player's ticket and
+// licence are licence checks: BeginAuthSession refuses a ticket that does not carry the player's SteamID, and the
+// ValidateAuthTicketResponse_t it queues for GameServer.RunCallbacks refuses the licence unless a test's own call names
+// its owner in LicenceOwners.
 using System;
 using System.Collections.Generic;
 

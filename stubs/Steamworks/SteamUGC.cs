@@ -85,11 +85,9 @@ namespace Steamworks
 
 	internal static class UgcQueries
 	{
-		private static ulong _next = 1;
-
 		internal static UGCQueryHandle_t Create()
 		{
-			lock (typeof(UgcQueries)) return new UGCQueryHandle_t(_next++);
+			return new UGCQueryHandle_t();
 		}
 
 		// The query completes with no results: the workshop can't be reached.

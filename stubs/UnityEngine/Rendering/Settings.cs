@@ -1,4 +1,6 @@
-// Stand-in for Unity's display and quality settings (Screen, Resolution, Display, Cursor, Graphics, QualitySettings, RenderSettings, SystemInfo, Gizmos): values kept, nothing shown.
+// Stand-in for Unity's display and quality settings (Screen, Resolution, Display, Cursor, Graphics, QualitySettings,
+// RenderSettings, SystemInfo, Gizmos): properties keep their values, nothing is shown; SetQualityLevel keeps no level
+// (there are no quality presets), and Blit and the Gizmos draw calls do nothing.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
