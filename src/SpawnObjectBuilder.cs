@@ -153,7 +153,7 @@ public class SpawnObjectBuilder : HurtDataBaseScriptableObject, ISerializationCa
 			return null;
 		}
 
-		// Packs the level into the low 16 bits and a random seed into the high 16 bits; see
+		// Packs the level into the low 16 bits and the given seed or a random one into the high 16 bits; see
 		// SpawnUtilities.PackInitialData.
 		int spawndata = SpawnUtilities.PackInitialData( level, seed ?? (ushort)( Random.value * ushort.MaxValue ) );
 		GameObject spawn = Singleton<HNetworkManager>.Instance.NetInstantiate( uLink.NetworkPlayer.server, cfg, position, rotation, spawndata, instId, false );
