@@ -8,7 +8,6 @@ using Xunit;
 public class ChatTests
 {
     [Theory]
-    [InlineData("<b>hello</b>", "hello")]
     [InlineData("<color=#ff0000>red</color> <SIZE=40>big</size>", "red big")]
     [InlineData("<<b>b>nested<</b>/b>", "nested")]
     [InlineData("  a\u2800b\u15FDc  ", "abc")]

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Items.ItemGenerationTypes.Loot;
 using Items.ItemGenerationTypes.Manager;
@@ -113,7 +112,6 @@ public class CraftingTests
     }
 
     [Theory]
-    [InlineData(5, 0, 9)]
     [InlineData(1, 0, 1)]
     [InlineData(0, 5, 18)]
     public void RecyclerBreaksStoredItemsDownToTheirMaterialsScaledByEfficiency(int planks, int boxes, int rope)

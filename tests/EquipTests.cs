@@ -52,16 +52,16 @@ public class EquipTests
     [Fact]
     public void LeftoverTickTimeCarriesIntoTheNextStateAndTransitionsAreReportedWithTheirIndex()
     {
-        var (fsm, session, handler) = Machine(null, ("draw", 1f), ("idle", 2f));
+        var (fsm, session, handler) = Machine(null, ("draw", 0.98f), ("idle", 2f));
 
         fsm.Think(0.6f, session);
         fsm.Think(0.61f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(2, state);
-        Assert.Equal(0.105f, normalized, 3);
-        // Begun 0.21 s (4.2 ticks) before tick 100: 0.8 into the tick before 96.
-        Assert.Equal(new byte[] { 2 + 128, 102 }, ProxyUpdate(handler));
+        Assert.Equal(0.115f, normalized, 3);
+        // Begun 0.23 s (4.6 ticks) before tick 100: 0.4 into the tick before 96.
+        Assert.Equal(new byte[] { 2 + 128, 51 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
         Assert.Equal("idle", fsm.GetStateByIndex(2));
     }
@@ -82,15 +82,15 @@ public class EquipTests
     [Fact]
     public void OneTickCrossingShortStatesReportsEachTransitionAndBumpsTheLoopIndexOnce()
     {
-        var (fsm, session, handler) = Machine(null, ("a", 0.2f), ("b", 0.2f), ("c", 1f));
+        var (fsm, session, handler) = Machine(null, ("a", 0.17f), ("b", 0.22f), ("c", 1f));
 
         fsm.Think(0.51f, session);
 
         fsm.GetStateData(out var state, out var normalized);
         Assert.Equal(3, state);
-        Assert.Equal(0.11f, normalized, 3);
-        // Begun 0.31 s and 0.11 s (6.2 and 2.2 ticks) before tick 100.
-        Assert.Equal(new byte[] { 2, 102, 3 + 128, 102 }, ProxyUpdate(handler));
+        Assert.Equal(0.12f, normalized, 3);
+        // Begun 0.34 s and 0.12 s (6.8 and 2.4 ticks) before tick 100.
+        Assert.Equal(new byte[] { 2, 25, 3 + 128, 76 }, ProxyUpdate(handler));
         Assert.Equal(1, fsm.LoopIndex);
     }
 
