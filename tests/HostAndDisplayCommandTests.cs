@@ -46,7 +46,7 @@ public class HostAndDisplayCommandTests
             using (var lobby = new Lobby(true, "savepath " + dir))
             {
                 lobby.Game.ServerConfig.Map = "oldmap";
-                PersistenceTests.Host(lobby.Server);
+                lobby.MarkHosting();
                 var player = lobby.Admitted();
                 // What reaches the player: its frames stay with the test after the player is disconnected.
                 var sent = uLink.Network.GetPeer(player.id).sent;

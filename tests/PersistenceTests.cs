@@ -23,17 +23,6 @@ public class PersistenceTests
         if (size > 0) Assert.ThrowsAny<Exception>(() => Compressor.Decompress(packed.Take(packed.Length / 2).ToArray()));
     }
 
-    /// <summary>
-    /// Enters the hosting state the level load would reach. The day/night clock reads the level's sky settings, which
-    /// no level provides here, so it is taken off the state-change event first.
-    /// </summary>
-    internal static void Host(HeadlessServer server)
-    {
-        foreach (var d in server.Game.OnGameStateChange.GetInvocationList())
-            if (d.Target is TimeManager) server.Game.OnGameStateChange -= (GameManager.GameStateChangeEvent)d;
-        server.Game.GameState = EGameState.Hosting;
-    }
-
     static string TempSaveDir()
     {
         var dir = Path.Combine(Path.GetTempPath(), "savetest_" + Guid.NewGuid().ToString("N")) + "/";
@@ -63,7 +52,7 @@ public class PersistenceTests
                 Assert.Contains("Must be executed on the server", server.Run("saveserver world1"));
                 var id = new CSteamID(76561198000000001UL);
                 server.Game.GetIdentifierMap()[id] = new PlayerIdentity { SteamId = id, Name = "Alice", StarterBaseCount = 2, PlayerStateByes = new byte[] { 1, 2, 3 }, Customisation = new PlayerMeshSetup { BaseMeshIndex = 2, HairIndex = 4, BeardIndex = 1 } };
-                Host(server);
+                server.SetState(EGameState.Hosting);
 
                 Assert.Contains("Starting game save to file " + dir + "world1.hwb", server.Run("saveserver world1"));
                 Assert.True(WaitForFile(server, dir + "world1.hwb"));
@@ -103,7 +92,7 @@ public class PersistenceTests
                 NetworkObjectPool.Instance.InitializePools(true);
                 RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "box-guid", Name = "Box", Object = prefab, Type = typeof(GameObject) });
                 world.Host();
-                Host(world.Server);
+                world.Server.SetState(EGameState.Hosting);
                 // Instances copy the inactive prefab; the level would hold them active.
                 var box = HNetworkManager.Instance.NetInstantiate(config, new Vector3(1, 2, 3), Quaternion.identity);
                 box.SetActive(true);
@@ -141,7 +130,7 @@ public class PersistenceTests
                 server.Run("savepath " + dir);
                 server.Run("autosaveenabled " + (enabled ? "1" : "0"));
                 server.Game.ServerConfig.Map = "testmap";
-                Host(server);
+                server.SetState(EGameState.Hosting);
                 Time.maximumDeltaTime = 600f;
                 EngineLoop.RunFrame(501f);
                 Assert.Equal(enabled, WaitForFile(server, dir + "autosave_testmap.hwb"));
@@ -164,7 +153,7 @@ public class PersistenceTests
                 var stream = new uLink.BitStream(false);
                 stream.Write(new Version(0, 9, 0, 0));
                 File.WriteAllBytes(dir + "old.hwb", Compressor.Compress(stream));
-                Host(server);
+                server.SetState(EGameState.Hosting);
 
                 var lines = server.Run("loadserver old");
                 Assert.Contains("The server has been wiped. Your old saves are now in /WipeBackups/", lines);
@@ -189,7 +178,7 @@ public class PersistenceTests
             server.Run("wipeinterval 3600");
             server.Run("autowipe 1");
             server.Run("setlastwipe 0 1 1 2020");
-            Host(server);
+            server.SetState(EGameState.Hosting);
             server.Frames();
             Assert.Contains("Shutting down due to scheduled wipe.", server.Log);
         }

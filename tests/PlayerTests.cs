@@ -24,7 +24,7 @@ public sealed class Lobby : IDisposable
         Network.InitializeServer(Game.ServerConfig.MaxPlayers + Game.ServerConfig.ConnectionQueueSize, 12871);
     }
 
-    /// <summary>The Hosting state without a level: entering it through the setter needs the level's sky parameters.</summary>
+    /// <summary>The Hosting state the level load ends in, entered through the setter with a level root present.</summary>
     public void MarkHosting() =>
         Server.SetState(EGameState.Hosting);
 
