@@ -145,21 +145,22 @@ public class SpawnTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void TeleportRequestsMoveTheSenderOnlyForAnAdmin(bool admin)
+    public void TeleportRequestsMovePlayersOnlyForAnAdmin(bool admin)
     {
         using (var world = new Survival(Lobby.AdminIf(admin)))
         {
             var bob = world.Join();
-            var other = world.Join(Lobby.Bob + 1);
+            var moved = world.Join(Lobby.Bob + 1);
+            var target = world.Join(Lobby.Bob + 2);
             var there = new Vector3(90, 5, 90);
-            world.Entity(other).transform.position = there;
+            world.Entity(target).transform.position = there;
 
-            // What the client's teleport command sends: to another player, then to a position.
-            Peer.Send(bob, world.Lobby.Game, "TeleportPlayer", $"{Lobby.Bob}", $"{Lobby.Bob + 1}");
-            Assert.Equal(admin ? there : Survival.SpawnPoint, world.Entity(bob).transform.position);
+            // What the client's teleport command sends: another player to a third, then the sender to a position.
+            Peer.Send(bob, world.Lobby.Game, "TeleportPlayer", $"{Lobby.Bob + 1}", $"{Lobby.Bob + 2}");
+            Assert.Equal(admin ? there : Survival.SpawnPoint, world.Entity(moved).transform.position);
             Peer.Send(bob, world.Lobby.Game, "TeleportPlayerToPosition", new Vector3(7, 8, 9));
             Assert.Equal(admin ? new Vector3(7, 8, 9) : Survival.SpawnPoint, world.Entity(bob).transform.position);
-            Assert.Equal(there, world.Entity(other).transform.position);
+            Assert.Equal(there, world.Entity(target).transform.position);
         }
     }
 }
