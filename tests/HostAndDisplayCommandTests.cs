@@ -25,6 +25,7 @@ public class HostAndDisplayCommandTests
             var crates = new[] { Spawn(crate), Spawn(crate) };
             var kept = Spawn(barrel);
             Assert.Contains("Must be executed on the server", lobby.Server.Run("count crate"));
+            Assert.Contains("Must be executed on the server", lobby.Server.Run("destroyall crate"));
             lobby.MarkHosting();
 
             Assert.Contains("Found 2 objects", lobby.Server.Run("count CRATE"));
