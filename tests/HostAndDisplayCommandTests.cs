@@ -25,6 +25,7 @@ public class HostAndDisplayCommandTests
             var crates = new[] { Spawn(crate), Spawn(crate) };
             var kept = Spawn(barrel);
             Assert.Contains("Must be executed on the server", lobby.Server.Run("count crate"));
+            Assert.Contains("Must be executed on the server", lobby.Server.Run("destroyall crate"));
             lobby.MarkHosting();
 
             Assert.Contains("Found 2 objects", lobby.Server.Run("count CRATE"));
@@ -46,7 +47,7 @@ public class HostAndDisplayCommandTests
             using (var lobby = new Lobby(true, "savepath " + dir))
             {
                 lobby.Game.ServerConfig.Map = "oldmap";
-                PersistenceTests.Host(lobby.Server);
+                lobby.MarkHosting();
                 var player = lobby.Admitted();
                 // What reaches the player: its frames stay with the test after the player is disconnected.
                 var sent = uLink.Network.GetPeer(player.id).sent;
