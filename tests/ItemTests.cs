@@ -33,13 +33,14 @@ public class ItemTests
             var moved = world.Stack(source, 0, 7);
             world.Stack(source, 1, 48);
             world.Stack(target, 4, 45);
+            var player = world.Owner(target, source);
 
-            NetworkTests.Move(target, source, 0, 2);
+            NetworkTests.Move(player, target, source, 0, 2);
             Assert.Same(moved, target.GetSlot(2));
             Assert.Same(target, moved.GetContainer());
             Assert.Null(source.GetSlot(0));
 
-            NetworkTests.Move(target, source, 1, 4);
+            NetworkTests.Move(player, target, source, 1, 4);
             Assert.Equal(50, target.GetSlot(4).StackSize);
             Assert.Equal(43, source.GetSlot(1).StackSize);
         }

@@ -57,6 +57,15 @@ public sealed class ItemWorld : IDisposable
         foreach (var storage in storages) storage.SetCapacity(10);
     }
 
+    /// <summary>A joined player with a living entity, owning the storages as a client owns its own inventories.</summary>
+    public NetworkPlayer Owner(params Inventory[] storages)
+    {
+        var player = Network.AcceptConnection("10.0.0.5", Lobby.Bob, Server.Ticket(Lobby.Bob, Lobby.Bob), "Bob");
+        player.localData = new GameObject("Player", typeof(PlayerStatManager));
+        foreach (var storage in storages) storage.networkView.Owner = player;
+        return player;
+    }
+
     public ItemObject Stack(Inventory storage, int slot, int size)
     {
         var item = GlobalItemManager.Instance.CreateItem(Rope, size);
@@ -86,7 +95,7 @@ public class NetworkTests
             world.Stack(storage, 0, 9);
 
             // What Inventory.SplitSlot sends from a client.
-            storage.RPC("RPCSplitSlot", RPCMode.Server, (ushort)0);
+            Peer.Send(world.Owner(storage), storage, "RPCSplitSlot", (ushort)0);
 
             Assert.Equal(new[] { 5, 4 }, ItemWorld.Stacks(storage));
         }
@@ -103,8 +112,17 @@ public class NetworkTests
             world.Stack(source, 0, 3);
             world.Stack(source, 1, 3);
 
+            // What Inventory.MoveItem sends, through the send path the dump logs.
+            void Move(int sourceSlot, int targetSlot)
+            {
+                var lease = HNetworkManager.Instance.BitStreamPool.GetNonBufferedRPCLease();
+                lease.Stream.Write(source.networkView.viewID);
+                lease.Stream.Write(targetSlot);
+                lease.Stream.Write(sourceSlot);
+                target.RPCS("RPCMoveItem", RPCMode.Server, true, lease);
+            }
             Assert.Contains("Set crpcl to 1", world.Server.Run("crpcl 1"));
-            Move(target, source, 0, 2);
+            Move(0, 2);
             world.Server.Frames(201);
             string dump = world.Server.Log.Last(l => l.StartsWith("RPC dump:"));
             Assert.Contains("S 10 RPCMoveItem", dump);
@@ -112,21 +130,15 @@ public class NetworkTests
 
             world.Server.Run("crpcl 0");
             int before = world.Server.Log.Count(l => l.StartsWith("RPC dump:"));
-            Move(target, source, 1, 3);
+            Move(1, 3);
             world.Server.Frames(201);
             Assert.Equal(before, world.Server.Log.Count(l => l.StartsWith("RPC dump:")));
         }
     }
 
     /// <summary>What Inventory.MoveItem sends from a client.</summary>
-    internal static void Move(Inventory target, Inventory source, int sourceSlot, int targetSlot)
-    {
-        var lease = HNetworkManager.Instance.BitStreamPool.GetNonBufferedRPCLease();
-        lease.Stream.Write(source.networkView.viewID);
-        lease.Stream.Write(targetSlot);
-        lease.Stream.Write(sourceSlot);
-        target.RPCS("RPCMoveItem", RPCMode.Server, true, lease);
-    }
+    internal static void Move(NetworkPlayer from, Inventory target, Inventory source, int sourceSlot, int targetSlot) =>
+        Peer.Send(from, target, "RPCMoveItem", source.networkView.viewID, targetSlot, sourceSlot);
 
     [Fact]
     public void RpcForAPlayerIsHandedToULinkFramedWithItsReliabilityAndReachesTheSameRpcFromThatPlayer()
@@ -209,9 +221,10 @@ public class NetworkPoolTests
                 var manager = HNetworkManager.Instance;
                 var first = manager.NetInstantiate(config, new Vector3(1, 0, 0), Quaternion.identity).GetComponent<HNetworkView>();
                 var sync = first.GetComponent<BasicPositionSync>();
-                sync.RPC("SyncPos", RPCMode.Server, new Vector3(2, 0, 0), Quaternion.identity, Vector3.one);
+                // What FixedUpdate sends from the server.
+                Peer.Send(NetworkPlayer.server, sync, "SyncPos", new Vector3(2, 0, 0), Quaternion.identity, Vector3.one);
                 Assert.Equal(2f, first.transform.position.x);
-                sync.RPC("SyncPos", RPCMode.Server, new Vector3(3, 0, 0), Quaternion.identity, Vector3.one * 2);
+                Peer.Send(NetworkPlayer.server, sync, "SyncPos", new Vector3(3, 0, 0), Quaternion.identity, Vector3.one * 2);
                 Assert.Equal(new Vector3(3, 0, 0), first.transform.position);
                 Assert.Equal(Vector3.one * 2, first.transform.localScale);
 
