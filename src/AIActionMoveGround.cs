@@ -85,6 +85,7 @@ public class AIActionMoveGround : AIBaseAction, IIntentionMove
 		_dotToTarget = Vector2.Dot(toGo.normalized.xz(), this._entity.transform.forward.xz());
 
 		toGo.Normalize();
+		_controlAdapter.MoveTowards(_targetPosition, _urgency);
 
 		_backwardMoveCount = 0;
 

@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.AI;
 
 /// <summary>
-/// Plans a NavMesh path to the target and follows it corner by corner, each corner through a move
-/// child. Without a path the creature stays where it is and the navigation is impossible.
+/// Plans a NavMesh path to the target and follows it corner by corner, each corner through move
+/// children whose legs stay within the move's reach. Without a path the creature stays where it
+/// is and the navigation is impossible.
 /// </summary>
 [Pool(100, false)]
 public class AIActionNavigateGround : AIBaseAction, IIntentionNavigate
@@ -14,6 +15,11 @@ public class AIActionNavigateGround : AIBaseAction, IIntentionNavigate
     private float _distanceTolerance;
     private Vector3 _targetPosition;
     private EAIIntentionUrgency _urgency;
+    private Vector3 _legEnd;
+
+    // The move gives up past about 22.4 units (500 squared) from where it measures, so a leg is
+    // at most 20.
+    private const float _legLength = 20f;
 
     public Vector3 Target
     {
@@ -46,7 +52,8 @@ public class AIActionNavigateGround : AIBaseAction, IIntentionNavigate
                 return EThinkSpeed.Frame;
             }
 
-            moveAction.SetData(_corners[_nextCorner], _distanceTolerance, _urgency);
+            _legEnd = Vector3.MoveTowards(_entity.TrackedObject.GetCachedPosition(), _corners[_nextCorner], _legLength);
+            moveAction.SetData(_legEnd, _distanceTolerance, _urgency);
             _childAction = moveAction;
         }
 
@@ -56,7 +63,11 @@ public class AIActionNavigateGround : AIBaseAction, IIntentionNavigate
         {
             case EAIActionStatus.Completed:
                 DestroyAction(_childAction);
-                _nextCorner++;
+                // A corner is passed only by the leg that ended on it.
+                if (_legEnd == _corners[_nextCorner])
+                {
+                    _nextCorner++;
+                }
                 return EThinkSpeed.Frame;
             case EAIActionStatus.Impossible:
                 GiveUp();

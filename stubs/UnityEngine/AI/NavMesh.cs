@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AI (NavMesh, NavMeshPath, NavMeshPathStatus, NavMeshObstacle) and the NavMeshComponents package's NavMeshSurface: no navigation mesh is baked, so no path is ever found.
+// Stand-in for UnityEngine.AI (NavMesh, NavMeshPath, NavMeshPathStatus, NavMeshObstacle) and the NavMeshComponents package's NavMeshSurface: no navigation mesh is baked; the world stand-in is flat and physics queries hit nothing, so a path is the straight line from source to target.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -15,12 +15,12 @@ namespace UnityEngine.AI
 	{
 		public const int AllAreas = -1;
 
-		/// <summary>No navigation mesh exists: the path is cleared to invalid and false returned.</summary>
+		/// <summary>On flat open ground the path is complete, its corners the source and the target.</summary>
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
 		{
-			path.corners = new Vector3[0];
-			path.status = NavMeshPathStatus.PathInvalid;
-			return false;
+			path.corners = new[] { sourcePosition, targetPosition };
+			path.status = NavMeshPathStatus.PathComplete;
+			return true;
 		}
 	}
 
