@@ -92,25 +92,29 @@ public class CreatureTests
 
     #region AI creatures (H13)
 
-    /// <summary>A ground creature with the given intention mapping, brought to life as the network brings it.</summary>
+    /// <summary>A ground creature with the given intention mapping and the view and waypoint movement its prefab walks
+    /// with, brought to life as the network brings it.</summary>
     static AIEntity GroundCreature<TMapping>(HeadlessServer server) where TMapping : Component
     {
         server.Frames(1);
         var creature = new GameObject("Creature");
         creature.SetActive(false);
+        creature.AddComponent<HNetworkView>();
         creature.AddComponent<MemoryObject>();
         creature.AddComponent<AIPerception>();
-        creature.AddComponent<NetMovementDeterministicWaypointCommon>();
+        creature.AddComponent<NetMovementDeterministicWaypointServer>();
         creature.AddComponent<AIControlAdapterGroundMovement>();
         creature.AddComponent<TMapping>();
         var entity = creature.AddComponent<AIEntity>();
         creature.SetActive(true);
-        entity.OnNetInstantiate();
+        creature.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
         return entity;
     }
 
-    static object CurrentIntention(AIEntity entity) =>
-        typeof(AIEntity).GetField("CurrentIntention", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(entity);
+    static object Read(System.Type type, object owner, string field) =>
+        type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+
+    static object CurrentIntention(AIEntity entity) => Read(typeof(AIEntity), entity, "CurrentIntention");
 
     [Fact]
     public void GroundCreatureExploresThroughTheNavigateActionWhenItsHighestPriorityIsExplore()
@@ -119,12 +123,21 @@ public class CreatureTests
         {
             var entity = GroundCreature<AIActionMappingGroundCreatureHostile>(server);
 
-            // Both loops start within a second; explore (0.2) ties rest (0.2) and comes first, threats are 0.
-            server.Frames(60);
+            // Both loops start within two seconds; explore (0.2) ties rest (0.2) and comes first, threats are 0. Its
+            // first navigate action heads for a point up to 141 units away, over open ground.
+            object navigate = null;
+            for (int frame = 0; frame < 60 && navigate == null; frame++)
+            {
+                server.Frames(1);
+                navigate = CurrentIntention(entity) is AIActionExploreGround explore ? Read(typeof(AIBaseAction), explore, "_childAction") : null;
+            }
+            var target = Assert.IsAssignableFrom<IIntentionNavigate>(navigate).Target;
+            float before = Vector3.Distance(entity.Transform.position, target);
+            server.Frames(20);
 
-            Assert.IsType<AIActionExploreGround>(CurrentIntention(entity));
-            // Each explore think creates a navigate action; with no navmesh path it gives up, and nothing throws.
-            Assert.DoesNotContain(server.Log, line => line.Contains("Exception"));
+            // A unit or more closer, unless it started within the 2 units its move counts as arrived.
+            Assert.True(Vector3.Distance(entity.Transform.position, target) < Mathf.Max(before - 1f, 2f));
+            Assert.DoesNotContain(server.Log, line => line.Contains("Gave up on move action") || line.Contains("Exception"));
         }
     }
 
@@ -139,7 +152,10 @@ public class CreatureTests
             server.Frames(60);
 
             Assert.IsType<AIActionMaintainNutrition>(CurrentIntention(entity));
-            // Each nutrition think creates the find-food action; with no food perceived it is impossible, and nothing throws.
+            // Each nutrition think creates the find-food action; with no food perceived it is impossible, and nutrition
+            // hands it back to the pool in the same think.
+            var pool = (System.Collections.IDictionary)Read(typeof(ClassInstancePool), ClassInstancePool.Instance, "_classPool");
+            Assert.Contains((System.Collections.Generic.Queue<object>)pool[typeof(AIActionFindFood)], action => ((IAIIntention)action).GetStatus() == EAIActionStatus.Impossible);
             Assert.DoesNotContain(server.Log, line => line.Contains("Exception"));
         }
     }
