@@ -46,7 +46,7 @@ public class CraftingTests
         setup?.Invoke(machine);
         world.Host(pocket == null ? new[] { storage } : new[] { storage, pocket });
         // A joined player (with a session) where the machine pays into a pocket; otherwise a bare peer.
-        var player = pocket == null ? new NetworkPlayer(7) : Network.AcceptConnection("10.0.0.5", Lobby.Bob, world.Server.Ticket(Lobby.Bob, Lobby.Bob), "Bob");
+        var player = pocket == null ? new NetworkPlayer(7) : world.Server.Connect();
         var entity = new GameObject("Player");
         entity.SetActive(false);
         entity.AddComponent<PlayerStatManager>();

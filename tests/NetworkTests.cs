@@ -60,7 +60,7 @@ public sealed class ItemWorld : IDisposable
     /// <summary>A joined player with a living entity, owning the storages as a client owns its own inventories.</summary>
     public NetworkPlayer Owner(params Inventory[] storages)
     {
-        var player = Network.AcceptConnection("10.0.0.5", Lobby.Bob, Server.Ticket(Lobby.Bob, Lobby.Bob), "Bob");
+        var player = Server.Connect();
         player.localData = new GameObject("Player", typeof(PlayerStatManager));
         foreach (var storage in storages) storage.networkView.Owner = player;
         return player;

@@ -30,7 +30,7 @@ public sealed class Lobby : IDisposable
 
     /// <summary>Joins with a ticket carrying steamId, whose licence Steam says owner owns (the player itself unless named).</summary>
     public NetworkPlayer Connect(ulong steamId = Bob, string name = "Bob", ulong? owner = null) =>
-        Network.AcceptConnection("10.0.0.5", steamId, Server.Ticket(steamId, owner ?? steamId), name);
+        Server.Connect(steamId, name, owner);
 
     /// <summary>The client's RPCClientReady, sent once it has loaded the level.</summary>
     public void Ready(NetworkPlayer player) => Peer.Send(player, Game, "RPCClientReady");
