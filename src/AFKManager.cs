@@ -62,6 +62,8 @@ public class AFKManager : Singleton<AFKManager>, IPlayerSpawnedCallback, IPlayer
         }
         if (session.WorldPlayerEntity == null)
         {
+            _trackedSessions.Remove(session);
+            _playerMemoryObjects.Remove(session);
             return;
         }
         MemoryObjectPlayer memoryPlayer = session.WorldPlayerEntity.GetComponent<MemoryObjectPlayer>();
@@ -92,7 +94,7 @@ public class AFKManager : Singleton<AFKManager>, IPlayerSpawnedCallback, IPlayer
                     continue;
                 
                 MemoryObjectPlayer mem;
-                if (!_playerMemoryObjects.TryGetValue(session, out mem))
+                if (!_playerMemoryObjects.TryGetValue(session, out mem) || mem == null)
                 {
                     Debug.LogError("Failed to get memory object mapping for session! " + session.Identity.Name);
                     continue;
