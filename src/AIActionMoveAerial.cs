@@ -28,6 +28,7 @@ public class AIActionMoveAerial : AIBaseAction, IIntentionMove
         if (!_entity || _entity.Equals(null))
         {
             _status = EAIActionStatus.Completed;
+            return EThinkSpeed.Frame;
         }
 
         // Must run before the tolerance check and Steer, which both read the fresh distance and
