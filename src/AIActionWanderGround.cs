@@ -59,6 +59,10 @@ internal class AIActionWanderGround : AIBaseAction, IIntentionWander
 		Vector3 diff = catPosition + new Vector3(Random.Range(-100, 100), 500, Random.Range(-100, 100));
 		// The point is snapped to ground height so navigation targets the surface.
 		diff = new Vector3(diff.x, _entity.HeightTester.GetHeightAt(diff.xz()), diff.z);
+
+		if (float.IsNaN(diff.y))
+			return null;
+
 		IIntentionNavigate nav = this.CreateAction<IIntentionNavigate>();
 
 		if (nav == null)
