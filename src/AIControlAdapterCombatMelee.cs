@@ -37,9 +37,8 @@ public class AIControlAdapterCombatMelee : HurtMonoBehavior, IAIControlCombatAda
         if (distanceSqr > AttackRange * AttackRange)
             return;
 
-        // Vector2.Angle drops the z components, so the facing check compares only x and y of both
-        // vectors.
-        var angle = Vector2.Angle(distanceVector, this.transform.forward);
+        // The facing check compares both vectors projected onto the ground plane (x and z).
+        var angle = Vector3.Angle(new Vector3(distanceVector.x, 0f, distanceVector.z), new Vector3(this.transform.forward.x, 0f, this.transform.forward.z));
         if (angle > RestrictAngle)
             return;
 
