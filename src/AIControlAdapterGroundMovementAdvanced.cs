@@ -267,8 +267,8 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
 
     /// <summary>
     /// Casts from one unit above the creature's feet along the offset to targetPosition, up to 500
-    /// units. Returns true when nothing is hit, when the hit is the target, or when another
-    /// collider lies closer than targetPosition.
+    /// units. Returns true when nothing is hit, when the hit is the target, or when the first
+    /// collider hit lies beyond targetPosition.
     /// </summary>
     public bool LOSCheck(Vector3 targetPosition, GameObject target)
     {
@@ -280,9 +280,9 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
             var isTarget = raycastHit.collider.gameObject == target;
             if (!isTarget && raycastHit.distance < diff.magnitude)
             {
-                return true;
+                return false;
             }
-            return isTarget;
+            return true;
         }
         return true;
     }
