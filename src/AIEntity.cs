@@ -138,7 +138,10 @@ public class AIEntity : HurtMonoBehavior
         {
             ReEvaluatePriorities();
         }
-        CurrentIntention.Think(0.1f);
+        if (CurrentIntention != null)
+        {
+            CurrentIntention.Think(0.1f);
+        }
     }
 
     /// <summary>
