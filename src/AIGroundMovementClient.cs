@@ -70,7 +70,7 @@ public class AIGroundMovementClient : NetworkEntityComponentBase
 				}
 				else
 				{
-                    _attackBehavior.AttackClient(position + Vector3.forward * 2f + Vector3.up);
+                    _attackBehavior.AttackClient(position + _transform.forward * 2f + Vector3.up);
 				}
 				_timeTillReady = 1f;
 				_pathMovement.TargetLock = null;
