@@ -53,8 +53,8 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
     }
 
     /// <summary>
-    /// Results are keyed by squared distance; equal distances get 0.01 added until the key is
-    /// unique, because SortedList rejects duplicate keys.
+    /// Results are keyed by squared distance; equal distances get a small step (0.01, larger at
+    /// long range) added until the key is unique, because SortedList rejects duplicate keys.
     /// </summary>
     public SortedList<float, AIIRelationshipSingular> GetNearestRelationships(ERelationshipTag objectClass, float range)
     {
@@ -75,7 +75,7 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
                         float sqrMagnitude = (current.Value.LastKnownPosition - this._transform.position).sqrMagnitude;
                         while (sortedList.ContainsKey(sqrMagnitude))
                         {
-                            sqrMagnitude = sqrMagnitude + 0.01f;
+                            sqrMagnitude = sqrMagnitude + Mathf.Max(0.01f, sqrMagnitude * 1e-6f);
                         }
                         sortedList.Add(sqrMagnitude, relationship);
                     }
@@ -264,7 +264,7 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
             relationship = this._singularRelationships[uID];
             // Sentiment decays toward zero by a thousandth of itself, e.g. 200 gives -0.2; values
             // whose size is below 10 are left alone.
-            float num = (relationship.CurrentSentiment >= 0f) ? -(relationship.CurrentSentiment / 1000f) : relationship.CurrentSentiment / 1000f;
+            float num = -(relationship.CurrentSentiment / 1000f);
             if (Mathf.Abs(relationship.CurrentSentiment) < 10f)
             {
                 num = 0f;
