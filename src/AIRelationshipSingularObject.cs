@@ -18,9 +18,13 @@ public sealed class AiRelationshipSingularObject : AIRelationshipSingularSimple
 
         if (isPerceived)
         {
-            // The tracked object is looked up without a null check, unlike in the creature
+            // The tracked object is looked up with a null check, as in the creature
             // relationship.
-            _lastKnownPosition = Singleton<EntityTracker>.Instance.GetObjectByUID(_uid).GetCachedPosition();
+            var trackedObject = Singleton<EntityTracker>.Instance.GetObjectByUID(_uid);
+            if (trackedObject != null)
+            {
+                _lastKnownPosition = trackedObject.GetCachedPosition();
+            }
         }
 
         _sentiment = Mathf.Clamp(_sentiment, -100f, 100f);
