@@ -114,6 +114,10 @@ public class AOTTemplate
 		// Write errors are logged with the path and text and not rethrown.
 		try
 		{
+			if ( File.Exists( _outputPath ) )
+			{
+				File.SetAttributes( _outputPath, FileAttributes.Normal );
+			}
 			File.WriteAllText( _outputPath, result );
 			File.SetAttributes( _outputPath, FileAttributes.ReadOnly );
 		}
@@ -133,7 +137,7 @@ public class AOTTemplate
 	{
 		GenerateWarningString();
 		// All partial declarations of a type must agree in kind, so interfaces get interface here.
-		Append( "public partial {1} {0}", _type.Name, (_type.IsInterface == false ? "class" : "interface") );
+		Append( "public partial {1} {0}", _type.Name, (_type.IsInterface == false ? (_type.IsValueType ? "struct" : "class") : "interface") );
 		Append( "{" );
 	}
 
@@ -195,7 +199,7 @@ public class AOTTemplate
 
 		if ( _type.BaseType != null )
 		{
-			var baseType = _type.BaseType.GetMethod( functionname, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance );
+			var baseType = Array.Find( _type.BaseType.GetMethods( BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance ), m => m.Name == functionname && ( argTypes == null || m.GetParameters().Length == argTypes.Length ) );
 
 
 			if ( argTypes != null && baseType != null )
