@@ -37,6 +37,7 @@ public class AirDropMachine : HurtMonoBehavior {
             return;
         }
 
+        bool firstLanding = this._parachuteOut;
         if(this.DestroyOnLanding) {
             Singleton<HNetworkManager>.Instance.NetDestroy(networkView);
         } else if(this._parachuteOut) {
@@ -47,8 +48,8 @@ public class AirDropMachine : HurtMonoBehavior {
             RPC("SetParachute", uLink.RPCMode.OthersBuffered, false);
         }
 
-        // Runs on every server collision, not only the first, so each later contact spawns again.
-        if(this.SpawnOnLanding != null) {
+        // Runs only on the first landing contact while the parachute is still out.
+        if(firstLanding && this.SpawnOnLanding != null) {
             GameObject gameObject = this.SpawnOnLanding.Spawn(base.transform.position, base.transform.rotation, 1);
             if(gameObject != null) {
                 OnSpawn(gameObject);
