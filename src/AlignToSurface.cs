@@ -16,7 +16,7 @@ public class AlignToSurface : HurtMonoBehavior
         RaycastHit hit;
         if (Physics.Raycast(new Ray(this.transform.position, Direction), out hit, 10.0f, Mask))
         {
-            transform.LookAt(hit.normal);
+            transform.LookAt(transform.position + hit.normal);
         }
 
         Destroy(this);
