@@ -19,11 +19,11 @@ public static class AnimationCurveExtensions
 		
 		// Each whole cycle shifts the curve by end minus start value; keys (0,0) and (2,1) at time
 		// 5 give 2 plus the curve at 1.
-		var cycles = time / keyTimeDelta;
+		var cycles = (time - start.time) / keyTimeDelta;
 		var valueDelta = end.value - start.value;
 
 		// current loop / cycle * delta
-		var curveOffsetValue = (int)cycles * valueDelta;
+		var curveOffsetValue = Mathf.Floor(cycles) * valueDelta;
 		
 		// check which direction
 		int dir = 1;
