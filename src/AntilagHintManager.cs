@@ -86,9 +86,9 @@ public class AntilagHintManager : SingletonSlowUpdater<AntilagHintManager>
         {
             EventHitboxHint dequeued = _expireQueue.Dequeue();
             EventHitboxHint queued;
-            // A later hint with the same hash overwrites the entry in the dictionary. Expiring the
-            // older queued hint then removes and releases the newer one.
-            if (this._hintLookup.TryGetValue(dequeued.Hash, out queued))
+            // A later hint with the same hash overwrites the entry in the dictionary, so only the
+            // entry that is still this queued hint is removed and released.
+            if (this._hintLookup.TryGetValue(dequeued.Hash, out queued) && ReferenceEquals(queued, dequeued))
             {
                 this._hintLookup.Remove(dequeued.Hash);
                 Singleton<ClassInstancePool>.Instance.ReleaseInstanceExplicit<EventHitboxHint>(queued);
