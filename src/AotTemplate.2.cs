@@ -229,7 +229,7 @@ public class AotTemplate<T>
         niceTypeName = niceTypeName.Replace("&", string.Empty);
 
         var nameSpace = t.Namespace;
-        if (!string.IsNullOrEmpty(nameSpace))
+        if (!string.IsNullOrEmpty(nameSpace) && !t.IsNested)
         {
             niceTypeName = string.Format("{0}.{1}", nameSpace, niceTypeName);
         }
@@ -283,7 +283,7 @@ public class AotTemplate<T>
             returnType = typeof(void);
         }
 
-        var niceReturnType = GetNiceTypeName(returnType);
+        var niceReturnType = returnType == typeof(void) ? "void" : GetNiceTypeName(returnType);
         if (returnType.IsGenericType)
         {
             niceReturnType = GetNiceGenericTypeDefinition(returnType);
