@@ -35,6 +35,7 @@ public static class AttachmentPointTypeManager
             _typeIDMapping.Add(i, values[i]);
             _integralTypeKeys.Add(values[i]);
         }
+        Load();
     }
 
     public static string Get(ushort id)
@@ -58,23 +59,38 @@ public static class AttachmentPointTypeManager
     }
 
     /// <summary>
-    /// The new id is the count before adding, but the returned value is the count after, one higher
-    /// than the assigned id. Duplicate keys are not checked here.
+    /// The new id is one more than the highest id in use, and is the returned value.
+    /// Duplicate keys are not checked here.
     /// </summary>
     public static ushort AddNewTypeEditor(string typeKey, bool save)
     {
-        _typeIDMapping.Add((ushort)_typeIDMapping.Count, typeKey);
+        ushort id = NextId();
+        _typeIDMapping.Add(id, typeKey);
         if (save)
         {
             Save();
         }
         _customTypeKeys.Add(typeKey);
-        return (ushort)_typeIDMapping.Count;
+        return id;
+    }
+
+    private static ushort NextId()
+    {
+        ushort next = 0;
+        var enumerator = _typeIDMapping.GetFirstEnumerator();
+        while (enumerator.MoveNext())
+        {
+            if (enumerator.Current.Key >= next)
+            {
+                next = (ushort)(enumerator.Current.Key + 1);
+            }
+        }
+        return next;
     }
 
     /// <summary>
     /// Adding an existing key returns that key's id instead of adding a second entry. As in
-    /// AddNewTypeEditor, a new key returns one more than the id it was given.
+    /// AddNewTypeEditor, a new key returns the id it was given.
     /// </summary>
     public static ushort AddNewType(string typeKey)
     {
@@ -85,10 +101,11 @@ public static class AttachmentPointTypeManager
         }
 
         UnityEngine.Debug.Log(string.Format("Added custom type {0}", typeKey));
-        // Ids come from the current count, so after a removal a new id can equal one still in use.
-        _typeIDMapping.Add((ushort)_typeIDMapping.Count, typeKey);
+        // Ids follow the highest id in use, so a new id never equals one still in use.
+        ushort id = NextId();
+        _typeIDMapping.Add(id, typeKey);
         _customTypeKeys.Add(typeKey);
-        return (ushort)_typeIDMapping.Count;
+        return id;
     }
 
     public static bool IsInbuiltType(string key)
