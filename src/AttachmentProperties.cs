@@ -23,6 +23,7 @@ public class AttachmentProperties
     /// </summary>
     public AttachmentProperties(uLink.BitStream stream)
     {
+        this.Color = StructureRenderer.DefaultColor;
         this.DeployTime = Time.time;
         if (uLink.Network.isServer || !ConstructionManager.Instance.BuildCompleted)
         {
