@@ -42,11 +42,20 @@ public class BakeJobCache
 	}
 
 	/// <summary>
-	/// Clears the maps on disconnect but leaves the queue and meshes untouched, then seeds the
+	/// Destroys the cached meshes and clears the maps and queue on disconnect, then seeds the
 	/// empty entry again.
 	/// </summary>
 	private static void Teardown()
 	{
+		foreach (var _cachedMesh in _meshLookup.Values)
+		{
+			if (_cachedMesh != null)
+			{
+				UnityEngine.Object.Destroy(_cachedMesh);
+			}
+		}
+
+		_keyQueue.Clear();
 		_meshLookup.Clear();
 		_keyLookup.Clear();
 		_configLookup.Clear();
