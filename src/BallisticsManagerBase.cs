@@ -70,7 +70,7 @@ public abstract class BallisticsManagerBase : Singleton<BallisticsManagerBase> {
 
     /// <summary>
     /// Offsets are in a unit range: the fans span -0.5 to 0.5, so 3 projectiles give -0.5, 0, 0.5.
-    /// Fan has no branch here and returns an empty list for counts above 1.
+    /// Fan uses the same offsets as HorizontalFan.
     /// </summary>
     private List<Vector3> GeneratePattern(EProjectileScatterPattern pattern, int projectileCount) {
         var result = new List<Vector3>(projectileCount);
@@ -93,7 +93,7 @@ public abstract class BallisticsManagerBase : Singleton<BallisticsManagerBase> {
             }
         }
 
-        if (pattern == EProjectileScatterPattern.HorizontalFan) {
+        if (pattern == EProjectileScatterPattern.HorizontalFan || pattern == EProjectileScatterPattern.Fan) {
             for (var i = 0; i < projectileCount; i++) {
                 result.Add(new Vector3(0, -0.5f + (1.0f / (projectileCount - 1)) * i, 0));
             }
