@@ -80,15 +80,15 @@ public class BallisticsManagerClient : BallisticsManagerBase {
     }
 
     /// <summary>
-    /// The count is written as a byte, so values of 256 or more wrap, while the loop still writes
-    /// up to 256 entries; the reader has to agree on this.
+    /// The count is written as a byte, so at most 255 entries are written and the count matches
+    /// the number of entries that follow.
     /// </summary>
     public override void WriteEventHints(uLink.BitStream stream, int messageTime) {
-        stream.WriteByte((byte)EventHints.Count);
-        if (EventHints.Count > 256) {
+        stream.WriteByte((byte)Math.Min(EventHints.Count, 255));
+        if (EventHints.Count > 255) {
             Debug.LogWarning("Too many hints for frame " + EventHints.Count);
         }
-        for (int i = 0; i < EventHints.Count && i < 256; i++) {
+        for (int i = 0; i < EventHints.Count && i < 255; i++) {
             var hint = EventHints[i];
             stream.WriteHNetworkViewID(hint.ViewId);
             // Entity time is sent relative to messageTime and biased by 128, so differences from
