@@ -29,12 +29,12 @@ public class BanManager : Singleton<BanManager>
         {
             MasterServerInterface.ReqGetGlobalBanList req = new MasterServerInterface.ReqGetGlobalBanList();
             yield return StartCoroutine(MasterServerInterface.GetGlobalBanlist(req));
-            // A failed fetch ends the loop. The last fetched global list stays in use and is not
-            // refetched.
+            // A failed fetch keeps the last fetched global list in use until the next attempt.
             if (!req.Success)
             {
                 Debug.LogError("Failed to fetch global ban list!");
-                yield break;
+                yield return new WaitForSeconds(120);
+                continue;
             }
             _globalBans.Clear();
             var addresses = req.BanList.Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
