@@ -210,7 +210,8 @@ public abstract class BaseMachine<T> : SlowUpdaterRefTracked<T>, IMachine, IComp
 
 	protected virtual void OnPowerSet() {
 
-		this.InvalidateServer();
+		if (Network.isServer)
+			this.InvalidateServer();
 
 	}
 
