@@ -29,7 +29,7 @@ public class BinaryEffectPrefabBiomeValidator : ConstructionPrefabValidatorBase
 			Debug.LogError("Failed to get stats!");
 			return false;
 		}
-		return !entityStats.HasBinaryEffect(this.Effect) || this.RestrictionMode != BinaryEffectPrefabBiomeValidator.Mode.PreventsBuilding;
+		return entityStats.HasBinaryEffect(this.Effect) == (this.RestrictionMode == BinaryEffectPrefabBiomeValidator.Mode.AllowsBuilding);
 	}
 	
 	public override void AddAttachment(IConstructionAttachment attachment)
