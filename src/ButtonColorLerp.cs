@@ -60,6 +60,7 @@ public class ButtonColorLerp : HurtMonoBehavior, IPointerEnterHandler, IPointerE
 	{
 		if (!DoButtonCheck()) return;
 		_isMouseDown = false;
+		Invalidate();
 	}
 
 	public void Invalidate()
