@@ -34,7 +34,7 @@ public class CameraWaterCollider : MonoBehaviour, IWaterLevelProvider {
 	
 	private void Update() {
 		Camera worldCamera = Singleton<WorldCamera>.Instance.Camera;
-        Vector3 ourPos = transform.position + transform.rotation * Rect.center;
+        Vector3 ourPos = transform.position + transform.rotation * Rect.center.x0z();
 		
 		Vector3 delta = ourPos - worldCamera.transform.position;
 		// Distance is compared squared against the diagonal. A level of 0 is always reported so
