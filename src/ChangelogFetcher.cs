@@ -10,7 +10,7 @@ public class ChangelogFetcher : Singleton<ChangelogFetcher>
     }
 
     /// <summary>
-    /// Opening the window before the request finishes would parse null data.
+    /// Opening the window before the request finishes shows no entries until it is opened again.
     /// </summary>
     public IEnumerator FetchUpdates()
     {

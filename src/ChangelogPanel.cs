@@ -100,23 +100,29 @@ public class ChangeLogWindow : SimpleWindow<ChangeLogWindow>
     /// </summary>
     private IEnumerator UpdateChangelog(string data)
     {
+        if (data == null)
+        {
+            yield break;
+        }
+
         var lines = data.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
         LoadingSprite.SetActive(true);
         ChangeLog? currentChangeLog = null;
         int changelogCounter = 0;
 
-        for (int i = 0; i < lines.Length; i++)
+        // One pass past the last line, with no line, writes out the final patch.
+        for (int i = 0; i <= lines.Length; i++)
         {
-            string line = lines[i];
+            string line = i < lines.Length ? lines[i] : null;
 
             // Empty lines were removed by the split, so line[0] always exists.
-            if (line[0] == '$')
+            if (line == null || line[0] == '$')
             {
-                if (line.Contains("$VERSION"))
+                if (line == null || line.Contains("$VERSION"))
                 {
-                    // A patch is written out only when the next $VERSION header appears, so the
-                    // final patch in the data is never shown.
+                    // A patch is written out when the next $VERSION header appears, or after
+                    // the last line.
                     if (currentChangeLog != null)
                     {
                         ChangelogPatchEntry entry;
@@ -126,9 +132,6 @@ public class ChangeLogWindow : SimpleWindow<ChangeLogWindow>
                             newEntry.transform.SetParent(Container);
                             _patchEntries.Add(newEntry);
                             entry = _patchEntries[changelogCounter];
-                            // The counter only advances when a new entry is created; reused
-                            // entries keep the counter where it was.
-                            changelogCounter++;
                             yield return null;
                         }
                         else
@@ -138,9 +141,11 @@ public class ChangeLogWindow : SimpleWindow<ChangeLogWindow>
 
                         entry.gameObject.SetActive(true);
                         entry.SetData(currentChangeLog.Value);
+                        changelogCounter++;
                     }
 
-                    currentChangeLog = new ChangeLog(line);
+                    if (line != null)
+                        currentChangeLog = new ChangeLog(line);
                 }
                 else if (currentChangeLog != null)
                 {
@@ -171,7 +176,7 @@ public class ChangeLogWindow : SimpleWindow<ChangeLogWindow>
             _patchEntries[i].gameObject.SetActive(false);
         }
 
-        // Throws if no patch was written, for example when no data has arrived yet.
+        // Throws if no patch was written, for example when the data holds no $VERSION header.
         _patchEntries[0].Expand();
 
         // The newest patch's date drives NeedsCheck.
@@ -182,6 +187,15 @@ public class ChangeLogWindow : SimpleWindow<ChangeLogWindow>
     public void SetData(string data)
     {
         _rawData = data;
+
+        foreach (string line in data.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+        {
+            if (line[0] == '$' && line.Contains("$VERSION"))
+            {
+                LastUpdated = new ChangeLog(line).PatchDate;
+                break;
+            }
+        }
     }
 
     public void CollapseAll(ChangelogPatchEntry exclude)
