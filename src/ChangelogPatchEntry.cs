@@ -66,7 +66,7 @@ public class ChangelogPatchEntry : HurtMonoBehavior
         this.BottomSpacer.gameObject.SetActive(true);
         // The note line is shown only when it has text.
         this.PatchnoteText.gameObject.SetActive(!string.IsNullOrEmpty(PatchnoteText.text));
-        for (int i = 0; i < _texts.Count; i++)
+        for (int i = 0; i < _texts.Count && i < Log.ChangeNotes.Count; i++)
         {
             _texts[i].gameObject.SetActive(true);
         }
