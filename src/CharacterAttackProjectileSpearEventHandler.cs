@@ -7,10 +7,9 @@ public class CharacterAttackProjectileSpearEventHandler : EquipEventHandlerBase,
 	{
 		CharacterAttackConfiguration attackConfiguration = data.Session.Handler.RefCache.AttackConfiguration;
 
-		// Fires on every source except client replay and the server tick, so a replayed tick never
+		// Fires on every source except client replay, so a replayed tick never
 		// spawns a second projectile.
-		if (data.Session.ExecutionSource != EEventExecutionSource.ReplayTickClient
-			&& data.Session.ExecutionSource != EEventExecutionSource.StandardTickServer)
+		if (data.Session.ExecutionSource != EEventExecutionSource.ReplayTickClient)
 		{
 			attackConfiguration.ProjectilePowerScale = 1f;
 			attackConfiguration.FireProjectile(data, 1, this);
