@@ -195,7 +195,7 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 				Quaternion quaternion = transform.rotation;
 				quaternion = Quaternion.Lerp(quaternion, _targetRotation, Mathf.Clamp(CurrentTurnSpeed, 0f, 1f));
 				CurrentVelocity = _controller.Move(CurrentVelocity, quaternion, time, CurrentTurnSpeed);
-				inputControls.DirectionVector = quaternion * Vector3.up;
+				inputControls.DirectionVector = quaternion * Vector3.forward;
 				InputControls = inputControls;
 			}
 		}
@@ -307,8 +307,8 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 	private void ApplyFriction()
 	{
 		// Friction factor is 1 - (speed/MaxAirSpeed)^2, e.g. speed 5 with MaxAirSpeed 10 gives
-		// 0.75; at or above MaxAirSpeed the factor reaches zero or goes negative.
-		CurrentFriction = 1f - Mathf.Pow(CurrentVelocity.magnitude / MaxAirSpeed, 2f);
+		// 0.75; at or above MaxAirSpeed the factor is zero.
+		CurrentFriction = Mathf.Clamp01(1f - Mathf.Pow(CurrentVelocity.magnitude / MaxAirSpeed, 2f));
 		CurrentVelocity *= CurrentFriction * (1f - CurrentBrakingPower);
 		Vector3 vector = Mathfx.QuakeClip(CurrentVelocity, transform.right, 1f);
 		CurrentVelocity = Vector3.Lerp(CurrentVelocity, new Vector3(vector.x, CurrentVelocity.y, vector.z), 0.5f);
