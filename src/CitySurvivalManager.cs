@@ -139,6 +139,11 @@ public class CitySurvivalManager : SlowUpdater {
 
 		// Up to 100 random tries for a marker with nothing on layer mask 65536 within 3 units;
 		// gives null if all of them are blocked.
+		if (markers.Count == 0) {
+
+			return null;
+
+		}
 		for (int i = 0; i < 100; i++) {
 
 			var choice = markers.Random();
