@@ -1416,6 +1416,8 @@ public class Clan : HurtMonoBehavior, IComponentSerializable
 			return;
 		}
 
+		if( newOwnerID == senderIdentity.SteamId.m_SteamID ) { AlertManager.Instance.GenericTextNotificationServer( "you already own this clan", info.sender ); return; }
+
 		if( Interface.CallHook( "OnClanTransfer", this, senderIdentity.ConnectedSession, targetIdentity.ConnectedSession ) != null ) { return; }
 
 		// The new owner is removed from both role sets so GetClanRank reaches the owner check and
