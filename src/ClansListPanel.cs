@@ -36,7 +36,7 @@ public class ClansListPanel : MonoBehaviour
 
     /// <summary>
     /// The parameters are swapped, so higher ClanPoints sort first. Ties on different clans return
-    /// -1 either way, so the order of equal-point clans is not stable.
+    /// 0, so the order of equal-point clans is not stable.
     /// </summary>
     private int Comparison(ClanListEntry y, ClanListEntry x)
     {
@@ -45,7 +45,7 @@ public class ClansListPanel : MonoBehaviour
             return 0;
         }
 
-        return x.GetBoundClan().ClanPoints <= y.GetBoundClan().ClanPoints ? -1 : 1;
+        return x.GetBoundClan().ClanPoints.CompareTo(y.GetBoundClan().ClanPoints);
     }
 
     private void ClearInstancedEntries()
