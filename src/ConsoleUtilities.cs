@@ -13,7 +13,7 @@ public static class ConsoleUtilities
 		}
 		List<string> list = new List<string>();
 		bool flag = false;
-		list.Add(command.Substring(0, num).Trim());
+		list.AddRange(command.Substring(0, num).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = num; i < command.Length; i++)
 		{
