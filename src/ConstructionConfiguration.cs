@@ -17,7 +17,7 @@ public class ConstructionConfiguration : ScriptableObject, ISerializationCallbac
 {
     [NonSerialized, AllowDerived]
     List<IConstructionConfigurationComponent> Components = new List<IConstructionConfigurationComponent>();
-    [HideInInspector]
+    [SerializeField, HideInInspector]
     List<DerivedComponentJsonDataRow> ComponentsJSON = new List<DerivedComponentJsonDataRow>();
 
     //
