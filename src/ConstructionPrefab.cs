@@ -302,6 +302,7 @@ public abstract class ConstructionPrefab : HurtMonoBehavior
         _hasCache = false;
 
         CurrentAttachments.Clear();
+        CurrentIdentifier = default(ConstructionAttachmentIdentifier);
         Mover.ResetInternal();
         foreach (var validator in _validators)
         {
