@@ -87,6 +87,7 @@ public class ConstructionPrefabServer : ConstructionPrefab
 			else if ((double)num >= 1.0)
 			{
 				Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Build Limit Reached", base.networkView.owner);
+				return false;
 			}
 		}
 		this.Mover.InvalidateServer();
