@@ -100,7 +100,7 @@ public class ConstructionPrefabVisualiser : HurtMonoBehavior, IConstructionPrefa
 		Vector3 vector = this.Mesh.Mesh.bounds.size;
 		vector.Scale(this.Mesh.Scale);
 		float scaleOffset = this.GetScaleOffset();
-		this._meshScaleAmount = new Vector3(vector.x * (1f - scaleOffset) / vector.x, vector.y * (1f - scaleOffset) / vector.y, vector.z * (1f - scaleOffset) / vector.z);
+		this._meshScaleAmount = new Vector3((vector.x != 0f) ? (vector.x * (1f - scaleOffset) / vector.x) : (1f - scaleOffset), (vector.y != 0f) ? (vector.y * (1f - scaleOffset) / vector.y) : (1f - scaleOffset), (vector.z != 0f) ? (vector.z * (1f - scaleOffset) / vector.z) : (1f - scaleOffset));
 	}
 	
 	public void ResetInternal()
