@@ -80,13 +80,12 @@ public struct ConstructionAttachmentIdentifier : IEquatable<ConstructionAttachme
     {
         unchecked
         {
-            // Null and empty hash differently here, while Equals treats null and empty as equal
-            // for two of the keys. Identifiers that compare equal that way can therefore produce
-            // different hashes.
-            int hashCode = (this.PrefabKey != null ? this.PrefabKey.GetHashCode() : 0);
+            // Null and empty hash the same for PrefabKey and MaterialKey, matching Equals, which
+            // treats null and empty as equal for those two keys.
+            int hashCode = (!string.IsNullOrEmpty(this.PrefabKey) ? this.PrefabKey.GetHashCode() : 0);
             hashCode = (hashCode*397) ^ (this.PlacementMode != null ? this.PlacementMode.GetHashCode() : 0);
             hashCode = (hashCode*397) ^ (this.SizeKey != null ? this.SizeKey.GetHashCode() : 0);
-            hashCode = (hashCode*397) ^ (this.MaterialKey != null ? this.MaterialKey.GetHashCode() : 0);
+            hashCode = (hashCode*397) ^ (!string.IsNullOrEmpty(this.MaterialKey) ? this.MaterialKey.GetHashCode() : 0);
             return hashCode;
         }
     }
