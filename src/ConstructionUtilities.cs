@@ -116,7 +116,7 @@ public static class ConstructionUtilities
 
     public static Int64 GetOwnerCellOffsetRaw(Vector3 position)
     {
-        return (Int64)(Mathf.RoundToInt(position.x) + OWNERSHIP_GRID_MAX + (Mathf.RoundToInt(position.y) + OWNERSHIP_GRID_MAX) * OWNERSHIP_UNSIGNED_GRID_MAX + (Mathf.RoundToInt(position.z) + OWNERSHIP_GRID_MAX) * OWNERSHIP_UNSIGNED_GRID_MAX_SQUARED);
+        return (Int64)(Mathf.RoundToInt(position.x) + OWNERSHIP_GRID_MAX + (Mathf.RoundToInt(position.y) + OWNERSHIP_GRID_MAX) * (Int64)OWNERSHIP_UNSIGNED_GRID_MAX + (Mathf.RoundToInt(position.z) + OWNERSHIP_GRID_MAX) * (Int64)OWNERSHIP_UNSIGNED_GRID_MAX_SQUARED);
     }
 
     public static StructureCell GetStructureCell(Vector3 position)
