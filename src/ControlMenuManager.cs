@@ -172,7 +172,6 @@ public class ControlMenuManager : HurtMonoBehavior
                 _currentAssigner.MapOverride = _keyboardMap;
                 // The assignment is aimed at the keyboard map whatever map the action used before.
                 // Apply deletes the old entry from the previous map.
-                result.elementMapId = _keyboardMap.id;
 
                 StopListeningForNewMapping(result);
                 SetDirty();
@@ -216,7 +215,6 @@ public class ControlMenuManager : HurtMonoBehavior
 
                 _currentAssigner.Override = mousePollResult.elementIdentifierName;
                 _currentAssigner.MapOverride = _mouseMap;
-                result.elementMapId = _mouseMap.id;
 
                 StopListeningForNewMapping(result);
                 SetDirty();
