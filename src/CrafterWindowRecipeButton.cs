@@ -95,6 +95,7 @@ public class CrafterWindowRecipeButton : MonoBehaviour, IPointerUpHandler, IEven
 	public void Show()
 	{
 		this._canvasGroup.alpha = 1f;
+		this._canvasGroup.blocksRaycasts = true;
 		this._layoutElement.ignoreLayout = false;
 	}
 
@@ -105,6 +106,7 @@ public class CrafterWindowRecipeButton : MonoBehaviour, IPointerUpHandler, IEven
 	public void Hide()
 	{
 		this._canvasGroup.alpha = 0f;
+		this._canvasGroup.blocksRaycasts = false;
 		this._layoutElement.ignoreLayout = true;
 	}
 }
