@@ -208,7 +208,7 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         int num3 = Physics.OverlapSphereNonAlloc(position, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
         // Hits on the body's own colliders are subtracted so only outside geometry blocks
         // standing.
-        for (int i = 0; i < num3; i++)
+        for (int i = num3 - 1; i >= 0; i--)
         {
             for (int j = 0; j < _localColliders.Length; j++)
             {
@@ -224,7 +224,7 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
             return false;
         }
         int num4 = Physics.OverlapSphereNonAlloc(vector, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
-        for (int k = 0; k < num4; k++)
+        for (int k = num4 - 1; k >= 0; k--)
         {
             for (int l = 0; l < _localColliders.Length; l++)
             {
@@ -240,7 +240,7 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
             return false;
         }
         int num5 = Physics.OverlapSphereNonAlloc(position3, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
-        for (int m = 0; m < num5; m++)
+        for (int m = num5 - 1; m >= 0; m--)
         {
             for (int n = 0; n < _localColliders.Length; n++)
             {
