@@ -57,6 +57,7 @@ public class CrosshairScope : HurtMonoBehavior, ICrosshair
             {
                 ActivateScope(focusedPlayer, reticle);
             }
+            _canvasGroup.alpha = 1f;
 
             var swayAmountAdjustment = 1f;
             
