@@ -41,7 +41,7 @@ public class DistanceGunfireFilter : SlowUpdater
         // in metres.
         _lowpassFilter.cutoffFrequency = (int)Mathf.Lerp(LowpassMin, LowpassMax, LowpassCurve.Evaluate(distance));
 
-        _highpassFilter.cutoffFrequency = Mathf.Lerp(HighpassMin, HighpassMax, LowpassCurve.Evaluate(distance));
+        _highpassFilter.cutoffFrequency = Mathf.Lerp(HighpassMin, HighpassMax, HighpassCurve.Evaluate(distance));
         return 3f;
     }
 }
