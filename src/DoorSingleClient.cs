@@ -25,7 +25,7 @@ public class DoorSingleClient : DoorSingle
 	{
 		this.IsOpen = isOpen;
 		this.SetState(isOpen);
-		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Close : EInteractionVerb.Open);
+		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Open : EInteractionVerb.Close);
 		// Sounds play only for changes under a second old, so buffered RPCs replayed on join stay
 		// silent.
 		if (NetworkTime.serverTime - networkTime < 1.0)
