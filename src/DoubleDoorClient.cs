@@ -25,7 +25,7 @@ public class DoubleDoorClient : DoubleDoor
 	{
 		this.IsOpen = isOpen;
 		this.SetState(isOpen);
-		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Close : EInteractionVerb.Open);
+		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Open : EInteractionVerb.Close);
 		// Filters out stale buffered calls so join-time replays stay quiet.
 		if (NetworkTime.serverTime - networkTime < 1.0)
 		{
