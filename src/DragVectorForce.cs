@@ -60,6 +60,6 @@ public class DragVectorForce : HurtMonoBehavior
         // Extra drag applies only while the force point moves against the rotated normal, e.g.
         // falling for an upward normal.
         if (vDotN < 0) // or > 0 if we swap vel and norm
-            _rigidbody.AddForceAtPosition(-DragForceNormal * vDotN * Multiplier, forcePoint);
+            _rigidbody.AddForceAtPosition(-(transform.rotation * DragForceNormal) * vDotN * Multiplier, forcePoint);
     }
 }
