@@ -110,7 +110,7 @@ public class EmoteManagerOwner : EmoteManagerCommon
             StopCoroutine(CurrentEmoteCoroutine);
         }
         
-        StartCoroutine(BeginEmote(Emotes.Data[index]));
+        CurrentEmoteCoroutine = StartCoroutine(BeginEmote(Emotes.Data[index]));
     }
     
     protected override void TickEmote()
