@@ -236,6 +236,31 @@ public class EmoteManagerServer : EmoteManagerCommon
     /// </summary>
     private void OnDisable()
     {
-        EndEmoteServer(true);
+        // Coroutines cannot start on an inactive object, so the end runs here directly.
+        if (CurrentlyEmoting)
+        {
+            CurrentlyEmoting = false;
+            CurrentlyExiting = true;
+
+            double exitTimer = NetworkTime.serverTime + CurrentEmote.ExitTime;
+
+            RemoveRPCsByName("RPCStartEmote");
+
+            this.RPC("RPCEndEmote", uLink.RPCMode.Others, exitTimer);
+        }
+
+        if (CurrentlyExiting)
+        {
+            if (CurrentEmoteCoroutine != null)
+            {
+                StopCoroutine(CurrentEmoteCoroutine);
+            }
+
+            IEnumerator reset = Reset(true, NetworkTime.serverTime);
+
+            while (reset.MoveNext())
+            {
+            }
+        }
     }
 }
