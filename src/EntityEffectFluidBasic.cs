@@ -187,7 +187,7 @@ public class EntityEffectFluidBasic : IEntityEffect, IRefCounted
 	public void Remove (EntityStats target, EntityEffectSourceData sourceData, EHitboxItem hitbox = EHitboxItem.None)
 	{
 		IEntityFluidEffect fluidEffect;
-		if ( hitbox == EHitboxItem.None )
+		if ( hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods )
 		{
 			fluidEffect = target.GetFluidEffect(EffectType);
 		}
