@@ -64,7 +64,7 @@ public class EntityEffectRaiseEvent : IEntityEffect, IRefCounted
     public IEntityEffect Clone()
     {
         // Clones the event data, so the copy does not share that event with the original.
-        return new EntityEffectRaiseEvent(_eventData.TryClone());
+        return new EntityEffectRaiseEvent(_eventData.TryClone()) { _raiseOnRemove = _raiseOnRemove };
     }
 
     private int _refCount;
