@@ -239,7 +239,10 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
                 _binaryEffects.Remove(_removedBinaryItems[i]);
             }
 
-            _removedBinaryItems.Clear();
+            if (!uLink.Network.isServer)
+            {
+                _removedBinaryItems.Clear();
+            }
 
             for (int i = 0; i < _fluidEffectList.Count; i++)
             {
@@ -477,7 +480,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
     {
         int fluidCount = 0;
         
-        fluidCount = _fluidEffects.Count;
+        fluidCount = _fluidEffects.Count(x => !string.IsNullOrEmpty(RuntimeHurtDB.Instance.GetGuid(x.Key)));
         
         Dictionary<EntityFluidEffectKey, IEntityFluidEffect>.Enumerator fluidEnumerator = _fluidEffects.GetEnumerator();
         
@@ -486,8 +489,8 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
         while (fluidEnumerator.MoveNext())
         {
             string guid = RuntimeHurtDB.Instance.GetGuid(fluidEnumerator.Current.Key);
-            // Skipped entries still count in the fluidCount already written, so the loader may
-            // read past them misaligned.
+            // Skipped entries are left out of the fluidCount already written, so the loader
+            // stays aligned.
             if (string.IsNullOrEmpty(guid))
             {
                 Debug.LogFormat("null guid found for EntityFluidEffectKey {0}\nskipping this stats serializtion", fluidEnumerator.Current.Key.name);
@@ -519,7 +522,6 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
                 continue;
             stream.WriteString(RuntimeHurtDB.Instance.GetGuid(type));
             stream.WriteSingle(effect.ExpireTime);
-            effect.NeedsOwnerUpdate = false;
         }
     }
 
