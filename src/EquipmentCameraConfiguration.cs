@@ -119,8 +119,10 @@ public class EquipmentCameraConfiguration : HurtDataBaseScriptableObject
 
 			if (fps)
 			{
-				// Mid-crouch first-person blends always return identity rotation.
-				rotation = Quaternion.identity;
+				// Mid-crouch first-person blends skip the rotation blend when all rotations are equal.
+				rotation = FPSRotationEqual
+					? normal.NormalRotationQuaternion
+					: Quaternion.Lerp(normalRotation, sightedRotation, crouchingAmount);
 			}
 			else
 			{
