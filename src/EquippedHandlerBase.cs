@@ -561,6 +561,7 @@ public abstract class EquippedHandlerBase : NetworkEntityComponentBase
         _sessionModsSuspended = false;
         if(_pendingUnequip)
         {
+            _pendingUnequip = false;
             TryUnEquipItem();
         }
     }
