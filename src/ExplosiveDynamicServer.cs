@@ -33,6 +33,7 @@ public class ExplosiveDynamicServer : HurtMonoBehavior, ITrap
 	public virtual void OnNetInstantiate()
 	{
 		this._hasExploded = false;
+		this.IsArmed = false;
 		if (this.ArmOnStart)
 		{
 			this.ArmServer();
