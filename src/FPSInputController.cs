@@ -303,6 +303,7 @@ public class FPSInputController : HurtMonoBehavior
             _playerInput.RemoveInputEventDelegate(OnUseAction, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, "Use");
             _playerInput.RemoveInputEventDelegate(OnChangePerspectiveAction, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, "ChangePerspective");
             _playerInput.RemoveInputEventDelegate(OnPrimaryAction, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, "PrimaryFire");
+            _playerInput.RemoveInputEventDelegate(OnSecondaryAction, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, "SecondaryFire");
 
             _playerInput.RemoveInputEventDelegate(OnCrouchAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "Crouch");
             _playerInput.RemoveInputEventDelegate(OnSprintAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "Sprint");
@@ -312,6 +313,7 @@ public class FPSInputController : HurtMonoBehavior
             _playerInput.RemoveInputEventDelegate(OnUseAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "Use");
             _playerInput.RemoveInputEventDelegate(OnChangePerspectiveAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "ChangePerspective");
             _playerInput.RemoveInputEventDelegate(OnPrimaryAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "PrimaryFire");
+            _playerInput.RemoveInputEventDelegate(OnSecondaryAction, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, "PrimaryFire");
         }
         catch (NullReferenceException)
         {
