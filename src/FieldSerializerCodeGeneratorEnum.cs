@@ -16,6 +16,6 @@ public class FieldSerializerCodeGeneratorEnum : FieldSerializerCodeGenerator<Enu
 
 	public override void GenerateRead( FieldInfo field, AOTTemplate generator )
 	{
-		generator.Append( "{0} = stream.Read{1}();", field.Name, TypeName );
+		generator.Append( "{0} = ({2})stream.Read{1}();", field.Name, TypeName, field.FieldType.FullName.Replace( '+', '.' ) );
 	}
 }
