@@ -23,6 +23,8 @@ public class FieldSerializerCodeGeneratorListFloat : FieldSerializerCodeGenerato
 
     public override void GenerateRead(FieldInfo field, AOTTemplate generator)
     {
+        // The block keeps the count local to this field so several list fields can be read in one method.
+        generator.Append("{");
         generator.Append("var count = stream.Read{0}();", CountType);
         // Clearing first makes the list match the stream exactly instead of appending to whatever
         // it already held.
@@ -31,6 +33,7 @@ public class FieldSerializerCodeGeneratorListFloat : FieldSerializerCodeGenerato
         generator.Append("for(int i = 0; i < count; i++)");
         generator.Append("{");
         generator.Append("\t{0}.Add(stream.Read{1}());", field.Name, CollectionType);
+        generator.Append("}");
         generator.Append("}");
     }
 }
