@@ -9,14 +9,14 @@ public class FieldSerializerCodeGeneratorMeshAttachmentMask : FieldSerializerCod
     public override void GenerateWrite(FieldInfo field, AOTTemplate generator, bool cast = false)
     {
         // A null mask is written as an empty string, which the read side maps back to null.
-        generator.Append("var guid = {0} != null ? RuntimeHurtDB.Instance.GetGuid({0}) : \"\";", field.Name);
-        generator.Append("stream.WriteString(guid);");
+        generator.Append("var {0}_guid = {0} != null ? RuntimeHurtDB.Instance.GetGuid({0}) : \"\";", field.Name);
+        generator.Append("stream.WriteString({0}_guid);", field.Name);
     }
 
     public override void GenerateRead(FieldInfo field, AOTTemplate generator)
     {
-        generator.Append("var guid = stream.ReadString();");
+        generator.Append("var {0}_guid = stream.ReadString();", field.Name);
         // Empty or null guids skip the database lookup entirely.
-        generator.Append("{0} = string.IsNullOrEmpty(guid) ? null : RuntimeHurtDB.Instance.GetObjectByGuid<MeshAttachmentMask>(guid);", field.Name);
+        generator.Append("{0} = string.IsNullOrEmpty({0}_guid) ? null : RuntimeHurtDB.Instance.GetObjectByGuid<MeshAttachmentMask>({0}_guid);", field.Name);
     }
 }
