@@ -428,8 +428,8 @@ public class WindowManager : Singleton<WindowManager>
     }
 
     /// <summary>
-    /// This must run on the server. The client matches windowKey against the translated,
-    /// upper-cased window title, so it depends on the client's language.
+    /// This must run on the server. The client matches windowKey against each window's
+    /// identifier key.
     /// </summary>
     public void OpenWindowRemote(uLink.NetworkPlayer player, string windowKey)
     {
@@ -447,7 +447,7 @@ public class WindowManager : Singleton<WindowManager>
     {
 	    foreach (ISimpleWindow window in _allWindows)
 	    {
-		    if (windowKey == window.GetWindowTitle())
+		    if (windowKey == window.GetWindowIdentifierKey())
 		    {
 			    window.Open();
 			    return;
