@@ -45,9 +45,10 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 
 		}
 
-        // This assumes a WorldPlayerEntity exists after the switch. An index outside 0..2 spawns
-        // nothing, and a SpawnHome call that returns early may also leave none.
-        Interface.CallHook("OnPlayerRespawned", session, session.WorldPlayerEntity.Transform.position);
+        // The hook is raised only when a WorldPlayerEntity exists after the switch. An index outside
+        // 0..2 spawns nothing, and a SpawnHome call that returns early may also leave none.
+        if (session.WorldPlayerEntity != null)
+            Interface.CallHook("OnPlayerRespawned", session, session.WorldPlayerEntity.Transform.position);
     }
 
 	/// <summary>
