@@ -242,7 +242,7 @@ public class GameModeTeamDeathmatch : GameModeBase<GameModeDeathmatchConfigurati
 
 		foreach (var team in Configuration.Teams)
 		{
-			team.State = 1;
+			UpdateTeamState(team);
 		}
 
 		// Spawns claimed during the round start are freed so later spawns can use them again.
