@@ -140,7 +140,7 @@ public class GameModeWorldEventDeathmatch : GameModeBase<GameModeWorldEventDeath
         {
             // Each pass waits up to 60 seconds, but it stops early once two players are present
             // and at least one event container has been set up.
-            while (GetPlayerCount() < 2)
+            while (GetPlayerCount() < 2 || !_isInitialized)
             {
                 _isWarmup = true;
                 Singleton<ChatManagerServer>.Instance.SendChatMessage(new ServerChatMessage("Waiting for 2 players before starting the game", Color.yellow));
