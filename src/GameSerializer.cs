@@ -43,6 +43,7 @@ public class GameSerializer : Singleton<GameSerializer>
 	/// </summary>
 	private BitStreamPooled _itemRecordStream;
 	private Coroutine _currentSaveCoroutine;
+	private bool _saveRoutineDone;
 	public static bool ForceLoad = false;
 	public bool IsLoading = false;
 	public bool Active = false;
@@ -315,9 +316,12 @@ public class GameSerializer : Singleton<GameSerializer>
 			Debug.Log("There is already a save in progress");
 			yield break;
 		}
-		_currentSaveCoroutine = StartCoroutine(SaveServerRoutine(filename, async));
+		_saveRoutineDone = false;
+		var saveRoutine = StartCoroutine(SaveServerRoutine(filename, async));
+		if (!_saveRoutineDone)
+			_currentSaveCoroutine = saveRoutine;
 		if (!async)
-			yield return _currentSaveCoroutine;
+			yield return saveRoutine;
 	}
 
 	private IEnumerator SaveServerRoutine(string filename, bool async = true)
@@ -325,6 +329,7 @@ public class GameSerializer : Singleton<GameSerializer>
 	    if (_isSaving)
 	    {
 	        Debug.Log("Save aborted, already one in progress");
+	        _saveRoutineDone = true;
             yield break;
         }
 
@@ -333,6 +338,7 @@ public class GameSerializer : Singleton<GameSerializer>
 	    {
 	        Debug.LogError(string.Format("Unable to save game, make sure you have sufficient file priviliges.\n{0}", getPermException.ToString()));
 	        Singleton<GameManager>.Instance.Quit();
+	        _saveRoutineDone = true;
             yield break;
 	    }
 
@@ -474,6 +480,7 @@ public class GameSerializer : Singleton<GameSerializer>
 			Debug.Log("Writing to disk completed from main thread");
 		}
 		_currentSaveCoroutine = null;
+		_saveRoutineDone = true;
 	}
 
 	#endregion
