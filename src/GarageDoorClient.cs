@@ -30,7 +30,7 @@ public class GarageDoorClient : GarageDoor
 	{
 		this.IsOpen = isOpen;
 		this.SetState(isOpen);
-		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Close : EInteractionVerb.Open);
+		this._usable.DisplayData.InteractionVerb = ((!this.IsOpen) ? EInteractionVerb.Open : EInteractionVerb.Close);
 		// Garage sound accepts calls up to five seconds old, longer than the other doors' one
 		// second.
 		if (NetworkTime.serverTime - networkTime < 5.0)
