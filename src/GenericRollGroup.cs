@@ -37,9 +37,10 @@ public class GenericRollGroup<TItemType>
     if (rollCount == Records.Count && WithoutReplacement)
     {
       // When every record would be picked anyway, all are added without drawing random numbers,
-      // null records included.
+      // null records skipped.
       for (int i = 0; i < Records.Count; i++)
-        buffer.Add(Records[i].Item);
+        if (Records[i] != null)
+          buffer.Add(Records[i].Item);
 
       return;
     }
