@@ -85,6 +85,12 @@ public class HNetworkView : RefTrackedBehavior<HNetworkView>
             CreationRPC.Stream = null;
         }
 
+        if (OwnerCreationRPC != null && OwnerCreationRPC.Stream != null)
+        {
+            hManager.BitStreamPool.Release(OwnerCreationRPC.Stream);
+            OwnerCreationRPC.Stream = null;
+        }
+
         if (DestructionRPC != null && DestructionRPC.Stream != null)
         {
             hManager.BitStreamPool.Release(DestructionRPC.Stream);
