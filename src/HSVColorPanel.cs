@@ -75,10 +75,12 @@ public class HSVColorPanel : MonoBehaviour
     public void TrySetHexColor(string hexcode)
     {
         Color32 newColor;
-        // The parse result is ignored, so invalid text still applies whatever colour ends up in
-        // newColor.
-        HexColorField.HexToColor(hexcode, out newColor);
-        OnColorPicked(newColor);
+        // The colour is applied only when the text parses, so invalid or partial text leaves the
+        // current colour and the typed text alone.
+        if (HexColorField.HexToColor(hexcode, out newColor))
+        {
+            OnColorPicked(newColor);
+        }
     }
 
     public void OnSliderUpdate()
