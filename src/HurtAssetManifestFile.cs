@@ -50,7 +50,7 @@ public class HurtAssetManifestFile
             }
             
             // Record values win over the manifest values; a WorkshopId of 0 means none is set.
-            record.ProxyWorkshopName = record.ProxyWorkshopName ?? this.ModName;
+            record.ProxyWorkshopName = string.IsNullOrEmpty(record.ProxyWorkshopName) ? this.ModName : record.ProxyWorkshopName;
             if (record.ProxyWorkshopId == 0)
                 record.ProxyWorkshopId = (long)WorkshopId;
 
