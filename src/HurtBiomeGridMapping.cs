@@ -17,7 +17,7 @@ public class HurtBiomeGridMapping : CompositionDictionary<int, byte>, IPaintable
 		byte num = (byte) Mathfx.Clamp(UnityEngine.Mathf.RoundToInt(UnityEngine.Mathf.Clamp01(val) * 255f), 0, 255);
 		if (num == 0)
 		{
-			Remove(cell);
+			RemoveCell(cell);
 		}
 		else
 		{
