@@ -68,10 +68,10 @@ public class HurtLocalizationData : HurtDataBaseScriptableObject, ISerialization
 			// Next line starts after a CRLF pair as one break; a lone CR or LF skips one
 			// character.
 			start = (i + 1 == count || csvString[i + 1] != '\n') ? (i + 1) : (i + 2);
-			var length = i - l;
-			// The loop increment then moves one past start, so the first character of each
-			// following line is never examined as a break.
-			i = start;
+			var length = (c == '\n' || c == '\r') ? i - l : i + 1 - l;
+			// The loop increment then moves to start, so the first character of each
+			// following line is examined as well.
+			i = start - 1;
 
 			// No text on this line
 			if (length == 0)
