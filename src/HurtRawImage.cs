@@ -68,18 +68,23 @@ public class HurtRawImage : UnityEngine.UI.RawImage
         {
             // Frees the last frame's output before making a new one; this runs only on the first
             // pass because DestTexture is cleared right away.
-            if (DestTexture != null)
+            if (DestTexture != null && DestTexture != SourceTexture)
             {
                 RenderTexture.ReleaseTemporary(DestTexture);
                 DestTexture = null;
             }
 
-            newTexture = RenderTexture.GetTemporary(current.width, current.height, current.depth, current.format);
+            RenderTexture buffer = RenderTexture.GetTemporary(current.width, current.height, current.depth, current.format);
             // An effect may return its source instead of the buffer it was given, e.g. an animated
             // foreground with no frames.
-            newTexture = _effects[i].Blit(current, newTexture);
+            newTexture = _effects[i].Blit(current, buffer);
 
-            if (current != SourceTexture)
+            if (newTexture != buffer)
+            {
+                RenderTexture.ReleaseTemporary(buffer);
+            }
+
+            if (current != SourceTexture && current != newTexture)
             {
                 RenderTexture.ReleaseTemporary(current);
             }
