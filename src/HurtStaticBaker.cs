@@ -308,18 +308,18 @@ public class HurtStaticBaker : MonoBehaviour
                     var size = cc.center;
                     var pos = offset.GetPosition() + offset.GetRotation() * Vector3.Scale(scale, size);
                     var boxScale = Vector3.one;
-                    // A capsule becomes a box aligned with its axis (0=X, 1=Y, 2=Z). Radius is
-                    // used as the box width, so the box is half as wide as the capsule's diameter.
+                    // A capsule becomes a box aligned with its axis (0=X, 1=Y, 2=Z). The
+                    // capsule's diameter is used as the box width.
                     switch (cc.direction)
                     {
                         case 0:
-                            boxScale = new Vector3(cc.height, cc.radius, cc.radius);
+                            boxScale = new Vector3(cc.height, cc.radius * 2f, cc.radius * 2f);
                             break;
                         case 1:
-                            boxScale = new Vector3(cc.radius, cc.height, cc.radius);
+                            boxScale = new Vector3(cc.radius * 2f, cc.height, cc.radius * 2f);
                             break;
                         case 2:
-                            boxScale = new Vector3(cc.radius, cc.radius, cc.height);
+                            boxScale = new Vector3(cc.radius * 2f, cc.radius * 2f, cc.height);
                             break;
                     }
                     var realSize = Vector3.Scale(scale, boxScale);
