@@ -97,7 +97,7 @@ namespace Hurtworld
                     return;
                 }
 
-                if (Physics.Raycast(new Ray(Vector3.up * 1000, Vector3.down), out rayHit, 9999, ~LayerMaskManager.PlayerLayers))
+                if (Physics.Raycast(new Ray(transform.position.xz().x0z(1000), Vector3.down), out rayHit, 9999, ~LayerMaskManager.PlayerLayers))
                 {
                     transform.position = (transform.position.xz().x0z(rayHit.point.y + 5));
                 }
