@@ -24,7 +24,7 @@ public class IconEffectGlow : IconEffectBase
             Material.SetTexture("_MainTex", source);
             Graphics.Blit(source, destination, Material);
 
-            if (i > 0)
+            if (i > 1)
             {
                 RenderTexture.ReleaseTemporary(source);
             }
