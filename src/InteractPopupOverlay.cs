@@ -139,6 +139,7 @@ public class InteractPopupOverlay : Singleton<InteractPopupOverlay>
 
   public void CloseOverlay()
   {
+    _currentOpenAsync = null;
     Root.SetActive(false);
   }
 
