@@ -1028,6 +1028,11 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
             Debug.Log(String.Format("Couldn't resolve ItemObject with id: {0}", sourceItemID));
             return;
         }
+        if (targetItem.GetContainer() != targetStorage)
+        {
+            Debug.Log(String.Format("RPCInjectItem item {0} is not contained in {1}", sourceItemID, targetStorage.name));
+            return;
+        }
         if (storageItemComponent.GiveItem(targetItem, sourceItem))
         {
             // Remove the item from its original container.
@@ -1398,8 +1403,8 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
                     newDropCache.GiveItemServer(item, 0, Int32.MaxValue, false, true);
                 }
 
+                RemoveItem(i);
             }
-            RemoveItem(i);
         }
 
         Invalidate();
@@ -1459,6 +1464,7 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
     }
 
 
+    [uLink.RPC]
     public void RPCDropAll(BitStream stream, NetworkMessageInfo info)
     {
         if (!HasAuthority(info.sender))
