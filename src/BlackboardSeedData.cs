@@ -19,6 +19,11 @@ public class BlackboardSeedData<T> : BlackboardSeedData
 {
     private T _value;
 
+    public BlackboardSeedData<T> Clone()
+    {
+        return (BlackboardSeedData<T>)MemberwiseClone();
+    }
+
     public override Type GetVarType()
     {
         return typeof(T);

@@ -18,7 +18,7 @@ public class ItemComponentBlackboardSeedData : ItemComponentBase {
         var newComp = new ItemComponentBlackboardSeedData();
         newComp.BlackboardSeedValues.Clear();
         for (int i = 0; i < BlackboardSeedValues.Count; i++) {
-            newComp.BlackboardSeedValues.Add(BlackboardSeedValues[i]);
+            newComp.BlackboardSeedValues.Add(BlackboardSeedValues[i].TryClone());
         } 
         return newComp;
     }
@@ -31,8 +31,7 @@ public class ItemComponentBlackboardSeedData : ItemComponentBase {
         }
         casted.BlackboardSeedValues.Clear();
         for (int i = 0; i < BlackboardSeedValues.Count; i++) {
-            // CopyTo gives each seed its own clone, while Clone shares the seed objects between
-            // both components.
+            // CopyTo gives each seed its own clone, as Clone does.
             casted.BlackboardSeedValues.Add(BlackboardSeedValues[i].TryClone());
         } 
     }
