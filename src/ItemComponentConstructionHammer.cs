@@ -31,6 +31,7 @@ public class ItemComponentConstructionHammer : ItemComponentBase, IItemComponent
 	public override ItemComponentBase Clone()
 	{
 		ItemComponentConstructionHammer clone = new ItemComponentConstructionHammer();
+		clone.IsRestrictedHammer = this.IsRestrictedHammer;
 		clone._lastMenuButtonDown = this._lastMenuButtonDown;
 		clone._lastSecondary = this._lastSecondary;
 		return clone;
