@@ -63,11 +63,14 @@ public class ItemComponentFabricatorBlueprintTransfer : ItemComponentBase, ICons
     }
 
     public string GetNameKey(IItemComponentObject parent) {
-        // Assumes the parent is componentized. The nested item in slot 0 is not checked for null
-        // here, so an empty slot throws.
+        // Assumes the parent is componentized. An empty slot 0 gives the fallback name.
         var storage = ((IComponentizedObject<ItemComponentBase>)parent).GetComponent<ItemComponentItemStorage>();
         if (storage == null) {
             Debug.LogWarning("No storage on fabricator deployment item for blueprint");
+            return "Unknown Item";
+        }
+
+        if (storage.NestedItems[0] == null) {
             return "Unknown Item";
         }
 
