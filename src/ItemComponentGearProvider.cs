@@ -88,9 +88,8 @@ public class ItemComponentGearProvider : ItemComponentBase, IItemComponentCompar
     public override void TeardownGear(GearSession session)
     {
         if (session.ExecutionSource != EEventExecutionSource.StandardTickServer) return;
-        // This check leaves out the IsVanity test that init has, so vanity gear still calls Remove
-        // on effects that were never applied.
-        if (session.IsVisualOverride()) return; // If this is a variant, ignore the effects
+        // This check matches the one in init, so Remove only runs on effects that were applied.
+        if (session.IsVisualOverride() || session.EffectiveItem.IsVanity()) return; // If this is a variant, ignore the effects
         bool unique = session.EffectiveItem.IsComponentUnique(this);
         for (int i = 0; i < Effects.Count; i++)
         {
