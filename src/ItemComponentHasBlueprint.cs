@@ -91,9 +91,9 @@ public class ItemComponentHasBlueprint : ItemComponentBase, IItemComponentIconEf
         // Index 0 is read without a count check, so the storage must have at least one slot.
         if (itemStorage == null || itemStorage.NestedItems[0] == null)
             return "EMPTY BLUEPRINT";
-        // The first nested item's name provider is passed this blueprint item, not the nested
-        // item. The result is a key that goes through translation on the next line.
-        var target = itemStorage.NestedItems[0].GetComponentByInterface<IItemComponentNameProvider>().GetNameKey(item);
+        // The first nested item's name provider is passed the nested item itself.
+        // The result is a key that goes through translation on the next line.
+        var target = itemStorage.NestedItems[0].GetComponentByInterface<IItemComponentNameProvider>().GetNameKey(itemStorage.NestedItems[0]);
         var nameDestination = target.TryTranslation() + " Blueprint".TryTranslation();
         return nameDestination;
     }
