@@ -110,7 +110,7 @@ public class ItemComponentProjectileAttackConfiguration : ItemComponentBase, IIt
         session.RecoilResetTimer = System.Math.Min(session.RecoilResetTimer + 1, RecoilResetTimerLength);
         if (session.RecoilResetTimer >= RecoilResetTimerLength)
         {
-            session.RewindState.RecoilIndex -= RecoilRecoveryRate;
+            session.RewindState.RecoilIndex = System.Math.Max(0, session.RewindState.RecoilIndex - RecoilRecoveryRate);
         }
 
         RecoilProfile recoilProfile = session.Handler.RefCache.AttackConfiguration.ProjectileSettings.RecoilProfile;
