@@ -86,5 +86,10 @@ public class ItemComponentScope : ItemComponentBase, IItemComponentPostSimulated
 
         // Clears the forced view so it does not outlast the scope.
         session.RewindState.IsForceFirstPerson = false;
+
+        if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
+        {
+            CrosshairProfile.DeActivate();
+        }
     }
 }
