@@ -510,11 +510,8 @@ public class ItemDisplayDataManager : Singleton<ItemDisplayDataManager>
                 // not the cached one, it is released instead of being kept.
                 if (!ReferenceEquals(job.BakeBuffer, key))
                 {
-                    // Try to remove the existing key
-                    if (!_displayDataCache.Remove(job.BakeBuffer))
-                    {
-                        ReleaseBakeBuffer(job.BakeBuffer);
-                    }
+                    // Release the job's duplicate instance
+                    ReleaseBakeBuffer(job.BakeBuffer);
                 }
 
                 job.BakeBuffer = key;
@@ -874,11 +871,8 @@ public class ItemDisplayDataManager : Singleton<ItemDisplayDataManager>
 
             if (!ReferenceEquals(bufferKey, keyInCache))
             {
-                // Try to remove the existing key
-                if (!_displayDataCache.Remove(bufferKey))
-                {
-                    ReleaseBakeBuffer(bufferKey);
-                }
+                // Release the duplicate instance
+                ReleaseBakeBuffer(bufferKey);
                 // The fresh duplicate has been released. The job takes the instance already held
                 // by the cache.
                 bufferKey = null;
@@ -1011,6 +1005,7 @@ public class ItemDisplayDataManager : Singleton<ItemDisplayDataManager>
             {
                 ClearCacheForItem(sources[i]);
             }
+            _bufferObjectMapping.Remove(buffer);
         }
         buffer.CurrentUseCount--;
         if (buffer.CurrentUseCount != 0)
