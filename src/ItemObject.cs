@@ -36,8 +36,10 @@ public class ItemObject:IItemComponentObject,IComponentizedObject<ItemComponentB
 	{
 		ItemObject item=new ItemObject();
 		item.Generator=Generator;
-		// This calls Clear on the new item's UniqueComponents, which the empty constructor does
-		// not assign, so it depends on that list already existing.
+		// The empty constructor does not assign UniqueComponents, so the list is created here
+		// before it is cleared and filled.
+		if(item.UniqueComponents==null)
+			item.UniqueComponents=new List<ItemComponentBase>();
 		item.UniqueComponents.Clear();
 		for(int i=0;i<UniqueComponents.Count;i++)
 			item.UniqueComponents.Add(UniqueComponents[i]);
