@@ -30,7 +30,7 @@ public class ItemPoseLightingSnapshot : HurtDataBaseScriptableObject
             var parentCam = light.transform.GetComponentInAncestors<Camera>();
             RelativeToCamera = parentCam;
             TRS = parentCam
-                ? light.transform.GetLocalTRS()
+                ? parentCam.transform.worldToLocalMatrix * light.transform.localToWorldMatrix
                 : light.transform.GetGlobalTRS();
         }
 
