@@ -274,7 +274,7 @@ public class ItemSlot : BaseSlot, IItemSlotDragReceiver
                     {
                         for (int y = pos.Y; y < pos.Y + iconSize.Y; y++)
                         {
-                            if (x == offset.X && y == offset.Y)
+                            if (x == pos.X + offset.X && y == pos.Y + offset.Y)
                             {
                                 continue;
                             }
@@ -459,7 +459,7 @@ public class ItemSlot : BaseSlot, IItemSlotDragReceiver
         {
             for (int y = 0; y < iconSize.Y; y++)
             {
-                if ((iconSize.X - x == offsetIndex.X) && (iconSize.X - y == offsetIndex.Y))
+                if (x == 0 && y == 0)
                 {
                     continue;
                 }
