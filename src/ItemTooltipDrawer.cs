@@ -132,9 +132,11 @@ public class ItemTooltipDrawer : SlowUpdater, IItemUpdateSubscriber
             yield return null;
         }
 
-        // Clears the old panels and subscription; this also nulls the enumerator field, but the
-        // current run keeps going because Update holds the running enumerator through MoveNext.
+        // Clears the old panels and subscription; this also nulls the enumerator field, so the
+        // running enumerator is put back afterwards for Update to keep stepping it.
+        IEnumerator running = _tooltipEnumerator;
         Hide();
+        _tooltipEnumerator = running;
         
         //Subscribe to the item so we can get updates on its details if necessary
         if (instance is ItemObject)
