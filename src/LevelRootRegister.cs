@@ -36,7 +36,8 @@ public class LevelRootRegister : LevelSingleton<LevelRootRegister>
 	{
 		if (Singleton<RuntimeAssetManager>.HasInstance())
 		{
-			Singleton<RuntimeAssetManager>.Instance.LevelRoot = null;
+			if (Singleton<RuntimeAssetManager>.Instance.LevelRoot == this)
+				Singleton<RuntimeAssetManager>.Instance.LevelRoot = null;
 		}
 	}
 
