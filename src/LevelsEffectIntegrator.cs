@@ -125,6 +125,7 @@ public class LevelsEffectIntegrator : Singleton<LevelsEffectIntegrator>
     public void Start()
     {
         _originalState = new CCLevelsConfig();
+        _originalState.SetDefault();
         _currentState = _originalState;
         _sourceState = _originalState;
         _targetState = _originalState;
