@@ -54,10 +54,10 @@ public class LinkedListQueue<T, TK>
 	{
 		int keyCount;
 		_keyCounts.TryGetValue(key, out keyCount);
-		// Removing an unknown key stores -1, which then triggers the keyCount < 0 exception.
-		_keyCounts[key] = --keyCount;
+		// Removing an unknown key yields -1, which is not stored and then triggers the keyCount < 0 exception.
+		if(--keyCount > 0) { _keyCounts[key] = keyCount; } else { _keyCounts.Remove(key); }
 		// Enqueued twice, removed once: count 1, node stays queued.
-		if(_keyCounts[key] > 0)
+		if(keyCount > 0)
 		{
 			return true;
 		}
