@@ -20,7 +20,7 @@ public class LoadBalancerGuaranteed : Singleton<LoadBalancerGuaranteed>
         _unRegisterList.Remove( item );
         // Items already in the dictionary are not queued again, so a duplicate register never
         // resets their timing.
-        if(_currentList.ContainsKey( item )) {
+        if(_currentList.ContainsKey( item ) || _registerList.Contains( item )) {
             return;
         }
         else {
