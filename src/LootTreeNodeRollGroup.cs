@@ -90,6 +90,12 @@ public class LootTreeNodeRollGroup :  LootTreeNodeBase
 		{
 			for( int forced = 0; forced < Children.Count; forced++ )
 			{
+				if( Children[forced] == null )
+				{
+					Debug.LogError( "LootTree child was null!" );
+					continue;
+				}
+
 				Children[forced].ExecuteLootRoll( random, items, sourceData );
 			}
 		}
