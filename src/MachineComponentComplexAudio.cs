@@ -32,6 +32,10 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 		} else {
 			
 			Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.StopClip, transform.position, 0f, transform);
+			if (this._lastSession != null) {
+				this._lastSession.Cancel();
+				this._lastSession = null;
+			}
 
 		}
 
@@ -49,6 +53,9 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 
 			if (this.BrokenLoop != null) {
 
+                if (this._lastSession != null) {
+                    this._lastSession.Cancel();
+                }
                 this._lastSession = Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.BrokenLoop, this.transform.position, 0f, this.transform, false, float.MaxValue);
 
 			}
@@ -57,6 +64,9 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 
 		case EMachineMessage.Fixed:
 
+			if (this._lastSession != null) {
+				this._lastSession.Cancel();
+			}
 			this._lastSession = Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.LoopClip, this.transform.position, 0f, this.transform, false, float.MaxValue);
 
 			break;
@@ -83,6 +93,7 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 			// Only the last stored session is cancelled; the start and stop clips are left to
 			// finish.
 			this._lastSession.Cancel();
+			this._lastSession = null;
 		}
 
 
