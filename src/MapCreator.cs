@@ -31,8 +31,8 @@ public class MapCreator : LevelSingleton<MapCreator>, IPostProxyResolutionCallba
         // Each tile covers one Slices-th of the level footprint on x and z.
         Vector3 segmentSize = root.Size / Slices;
         camera.farClipPlane = root.Size.y;
-        // Orthographic size is half the view height, so one tile spans segmentSize.x metres.
-        camera.orthographicSize = segmentSize.x / 2;
+        // Orthographic size is half the view height, so one tile spans segmentSize.z metres.
+        camera.orthographicSize = segmentSize.z / 2;
         camera.aspect = segmentSize.x / segmentSize.z;
         camera.targetTexture = rt;
         camera.pixelRect = new Rect(0, 0, Resolution, Resolution);
@@ -72,6 +72,7 @@ public class MapCreator : LevelSingleton<MapCreator>, IPostProxyResolutionCallba
         cam.orthographic = true;
         cam.nearClipPlane = 1;
         cam.transform.rotation = Quaternion.LookRotation(Vector3.down);
+        cam.clearFlags = CameraClearFlags.SolidColor;
         cam.backgroundColor = Color.clear;
         return cam;
     }
