@@ -43,11 +43,11 @@ public class MapMarkerServer : HurtMonoBehavior,ILateUpdateCallback {
 
     public void RecalculateRandomness() {
         var variance = Random.insideUnitCircle;
-        _calculatedVariance = new Vector2(RandomVariance.x * variance.x, RandomVariance.y * variance.y);
+        _calculatedVariance = new Vector3(RandomVariance.x * variance.x, 0f, RandomVariance.y * variance.y);
     }
 
     public void FireLateUpdate() {
-        // Variance is applied in x and y; only x and z are sent to clients.
+        // Variance is applied in x and z; only x and z are sent to clients.
         Data.Position = transform.position + _calculatedVariance;
         Data.Rotation = transform.rotation.eulerAngles;
         
