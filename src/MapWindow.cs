@@ -170,7 +170,7 @@ public class MapWindow:SimpleWindow<MapWindow> {
         if (MapImage.texture) {
             // Max zoom is set so the texture's height fits the screen; 2048 px on a 1024 px screen
             // gives 2.
-            MapContainer.ZoomLimit = new Vector2(MapContainer.ZoomLimit.x, (float)MapImage.texture.height / (float)Screen.height);
+            MapContainer.ZoomLimit = new Vector2(MapContainer.ZoomLimit.x, Mathf.Max(MapContainer.ZoomLimit.x, NativeScale, (float)MapImage.texture.height / (float)Screen.height));
         } else {
             MapContainer.ZoomLimit = Vector2.one;
         }
