@@ -59,6 +59,7 @@ public class MapWindowComponentManager : HurtMonoBehavior
         }
         // Removed from the lookup before the object goes back to the pool.
         _markerLookup.Remove(data);
+        _scalableChildren.Remove((IMapMarkerScalable)component);
         Singleton<GameObjectPool>.Instance.ReturnObject(component.gameObject);
     }
 
