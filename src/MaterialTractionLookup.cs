@@ -40,9 +40,11 @@ public class MaterialTractionLookup : ScriptableObject, ISerializationCallbackRe
 
     public void OnAfterDeserialize()
     {
+        // This also runs when Lookup already holds entries, so it is rebuilt from empty.
+        Lookup.Clear();
         for (int i = 0; i < _materials.Count; i++)
         {
-            // Add throws on a duplicate key, and this also runs when Lookup already holds entries.
+            // Add throws on a duplicate key.
             Lookup.Add(_materials[i], _tractionModifiers[i]);
         }
     }
