@@ -105,6 +105,7 @@ public class MeshAttachmentBaker : HurtMonoBehavior, IOnChildRenderReceiver
             }
             // Cleared so that InitializeSkeleton builds a new bone array for the new skeleton.
             _bones = null;
+            _staticRendererLookup.Clear();
         }
 
         Skeleton = skeleton;
@@ -115,6 +116,10 @@ public class MeshAttachmentBaker : HurtMonoBehavior, IOnChildRenderReceiver
         // Rebuilds bones, the skinned renderer reference and the colour texture for the new
         // skeleton.
         Initialize();
+
+        _skinnedBakeGroup.DirtyMesh = true;
+        foreach (var groupKvp in _staticBakeGroups)
+            groupKvp.Value.DirtyMesh = true;
 
         // put the skeleton back to the origin and identity rotation
         if (centerSkeleton)
