@@ -475,6 +475,7 @@ public class MeshAttachmentManager : MonoBehaviour
 			SkinnedMeshAttachmentConfiguration skinnedMeshAttachmentConfiguration = list[i];
 			this.Baker.RemoveAttachment(skinnedMeshAttachmentConfiguration, -1);
 			this._activeConfigs[-1].Remove(skinnedMeshAttachmentConfiguration);
+			this._defaultItemLinks.Remove(skinnedMeshAttachmentConfiguration);
 		}
 		list.Clear();
 	}
