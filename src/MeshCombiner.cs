@@ -120,7 +120,10 @@ public static class MeshCombiner
 			{
 				lock (_sleepLock)
 				{
-					_sleeping = true;
+					lock (_jobQueueLock)
+					{
+						_sleeping = _bakeJobs.Count == 0;
+					}
 					// Only SubmitJob clears the flag, so the loop keeps waiting until a new job is
 					// submitted.
 					while (_sleeping)
