@@ -47,7 +47,7 @@ public class MeshEmitterParticleSystem : HurtMonoBehavior
           velocity = Random.insideUnitSphere * this._particleSystem.main.startSpeedMultiplier + this.StartVelocityAdditive,
           startSize = this._particleSystem.main.startSizeMultiplier * startSizeScale,
           startLifetime = this._particleSystem.main.startLifetimeMultiplier,
-          startColor = this._particleSystem.main.startColor.colorMin
+          startColor = this._particleSystem.main.startColor.Evaluate(0f)
         }
         , 1
         );
