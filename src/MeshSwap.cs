@@ -10,7 +10,7 @@ public class MeshSwap : StateMachineBehaviour
     /// </summary>
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        var renderers = animator.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
+        var renderers = animator.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
 
         if (renderers.Length != 2)
         {
