@@ -9,6 +9,6 @@ public class MeteorEffects : HurtMonoBehavior {
 
     public void FireBurst()
     {
-        BurstParticleSystem.Stop();
+        BurstParticleSystem.Play();
     }
 }
