@@ -77,6 +77,9 @@ public class MicrophoneTest : HurtMonoBehavior
 
 	public void Update()
 	{
+		if (_recordedAudio == null)
+			return;
+
 		var tempArray = new float[ChunkSize];
 
 		if (_resampleBuffer == null)
