@@ -25,7 +25,7 @@ public class MouseDrivenScrollbar : HurtMonoBehavior, IPointerEnterHandler, IPoi
         if (MouseIsOver)
         {
             float scroll = Input.GetAxis("Mouse ScrollWheel");
-            Scrollbar.value += Mathf.Clamp(scroll / Sensitivity, 0, 1f);
+            Scrollbar.value += Mathf.Clamp(scroll / Sensitivity, -1f, 1f);
         }
     }
 
