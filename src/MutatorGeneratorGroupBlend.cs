@@ -14,7 +14,7 @@ public class MutatorGeneratorGroupBlend : IMutatorGenerator<Color>
     /// </summary>
     public Color GenerateValue(SpawnEventSourceData source, HurtRandom random, float weight)
     {
-        Color out_color = Color.black;
+        Color out_color = Color.clear;
         int count = 0;
         for (int index = 0; index < Children.Count; index++)
         {
@@ -25,8 +25,9 @@ public class MutatorGeneratorGroupBlend : IMutatorGenerator<Color>
             out_color += mutatorGeneratorBase.GenerateValue(source, random, weight);
         }
 
-        // If every child is null or the list is empty, count is zero and this divides by zero.
-        out_color /= (float) count;
+        // If every child is null or the list is empty, count is zero and the colour stays clear.
+        if (count > 0)
+            out_color /= (float) count;
         
         return out_color;
     }
