@@ -88,7 +88,7 @@ public class NestedItemSlot : BaseSlot, IItemSlotDragReceiver
 
         // The request goes through the inventory that holds the parent item, so a parent held by
         // no inventory cannot take drops.
-        if (parentInventory == null )
+        if (parentInventory == null || sourceInventory == null)
             return;
 
         if (_storage.CanAcceptItem(item))
