@@ -109,6 +109,7 @@ public class NetMovementProxy : NetworkEntityComponentBase
 		// directly.
 		if (found && (ch2 == ch1 || Math.Abs(ch2.Time - ch1.Time) < 9.999999747378752E-05))
 		{
+			_position = ch2.Data.Position;
 			_refCache.Transform.position = ch2.Data.Position;
 			_direction = ch2.Data.Direction;
 			_isCrouching = ch2.Data.IsCrouching;
