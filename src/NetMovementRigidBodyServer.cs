@@ -30,6 +30,8 @@ public class NetMovementRigidBodyServer : NetworkEntityComponentBase
 
 	private float _positionStampTime;
 
+	private float _restStampTime;
+
 	private Quaternion _lastUpdateRotation;
 
 	public Rigidbody Rigidbody => _rigidbody;
@@ -78,8 +80,7 @@ public class NetMovementRigidBodyServer : NetworkEntityComponentBase
 	}
 
 	/// <summary>
-	/// Entering rest sends one rest update; ForceReRest resends it when the position stamp is more
-	/// than 20 s old.
+	/// Entering rest sends one rest update; ForceReRest resends it every 20 s while resting.
 	/// </summary>
 	public void Tick(float tickSize)
 	{
@@ -89,10 +90,12 @@ public class NetMovementRigidBodyServer : NetworkEntityComponentBase
 			{
 				NeedsRestUpdate = true;
 				_sleeping = true;
+				_restStampTime = Time.time;
 			}
-			else if (ForceReRest && Time.time - _positionStampTime > 20f)
+			else if (ForceReRest && Time.time - _restStampTime > 20f)
 			{
 				NeedsRestUpdate = true;
+				_restStampTime = Time.time;
 			}
 		}
 		else
