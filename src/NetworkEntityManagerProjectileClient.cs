@@ -157,7 +157,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
 
         float blockedBy = 1f;
         // blockedBy is the fraction of this step still left to travel; each hit scales it down by
-        // the hit distance over the planned move.
+        // the share of the planned move not yet travelled.
         while (blockedBy > 0f)
         {
             float velMag = _clientVelocity.magnitude;
@@ -212,7 +212,7 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
 
                 _clientVelocity = _impactBehavior.ImpactClient(new HitInfo(closestHit.Value), _clientVelocity, _sourceEntity);
 
-                blockedBy *= closestDistance / moveAmount;
+                blockedBy *= 1f - closestDistance / moveAmount;
                 // Remembering the struck transform stops the next loop pass from hitting it again
                 // at distance zero.
                 _ignoreList.Add(closestHit.Value.transform);
