@@ -24,8 +24,8 @@ public class NetworkEntityManagerVehicleServer : NetworkEntityManagerBase
         _movement = GetComponent<NetMovementRigidBodyServer>();
         _transform = transform;
 
-        // The skip count turns physics steps into 20 Hz ticks: at a 0.02 s fixed step it rounds to
-        // 2 skips, so one tick every 3 physics steps.
+        // The skip count turns physics steps into ticks of about 0.05 s: at a 0.02 s fixed step 2.5 rounds to
+        // 2, giving 1 skip, so one tick every 2 physics steps.
         _fixedUpdateSkip = Mathf.RoundToInt(0.05f / Time.fixedDeltaTime) - 1;
 
         if(TrackPositionHistory == true)
@@ -92,8 +92,8 @@ public class NetworkEntityManagerVehicleServer : NetworkEntityManagerBase
             EntityTimeFluid = EntityTime;
         }
 
-        // Fixed at 0.05 to match the 20 Hz tick pace set by the skip count.
-        float deltaTime = 0.05f;
+        // Matches the real time covered by one tick, as set by the skip count.
+        float deltaTime = Time.fixedDeltaTime * Mathf.Max(_fixedUpdateSkip + 1, 1);
 
         EntityTime++;
         _movement.Tick(deltaTime);
