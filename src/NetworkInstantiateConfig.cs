@@ -128,7 +128,7 @@ using UnityEngine;
                 foreach (var binding in ownerBindings)
                 {
                     //Server and proxy will share RPC ID's if they're in serverbindings
-                    if (binding.RPCID > 0) break;
+                    if (binding.RPCID > 0) continue;
 
                     int rpcID;
                     if (curBindings.TryGetValue(binding.MethodName, out rpcID))
@@ -148,7 +148,7 @@ using UnityEngine;
                 foreach (var binding in proxyBindings)
                 {
                     //Proxy will share RPC ID's if they're in serverbindings
-                    if (binding.RPCID > 0) break;
+                    if (binding.RPCID > 0) continue;
 
                     int rpcID;
                     if (curBindings.TryGetValue(binding.MethodName, out rpcID))
