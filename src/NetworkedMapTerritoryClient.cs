@@ -53,9 +53,9 @@ public class NetworkedMapTerritoryClient : HurtMonoBehavior
     {
         if (_mapComponent != null)
         {
-            // Destroys only the component, not the instantiated GameObject, and does not
-            // unregister it from the scalable list.
-            Destroy(_mapComponent);
+            // Unregisters it from the scalable list and destroys the instantiated GameObject.
+            _window.ComponentManager.RemoveLowLevelComponent(_mapComponent);
+            Destroy(_mapComponent.gameObject);
         }
     }
 }
