@@ -60,8 +60,8 @@ public class Non3DSoundManager : Singleton<Non3DSoundManager>
                 float weight = (this.AmbientSources[i].GetWeight());
                 // Division binds before the subtraction, so greedy weight is taken off the share
                 // rather than off totalSum. Example: weight 1, totalSum 2 and greedySum 0.3 gives
-                // 0.5 − 0.3 = 0.2. A totalSum of zero gives NaN or infinity going into Clamp01.
-                currentSource.SetVolume(Mathf.Clamp01((weight / totalSum - greedySum)));
+                // 0.5 − 0.3 = 0.2. A totalSum of zero gives silence.
+                currentSource.SetVolume(totalSum != 0f ? Mathf.Clamp01((weight / totalSum - greedySum)) : 0f);
             }
             else //is greedy or overlay
             {
