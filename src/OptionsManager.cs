@@ -244,7 +244,7 @@ public class OptionsManager : Singleton<OptionsManager>
             if (SystemInfo.systemMemorySize < 5000)
             {
                 Debug.Log("Forcing low ram mode given system memory below 5gb: " + SystemInfo.systemMemorySize);
-                CurrentOptions.LowRamMode = false;
+                CurrentOptions.LowRamMode = true;
             }
         }
     }
