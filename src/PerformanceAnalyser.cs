@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -134,7 +135,7 @@ public class PerformanceAnalyser : HurtMonoBehavior
 
         public string Serialise()
         {
-            return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}",
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}",
                 _playerPosition.x, _playerPosition.y, _playerPosition.z,
                 _playerRotation.x, _playerRotation.y, _playerRotation.z,
                 _playerVelocity.x, _playerVelocity.y, _playerVelocity.z,
