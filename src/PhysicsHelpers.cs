@@ -349,17 +349,17 @@ public static class PhysicsHelpers
 		float radius = 0.36f;
 		float height = 1.5f;
 		float centerHeight = 0.85f;
-		// bottom = 0.85 - 0.75 = 0.1. Sphere centres sit at 0.46 and 1.96, so the capsule spans
-		// 0.1 to 2.32 above position.
+		// bottom = 0.85 - 0.75 = 0.1. Sphere centres sit at 0.46 and 1.24, so the capsule spans
+		// 0.1 to 1.6 above position.
 		float bottom = centerHeight - height / 2f;
 		Vector3 start = position + Vector3.up * (bottom + radius);
-		Vector3 end = start + Vector3.up * height;
+		Vector3 end = start + Vector3.up * (height - 2f * radius);
 		return Physics.CheckCapsule(start, end, radius, 65536, QueryTriggerInteraction.Ignore);
 	}
 
 	/// <summary>
 	/// Yields both poles plus (latitudeCount - 1) rings of longnitudeCount points. Latitude 3 and
-	/// longitude 4 give 10 points, with rings at 45 and 90 degrees from up. A latitudeCount of 0
+	/// longitude 4 give 10 points, with rings at 60 and 120 degrees from up. A latitudeCount of 0
 	/// makes Enumerable.Range throw during enumeration.
 	/// </summary>
 	public static IEnumerator<Vector3> GenerateUnitSphereEnumerator(int longnitudeCount, int latitudeCount)
@@ -370,7 +370,7 @@ public static class PhysicsHelpers
 		yield return (Vector3.up * radius).normalized;
 		foreach (int lat in Enumerable.Range(0, latitudeCount - 1))
 		{
-			float latAngle = pi * (lat + 1) / (latitudeCount + 1);
+			float latAngle = pi * (lat + 1) / latitudeCount;
 			float latSin = Mathf.Sin(latAngle);
 			float latCos = Mathf.Cos(latAngle);
 			foreach (int lon in Enumerable.Range(0, longnitudeCount))
