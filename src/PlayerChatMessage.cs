@@ -75,8 +75,17 @@ public struct PlayerChatMessage : IChatMessage
 		isComplete = true;
 		if (string.IsNullOrEmpty(ClanTag))
 		{
-			return string.Format("<color={0}><a name=\"${1}\" class=\"name\">{2}:</a> </color><color={3}>{4}</color>", NameColor.ToHexString(), SteamID, Name, MessageColor.ToHexString(), Message);
+			return string.Format("<color={0}><a name=\"${1}\" class=\"name\">{2}:</a> </color><color={3}>{4}</color>", NameColor.ToHexString(), SteamID, EscapeMarkup(Name), MessageColor.ToHexString(), EscapeMarkup(Message));
 		}
-		return string.Format("<color={5}>[{6}]</color><color={0}><a name=\"${1}\" class=\"name\">{2}:</a> </color><color={3}>{4}</color>", NameColor.ToHexString(), SteamID, Name, MessageColor.ToHexString(), Message, ClanColor.ToHexString(), ClanTag);
+		return string.Format("<color={5}>[{6}]</color><color={0}><a name=\"${1}\" class=\"name\">{2}:</a> </color><color={3}>{4}</color>", NameColor.ToHexString(), SteamID, EscapeMarkup(Name), MessageColor.ToHexString(), EscapeMarkup(Message), ClanColor.ToHexString(), EscapeMarkup(ClanTag));
+	}
+
+	public static string EscapeMarkup(string text)
+	{
+		if (string.IsNullOrEmpty(text))
+		{
+			return text;
+		}
+		return text.Replace("<", "<\u200B");
 	}
 }
