@@ -13,7 +13,7 @@ public class PlayerOptions : HurtMonoBehavior
     public void OnNetInstantiate()
     {
         // simply corespond our configurations with the server..
-        if (!uLink.Network.isServer)
+        if (!uLink.Network.isServer && networkView.isMine)
         {
             // The server keeps its default until the client sends its options.
             OptionsChangedClient(Singleton<OptionsManager>.Instance.CurrentOptions);
