@@ -165,8 +165,12 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
             bitStream = new uLink.BitStream(identity.PlayerStateByes, false);
 
             //spawn location
-            if ( bitStream.ReadBoolean() == false && ! flag )
-                spawnPosition = bitStream.ReadVector3();
+            if ( bitStream.ReadBoolean() == false )
+            {
+                Vector3 savedPosition = bitStream.ReadVector3();
+                if ( ! flag )
+                    spawnPosition = savedPosition;
+            }
 
             quaternion = bitStream.ReadQuaternion();
         }
