@@ -666,7 +666,7 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>, IPlayerS
             return;
         }
 
-        float thisFrame = paceEffect.GetVelocity();
+        float thisFrame = paceEffect.GetValue();
 
         // The 0.001 tolerance avoids sending an RPC for float noise; force resends after respawn.
         if (Math.Abs(_lastRunSpeed - thisFrame) > 0.001f || force)
