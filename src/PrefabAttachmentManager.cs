@@ -39,7 +39,7 @@ public class PrefabAttachmentManager : HurtMonoBehavior
         Skeleton = skeleton;
         // Bone references from the old skeleton have to be cleared first, because
         // InitializeSkeleton skips any build while _bones is non-empty.
-        Clear();
+        _bones.Clear();
         InitializeSkeleton();
     }
 
