@@ -9,7 +9,7 @@ public class PrefabColliderBuilder : ColliderBuilder
         // Every Setup adds another instance, while Teardown removes only one per call.
         ColliderPrefab colPrefab = GameObject.Instantiate(ColliderPrefab);
         colPrefab.transform.SetParent(go.transform);
-        colPrefab.transform.position = Vector3.zero;
+        colPrefab.transform.localPosition = Vector3.zero;
     }
 
     public override void Teardown(GameObject go)
