@@ -157,6 +157,7 @@ public class PromptPanel : Singleton<PromptPanel>
 
     switch (this.State)
     {
+      case PromptState.ModsFailedToLoad:
       case PromptState.Info:
         {
           _canvasGroup.alpha = 1f;
@@ -250,8 +251,7 @@ public class PromptPanel : Singleton<PromptPanel>
           LoadScreenContainer.SetActive(false);
           break;
         }
-      // Hidden and ModsFailedToLoad both land here, so the mods message stored by ModsFailed is
-      // never displayed.
+      // Hidden lands here.
       default:
         {
           _canvasGroup.alpha = 0f;
