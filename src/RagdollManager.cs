@@ -104,9 +104,9 @@ public class RagdollManager : HurtMonoBehavior
         {
             if (hitTransform != null)
             {
-                // Transform.Find searches direct children only, or follows a slash-separated path,
-                // so a limb nested deeper is not found and gets no force.
-                Transform hitLimb = newDoll.Find(hitTransform.name);
+                // The limb is searched for by name through the whole ragdoll hierarchy, so a limb
+                // nested deeper also gets the force.
+                Transform hitLimb = newDoll.FindDeepChild(hitTransform.name);
                 if (hitLimb != null && hitLimb.GetComponent<Rigidbody>() != null)
                 {
                     hitLimb.GetComponent<Rigidbody>().AddForce(ImpactVector * impactMultiplier, ForceMode.Impulse);
