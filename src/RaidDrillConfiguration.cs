@@ -42,7 +42,7 @@ public class RaidDrillConfiguration : ScriptableObject
     public float TimePerImpact = 10;
     public float ArmorMultiplier = 0.1f;
     /// <summary>
-    /// Damage rate is x plus percent times y, so 0.1 at 0% and 5.1 at 100%.
+    /// Damage rate runs from x at 0% to y at 100%, so 0.1 to 5.
     /// </summary>
     public Vector2 DamageRange = new Vector2(0.1f, 5);
 

@@ -428,7 +428,7 @@ public class RaidDrillMachineServer : BaseMachine<RaidDrillMachineServer>
 
             var percent = _structureDamageEffect.GetPercentFull();
 
-            var damageRate = Configuration.DamageRange.x + percent * Configuration.DamageRange.y;
+            var damageRate = Mathf.Lerp(Configuration.DamageRange.x, Configuration.DamageRange.y, percent);
 
             var damage = damageRate * Configuration.DamageOutput.Evaluate(percent);
 
