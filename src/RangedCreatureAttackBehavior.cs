@@ -190,7 +190,7 @@ public class RangedCreatureAttackBehavior : NetworkEntityComponentBase, ICreatur
 
 
     /// <summary>
-    /// xTime is the straight-line distance over XVelocityTarget; yVelocity then lands the shot on
+    /// xTime is the horizontal distance over XVelocityTarget; yVelocity then lands the shot on
     /// target under gravity. Example: 12 m level at speed 6 gives xTime 2 s and, with gravity 25,
     /// an upward speed of 25.
     /// </summary>
@@ -198,7 +198,7 @@ public class RangedCreatureAttackBehavior : NetworkEntityComponentBase, ICreatur
     {
         target += Vector3.up * this.TargetYOffset;
         var difference = target - source;
-        var diffMag = difference.magnitude;
+        var diffMag = new Vector3(difference.x, 0f, difference.z).magnitude;
         var xTime = diffMag / this.XVelocityTarget;
         var zVelocity = diffMag / xTime;
         var gravity = this._cachedGravity;
