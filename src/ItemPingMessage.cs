@@ -50,6 +50,6 @@ public struct ItemPingMessage : IChatMessage
 			return null;
 		}
 		isComplete = item.Generator != null;
-		return string.Format("<color={0}><a name=\"${1}\" class=\"name\">{2}:</a></color> <a name=\"#{3}\" class=\"item\">{4}</a>", PlayerChatMessage.DefaultNameColor.ToHexString(), SteamID, Name, ItemID, (!(item.Generator == null)) ? LocalizationUtilities.TryTranslation(item.GetNameKey()) : "[...]");
+		return string.Format("<color={0}><a name=\"${1}\" class=\"name\">{2}:</a></color> <a name=\"#{3}\" class=\"item\">{4}</a>", PlayerChatMessage.DefaultNameColor.ToHexString(), SteamID, PlayerChatMessage.EscapeMarkup(Name), ItemID, (!(item.Generator == null)) ? LocalizationUtilities.TryTranslation(item.GetNameKey()) : "[...]");
 	}
 }

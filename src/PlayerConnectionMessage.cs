@@ -33,7 +33,7 @@ public struct PlayerConnectionMessage : IChatMessage
 		isComplete = true;
 		string format = LocalizationUtilities.TryTranslation("UI/Chat/On Player Connected");
 		format = string.Format("<color={0}>{1}</color>", MessageColor.ToHexString(), format);
-		string arg = string.Format("<a name=\"${0}\" class=\"name\">{1}</a>", SteamId, PlayerName);
+		string arg = string.Format("<a name=\"${0}\" class=\"name\">{1}</a>", SteamId, PlayerChatMessage.EscapeMarkup(PlayerName));
 		return string.Format(format, arg);
 	}
 }

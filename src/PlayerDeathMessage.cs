@@ -43,7 +43,7 @@ public struct PlayerDeathMessage : IChatMessage
 		string format = LocalizationUtilities.TryTranslation("UI/Chat/On Player Died");
 		string arg = LocalizationUtilities.TryTranslation(EntitySourceKey);
 		string arg2 = (!string.IsNullOrEmpty(SourceDescriptionKey)) ? LocalizationUtilities.TryTranslation(SourceDescriptionKey) : arg;
-		string arg3 = $"<a name=\"${SteamID}\" class=\"name\">{PlayerName}</a>";
+		string arg3 = $"<a name=\"${SteamID}\" class=\"name\">{PlayerChatMessage.EscapeMarkup(PlayerName)}</a>";
 		isComplete = true;
 		return string.Format(format, arg3, arg2);
 	}

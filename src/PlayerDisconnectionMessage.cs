@@ -45,7 +45,7 @@ public struct PlayerDisconnectionMessage : IChatMessage
 	{
 		string format = LocalizationUtilities.TryTranslation("UI/Chat/On Player Disconnected");
 		format = string.Format("<color={0}>{1}</color>", MessageColor.ToHexString(), format);
-		string arg = $"<a name=\"${SteamId}\" class=\"name\">{PlayerName}</a>";
+		string arg = $"<a name=\"${SteamId}\" class=\"name\">{PlayerChatMessage.EscapeMarkup(PlayerName)}</a>";
 		isComplete = true;
 		return string.Format(format, arg);
 	}
