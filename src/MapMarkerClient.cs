@@ -41,11 +41,11 @@ public class MapMarkerClient:HurtMonoBehavior,ILateUpdateCallback {
 		var variance = Random.insideUnitCircle;
 		// Offset fills an ellipse of radii RandomVariance x and y; with (10, 4) a point lands up
 		// to 10 units off on x.
-		_calculatedVariance = new Vector2(RandomVariance.x * variance.x, RandomVariance.y * variance.y);
+		_calculatedVariance = new Vector3(RandomVariance.x * variance.x, 0f, RandomVariance.y * variance.y);
 	}
 
 	public void FireLateUpdate() {
-		// Variance is a Vector2 widened into a Vector3, so it shifts x and y.
+		// Variance is applied in x and z, the axes the map shows.
 		Data.Position = transform.position + _calculatedVariance;
 		Data.Rotation = transform.rotation.eulerAngles;
 		
