@@ -287,7 +287,7 @@ namespace Hurtworld
             // Re-registering cancels a pending removal; an item already present is not added
             // twice.
             _unRegisterList.Remove(item);
-            if (_currentList.ContainsKey(item))
+            if (_currentList.ContainsKey(item) || _registerList.Contains(item))
             {
                 return;
             }
