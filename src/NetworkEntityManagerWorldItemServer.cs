@@ -18,8 +18,8 @@ public class NetworkEntityManagerWorldItemServer : NetworkEntityManagerBase
     public void Awake()
     {
         _movement = gameObject.GetOrAddComponent<NetMovementRigidBodyServer>();
-        // Runs one tick every 0.05 s; with a fixedDeltaTime of 0.02 this rounds to 3 steps, so 2
-        // are skipped between ticks.
+        // Runs one tick about every 0.05 s; with a fixedDeltaTime of 0.02, 2.5 rounds to 2 steps, so 1
+        // is skipped between ticks.
         _fixedUpdateSkip = Mathf.RoundToInt(0.05f / Time.fixedDeltaTime) - 1;
     }
 
@@ -69,7 +69,8 @@ public class NetworkEntityManagerWorldItemServer : NetworkEntityManagerBase
             EntityTimeFluid = EntityTime;
         }
 
-        float deltaTime = 0.05f;
+        // Matches the real time covered by one tick, as set by the skip count.
+        float deltaTime = Time.fixedDeltaTime * Mathf.Max(_fixedUpdateSkip + 1, 1);
 
         ++EntityTime;
         _movement.Tick(deltaTime);
