@@ -73,6 +73,28 @@ public class PersistenceTests
     }
 
     [Fact]
+    public void SaveAfterASynchronousSaveIsWritten()
+    {
+        var dir = TempSaveDir();
+        try
+        {
+            using (var server = new HeadlessServer())
+            {
+                server.Frames(2);
+                server.Run("savepath " + dir);
+                server.SetState(EGameState.Hosting);
+                // The level change's save: its first step writes the file at once.
+                GameSerializer.Instance.SaveServer("autosave_testmap", false).MoveNext();
+                Assert.True(File.Exists(dir + "autosave_testmap.hwb"));
+
+                Assert.Contains("Starting game save to file " + dir + "world2.hwb", server.Run("saveserver world2"));
+                Assert.True(WaitForFile(server, dir + "world2.hwb"));
+            }
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
     public void SavedWorldObjectComesBackFromLoadWithItsInventory()
     {
         var dir = TempSaveDir();
@@ -114,6 +136,46 @@ public class PersistenceTests
             }
         }
         finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void PlayerStatsLoadBackFromTheirSaveAndTheOwnerStillGetsTheEffect()
+    {
+        using (var server = new HeadlessServer())
+        {
+            // A player's stats: health and a bleed as the asset database holds them, and a stat whose
+            // key it does not hold, which the save leaves out.
+            var health = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            var bleeding = ScriptableObject.CreateInstance<AppliedEntityBinaryEffect>();
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "health-guid", Name = "Health", Object = health, Type = typeof(EntityFluidEffectKey) });
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "bleeding-guid", Name = "Bleeding", Object = bleeding, Type = typeof(AppliedEntityBinaryEffect) });
+            var unlisted = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            EntityStats Stats()
+            {
+                var player = new GameObject("Player");
+                player.AddComponent<HNetworkView>();
+                var stats = player.AddComponent<EntityStats>();
+                foreach (var key in new[] { unlisted, health })
+                {
+                    var effect = new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = key };
+                    stats.AddFluidEffect(effect);
+                    effect.Initialise(stats);
+                }
+                return stats;
+            }
+            var saved = Stats();
+            saved.GetFluidEffect(health).SetValue(40f);
+            saved.AddBinaryEffect(bleeding, 30f);
+
+            var stream = new uLink.BitStream(false);
+            saved.WriteSaveData(stream);
+            var loaded = Stats();
+            loaded.ReadSaveDataServer(new uLink.BitStream(stream._data, false));
+            Assert.Equal(40f, loaded.GetFluidEffect(health).GetValue());
+            Assert.Equal(30f, loaded.GetBinaryEffectInstance(bleeding)?.ExpireTime);
+            // The save does not take the new bleed out of the owner's next update.
+            Assert.True(saved.GetBinaryEffectInstance(bleeding).NeedsOwnerUpdate);
+        }
     }
 
     [Theory]
