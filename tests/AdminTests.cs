@@ -64,6 +64,19 @@ public class AdminTests
         finally { File.Delete("banlist.txt"); }
     }
 
+    [Fact]
+    public void AFailedGlobalBanListFetchIsRetriedTwoMinutesLater()
+    {
+        using (var server = ConsoleScene.Start())
+        {
+            Assert.Single(server.Log, l => l == "Failed to fetch global ban list!");
+            Time.maximumDeltaTime = 121f;
+            EngineLoop.RunFrame(121f);
+            server.Frames(2);
+            Assert.Equal(2, server.Log.Count(l => l == "Failed to fetch global ban list!"));
+        }
+    }
+
     /// <summary>Whether "adminmessage" sends a chat message to the players, as the RPC dump (crpcl) lists what is sent.</summary>
     static bool AdminMessageSent(HeadlessServer server)
     {

@@ -200,6 +200,13 @@ public class BuildingTests
             Assert.Equal(allowed, kit.HasBuildAuthority());
             if (allowed)
             {
+                // A cell whose machines already cost the whole machine limit takes no deploy.
+                starterBase.BuildLimitCostConfiguration.Type = EStructureCostType.Machine;
+                var cell = Site.Inactive("Cell", g => g.AddComponent<StructureManagerServer>()).GetComponent<StructureManagerServer>();
+                ConstructionManager.Instance.RegisterStructureManager(ConstructionUtilities.GetOwnershipCell(new Vector3(100, 5, 100)), cell);
+                cell.RegisterDynamicObject(Site.Inactive("Machines", g => g.AddComponent<DynamicStructure>().BuildLimitCostConfiguration =
+                    new BuildLimitCost { Type = EStructureCostType.Machine, Cost = ConstructionManager.StructureCostLimits[EStructureCostType.Machine] }).GetComponent<DynamicStructure>());
+                Assert.False(kit.Deploy(out _));
                 site.Stake(44, new Vector3(110, 0, 110), true);
                 Assert.False(kit.HasBuildAuthority());
             }

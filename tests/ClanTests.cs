@@ -129,6 +129,8 @@ public class ClanTests
             Assert.Equal((7, "WLF"), (clan.ClanPoints, clan.ClanTag));
             Peer.Send(From(w.Bob), clan, "RPCDemoteToRecruit", ann);
             Assert.Equal(EClanRank.Recruit, clan.GetClanRank(w.Ann));
+            Peer.Send(From(w.Bob), clan, "RPCTransferOwnership", w.Bob.SteamId.m_SteamID);
+            Assert.Equal(EClanRank.Admin, clan.GetClanRank(w.Bob));
             Peer.Send(From(w.Bob), clan, "RPCTransferOwnership", ann);
             Assert.Equal((EClanRank.Admin, EClanRank.Officer), (clan.GetClanRank(w.Ann), clan.GetClanRank(w.Bob)));
             Peer.Send(From(w.Ann), clan, "RPCKickMember", w.Bob.SteamId.m_SteamID);

@@ -22,6 +22,7 @@ public class ConsoleCommandTests
     [InlineData("bogus x", "Unknown command: bogus")]
     [InlineData("VERSION", "Game version: 1.0.0.6")]
     [InlineData("savepath \"C:/My Saves/\"", "Set savepath to C:/My Saves/")]
+    [InlineData("kick 7656 \"bad name\"", "Must be executed on the server")]
     [InlineData("maxplayers lots", "Exception executing command: ")]
     public void DispatcherMatchesCaseInsensitivelyKeepsQuotedArgsAndReportsUnknownAndFailingCommands(string command, string expected)
     {
