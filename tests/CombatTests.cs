@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -63,5 +64,37 @@ public class CombatTests
         // or one player's hint overwrites another's and the hit is denied.
         Assert.NotEqual(AntilagHintManager.CalculateHash(100, viewA, eventA), AntilagHintManager.CalculateHash(100, viewB, eventB));
         Assert.Equal(AntilagHintManager.CalculateHash(100, viewA, eventA), AntilagHintManager.CalculateHash(100 + 2048, viewA, eventA));
+    }
+
+    [Fact]
+    public void FanWeaponGetsOneScatterOffsetPerProjectile()
+    {
+        using (var server = new HeadlessServer())
+        {
+            new GameObject("Ballistics").AddComponent<BallisticsManagerServer>();
+            // What CharacterAttackConfiguration.FireProjectile asks for a three-projectile fan.
+            var offsets = Singleton<BallisticsManagerBase>.Instance.GetScatterPattern(EProjectileScatterPattern.Fan, 3);
+            Assert.Equal(new[] { -0.5f, 0f, 0.5f }, offsets.Select(o => o.y));
+        }
+    }
+
+    [Fact]
+    public void PooledExplosivePlacedAgainComesOutUnarmed()
+    {
+        using (var world = new ItemWorld())
+        {
+            world.Host();
+            var config = WorldTests.NetworkPrefab<ExplosiveDynamicServer>("C4").GetComponent<NetworkInstantiateConfig>();
+            (config.PoolServer, config.InitialPoolServer) = (true, 1);
+            NetworkObjectPool.Instance.InitializePools(true);
+            var manager = HNetworkManager.Instance;
+            var first = manager.NetInstantiate(config, Vector3.zero, Quaternion.identity).GetComponent<ExplosiveDynamicServer>();
+            first.ArmServer();
+            manager.NetDestroy(first.networkView);
+
+            var second = manager.NetInstantiate(config, Vector3.one, Quaternion.identity).GetComponent<ExplosiveDynamicServer>();
+            Assert.Same(first, second);
+            Assert.False(second.IsArmed);
+        }
     }
 }

@@ -160,5 +160,73 @@ public class CreatureTests
         }
     }
 
+    [Fact]
+    public void RangedCreatureShotLeavesAtItsHorizontalSpeedAndComesDownOnTheAimPoint()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var spitter = new GameObject("Spitter").AddComponent<RangedCreatureAttackBehavior>();
+            spitter.TargetYOffset = 1f;
+            var velocity = spitter.CalculateShotVelocity(Vector3.zero, new Vector3(12, 4, 0));
+
+            // 12 units at 6 a second: after 2 s under gravity 25 it is at the aim point, 5 units up.
+            Assert.Equal(6f, new Vector3(velocity.x, 0f, velocity.z).magnitude, 3);
+            Assert.Equal(5f, velocity.y * 2f - 0.5f * 25f * 2f * 2f, 3);
+        }
+    }
+
+    [Fact]
+    public void CreatureRanksTwoPlayersSeenAtTheSameLongRangeAndItsHostilityTowardsThemFades()
+    {
+        using (var server = new HeadlessServer())
+        {
+            new GameObject("Tracker").AddComponent<EntityTracker>();
+            server.Frames(1);
+            var creature = new GameObject("Creature");
+            creature.AddComponent<GenericRelationshipBuilder>();
+            var perception = creature.AddComponent<AIPerception>();
+            var players = new[] { new GameObject("PlayerServer"), new GameObject("PlayerServer") };
+            players[0].transform.position = new Vector3(600f, 0f, 0f);
+            players[1].transform.position = new Vector3(-600f, 0f, 0f);
+            foreach (var player in players) player.AddComponent<MemoryObject>().ResetEntity();
+
+            // First sight, then twice more, as each hit from them makes it perceive them.
+            for (int i = 0; i < 3; i++) foreach (var player in players) perception.ForcePercieve(player);
+            var nearest = System.Threading.Tasks.Task.Run(() => perception.GetNearestRelationships(ERelationshipTag.Enemy, float.MaxValue));
+
+            Assert.True(nearest.Wait(5000));
+            Assert.Equal(2, nearest.Result.Count);
+            // The second sighting clamps their hostility to -100, the third takes a thousandth of it off.
+            Assert.All(nearest.Result.Values, r => Assert.Equal(-99.9f, ((AIIRelationship)r).CurrentSentiment, 3));
+        }
+    }
+
+    #endregion
+
+    #region Spawning (H14, H2)
+
+    [Fact]
+    public void AirDropSpawnsItsLandingObjectOnceThoughTheCrateTouchesDownAgain()
+    {
+        using (var world = new ItemWorld())
+        {
+            world.Host();
+            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
+            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("Car");
+            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "car-builder", Name = "Car", Object = builder, Type = builder.GetType() });
+            var config = WorldTests.NetworkPrefab<AirDropMachine>("Crate").GetComponent<NetworkInstantiateConfig>();
+            config.GetComponent<AirDropMachine>().SpawnOnLanding = builder;
+            NetworkObjectPool.Instance.InitializePools(true);
+            var crate = HNetworkManager.Instance.NetInstantiate(config, new Vector3(0, 50, 0), Quaternion.identity).GetComponent<AirDropMachine>();
+
+            // Lands, bounces and lands again.
+            crate.OnCollisionEnter(new Collision());
+            crate.OnCollisionEnter(new Collision());
+
+            Assert.Single(Object.FindObjectsOfType<SpawnObject>());
+        }
+    }
+
     #endregion
 }
