@@ -111,6 +111,28 @@ public class CraftingTests
         }
     }
 
+    [Fact]
+    public void FabricatorCraftsACopyOfTheBlueprintsItemWhoseSeedDataIsItsOwn()
+    {
+        using (var world = new ItemWorld())
+        {
+            var fabricator = Machine<FabricatorMachine>(world, f => { f.Settings.CraftTime = AnimationCurve.Linear(0f, 0f, 1f, 0f); f.ThinksPerSecond = 1000f; }, out var sender);
+            var blueprint = GlobalItemManager.Instance.CreateItem(Gen("Print", 1, new ItemComponentBlueprintStorage(), new ItemComponentHasStorage()));
+            var nested = GlobalItemManager.Instance.CreateItem(world.Rope);
+            nested.GetOrAddUniqueComponent<ItemComponentBlackboardSeedData>().SetOrAdd("Ammo", 5);
+            blueprint.GetComponent<ItemComponentItemStorage>().NestedItems[0] = nested;
+            fabricator.Storage.SetSlot(0, blueprint);
+
+            Peer.Send(sender.sender, fabricator, "BeginCraftingServer");
+            Frames(world, 10);
+            var copy = fabricator.Storage.GetSlot(1);
+            Assert.NotSame(nested, copy);
+            copy.GetComponent<ItemComponentBlackboardSeedData>().SetOrAdd("Ammo", 0);
+
+            Assert.Equal(5, nested.GetComponent<ItemComponentBlackboardSeedData>().BlackboardSeedValues[0].Value);
+        }
+    }
+
     [Theory]
     [InlineData(1, 0, 1)]
     [InlineData(0, 5, 18)]

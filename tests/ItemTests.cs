@@ -75,6 +75,35 @@ public class ItemTests
         }
     }
 
+    [Fact]
+    public void DropAllExcludingEquippedKeepsTheEquippedItemAndTheOwnersDropRpcDropsEverything()
+    {
+        using (var world = new ItemWorld())
+        {
+            var storage = world.Storage(10);
+            var corpse = world.Storage(11);
+            world.Host(storage, corpse);
+            var equipped = world.Stack(storage, 0, 1);
+            equipped.IsEquipped = true;
+            world.Stack(storage, 1, 7);
+
+            // As VehicleStatManager.KillVehicle empties a vehicle's storage into its corpse, here without its chance of loss.
+            storage.DropAll(corpse, true);
+            Assert.Same(equipped, storage.GetSlot(0));
+            Assert.Equal(new[] { 7 }, ItemWorld.Stacks(corpse));
+
+            // The level's loot cache, which a client's drop fills.
+            var cache = WorldTests.NetworkPrefab<Rigidbody>("Cache");
+            cache.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+            RuntimeAssetManager.Instance.RefList.LootCachePrefab = cache.GetComponent<NetworkInstantiateConfig>();
+            NetworkObjectPool.Instance.InitializePools(true);
+            // What Inventory.DropAll sends from a client.
+            Peer.Send(world.Owner(storage), storage, "RPCDropAll");
+            Assert.Null(storage.GetSlot(0));
+            Assert.Equal(1, equipped.GetContainer().CountItem(world.Rope));
+        }
+    }
+
     [Theory]
     [InlineData("dumpitemsubs", "dumpitemsubs must be run on server by an admin")]
     [InlineData("dumpemptyitemsubs", "dumpemptyitemsubs must be run on server by an admin")]
