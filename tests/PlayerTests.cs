@@ -203,6 +203,25 @@ public class PlayerTests
         }
     }
 
+    [Fact]
+    public void AfkCheckStillKicksAnIdlePlayerWhenAnotherSpawnedWithoutAMemoryObject()
+    {
+        using (var world = new Survival("afkkicktime 60"))
+        {
+            var idle = world.Join();
+            // The pools filled again from a player entity prefab without a memory object.
+            UnityEngine.Object.DestroyImmediate(RuntimeAssetManager.Instance.RefList.PlayerEntity.GetComponent<MemoryObjectPlayer>());
+            NetworkObjectPool.Instance.InitializePools(true);
+            var other = world.Join(Lobby.Bob + 1);
+            Assert.Null(world.Entity(other).GetComponent<MemoryObjectPlayer>());
+
+            Time.maximumDeltaTime = 10f;
+            for (int i = 0; i < 8; i++) EngineLoop.RunFrame(10f);
+            world.Lobby.Server.Frames(30);
+            Assert.False(idle.isConnected);
+        }
+    }
+
     [Theory]
     [InlineData("rcon", true)]
     [InlineData("rcon", false)]

@@ -240,6 +240,18 @@ public class WorldTests
         }
     }
 
+    [Fact]
+    public void RollGroupSkipsAnEmptyChildSlotWhenRollingEveryChild()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var wood = Item("Wood", 10);
+            // As many rolls as children, without replacement: every child is rolled in turn.
+            var loot = Calculator(server).RollConfig(Tree(2, true, Drop(wood, 4, 4), null));
+            Assert.Equal(4, Assert.Single(loot, i => i.Generator == wood).StackSize);
+        }
+    }
+
     [Theory]
     [InlineData(true, 1f, 1, 1)]   // without replacement the two weighted children come once each
     [InlineData(false, 0f, 2, 0)]  // with replacement the same child can come twice
