@@ -186,6 +186,22 @@ public class EmoteManagerServer : EmoteManagerCommon
             return;
         }
         
+        double exitTimer = SendEndEmote();
+
+        if (CurrentEmoteCoroutine != null)
+        {
+            StopCoroutine(CurrentEmoteCoroutine);
+        }
+        
+
+        CurrentEmoteCoroutine = StartCoroutine(Reset(instant, exitTimer));
+    }
+
+    /// <summary>
+    /// Marks the emote as exiting and tells the others; returns the time its exit ends.
+    /// </summary>
+    private double SendEndEmote()
+    {
         CurrentlyEmoting = false;
         CurrentlyExiting = true;
         
@@ -195,14 +211,7 @@ public class EmoteManagerServer : EmoteManagerCommon
         RemoveRPCsByName("RPCStartEmote");
         
         this.RPC("RPCEndEmote", uLink.RPCMode.Others, exitTimer);
-
-        if (CurrentEmoteCoroutine != null)
-        {
-            StopCoroutine(CurrentEmoteCoroutine);
-        }
-        
-
-        CurrentEmoteCoroutine = StartCoroutine(Reset(instant, exitTimer));
+        return exitTimer;
     }
     
     private IEnumerator Reset(bool instant, double exitTime)
@@ -239,14 +248,7 @@ public class EmoteManagerServer : EmoteManagerCommon
         // Coroutines cannot start on an inactive object, so the end runs here directly.
         if (CurrentlyEmoting)
         {
-            CurrentlyEmoting = false;
-            CurrentlyExiting = true;
-
-            double exitTimer = NetworkTime.serverTime + CurrentEmote.ExitTime;
-
-            RemoveRPCsByName("RPCStartEmote");
-
-            this.RPC("RPCEndEmote", uLink.RPCMode.Others, exitTimer);
+            SendEndEmote();
         }
 
         if (CurrentlyExiting)

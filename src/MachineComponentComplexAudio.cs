@@ -32,10 +32,7 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 		} else {
 			
 			Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.StopClip, transform.position, 0f, transform);
-			if (this._lastSession != null) {
-				this._lastSession.Cancel();
-				this._lastSession = null;
-			}
+			this.CancelLastSession();
 
 		}
 
@@ -53,9 +50,7 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 
 			if (this.BrokenLoop != null) {
 
-                if (this._lastSession != null) {
-                    this._lastSession.Cancel();
-                }
+                this.CancelLastSession();
                 this._lastSession = Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.BrokenLoop, this.transform.position, 0f, this.transform, false, float.MaxValue);
 
 			}
@@ -64,9 +59,7 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 
 		case EMachineMessage.Fixed:
 
-			if (this._lastSession != null) {
-				this._lastSession.Cancel();
-			}
+			this.CancelLastSession();
 			this._lastSession = Singleton<AudioManager>.Instance.PlayScheduledWithSoundGroup(this.LoopClip, this.transform.position, 0f, this.transform, false, float.MaxValue);
 
 			break;
@@ -89,6 +82,15 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 
 	public void OnDisable() {
 		
+		this.CancelLastSession();
+
+
+	}
+
+	#endregion
+
+	private void CancelLastSession() {
+
 		if (this._lastSession != null) {
 			// Only the last stored session is cancelled; the start and stop clips are left to
 			// finish.
@@ -96,10 +98,7 @@ public class MachineComponentComplexAudio : HurtMonoBehavior, IClientMachineComp
 			this._lastSession = null;
 		}
 
-
 	}
-
-	#endregion
 
 
 }
