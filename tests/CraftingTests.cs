@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 public class CraftingTests
 {
-    static ItemGeneratorStaticAsset Gen(string name, int maxStack, params ItemComponentBase[] components)
+    internal static ItemGeneratorStaticAsset Gen(string name, int maxStack, params ItemComponentBase[] components)
     {
         var gen = ScriptableObject.CreateInstance<ItemGeneratorStaticAsset>();
         gen.name = name;

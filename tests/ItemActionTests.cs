@@ -11,18 +11,6 @@ using Xunit;
 /// </summary>
 public class ItemActionTests
 {
-    static ItemGeneratorStaticAsset Gen(string name, int maxStack, params ItemComponentBase[] components)
-    {
-        var gen = ScriptableObject.CreateInstance<ItemGeneratorStaticAsset>();
-        gen.name = name;
-        gen.DataProvider.NameKey = "Items/" + name;
-        gen.DataProvider.MaxStackSize = (ushort)maxStack;
-        gen.Components.AddRange(components);
-        RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "0f3e-" + name, Name = name, Object = gen, Type = gen.GetType() });
-        GlobalItemManager.Instance.Initialize();
-        return gen;
-    }
-
     static ItemObject Put(Inventory storage, int slot, ItemGeneratorAsset gen, int size)
     {
         var item = GlobalItemManager.Instance.CreateItem(gen, size);
@@ -43,7 +31,7 @@ public class ItemActionTests
             new GameObject("Loot").AddComponent<LootCalculator>();
             var tree = ScriptableObject.CreateInstance<LootTree>();
             tree.Root = new LootTreeNodeRollGroup { RollCount = 1, Children = { new LootTreeNodeItemGenerator { LootResult = world.Rope, MinStack = 2, MaxStack = 2, SiblingProbability = 1f } } };
-            var caseGen = Gen("Case", 5, new ItemComponentLootCase { LootTree = tree });
+            var caseGen = CraftingTests.Gen("Case", 5, new ItemComponentLootCase { LootTree = tree });
             var storage = world.Storage(10);
             world.Host(storage);
             var item = Put(storage, 0, caseGen, cases);
@@ -63,10 +51,10 @@ public class ItemActionTests
     {
         using (var world = new ItemWorld())
         {
-            var amberGen = Gen("Amber", 50);
+            var amberGen = CraftingTests.Gen("Amber", 50);
             RuntimeAssetManager.Instance.RefList.AmberItem = amberGen;
             GlobalItemManager.Instance.AmberProtectionCostCurve = AnimationCurve.Linear(0f, 3f, 10f, 3f);
-            var gear = Gen("Gear", 1, new ItemComponentAmberProtectionStorage());
+            var gear = CraftingTests.Gen("Gear", 1, new ItemComponentAmberProtectionStorage());
             var storage = world.Storage(10);
             world.Host(storage);
             var item = Put(storage, 0, gear, 1);
@@ -89,7 +77,7 @@ public class ItemActionTests
             new GameObject("Loot").AddComponent<LootCalculator>();
             var mutator = ScriptableObject.CreateInstance<ItemObjectMutatorStack>();
             mutator.Components.Add(new ItemMutatorAddNameOverrideComponent());
-            var tokenGen = Gen("Namer", 5, new ItemComponentNameApplier { NameComponentMutator = mutator });
+            var tokenGen = CraftingTests.Gen("Namer", 5, new ItemComponentNameApplier { NameComponentMutator = mutator });
             var storage = world.Storage(10);
             world.Host(storage);
             var target = world.Stack(storage, 0, 1);
