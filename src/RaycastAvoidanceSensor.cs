@@ -11,7 +11,7 @@ public class RaycastAvoidanceSensor : MonoBehaviour, AIIRaycastAvoidanceSensors,
     private Transform _transform;
 
     /// <summary>
-    /// With no hit this measures to the world origin, since the default hit point is zero.
+    /// With no hit this returns SensorDistance, meaning the path is clear.
     /// </summary>
     public float DistanceAt(Vector3 dir, bool localRotation)
     {
@@ -19,8 +19,12 @@ public class RaycastAvoidanceSensor : MonoBehaviour, AIIRaycastAvoidanceSensors,
         {
             _transform = transform;
         }
-        Vector3 position = AbsolutePositionAt(dir, localRotation);
-        return (position - _transform.position).magnitude;
+        RaycastHit hit = HitAt(dir, localRotation);
+        if (hit.collider == null)
+        {
+            return SensorDistance;
+        }
+        return (hit.point - _transform.position).magnitude;
     }
 
     public Vector3 AbsolutePositionAt(Vector3 dir, bool localRotation)
@@ -46,8 +50,7 @@ public class RaycastAvoidanceSensor : MonoBehaviour, AIIRaycastAvoidanceSensors,
         RaycastHit hit;
         if (!Physics.Raycast(new Ray(transform.position, set), out hit, SensorDistance, Mask))
         {
-            // A miss returns a default hit: distance 0 and point at the origin, so callers cannot
-            // tell it from a contact at zero range.
+            // A miss returns a default hit: no collider, distance 0 and point at the origin.
             return new RaycastHit();
         }
         if (IsDebug)
