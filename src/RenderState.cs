@@ -39,6 +39,7 @@ public class RenderState
         for (int i = 0; i < TrackedLight.Lights.Count; i++)
         {
             var trackedLight = TrackedLight.Lights[i];
+            if (!trackedLight || !trackedLight.Light) continue;
             if (_lightStates.ContainsKey(trackedLight.Light))
             {
                 trackedLight.Light.enabled = _lightStates[trackedLight.Light];
@@ -52,6 +53,7 @@ public class RenderState
         for (int i = 0; i < TrackedReflectionProbe.Probes.Count; i++)
         {
             var trackedProbe = TrackedReflectionProbe.Probes[i];
+            if (!trackedProbe || !trackedProbe.Probe) continue;
             if (_probeStates.ContainsKey(trackedProbe.Probe))
             {
                 trackedProbe.Probe.size = _probeStates[trackedProbe.Probe];
