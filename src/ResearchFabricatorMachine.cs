@@ -207,7 +207,7 @@ public class ResearchFabricatorMachine : BaseMachine<ResearchFabricatorMachine> 
         if (CraftStartTime > 0f)
         {
             // Only the remaining time is sent, because clock values differ between machines.
-            RPC("RPCSync", RPCMode.All, CraftCompletionTime - currentTime);
+            RPC("RPCSync", RPCMode.AllBuffered, CraftCompletionTime - currentTime);
         } else
         {
             RPC("RPCStop", RPCMode.Others);
