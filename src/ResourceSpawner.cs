@@ -70,9 +70,9 @@ public class ResourceSpawner : HurtMonoBehavior
             Vector2 position = UnityEngine.Random.insideUnitCircle * SpawnRange;
             if (!UseRange)
             {
-                // Bounds y/z become the 2D y, because the point is later used as x/z on the
+                // Bounds z becomes the 2D y, because the point is later used as x/z on the
                 // ground.
-                position = new Vector2(SpawnBounds.center.x + UnityEngine.Random.Range(-SpawnBounds.extents.x, SpawnBounds.extents.x), SpawnBounds.center.y + UnityEngine.Random.Range(-SpawnBounds.extents.z, SpawnBounds.extents.z));
+                position = new Vector2(SpawnBounds.center.x + UnityEngine.Random.Range(-SpawnBounds.extents.x, SpawnBounds.extents.x), SpawnBounds.center.z + UnityEngine.Random.Range(-SpawnBounds.extents.z, SpawnBounds.extents.z));
             }
             RaycastHit hit;
             // The ray starts 1000 units above the spawner and is cast down to a depth of 2000, on
