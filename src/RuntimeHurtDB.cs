@@ -391,8 +391,9 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
             buffer.Clear();
         }
 
-        // Unlike GetOrderedAssetsAssignableToType, _sortBuffer is not cleared first, so this
-        // relies on it being empty on entry.
+        // Like GetOrderedAssetsAssignableToType, _sortBuffer is cleared first so no earlier
+        // records are carried over.
+        _sortBuffer.Clear();
         var objEnum = _objectDatabase.GetEnumerator();
         var type = typeof(GameObject);
         while (objEnum.MoveNext())
@@ -952,17 +953,17 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
         {
             var replacementGuid = entry.Value.Guid;
             HurtAssetDatabaseRecord replacedRecord;
-            // The queued record's own guid names the object that is replaced, and the key names
+            // The key names the object that is replaced, and the queued record's own guid names
             // the record whose object replaces it.
-            if (!_objectDatabase.TryGetValue(replacementGuid, out replacedRecord))
+            if (!_objectDatabase.TryGetValue(entry.Key, out replacedRecord))
             {
                 Debug.Log("Asset override failed to find object to replace " + entry.Key + " for record " + entry.Value.Name + " from mod " + entry.Value.ProxyWorkshopName);
                 continue;
             }
             HurtAssetDatabaseRecord replacementRecord;
-            if (!_objectDatabase.TryGetValue(entry.Key, out replacementRecord))
+            if (!_objectDatabase.TryGetValue(replacementGuid, out replacementRecord))
             {
-                Debug.Log("Asset override failed to find target guid " + entry.Key + " for record " + entry.Value.Name + " from mod " + entry.Value.ProxyWorkshopName);
+                Debug.Log("Asset override failed to find target guid " + replacementGuid + " for record " + entry.Value.Name + " from mod " + entry.Value.ProxyWorkshopName);
                 continue;
             }
             // The old object is kept as the override key so later ResolveProxy calls redirect
