@@ -128,9 +128,8 @@ public class ServerDrivenProjectileManagerServer : HurtMonoBehavior
 			_impactData.HitInfo = hit; 
 			_impactData.Velocity = Physics.Velocity;
 			_impactData.EntityEffects = Effects;
-			// This dereferences _sourceEntity without a null check, so the owner must still exist
-			// when the impact happens.
-			_impactData.SourceEntity = _sourceEntity.gameObject;
+			// The owner may be gone by the time the impact happens, in which case no source is set.
+			_impactData.SourceEntity = _sourceEntity != null ? _sourceEntity.gameObject : null;
 	        _impactData.CarrierEntity = gameObject;
 
 	        _impactData.EventHash = _eventHash;
@@ -162,8 +161,9 @@ public class ServerDrivenProjectileManagerServer : HurtMonoBehavior
 	        }
     	}
 
-		// An explicit expire message is sent to the proxies only when the launcher asked for one.
-		if (ExpireProxyProjectile)
+		// An explicit expire message is sent to the proxies only when the launcher asked for one
+		// and the owner still exists.
+		if (ExpireProxyProjectile && _sourceEntity != null)
 		{
 			Singleton<BallisticsManagerBase>.Instance.Server().ExpireProxyProjectile(_eventHash, _sourceEntity.networkView);	
 		}
