@@ -77,7 +77,9 @@ public class SimpleAmbientSource : IAmbientSource
     {
         if (this._source == null) return;
 
-        // The object is returned still active and keeps playing its clip, and loop stays set.
+        // Loop is cleared so the next user of the pooled source does not inherit it; the pool
+        // deactivates the object, which stops its clip.
+        this._source.loop = false;
         Singleton<GameObjectPool>.Instance.ReturnObject(this._source.gameObject);
         this._source = null;
     }
