@@ -47,7 +47,7 @@ public class SimpleCommunicator : HurtMonoBehavior, AIICommunicator
             // GetRelationship can return null for UIDs in the buffer, since perceived UIDs are
             // added even without a relationship.
             AIIRelationship relationship = this._perception.GetRelationship(perceptionBuffer[i]);
-            if (relationship.RelationshipType == ERelationshipTag.Friend)
+            if (relationship != null && relationship.RelationshipType == ERelationshipTag.Friend)
             {
                 ITrackedObject objectByUID = Singleton<EntityTracker>.Instance.GetObjectByUID(perceptionBuffer[i]);
                 if (objectByUID != null && objectByUID.GetGameObject() != null)
