@@ -166,8 +166,8 @@ public class SimpleMeshAttachmentRenderer : HurtMonoBehavior
 
         _lodGroup = gameObject.GetOrAddComponent<LODGroup>();
 
-        // When only Low differs, no medium renderer exists, so the single High LOD is used down to
-        // CullThreshold and the low bake is left out of the group.
+        // When only Low differs, no medium renderer exists, so the High LOD is used down to
+        // LowLODThreshold and the low bake down to CullThreshold.
         LOD[] lods = null;
         if (mrMed && mrLow)
         {
@@ -184,6 +184,14 @@ public class SimpleMeshAttachmentRenderer : HurtMonoBehavior
             {
                 new LOD(MediumLODThreshold, new[] {mrHigh}), 
                 new LOD(CullThreshold, new[] {mrMed})
+            };
+        }
+        else if (mrLow)
+        {
+            lods = new[]
+            {
+                new LOD(LowLODThreshold, new[] {mrHigh}), 
+                new LOD(CullThreshold, new[] {mrLow})
             };
         }
         else
