@@ -86,9 +86,14 @@ public class SkyboxManager : Singleton<SkyboxManager>
         {
             gameObject.SetActive(false);
         }
-        else
+        else if( !gameObject.activeSelf )
         {
             gameObject.SetActive(true);
+
+            if( gameObject.activeInHierarchy )
+            {
+                StartCoroutine( UpdateStack() );
+            }
         }
     }
 
