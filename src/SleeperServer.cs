@@ -106,7 +106,7 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
 
     /// <summary>
     /// Rewrites the stored state with the flag set to true and no position, an identity rotation,
-    /// the current items and stats, and the equipped slot taken from the old blob.
+    /// the current items and stats, and the sleeper's own equipped slot.
     /// </summary>
     private void CrateDestroyed(EntityEffectSourceData sourceData)
     {
@@ -118,14 +118,14 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
             bitStream.ReadVector3();
         }
         bitStream.ReadQuaternion();
-        // The old blob must be read up to the slot before PlayerKilled runs, so the slot read
-        // later follows the same layout.
+        // The old blob is read up to the items before PlayerKilled runs; the slot written later
+        // is the sleeper's own, read when it was linked or loaded from the save.
         Singleton<GameManager>.Instance.GameMode.PlayerKilled(this._linkedPlayer, sourceData);
         BitStream bitStream2 = new BitStream(false);
         bitStream2.WriteBoolean(true);
         bitStream2.WriteQuaternion(Quaternion.identity);
         this.OfflinePlayerInventory.WriteItemsToStream(bitStream2);
-        bitStream2.WriteInt32(bitStream.ReadInt32());
+        bitStream2.WriteInt32(this._equippedSlot);
         this.OfflinePlayerStats.WriteSaveData(bitStream2);
         this._linkedPlayer.PlayerStateByes = bitStream2._data;
         this._linkedPlayer.Sleeper = null;
