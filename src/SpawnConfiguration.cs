@@ -340,7 +340,7 @@ public class SpawnConfiguration : ISerializationCallbackReceiver
         {
             var record = GetNewCellSpawnRecord();
             record.Cell = cell;
-            record.Density = density;
+            record.Density = density * DensityCoefficient;
             _cellData[cell] = record;
             return record;
         }
