@@ -131,8 +131,11 @@ public class SpawnObjectBuilder : HurtDataBaseScriptableObject, ISerializationCa
 			var sub = PrefabPicker.Pick( level, new HurtRandom( Random.Range( 0, int.MaxValue ) ) );	// this could be null, but even if it is, it'll be the fallback so will have the right prefab
 			// Follows nested pickers until a builder with a prefab is found or a builder has no
 			// picker left.
-			while ( sub.Prefab == null && sub.PrefabPicker != null ) {
+			while ( sub != null && sub.Prefab == null && sub.PrefabPicker != null ) {
 				sub = sub.PrefabPicker.Pick( level, new HurtRandom( Random.Range( 0, int.MaxValue ) ) );
+			}
+			if ( sub == null ) {	// nothing was picked, use this
+				sub = this;
 			}
 			// The instance index comes from the innermost builder so that its components are the
 			// ones applied to the spawned object.
