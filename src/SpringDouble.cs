@@ -104,6 +104,6 @@ public class SpringDouble
 
 	public bool IsResting()
 	{
-		return Velocity < 0.0010000000474974513 && Mathfx.Approx(TargetValue, CurrentValue, 0.0001);
+		return Math.Abs(Velocity) < 0.0010000000474974513 && Mathfx.Approx(TargetValue, CurrentValue, 0.0001);
 	}
 }
