@@ -59,6 +59,7 @@ public abstract class StatBar : HurtMonoBehavior {
         // every bar that shares the material.
         this.MaterialInstance =
             Instantiate(this.GoodSlider.fillRect.GetChild(0).GetComponent<Image>().material);
+        this.GoodSlider.fillRect.GetChild(0).GetComponent<Image>().material = this.MaterialInstance;
         // The secondary fill shares the copy so both fills scroll together.
         if (this.SecondarySlider.fillRect.childCount > 0) {
             this.SecondarySlider.fillRect.GetChild(0).GetComponent<Image>().material =
