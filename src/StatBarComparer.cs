@@ -23,8 +23,11 @@ public class StatBarComparer : IComparer<StatBar>
         if (x.Type.FluidEffectKeyId > y.Type.FluidEffectKeyId)
             return 1;
 
-        // Never returns 0, so even equal bars compare as ordered.
-        return -1;
+        if (x.Type.FluidEffectKeyId < y.Type.FluidEffectKeyId)
+            return -1;
+
+        // Bars with equal priority and key compare as equal.
+        return 0;
 
     }
 }
