@@ -78,7 +78,10 @@ public class StaticConstructionAttachment : ConstructionAttachmentBase, IPostPro
 
             // The triangle index array holds three entries per triangle, so 36 indices add 12 to
             // the cost.
-            BuildLimitCostConfiguration.Cost += (uint) (meshFilter.sharedMesh.triangles.Length / 3);
+            if (meshFilter.sharedMesh != null)
+            {
+                BuildLimitCostConfiguration.Cost += (uint) (meshFilter.sharedMesh.triangles.Length / 3);
+            }
         }
 
         var meshColliders = MeshColliders;
