@@ -103,7 +103,12 @@ public class SteamUGCDownloadRequest
 		if ((itemState & 8) != 0 || (itemState & 4) == 0)
 		{
 			Debug.Log("Initiating download...");
-			SteamUGC.DownloadItem(PublishedFileId, true);
+			if (!SteamUGC.DownloadItem(PublishedFileId, true))
+			{
+				Debug.Log("Download request returned false");
+				State = EDownloadRequestState.Failed;
+				return;
+			}
 			State = EDownloadRequestState.Downloading;
 			return;
 		}
