@@ -276,10 +276,9 @@ public class StructureManagerCollider : HurtMonoBehavior, IStructureComponent, I
                 Debug.LogError("Failed to get collider at GridPos " + colliderMeshData.GridPos);
                 continue;
             }
-            // A stale index past the end of the list is skipped without logging.
-            if (colliderMeshData.ChunkIndex >= colliderChunkList.Count) continue;
-            OriginalColliderChunk colliderGroup = colliderChunkList[colliderMeshData.ChunkIndex];
-            if (!colliderGroup.ColliderData.Remove(colliderMeshData))
+            // The chunk is found by the data it holds, since list slots shift when chunks are disposed.
+            OriginalColliderChunk colliderGroup = colliderChunkList.Find(c => c.ColliderData.Contains(colliderMeshData));
+            if (colliderGroup == null || !colliderGroup.ColliderData.Remove(colliderMeshData))
             {
                 Debug.Log("Failed to remove collider at " + colliderMeshData.GridPos + ", " + colliderMeshData.ChunkIndex);
                 continue;
