@@ -373,6 +373,7 @@ public class StructureManagerServer : StructureManager, ILateUpdateCallback
                     long removalPoint = GetRemovalPoint(attachmentStart, combined, attachment);
                     structureManager.UpdateAttachmentServer(removalPoint, entry.Properties);
                 }
+                structureManager._lastModified = container.LastModified;
             }
             catch (Exception e)
             {
