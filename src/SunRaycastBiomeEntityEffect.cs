@@ -49,7 +49,7 @@ public class SunRaycastBiomeEntityEffect : BiomeEntityEffect {
             _cache[stats] = cachedData;
         }
 
-        if (cachedData.Result == false
+        if (InvertCast == false && cachedData.Result == false
             || InvertCast == true && cachedData.Result == true) {
             Effect.Apply(stats, EHitboxItem.None, strength);
         }
