@@ -45,6 +45,9 @@ public class SymmetricDictionary<TK, T>
 		set
 		{
 			// Writes both directions so lookups work from either side.
+			TK oldKey;
+			if (_secondDictionary.TryGetValue(key, out oldKey))
+				_firstDictionary.Remove(oldKey);
 			_secondDictionary[key] = value;
 			_firstDictionary[value] = key;
 		}
@@ -62,6 +65,9 @@ public class SymmetricDictionary<TK, T>
 		}
 		set
 		{
+			T oldValue;
+			if (_firstDictionary.TryGetValue(key, out oldValue))
+				_secondDictionary.Remove(oldValue);
 			_firstDictionary[key] = value;
 			_secondDictionary[value] = key;
 		}
