@@ -68,9 +68,8 @@ public class TODServer : Singleton<TODServer> {
 
         TimeManager time = Singleton<TimeManager>.Instance;
         float rawHours = time.GetBiasedTime();
-        // The bias is applied to the already-biased time, and that result is what feeds both the
-        // day number and the sidereal angle.
-        float hours = time.ApplyTimeBias(rawHours);
+        // The biased time is what feeds both the day number and the sidereal angle.
+        float hours = rawHours;
 
         // Day number including the fraction of the current hour. For example, 12 hours adds 0.5
         // day.
