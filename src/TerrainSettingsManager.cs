@@ -251,6 +251,7 @@ public class TerrainSettingsManager : SlowUpdaterRefTracked<TerrainSettingsManag
             TerrainData terrainData = terrainManager.Terrain.terrainData;
             Vector3 terrainPos = terrainManager.Terrain.GetPosition();
             Vector3 localPos = position - terrainPos;
+            localPos.y = terrainData.bounds.center.y;
             // Checks the point in the terrain's local space; the first registered terrain
             // containing it answers.
             if (!terrainData.bounds.Contains(localPos)) {
