@@ -108,9 +108,10 @@ public class TerritoryControlMarker : SlowUpdater, IComponentSerializable, IPlay
     private void ClaimPosition( float x, float y, bool register ) {
         var pos = transform.position;
         int ownershipCell = ConstructionUtilities.GetOwnershipCell( pos + new Vector3( x, 0, y ) );
-        // Existing claims are never taken over. On release, only cells this stake owns are
+        // Existing non-null claims are never taken over. On release, only cells this stake owns are
         // cleared, and they are set to null rather than removed.
-        if ( Singleton<ConstructionManager>.Instance.OwnershipCells.ContainsKey( ownershipCell ) ) {
+        if ( Singleton<ConstructionManager>.Instance.OwnershipCells.ContainsKey( ownershipCell )
+             && Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] != null ) {
             if ( !register && Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] == Stake ) {
                 Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] = null;
             }
