@@ -201,6 +201,12 @@ namespace Testing
             {
                 var row = CommandsJson[i];
 
+                if (row == null || string.IsNullOrEmpty(row.AssemblyQualifiedName))
+                {
+                    Commands.Add(null);
+                    continue;
+                }
+
                 var type = Type.GetType(row.AssemblyQualifiedName);
 
                 // Rows are rebuilt in the order they were saved.
