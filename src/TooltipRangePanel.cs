@@ -18,6 +18,7 @@ public class TooltipRangePanel : TooltipPanelBase
         if (tooltipRangeProvider == null)
         {
             Debug.LogError("Attempting to use Explosive tooltip with non ExplosiveItem", this);
+            return false;
         }
         string arg = LocalizationUtilities.TryTranslation("UI/Tooltips/Generic Weapon Range");
         // The range fills {0} of the translated format, and the whole line is upper-cased.
