@@ -115,8 +115,8 @@ public class TooltipTransitionsPanel : TooltipPanelBase
         TooltipTransitionRow tooltipTransitionRow = list[0];
         list.RemoveAt(0);
         this._rows.Add(tooltipTransitionRow);
-        tooltipTransitionRow.SetData(instance, index);
         tooltipTransitionRow.gameObject.SetActive(true);
+        tooltipTransitionRow.SetData(instance, index);
     }
 
     public void Update()
@@ -133,7 +133,10 @@ public class TooltipTransitionsPanel : TooltipPanelBase
                 {
                     this.ChangeRow(this._instance, i, !this._rows[i].ActiveTransition);
                 }
-                this._rows[i].UpdateProgressStatus();
+                if (this._rows[i].gameObject.activeSelf)
+                {
+                    this._rows[i].UpdateProgressStatus();
+                }
             }
         }
     }
@@ -159,7 +162,7 @@ public class TooltipTransitionsPanel : TooltipPanelBase
         list.RemoveAt(0);
         tooltipTransitionRow2.transform.SetSiblingIndex((!active) ? 999 : 1);
         this._rows[index] = tooltipTransitionRow2;
-        tooltipTransitionRow2.SetData(instance, index);
         tooltipTransitionRow2.gameObject.SetActive(true);
+        tooltipTransitionRow2.SetData(instance, index);
     }
 }
