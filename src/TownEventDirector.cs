@@ -46,7 +46,7 @@ public class TownEventDirector : SingletonSlowUpdater<TownEventDirector> {
 	public void OnEnable() {
 		// The first event waits four intervals, for example 240 seconds by default.
 		_nextEventActivation = Time.time + ( TimeBetweenEvents * 4 ); // Sometimes we miss the game start via apply callback, so give this a good cooldown period
-		_isInitialized = false;
+		_isInitialized = _eventList.Count > 0;
 	}
 
 	public override float SlowUpdate( float tickSizes ) {
