@@ -153,9 +153,8 @@ public class UILerp : HurtMonoBehavior
 
         if (dist > PositionTolerance)
         {
-            // The position factor is scaled by 100 and the size factor is not. Speed 0.1 at 60 fps
-            // covers about 17% of the remaining position gap per frame, but only about 0.17% of
-            // the size gap.
+            // The position and size factors are both scaled by 100. Speed 0.1 at 60 fps covers
+            // about 17% of the remaining gap per frame.
             Position = Vector3.Lerp(Position, TargetPosition, Speed * Time.deltaTime * 100);
         }
         else
@@ -177,7 +176,7 @@ public class UILerp : HurtMonoBehavior
         float dist = Mathf.Abs((SizeDelta - TargetSizeDelta).magnitude);
         if (dist > SizeTolerance)
         {
-            SizeDelta = Vector2.Lerp(SizeDelta, TargetSizeDelta, Speed * Time.deltaTime);
+            SizeDelta = Vector2.Lerp(SizeDelta, TargetSizeDelta, Speed * Time.deltaTime * 100);
         }
         else
         {
