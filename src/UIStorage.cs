@@ -212,9 +212,19 @@ public class UIStorage : HurtMonoBehavior, IMachineUIComponent<IMachine>, ISpati
         ItemSlots.Remove(slot);
     }
 
+    private int _configuredMinSlot = -1;
+    private int _configuredMaxSlot;
+
     public void SetTarget(IMachine target)
     {
-        SetStorage(target.Storage, MinSlot);
+        // Rebuild overwrites MinSlot and MaxSlot with values clamped to the capacity, so the
+        // configured range is kept from the first call.
+        if (_configuredMinSlot < 0)
+        {
+            _configuredMinSlot = MinSlot;
+            _configuredMaxSlot = MaxSlot;
+        }
+        SetStorage(target.Storage, _configuredMinSlot, _configuredMaxSlot);
     }
 
     public void Clear()
