@@ -48,8 +48,8 @@ public class UIStoragePaginated : UIStorage
         int rowsToDraw = RowCount;
         int totalSlots = MaxSlot - MinSlot;
         
-        // Row count is worked out from five per row plus one spare row, not from ColumnCount.
-        int oneScreenHeightRowCount = Mathf.CeilToInt(totalSlots / 5f) + 1;
+        // Row count is worked out from ColumnCount per row plus one spare row.
+        int oneScreenHeightRowCount = Mathf.CeilToInt(totalSlots / (float)elementsPerRow) + 1;
         float currentCellHeightPlusSpacing = SlotLayout.cellSize.y + SlotLayout.spacing.y;
 
         float totalHeightNeeded = oneScreenHeightRowCount * currentCellHeightPlusSpacing;
