@@ -39,7 +39,10 @@ namespace UIStyles
 			// This uses the same layout rule as capture: background Image on the graphic's parent,
 			// checkmark Image on the graphic itself.
 			Image background = toggle.graphic.transform.parent.GetComponent<Image>();
-			Background.Apply(background);
+			if ((bool)background)
+			{
+				Background.Apply(background);
+			}
 			Image checkmark = toggle.graphic.GetComponent<Image>();
 			Checkmark.Apply(checkmark);
 			Text text = toggle.GetComponentInChildren<Text>();
