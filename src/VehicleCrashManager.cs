@@ -73,6 +73,8 @@ public class VehicleCrashManager : HurtMonoBehavior
         // LastPassenger is used because the seat has already been vacated by the time PostOnExit
         // runs.
         _seatLookup.Remove(seat.LastPassenger);
+        if (_seatLookup.Count == 0)
+            _isEmpty = true;
         IVehicleCrash[] crashComponents;
         if (_crashComponentLookup.TryGetValue(seat, out crashComponents))
         {
