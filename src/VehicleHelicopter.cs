@@ -394,7 +394,7 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
                 Normal = hitInfo2.normal,
                 Position = hitInfo2.point,
                 SourceLocal = false,
-                Velocity = Quaternion.Euler(0f, 90f, 0f) * direction * num2 * BladeImpactVelocity
+                Velocity = TailRotor.transform.TransformDirection(Quaternion.Euler(0f, 90f, 0f) * direction * num2 * BladeImpactVelocity)
             };
             _rigidbody.AddForceAtPosition(-impulseEffectContext2.Velocity, hitInfo2.point, ForceMode.Impulse);
             Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(RotorImpactEffect, impulseEffectContext2);
