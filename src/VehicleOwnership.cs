@@ -105,6 +105,16 @@ public class VehicleOwnership : HurtMonoBehavior, IComponentSerializable
 	[uLink.RPC]
 	public void RPCResetDestroyTimer(uLink.NetworkMessageInfo info)
 	{
+		if (!uLink.Network.isServer)
+		{
+			UnityEngine.Debug.LogError("This should never be called on the client!", this);
+			return;
+		}
+		if (!StatManager.HasAuthority(info.sender))
+		{
+			UnityEngine.Debug.LogError("Client trying to do something they're not allowed! 39");
+			return;
+		}
 		if (_owner != null)
 		{
 			UnityEngine.Debug.LogErrorFormat("RPCResetTimer called on {0} but it was claimed", base.name);
