@@ -152,7 +152,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		if (uLink.Network.isServer && Passenger != null)
 		{
 			EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
-			byTransform.Motor.Set_currentVelocity(_vehicle.GetVelocity());
+			byTransform.Motor.Set_currentVelocity(_vehicle != null ? _vehicle.GetVelocity() : Vector3.zero);
 		}
 	}
 
