@@ -76,9 +76,9 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
         ThrottleAmount = Mathf.Lerp(ThrottleAmount, _throttleTarget, 4f * Time.deltaTime);
         _rearSkidAverage = Mathf.Lerp(_rearSkidAverage, _rearSkid, 4f * Time.deltaTime);
 
-        // Unpowered vehicles re-place their wheels only after a real move or turn. A turn of more
-        // than 0.5 degrees triggers this even while powered.
-        if ((!IsPowered() && (transform.position - _positionCache).sqrMagnitude > 0.001f) || Quaternion.Angle(transform.rotation, _rotationCache) > 0.5f)
+        // Unpowered vehicles re-place their wheels only after a real move or turn. Powered
+        // vehicles place them in the smoothed update below.
+        if (!IsPowered() && ((transform.position - _positionCache).sqrMagnitude > 0.001f || Quaternion.Angle(transform.rotation, _rotationCache) > 0.5f))
         {
             _positionCache = transform.position;
             _rotationCache = transform.rotation;
