@@ -229,7 +229,8 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
         orAddComponent.EmissionLevel = emissionLevel;
         orAddComponent.IsBrakeLight = isBrake;
         orAddComponent.DisableRenderer = disableRendererUnpowered;
-        this._lights.Add(orAddComponent);
+        if (!this._lights.Contains(orAddComponent))
+            this._lights.Add(orAddComponent);
         orAddComponent.SetPowered(this._lightsOn);
     }
 
