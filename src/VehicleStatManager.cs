@@ -309,7 +309,10 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
         {
             this._storage.DropAll(corpseInventory, true, 0.3f);
         }
-        corpseInventory.SetMaxCapacity();
+        if (corpseInventory != null)
+        {
+            corpseInventory.SetMaxCapacity();
+        }
         this._vehicle.EnsureEmpty(true, corpseInventory);
         ((VehicleInventory)this._storage).OnFinalVehicleDestroy();
               
@@ -336,7 +339,10 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
             explosive.Configuration.ExplosionRadius += Mathf.Lerp(0, 7.5f, fuelCount / 255f);
             explosive.ExplodeNoDestroy();
         }
-        corpseInventory.TrimCapacity();        
+        if (corpseInventory != null)
+        {
+            corpseInventory.TrimCapacity();
+        }
         this.DoDelayedDestroy();
     }
 
@@ -539,6 +545,7 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
         this.RemoveRPCsByName("Unhealthy");
         this.RemoveRPCsByName("Healthy");
         this.RPC("Healthy", uLink.RPCMode.Others);
+        this._healthy = true;
 
         VehicleBase vehicleBase = (this._vehicle as VehicleBase);
         if (vehicleBase != null)
