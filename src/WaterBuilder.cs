@@ -38,6 +38,14 @@ public class WaterBuilder : MonoBehaviour
 	    OnOptionsInvalidated(currentOptions);
     }
 
+    public void OnDestroy()
+    {
+	    if (OptionsManager.HasInstance())
+	    {
+		    OptionsManager.Instance.OnInvalidated.RemoveListener(OnOptionsInvalidated);
+	    }
+    }
+
     private void OnOptionsInvalidated(OptionsConfiguration currentOptions)
     {
 	    HurtWaterAssetBuilder builder = RuntimeAssetManager.Instance.HurtWaterBuilderProxy;
