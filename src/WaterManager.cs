@@ -14,7 +14,7 @@ public class WaterManager : LevelSingleton<WaterManager>
 	/// Rebakes every WaterBuilder in the loaded scene.
 	/// </summary>
 	[ContextMenu("Rebake All")]
-	static void RebakeAll()
+	void RebakeAll()
 	{
 		WaterBuilder[] builders = FindObjectsOfType<WaterBuilder>();
 		foreach(var builder in builders)
