@@ -246,7 +246,7 @@ public class WorldItemInteractServer : SlowUpdater, IWorldItemInteracter
         // are kept after a blast cast
         try
         {
-            _currentlyTouching.RemoveWhere(x => x.GetNetworkView().viewID.isUnassigned);
+            _currentlyTouching.RemoveWhere(x => x.GetNetworkView() == null || x.GetNetworkView().viewID.isUnassigned);
         }
         catch(System.Exception e)
         {
