@@ -200,7 +200,7 @@ public class VehicleBoat : VehicleBase, IVehiclePowered
     protected override void InvalidateServer()
     {
         RemoveRPCsByName("UpdateStateClient");
-        this.RPC("UpdateStateClient", uLink.RPCMode.Others, _powered, _lightsOn);
+        this.RPC("UpdateStateClient", uLink.RPCMode.OthersBuffered, _powered, _lightsOn);
     }
 
     private void OnCollisionEnter(Collision collision)
