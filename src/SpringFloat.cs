@@ -115,8 +115,6 @@ public class SpringFloat
 
 	public bool IsResting()
 	{
-		// Only checks positive velocity, so a large negative velocity still counts as below the
-		// threshold.
-		return Velocity < 0.001f && Mathf.Approximately(TargetValue, CurrentValue);
+		return Mathf.Abs(Velocity) < 0.001f && Mathf.Approximately(TargetValue, CurrentValue);
 	}
 }
