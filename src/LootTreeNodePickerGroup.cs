@@ -11,9 +11,12 @@ public class LootTreeNodePickerGroup : LootTreeNodeBase
 			return;
 		}
 
-		// Picks one child by source level; a null result would throw on the next line.
+		// Picks one child by source level; a null pick (empty slot) rolls nothing.
 		LootTreeNodeBase child = Picker.Pick( sourceData.Level, random );
 
-		child.ExecuteLootRoll( random, items, sourceData );
+		if( child != null )
+		{
+			child.ExecuteLootRoll( random, items, sourceData );
+		}
 	}
 }
