@@ -184,6 +184,10 @@ public class ItemComponentTransition : ItemComponentBase
 		for (int i = 0; i < _config.Transitions.Count; i++)
 		{
 			EntityStatResourceTransition transition = _config.Transitions[i];
+			if (transition == null)
+			{
+				continue;
+			}
 			if (GetActiveFlag(i))
 			{
 				TransitionAccumulatorList[i] += deltaTime;
