@@ -128,7 +128,10 @@ public class WorldItemInteractServer : SlowUpdater, IWorldItemInteracter
         if (!usable.IsNullOrDestroyed())
         {
             usable.EndTouch(this);
-            this.RPC("BreakTouchRPC", networkView.Owner, usable.GetNetworkView().ViewID);
+            if (usable.GetNetworkView() != null)
+            {
+                this.RPC("BreakTouchRPC", networkView.Owner, usable.GetNetworkView().ViewID);
+            }
         }
     }
 
