@@ -69,6 +69,26 @@ public class ModTests
         }
     }
 
+    [Fact]
+    public void ModRecordWithAReplacementTargetOverridesTheTargetAsset()
+    {
+        using (var server = new HeadlessServer())
+        {
+            var original = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            var modded = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "base-key", Name = "Heat", Object = original, Type = typeof(EntityFluidEffectKey) });
+            var manifest = new HurtAssetManifestFile { ModName = "Mod", WorkshopId = 123 };
+            manifest.Records.Add(new HurtAssetDatabaseRecord { Guid = "mod-key", Name = "ModHeat", Object = modded, Type = typeof(EntityFluidEffectKey), ReplacementTarget = "base-key" });
+            manifest.RegisterInDB();
+            RuntimeHurtDB.Instance.ApplyAssetOverrides();
+
+            // References to the base asset now lead to the mod's asset; the mod's own asset stays itself.
+            Assert.Same(modded, RuntimeHurtDB.Instance.ResolveProxy(original));
+            Assert.Same(modded, RuntimeHurtDB.Instance.GetObjectByGuid<EntityFluidEffectKey>("base-key"));
+            Assert.Same(modded, RuntimeHurtDB.Instance.ResolveProxy(modded));
+        }
+    }
+
     [Theory]
     [InlineData(typeof(GameModeDeathmatchConfiguration), typeof(GameModeTeamDeathmatch))]
     [InlineData(typeof(GameModeWorldEventDeathmatchConfiguration), typeof(GameModeWorldEventDeathmatch))]
