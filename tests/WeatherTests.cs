@@ -52,6 +52,37 @@ public class WeatherTests
         }
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void InvertedCastBiomeEffectIsNotAppliedWhileTheCastIsClear(bool towardSun)
+    {
+        using (var server = new HeadlessServer())
+        {
+            var entity = new GameObject("Entity");
+            entity.AddComponent<HNetworkView>();
+            var stats = entity.AddComponent<EntityStats>();
+            var key = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            var warmth = new StandardEntityFluidEffect(0f, 0f) { MinValue = -100f, MaxValue = 100f, EffectKey = key };
+            stats.AddFluidEffect(warmth);
+            warmth.Initialise(stats);
+
+            // Shelter warms only under cover: inverted, it holds while the cast is blocked. Nothing blocks it here.
+            var effect = new EntityEffectFluid(key, EEntityEffectFluidModifierType.Continuous, 2f);
+            BiomeEntityEffect shelter = towardSun
+                ? (BiomeEntityEffect)new SunRaycastBiomeEntityEffect { InvertCast = true, Effect = effect }
+                : new RaycastBiomeEntityEffect { InvertCast = true, Direction = Vector3.up, Effect = effect };
+            var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
+            manager.Data = ScriptableObject.CreateInstance<BiomeManagerData>();
+            manager.Data.BaseHurtBiome = Biome("Base");
+            manager.Data.BaseHurtBiome.Components.Add(shelter);
+            manager.Initialize();
+
+            entity.AddComponent<BiomeObject>().NetworkStart();
+            Assert.Equal(0f, warmth.GetVelocity());
+        }
+    }
+
     static void Sync(WeatherSystem system, float age) =>
         Peer.Send(uLink.NetworkPlayer.server, system, "RPCSyncProxy", (float)uLink.NetworkTime.serverTime - age, 300f);
 
