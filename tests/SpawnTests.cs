@@ -142,6 +142,57 @@ public class SpawnTests
         }
     }
 
+    /// <summary>The equipped slot in a stored player state: flag, position while alive, rotation, items, slot.</summary>
+    static int StoredSlot(PlayerIdentity identity)
+    {
+        var state = new BitStream(identity.PlayerStateByes, false);
+        if (!state.ReadBoolean()) state.ReadVector3();
+        state.ReadQuaternion();
+        var items = new GameObject("Read").AddComponent<Inventory>();
+        items.StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+        items.ReadItemsFromStream(state);
+        return state.ReadInt32();
+    }
+
+    [Fact]
+    public void ASleeperKilledWhileItsPlayerIsAwayKeepsTheEquippedSlotInTheStoredState()
+    {
+        using (var world = new Survival("combatlogtimeout 1"))
+        {
+            // The sleeper prefab the survival mode names: its own stats, and the player's offline stats and inventory.
+            var mode = (GameModeSurvivalConfiguration)world.Lobby.Game.GameMode.GetConfiguration();
+            var prefab = WorldTests.NetworkPrefab<EntityStats>("Sleeper");
+            prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+            var sleeper = prefab.AddComponent<SleeperServer>();
+            var offline = new GameObject("Offline");
+            offline.transform.SetParent(prefab.transform);
+            sleeper.OfflinePlayerStats = offline.AddComponent<EntityStats>();
+            sleeper.OfflinePlayerInventory = prefab.AddComponent<Inventory>();
+            sleeper.OfflinePlayerInventory.StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+            var water = RuntimeAssetManager.Instance.RefList.EntityEffectDatabase.WaterLevel = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            var builder = ScriptableObject.CreateInstance<EntityStatsBuilder>();
+            builder.StatDefinitions.Add(new EntityStatsBuilder.StandardStatDefinition { Effect = new StandardEntityFluidEffect(0f, 0f) { EffectKey = water } });
+            sleeper.OfflinePlayerStats.Builders = new System.Collections.Generic.List<EntityStatsBuilder> { builder };
+            // Set as the asset holds it; its Awake caches the sleeper's network config.
+            mode.SleeperPrefab = sleeper;
+            EngineLoop.CallMessage(mode, "Awake");
+            NetworkObjectPool.Instance.InitializePools(true);
+
+            var player = world.Join();
+            var identity = world.Lobby.Game.GetIdentity(player);
+            // Past the combat-log time the body becomes a sleeper.
+            Network.CloseConnection(player, true);
+            world.Lobby.Server.Frames(30);
+            Assert.NotNull(identity.Sleeper);
+            int slot = StoredSlot(identity);
+
+            // The sleeper's stats publish its death.
+            identity.Sleeper._sleeperStats.HandleEvent(new EntityEventDataRaiseEvent { EventType = EEntityEventType.Die }, EntityEffectSourceData.None);
+            Assert.Null(identity.Sleeper);
+            Assert.Equal(slot, StoredSlot(identity));
+        }
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
