@@ -228,5 +228,36 @@ public class CreatureTests
         }
     }
 
+    static ObjectPicker<SpawnObjectBuilder>.LevelObjectMapping<SpawnObjectBuilder> Mapping(int levelLimit, SpawnObjectBuilder value) =>
+        new ObjectPicker<SpawnObjectBuilder>.LevelObjectMapping<SpawnObjectBuilder>
+        {
+            LevelLimit = levelLimit,
+            ProbabilityPairs = { new ObjectPicker<SpawnObjectBuilder>.LevelObjectMapping<SpawnObjectBuilder>.ProbabilityPair { Value = value } }
+        };
+
+    [Fact]
+    public void BuilderWhosePickerHasNoVariantForTheLevelSpawnsItsOwnPrefab()
+    {
+        using (var world = new ItemWorld())
+        {
+            world.Host();
+            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
+            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("Boar");
+            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "boar-builder", Name = "Boar", Object = builder, Type = builder.GetType() });
+            // Up to level 10 the picker's slot is left empty: no variant, the builder's own prefab. From level 11 the elite one.
+            var elite = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
+            elite.Prefab = WorldTests.NetworkPrefab<SpawnObject>("EliteBoar");
+            builder.PrefabPicker.Mapping.Add(Mapping(10, null));
+            builder.PrefabPicker.Mapping.Add(Mapping(100, elite));
+            NetworkObjectPool.Instance.InitializePools(true);
+
+            var spawned = builder.Spawn(Vector3.zero, Quaternion.identity, 5);
+
+            Assert.Equal("Boar(Clone)", spawned.name);
+            Assert.Equal(5, spawned.GetComponent<SpawnObject>().SpawnedLevel);
+        }
+    }
+
     #endregion
 }
