@@ -259,5 +259,25 @@ public class CreatureTests
         }
     }
 
+    [Fact]
+    public void PaintedCellsThatPlayerActivityActivatesTakeTheDensityCoefficient()
+    {
+        using (var world = new Survival())
+        {
+            var config = new SpawnConfiguration { DensityCoefficient = 2.5f, CellSpawnRates = new CellSpawnRateMapping(), Deserialized = true };
+            var director = Site.Inactive("Spawns", go => go.AddComponent<SpawnDirector>().Data = ScriptableObject.CreateInstance<SpawnDirectorData>()).GetComponent<SpawnDirector>();
+            director.Data.Spawns.Add(config);
+            int cell = director.PainterGridManager.GetCell(Survival.SpawnPoint);
+            config.CellSpawnRates[cell] = 2;
+            // As the level loads and hosts: the director registers with the activity grid and runs; the player heats the cells around it.
+            director.OnAfterDeserialize();
+            director.StartCoroutine(director.Processor());
+            world.Join();
+            world.Lobby.Server.Frames(10);
+
+            Assert.Equal(5f, config.GetCell(cell, false).Density);
+        }
+    }
+
     #endregion
 }
