@@ -212,4 +212,20 @@ public class BuildingTests
             }
         }
     }
+
+    [Fact]
+    public void RemovingPiecesAfterAnEarlierChunkOfTheirCellEmptiedLeavesNoColliderBehind()
+    {
+        var structure = Site.Inactive("Structure", g => g.AddComponent<StructureManagerCollider>()).GetComponent<StructureManagerCollider>();
+        // Wall pieces whose collider mesh fills a whole chunk, so each one in the cell opens the next chunk.
+        var mesh = new Mesh { vertices = new Vector3[5000], triangles = new[] { 0, 1, 2 } };
+        var wall = Site.Inactive("Wall", g => g.AddComponent<MeshCollider>().sharedMesh = mesh);
+        var prefab = Site.Inactive("WallPrefab", g => g.AddComponent<StaticConstructionAttachment>()).GetComponent<StaticConstructionAttachment>();
+        prefab.MeshColliders = new[] { wall.GetComponent<MeshCollider>() };
+        var pieces = Enumerable.Range(0, 3).Select(i => new AttachmentData { ObjectPosition = new Vector3(5, 0, 5), MeshColliderAttachments = new List<OriginalColliderMeshData>() }).ToList();
+        foreach (var piece in pieces) structure.AttachAttachment(piece, prefab);
+        Assert.Equal(3u, structure.GetRenderCost());
+        foreach (var piece in pieces) structure.RemoveAttachment(piece);
+        Assert.Equal(0u, structure.GetRenderCost());
+    }
 }
