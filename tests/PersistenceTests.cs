@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -136,6 +137,41 @@ public class PersistenceTests
             }
         }
         finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void StructureLoadedFromItsSaveKeepsTheLastModifiedTimeThatTimesItsDecay()
+    {
+        using (var site = new Site())
+        {
+            // The level load start, which lays out the construction manager's attachment point tables.
+            site.Lobby.Game.OnLevelLoadStart();
+            // A wall as the attachment registry holds it, and the cell manager its saved piece loads into.
+            var wall = Site.Inactive("Wall", g =>
+            {
+                var a = g.AddComponent<StaticConstructionAttachment>();
+                a.Identifier = new ConstructionAttachmentIdentifier("Wall");
+                a.ConstructionConfiguration.ConstructionPrefab = g;
+                a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
+                a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
+                a.AttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { TypeKey = "RemovalPoint", Rotation = Quaternion.identity } };
+            }).GetComponent<StaticConstructionAttachment>();
+            ConstructionAttachmentManager.Instance.AddConstructionAttachment(wall);
+            var position = new Vector3(100, 5, 100);
+            var cell = Site.Inactive("Cell", g => g.AddComponent<StructureManagerServer>()).GetComponent<StructureManagerServer>();
+            ConstructionManager.Instance.RegisterStructureManager(ConstructionUtilities.GetOwnershipCell(position), cell);
+            // The structure as the save holds it: one undamaged wall, last changed a day ago.
+            var saved = new StructureSerializationContainer { AttachmentCount = 1, LastModified = DateTimeX.ToUtcInt(DateTime.UtcNow) - 86400 };
+            saved.Attachments.Add(new StructureAttachment { Identifier = wall.Identifier, Type = wall.LocalAttachmentPointType, Position = new Vector3Serializer().Fill(position),
+                Rotation = new QuaternionSerializer().Fill(Quaternion.identity), Properties = new AttachmentProperties { IsDefault = true } });
+            // Read as loadserver reads it: nothing sent while loading, batch mode left once all is read.
+            GameSerializer.Instance.IsLoading = true;
+            StructureManagerServer.ReadSerializationContainer(saved, new Version(1, 0));
+            cell.EndBatchMode();
+            GameSerializer.Instance.IsLoading = false;
+            Assert.Single(cell.DeploymentData);
+            Assert.Equal(saved.LastModified, cell.GetLastModified());
+        }
     }
 
     [Fact]
