@@ -347,6 +347,13 @@ public class WorldTests
 
                 Assert.Contains("Cycled", server.Run("cycletownevent"));
                 Assert.NotNull(director.CurrentEvent);
+
+                // Disabled and enabled again, the director keeps the one event the town holds.
+                go.SetActive(false);
+                go.SetActive(true);
+                server.Run("cycletownevent");
+                // Pooled copies of the prefab have no container; the town's one event is the only one that does.
+                Assert.Single(Object.FindObjectsOfType<BaseTownEvent>(true), e => e.DataContainer != null);
             }
             finally { uLink.Network.isServer = false; }
         }
