@@ -137,4 +137,41 @@ public class EventTests
             Assert.Equal((0, storedHair, -1, stored), (stored.BaseMeshIndex, stored.HairIndex, stored.BeardIndex, manager.Config));
         }
     }
+
+    [Fact]
+    public void ARiderBoardingAVehicleEveryoneHasLeftGetsANewCrashImmunityWindow()
+    {
+        using (var world = new Survival())
+        {
+            var motor = world.Entity(world.Join()).Motor;
+            VehiclePassenger seat = null;
+            var crash = Site.Inactive("Quad", g =>
+            {
+                g.AddComponent<HNetworkView>();
+                g.AddComponent<Rigidbody>();
+                g.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+                var quad = g.AddComponent<Vehicle4Wheeled>();
+                quad.VehicleConfig = ScriptableObject.CreateInstance<VehicleGroundedConfiguration>();
+                CustomWheelCollider Wheel() { var w = new GameObject("Wheel").AddComponent<CustomWheelCollider>(); w.transform.parent = g.transform; return w; }
+                (quad.WheelFrontLeft, quad.WheelFrontRight, quad.WheelRearLeft, quad.WheelRearRight) = (Wheel(), Wheel(), Wheel(), Wheel());
+                seat = quad.DriverSeat = new GameObject("Seat").AddComponent<VehiclePassenger>();
+                seat.transform.parent = g.transform;
+                g.AddComponent<VehicleCrashManager>();
+            }).GetComponent<VehicleCrashManager>();
+            Peer.Bind(crash, 60);
+            // The seat reserved, then entered, as the vehicle's use and the rider's EnterVehicle call do.
+            void Board() { seat.SetPassenger(motor.gameObject); seat.EnterVehicle(motor); }
+            void Seconds(int s) { for (int i = 0; i < s * 10; i++) EngineLoop.RunFrame(0.1f); }
+
+            Board();
+            Assert.True(crash.IsImmune());
+            Seconds(5);
+            Assert.False(crash.IsImmune());
+            // The only rider leaves; the empty quad is boarded again later.
+            seat.ExitVehicle(motor, Vector3.zero, Survival.SpawnPoint);
+            Seconds(5);
+            Board();
+            Assert.True(crash.IsImmune());
+        }
+    }
 }
