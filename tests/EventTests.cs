@@ -1,3 +1,4 @@
+using System.Linq;
 using Items.ItemGenerationTypes.Loot;
 using Items.ItemGenerationTypes.Manager;
 using UnityEngine;
@@ -113,6 +114,46 @@ public class EventTests
             Assert.Equal((claimed, claimed, claimed), (car.StatManager.Owned, car.MarkerData.AuthorisedPlayers.Contains(identity), group?.SubscribedPlayers.Contains(site.Player) == true));
             Assert.Equal(amberLeft, hero.Storage.CountItem(refs.AmberItem));
             Assert.Equal(claimed, VehicleOwnershipManager.Instance.HasClaim(identity));
+        }
+    }
+
+    [Fact]
+    public void AClaimedVehicleKilledWithEmptyStorageAndNoCorpseIsDestroyedAndPaysOutItsInsurance()
+    {
+        using (var site = new Site())
+        {
+            var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+            refs.AmberItem = Items(site, refs, "Amber");
+            var cache = WorldTests.NetworkPrefab<Rigidbody>("Cache");
+            cache.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+            refs.LootCachePrefab = cache.GetComponent<NetworkInstantiateConfig>();
+            NetworkObjectPool.Instance.InitializePools(true);
+            var hero = Hero(site);
+            site.Hand.OwnerIdentity.ConnectedSession.WorldPlayerEntity = hero;
+            hero.Storage.GiveItemServer(GlobalItemManager.Instance.CreateItem(refs.AmberItem, 5));
+            // A boat with no corpse prefab and nothing in its storage.
+            var boat = Site.Inactive("Boat", g =>
+            {
+                g.AddComponent<HNetworkView>().Owner = site.Player;
+                g.AddComponent<EntityStats>();
+                g.AddComponent<VehicleInventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+                g.AddComponent<Rigidbody>();
+                g.AddComponent<EntityReferenceCache>();
+                var seat = new GameObject("Seat");
+                seat.transform.parent = g.transform;
+                g.AddComponent<VehicleBoat>().DriverSeat = seat.AddComponent<VehiclePassenger>();
+                g.AddComponent<VehicleStatManager>().AmberInsuranceCost = 5;
+                (g.AddComponent<VehicleOwnership>().VehicleType, g.GetComponent<VehicleOwnership>().MarkerData) = ("Boat", new MapMarkerData());
+            }).GetComponent<VehicleOwnership>();
+            Peer.Bind(boat, 50).OnNetInstantiate();
+            site.Send(boat, "RPCToggleClaim");
+            Assert.True(boat.StatManager.Owned);
+            // What the vehicle's health raises as it runs out.
+            boat.GetComponent<EntityStats>().HandleEvent(new EntityEventDataRaiseEvent { EventType = EEntityEventType.Die });
+            site.Lobby.Server.Frames(2);
+            Assert.True(boat == null);
+            var drop = Object.FindObjectsOfType<Inventory>(true).Single(i => i.name == "Cache(Clone)");
+            Assert.Equal(4, drop.CountItem(refs.AmberItem));
         }
     }
 
