@@ -128,7 +128,10 @@ public class WorldItemInteractServer : SlowUpdater, IWorldItemInteracter
         if (!usable.IsNullOrDestroyed())
         {
             usable.EndTouch(this);
-            this.RPC("BreakTouchRPC", networkView.Owner, usable.GetNetworkView().ViewID);
+            if (usable.GetNetworkView() != null)
+            {
+                this.RPC("BreakTouchRPC", networkView.Owner, usable.GetNetworkView().ViewID);
+            }
         }
     }
 
@@ -246,7 +249,7 @@ public class WorldItemInteractServer : SlowUpdater, IWorldItemInteracter
         // are kept after a blast cast
         try
         {
-            _currentlyTouching.RemoveWhere(x => x.GetNetworkView().viewID.isUnassigned);
+            _currentlyTouching.RemoveWhere(x => x.GetNetworkView() == null || x.GetNetworkView().viewID.isUnassigned);
         }
         catch(System.Exception e)
         {

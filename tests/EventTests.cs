@@ -1,3 +1,4 @@
+using System.Linq;
 using Items.ItemGenerationTypes.Loot;
 using Items.ItemGenerationTypes.Manager;
 using UnityEngine;
@@ -116,6 +117,46 @@ public class EventTests
         }
     }
 
+    [Fact]
+    public void AClaimedVehicleKilledWithEmptyStorageAndNoCorpseIsDestroyedAndPaysOutItsInsurance()
+    {
+        using (var site = new Site())
+        {
+            var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+            refs.AmberItem = Items(site, refs, "Amber");
+            var cache = WorldTests.NetworkPrefab<Rigidbody>("Cache");
+            cache.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+            refs.LootCachePrefab = cache.GetComponent<NetworkInstantiateConfig>();
+            NetworkObjectPool.Instance.InitializePools(true);
+            var hero = Hero(site);
+            site.Hand.OwnerIdentity.ConnectedSession.WorldPlayerEntity = hero;
+            hero.Storage.GiveItemServer(GlobalItemManager.Instance.CreateItem(refs.AmberItem, 5));
+            // A boat with no corpse prefab and nothing in its storage.
+            var boat = Site.Inactive("Boat", g =>
+            {
+                g.AddComponent<HNetworkView>().Owner = site.Player;
+                g.AddComponent<EntityStats>();
+                g.AddComponent<VehicleInventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+                g.AddComponent<Rigidbody>();
+                g.AddComponent<EntityReferenceCache>();
+                var seat = new GameObject("Seat");
+                seat.transform.parent = g.transform;
+                g.AddComponent<VehicleBoat>().DriverSeat = seat.AddComponent<VehiclePassenger>();
+                g.AddComponent<VehicleStatManager>().AmberInsuranceCost = 5;
+                (g.AddComponent<VehicleOwnership>().VehicleType, g.GetComponent<VehicleOwnership>().MarkerData) = ("Boat", new MapMarkerData());
+            }).GetComponent<VehicleOwnership>();
+            Peer.Bind(boat, 50).OnNetInstantiate();
+            site.Send(boat, "RPCToggleClaim");
+            Assert.True(boat.StatManager.Owned);
+            // What the vehicle's health raises as it runs out.
+            boat.GetComponent<EntityStats>().HandleEvent(new EntityEventDataRaiseEvent { EventType = EEntityEventType.Die });
+            site.Lobby.Server.Frames(2);
+            Assert.True(boat == null);
+            var drop = Object.FindObjectsOfType<Inventory>(true).Single(i => i.name == "Cache(Clone)");
+            Assert.Equal(4, drop.CountItem(refs.AmberItem));
+        }
+    }
+
     [Theory]
     [InlineData(1, -1, 1)]
     [InlineData(2, -1, -1)]
@@ -135,6 +176,43 @@ public class EventTests
             site.Send(manager, "RPCSyncCustomisation", new PlayerMeshSetup { BaseMeshIndex = 0, HairIndex = hair, BeardIndex = beard });
             var stored = site.Hand.OwnerIdentity.Customisation;
             Assert.Equal((0, storedHair, -1, stored), (stored.BaseMeshIndex, stored.HairIndex, stored.BeardIndex, manager.Config));
+        }
+    }
+
+    [Fact]
+    public void ARiderBoardingAVehicleEveryoneHasLeftGetsANewCrashImmunityWindow()
+    {
+        using (var world = new Survival())
+        {
+            var motor = world.Entity(world.Join()).Motor;
+            VehiclePassenger seat = null;
+            var crash = Site.Inactive("Quad", g =>
+            {
+                g.AddComponent<HNetworkView>();
+                g.AddComponent<Rigidbody>();
+                g.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+                var quad = g.AddComponent<Vehicle4Wheeled>();
+                quad.VehicleConfig = ScriptableObject.CreateInstance<VehicleGroundedConfiguration>();
+                CustomWheelCollider Wheel() { var w = new GameObject("Wheel").AddComponent<CustomWheelCollider>(); w.transform.parent = g.transform; return w; }
+                (quad.WheelFrontLeft, quad.WheelFrontRight, quad.WheelRearLeft, quad.WheelRearRight) = (Wheel(), Wheel(), Wheel(), Wheel());
+                seat = quad.DriverSeat = new GameObject("Seat").AddComponent<VehiclePassenger>();
+                seat.transform.parent = g.transform;
+                g.AddComponent<VehicleCrashManager>();
+            }).GetComponent<VehicleCrashManager>();
+            Peer.Bind(crash, 60);
+            // The seat reserved, then entered, as the vehicle's use and the rider's EnterVehicle call do.
+            void Board() { seat.SetPassenger(motor.gameObject); seat.EnterVehicle(motor); }
+            void Seconds(int s) { for (int i = 0; i < s * 10; i++) EngineLoop.RunFrame(0.1f); }
+
+            Board();
+            Assert.True(crash.IsImmune());
+            Seconds(5);
+            Assert.False(crash.IsImmune());
+            // The only rider leaves; the empty quad is boarded again later.
+            seat.ExitVehicle(motor, Vector3.zero, Survival.SpawnPoint);
+            Seconds(5);
+            Board();
+            Assert.True(crash.IsImmune());
         }
     }
 }
