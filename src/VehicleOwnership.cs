@@ -112,7 +112,7 @@ public class VehicleOwnership : HurtMonoBehavior, IComponentSerializable
 		}
 		if (!StatManager.HasAuthority(info.sender))
 		{
-			UnityEngine.Debug.LogError("Client trying to do something they're not allowed! 39");
+			UnityEngine.Debug.LogError("Client trying to do something they're not allowed! 40");
 			return;
 		}
 		if (_owner != null)
