@@ -111,20 +111,12 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
     private void CrateDestroyed(EntityEffectSourceData sourceData)
     {
         this.IsDead = true;
-        BitStream bitStream = new BitStream(this._linkedPlayer.PlayerStateByes, false);
-        bool flag = bitStream.ReadBoolean();
-        if (!flag)
-        {
-            bitStream.ReadVector3();
-        }
-        bitStream.ReadQuaternion();
-        // The old blob is read up to the items before PlayerKilled runs; the slot written later
-        // is the sleeper's own, read when it was linked or loaded from the save.
         Singleton<GameManager>.Instance.GameMode.PlayerKilled(this._linkedPlayer, sourceData);
         BitStream bitStream2 = new BitStream(false);
         bitStream2.WriteBoolean(true);
         bitStream2.WriteQuaternion(Quaternion.identity);
         this.OfflinePlayerInventory.WriteItemsToStream(bitStream2);
+        // The slot is the sleeper's own, read when it was linked or loaded from the save.
         bitStream2.WriteInt32(this._equippedSlot);
         this.OfflinePlayerStats.WriteSaveData(bitStream2);
         this._linkedPlayer.PlayerStateByes = bitStream2._data;
