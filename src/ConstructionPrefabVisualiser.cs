@@ -97,10 +97,9 @@ public class ConstructionPrefabVisualiser : HurtMonoBehavior, IConstructionPrefa
 		}
 		this.Mesh.Mesh.RecalculateBounds();
 		this._centerOffset = this.Mesh.Mesh.bounds.center;
-		Vector3 vector = this.Mesh.Mesh.bounds.size;
-		vector.Scale(this.Mesh.Scale);
 		float scaleOffset = this.GetScaleOffset();
-		this._meshScaleAmount = new Vector3((vector.x != 0f) ? (vector.x * (1f - scaleOffset) / vector.x) : (1f - scaleOffset), (vector.y != 0f) ? (vector.y * (1f - scaleOffset) / vector.y) : (1f - scaleOffset), (vector.z != 0f) ? (vector.z * (1f - scaleOffset) / vector.z) : (1f - scaleOffset));
+		// Each axis shrinks by the same factor, so a flat mesh's zero size needs no division.
+		this._meshScaleAmount = Vector3.one * (1f - scaleOffset);
 	}
 	
 	public void ResetInternal()
