@@ -248,7 +248,7 @@ namespace Modding
             }
 
             var sprites = assetBundle.LoadAllAssets<Sprite>();
-            // Sprites stay loaded for the lifetime of the bundle.
+            // Sprites are unloaded on game reset, like the mods themselves.
             SpriteResourceLoader.AddSprites(sprites, unloadOnReset:true);
             return (ushort) config.BuildNumber;
         }
