@@ -147,8 +147,7 @@ public class MasterServerInterface
 		var url = GetUrlBuilder().SetBaseURL(MasterServerURL + "Close")
 			.AddQueryParam("gameId", data.GameId)
 			.ToString();
-		// Despite the name, a WWW without a body issues a GET.
-		var wwwClose = POST(url);
+		var wwwClose = GET(url);
 
 		yield return wwwClose;
 
@@ -167,7 +166,7 @@ public class MasterServerInterface
 			.AddQueryParam("playerId", data.PlayerId)
 			.AddQueryParam("gameId", data.GameId)
 			.ToString();
-		var wwwDisconnect = POST(url);
+		var wwwDisconnect = GET(url);
 
 		yield return wwwDisconnect;
 
@@ -183,7 +182,7 @@ public class MasterServerInterface
 	/// </summary>
 	public static IEnumerator GetChangelog(ReqGetChangelog data)
 	{
-		var wwwGetChangelog = POST(@"http://files.example/files/changelog.txt");
+		var wwwGetChangelog = GET(@"http://files.example/files/changelog.txt");
 		yield return wwwGetChangelog;
 
 		if (wwwGetChangelog.error != null)
@@ -208,7 +207,7 @@ public class MasterServerInterface
 
 	public static IEnumerator GetFeaturedServers(ReqGetFeaturedServers data)
 	{
-		var wwwFeaturedServers = POST(@"http://files.example/files/featuredservers.txt");
+		var wwwFeaturedServers = GET(@"http://files.example/files/featuredservers.txt");
 		yield return wwwFeaturedServers;
 
 		if (wwwFeaturedServers.error != null)
@@ -231,7 +230,7 @@ public class MasterServerInterface
 
 	public static IEnumerator GetOfficialServerList(ReqGetOfficialServers data)
 	{
-		var www = POST(@"http://files.example/files/officialservers.txt");
+		var www = GET(@"http://files.example/files/officialservers.txt");
 		yield return www;
 
 		if (www.error != null)
@@ -255,7 +254,7 @@ public class MasterServerInterface
 
 	public static IEnumerator GetGlobalBanlist(ReqGetGlobalBanList data)
 	{
-		var wwwBanlist = POST(@"http://files.example/files/globalbans.txt");
+		var wwwBanlist = GET(@"http://files.example/files/globalbans.txt");
 		yield return wwwBanlist;
 
 		if (wwwBanlist.error != null)
@@ -280,7 +279,7 @@ public class MasterServerInterface
 
 	public static IEnumerator GetBannedWords(ReqGetBannedWords data)
 	{
-		var wwwBanlist = POST(@"http://files.example/files/bannedwords.txt");
+		var wwwBanlist = GET(@"http://files.example/files/bannedwords.txt");
 		yield return wwwBanlist;
 
 		if (wwwBanlist.error != null)
@@ -303,7 +302,7 @@ public class MasterServerInterface
 
 	public static IEnumerator GetServerBlacklist(ReqGetBlacklistedServers data)
 	{
-		var wwwBlacklist = POST(@"http://files.example/files/serverblacklist.txt");
+		var wwwBlacklist = GET(@"http://files.example/files/serverblacklist.txt");
 		yield return wwwBlacklist;
 
 		if (wwwBlacklist.error != null)
@@ -334,7 +333,7 @@ public class MasterServerInterface
 		return www;
 	}
 
-	public static WWW POST(string url)
+	public static WWW GET(string url)
 	{
 		var www = new WWW(url);
 		return www;
