@@ -1,10 +1,5 @@
 using UnityEngine;
 
-public interface ICharacterControllerAerial
-{
-	Vector3 Move( Vector3 velocity, Quaternion targetRotation, float deltaTime, float turnSpeed );
-}
-
 [SDKScript]
 public interface ICharacterControllerGrounded
 {
