@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static ClanWorld;
 
-/// <summary>Clans (H4) and stakes (H9) on the headless server: players 5..8 connected with session, identity and body;
+/// <summary>Clans and stakes on the headless server: players 5..8 connected with session, identity and body;
 /// the level's clan, stake and map-marker prefabs registered with the object pool.</summary>
 public sealed class ClanWorld : IDisposable
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Stats, effects and combat (H20, H21): damage through fluid effects, binary effects that carry
+/// Stats, effects and combat: damage through fluid effects, binary effects that carry
 /// effects for their lifetime, and the antilag hint hashes that pair client hints with shots.
 /// </summary>
 public class CombatTests

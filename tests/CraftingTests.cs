@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Crafting (H5) and machines (H10) on the server: each machine sits on a storage object owned by a
+/// Crafting and machines on the server: each machine sits on a storage object owned by a
 /// living player, and the player's requests arrive at the machine's RPC entry.
 /// </summary>
 public class CraftingTests

@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Server-side jobs that run on objects built in code: gathering (H16), vehicles (H12), AI creatures (H13) and
-/// spawning (H14, H2). Events reach the game as the entity's stats publish them.
+/// Server-side jobs that run on objects built in code: gathering, vehicles, AI creatures and
+/// spawning. Events reach the game as the entity's stats publish them.
 /// </summary>
 public class CreatureTests
 {
@@ -27,7 +27,7 @@ public class CreatureTests
     static int Count(Inventory storage) =>
         Enumerable.Range(0, storage.Capacity).Select(storage.GetSlot).Where(i => i != null).Sum(i => i.StackSize);
 
-    #region Gathering (H16)
+    #region Gathering
 
     [Fact]
     public void MiningRollsLootPerMineHealthAndCarriesTheRestIntoTheMinersInventory()
@@ -90,7 +90,7 @@ public class CreatureTests
 
     #endregion
 
-    #region AI creatures (H13)
+    #region AI creatures
 
     /// <summary>A ground creature with the given intention mapping and the view and waypoint movement its prefab walks
     /// with, brought to life as the network brings it.</summary>
@@ -203,7 +203,7 @@ public class CreatureTests
 
     #endregion
 
-    #region Spawning (H14, H2)
+    #region Spawning
 
     [Fact]
     public void AirDropSpawnsItsLandingObjectOnceThoughTheCrateTouchesDownAgain()

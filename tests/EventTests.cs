@@ -4,7 +4,7 @@ using Items.ItemGenerationTypes.Manager;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Town events (H17), vehicle claims (H12) and appearance (H23) on a hosting server with an admitted player.</summary>
+/// <summary>Town events, vehicle claims and appearance on a hosting server with an admitted player.</summary>
 public class EventTests
 {
     /// <summary>The asset database's rope and amber, and the script reference list with the map marker prefab.</summary>

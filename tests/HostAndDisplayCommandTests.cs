@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Console commands on a hosting server and on a client's display: bulk object operations (C8), changing
-/// level (B7), resolution and display (J1).
+/// Console commands on a hosting server and on a client's display: bulk object operations, changing
+/// level, resolution and display.
 /// </summary>
 public class HostAndDisplayCommandTests
 {

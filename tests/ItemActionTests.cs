@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Item actions (H7): a client's context-menu pick arrives at GlobalItemManager.RPCItemContextMenu,
+/// Item actions: a client's context-menu pick arrives at GlobalItemManager.RPCItemContextMenu,
 /// which runs the matching server-side entry of the item's components.
 /// </summary>
 public class ItemActionTests

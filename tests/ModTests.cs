@@ -3,7 +3,7 @@ using Modding;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Server mods (G1), the mod list sent to clients and checked against saves, and the level's game mode (H3).</summary>
+/// <summary>Server mods, the mod list sent to clients and checked against saves, and the level's game mode.</summary>
 public class ModTests
 {
     [Fact]

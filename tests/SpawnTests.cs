@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A hosting server with what the level would hold for spawning (H2): the survival game mode, the player entity
+/// A hosting server with what the level would hold for spawning: the survival game mode, the player entity
 /// prefab that the reference list names, and one random spawn point. Players join through to the end of the
 /// structure sync, after which the game mode spawns them.
 /// </summary>

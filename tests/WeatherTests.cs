@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Weather and biomes (H19): the biome grid weights the game blends for each cell.
+/// Weather and biomes: the biome grid weights the game blends for each cell.
 /// </summary>
 public class WeatherTests
 {

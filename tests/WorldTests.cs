@@ -9,7 +9,7 @@ using Xunit;
 
 /// <summary>
 /// World jobs whose core runs without a hosted level: the load balancer that ticks slow updaters,
-/// day and night (H18), loot rolls (H14), town events (H17) and binary effects (H20).
+/// day and night, loot rolls, town events and binary effects.
 /// </summary>
 public class WorldTests
 {
@@ -91,7 +91,7 @@ public class WorldTests
 
     #endregion
 
-    #region Day and night (H18)
+    #region Day and night
 
     static TimeManager HostTime(float startTime = 0f)
     {
@@ -196,7 +196,7 @@ public class WorldTests
 
     #endregion
 
-    #region Loot (H14)
+    #region Loot
 
     static ItemGeneratorStaticAsset Item(string name, ushort maxStack)
     {
@@ -290,7 +290,7 @@ public class WorldTests
     }
 
     #endregion
-    #region Town events (H17)
+    #region Town events
 
     internal static GameObject NetworkPrefab<T>(string name) where T : Component
     {
@@ -360,7 +360,7 @@ public class WorldTests
     }
 
     #endregion
-    #region Stats and effects (H20)
+    #region Stats and effects
 
     [Fact]
     public void BinaryEffectsRunOutOnServerTicksUnlessPermanent()
