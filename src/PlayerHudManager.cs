@@ -221,7 +221,7 @@ public class PlayerHudManager : HurtMonoBehavior
 				if (CharacterWindow.IsOpen)
 				{
 					target = source;
-					minSlot = 36;
+					minSlot = PlayerInventory.InventoryStartSlot;
 					maxSlot = source.Capacity - 1;
 				}
 				else if (_interactionWindow != null && _interactionStorage != null)
@@ -233,8 +233,8 @@ public class PlayerHudManager : HurtMonoBehavior
 				else if (CharacterWindow.IsOpen)
 				{
 					target = source;
-					minSlot = 8;
-					maxSlot = 15;
+					minSlot = PlayerInventory.GearStartSlot;
+					maxSlot = PlayerInventory.GearEndSlot;
 				}
 				else
 				{
@@ -247,19 +247,19 @@ public class PlayerHudManager : HurtMonoBehavior
 				return true;
 			}
 
-			if (slotNumber < 36)
+			if (slotNumber < PlayerInventory.InventoryStartSlot)
 			{
 				if (CharacterWindow.IsOpen)
 				{
 					target = source;
-					minSlot = 36;
+					minSlot = PlayerInventory.InventoryStartSlot;
 					maxSlot = source.Capacity - 1;
 				}
 				else
 				{
 					target = source;
 					minSlot = 0;
-					maxSlot = 7;
+					maxSlot = PlayerInventory.HotbarEndSlot;
 				}
 
 				return true;
@@ -286,14 +286,14 @@ public class PlayerHudManager : HurtMonoBehavior
 			else if (CharacterWindow.IsOpen)
 			{
 				target = source;
-				minSlot = 8;
-				maxSlot = 15;
+				minSlot = PlayerInventory.GearStartSlot;
+				maxSlot = PlayerInventory.GearEndSlot;
 			}
 			else
 			{
 				target = source;
 				minSlot = 0;
-				maxSlot = 7;
+				maxSlot = PlayerInventory.HotbarEndSlot;
 			}
 
 			return true;
@@ -303,14 +303,14 @@ public class PlayerHudManager : HurtMonoBehavior
 		if (CharacterWindow.IsOpen)
 		{
 			target = _backpackStorage;
-			minSlot = 36;
+			minSlot = PlayerInventory.InventoryStartSlot;
 			maxSlot = _backpackStorage.Capacity - 1;
 		}
 		else
 		{
 			target = _backpackStorage;
 			minSlot = 0;
-			maxSlot = 7;
+			maxSlot = PlayerInventory.HotbarEndSlot;
 		}
 
 		return true;
