@@ -3,5 +3,5 @@ using UnityEngine;
 [CreateAssetMenu(menuName = "Assets/Construction/Prefab Config Surface")]
 public class SurfacePrefabConfiguration : ConstructionPrefabConfiguration
 {
-	public LayerMask Mask = (LayerMask)6356992;
+	public LayerMask Mask = LayerMaskManager.TerrainConstructionsMachines;
 }
