@@ -147,7 +147,7 @@ public class CitySurvivalManager : SlowUpdater {
 		for (int i = 0; i < 100; i++) {
 
 			var choice = markers.Random();
-			var hits = Physics.OverlapSphere(choice.transform.position, 3.0f, 65536);
+			var hits = Physics.OverlapSphere(choice.transform.position, 3.0f, (int)LayerMaskManager.Machines);
 
 			if (hits.Length > 0) {
 
