@@ -99,8 +99,8 @@ namespace uLink
 			Buffer.BlockCopy(_buffer, pos, value, offset, length);
 		}
 
-		private Span<byte> W(int n) { int pos = Reserve(n); return new Span<byte>(_buffer, pos, n); }
-		private ReadOnlySpan<byte> R(int n) { int pos = Consume(n); return new ReadOnlySpan<byte>(_buffer, pos, n); }
+		private Span<byte> WriteSpan(int n) { int pos = Reserve(n); return new Span<byte>(_buffer, pos, n); }
+		private ReadOnlySpan<byte> ReadSpan(int n) { int pos = Consume(n); return new ReadOnlySpan<byte>(_buffer, pos, n); }
 
 		#endregion
 
@@ -112,35 +112,35 @@ namespace uLink
 		public sbyte ReadSByte() { return (sbyte)ReadByte(); }
 		public void WriteBoolean(bool value) { WriteByte(value ? (byte)1 : (byte)0); }
 		public bool ReadBoolean() { return ReadByte() != 0; }
-		public void WriteInt16(short value) { BinaryPrimitives.WriteInt16LittleEndian(W(2), value); }
-		public short ReadInt16() { return BinaryPrimitives.ReadInt16LittleEndian(R(2)); }
-		public void WriteUInt16(ushort value) { BinaryPrimitives.WriteUInt16LittleEndian(W(2), value); }
-		public ushort ReadUInt16() { return BinaryPrimitives.ReadUInt16LittleEndian(R(2)); }
-		public void WriteInt32(int value) { BinaryPrimitives.WriteInt32LittleEndian(W(4), value); }
-		public int ReadInt32() { return BinaryPrimitives.ReadInt32LittleEndian(R(4)); }
-		public void WriteUInt32(uint value) { BinaryPrimitives.WriteUInt32LittleEndian(W(4), value); }
-		public uint ReadUInt32() { return BinaryPrimitives.ReadUInt32LittleEndian(R(4)); }
-		public void WriteInt64(long value) { BinaryPrimitives.WriteInt64LittleEndian(W(8), value); }
-		public long ReadInt64() { return BinaryPrimitives.ReadInt64LittleEndian(R(8)); }
-		public void WriteUInt64(ulong value) { BinaryPrimitives.WriteUInt64LittleEndian(W(8), value); }
-		public ulong ReadUInt64() { return BinaryPrimitives.ReadUInt64LittleEndian(R(8)); }
-		public void WriteSingle(float value) { BinaryPrimitives.WriteSingleLittleEndian(W(4), value); }
-		public float ReadSingle() { return BinaryPrimitives.ReadSingleLittleEndian(R(4)); }
-		public void WriteDouble(double value) { BinaryPrimitives.WriteDoubleLittleEndian(W(8), value); }
-		public double ReadDouble() { return BinaryPrimitives.ReadDoubleLittleEndian(R(8)); }
+		public void WriteInt16(short value) { BinaryPrimitives.WriteInt16LittleEndian(WriteSpan(2), value); }
+		public short ReadInt16() { return BinaryPrimitives.ReadInt16LittleEndian(ReadSpan(2)); }
+		public void WriteUInt16(ushort value) { BinaryPrimitives.WriteUInt16LittleEndian(WriteSpan(2), value); }
+		public ushort ReadUInt16() { return BinaryPrimitives.ReadUInt16LittleEndian(ReadSpan(2)); }
+		public void WriteInt32(int value) { BinaryPrimitives.WriteInt32LittleEndian(WriteSpan(4), value); }
+		public int ReadInt32() { return BinaryPrimitives.ReadInt32LittleEndian(ReadSpan(4)); }
+		public void WriteUInt32(uint value) { BinaryPrimitives.WriteUInt32LittleEndian(WriteSpan(4), value); }
+		public uint ReadUInt32() { return BinaryPrimitives.ReadUInt32LittleEndian(ReadSpan(4)); }
+		public void WriteInt64(long value) { BinaryPrimitives.WriteInt64LittleEndian(WriteSpan(8), value); }
+		public long ReadInt64() { return BinaryPrimitives.ReadInt64LittleEndian(ReadSpan(8)); }
+		public void WriteUInt64(ulong value) { BinaryPrimitives.WriteUInt64LittleEndian(WriteSpan(8), value); }
+		public ulong ReadUInt64() { return BinaryPrimitives.ReadUInt64LittleEndian(ReadSpan(8)); }
+		public void WriteSingle(float value) { BinaryPrimitives.WriteSingleLittleEndian(WriteSpan(4), value); }
+		public float ReadSingle() { return BinaryPrimitives.ReadSingleLittleEndian(ReadSpan(4)); }
+		public void WriteDouble(double value) { BinaryPrimitives.WriteDoubleLittleEndian(WriteSpan(8), value); }
+		public double ReadDouble() { return BinaryPrimitives.ReadDoubleLittleEndian(ReadSpan(8)); }
 
 		public void WriteString(string value)
 		{
 			if (value == null) { WriteInt32(-1); return; }
 			int n = Encoding.UTF8.GetByteCount(value);
 			WriteInt32(n);
-			Encoding.UTF8.GetBytes(value, W(n));
+			Encoding.UTF8.GetBytes(value, WriteSpan(n));
 		}
 
 		public string ReadString()
 		{
 			int n = ReadInt32();
-			return n < 0 ? null : Encoding.UTF8.GetString(R(n));
+			return n < 0 ? null : Encoding.UTF8.GetString(ReadSpan(n));
 		}
 
 		public void WriteBytes(byte[] value)
