@@ -256,9 +256,9 @@ public class AOTTemplate
 		Append( string.Empty );
 	}
 
-	public void AddUsing( string p )
+	public void AddUsing( string namespaceName )
 	{
-		Append( string.Format( "using {0};", p ) );
+		Append( string.Format( "using {0};", namespaceName ) );
 	}
 
 	public void Append( string line )

@@ -32,11 +32,11 @@ public partial class CharacterControllerProxy : HurtMonoBehavior, ICharacterCont
 		return velocity;
 	}
 
-	public void SetHeight(float p)
+	public void SetHeight(float height)
 	{
 	}
 
-	public bool CanStandUp(float p)
+	public bool CanStandUp(float height)
 	{
 		return true;
 	}

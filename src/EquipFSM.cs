@@ -129,10 +129,10 @@ public class EquipFSM : FSM {
 	    ((EquipTickedState)currentState).OnCorrection ();
 	}
 
-	internal string GetStateByIndex (byte p)
+	internal string GetStateByIndex (byte index)
 	{
 	    // Throws KeyNotFoundException for an index not assigned at graph start.
-	    return _states[p].name;
+	    return _states[index].name;
 	}
 
 	public void UpdateStatIfBound (EntityFluidEffectKey key, float newValue)

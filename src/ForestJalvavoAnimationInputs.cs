@@ -113,7 +113,7 @@ public class ForestJalvavoAnimationInputs : HurtMonoBehavior, IMovementResultHan
 		}
 	}
 
-	public void SetLean(float p)
+	public void SetLean(float lean)
 	{
 	}
 

@@ -87,7 +87,7 @@ public class GenericAnimationInputs : HurtMonoBehavior, IMovementResultHandler, 
 		Animator.SetBool("Eating", isResting);
 	}
 
-	public void SetLean (float p)
+	public void SetLean (float lean)
 	{
 	}
 

@@ -76,22 +76,22 @@ public class ViewLogger
         if (!Enabled) return;
     }
 
-    internal void AddLogRow(HNetworkViewID viewId, string p, uLink.NetworkPlayer player)
+    internal void AddLogRow(HNetworkViewID viewId, string operation, uLink.NetworkPlayer player)
     {
         if (!Enabled) return;
     }
 
-    internal void AddLogRow(HNetworkViewID viewId, string p, string append)
+    internal void AddLogRow(HNetworkViewID viewId, string operation, string append)
     {
         if (!Enabled) return;
     }
 
-    internal void AddLogRow(HNetworkViewID viewId, string p, int append)
+    internal void AddLogRow(HNetworkViewID viewId, string operation, int append)
     {
         if (!Enabled) return;
     }
 
-    internal void AddLogRow(HNetworkViewID viewId, string p, GameObject append)
+    internal void AddLogRow(HNetworkViewID viewId, string operation, GameObject append)
     {
         if (!Enabled) return;
     }

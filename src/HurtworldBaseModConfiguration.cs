@@ -106,9 +106,9 @@ public abstract class HurtworldBaseModConfiguration : ScriptableObject, ISeriali
         return string.Format("http://steamcommunity.com/sharedfiles/filedetails/?id={0}", PublishedFileId);
     }
 
-    public void SetPublishedFileID(ulong p)
+    public void SetPublishedFileID(ulong publishedFileId)
     {
-        PublishedFileId = p;
+        PublishedFileId = publishedFileId;
     }
 
     public ulong GetPublishedFileID()

@@ -8,7 +8,7 @@ public interface ICharacterControllerGrounded
     /// </summary>
     Vector3 Move( Vector3 velocity, float deltaTime, out bool IsGrounded, out Vector3 groundPlane, bool snapToGround );
     EMaterialType GetGroundedMaterial();
-    void SetHeight( float p );
-    bool CanStandUp( float p );
+    void SetHeight( float height );
+    bool CanStandUp( float height );
     void EmptyMove();
 }

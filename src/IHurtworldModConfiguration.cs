@@ -50,7 +50,7 @@ public interface IHurtworldModConfiguration
 	bool Validate(out string errors);
 
 	// Token: 0x06001DDF RID: 7647
-	void SetPublishedFileID(ulong p);
+	void SetPublishedFileID(ulong publishedFileId);
 
 	// Token: 0x06001DE0 RID: 7648
 	ulong GetPublishedFileID();

@@ -22,5 +22,5 @@ public interface IMovementResultHandler
 	void SetResting(bool isResting);
 
 	// Token: 0x06001EB0 RID: 7856
-	void SetLean(float p);
+	void SetLean(float lean);
 }

@@ -15,7 +15,7 @@ public struct InstanceInitialData
     /// A struct cannot have a parameterless constructor here, so the parameter is unused. It only
     /// gives defaults: server owner, origin, identity rotation and no view ID.
     /// </summary>
-    public InstanceInitialData(int blah)
+    public InstanceInitialData(int unused)
     {
         Owner = NetworkPlayer.server;
         InitialPosition = Vector3.zero;

@@ -144,9 +144,9 @@ public class PhysicsTether : RefTrackedBehavior<PhysicsTether>
         SetRopeLength(RopeLength + change);
     }
 
-    private void SetRopeLength(float f)
+    private void SetRopeLength(float length)
     {
-        RopeLength = Mathf.Clamp(f, MinRopeLength, MaxRopeLength);
+        RopeLength = Mathf.Clamp(length, MinRopeLength, MaxRopeLength);
         // With minDistance 0 the spring pulls only when the bodies are farther apart than the
         // rope; they can move closer freely.
         SpringJoint.maxDistance = RopeLength;

@@ -262,9 +262,9 @@ public class PromptPanel : Singleton<PromptPanel>
     }
   }
 
-  internal void Info(string p)
+  internal void Info(string text)
   {
-    PromptText = p;
+    PromptText = text;
     State = PromptState.Info;
   }
 

@@ -59,9 +59,9 @@ public static class SpawnUtilities {
 		return OffsetCache[Random.Range( 0, OffsetCache.Length )];
 	}
 
-	public static Vector3 GetGridOffset( int p ) {
+	public static Vector3 GetGridOffset( int index ) {
 		TryInitialise();
-		return OffsetCache[p];
+		return OffsetCache[index];
 	}
 
 	public static int[] GetRandomCrawlIndices() {

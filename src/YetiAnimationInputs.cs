@@ -52,7 +52,7 @@ public class YetiAnimationInputs : HurtMonoBehavior, IMovementResultHandler, ICr
     {
     }
 
-    public void SetLean(float p)
+    public void SetLean(float lean)
     {
     }
 

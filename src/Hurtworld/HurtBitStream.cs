@@ -26,25 +26,25 @@ namespace Hurtworld
             this._internalStream = new BKSystem.IO.BitStream();
         }
 
-        public void WriteInt32(int p)
+        public void WriteInt32(int value)
         {
-            this._internalStream.Write(p);
+            this._internalStream.Write(value);
         }
 
-        public void WriteSingle(float p)
+        public void WriteSingle(float value)
         {
-            this._internalStream.Write(p);
+            this._internalStream.Write(value);
         }
 
         /// <summary>
         /// Writes a 16-bit char count followed by two bytes per UTF-16 char, so strings longer than
         /// short.MaxValue chars lose their length.
         /// </summary>
-        public void WriteString(string p)
+        public void WriteString(string value)
         {
-            this._internalStream.Write((short)p.Length);
-            byte[] bytes = new byte[p.Length * sizeof (char)];
-            System.Buffer.BlockCopy(p.ToCharArray(), 0, bytes, 0, bytes.Length);
+            this._internalStream.Write((short)value.Length);
+            byte[] bytes = new byte[value.Length * sizeof (char)];
+            System.Buffer.BlockCopy(value.ToCharArray(), 0, bytes, 0, bytes.Length);
             this._internalStream.Write(bytes);
         }
 
