@@ -174,8 +174,8 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
         }
         if (_focusedObject != null)
         {
-			var component = _focusedObject.GetComponent<PlayerStatManager>();
-			if ((bool)component && component.Dead)
+			var playerStats = _focusedObject.GetComponent<PlayerStatManager>();
+			if ((bool)playerStats && playerStats.Dead)
 			{
 				if (TargetKilled != null)
 				{
@@ -209,19 +209,19 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
         {
             var targetPos = _focusedObject.transform.position;
             var offset = targetPos - myPos;
-            float num2 = offset.sqrMagnitude;
+            float distanceSqr = offset.sqrMagnitude;
             // Too close to the target: if the target is not moving away (speed along the offset
             // under 0.3), circle out to just beyond AttackDistance and stay unready until that
             // path completes or 10 seconds pass.
-            if (num2 < MinimumHappyDistance * MinimumHappyDistance)
+            if (distanceSqr < MinimumHappyDistance * MinimumHappyDistance)
             {
                 var velocity = _focusedObject.gameObject.GetComponentByInterface<IVelocityProvider>().GetVelocity();
-                float num3 = 0f;
+                float awaySpeed = 0f;
                 if (velocity.sqrMagnitude > 0.1f)
                 {
-                    num3 = Vector3.Dot(offset.normalized, velocity);
+                    awaySpeed = Vector3.Dot(offset.normalized, velocity);
                 }
-                if (num3 < 0.3f)
+                if (awaySpeed < 0.3f)
                 {
                     MoveTowards(targetPos + UnityEngine.Random.insideUnitCircle.normalized.x0z() * AttackDistance * 1.1f, EAIIntentionUrgency.Urgent);
                     _timeTillReady = 10f;
@@ -436,14 +436,14 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
         var position = _transform.position;
         _waitingForNewPath = true;
         _movementUrgency = urgency;
-        float num;
+        float terrainHeight;
         // Snaps the destination to the terrain height where one is available, otherwise keeps the
         // given y.
-        if (!TerrainSettingsManager.GetTerrainHeightAtPoint(targetPosition, out num))
+        if (!TerrainSettingsManager.GetTerrainHeightAtPoint(targetPosition, out terrainHeight))
         {
-            num = targetPosition.y;
+            terrainHeight = targetPosition.y;
         }
-        if (NavMesh.CalculatePath(position, targetPosition.xz().x0z(num), -1, _pathState))
+        if (NavMesh.CalculatePath(position, targetPosition.xz().x0z(terrainHeight), -1, _pathState))
         {
             OnFoundPath(_pathState);
         }
@@ -469,23 +469,23 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
     private Vector3 GetMeetingPosition(GameObject target, bool randomize=false, EAIIntentionUrgency speed = EAIIntentionUrgency.Urgent)
     {
         var componentByInterface = target.GetComponentByInterface<IVelocityProvider>();
-        Vector3 vector = Vector3.zero;
+        Vector3 targetVelocity = Vector3.zero;
         if (componentByInterface != null && !componentByInterface.Equals(null))
         {
-            vector = componentByInterface.GetVelocity();
+            targetVelocity = componentByInterface.GetVelocity();
         }
-        Vector3 position = target.transform.position;
-        Vector3 position2 = _transform.position;
+        Vector3 targetPos = target.transform.position;
+        Vector3 myPos = _transform.position;
         // Lead is capped at LeadMax units. With randomize set, the point is jittered by up to half
         // the creature-to-point distance, and never more than 5 units.
-        var vector2 = Mathfx.CalculateInterceptCourse(position, vector, position2, _pathMovement.CalculateSpeed(speed), LeadMax);
-        float magnitude = vector2.magnitude;
+        var lead = Mathfx.CalculateInterceptCourse(targetPos, targetVelocity, myPos, _pathMovement.CalculateSpeed(speed), LeadMax);
+        float magnitude = lead.magnitude;
         if (magnitude > LeadMax)
         {
-            vector2 = vector2 / magnitude * LeadMax;
+            lead = lead / magnitude * LeadMax;
             magnitude = LeadMax;
         }
-        return position + vector2 + (!randomize ? Vector3.zero : UnityEngine.Random.insideUnitCircle.x0z() * UnityEngine.Mathf.Min(5f, (position2 - position + vector2).magnitude / 2f));
+        return targetPos + lead + (!randomize ? Vector3.zero : UnityEngine.Random.insideUnitCircle.x0z() * UnityEngine.Mathf.Min(5f, (myPos - targetPos + lead).magnitude / 2f));
     }
 
     public void Flee(GameObject fromObject)
@@ -504,20 +504,20 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
         }
         _timeTillReady = 0f;
         _focusedObject = fromObject;
-        Vector3 position = fromObject.transform.position;
-        Vector3 position2 = _transform.position;
+        Vector3 threatPos = fromObject.transform.position;
+        Vector3 myPos = _transform.position;
         TriggerStateServer(EAIStateMessage.Alerted);
         // Flees to a point FleeDistance/1.5 directly away from the threat, plus a random spread of
         // up to FleeDistance/4. With the default of 50 that is about 33 units out and up to 12.5
         // units off-line.
-        Vector2 vector = UnityEngine.Random.insideUnitCircle * FleeDistance / 4f;
-        var num = MoveTowards(position2 + (position2 - position).normalized * FleeDistance / 1.5f + new Vector3(vector.x, 0f, vector.y), EAIIntentionUrgency.Urgent);
-        if (!num)
+        Vector2 spread = UnityEngine.Random.insideUnitCircle * FleeDistance / 4f;
+        var pathFound = MoveTowards(myPos + (myPos - threatPos).normalized * FleeDistance / 1.5f + new Vector3(spread.x, 0f, spread.y), EAIIntentionUrgency.Urgent);
+        if (!pathFound)
         {
             _timeTillReady = 2f;
         }
         // If no path was found the creature goes idle and waits 2 seconds instead of fleeing.
-        State = ((!num) ? EGroundMovementState.Idle : EGroundMovementState.Fleeing);
+        State = ((!pathFound) ? EGroundMovementState.Idle : EGroundMovementState.Fleeing);
     }
 
     public void Stop()
@@ -546,8 +546,7 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
         _pathMovement.BackupState();
         _pathMovement.UpdateToTime(UnityEngine.Time.time + 0.3f);
         Vector3 position;
-        var state = _pathMovement.GetState();
-        position = state.Position;
+        position = _pathMovement.GetState().Position;
         _pathMovement.LoadState();
         corners[0] = position;
         _pathBuffer.Clear();
@@ -558,12 +557,12 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
             (byte)_movementUrgency,
 			(float)uLink.NetworkTime.serverTime + 0.3f
         });
-        var num = _pathMovement.SetNewPath(_pathBuffer, _movementUrgency, UnityEngine.Time.time + 0.3f);
+        var timeTillArrival = _pathMovement.SetNewPath(_pathBuffer, _movementUrgency, UnityEngine.Time.time + 0.3f);
         // About 30% of moves make the creature unready for half the path's duration, or until the
         // path completes.
         if (UnityEngine.Random.value > 0.7f)
         {
-            _timeTillReady = num / 2f;
+            _timeTillReady = timeTillArrival / 2f;
             _readyOnPathCompleted = true;
         }
     }
