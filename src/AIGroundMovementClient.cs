@@ -86,11 +86,11 @@ public class AIGroundMovementClient : NetworkEntityComponentBase
         {
             return;
         }
-        var list = new List<Vector3>(items);
+        var path = new List<Vector3>(items);
 		// Converts the server start time into local Time.time, so every client starts the path at
 		// the same server moment.
-		float num = startTime - GetNetworkTime();
-		_pathMovement.SetNewPath(list, (EAIIntentionUrgency)urgency, Time.time + num);
+		float startDelay = startTime - GetNetworkTime();
+		_pathMovement.SetNewPath(path, (EAIIntentionUrgency)urgency, Time.time + startDelay);
     }
 
 	private void CheckPath(Vector3[] items, float startTime)
@@ -165,13 +165,13 @@ public class AIGroundMovementClient : NetworkEntityComponentBase
             return;
         }
 		_timeTillAttack = timeTillAttack - GetNetworkTime();
-		var num = pathStartTime - GetNetworkTime();
+		var startDelay = pathStartTime - GetNetworkTime();
 		if (LockOnArrival)
 		{
 			_pendingLock = hNetworkView.transform;
 		}
 		_animationInputs.AttackAtTime(Time.time + _timeTillAttack);
-		_pathMovement.SetNewPath(path.ToList(), EAIIntentionUrgency.Leap, Time.time + num);
+		_pathMovement.SetNewPath(path.ToList(), EAIIntentionUrgency.Leap, Time.time + startDelay);
 		_animationInputs.ClearResting();
     }
 
