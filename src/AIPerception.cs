@@ -182,10 +182,10 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
 
     public override float SlowUpdate(float tickSizes)
     {
-        float num;
+        float playerCount;
         // The buffer lists UIDs perceived during this tick and is rebuilt every tick.
         this._culledPerceptionBuffer.Clear();
-        num = 0f;
+        playerCount = 0f;
         using (Dictionary<Transform, PlayerStatManager>.Enumerator trackedInstances = RefTrackedBehavior<PlayerStatManager>.GetEnumerator())
         {
             while (trackedInstances.MoveNext())
@@ -201,13 +201,13 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
                     continue;
                 }
                 this.AttemptPerception(current.Value.RefCache.PerceivableObject, 1f);
-                num += 1f;
+                playerCount += 1f;
             }
         }
         this.RefreshRelationships();
         // The next delay grows with player count: 20 players give 20/10 + 1 = 3, and it is capped
         // at 11.
-        return Math.Min(num / 10f, 10f) + 1f;
+        return Math.Min(playerCount / 10f, 10f) + 1f;
     }
 
     public void AttemptPerception(IPerceivableObject trackedObject, float volume = 1)
@@ -240,15 +240,15 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
             Debug.LogError(string.Format("Attempting to perceive null trackedObject", new object[0]));
             return null;
         }
-        int uID = trackedObject.GetUID();
-        if (!this._singularRelationships.ContainsKey(uID))
+        int uid = trackedObject.GetUID();
+        if (!this._singularRelationships.ContainsKey(uid))
         {
             // The builder may return null; nothing is stored then, so the object is offered to the
             // builder again on the next perception.
             relationship = this._relationshipBuilder.GenerateRelationship(trackedObject);
             if (relationship != null)
             {
-                this._singularRelationships.Add(uID, relationship);
+                this._singularRelationships.Add(uid, relationship);
                 if (relationship.RelationshipType == ERelationshipTag.Enemy)
                 {
                         this.OnEnemyPerceivedFirstTime?.Invoke(trackedObject);
@@ -261,15 +261,15 @@ public class AIPerception : SlowUpdaterRefTracked<AIPerception>
         }
         else
         {
-            relationship = this._singularRelationships[uID];
+            relationship = this._singularRelationships[uid];
             // Sentiment decays toward zero by a thousandth of itself, e.g. 200 gives -0.2; values
             // whose size is below 10 are left alone.
-            float num = -(relationship.CurrentSentiment / 1000f);
+            float sentimentDelta = -(relationship.CurrentSentiment / 1000f);
             if (Mathf.Abs(relationship.CurrentSentiment) < 10f)
             {
-                num = 0f;
+                sentimentDelta = 0f;
             }
-            relationship.Tick(this.ThinkSpeed, true, num);
+            relationship.Tick(this.ThinkSpeed, true, sentimentDelta);
         }
         if (relationship != null)
         {
