@@ -50,16 +50,16 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
         this._hasDropped = false;
         // Picks a random target within DropRadius of this object, retrying up to 20 times until a
         // downward ray finds terrain or constructions.
-        Vector2 vector = VectorExtensions.xz(base.transform.position) + (Random.insideUnitCircle * this.DropRadius);
+        Vector2 dropTarget = VectorExtensions.xz(base.transform.position) + (Random.insideUnitCircle * this.DropRadius);
         RaycastHit raycastHit = new RaycastHit();
         var wasHit = false;
         for(var i=0; i<20; i++) {
-            if(Physics.Raycast(VectorExtensions.x0z(vector, 1000f), Vector3.down, out raycastHit, 2000f, LayerMaskManager.TerrainAndConstructions)) {
+            if(Physics.Raycast(VectorExtensions.x0z(dropTarget, 1000f), Vector3.down, out raycastHit, 2000f, LayerMaskManager.TerrainAndConstructions)) {
                 wasHit = true;
                 break;
             }
 
-            vector = VectorExtensions.xz(base.transform.position) + (Random.insideUnitCircle * this.DropRadius);
+            dropTarget = VectorExtensions.xz(base.transform.position) + (Random.insideUnitCircle * this.DropRadius);
         }
 
         // With no hit, raycastHit stays default, so the drop point falls back to the ray's default
@@ -69,10 +69,10 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
         }
 
         this._dropPoint = (raycastHit.point + (this.PlaneHeighgt * Vector3.up));
-        MapMarkerObject component = base.GetComponent<MapMarkerObject>();
-        if(component != null) {
-            component.Data.Scale = Vector3.one * this.DropRadius;
-            component.InvalidateInfrequent();
+        MapMarkerObject marker = base.GetComponent<MapMarkerObject>();
+        if(marker != null) {
+            marker.Data.Scale = Vector3.one * this.DropRadius;
+            marker.InvalidateInfrequent();
         }
 
         // _timeToDrop stays -1 until SpawnPlane sets it, so if no plane spawns, Update drops right
@@ -86,8 +86,8 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
             return;
         }
 
-        NetworkInstantiateConfig component = this.PlaneObject.GetComponent<NetworkInstantiateConfig>();
-        if(component == null) {
+        NetworkInstantiateConfig planeConfig = this.PlaneObject.GetComponent<NetworkInstantiateConfig>();
+        if(planeConfig == null) {
             return;
         }
         this._angleVector = VectorExtensions.x0z(this.GetPointOnUnitCircleCircumference(), 0f);
@@ -102,9 +102,9 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
         // it passes overhead after that distance.
         Vector3 position = this._dropPoint + (-this._angleVector * (this._maxSize + this.MapOvershoot));
         Quaternion rotation = Quaternion.LookRotation(this._angleVector);
-        this._planeInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(component, position, rotation, 0, 65535);
-        ConstantMover orAddComponent = this._planeInstance.GetOrAddComponent<ConstantMover>();
-        orAddComponent.Velocity = this._angleVector * this.PlaneSpeed;
+        this._planeInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(planeConfig, position, rotation, 0, 65535);
+        ConstantMover mover = this._planeInstance.GetOrAddComponent<ConstantMover>();
+        mover.Velocity = this._angleVector * this.PlaneSpeed;
         // Flight time to the drop point; e.g. a 4000 size with 5000 overshoot at speed 10 gives
         // 900 s, plus a 0.4 s margin.
         this._timeToDrop = (this._maxSize + this.MapOvershoot) / this.PlaneSpeed;
@@ -126,8 +126,8 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
             return;
         }
 
-        ConstantMover orAddComponent = planeView.gameObject.GetOrAddComponent<ConstantMover>();
-        orAddComponent.Velocity = planeView.transform.forward * PlaneSpeed;
+        ConstantMover mover = planeView.gameObject.GetOrAddComponent<ConstantMover>();
+        mover.Velocity = planeView.transform.forward * PlaneSpeed;
     }
     
     public void Update() {
@@ -135,15 +135,15 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
             return;
         }
 
-        var num = Time.time;
+        var now = Time.time;
         // Drops once, after the plane has had time to reach the drop point.
-        if(!this._hasDropped && this._startTime + this._timeToDrop < num) {
+        if(!this._hasDropped && this._startTime + this._timeToDrop < now) {
             this.SpawnDrop();
         }
 
         // Tears down once twice the drop time has passed after dropping, or as soon as the plane
         // is gone, either never spawned or destroyed elsewhere.
-        if(this._hasDropped && this._startTime + (this._timeToDrop * 2f) < num || this._planeInstance == null) {
+        if(this._hasDropped && this._startTime + (this._timeToDrop * 2f) < now || this._planeInstance == null) {
             if(this._planeInstance != null) {
                 Singleton<HNetworkManager>.Instance.NetDestroy(this._planeInstance.HNetworkView());
                 this._planeInstance = null;
@@ -163,75 +163,75 @@ public class AirDropEvent : HurtMonoBehavior, IConstructionDeployedCallback {
             return;
         }
 
-        NetworkInstantiateConfig component = this.DropObject.GetComponent<NetworkInstantiateConfig>();
-        if(component == null) {
+        NetworkInstantiateConfig dropConfig = this.DropObject.GetComponent<NetworkInstantiateConfig>();
+        if(dropConfig == null) {
             return;
         }
 
         Quaternion rotation = this.DropIgnoresVelocity ? Quaternion.LookRotation(PlaneObject.transform.forward) : Quaternion.FromToRotation(this._angleVector, Vector3.up);
-        GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(component, this._dropPoint, rotation, 0, 65535);
-        IOwnershipReceiver ownershipReceiver = gameObject.GetComponent<IOwnershipReceiver>();
+        GameObject crate = Singleton<HNetworkManager>.Instance.NetInstantiate(dropConfig, this._dropPoint, rotation, 0, 65535);
+        IOwnershipReceiver ownershipReceiver = crate.GetComponent<IOwnershipReceiver>();
         if(ownershipReceiver != null) {
             ownershipReceiver.SetOwner(this._owner);
         }
         if(!DropIgnoresVelocity) {
-            Rigidbody component2 = gameObject.GetComponent<Rigidbody>();
+            Rigidbody crateBody = crate.GetComponent<Rigidbody>();
             // The crate keeps one eighth of the plane's velocity so it drifts along the flight
             // path.
-            component2.velocity = (this._angleVector * this.PlaneSpeed) / 8f;
+            crateBody.velocity = (this._angleVector * this.PlaneSpeed) / 8f;
         }
-        Inventory component3 = gameObject.GetComponent<Inventory>();
+        Inventory crateInventory = crate.GetComponent<Inventory>();
         LootTree lootTreeForBiome = this.GetLootTreeForBiome();
-        List<ItemObject> list = new List<ItemObject>(LootCalculator.Instance.RollConfig(lootTreeForBiome, new SpawnEventSourceData(1, ERarity.Common, this._dropPoint), false));
+        List<ItemObject> items = new List<ItemObject>(LootCalculator.Instance.RollConfig(lootTreeForBiome, new SpawnEventSourceData(1, ERarity.Common, this._dropPoint), false));
 
         // An empty roll leaves the crate empty and skips the OnAirdrop hook.
-        if(list.Count < 1) {
+        if(items.Count < 1) {
             return;
         }
 
-        Oxide.Core.Interface.CallHook("OnAirdrop", currentPlugin.gameObject, this, list);
-        if(component3 == null) {
+        Oxide.Core.Interface.CallHook("OnAirdrop", currentPlugin.gameObject, this, items);
+        if(crateInventory == null) {
             Debug.LogError("Failed to get storage of drop object!");
             return;
         }
         // Capacity is raised while filling so every rolled item fits, then trimmed back to the
         // contents.
-        component3.SetMaxCapacity();
-        for(int i = 0; i < list.Count; i++) {
-            Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(list[i], component3);
+        crateInventory.SetMaxCapacity();
+        for(int i = 0; i < items.Count; i++) {
+            Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(items[i], crateInventory);
         }
-        component3.TrimCapacity();
+        crateInventory.TrimCapacity();
     }
 
     private LootTree GetLootTreeForBiome() {
         // Uses a static shared buffer, so this must stay on the main thread and not be re-entered.
         LevelSingleton<BiomeManager>.LevelInstance.FillGenerateBiomeData(VectorExtensions.xz(_dropPoint), _cellDataBuffer);
-        HurtBiome HurtBiome = null;
-        float num = 0f;
+        HurtBiome strongestBiome = null;
+        float strongestValue = 0f;
         foreach(KeyValuePair<HurtBiome, BiomeCellData.BiomeStrengthData> keyValuePair in _cellDataBuffer.Result) {
             // Overlay biomes are skipped; the strongest base biome picks the loot, and the first
             // BiomeLoot entry that lists it wins.
-            if(keyValuePair.Value.BlendMode != HurtBiomeGridMapping.EBiomeBlendMode.Overlay && keyValuePair.Value.Value > num) {
-                num = keyValuePair.Value.Value;
-                HurtBiome = keyValuePair.Key;
+            if(keyValuePair.Value.BlendMode != HurtBiomeGridMapping.EBiomeBlendMode.Overlay && keyValuePair.Value.Value > strongestValue) {
+                strongestValue = keyValuePair.Value.Value;
+                strongestBiome = keyValuePair.Key;
             }
         }
 
         for(int i = 0; i < BiomeLoot.Length; i++) {
-            if(BiomeLoot[i].Biomes.Contains(HurtBiome)) {
+            if(BiomeLoot[i].Biomes.Contains(strongestBiome)) {
                 return BiomeLoot[i].Loot;
             }
         }
 
         // Falls back to the default loot when no entry matches, including when every biome was an
-        // overlay and HurtBiome is null.
+        // overlay and strongestBiome is null.
         return this.Loot;
     }
 
     public Vector2 GetPointOnUnitCircleCircumference() {
         // Random angle in [0, 2π) giving a uniformly random horizontal heading.
-        float f = Random.Range(0f, 6.28318548f);
-        return new Vector2(Mathf.Sin(f), Mathf.Cos(f));
+        float angle = Random.Range(0f, 6.28318548f);
+        return new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
     }
     
     protected static BiomeCellData _cellDataBuffer = new BiomeCellData();
