@@ -50,9 +50,9 @@ public class AirDropMachine : HurtMonoBehavior {
 
         // Runs only on the first landing contact while the parachute is still out.
         if(firstLanding && this.SpawnOnLanding != null) {
-            GameObject gameObject = this.SpawnOnLanding.Spawn(base.transform.position, base.transform.rotation, 1);
-            if(gameObject != null) {
-                OnSpawn(gameObject);
+            GameObject spawned = this.SpawnOnLanding.Spawn(base.transform.position, base.transform.rotation, 1);
+            if(spawned != null) {
+                OnSpawn(spawned);
             }
         }
     }
