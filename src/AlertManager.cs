@@ -49,8 +49,8 @@ public class AlertManager : Singleton<AlertManager>
         {
             return;
         }
-        string text = LocalizationUtilities.TryTranslation(key);
-        Singleton<AlertPanelManager>.Instance.GenericTextAlert(text.SafeFormat(args), 0);
+        string format = LocalizationUtilities.TryTranslation(key);
+        Singleton<AlertPanelManager>.Instance.GenericTextAlert(format.SafeFormat(args), 0);
     }
 
     [RPC]
@@ -88,7 +88,7 @@ public class AlertManager : Singleton<AlertManager>
             return;
         }
 
-        var text = LocalizationUtilities.TryTranslation(key);
-        Singleton<AlertPanelManager>.Instance.GenericTextAlert(string.Format(text, parameter), 0);
+        var format = LocalizationUtilities.TryTranslation(key);
+        Singleton<AlertPanelManager>.Instance.GenericTextAlert(string.Format(format, parameter), 0);
     }
 }
