@@ -180,10 +180,10 @@ public class AnimalStatManager : HurtMonoBehavior
                 List<KeyValuePair<float, ITrackedObject>> nearestNeighbours = EntityTracker.Instance.GetNearestNeighbours(this.transform.position, 60f);
                 for (int i = 0; i < nearestNeighbours.Count; i++)
                 {
-                    AIPerception aIPerceptionControllerComponent = nearestNeighbours[i].Value.ReferenceCache.Perception;
-                    if (aIPerceptionControllerComponent != null)
+                    AIPerception neighbourPerception = nearestNeighbours[i].Value.ReferenceCache.Perception;
+                    if (neighbourPerception != null)
                     {
-                        aIPerceptionControllerComponent.ForcePercieve(sourceData.EntitySource);
+                        neighbourPerception.ForcePercieve(sourceData.EntitySource);
                     }
                 }
             }
@@ -295,39 +295,39 @@ public class AnimalStatManager : HurtMonoBehavior
       {
         // Health is set to 0 and metabolism stopped locally, so the entity reads as dead even
         // before the network destroy arrives.
-        EntityStats componentInParent = go.GetComponent<EntityStats>();
-        if (componentInParent != null)
+        EntityStats stats = go.GetComponent<EntityStats>();
+        if (stats != null)
         {
-            IEntityFluidEffect fluidEffect = componentInParent.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
+            IEntityFluidEffect fluidEffect = stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
             if (fluidEffect != null)
             {
                 fluidEffect.SetValue(0f, null);
             }
-            componentInParent.StopMetabolism();
+            stats.StopMetabolism();
         }
-        AIEntity aIEntity = go.GetComponent<AIEntity>();
-        if (aIEntity != null)
+        AIEntity aiEntity = go.GetComponent<AIEntity>();
+        if (aiEntity != null)
         {
-            aIEntity.IsThinking = false;
+            aiEntity.IsThinking = false;
         }
         // Movement stop and ragdoll happen on clients only. A headless server has no visuals to
         // drive.
         if (Network.isClient)
         {
-            IMovementResultHandler componentByInterface = go.GetComponentByInterface<IMovementResultHandler>();
-            if (componentByInterface != null)
+            IMovementResultHandler movementHandler = go.GetComponentByInterface<IMovementResultHandler>();
+            if (movementHandler != null)
             {
-                componentByInterface.Die();
+                movementHandler.Die();
             }
-            RagdollManager component = go.GetComponent<RagdollManager>();
+            RagdollManager ragdollManager = go.GetComponent<RagdollManager>();
 
-            if (component != null)
+            if (ragdollManager != null)
             {
-                HitboxHistoryManager component2 = go.GetComponent<HitboxHistoryManager>();
+                HitboxHistoryManager hitboxHistory = go.GetComponent<HitboxHistoryManager>();
                 Transform activeHitbox = null;
-                if (component2 != null)
+                if (hitboxHistory != null)
                 {
-                    activeHitbox = component2.GetHitboxTransform(hitbox);
+                    activeHitbox = hitboxHistory.GetHitboxTransform(hitbox);
                 }
                 HNetworkView hnetworkView = go.HNetworkView();
                 // The owning client leaves first person before ragdolling, and the camera then
@@ -336,17 +336,17 @@ public class AnimalStatManager : HurtMonoBehavior
                 {
                     RefTrackedBehavior<EntityReferenceCache>.GetByTransform(go.transform).RenderManager.AnimationInputs.SetFirstPerson(false);
                 }
-                GameObject go2 = component.GoRagdoll(activeHitbox, impactVector);
+                GameObject ragdoll = ragdollManager.GoRagdoll(activeHitbox, impactVector);
                 if (hnetworkView.isMine && !Network.isServer)
                 {
                     Singleton<CameraManager>.Instance.HandleJumpNicely();
-                    Singleton<CameraManager>.Instance.FocusRagdoll(go2);
+                    Singleton<CameraManager>.Instance.FocusRagdoll(ragdoll);
                 }
             }
-            NetMovementDeterministicWaypointClient component3 = go.GetComponent<NetMovementDeterministicWaypointClient>();
-            if (component3 != null)
+            NetMovementDeterministicWaypointClient waypointMovement = go.GetComponent<NetMovementDeterministicWaypointClient>();
+            if (waypointMovement != null)
             {
-                component3.Stop();
+                waypointMovement.Stop();
             }
         }
         // Sent after the state changes, so OnDead receivers see a dead entity.

@@ -43,37 +43,37 @@ public class AnimalStatManagerClient : HurtMonoBehavior
       // once.
       if (eventSource != EEventExecutionSource.ReplayTickClient)
       {
-        EntityStats componentInParent = go.GetComponent<EntityStats>();
-        if (componentInParent != null)
+        EntityStats stats = go.GetComponent<EntityStats>();
+        if (stats != null)
         {
-          IEntityFluidEffect fluidEffect = componentInParent.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
+          IEntityFluidEffect fluidEffect = stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
           if (fluidEffect != null)
           {
             fluidEffect.SetValue(0f, null);
           }
-          componentInParent.StopMetabolism();
+          stats.StopMetabolism();
         }
-        AIEntity aIEntity = go.GetComponent<AIEntity>();
-        if (aIEntity != null)
+        AIEntity aiEntity = go.GetComponent<AIEntity>();
+        if (aiEntity != null)
         {
-          aIEntity.IsThinking = false;
+          aiEntity.IsThinking = false;
         }
         if (Network.isClient)
         {
-          IMovementResultHandler componentByInterface = go.GetComponentByInterface<IMovementResultHandler>();
-          if (componentByInterface != null)
+          IMovementResultHandler movementHandler = go.GetComponentByInterface<IMovementResultHandler>();
+          if (movementHandler != null)
           {
-            componentByInterface.Die();
+            movementHandler.Die();
           }
-          RagdollManager component = go.GetComponent<RagdollManager>();
+          RagdollManager ragdollManager = go.GetComponent<RagdollManager>();
 
-          if (component != null)
+          if (ragdollManager != null)
           {
-            HitboxHistoryManager component2 = go.GetComponent<HitboxHistoryManager>();
+            HitboxHistoryManager hitboxHistory = go.GetComponent<HitboxHistoryManager>();
             Transform activeHitbox = null;
-            if (component2 != null)
+            if (hitboxHistory != null)
             {
-              activeHitbox = component2.GetHitboxTransform(hitbox);
+              activeHitbox = hitboxHistory.GetHitboxTransform(hitbox);
             }
             HNetworkView hnetworkView = go.HNetworkView();
             if (hnetworkView.isMine && !Network.isServer)
@@ -81,12 +81,12 @@ public class AnimalStatManagerClient : HurtMonoBehavior
               RefTrackedBehavior<EntityReferenceCache>.GetByTransform(go.transform).RenderManager.AnimationInputs.SetFirstPerson(false);
             }
             // Unlike the server-side version, this does not move the camera onto the ragdoll.
-            component.GoRagdoll(activeHitbox, impactVector);
+            ragdollManager.GoRagdoll(activeHitbox, impactVector);
           }
-          NetMovementDeterministicWaypointClient component3 = go.GetComponent<NetMovementDeterministicWaypointClient>();
-          if (component3 != null)
+          NetMovementDeterministicWaypointClient waypointMovement = go.GetComponent<NetMovementDeterministicWaypointClient>();
+          if (waypointMovement != null)
           {
-            component3.Stop();
+            waypointMovement.Stop();
           }
         }
         // OnDead is sent whether or not a receiver exists on this object.
