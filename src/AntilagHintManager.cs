@@ -79,7 +79,7 @@ public class AntilagHintManager : SingletonSlowUpdater<AntilagHintManager>
 
     private int ExpireEvents()
     {
-        int num = 0;
+        int expiredCount = 0;
         // The queue is ordered by insert time, and each hint gets the same lifetime, so it can
         // stop at the first hint that has not expired.
         while (this._expireQueue.Count > 0 && this._expireQueue.Peek().ExpireTime < Time.time)
@@ -93,9 +93,9 @@ public class AntilagHintManager : SingletonSlowUpdater<AntilagHintManager>
                 this._hintLookup.Remove(dequeued.Hash);
                 Singleton<ClassInstancePool>.Instance.ReleaseInstanceExplicit<EventHitboxHint>(queued);
             }
-            num++;
+            expiredCount++;
         }
-        return num;
+        return expiredCount;
     }
 
     public void ReadEventHints(NetworkEntityManagerPlayerServer entityManager, uLink.BitStream stream, int messageTime)
