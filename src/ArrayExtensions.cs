@@ -51,9 +51,9 @@ public static class ArrayExtensions
 	/// </summary>
 	public static IEnumerable<T> Randomize<T>(this IEnumerable<T> source, int seed)
 	{
-		List<T> list = new List<T>(source);
-		Shuffle(list, new System.Random(seed));
-		return list;
+		List<T> shuffled = new List<T>(source);
+		Shuffle(shuffled, new System.Random(seed));
+		return shuffled;
 	}
 
 	/// <summary>
