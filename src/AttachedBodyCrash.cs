@@ -95,9 +95,9 @@ public class AttachedBodyCrash : HurtMonoBehavior, IVehicleCrash
 				// throw inside a physics callback, so the fallback defers removal.
 				DestroyImmediate(_joint);
 			}
-			catch (Exception E)
+			catch (Exception e)
 			{
-				Debug.LogWarning(string.Format("Couldn't teardown joint during physics callback, doing risky delayed destroy instead\nStacktrace:\n{0}", E.StackTrace));
+				Debug.LogWarning(string.Format("Couldn't teardown joint during physics callback, doing risky delayed destroy instead\nStacktrace:\n{0}", e.StackTrace));
 				Destroy(_joint);
 			}
 		}
