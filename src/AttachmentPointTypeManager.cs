@@ -125,9 +125,9 @@ public static class AttachmentPointTypeManager
 
     public static void ClearCustomTypes()
     {
-        foreach (string str in _customTypeKeys)
+        foreach (string typeKey in _customTypeKeys)
         {
-            _typeIDMapping.Remove(str);
+            _typeIDMapping.Remove(typeKey);
         }
         _customTypeKeys.Clear();
     }
@@ -181,10 +181,10 @@ public static class AttachmentPointTypeManager
             return;
         }
         string[] lines = File.ReadAllLines(GetConfigFilePath());
-        foreach (string str in lines)
+        foreach (string line in lines)
         {
             // Each line becomes a custom type, in file order.
-            AddNewTypeEditor(str, save: false);
+            AddNewTypeEditor(line, save: false);
         }
     }
 
@@ -197,8 +197,8 @@ public static class AttachmentPointTypeManager
         {
             while (enumerator.MoveNext())
             {
-                var inc = enumerator.Current;
-                if (IsInbuiltType(inc.Value))
+                var entry = enumerator.Current;
+                if (IsInbuiltType(entry.Value))
                 {
                     continue; // can't save inbuilt types.
                 }
