@@ -55,16 +55,16 @@ public class AttachmentProperties
             }
             else
             {
-                byte stuff = stream.ReadByte();
+                byte healthHigh = stream.ReadByte();
                 // The low byte is filled with 255, so full health round-trips to 65535 and
                 // IsDefault stays true. For example, byte 0x80 reads as 0x80FF.
-                Health = (ushort)((stuff << 8) + 255);
+                Health = (ushort)((healthHigh << 8) + 255);
             }
         }
         else
         {
-            byte stuff = stream.ReadByte();
-            Health = (ushort)((stuff << 8) + 255);
+            byte healthHigh = stream.ReadByte();
+            Health = (ushort)((healthHigh << 8) + 255);
         }
 
         IsDefault = (Health == UInt16.MaxValue);
