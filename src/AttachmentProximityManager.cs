@@ -222,13 +222,13 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
     {
         // Start at float.MaxValue so the first hit always wins; later hits replace it only when
         // closer.
-        float num = 3.40282347E+38f;
+        float nearestDistance = float.MaxValue;
         bool result = false;
         List<ActiveAnchorVisualisationData> activeVisualisations = this._activeVisualisations;
         type = AttachmentPointTypeManager.Get("Disabled");
         point = default(AttachmentPoint);
         data = null;
-        Debug.DrawLine(eyePosition + direction * castLengthDelta, eyePosition + direction * 5f, Color.blue);
+        Debug.DrawLine(eyePosition + direction * castLengthDelta, eyePosition + direction * BUILD_CASTDISTANCE, Color.blue);
         Debug.DrawLine(eyePosition, eyePosition + direction * castLengthDelta, Color.green);
         for (int i = 0; i < activeVisualisations.Count; i++)
         {
@@ -236,10 +236,10 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
             // tested, not on the one returned.
             this.MagicalAnchorRaycastColliderTransform.position = activeVisualisations[i].Position;
             RaycastHit raycastHit;
-            if (this.MagicalAnchorRaycastCollider.Raycast(new Ray(eyePosition, direction), out raycastHit, 5f + castLengthDelta) && num > raycastHit.distance)
+            if (this.MagicalAnchorRaycastCollider.Raycast(new Ray(eyePosition, direction), out raycastHit, BUILD_CASTDISTANCE + castLengthDelta) && nearestDistance > raycastHit.distance)
             {
                 point = activeVisualisations[i].AttachmentPoint;
-                num = raycastHit.distance;
+                nearestDistance = raycastHit.distance;
                 type = activeVisualisations[i].AttachmentPoint.Type;
                 data = activeVisualisations[i].Data;
                 result = true;
@@ -259,39 +259,39 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
         {
             return;
         }
-        Vector3 vectorFromCell = ConstructionUtilities.GetVectorFromCell(cell);
-        int ownershipCell = ConstructionUtilities.GetOwnershipCell(vectorFromCell);
-        StructureManagerProxy structureManagerProxy = Singleton<ConstructionManager>.Instance.GetStructureCellManager(vectorFromCell) as StructureManagerProxy;
-        bool value = true;
+        Vector3 cellPosition = ConstructionUtilities.GetVectorFromCell(cell);
+        int ownershipCell = ConstructionUtilities.GetOwnershipCell(cellPosition);
+        StructureManagerProxy structureManagerProxy = Singleton<ConstructionManager>.Instance.GetStructureCellManager(cellPosition) as StructureManagerProxy;
+        bool authorised = true;
         // Cells with no StructureManagerProxy count as authorised; otherwise the answer is cached
         // per ownership cell for the rest of the pass.
-        if (structureManagerProxy != null && !this._authCache.TryGetValue(ownershipCell, out value))
+        if (structureManagerProxy != null && !this._authCache.TryGetValue(ownershipCell, out authorised))
         {
-            value = structureManagerProxy.IsAuthorised(ownershipCell);
-            this._authCache[ownershipCell] = value;
+            authorised = structureManagerProxy.IsAuthorised(ownershipCell);
+            this._authCache[ownershipCell] = authorised;
         }
-        if (!point.IsVisible() || !value)
+        if (!point.IsVisible() || !authorised)
         {
             return;
         }
-        ActiveAnchorVisualisationData activeAnchorVisualisationData = new ActiveAnchorVisualisationData
+        ActiveAnchorVisualisationData visualisation = new ActiveAnchorVisualisationData
         {
             Position = ConstructionUtilities.GetVectorFromCell(cell),
             Cell = cell,
             Data = point
         };
-        activeAnchorVisualisationData.AttachmentPoint = new AttachmentPoint
+        visualisation.AttachmentPoint = new AttachmentPoint
         {
-            Position = activeAnchorVisualisationData.Position,
+            Position = visualisation.Position,
             Type = type
         };
-        activeAnchorVisualisationData.AnchorpointVisualizer = Singleton<RuntimeAssetManager>.Instance.RefList.AttachmentPointVisualisation;
+        visualisation.AnchorpointVisualizer = Singleton<RuntimeAssetManager>.Instance.RefList.AttachmentPointVisualisation;
         // The object comes from the pool and goes back in ExpireItem or DeActivateAll; it is never
         // destroyed here.
-        activeAnchorVisualisationData.Transform = Singleton<GameObjectPool>.Instance.GetPooledObject(activeAnchorVisualisationData.AnchorpointVisualizer).transform;
-        activeAnchorVisualisationData.Transform.gameObject.SetActive(true);
-        activeAnchorVisualisationData.Transform.position = activeAnchorVisualisationData.Position;
-        this._activeVisualisations.Add(activeAnchorVisualisationData);
+        visualisation.Transform = Singleton<GameObjectPool>.Instance.GetPooledObject(visualisation.AnchorpointVisualizer).transform;
+        visualisation.Transform.gameObject.SetActive(true);
+        visualisation.Transform.position = visualisation.Position;
+        this._activeVisualisations.Add(visualisation);
         this._visibleCellMap.Add(cell);
     }
 
@@ -302,10 +302,10 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
     /// </summary>
     private void ExpireItem(int index)
     {
-        ActiveAnchorVisualisationData activeAnchorVisualisationData = this._activeVisualisations[index];
-        this._visibleCellMap.Remove(activeAnchorVisualisationData.Cell);
+        ActiveAnchorVisualisationData visualisation = this._activeVisualisations[index];
+        this._visibleCellMap.Remove(visualisation.Cell);
         this._activeVisualisations.RemoveAt(index);
-        Singleton<GameObjectPool>.Instance.ReturnObject(activeAnchorVisualisationData.Transform.gameObject);
+        Singleton<GameObjectPool>.Instance.ReturnObject(visualisation.Transform.gameObject);
     }
 
 
@@ -317,7 +317,7 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
     {
         this._position = ConstructionUtilities.QuantizePosition(position);
         this._targetBounds.center = this._position;
-        if ((this._scannedRange.center - this._position).magnitude > 15f)
+        if ((this._scannedRange.center - this._position).magnitude > SCAN_RANGE)
         {
             this._scannedRange = new Bounds(this._position, Vector3.zero);
         }
@@ -377,8 +377,8 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
     /// </summary>
     public void RegisterAttachmentPoint(long cell, ushort type, RotationKeyAttachmentMapping attachmentPoint)
     {
-        Vector3 vectorFromCell = ConstructionUtilities.GetVectorFromCell(cell);
-        if (this._isActive && this._activeTypes.Contains(type) && this._scannedRange.Contains(vectorFromCell))
+        Vector3 cellPosition = ConstructionUtilities.GetVectorFromCell(cell);
+        if (this._isActive && this._activeTypes.Contains(type) && this._scannedRange.Contains(cellPosition))
         {
             this.AddVisiblePoint(cell, attachmentPoint, type);
         }
@@ -387,15 +387,15 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
 
     public void UnRegisterAttachmentPoint(long cell, ushort type)
     {
-        Vector3 vectorFromCell = ConstructionUtilities.GetVectorFromCell(cell);
-        if (this._isActive && this._activeTypes.Contains(type) && this._scannedRange.Contains(vectorFromCell))
+        Vector3 cellPosition = ConstructionUtilities.GetVectorFromCell(cell);
+        if (this._isActive && this._activeTypes.Contains(type) && this._scannedRange.Contains(cellPosition))
         {
             // Looks up by cell only, so the marker shown for that cell is removed whatever type it
             // was shown for.
-            int num = this._activeVisualisations.FindIndex(x => x.Cell == cell);
-            if (num >= 0)
+            int index = this._activeVisualisations.FindIndex(x => x.Cell == cell);
+            if (index >= 0)
             {
-                this.ExpireItem(num);
+                this.ExpireItem(index);
             }
         }
     }
@@ -426,7 +426,7 @@ public class AttachmentProximityManager : Singleton<AttachmentProximityManager>
     /// <summary>
     /// A 15 by 15 by 15 box whose centre SetLocation moves; its size never changes.
     /// </summary>
-    private Bounds _targetBounds = new Bounds(Vector3.zero, new Vector3(15f, 15f, 15f));
+    private Bounds _targetBounds = new Bounds(Vector3.zero, new Vector3(SCAN_RANGE, SCAN_RANGE, SCAN_RANGE));
 
 
     private Vector3 _position;
