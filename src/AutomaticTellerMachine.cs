@@ -227,9 +227,9 @@ public class AutomaticTellerMachine : BaseMachine<AutomaticTellerMachine> {
 				continue;
 
 			}
-            var component = current.GetComponent<ItemComponentCashItem>();
+            var cashComponent = current.GetComponent<ItemComponentCashItem>();
 
-            if (component != null) {
+            if (cashComponent != null) {
 
                 ret.Add(current);
 

@@ -33,13 +33,13 @@ public class AutomaticTellerMachineWindow : MachineWindow<AutomaticTellerMachine
             var current = this.Target.CashItems[i];
             int count = this._inventory.CountItem(current);
             
-            var component = current.GetComponent<ItemComponentCashItem>();
-            if (component == null) {
+            var cashComponent = current.GetComponent<ItemComponentCashItem>();
+            if (cashComponent == null) {
 
                 continue;
 
             }
-            localBalance += (component.Value * count);
+            localBalance += (cashComponent.Value * count);
 
         }
 
