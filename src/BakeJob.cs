@@ -130,7 +130,7 @@ public class BakeJob
         // thread-safe.
         Material[] materialsList = new Material[GetSubmeshCount()];
 
-        int num = 0;
+        int materialCount = 0;
         var enumerator = Configs.GetEnumerator();
         while (enumerator.MoveNext())
         {
@@ -147,7 +147,7 @@ public class BakeJob
             if (found)
                 continue;
 
-            materialsList[num++] = material;
+            materialsList[materialCount++] = material;
         }
         return materialsList;
     }
@@ -160,12 +160,12 @@ public class BakeJob
         }
         _materialCounter.Clear();
 
-        var _configs = Configs.GetEnumerator();
-        while (_configs.MoveNext())
+        var entries = Configs.GetEnumerator();
+        while (entries.MoveNext())
         {
             // The HashSet removes duplicate materials, so its count matches how MeshData merges
             // submeshes.
-            _materialCounter.Add(_configs.Current.Key.GetMaterial(_configs.Current.Value));
+            _materialCounter.Add(entries.Current.Key.GetMaterial(entries.Current.Value));
         }
         return _materialCounter.Count;
     }
