@@ -51,12 +51,12 @@ public class BinaryEffectManagerPlayerProxy : HurtMonoBehavior, IBinaryEffectMan
     public void RPCSyncProxyBinaryEffects(BitStream binaryEffects)
     {
         _currentBinaryEffects.Clear();
-        int num = binaryEffects.ReadInt32();
-        for (int i = 0; i < num; i++)
+        int count = binaryEffects.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
             ushort index = binaryEffects.ReadUInt16();
-            EntityBinaryEffect typeInstanceFromIndex = Singleton<RuntimeHurtDB>.Instance.GetTypeInstanceFromIndex<EntityBinaryEffect>(index);
-            _currentBinaryEffects.Add(typeInstanceFromIndex);
+            EntityBinaryEffect effect = Singleton<RuntimeHurtDB>.Instance.GetTypeInstanceFromIndex<EntityBinaryEffect>(index);
+            _currentBinaryEffects.Add(effect);
         }
         _invalidated.SafeInvoke();
     }
