@@ -16,7 +16,7 @@ public class BiomeManagerData : ScriptableObject, IProxyResolutionCallback
     /// </summary>
     public void Bake()
     {
-        var dictionary = new Dictionary<int, Pair<int>>();
+        var totals = new Dictionary<int, Pair<int>>();
         foreach (var biomePair in BiomeGridDictionary)
         {
             HurtBiomeGridMapping biome = biomePair.Value;
@@ -25,12 +25,12 @@ public class BiomeManagerData : ScriptableObject, IProxyResolutionCallback
             foreach (var cell in biome)
             {
                 int k = cell.Key;
-                if (!dictionary.ContainsKey(k))
-                    dictionary[k] = new Pair<int>(0, 0);
+                if (!totals.ContainsKey(k))
+                    totals[k] = new Pair<int>(0, 0);
                 if (biome.BlendMode == HurtBiomeGridMapping.EBiomeBlendMode.Normalize)
-                    dictionary[k].First += cell.Value;
+                    totals[k].First += cell.Value;
                 else if (biome.BlendMode == HurtBiomeGridMapping.EBiomeBlendMode.Greedy)
-                    dictionary[k].Second += cell.Value;
+                    totals[k].Second += cell.Value;
             }
         }
         foreach (var biomePair in BiomeGridDictionary)
@@ -39,32 +39,32 @@ public class BiomeManagerData : ScriptableObject, IProxyResolutionCallback
             if (biome.BlendMode == HurtBiomeGridMapping.EBiomeBlendMode.Overlay) continue;
             // The second pass rewrites each biome's cells from those totals, so it must run after
             // the summing pass has finished.
-            foreach (int index in dictionary.Keys)
+            foreach (int index in totals.Keys)
             {
                 if (!biome.ContainsKey(index)) continue;
-                float first = dictionary[index].First;
-                float second = dictionary[index].Second;
+                float first = totals[index].First;
+                float second = totals[index].Second;
                 if (biome.BlendMode == HurtBiomeGridMapping.EBiomeBlendMode.Normalize)
                 {
                     // Greedy weight is claimed first and Normalize biomes share what remains.
                     // Second is a raw byte sum, so any Greedy weight of 1 or more leaves nothing.
                     // Example: two Normalize cells of 100 and 50 with no Greedy give 100/150*255 =
                     // 170 and 85.
-                    float num3 = Mathf.Clamp01(1f - second);
-                    float num4 = biome[index] / first * num3;
-                    byte b = (byte)Mathf.RoundToInt(num4 * 255f);
+                    float available = Mathf.Clamp01(1f - second);
+                    float weight = biome[index] / first * available;
+                    byte scaled = (byte)Mathf.RoundToInt(weight * 255f);
                     // A weight that rounds to zero is dropped, so the cell reads as empty instead
                     // of being stored as 0.
-                    if (b > 0) biome[index] = b;
+                    if (scaled > 0) biome[index] = scaled;
                     else biome.Remove(index);
                 }
                 else if (biome.BlendMode == HurtBiomeGridMapping.EBiomeBlendMode.Greedy)
                 {
                     // Greedy cells are divided by the Greedy total. Example: one Greedy biome at
                     // 128 gives 128/128*255 = 255.
-                    float num5 = biome[index] / second;
-                    byte num6 = (byte)Mathf.RoundToInt(num5 * 255f);
-                    if (num6 > 0) biome[index] = num6;
+                    float weight = biome[index] / second;
+                    byte scaled = (byte)Mathf.RoundToInt(weight * 255f);
+                    if (scaled > 0) biome[index] = scaled;
                     else biome.Remove(index);
                 }
             }
