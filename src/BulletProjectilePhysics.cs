@@ -35,27 +35,27 @@ public class BulletProjectilePhysics : HurtMonoBehavior
 		// Below a squared speed of 0.1 there is no usable direction for LookRotation, so plain
 		// gravity is applied; otherwise gravity is clipped against the bullet's local up by
 		// ArrowGlide.
-		Vector3 vector = ((Velocity.sqrMagnitude < 0.1f) ? GravityVector : Mathfx.QuakeClip(GravityVector, Quaternion.LookRotation(Velocity) * Vector3.up, ArrowGlide));
-		Velocity += vector * deltaTime;
-		float num = Velocity.magnitude;
+		Vector3 gravity = ((Velocity.sqrMagnitude < 0.1f) ? GravityVector : Mathfx.QuakeClip(GravityVector, Quaternion.LookRotation(Velocity) * Vector3.up, ArrowGlide));
+		Velocity += gravity * deltaTime;
+		float speed = Velocity.magnitude;
 		// Would divide by zero if gravity and velocity cancel out exactly in one tick.
-		Vector3 normalizedVelocity = Velocity / num;
+		Vector3 normalizedVelocity = Velocity / speed;
 		// Distance covered this tick, for example 100 units per second times 0.02 seconds is 2
 		// units of ray length.
-		float travelDistance = num * deltaTime;
+		float travelDistance = speed * deltaTime;
 		Progress(deltaTime, normalizedVelocity, travelDistance, hint);
 	}
 
 	protected virtual void Progress(float deltaTime, Vector3 normalizedVelocity, float travelDistance, EventHitboxHint hint)
 	{
 		RaycastHit hitInfo;
-		bool flag = false;
+		bool hasHit = false;
 		if (uLink.Network.isServer)
 		{
 			// On the server a client hint can redirect the cast; it is dropped unless the
 			// ballistics manager confirms the hinted hitbox, so later code never trusts an
 			// unconfirmed hint.
-			flag = Singleton<BallisticsManagerBase>.Instance.Server().ProgressPhysicalWithHint(hint, Position, normalizedVelocity, travelDistance, ProjectileConfiguration.RaycastSettings, out hitInfo, out var hintedHitbox);
+			hasHit = Singleton<BallisticsManagerBase>.Instance.Server().ProgressPhysicalWithHint(hint, Position, normalizedVelocity, travelDistance, ProjectileConfiguration.RaycastSettings, out hitInfo, out var hintedHitbox);
 			if (!hintedHitbox)
 			{
 				hint = null;
@@ -63,11 +63,11 @@ public class BulletProjectilePhysics : HurtMonoBehavior
 		}
 		else
 		{
-			flag = PhysicsHelpers.CastWorldFromSettingsWithCheatRadius(Position, normalizedVelocity, travelDistance, ProjectileConfiguration.RaycastSettings, out hitInfo, PhysicsHelpers.HITBOX_MASK, PhysicsHelpers.PHYSICALSTATIC_ANDHITBOX_MASK);
+			hasHit = PhysicsHelpers.CastWorldFromSettingsWithCheatRadius(Position, normalizedVelocity, travelDistance, ProjectileConfiguration.RaycastSettings, out hitInfo, PhysicsHelpers.HITBOX_MASK, PhysicsHelpers.PHYSICALSTATIC_ANDHITBOX_MASK);
 		}
 		// A ray that hits while DetectHits is off counts as a miss, so the bullet carries on and
 		// drag still applies.
-		if (DetectHits && flag)
+		if (DetectHits && hasHit)
 		{
 			HandleImpact(hitInfo, hint);
 			// Snaps to the contact point; velocity is left unchanged, so whoever handles OnImpact
@@ -86,7 +86,7 @@ public class BulletProjectilePhysics : HurtMonoBehavior
 	public void HandleImpact(RaycastHit hit, EventHitboxHint hint)
 	{
 		HitInfo info = new HitInfo(hit);
-		info.Transform = ((hint == null) ? ((Component)hit.collider).transform : hint.ServerTransform);
+		info.Transform = ((hint == null) ? hit.collider.transform : hint.ServerTransform);
 		info.HitboxIdentifier = RefTrackedBehavior<HitboxIdentifier>.GetByTransform(info.Transform);
 		if (info.HitboxIdentifier != null)
 		{
