@@ -48,24 +48,23 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 	/// </summary>
 	public Vector3 Move(Vector3 velocity, float deltaTime, out bool IsGrounded, out Vector3 groundPlane)
 	{
-		float num = deltaTime;
+		float timeLeft = deltaTime;
 		int playerMoveFast = LayerMaskManager.PlayerMoveFast;
 		Vector3 position = this._transform.position;
-		float num2;
-		IsGrounded = this.GroundCast(position, velocity, out groundPlane, out num2, playerMoveFast);
-		float num3 = num2;
+		float groundHeight;
+		IsGrounded = this.GroundCast(position, velocity, out groundPlane, out groundHeight, playerMoveFast);
 		// Snaps a grounded, non-rising capsule onto the ground height when its feet are more than
 		// 0.1 off it.
-		if (IsGrounded && Math.Abs(position.y + (this._point2.y - this.Radius - this.GroundCastOffset) - num3) > 0.1f && velocity.y <= 0f)
+		if (IsGrounded && Math.Abs(position.y + (this._point2.y - this.Radius - this.GroundCastOffset) - groundHeight) > 0.1f && velocity.y <= 0f)
 		{
-			position = new Vector3(position.x, num3 - (this._point2.y - this.Radius - this.GroundCastOffset), position.z);
+			position = new Vector3(position.x, groundHeight - (this._point2.y - this.Radius - this.GroundCastOffset), position.z);
 		}
-		if (IsGrounded && velocity.y < 0f && num3 > position.y + (this._point2.y - this.Radius - this.GroundCastOffset + 0.01f))
+		if (IsGrounded && velocity.y < 0f && groundHeight > position.y + (this._point2.y - this.Radius - this.GroundCastOffset + 0.01f))
 		{
 			this._hitPlanes.Add(groundPlane);
 			velocity = Mathfx.QuakeClip(velocity, groundPlane, 1f);
 		}
-		float b = 0f;
+		float maxIntoPlane = 0f;
 		// Clearing here also drops the ground plane just added above, so the bump loop starts with
 		// no planes.
 		this._hitPlanes.Clear();
@@ -77,24 +76,24 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 		}
 		for (int i = 0; i < this.NumBumps; i++)
 		{
-			Vector3 vector = velocity * num;
-			float magnitude = vector.magnitude;
-			Vector3 normalized = vector / magnitude;
+			Vector3 step = velocity * timeLeft;
+			float magnitude = step.magnitude;
+			Vector3 direction = step / magnitude;
 			RaycastHit raycastHit;
-			float num4;
-			if (this.FixCapsuleCast(position + this._point1, position + this._point2, this.Radius, normalized, out raycastHit, magnitude, playerMoveFast))
+			float hitFraction;
+			if (this.FixCapsuleCast(position + this._point1, position + this._point2, this.Radius, direction, out raycastHit, magnitude, playerMoveFast))
 			{
-				num4 = raycastHit.distance / magnitude;
+				hitFraction = raycastHit.distance / magnitude;
 			}
 			else
 			{
-				position += vector;
+				position += step;
 				break;
 			}
-			position += vector * num4;
-			// num4 is the fraction of the step travelled before the hit, so num keeps only the
+			position += step * hitFraction;
+			// hitFraction is the fraction of the step travelled before the hit, so timeLeft keeps only the
 			// unused time.
-			num -= num * num4;
+			timeLeft -= timeLeft * hitFraction;
 			int j;
 			for (j = 0; j < this._hitPlanes.Count; j++)
 			{
@@ -113,35 +112,34 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 			this._hitPlanes.Add(raycastHit.normal);
 			for (j = 0; j < this._hitPlanes.Count; j++)
 			{
-				float num5 = Vector3.Dot(velocity, this._hitPlanes[j]);
-				if (num5 < 0.1f)
+				float intoPlane = Vector3.Dot(velocity, this._hitPlanes[j]);
+				if (intoPlane < 0.1f)
 				{
-					if (-num5 > b)
+					if (-intoPlane > maxIntoPlane)
 					{
-						b = -num5;
+						maxIntoPlane = -intoPlane;
 					}
-					Vector3 normal = this._hitPlanes[j];
 					// The overbounce of 1.001 sends the clipped velocity slightly away from the
 					// plane so the next cast doesn't hit it again at once.
-					Vector3 from = Mathfx.QuakeClip(velocity, normal, 1.001f);
+					Vector3 clipped = Mathfx.QuakeClip(velocity, this._hitPlanes[j], 1.001f);
 					for (int k = 0; k < this._hitPlanes.Count; k++)
 					{
 						if (k != j)
 						{
-							if (Vector3.Dot(from, this._hitPlanes[k]) < 0.1f)
+							if (Vector3.Dot(clipped, this._hitPlanes[k]) < 0.1f)
 							{
-								from = Mathfx.QuakeClip(from, this._hitPlanes[k], 1.001f);
-								if (Vector3.Dot(from, this._hitPlanes[j]) < 0f)
+								clipped = Mathfx.QuakeClip(clipped, this._hitPlanes[k], 1.001f);
+								if (Vector3.Dot(clipped, this._hitPlanes[j]) < 0f)
 								{
 									// Blocked by two planes, the velocity keeps only its part
 									// along the crease where they meet.
-									Vector3 rhs = Vector3.Cross(this._hitPlanes[j], this._hitPlanes[k]);
-									rhs.Normalize();
-									float num6 = Vector3.Dot(rhs, velocity);
-									from = rhs * num6;
+									Vector3 crease = Vector3.Cross(this._hitPlanes[j], this._hitPlanes[k]);
+									crease.Normalize();
+									float creaseSpeed = Vector3.Dot(crease, velocity);
+									clipped = crease * creaseSpeed;
 									for (int l = 0; l < this._hitPlanes.Count; l++)
 									{
-										if (l != j && l != k && Vector3.Dot(from, this._hitPlanes[l]) < 0.1f)
+										if (l != j && l != k && Vector3.Dot(clipped, this._hitPlanes[l]) < 0.1f)
 										{
 											// A third plane that blocks even the crease direction
 											// leaves nowhere to move, so the capsule stops at its
@@ -155,7 +153,7 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 							}
 						}
 					}
-					velocity = from;
+					velocity = clipped;
 					break;
 				}
 			}
@@ -163,17 +161,17 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 		// Checks with a radius 0.01 smaller, so only real overlap counts and not surface contact.
 		if (Physics.CheckSphere(position + this._point1, this.Radius - 0.01f, playerMoveFast) || Physics.CheckSphere(position + this._point2, this.Radius - 0.01f, playerMoveFast))
 		{
-			Vector3 b2 = position + this._point2;
-			RaycastHit raycastHit2;
+			Vector3 lowerCentre = position + this._point2;
+			RaycastHit sideHit;
 			// Tries 18 horizontal directions, 20 degrees apart, and pushes the lower sphere a
 			// Radius away from the first surface found.
 			for (int m = 0; m < 360; m += 20)
 			{
-				Vector3 vector2 = Quaternion.AngleAxis((float)m, Vector3.up) * Vector3.forward;
-				if (Physics.SphereCast(b2 - vector2 * 0.2f, this.Radius, vector2, out raycastHit2, 0.2f, playerMoveFast))
+				Vector3 probeDir = Quaternion.AngleAxis((float)m, Vector3.up) * Vector3.forward;
+				if (Physics.SphereCast(lowerCentre - probeDir * 0.2f, this.Radius, probeDir, out sideHit, 0.2f, playerMoveFast))
 				{
-					position = raycastHit2.point + (position - raycastHit2.point).normalized * this.Radius - this._point2;
-					Debug.Log("correcting " + raycastHit2.distance);
+					position = sideHit.point + (position - sideHit.point).normalized * this.Radius - this._point2;
+					Debug.Log("correcting " + sideHit.distance);
 					break;
 				}
 			}
@@ -210,47 +208,41 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 	private bool GroundCast(Vector3 currentPosition, Vector3 motorDirection, out Vector3 groundPlane, out float hitPoint, int mask)
 	{
 		RaycastHit raycastHit;
-		RaycastHit raycastHit2;
-		Vector3 b = currentPosition + this._point2 + Vector3.up * (this.StepHeight + 2f * this.Radius);
+		RaycastHit probeHit;
+		Vector3 castOrigin = currentPosition + this._point2 + Vector3.up * (this.StepHeight + 2f * this.Radius);
 		this._gizmoLoc = this._transform.position + this._point2;
-		this._gizmoLoc2 = b + Vector3.down * (this.StepHeight + this.Radius * 4f);
+		this._gizmoLoc2 = castOrigin + Vector3.down * (this.StepHeight + this.Radius * 4f);
 		groundPlane = Vector3.up;
 		hitPoint = 0f;
-		float num = currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset;
-		if (!Physics.SphereCast(b, this.Radius + this.StepRadiusIncrease, Vector3.down, out raycastHit, this.StepHeight + this.Radius * 6f, mask))
+		float feetHeight = currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset;
+		if (!Physics.SphereCast(castOrigin, this.Radius + this.StepRadiusIncrease, Vector3.down, out raycastHit, this.StepHeight + this.Radius * 6f, mask))
 		{
 			return false;
 		}
-		Vector3 point = raycastHit.point;
 		// A hit above step height with the wide sphere is retried with a sphere narrower by
 		// StepRadiusIncrease, so a ledge caught only by the wider edge doesn't count as ground.
-		if (point.y > num + this.StepHeight && !Physics.SphereCast(b, this.Radius - this.StepRadiusIncrease, Vector3.down, out raycastHit, this.StepHeight + this.Radius * 4f, mask))
+		if (raycastHit.point.y > feetHeight + this.StepHeight && !Physics.SphereCast(castOrigin, this.Radius - this.StepRadiusIncrease, Vector3.down, out raycastHit, this.StepHeight + this.Radius * 4f, mask))
 		{
 			return false;
 		}
-		Vector3 normal = raycastHit.normal;
-		if (normal.y > 0.99f)
+		if (raycastHit.normal.y > 0.99f)
 		{
-			Vector3 point2 = raycastHit.point;
-			if (point2.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
+			if (raycastHit.point.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
 			{
 				groundPlane = raycastHit.normal;
 				hitPoint = raycastHit.point.y;
 				return true;
 			}
 		}
-		Vector3 point3 = raycastHit.point;
-		Vector3 vector = new Vector3(point3.x - b.x, 0f, raycastHit.point.z - b.z);
-		vector.Normalize();
+		Vector3 outward = new Vector3(raycastHit.point.x - castOrigin.x, 0f, raycastHit.point.z - castOrigin.z);
+		outward.Normalize();
 		// Probes 0.1 past the hit, away from the cast centre, to tell a step edge from a slope;
 		// normals with y above 0.7 count as walkable.
-		if (!raycastHit.collider.Raycast(new Ray(raycastHit.point + vector * 0.1f + Vector3.up, Vector3.down), out raycastHit2, 1.5f))
+		if (!raycastHit.collider.Raycast(new Ray(raycastHit.point + outward * 0.1f + Vector3.up, Vector3.down), out probeHit, 1.5f))
 		{
-			Vector3 normal2 = raycastHit.normal;
-			if (normal2.y > 0.7f)
+			if (raycastHit.normal.y > 0.7f)
 			{
-				Vector3 point4 = raycastHit.point;
-				if (point4.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
+				if (raycastHit.point.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
 				{
 					groundPlane = raycastHit.normal;
 					hitPoint = raycastHit.point.y;
@@ -259,34 +251,29 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 			}
 			return false;
 		}
-		Vector3 normal3 = raycastHit2.normal;
-		if (normal3.y > 0.7f)
+		if (probeHit.normal.y > 0.7f)
 		{
-			Vector3 point5 = raycastHit2.point;
-			if (point5.y >= num - this.PullDownOffset)
+			if (probeHit.point.y >= feetHeight - this.PullDownOffset)
 			{
-				Vector3 normal4 = raycastHit.normal;
-				if (Math.Abs(normal4.y - raycastHit2.normal.y) < 0.05f)
+				if (Math.Abs(raycastHit.normal.y - probeHit.normal.y) < 0.05f)
 				{
 					// When the two normals agree, height comes from the sphere's cast distance
 					// rather than the contact point.
-					float y = b.y + -raycastHit.distance - (this.Radius + this.StepRadiusIncrease);
+					float y = castOrigin.y + -raycastHit.distance - (this.Radius + this.StepRadiusIncrease);
 					groundPlane = raycastHit.normal;
 					hitPoint = y;
 				}
 				else
 				{
-					groundPlane = raycastHit2.normal;
-					hitPoint = raycastHit2.point.y;
+					groundPlane = probeHit.normal;
+					hitPoint = probeHit.point.y;
 				}
 				return true;
 			}
 		}
-		Vector3 normal5 = raycastHit.normal;
-		if (normal5.y > 0.7f)
+		if (raycastHit.normal.y > 0.7f)
 		{
-			Vector3 point6 = raycastHit.point;
-			if (point6.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
+			if (raycastHit.point.y >= currentPosition.y + this._point2.y - this.Radius - this.GroundCastOffset)
 			{
 				groundPlane = raycastHit.normal;
 				hitPoint = raycastHit.point.y;
@@ -300,8 +287,8 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 	{
 		// Starting the cast OvershootAmount behind lets it see surfaces already touching the
 		// capsule; the distance is then shifted back and kept at -2*radius or more.
-		Vector3 b = -directionUnitVector * this.OvershootAmount;
-		if (!Physics.CapsuleCast(point1 + b, point2 + b, radius, directionUnitVector, out castHit, distance + this.OvershootAmount, mask) && !Physics.SphereCast(point2 + b, radius, directionUnitVector, out castHit, distance + this.OvershootAmount, mask))
+		Vector3 backOffset = -directionUnitVector * this.OvershootAmount;
+		if (!Physics.CapsuleCast(point1 + backOffset, point2 + backOffset, radius, directionUnitVector, out castHit, distance + this.OvershootAmount, mask) && !Physics.SphereCast(point2 + backOffset, radius, directionUnitVector, out castHit, distance + this.OvershootAmount, mask))
 		{
 			return false;
 		}
