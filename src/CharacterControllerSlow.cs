@@ -31,32 +31,30 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 		this._isGrounded = false;
 		this._velocity = velocity;
 		int playerMoveSlow = LayerMaskManager.PlayerMoveSlow;
-		float num;
-		IsGrounded = this.GroundCast(startPosition, out groundPlane, out num, playerMoveSlow);
-		float num2 = num;
-		// num3 is the speed away from the ground plane; above MinLeavingVelocity the character is
+		float groundHeight;
+		IsGrounded = this.GroundCast(startPosition, out groundPlane, out groundHeight, playerMoveSlow);
+		// leavingSpeed is the speed away from the ground plane; above MinLeavingVelocity the character is
 		// treated as leaving the ground, like a jump.
-		float num3 = Vector3.Dot(this._velocity, groundPlane);
-		Vector3 zero = Vector3.zero;
-		// num4 is the feet's height above ground; snapping only pulls down from less than
+		float leavingSpeed = Vector3.Dot(this._velocity, groundPlane);
+		Vector3 snapOffset = Vector3.zero;
+		// feetAboveGround is the feet's height above ground; snapping only pulls down from less than
 		// StepHeight above.
-		float num4 = startPosition.y + this.PositionToFeetYDistance - num2;
+		float feetAboveGround = startPosition.y + this.PositionToFeetYDistance - groundHeight;
 		if (snapToGround)
 		{
-			bool flag = num3 > this.MinLeavingVelocity;
-			if (!flag)
+			if (!(leavingSpeed > this.MinLeavingVelocity))
 			{
 				if (IsGrounded)
 				{
-					if (num4 < 0f && num4 > -this.StepHeight)
+					if (feetAboveGround < 0f && feetAboveGround > -this.StepHeight)
 					{
-						zero = new Vector3(startPosition.x, num2 - this.PositionToFeetYDistance, startPosition.z) - startPosition;
+						snapOffset = new Vector3(startPosition.x, groundHeight - this.PositionToFeetYDistance, startPosition.z) - startPosition;
 						this._velocity = Mathfx.QuakeClip(this._velocity, groundPlane, 1.011f);
 					}
 				}
-				else if (num4 < 0.1f)
+				else if (feetAboveGround < 0.1f)
 				{
-					zero = new Vector3(startPosition.x, num2 - this.PositionToFeetYDistance, startPosition.z) - startPosition;
+					snapOffset = new Vector3(startPosition.x, groundHeight - this.PositionToFeetYDistance, startPosition.z) - startPosition;
 					this._velocity = Mathfx.QuakeClip(this._velocity, groundPlane, 1.011f);
 					IsGrounded = true;
 				}
@@ -81,27 +79,27 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 			}
 			this._characterController.detectCollisions = true;
 		}
-		this._characterController.Move(this._velocity * deltaTime + zero);
+		this._characterController.Move(this._velocity * deltaTime + snapOffset);
 		Vector3 position = this._transform.position;
-		Vector3 b = position - startPosition;
-		Vector3 vector = b / deltaTime;
+		Vector3 moved = position - startPosition;
+		Vector3 actualVelocity = moved / deltaTime;
 		float correctionMarginOfError = this.CorrectionMarginOfError;
-		bool flag2 = false;
+		bool reverted = false;
 		// A horizontal speed more than CorrectionMarginOfError above the request is taken as a
 		// collision push-out, and the move is reverted.
-		if (Mathf.Abs(vector.z) > Mathf.Abs(this._velocity.z) + correctionMarginOfError)
+		if (Mathf.Abs(actualVelocity.z) > Mathf.Abs(this._velocity.z) + correctionMarginOfError)
 		{
 			this._transform.position = startPosition;
-			flag2 = true;
+			reverted = true;
 		}
-		if (!flag2 && Mathf.Abs(vector.x) > Mathf.Abs(this._velocity.x) + correctionMarginOfError)
+		if (!reverted && Mathf.Abs(actualVelocity.x) > Mathf.Abs(this._velocity.x) + correctionMarginOfError)
 		{
 			this._transform.position = startPosition;
-			flag2 = true;
+			reverted = true;
 		}
 		// Upward gain beyond the request is kept only on the server, with headroom and with the
 		// three rays clear; otherwise it reverts and vertical speed is zeroed.
-		if (!flag2 && vector.y > Mathf.Abs(this._velocity.y) + correctionMarginOfError)
+		if (!reverted && actualVelocity.y > Mathf.Abs(this._velocity.y) + correctionMarginOfError)
 		{
 			if (!uLink.Network.isServer)
 			{
@@ -119,13 +117,13 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 				this._velocity.y = 0f;
 			}
 		}
-		if (!flag2)
+		if (!reverted)
 		{
 			// When actual vertical travel is under half the requested speed, velocity takes the
 			// observed value so blocked falls or jumps don't build up speed.
-			if ((this._velocity.y < 0f && this._velocity.y < vector.y * 2f) || (this._velocity.y > 0f && this._velocity.y > vector.y * 2f))
+			if ((this._velocity.y < 0f && this._velocity.y < actualVelocity.y * 2f) || (this._velocity.y > 0f && this._velocity.y > actualVelocity.y * 2f))
 			{
-				this._velocity.y = vector.y;
+				this._velocity.y = actualVelocity.y;
 			}
 		}
 		this._countDown = 2;
@@ -141,18 +139,17 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 		LayerMask mask = LayerMaskManager.PlayerMoveSlow;
 		Vector3 direction = newPos - oldPos;
 		float magnitude = direction.magnitude;
-		float num = this._characterController.height / 2f;
-		float y = this._characterController.center.y + num;
-		float num2 = this._characterController.center.y - num;
-		return !Physics.Raycast(oldPos + Vector3.up * num2, direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * (num + num2), direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * y, direction, magnitude, mask, QueryTriggerInteraction.Ignore);
+		float halfHeight = this._characterController.height / 2f;
+		float top = this._characterController.center.y + halfHeight;
+		float bottom = this._characterController.center.y - halfHeight;
+		return !Physics.Raycast(oldPos + Vector3.up * bottom, direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * (halfHeight + bottom), direction, magnitude, mask, QueryTriggerInteraction.Ignore) && !Physics.Raycast(oldPos + Vector3.up * top, direction, magnitude, mask, QueryTriggerInteraction.Ignore);
 	}
 
 	public EMaterialType GetGroundedMaterial()
 	{
-		EMaterialType result = EMaterialType.Dirt;
 		if (this.LastGroundedTouch.Transform == null)
 		{
-			return result;
+			return EMaterialType.Dirt;
 		}
 		return Singleton<EffectManager>.Instance.GetMaterial(this.LastGroundedTouch);
 	}
@@ -161,9 +158,9 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 	{
 		// The centre sits FootOffset above half the height, so the bottom stays FootOffset above
 		// the transform.
-		float d = height / 2f + this.FootOffset;
+		float centreY = height / 2f + this.FootOffset;
 		this._characterController.height = height;
-		this._characterController.center = Vector3.up * d;
+		this._characterController.center = Vector3.up * centreY;
 	}
 
 	public bool CanStandUp(float p)
@@ -171,13 +168,13 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 		LayerMask playerStandUp = LayerMaskManager.PlayerStandUp;
 		float radius = this._characterController.radius;
 		Vector3 origin = this._transform.position + this._characterController.center - Vector3.up * this._characterController.height / 2f + Vector3.up * radius;
-		GameObject gameObject = base.gameObject;
+		GameObject ownObject = base.gameObject;
 		// Casts the bottom sphere up by p minus the diameter, so a clear cast means a capsule p
 		// tall fits; hits on this object are ignored.
-		int num = Physics.SphereCastNonAlloc(origin, radius, Vector3.up, CharacterControllerSlow._hitBuffer, p - radius * 2f, playerStandUp, QueryTriggerInteraction.Ignore);
-		for (int i = 0; i < num; i++)
+		int hitCount = Physics.SphereCastNonAlloc(origin, radius, Vector3.up, CharacterControllerSlow._hitBuffer, p - radius * 2f, playerStandUp, QueryTriggerInteraction.Ignore);
+		for (int i = 0; i < hitCount; i++)
 		{
-			if (CharacterControllerSlow._hitBuffer[i].collider.gameObject != gameObject)
+			if (CharacterControllerSlow._hitBuffer[i].collider.gameObject != ownObject)
 			{
 				return false;
 			}
@@ -192,14 +189,12 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 		float time = Time.time;
 		while (enumerator.MoveNext())
 		{
-			DoorSingleServer doorSingleServer = (DoorSingleServer)enumerator.Current.Value;
-			Vector3 position = doorSingleServer.transform.position;
-			if (origin.y <= position.y + 0.5f)
+			DoorSingleServer door = (DoorSingleServer)enumerator.Current.Value;
+			if (origin.y <= door.transform.position.y + 0.5f)
 			{
-				if (time - doorSingleServer.LastCloseStart <= 1f)
+				if (time - door.LastCloseStart <= 1f)
 				{
-					float sqrMagnitude = (doorSingleServer.transform.position - origin).sqrMagnitude;
-					if (sqrMagnitude <= 16f)
+					if ((door.transform.position - origin).sqrMagnitude <= 16f)
 					{
 						return false;
 					}
@@ -228,54 +223,48 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 	private bool GroundCast(Vector3 currentPosition, out Vector3 groundPlane, out float hitPoint, int mask)
 	{
 		RaycastHit raycastHit;
-		RaycastHit raycastHit2;
-		Vector3 b = currentPosition + Vector3.up * (this.StepHeight + 2f * this._radius + 1f);
+		RaycastHit probeHit;
+		Vector3 castOrigin = currentPosition + Vector3.up * (this.StepHeight + 2f * this._radius + 1f);
 		groundPlane = Vector3.up;
 		// -9999 marks that no ground height was found.
 		hitPoint = -9999f;
-		float num = currentPosition.y + this.PositionToFeetYDistance;
-		float num2 = this.StepHeight + this._radius * 6f;
+		float feetHeight = currentPosition.y + this.PositionToFeetYDistance;
+		float castDistance = this.StepHeight + this._radius * 6f;
 		// Below height 2 the cast starts and reaches 0.5 lower, so it doesn't begin inside a low
 		// ceiling when crouched.
 		if (this.CurrentHeight < 2f)
 		{
-			num2 -= 0.5f;
-			b.y -= 0.5f;
+			castDistance -= 0.5f;
+			castOrigin.y -= 0.5f;
 		}
-		if (!Physics.SphereCast(b, this._radius + this.StepRadiusIncrease, Vector3.down, out raycastHit, num2, mask))
+		if (!Physics.SphereCast(castOrigin, this._radius + this.StepRadiusIncrease, Vector3.down, out raycastHit, castDistance, mask))
 		{
 			return false;
 		}
 		this.LastGroundedTouch = new HitInfo(raycastHit);
-		Vector3 point = raycastHit.point;
-		if (point.y > num + this.StepHeight && !Physics.SphereCast(b, this._radius - this.StepRadiusIncrease, Vector3.down, out raycastHit, this._radius * 4f + 1f, mask))
+		if (raycastHit.point.y > feetHeight + this.StepHeight && !Physics.SphereCast(castOrigin, this._radius - this.StepRadiusIncrease, Vector3.down, out raycastHit, this._radius * 4f + 1f, mask))
 		{
 			return false;
 		}
 		this.LastGroundedTouch = new HitInfo(raycastHit);
-		Vector3 normal = raycastHit.normal;
-		if (normal.y > 0.7f)
+		if (raycastHit.normal.y > 0.7f)
 		{
-			Vector3 point2 = raycastHit.point;
 			// Walkable ground at or below the feet fills groundPlane and hitPoint yet returns
 			// false; Move's snap branch uses them to pull the character down.
-			if (point2.y <= currentPosition.y + this.PositionToFeetYDistance)
+			if (raycastHit.point.y <= currentPosition.y + this.PositionToFeetYDistance)
 			{
 				groundPlane = raycastHit.normal;
 				hitPoint = raycastHit.point.y;
 				return false;
 			}
 		}
-		Vector3 point3 = raycastHit.point;
-		Vector3 a = new Vector3(point3.x - b.x, 0f, raycastHit.point.z - b.z);
-		a.Normalize();
-		if (!raycastHit.collider.Raycast(new Ray(raycastHit.point + a * 0.1f + Vector3.up, Vector3.down), out raycastHit2, 1.5f))
+		Vector3 outward = new Vector3(raycastHit.point.x - castOrigin.x, 0f, raycastHit.point.z - castOrigin.z);
+		outward.Normalize();
+		if (!raycastHit.collider.Raycast(new Ray(raycastHit.point + outward * 0.1f + Vector3.up, Vector3.down), out probeHit, 1.5f))
 		{
-			Vector3 normal2 = raycastHit.normal;
-			if (normal2.y > 0.7f)
+			if (raycastHit.normal.y > 0.7f)
 			{
-				Vector3 point4 = raycastHit.point;
-				if (point4.y >= num)
+				if (raycastHit.point.y >= feetHeight)
 				{
 					groundPlane = raycastHit.normal;
 					hitPoint = raycastHit.point.y;
@@ -284,32 +273,27 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 			}
 			return false;
 		}
-		Vector3 normal3 = raycastHit2.normal;
-		if (normal3.y > 0.7f)
+		if (probeHit.normal.y > 0.7f)
 		{
-			Vector3 point5 = raycastHit2.point;
-			if (point5.y >= num - this.PullDownOffset)
+			if (probeHit.point.y >= feetHeight - this.PullDownOffset)
 			{
-				Vector3 normal4 = raycastHit.normal;
-				if (Math.Abs(normal4.y - raycastHit2.normal.y) < 0.05f)
+				if (Math.Abs(raycastHit.normal.y - probeHit.normal.y) < 0.05f)
 				{
-					float y = b.y + -raycastHit.distance - (this._radius + this.StepRadiusIncrease);
+					float y = castOrigin.y + -raycastHit.distance - (this._radius + this.StepRadiusIncrease);
 					groundPlane = raycastHit.normal;
 					hitPoint = y;
 				}
 				else
 				{
-					groundPlane = raycastHit2.normal;
-					hitPoint = raycastHit2.point.y;
+					groundPlane = probeHit.normal;
+					hitPoint = probeHit.point.y;
 				}
 				return true;
 			}
 		}
-		Vector3 normal5 = raycastHit.normal;
-		if (normal5.y > 0.7f)
+		if (raycastHit.normal.y > 0.7f)
 		{
-			Vector3 point6 = raycastHit.point;
-			if (point6.y >= currentPosition.y + this.PositionToFeetYDistance)
+			if (raycastHit.point.y >= currentPosition.y + this.PositionToFeetYDistance)
 			{
 				groundPlane = raycastHit.normal;
 				hitPoint = raycastHit.point.y;
