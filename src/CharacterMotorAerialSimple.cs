@@ -127,10 +127,10 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 		if (!(AimTarget == Vector3.zero))
 		{
 			ObjectSpaceVelocity = _transform.rotation * CurrentVelocity;
-			float num = 0f;
+			float thrust = 0f;
 			if (inputControls.Forward)
 			{
-				num = AirAcceleration;
+				thrust = AirAcceleration;
 			}
 			if (inputControls.Backward)
 			{
@@ -140,16 +140,15 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 			{
 				CurrentBrakingPower = Mathf.Lerp(CurrentBrakingPower, 0f, 0.2f);
 			}
-			float num2 = 1f;
 			// Steering weight falls as speed rises: at speed 0 thrust follows AimTarget fully, at
 			// speed 10 or more it follows the current forward direction only.
-			float num3 = num2 - Mathf.Clamp(CurrentVelocity.magnitude / 10f, 0f, 1f);
-			Vector3 vector = Vector3.Lerp(base.transform.forward, AimTarget, num3) * num;
-			CurrentVelocity += vector;
-			// num4 is 1 on the ground and 0 at altitude 5 or above, e.g. altitude 2 gives 0.6; it
+			float steerWeight = 1f - Mathf.Clamp(CurrentVelocity.magnitude / 10f, 0f, 1f);
+			Vector3 acceleration = Vector3.Lerp(base.transform.forward, AimTarget, steerWeight) * thrust;
+			CurrentVelocity += acceleration;
+			// groundProximity is 1 on the ground and 0 at altitude 5 or above, e.g. altitude 2 gives 0.6; it
 			// speeds flap recharge and weakens gravity near the ground.
-			float num4 = 1f - Mathf.Clamp(CurrentAltitude, 0f, 5f) / 5f;
-			_timeSinceLastFlap -= Time.deltaTime * FlapSpeed * (1f + num4);
+			float groundProximity = 1f - Mathf.Clamp(CurrentAltitude, 0f, 5f) / 5f;
+			_timeSinceLastFlap -= Time.deltaTime * FlapSpeed * (1f + groundProximity);
 			if (inputControls.Jump)
 			{
 				if (_timeSinceLastFlap <= 0f)
@@ -164,9 +163,9 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 			{
 				CurrentVelocity -= new Vector3(0f, DiveStrength, 0f);
 			}
-			// Gravity scales with (1 - num4), so at altitude 0 none applies and the full Gravity
+			// Gravity scales with (1 - groundProximity), so at altitude 0 none applies and the full Gravity
 			// applies from altitude 5 up.
-			CurrentVelocity += new Vector3(0f, Gravity * (1f - num4), 0f);
+			CurrentVelocity += new Vector3(0f, Gravity * (1f - groundProximity), 0f);
 			if (IsGrounded)
 			{
 				// While grounded, all horizontal motion is dropped and only upward vertical
@@ -175,15 +174,14 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 			}
 			else
 			{
-				Vector3 vector2 = new Vector3(AimTarget.x, 0f, AimTarget.z);
-				Vector3 normalized = vector2.normalized;
+				Vector3 heading = new Vector3(AimTarget.x, 0f, AimTarget.z).normalized;
 				// AimTarget pointing straight up or down has no horizontal part; LookRotation
 				// needs a non-zero direction, so world forward is used instead.
-				if (normalized.sqrMagnitude == 0f)
+				if (heading.sqrMagnitude == 0f)
 				{
-					normalized = new Vector3(0f, 0f, 1f);
+					heading = new Vector3(0f, 0f, 1f);
 				}
-				_targetRotation = Quaternion.LookRotation(normalized);
+				_targetRotation = Quaternion.LookRotation(heading);
 			}
 			CurrentTurnSpeed = BaseTurnSpeed * TurnSpeed.Evaluate(CurrentVelocity.magnitude / (MaxAirSpeed / 8f));
 			ApplyFriction();
@@ -192,10 +190,10 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 			// left as is while at rest.
 			if (!(CurrentVelocity.sqrMagnitude <= 0f))
 			{
-				Quaternion quaternion = transform.rotation;
-				quaternion = Quaternion.Lerp(quaternion, _targetRotation, Mathf.Clamp(CurrentTurnSpeed, 0f, 1f));
-				CurrentVelocity = _controller.Move(CurrentVelocity, quaternion, time, CurrentTurnSpeed);
-				inputControls.DirectionVector = quaternion * Vector3.forward;
+				Quaternion rotation = transform.rotation;
+				rotation = Quaternion.Lerp(rotation, _targetRotation, Mathf.Clamp(CurrentTurnSpeed, 0f, 1f));
+				CurrentVelocity = _controller.Move(CurrentVelocity, rotation, time, CurrentTurnSpeed);
+				inputControls.DirectionVector = rotation * Vector3.forward;
 				InputControls = inputControls;
 			}
 		}
@@ -310,7 +308,7 @@ public class CharacterMotorAerialSimple : NetworkEntityComponentBase, IVelocityP
 		// 0.75; at or above MaxAirSpeed the factor is zero.
 		CurrentFriction = Mathf.Clamp01(1f - Mathf.Pow(CurrentVelocity.magnitude / MaxAirSpeed, 2f));
 		CurrentVelocity *= CurrentFriction * (1f - CurrentBrakingPower);
-		Vector3 vector = Mathfx.QuakeClip(CurrentVelocity, transform.right, 1f);
-		CurrentVelocity = Vector3.Lerp(CurrentVelocity, new Vector3(vector.x, CurrentVelocity.y, vector.z), 0.5f);
+		Vector3 clipped = Mathfx.QuakeClip(CurrentVelocity, transform.right, 1f);
+		CurrentVelocity = Vector3.Lerp(CurrentVelocity, new Vector3(clipped.x, CurrentVelocity.y, clipped.z), 0.5f);
 	}
 }
