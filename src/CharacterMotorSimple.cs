@@ -285,9 +285,9 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 		if (InsideWaterColliders.Count > 0)
 		{
 			float waterMaxHeight = GetWaterMaxHeight();
-			float y = _state.LastSimulationPosition.y;
+			float feetY = _state.LastSimulationPosition.y;
 			float currentHeight = _controller.CurrentHeight;
-			PercentInWater = Mathf.InverseLerp(y, y + currentHeight, waterMaxHeight);
+			PercentInWater = Mathf.InverseLerp(feetY, feetY + currentHeight, waterMaxHeight);
 		}
 		else
 		{
@@ -711,14 +711,14 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 			}
 			if (InputControls.Jump && (_state.IsGrounded || Time.time - _lastMovement > 5f) && _jumpPenaltyTicks == 0)
 			{
-				float y = _currentVelocity.y;
+				float verticalSpeed = _currentVelocity.y;
 				// Vertical speed under 5 in magnitude is clamped to 0..4 before the impulse, so
 				// small falls don't weaken a jump and small rises don't stack with it.
-				if (Mathf.Abs(y) < 5f)
+				if (Mathf.Abs(verticalSpeed) < 5f)
 				{
-					y = Mathf.Clamp(y, 0f, 4f);
+					verticalSpeed = Mathf.Clamp(verticalSpeed, 0f, 4f);
 				}
-				_currentVelocity.y = y;
+				_currentVelocity.y = verticalSpeed;
 				_currentVelocity += Config.JumpImpulseVector;
 				_state.IsGrounded = false;
 				_state.TicksSinceJump = 0;
@@ -969,8 +969,7 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 
 	public bool CanStandUp()
 	{
-		float standingCharacterControllerHeight = Config.StandingCharacterControllerHeight;
-		return _controller.CanStandUp(standingCharacterControllerHeight);
+		return _controller.CanStandUp(Config.StandingCharacterControllerHeight);
 	}
 
 	public float GetWaterMaxHeight()
