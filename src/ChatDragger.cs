@@ -25,12 +25,12 @@ public class ChatDragger : HurtMonoBehavior, IDragHandler, IBeginDragHandler, IP
 	{
 		// The drag handle's own vertical position drives the target panel's height, so dragging
 		// the handle resizes the chat panel.
-		float y = _rectTransform.anchoredPosition.y;
+		float handleY = _rectTransform.anchoredPosition.y;
 		Vector2 sizeDelta = TargetTransform.sizeDelta;
 		// The 1-unit dead band avoids rewriting sizeDelta every frame when nothing has moved.
-		if (Mathf.Abs(sizeDelta.y - y) > 1f)
+		if (Mathf.Abs(sizeDelta.y - handleY) > 1f)
 		{
-			TargetTransform.sizeDelta = new Vector2(sizeDelta.x, y);
+			TargetTransform.sizeDelta = new Vector2(sizeDelta.x, handleY);
 		}
 		if (Mathf.Abs(_canvasGroup.alpha - _targetAlpha) > 0.01f)
 		{
@@ -48,9 +48,9 @@ public class ChatDragger : HurtMonoBehavior, IDragHandler, IBeginDragHandler, IP
 	{
 		// Only the change since the last drag event is applied, so the handle moves by pointer
 		// travel rather than jumping to the pointer.
-		float num = eventData.position.y - _lastDragPos;
+		float dragDelta = eventData.position.y - _lastDragPos;
 		_lastDragPos = eventData.position.y;
-		_rectTransform.anchoredPosition = new Vector2(_rectTransform.anchoredPosition.x, _rectTransform.anchoredPosition.y + num);
+		_rectTransform.anchoredPosition = new Vector2(_rectTransform.anchoredPosition.x, _rectTransform.anchoredPosition.y + dragDelta);
 	}
 
 	public void OnPointerEnter(PointerEventData eventData)
