@@ -52,10 +52,10 @@ public class ChatManagerClient : Singleton<ChatManagerClient>
 
 	private void Start()
 	{
-		GameManager instance = Singleton<GameManager>.Instance;
+		GameManager gameManager = Singleton<GameManager>.Instance;
 		// Chat is cleared whenever the game leaves the playing state, so history never carries
 		// over between sessions.
-		instance.OnGameStateChange = (GameManager.GameStateChangeEvent)Delegate.Combine(instance.OnGameStateChange, new GameManager.GameStateChangeEvent(OnGameStateChange));
+		gameManager.OnGameStateChange = (GameManager.GameStateChangeEvent)Delegate.Combine(gameManager.OnGameStateChange, new GameManager.GameStateChangeEvent(OnGameStateChange));
 		Singleton<OptionsManager>.Instance.OnInvalidated.AddListener(OnOptionsInvalidated);
 		// Loading goes through the property setters, which write the same values back to
 		// PlayerPrefs.
@@ -70,22 +70,21 @@ public class ChatManagerClient : Singleton<ChatManagerClient>
 	/// </summary>
 	private void LoadClientMutes()
 	{
-		string text = GameManagerUtilities.GetConfigurationPath() + "clientmutes.txt";
-		if (!File.Exists(text))
+		string path = GameManagerUtilities.GetConfigurationPath() + "clientmutes.txt";
+		if (!File.Exists(path))
 		{
 			return;
 		}
-		string[] array = File.ReadAllLines(text);
-		foreach (string text2 in array)
+		foreach (string line in File.ReadAllLines(path))
 		{
-			ulong result;
-			if (!ulong.TryParse(text2, out result))
+			ulong steamId;
+			if (!ulong.TryParse(line, out steamId))
 			{
-				Debug.LogError("Failed to parse ClientMute entry: " + text2);
+				Debug.LogError("Failed to parse ClientMute entry: " + line);
 			}
 			else
 			{
-				_clientSideMutes.Add(result);
+				_clientSideMutes.Add(steamId);
 			}
 		}
 	}
@@ -108,15 +107,15 @@ public class ChatManagerClient : Singleton<ChatManagerClient>
 			Directory.CreateDirectory(configurationPath);
 		}
 		string path = configurationPath + "clientmutes.txt";
-		string[] array = new string[_clientSideMutes.Count];
-		int num = 0;
+		string[] lines = new string[_clientSideMutes.Count];
+		int index = 0;
 		// HashSet order is unspecified, so the saved line order can change between saves.
-		foreach (ulong clientSideMute in _clientSideMutes)
+		foreach (ulong steamId in _clientSideMutes)
 		{
-			array[num] = clientSideMute.ToString();
-			num++;
+			lines[index] = steamId.ToString();
+			index++;
 		}
-		File.WriteAllLines(path, array);
+		File.WriteAllLines(path, lines);
 	}
 
 	private void OnOptionsInvalidated(OptionsConfiguration config)
@@ -161,9 +160,9 @@ public class ChatManagerClient : Singleton<ChatManagerClient>
 	{
 		// The first byte picks the concrete message type; the rest of the stream is read by that
 		// type's Deserialize.
-		EChatMessageType eChatMessageType = (EChatMessageType)stream.ReadByte();
+		EChatMessageType messageType = (EChatMessageType)stream.ReadByte();
 		IChatMessage chatMessage = null;
-		switch (eChatMessageType)
+		switch (messageType)
 		{
 		case EChatMessageType.PlayerMessage:
 			chatMessage = new PlayerChatMessage();
