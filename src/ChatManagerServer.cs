@@ -66,17 +66,17 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 			Debug.LogError("Failed to fetch global banned words list!");
 			yield break;
 		}
-		string[] array = req.BannedWords.Split(new string[2] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-		_bannedWords = new List<string>(array);
+		string[] words = req.BannedWords.Split(new string[2] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+		_bannedWords = new List<string>(words);
 		try
 		{
-			string text = "bannedwords.txt";
-			if (File.Exists(text))
+			string path = "bannedwords.txt";
+			if (File.Exists(path))
 			{
-				array = File.ReadAllText(text).Split(new string[2] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-				for (int i = 0; i < array.Length; i++)
+				words = File.ReadAllText(path).Split(new string[2] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+				for (int i = 0; i < words.Length; i++)
 				{
-					_bannedWords.Add(array[i]);
+					_bannedWords.Add(words[i]);
 				}
 			}
 		}
@@ -121,8 +121,7 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 		SendChatMessage(itemPingMessage);
 		try
 		{
-			string text = $"({DateTime.Now}) SteamID: {identity.SteamId} Name: {identity.Name} Item Ping: {itemPingMessage.ItemID}";
-			LogToFile(text);
+			LogToFile($"({DateTime.Now}) SteamID: {identity.SteamId} Name: {identity.Name} Item Ping: {itemPingMessage.ItemID}");
 		}
 		catch (Exception)
 		{
@@ -154,10 +153,10 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 		}
 		if (_playerChatBudgets[identity] < 0f)
 		{
-			string text = LocalizationUtilities.TryTranslation("UI/Chat/Muted Format");
+			string format = LocalizationUtilities.TryTranslation("UI/Chat/Muted Format");
 			// The shown number is the remaining mute time in seconds. At -45.4 the player is told
 			// 45.
-			ServerChatMessage message = new ServerChatMessage(string.Format(text, Mathf.Round(Mathf.Abs(_playerChatBudgets[identity]))), Color.yellow, true);
+			ServerChatMessage message = new ServerChatMessage(string.Format(format, Mathf.Round(Mathf.Abs(_playerChatBudgets[identity]))), Color.yellow, true);
 			SendChatMessage(message, session.Player);
 			return true;
 		}
@@ -219,8 +218,7 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 			PlayerChatMessage message = default(PlayerChatMessage);
 			if ((UnityEngine.Object)identity.Clan == (UnityEngine.Object)null)
 			{
-				CSteamID steamId = identity.SteamId;
-				message = new PlayerChatMessage(steamId.m_SteamID, text);
+				message = new PlayerChatMessage(identity.SteamId.m_SteamID, text);
 			}
 			else
 			{
@@ -229,8 +227,7 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 			SendChatMessage(message);
 			try
 			{
-				string text2 = $"({DateTime.Now}) SteamID: {identity.SteamId} Name: {identity.Name} : {text}";
-				LogToFile(text2);
+				LogToFile($"({DateTime.Now}) SteamID: {identity.SteamId} Name: {identity.Name} : {text}");
 			}
 			catch (Exception)
 			{
@@ -240,17 +237,17 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 
 	public void SendChatMessage(IChatMessage message)
 	{
-		BitStreamPooled nonBufferedRPCLease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetNonBufferedRPCLease();
-		message.Serialize(nonBufferedRPCLease.Stream);
+		BitStreamPooled lease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetNonBufferedRPCLease();
+		message.Serialize(lease.Stream);
 		// Others sends to every connected client.
-		RPCS("ReceiveChatMessage", uLink.RPCMode.Others, true, nonBufferedRPCLease);
+		RPCS("ReceiveChatMessage", uLink.RPCMode.Others, true, lease);
 	}
 
 	public void SendChatMessage(IChatMessage message, uLink.NetworkPlayer player)
 	{
-		BitStreamPooled nonBufferedRPCLease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetNonBufferedRPCLease();
-		message.Serialize(nonBufferedRPCLease.Stream);
-		RPCS("ReceiveChatMessage", player, true, nonBufferedRPCLease);
+		BitStreamPooled lease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetNonBufferedRPCLease();
+		message.Serialize(lease.Stream);
+		RPCS("ReceiveChatMessage", player, true, lease);
 	}
 
 	public static void LogToFile(string s)
@@ -273,17 +270,17 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 		{
 			return s;
 		}
-		int num = -1;
-		int num2 = 0;
+		int lastLength = -1;
+		int passes = 0;
 		// Removal repeats until the length stops changing, so nested tags that rebuild a tag after
 		// one pass are also stripped.
-		while (s.Length != num)
+		while (s.Length != lastLength)
 		{
-			num = s.Length;
+			lastLength = s.Length;
 			s = Regex.Replace(s, "\\<\\/?(i|b|size|material|quad|color|y)[^\\>]*\\>", string.Empty, RegexOptions.IgnoreCase);
-			num2++;
+			passes++;
 			// After more than 10 passes the whole text is replaced instead of running on.
-			if (num2 > 10)
+			if (passes > 10)
 			{
 				s = "Douchebag";
 				break;
@@ -300,15 +297,15 @@ public class ChatManagerServer : Singleton<ChatManagerServer>, IPlayerConnectedC
 			}
 		}
 		// Walking backwards keeps the indices of unvisited characters valid after each Remove.
-		for (int num3 = s.Length - 1; num3 >= 0; num3--)
+		for (int index = s.Length - 1; index >= 0; index--)
 		{
-			if (!char.IsLetterOrDigit(s[num3]) && !char.IsWhiteSpace(s[num3]) && !char.IsPunctuation(s[num3]) && !char.IsSymbol(s[num3]))
+			if (!char.IsLetterOrDigit(s[index]) && !char.IsWhiteSpace(s[index]) && !char.IsPunctuation(s[index]) && !char.IsSymbol(s[index]))
 			{
-				s = s.Remove(num3, 1);
+				s = s.Remove(index, 1);
 			}
-			else if (_naughtyChars.Contains(s[num3]))
+			else if (_naughtyChars.Contains(s[index]))
 			{
-				s = s.Remove(num3, 1);
+				s = s.Remove(index, 1);
 			}
 		}
 		return s;
