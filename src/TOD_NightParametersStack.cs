@@ -39,205 +39,205 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 	{
 		// Starts from zero, so an empty Stack gives black with zero alpha before modifiers, and
 		// preset weights are not normalised.
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.MoonColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.MoonColor.Evaluate(t) * weight;
 		}
 		// The multiplier starts at white, so a Multiply modifier with weight 0 leaves the colour
 		// unchanged.
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> moonColorModifier in MoonColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = moonColorModifier.Key;
-			float value2 = moonColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = moonColorModifier.Key;
+			float modifierWeight = moonColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
 				// Each Multiply step blends toward the scaled value by its weight. With weight 0.5
 				// and value 0.5 the factor goes 1 to 0.75. A second such step gives 0.5625, so the
 				// order of Multiply modifiers affects the result only through this compounding.
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
 		// Add offsets are applied before scaling, so Multiply modifiers also scale them. With a
 		// blend of 0.2, an add of 0.1 and a factor of 0.5 the result is 0.15.
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color LightColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.LightColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.LightColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> lightColorModifier in LightColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = lightColorModifier.Key;
-			float value2 = lightColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = lightColorModifier.Key;
+			float modifierWeight = lightColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color RayColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.RayColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.RayColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> rayColorModifier in RayColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = rayColorModifier.Key;
-			float value2 = rayColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = rayColorModifier.Key;
+			float modifierWeight = rayColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color SkyColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.SkyColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.SkyColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> skyColorModifier in SkyColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = skyColorModifier.Key;
-			float value2 = skyColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = skyColorModifier.Key;
+			float modifierWeight = skyColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color CloudColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.CloudColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.CloudColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> cloudColorModifier in CloudColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = cloudColorModifier.Key;
-			float value2 = cloudColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = cloudColorModifier.Key;
+			float modifierWeight = cloudColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color FogColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.FogColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.FogColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> fogColorModifier in FogColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = fogColorModifier.Key;
-			float value2 = fogColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = fogColorModifier.Key;
+			float modifierWeight = fogColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public Color AmbientColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters key = item2.Key;
-			float value = item2.Value;
-			color += key.AmbientColor.Evaluate(t) * value;
+			TOD_NightParameters preset = entry.Key;
+			float weight = entry.Value;
+			blended += preset.AmbientColor.Evaluate(t) * weight;
 		}
-		Color color2 = new Color(1f, 1f, 1f, 1f);
-		Color color3 = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> ambientColorModifier in AmbientColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = ambientColorModifier.Key;
-			float value2 = ambientColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = ambientColorModifier.Key;
+			float modifierWeight = ambientColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				color3 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				color2 = Color.Lerp(color2, color2 * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (color + color3) * color2;
+		return (blended + added) * factor;
 	}
 
 	public float LightIntensity
@@ -246,35 +246,35 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		{
 			// An empty Stack gives 0 before modifiers, and with only Multiply modifiers the result
 			// stays 0.
-			float num = 0f;
-			foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters key = item2.Key;
-				float value = item2.Value;
-				num += key.LightIntensity * value;
+				TOD_NightParameters preset = entry.Key;
+				float weight = entry.Value;
+				blended += preset.LightIntensity * weight;
 			}
 			// The factor starts at 1, so Multiply modifiers with weight 0 have no effect.
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> lightIntensityModifier in LightIntensityModifiers)
 			{
-				SkyboxModifier<float> key2 = lightIntensityModifier.Key;
-				float value2 = lightIntensityModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = lightIntensityModifier.Key;
+				float modifierWeight = lightIntensityModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
 					// Weights above 1 extrapolate, because Mathf.Lerp clamps its t to 0..1. So
 					// weight 2 with value 0.5 still only halves the factor.
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
 			// The result is not clamped. Adds or weights summing above 1 can push the result past
 			// the preset range.
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -282,30 +282,30 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters key = item2.Key;
-				float value = item2.Value;
-				num += key.ShadowStrength * value;
+				TOD_NightParameters preset = entry.Key;
+				float weight = entry.Value;
+				blended += preset.ShadowStrength * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> shadowStrengthModifier in ShadowStrengthModifiers)
 			{
-				SkyboxModifier<float> key2 = shadowStrengthModifier.Key;
-				float value2 = shadowStrengthModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = shadowStrengthModifier.Key;
+				float modifierWeight = shadowStrengthModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -313,30 +313,30 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters key = item2.Key;
-				float value = item2.Value;
-				num += key.AmbientMultiplier * value;
+				TOD_NightParameters preset = entry.Key;
+				float weight = entry.Value;
+				blended += preset.AmbientMultiplier * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> ambientMultiplierModifier in AmbientMultiplierModifiers)
 			{
-				SkyboxModifier<float> key2 = ambientMultiplierModifier.Key;
-				float value2 = ambientMultiplierModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = ambientMultiplierModifier.Key;
+				float modifierWeight = ambientMultiplierModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -344,30 +344,30 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_NightParameters, float> item2 in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters key = item2.Key;
-				float value = item2.Value;
-				num += key.ReflectionMultiplier * value;
+				TOD_NightParameters preset = entry.Key;
+				float weight = entry.Value;
+				blended += preset.ReflectionMultiplier * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> reflectionMultiplierModifier in ReflectionMultiplierModifiers)
 			{
-				SkyboxModifier<float> key2 = reflectionMultiplierModifier.Key;
-				float value2 = reflectionMultiplierModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = reflectionMultiplierModifier.Key;
+				float modifierWeight = reflectionMultiplierModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 

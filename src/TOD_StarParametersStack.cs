@@ -14,36 +14,36 @@ public class TOD_StarParametersStack : SkyboxStackBase<TOD_StarParameters>
 	{
 		get
 		{
-			float num = 0f;
+			float blended = 0f;
 			// Weights are used as given, not normalised: two entries at weight 1 with Size 2 and 4
 			// blend to 6, not 3.
-			foreach (KeyValuePair<TOD_StarParameters, float> item in base.Stack)
+			foreach (KeyValuePair<TOD_StarParameters, float> entry in base.Stack)
 			{
-				TOD_StarParameters key = item.Key;
-				float num2 = base.Stack[item.Key];
-				num += key.Size * num2;
+				TOD_StarParameters preset = entry.Key;
+				float weight = base.Stack[entry.Key];
+				blended += preset.Size * weight;
 			}
-			float num3 = 1f;
-			float num4 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			// Add terms scale by weight; Multiply terms lerp from the running factor, so weight 0
 			// leaves it and weight 1 applies Value in full.
 			foreach (KeyValuePair<SkyboxModifier<float>, float> sizeModifier in SizeModifiers)
 			{
-				SkyboxModifier<float> key2 = sizeModifier.Key;
-				float value = sizeModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = sizeModifier.Key;
+				float modifierWeight = sizeModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num4 += key2.Value * value;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num3 = Mathf.Lerp(num3, num3 * key2.Value, value);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
 			// Adds apply before the multiply factor; e.g. blend 2, add 1, factor 0.5 gives 1.5.
 			// Negative results clamp to 0.
-			return Mathf.Clamp((num + num4) * num3, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -51,30 +51,30 @@ public class TOD_StarParametersStack : SkyboxStackBase<TOD_StarParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_StarParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_StarParameters, float> entry in base.Stack)
 			{
-				TOD_StarParameters key = item.Key;
-				float num2 = base.Stack[item.Key];
-				num += key.Brightness * num2;
+				TOD_StarParameters preset = entry.Key;
+				float weight = base.Stack[entry.Key];
+				blended += preset.Brightness * weight;
 			}
-			float num3 = 1f;
-			float num4 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> brightnessModifier in BrightnessModifiers)
 			{
-				SkyboxModifier<float> key2 = brightnessModifier.Key;
-				float value = brightnessModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = brightnessModifier.Key;
+				float modifierWeight = brightnessModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num4 += key2.Value * value;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num3 = Mathf.Lerp(num3, num3 * key2.Value, value);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return Mathf.Clamp((num + num4) * num3, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 

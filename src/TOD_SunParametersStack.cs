@@ -16,36 +16,36 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 	{
 		get
 		{
-			float num = 0f;
+			float blended = 0f;
 			// Weights are not normalised, so the blend only averages when the base stack's weights
 			// sum to 1.
-			foreach (KeyValuePair<TOD_SunParameters, float> item in base.Stack)
+			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters key = item.Key;
-				float num2 = base.Stack[item.Key];
-				num += key.MeshSize * num2;
+				TOD_SunParameters preset = entry.Key;
+				float weight = base.Stack[entry.Key];
+				blended += preset.MeshSize * weight;
 			}
-			float num3 = 1f;
-			float num4 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> meshSizeModifier in MeshSizeModifiers)
 			{
-				SkyboxModifier<float> key2 = meshSizeModifier.Key;
-				float value = meshSizeModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = meshSizeModifier.Key;
+				float modifierWeight = meshSizeModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num4 += key2.Value * value;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
 					// Lerping from the running factor makes Multiply modifiers compound: two at
 					// Value 0.5, weight 1, give 0.25.
-					num3 = Mathf.Lerp(num3, num3 * key2.Value, value);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
 			// Result is (blend + adds) * factor, floored at 0; every sun property follows this
 			// same order.
-			return Mathf.Clamp((num + num4) * num3, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -53,30 +53,30 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_SunParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters key = item.Key;
-				float num2 = base.Stack[item.Key];
-				num += key.MeshBrightness * num2;
+				TOD_SunParameters preset = entry.Key;
+				float weight = base.Stack[entry.Key];
+				blended += preset.MeshBrightness * weight;
 			}
-			float num3 = 1f;
-			float num4 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> meshBrightnessModifier in MeshBrightnessModifiers)
 			{
-				SkyboxModifier<float> key2 = meshBrightnessModifier.Key;
-				float value = meshBrightnessModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = meshBrightnessModifier.Key;
+				float modifierWeight = meshBrightnessModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num4 += key2.Value * value;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num3 = Mathf.Lerp(num3, num3 * key2.Value, value);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return Mathf.Clamp((num + num4) * num3, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -84,30 +84,30 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_SunParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters key = item.Key;
-				float num2 = base.Stack[item.Key];
-				num += key.MeshContrast * num2;
+				TOD_SunParameters preset = entry.Key;
+				float weight = base.Stack[entry.Key];
+				blended += preset.MeshContrast * weight;
 			}
-			float num3 = 1f;
-			float num4 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> meshContrastModifier in MeshContrastModifiers)
 			{
-				SkyboxModifier<float> key2 = meshContrastModifier.Key;
-				float value = meshContrastModifier.Value;
-				switch (key2.Type)
+				SkyboxModifier<float> modifier = meshContrastModifier.Key;
+				float modifierWeight = meshContrastModifier.Value;
+				switch (modifier.Type)
 				{
 				case SkyboxModifierType.Add:
-					num4 += key2.Value * value;
+					added += modifier.Value * modifierWeight;
 					break;
 				case SkyboxModifierType.Multiply:
-					num3 = Mathf.Lerp(num3, num3 * key2.Value, value);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 					break;
 				}
 			}
-			return Mathf.Clamp((num + num4) * num3, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 

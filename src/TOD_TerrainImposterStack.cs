@@ -12,62 +12,62 @@ public class TOD_TerrainImposterStack : SkyboxStackBase<TOD_TerrainImposter>
 
 	public Color GroundColorEvaluate(float t)
 	{
-		Color clear = Color.clear;
-		foreach (KeyValuePair<TOD_TerrainImposter, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_TerrainImposter, float> entry in base.Stack)
 		{
-			TOD_TerrainImposter key = item.Key;
-			float num = base.Stack[item.Key];
+			TOD_TerrainImposter imposter = entry.Key;
+			float weight = base.Stack[entry.Key];
 			// Starts from clear (all zero), so an empty stack yields only the additive modifiers.
-			clear += key.GroundColor.Evaluate(t) * num;
+			blended += imposter.GroundColor.Evaluate(t) * weight;
 		}
-		Color white = new Color(1f, 1f, 1f, 1f);
-		Color black = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> groundColorModifier in GroundColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = groundColorModifier.Key;
-			float value = groundColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = groundColorModifier.Key;
+			float modifierWeight = groundColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				black += key2.Value * value;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
 				// Multiply lerps per channel from white, so weight 0 keeps the colour and weight 1
 				// multiplies fully by Value.
-				white = Color.Lerp(white, white * key2.Value, value);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
 		// Unlike the float stacks, no clamp: channels may go above 1 or below 0.
-		return (clear + black) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color WallColorEvaluate(float t)
 	{
-		Color clear = Color.clear;
-		foreach (KeyValuePair<TOD_TerrainImposter, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_TerrainImposter, float> entry in base.Stack)
 		{
-			TOD_TerrainImposter key = item.Key;
-			float num = base.Stack[item.Key];
-			clear += key.WallColor.Evaluate(t) * num;
+			TOD_TerrainImposter imposter = entry.Key;
+			float weight = base.Stack[entry.Key];
+			blended += imposter.WallColor.Evaluate(t) * weight;
 		}
-		Color white = new Color(1f, 1f, 1f, 1f);
-		Color black = new Color(0f, 0f, 0f, 0f);
+		Color factor = new Color(1f, 1f, 1f, 1f);
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> wallColorModifier in WallColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = wallColorModifier.Key;
-			float value = wallColorModifier.Value;
-			switch (key2.Type)
+			SkyboxModifier<Color> modifier = wallColorModifier.Key;
+			float modifierWeight = wallColorModifier.Value;
+			switch (modifier.Type)
 			{
 			case SkyboxModifierType.Add:
-				black += key2.Value * value;
+				added += modifier.Value * modifierWeight;
 				break;
 			case SkyboxModifierType.Multiply:
-				white = Color.Lerp(white, white * key2.Value, value);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 				break;
 			}
 		}
-		return (clear + black) * white;
+		return (blended + added) * factor;
 	}
 
 	/// <summary>
