@@ -182,8 +182,7 @@ public class TerrainSettingsManager : SlowUpdaterRefTracked<TerrainSettingsManag
     public static Collider[] GetCollidersAt(Bounds b, LayerMask m) {
         // A sphere enclosing the bounds, so it can return colliders outside the box near the
         // corners.
-        var result = Physics.OverlapSphere(b.center, b.extents.magnitude,(int) m);
-        return result;
+        return Physics.OverlapSphere(b.center, b.extents.magnitude,(int) m);
     }
 
     public bool IsBelowGround(Vector3 position) {
