@@ -66,9 +66,9 @@ public class TerritoryControlMarker : SlowUpdater, IComponentSerializable, IPlay
 
         var ownershipCell = ConstructionUtilities.GetOwnershipCell(transform.position);
         // Snaps the visual marker to the centre of the ownership cell the marker stands in.
-        var cencter = (ConstructionUtilities.GetOwnershipCellMin(ownershipCell)
+        var center = (ConstructionUtilities.GetOwnershipCellMin(ownershipCell)
                        + ConstructionUtilities.GetOwnershipCellMax(ownershipCell)) / 2f;
-        OwnerCellAlignedTransform.transform.position = cencter.x0z(transform.position.y);
+        OwnerCellAlignedTransform.transform.position = center.x0z(transform.position.y);
         Singleton<GameManager>.Instance.OnPlayerDied.Add(this);
         ParticipantTracker.OnPlayerEnterEvent += OnPlayerEnterEvent;
         ParticipantTracker.OnPlayerExitEvent += OnPlayerExitEvent;
@@ -205,18 +205,18 @@ public class TerritoryControlMarker : SlowUpdater, IComponentSerializable, IPlay
         var accum = _stats.GetFluidEffect( Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.PVPPoints );
         var points = accum.GetValue();
         // Only whole points are transferred; the fraction stays accumulated.
-        int value = Mathf.FloorToInt(points);
+        int wholePoints = Mathf.FloorToInt(points);
 
         // A non-null hook result cancels the claim before any points move.
-        if (Oxide.Core.Interface.CallHook("IOnPlayerClaimTerritory", info.sender, potentialClan, value) != null)
+        if (Oxide.Core.Interface.CallHook("IOnPlayerClaimTerritory", info.sender, potentialClan, wholePoints) != null)
             return;
 
-        accum.AddValue( -value, EntityEffectSourceData.None );
-        potentialClan.AddPoints( value );
+        accum.AddValue( -wholePoints, EntityEffectSourceData.None );
+        potentialClan.AddPoints( wholePoints );
         // Rerun to push the new point total to current users at once.
         SlowUpdate( 0.01f ); // Super hacky but it'll make the points refresh
 
-        Oxide.Core.Interface.CallHook("IOnPlayerClaimedTerritory", info.sender, potentialClan, value);
+        Oxide.Core.Interface.CallHook("IOnPlayerClaimedTerritory", info.sender, potentialClan, wholePoints);
     }
 
     protected virtual bool HasAuthority( uLink.NetworkPlayer player ) {
