@@ -115,10 +115,10 @@ public class TestFPSInputController : MonoBehaviour
 		_rotationX = ((_rotationX < -360f) ? (_rotationX + 360f) : _rotationX);
 		// Pitch is clamped so the view cannot pass straight up or down; yaw only wraps.
 		_rotationY = Mathf.Clamp(_rotationY, MinY, MaxY);
-		Quaternion quaternion = Quaternion.AngleAxis((_rotationX + _lastMouseSample.x) / 2f, Vector3.up);
-		Quaternion quaternion2 = Quaternion.AngleAxis((_rotationY + _lastMouseSample.y) / 2f, Vector3.left);
-		Vector3 vector = quaternion2 * _baseDirectionVector;
-		return quaternion * vector;
+		Quaternion yawRotation = Quaternion.AngleAxis((_rotationX + _lastMouseSample.x) / 2f, Vector3.up);
+		Quaternion pitchRotation = Quaternion.AngleAxis((_rotationY + _lastMouseSample.y) / 2f, Vector3.left);
+		Vector3 pitchedDirection = pitchRotation * _baseDirectionVector;
+		return yawRotation * pitchedDirection;
 	}
 
 	/// <summary>
@@ -152,12 +152,12 @@ public class TestFPSInputController : MonoBehaviour
 		}
 		// Keeps the raw, unfiltered state so the next call can tell a newly pressed button from
 		// one still held.
-		InputControls result = inputControls;
+		InputControls rawInput = inputControls;
 		inputControls.Jump = (_lastInputRaw.Jump ? false : inputControls.Jump);
 		inputControls.ChangePerspective = (_lastInputRaw.ChangePerspective ? false : inputControls.ChangePerspective);
 		_jumpSinceLastUpdate = false;
 		_primarySinceLastUpdate = false;
-		_lastInputRaw = result;
+		_lastInputRaw = rawInput;
 		_lastInput = inputControls;
 		return inputControls;
 	}
