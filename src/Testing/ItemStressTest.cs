@@ -76,10 +76,10 @@ namespace Testing
 
                         try
                         {
-                            var obj = Singleton<GlobalItemManager>.Instance.CreateItem(gen, 1);
+                            var item = Singleton<GlobalItemManager>.Instance.CreateItem(gen, 1);
 
-                            if (obj != null)
-                                newStorage.GiveItemServer(obj, 0, Int32.MaxValue);
+                            if (item != null)
+                                newStorage.GiveItemServer(item, 0, Int32.MaxValue);
                         }
                         catch (Exception e)
                         {

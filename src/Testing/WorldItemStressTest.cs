@@ -65,10 +65,10 @@ namespace Testing
 
                     try
                     {
-                        var obj = Singleton<GlobalItemManager>.Instance.CreateItem(gen, 1);
+                        var item = Singleton<GlobalItemManager>.Instance.CreateItem(gen, 1);
 
-                        if (obj != null)
-                            liveObjects.Add(GlobalItemManager.SpawnWorldItemNice(obj, pos));
+                        if (item != null)
+                            liveObjects.Add(GlobalItemManager.SpawnWorldItemNice(item, pos));
                     }
                     catch (System.Exception e)
                     {
