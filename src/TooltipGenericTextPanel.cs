@@ -12,10 +12,10 @@ public class TooltipGenericTextPanel : TooltipPanelBase
 
 	public override bool SetData(IItemComponentObject instance, IItemComponentObject toCompare)
 	{
-		ItemComponentToolTipText text = instance.GetComponent<ItemComponentToolTipText>(false);
-		if (text == null) return false;
+		ItemComponentToolTipText tooltipText = instance.GetComponent<ItemComponentToolTipText>(false);
+		if (tooltipText == null) return false;
 		
-		Label.text = LocalizationUtilities.TryTranslation(text.TextKey);
+		Label.text = LocalizationUtilities.TryTranslation(tooltipText.TextKey);
 		return true;
 	}
 }
