@@ -32,15 +32,15 @@ public class TooltipModifiersMainPanel : TooltipPanelBase
 		AccumulateEffectsOfItem(instance);
 		StringBuilder sb = new StringBuilder();
 		
-		string text = LocalizationUtilities.TryTranslation("UI/Tooltips/Effects on Equip");
-		sb.Append(string.Format("<b><size=14>{0}</size></b><color=#BBBBff>", text));
+		string header = LocalizationUtilities.TryTranslation("UI/Tooltips/Effects on Equip");
+		sb.Append(string.Format("<b><size=14>{0}</size></b><color=#BBBBff>", header));
 		for (int i = 0; i < _additionalEffects.Count; i++)
 		{
-			IEntityEffect neff = _additionalEffects[i];
-			if (neff == null) continue;
+			IEntityEffect effect = _additionalEffects[i];
+			if (effect == null) continue;
 			sb.Append("\n");
-			IEntityEffect compEffect = toCompare == null ? null : toCompare.GetEffect(neff.GetEffectKey());
-			sb.Append(neff.GetDescriptionString(compEffect, true));
+			IEntityEffect compEffect = toCompare == null ? null : toCompare.GetEffect(effect.GetEffectKey());
+			sb.Append(effect.GetDescriptionString(compEffect, true));
 		}
 		sb.Append("</color>\n");
 
