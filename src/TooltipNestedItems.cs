@@ -22,12 +22,12 @@ public class TooltipNestedItems : TooltipPanelBase
 
     public override bool SetData(IItemComponentObject instance, IItemComponentObject comparer)
     {
-        ItemComponentItemStorage component = instance.GetComponent<ItemComponentItemStorage>(false);
-        if (component == null)
+        ItemComponentItemStorage storage = instance.GetComponent<ItemComponentItemStorage>(false);
+        if (storage == null)
         {
             return false;
         }
-        ItemObject[] nestedItems = component.NestedItems;
+        ItemObject[] nestedItems = storage.NestedItems;
         for (int i = 0; i < this.NestedItemSlots.Length; i++)
         {
             // Slots past the end of the stored items, or holding a null item, are hidden. Items
