@@ -33,18 +33,18 @@ public class TooltipPanelBase : HurtMonoBehavior
     /// </summary>
     protected string GetRarityWithDescriptiveCategory(IItemComponentObject instance)
     {
-        ItemComponentDataProvider component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentDataProvider>(false);
-        if (component == null)
+        ItemComponentDataProvider dataProvider = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentDataProvider>(false);
+        if (dataProvider == null)
         {
             return null;
         }
-        string arg = LocalizationUtilities.TryTranslation("UI/Tooltips/Descriptive Category");
-        string arg2 = LocalizationUtilities.TryTranslation(component.CategoryKey);
-        string arg3 = LocalizationUtilities.TryTranslation(instance.GetRarity());
-        return StringExtensions.SafeFormat(arg, new object[]
+        string format = LocalizationUtilities.TryTranslation("UI/Tooltips/Descriptive Category");
+        string category = LocalizationUtilities.TryTranslation(dataProvider.CategoryKey);
+        string rarity = LocalizationUtilities.TryTranslation(instance.GetRarity());
+        return StringExtensions.SafeFormat(format, new object[]
         {
-            arg3,
-            arg2
+            rarity,
+            category
         });
     }
 
@@ -68,8 +68,8 @@ public class TooltipPanelBase : HurtMonoBehavior
 
     protected string GetItemClass(IItemComponentObject instance)
     {
-        ItemComponentDataProvider component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentDataProvider>(false);
-        return LocalizationUtilities.TryTranslation(component.CategoryKey);
+        ItemComponentDataProvider dataProvider = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentDataProvider>(false);
+        return LocalizationUtilities.TryTranslation(dataProvider.CategoryKey);
     }
 
     public virtual bool CanTargetBlueprintItem()
