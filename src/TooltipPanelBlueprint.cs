@@ -12,8 +12,8 @@ public class TooltipPanelBlueprint : TooltipPanelBase
 
     public override bool SetData(IItemComponentObject instance, IItemComponentObject comparer)
     {
-        ItemComponentBlueprintStorage component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentBlueprintStorage>(false);
-        if (component == null)
+        ItemComponentBlueprintStorage blueprintStorage = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentBlueprintStorage>(false);
+        if (blueprintStorage == null)
         {
             return false;
         }
@@ -21,13 +21,13 @@ public class TooltipPanelBlueprint : TooltipPanelBase
         {
             // Slots past the end of the research cost list get a null generator, so ingredients
             // from a previously shown item do not remain.
-            if (i >= component.ResearchCost.Count)
+            if (i >= blueprintStorage.ResearchCost.Count)
             {
                 this.DisplaySlots[i].Slot.SetGenerator(null, 0);
             }
             else
             {
-                BlueprintIngredient blueprintIngredient = component.ResearchCost[i];
+                BlueprintIngredient blueprintIngredient = blueprintStorage.ResearchCost[i];
                 // GeneratorId indexes the global generator list directly. An id outside that list
                 // throws.
                 ItemGeneratorAsset itemGeneratorAsset = Singleton<GlobalItemManager>.Instance.ItemGenerators[(int)blueprintIngredient.GeneratorId];
