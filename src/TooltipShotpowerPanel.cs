@@ -14,9 +14,9 @@ public class TooltipShotpowerPanel : TooltipPanelBase
     {
         // SetData requires a projectile attack configuration and always returns true. Launch
         // velocity fills the metres-per-second format.
-        ItemComponentProjectileAttackConfiguration component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentProjectileAttackConfiguration>(true);
-        string arg = LocalizationUtilities.TryTranslation("UI/Tooltips/Metres per Second");
-        this.ShotpowerText.text = string.Format(arg, component.Settings.LaunchVelocity);
+        ItemComponentProjectileAttackConfiguration attackConfig = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentProjectileAttackConfiguration>(true);
+        string format = LocalizationUtilities.TryTranslation("UI/Tooltips/Metres per Second");
+        this.ShotpowerText.text = string.Format(format, attackConfig.Settings.LaunchVelocity);
         return true;
     }
 }
