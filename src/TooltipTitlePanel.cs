@@ -29,10 +29,10 @@ public class TooltipTitlePanel : TooltipPanelBase
             this.TitleText.text = "UNIDENTIFIED ITEM";
         }
         // A name override replaces the base name but keeps the rarity colour set above.
-        ItemComponentNameOverride component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentNameOverride>(false);
-        if (component != null)
+        ItemComponentNameOverride nameOverride = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentNameOverride>(false);
+        if (nameOverride != null)
         {
-            this.TitleText.text = LocalizationUtilities.TryTranslation(component.NameKey).ToUpper();
+            this.TitleText.text = LocalizationUtilities.TryTranslation(nameOverride.NameKey).ToUpper();
         }
         if (string.IsNullOrEmpty(this.TitleText.text))
         {
