@@ -47,11 +47,11 @@ public class TooltipTransitionRow : HurtMonoBehavior
         // float.MinValue and float.MaxValue mark an open bound. Both bounds set shows "10 - 50",
         // only a minimum shows "▲10", otherwise "▼50". The "#" format rounds, so 12.6 shows "13",
         // and 0 shows nothing.
-        if (entityStatResourceTransition.MinValue > -3.40282347E+38f && entityStatResourceTransition.MaxValue < 3.40282347E+38f)
+        if (entityStatResourceTransition.MinValue > float.MinValue && entityStatResourceTransition.MaxValue < float.MaxValue)
         {
             this.RangeText.text = entityStatResourceTransition.MinValue.ToString("#") + " - " + entityStatResourceTransition.MaxValue.ToString("#");
         }
-        else if (entityStatResourceTransition.MinValue > -3.40282347E+38f)
+        else if (entityStatResourceTransition.MinValue > float.MinValue)
         {
             this.RangeText.text = "▲" + entityStatResourceTransition.MinValue.ToString("#");
         }
@@ -76,10 +76,10 @@ public class TooltipTransitionRow : HurtMonoBehavior
             return;
         }
         EntityStatResourceTransition entityStatResourceTransition = this._transitionConfig.Transitions[this._transitionIndex];
-        float num = this._transitionData.TransitionAccumulatorList[this._transitionIndex];
+        float elapsed = this._transitionData.TransitionAccumulatorList[this._transitionIndex];
         // InverseLerp clamps to 0..1. For example, 30 of 120 seconds fills 0.25 and shows 90
         // seconds left; the int cast truncates.
-        this.ProgressBarImage.fillAmount = Mathf.InverseLerp(0f, entityStatResourceTransition.RequiredDuration, num);
-        this.TimeLeftText.text = LocalizationUtilities.GetTimespanText((int)(entityStatResourceTransition.RequiredDuration - num));
+        this.ProgressBarImage.fillAmount = Mathf.InverseLerp(0f, entityStatResourceTransition.RequiredDuration, elapsed);
+        this.TimeLeftText.text = LocalizationUtilities.GetTimespanText((int)(entityStatResourceTransition.RequiredDuration - elapsed));
     }
 }
