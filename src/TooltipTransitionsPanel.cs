@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Rows come from two pools of 16 prefab instances each, one active style and one inactive style.
-/// No rows are created after Awake, so more than 16 rows of one kind makes list[0] throw.
+/// No rows are created after Awake, so more than 16 rows of one kind makes pool[0] throw.
 /// </summary>
 public class TooltipTransitionsPanel : TooltipPanelBase
 {
@@ -58,21 +58,21 @@ public class TooltipTransitionsPanel : TooltipPanelBase
         }
         // Sibling positions start at 1, so child 0 keeps its place. Active rows come before
         // inactive ones, each group in transition order.
-        int num = 1;
+        int siblingIndex = 1;
         for (int j = 0; j < this._rows.Count; j++)
         {
-            TooltipTransitionRow tooltipTransitionRow = this._rows[j];
-            if (tooltipTransitionRow.ActiveTransition)
+            TooltipTransitionRow activeCandidate = this._rows[j];
+            if (activeCandidate.ActiveTransition)
             {
-                tooltipTransitionRow.transform.SetSiblingIndex(num++);
+                activeCandidate.transform.SetSiblingIndex(siblingIndex++);
             }
         }
         for (int k = 0; k < this._rows.Count; k++)
         {
-            TooltipTransitionRow tooltipTransitionRow2 = this._rows[k];
-            if (!tooltipTransitionRow2.ActiveTransition)
+            TooltipTransitionRow inactiveCandidate = this._rows[k];
+            if (!inactiveCandidate.ActiveTransition)
             {
-                tooltipTransitionRow2.transform.SetSiblingIndex(num++);
+                inactiveCandidate.transform.SetSiblingIndex(siblingIndex++);
             }
         }
         return true;
@@ -111,12 +111,12 @@ public class TooltipTransitionsPanel : TooltipPanelBase
     public void SetRow(IItemComponentObject instance, int index, bool active)
     {
         // Takes the first pooled row of the requested kind and binds it to the transition.
-        List<TooltipTransitionRow> list = (!active) ? this._inactiveRowPool : this._activeRowPool;
-        TooltipTransitionRow tooltipTransitionRow = list[0];
-        list.RemoveAt(0);
-        this._rows.Add(tooltipTransitionRow);
-        tooltipTransitionRow.gameObject.SetActive(true);
-        tooltipTransitionRow.SetData(instance, index);
+        List<TooltipTransitionRow> pool = (!active) ? this._inactiveRowPool : this._activeRowPool;
+        TooltipTransitionRow row = pool[0];
+        pool.RemoveAt(0);
+        this._rows.Add(row);
+        row.gameObject.SetActive(true);
+        row.SetData(instance, index);
     }
 
     public void Update()
@@ -147,22 +147,22 @@ public class TooltipTransitionsPanel : TooltipPanelBase
     /// </summary>
     public void ChangeRow(IItemComponentObject instance, int index, bool active)
     {
-        TooltipTransitionRow tooltipTransitionRow = this._rows[index];
-        if (tooltipTransitionRow.ActiveTransition)
+        TooltipTransitionRow oldRow = this._rows[index];
+        if (oldRow.ActiveTransition)
         {
-            this._activeRowPool.Add(tooltipTransitionRow);
+            this._activeRowPool.Add(oldRow);
         }
         else
         {
-            this._inactiveRowPool.Add(tooltipTransitionRow);
+            this._inactiveRowPool.Add(oldRow);
         }
-        tooltipTransitionRow.gameObject.SetActive(false);
-        List<TooltipTransitionRow> list = (!active) ? this._inactiveRowPool : this._activeRowPool;
-        TooltipTransitionRow tooltipTransitionRow2 = list[0];
-        list.RemoveAt(0);
-        tooltipTransitionRow2.transform.SetSiblingIndex((!active) ? 999 : 1);
-        this._rows[index] = tooltipTransitionRow2;
-        tooltipTransitionRow2.gameObject.SetActive(true);
-        tooltipTransitionRow2.SetData(instance, index);
+        oldRow.gameObject.SetActive(false);
+        List<TooltipTransitionRow> pool = (!active) ? this._inactiveRowPool : this._activeRowPool;
+        TooltipTransitionRow newRow = pool[0];
+        pool.RemoveAt(0);
+        newRow.transform.SetSiblingIndex((!active) ? 999 : 1);
+        this._rows[index] = newRow;
+        newRow.gameObject.SetActive(true);
+        newRow.SetData(instance, index);
     }
 }
