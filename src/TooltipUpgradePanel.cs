@@ -18,21 +18,21 @@ public class TooltipUpgradePanel : TooltipPanelBase
     {
         // Storage supplies live current and limit values and is polled in LateUpdate. Config
         // supplies only the limit, with current shown as 0 and no polling.
-        ItemComponentUpgradeStorage component = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentUpgradeStorage>(false);
-        int num = 0;
-        int num2 = 0;
-        string text = LocalizationUtilities.TryTranslation("UI/Tooltips/Upgrade Points");
-        if (component != null)
+        ItemComponentUpgradeStorage upgradeStorage = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentUpgradeStorage>(false);
+        int current = 0;
+        int limit = 0;
+        string label = LocalizationUtilities.TryTranslation("UI/Tooltips/Upgrade Points");
+        if (upgradeStorage != null)
         {
             // Casts truncate fractional points.
-            num = (int)component.UpgradePointsCurrent;
-            num2 = (int)component.UpgradePointsLimit;
-            this._upgradeStorage = component;
+            current = (int)upgradeStorage.UpgradePointsCurrent;
+            limit = (int)upgradeStorage.UpgradePointsLimit;
+            this._upgradeStorage = upgradeStorage;
         }
         else
         {
-            ItemComponentUpgradeConfig component2 = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentUpgradeConfig>(false);
-            if (component2 == null)
+            ItemComponentUpgradeConfig upgradeConfig = ((IComponentizedObject<ItemComponentBase>)instance).GetComponent<ItemComponentUpgradeConfig>(false);
+            if (upgradeConfig == null)
             {
                 Debug.LogErrorFormat("couldn't find ItemComponentUpgradeStorage or ItemComponentUpgradeConfig on {0}, couldn't display tooltip", new object[]
                 {
@@ -40,14 +40,14 @@ public class TooltipUpgradePanel : TooltipPanelBase
                 });
                 return false;
             }
-            num2 = (int)component2.UpgradePointsLimit;
+            limit = (int)upgradeConfig.UpgradePointsLimit;
             this._upgradeStorage = null;
         }
         // Placeholders are reordered so the label comes first, for example "Upgrade Points: 3/10".
-        this.PanelText.text = string.Format("{2}: {0}/{1}", num.ToString(), num2.ToString(), text);
+        this.PanelText.text = string.Format("{2}: {0}/{1}", current.ToString(), limit.ToString(), label);
         // 3 of 10 gives 0.3. A limit of 0 divides by zero in float arithmetic rather than
         // throwing.
-        this.UpgradePointSlider.value = (float)num / (float)num2;
+        this.UpgradePointSlider.value = (float)current / (float)limit;
         return true;
     }
 
@@ -58,10 +58,10 @@ public class TooltipUpgradePanel : TooltipPanelBase
         {
             return;
         }
-        string text = LocalizationUtilities.TryTranslation("UI/Tooltips/Upgrade Points");
-        int num = (int)this._upgradeStorage.UpgradePointsCurrent;
-        int num2 = (int)this._upgradeStorage.UpgradePointsLimit;
-        this.PanelText.text = string.Format("{2}: {0}/{1}", num.ToString(), num2.ToString(), text);
-        this.UpgradePointSlider.value = (float)num / (float)num2;
+        string label = LocalizationUtilities.TryTranslation("UI/Tooltips/Upgrade Points");
+        int current = (int)this._upgradeStorage.UpgradePointsCurrent;
+        int limit = (int)this._upgradeStorage.UpgradePointsLimit;
+        this.PanelText.text = string.Format("{2}: {0}/{1}", current.ToString(), limit.ToString(), label);
+        this.UpgradePointSlider.value = (float)current / (float)limit;
     }
 }
