@@ -18,21 +18,21 @@ public class TooltipVehicleInsurancePanel : TooltipPanelBase
 
     public override bool SetData(IItemComponentObject instance, IItemComponentObject toCompare)
     {
-        ItemComponentVehicleInsuranceClaimer component = instance.GetComponent<ItemComponentVehicleInsuranceClaimer>(false);
-        if (component == null)
+        ItemComponentVehicleInsuranceClaimer insuranceClaimer = instance.GetComponent<ItemComponentVehicleInsuranceClaimer>(false);
+        if (insuranceClaimer == null)
         {
             this._type = null;
             return false;
         }
-        this._type = component.VehicleType;
+        this._type = insuranceClaimer.VehicleType;
         this._data = null;
         // Takes the first owned vehicle with a matching type key. If none matches, _data stays
         // null and the no-claim text is shown.
-        foreach (KeyValuePair<int, VehicleOwnershipClientData> keyValuePair in Singleton<VehicleOwnershipManagerClient>.Instance.GetOwnedVehicles())
+        foreach (KeyValuePair<int, VehicleOwnershipClientData> ownedVehicle in Singleton<VehicleOwnershipManagerClient>.Instance.GetOwnedVehicles())
         {
-            if (keyValuePair.Value.TypeKey == component.VehicleType)
+            if (ownedVehicle.Value.TypeKey == insuranceClaimer.VehicleType)
             {
-                this._data = keyValuePair.Value;
+                this._data = ownedVehicle.Value;
                 break;
             }
         }
@@ -65,8 +65,8 @@ public class TooltipVehicleInsurancePanel : TooltipPanelBase
             double serverTime = uLink.NetworkTime.serverTime;
             // SelfDestructTime is on the server clock. For example, 1250 minus 1200.4 gives 49.6,
             // which shows as 49 after the int cast.
-            double num = (double)this._data.SelfDestructTime - serverTime;
-            this.OwnershipContextPanel.text = string.Format(LocalizationUtilities.TryTranslation("UI/Vehicles/Insurance Self Destruct Wait Format"), LocalizationUtilities.TryTranslation(this._type), LocalizationUtilities.GetTimespanText((int)num));
+            double secondsLeft = (double)this._data.SelfDestructTime - serverTime;
+            this.OwnershipContextPanel.text = string.Format(LocalizationUtilities.TryTranslation("UI/Vehicles/Insurance Self Destruct Wait Format"), LocalizationUtilities.TryTranslation(this._type), LocalizationUtilities.GetTimespanText((int)secondsLeft));
         }
         else
         {
