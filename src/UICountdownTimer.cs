@@ -39,8 +39,8 @@ public class UICountdownTimer : Singleton<UICountdownTimer>
     private void Update()
     {
         double serverTime = uLink.NetworkTime.serverTime;
-        double num = (double)this._serverTime - serverTime;
-        if (num < 0.0)
+        double secondsLeft = (double)this._serverTime - serverTime;
+        if (secondsLeft < 0.0)
         {
             this.Hide();
         }
@@ -49,7 +49,7 @@ public class UICountdownTimer : Singleton<UICountdownTimer>
             this.Show();
             // Rounds up, so 4.2 seconds left shows "5". Invariant culture keeps the digits
             // locale-independent.
-            this.Timer.text = Math.Ceiling(num).ToString(CultureInfo.InvariantCulture);
+            this.Timer.text = Math.Ceiling(secondsLeft).ToString(CultureInfo.InvariantCulture);
         }
     }
 
