@@ -24,13 +24,13 @@ namespace UIStyles
 
 		public override void CreateFromSelection(GameObject go)
 		{
-			Selectable component = go.GetComponent<Selectable>();
+			Selectable selectable = go.GetComponent<Selectable>();
 			// Unity's bool check, so a missing or destroyed Selectable leaves the current
 			// Transition and Colors as they are.
-			if ((bool)component)
+			if ((bool)selectable)
 			{
-				Transition = component.transition;
-				Colors = component.colors;
+				Transition = selectable.transition;
+				Colors = selectable.colors;
 			}
 			base.CreateFromSelection(go);
 		}
