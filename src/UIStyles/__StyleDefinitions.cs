@@ -165,12 +165,12 @@ namespace UIStyles
 					// The concrete type name is stored per row so that loading can recreate the
 					// right subclass.
 					Type type = baseStyle.GetType();
-					DerivedComponentJsonDataRow derivedComponentJsonDataRow = new DerivedComponentJsonDataRow
+					DerivedComponentJsonDataRow row = new DerivedComponentJsonDataRow
 					{
 						AssemblyQualifiedName = type.AssemblyQualifiedName
 					};
-					derivedComponentJsonDataRow.JsonText = JSONSerializer.Serialize(type, baseStyle, false, derivedComponentJsonDataRow.SerializedObjects);
-					StylesJSON.Add(derivedComponentJsonDataRow);
+					row.JsonText = JSONSerializer.Serialize(type, baseStyle, false, row.SerializedObjects);
+					StylesJSON.Add(row);
 				}
 			}
 		}
@@ -183,10 +183,10 @@ namespace UIStyles
 			{
 				while (enumerator.MoveNext())
 				{
-					DerivedComponentJsonDataRow current = enumerator.Current;
-					if (current != null)
+					DerivedComponentJsonDataRow row = enumerator.Current;
+					if (row != null)
 					{
-						BaseStyle style = JSONSerializer.Deserialize(Type.GetType(current.AssemblyQualifiedName), current.JsonText, current.SerializedObjects) as BaseStyle;
+						BaseStyle style = JSONSerializer.Deserialize(Type.GetType(row.AssemblyQualifiedName), row.JsonText, row.SerializedObjects) as BaseStyle;
 						Styles.Add(style);
 					}
 				}
