@@ -30,28 +30,28 @@ public class UberMaterialKey
 	/// </summary>
 	public override int GetHashCode()
 	{
-		int num = 0;
-		int num2 = 397;
-		num = (num * num2 ^ ((this.Albedo != null) ? this.Albedo.GetHashCode() : 0));
-		num = (num * num2 ^ ((this.Specular != null) ? this.Specular.GetHashCode() : 0));
-		num = (num * num2 ^ ((this.Normal != null) ? this.Normal.GetHashCode() : 0));
-		num = (num * num2 ^ ((this.ColorMask != null) ? this.ColorMask.GetHashCode() : 0));
-		num = (num * num2 ^ ((this.Occlusion != null) ? this.Occlusion.GetHashCode() : 0));
-		num = (num * num2 ^ this.UseEmission.GetHashCode());
-		num = (num * num2 ^ ((this.UseEmission && this.EmissionMap != null) ? this.EmissionMap.GetHashCode() : 0));
-		num = (num * num2 ^ (this.UseEmission ? this.EmissionColor.GetHashCode() : 0));
-		num = (num * num2 ^ this.DrawBackfaces.GetHashCode());
-		num = (num * num2 ^ this.UseGPUInstancing.GetHashCode());
-		num = (num * num2 ^ this.SaturateColors.GetHashCode());
-		num = (num * num2 ^ this.OcclusionStrength.GetHashCode());
-		return num * num2 ^ this.AlphaCutoff.GetHashCode();
+		int hash = 0;
+		int multiplier = 397;
+		hash = (hash * multiplier ^ ((this.Albedo != null) ? this.Albedo.GetHashCode() : 0));
+		hash = (hash * multiplier ^ ((this.Specular != null) ? this.Specular.GetHashCode() : 0));
+		hash = (hash * multiplier ^ ((this.Normal != null) ? this.Normal.GetHashCode() : 0));
+		hash = (hash * multiplier ^ ((this.ColorMask != null) ? this.ColorMask.GetHashCode() : 0));
+		hash = (hash * multiplier ^ ((this.Occlusion != null) ? this.Occlusion.GetHashCode() : 0));
+		hash = (hash * multiplier ^ this.UseEmission.GetHashCode());
+		hash = (hash * multiplier ^ ((this.UseEmission && this.EmissionMap != null) ? this.EmissionMap.GetHashCode() : 0));
+		hash = (hash * multiplier ^ (this.UseEmission ? this.EmissionColor.GetHashCode() : 0));
+		hash = (hash * multiplier ^ this.DrawBackfaces.GetHashCode());
+		hash = (hash * multiplier ^ this.UseGPUInstancing.GetHashCode());
+		hash = (hash * multiplier ^ this.SaturateColors.GetHashCode());
+		hash = (hash * multiplier ^ this.OcclusionStrength.GetHashCode());
+		return hash * multiplier ^ this.AlphaCutoff.GetHashCode();
 	}
 
 	public override bool Equals(object obj)
 	{
-		UberMaterialKey uberMaterialKey = obj as UberMaterialKey;
+		UberMaterialKey other = obj as UberMaterialKey;
 		// Unlike the hash, the emission map and colour are compared even when emission is off.
-		return uberMaterialKey != null && (!(this.Albedo != uberMaterialKey.Albedo) && !(this.Specular != uberMaterialKey.Specular) && !(this.Normal != uberMaterialKey.Normal) && !(this.ColorMask != uberMaterialKey.ColorMask) && !(this.Occlusion != uberMaterialKey.Occlusion) && this.UseEmission == uberMaterialKey.UseEmission && !(this.EmissionMap != uberMaterialKey.EmissionMap) && !(this.EmissionColor != uberMaterialKey.EmissionColor) && this.DrawBackfaces == uberMaterialKey.DrawBackfaces && this.UseGPUInstancing == uberMaterialKey.UseGPUInstancing && this.SaturateColors == uberMaterialKey.SaturateColors && Mathf.Approximately(this.OcclusionStrength, uberMaterialKey.OcclusionStrength)) && Mathf.Approximately(this.AlphaCutoff, uberMaterialKey.AlphaCutoff);
+		return other != null && (!(this.Albedo != other.Albedo) && !(this.Specular != other.Specular) && !(this.Normal != other.Normal) && !(this.ColorMask != other.ColorMask) && !(this.Occlusion != other.Occlusion) && this.UseEmission == other.UseEmission && !(this.EmissionMap != other.EmissionMap) && !(this.EmissionColor != other.EmissionColor) && this.DrawBackfaces == other.DrawBackfaces && this.UseGPUInstancing == other.UseGPUInstancing && this.SaturateColors == other.SaturateColors && Mathf.Approximately(this.OcclusionStrength, other.OcclusionStrength)) && Mathf.Approximately(this.AlphaCutoff, other.AlphaCutoff);
 	}
 
 	public float OcclusionStrength = 1f;
