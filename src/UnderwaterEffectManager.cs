@@ -11,15 +11,15 @@ public class UnderwaterEffectManager : Singleton<UnderwaterEffectManager>
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             Dictionary<IWaterLevelProvider, float>.Enumerator enumerator = _waterLevels.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 // Levels from all providers are summed, so several partly submerged providers can
                 // together pass the 0.5 threshold.
-                num += enumerator.Current.Value;
+                total += enumerator.Current.Value;
             }
-            return num;
+            return total;
         }
     }
 
