@@ -77,9 +77,9 @@ namespace UnityEngine.UI.Extensions
 
             // Reserves room for the appended copies up front so Add does not reallocate inside the
             // loop.
-            var neededCpacity = verts.Count * 2;
-            if (verts.Capacity < neededCpacity)
-                verts.Capacity = neededCpacity;
+            var neededCapacity = verts.Count * 2;
+            if (verts.Capacity < neededCapacity)
+                verts.Capacity = neededCapacity;
 
             // Each vertex in range is copied to the end unchanged, and its slot becomes the
             // shifted, recoloured shadow, so the original moves after the shadows and draws on
@@ -103,9 +103,9 @@ namespace UnityEngine.UI.Extensions
 
         protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
         {
-            var neededCpacity = verts.Count * 2;
-            if (verts.Capacity < neededCpacity)
-                verts.Capacity = neededCpacity;
+            var neededCapacity = verts.Count * 2;
+            if (verts.Capacity < neededCapacity)
+                verts.Capacity = neededCapacity;
 
             ApplyShadowZeroAlloc(verts, color, start, end, x, y);
         }
@@ -134,9 +134,9 @@ namespace UnityEngine.UI.Extensions
 
             float x, y;
             {
-                Vector2 effectDistance1 = effectDistance;
-                x = effectDistance1.x * scale;
-                y = effectDistance1.y * scale;
+                Vector2 distance = effectDistance;
+                x = distance.x * scale;
+                y = distance.y * scale;
             }
         
             // Each pass shadows the vertices appended by the previous one, so the result holds
