@@ -55,14 +55,14 @@ public class VehicleAttachmentManager : HurtMonoBehavior, IItemUpdateSubscriber
 
 	public void RegisterAttachment(VehicleAttachment attachment)
 	{
-		List<VehicleAttachment> cache;
+		List<VehicleAttachment> keyAttachments;
 		// Parts with the same key are grouped so they toggle together.
-		if (!_attachments.TryGetValue(attachment.AttachmentKey, out cache))
+		if (!_attachments.TryGetValue(attachment.AttachmentKey, out keyAttachments))
 		{
-			cache = new List<VehicleAttachment>();
-			_attachments.Add(attachment.AttachmentKey, cache);
+			keyAttachments = new List<VehicleAttachment>();
+			_attachments.Add(attachment.AttachmentKey, keyAttachments);
 		}
-		cache.Add(attachment);
+		keyAttachments.Add(attachment);
 	}
 
 	/// <summary>
@@ -70,12 +70,12 @@ public class VehicleAttachmentManager : HurtMonoBehavior, IItemUpdateSubscriber
 	/// </summary>
 	public void SetAttachmentVisible(KeyObject attachmentKey, bool visible)
 	{
-		List<VehicleAttachment> cache;
-		if (_attachments.TryGetValue(attachmentKey, out cache))
+		List<VehicleAttachment> keyAttachments;
+		if (_attachments.TryGetValue(attachmentKey, out keyAttachments))
 		{
-			for (int i = 0; i < cache.Count; i++)
+			for (int i = 0; i < keyAttachments.Count; i++)
 			{
-				cache[i].SetActive.Invoke(visible);
+				keyAttachments[i].SetActive.Invoke(visible);
 			}
 		}
 	}
