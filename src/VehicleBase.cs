@@ -179,9 +179,9 @@ public abstract class VehicleBase : RefTrackedBehavior<VehicleBase>, IVehicle,
     {
         var healthAsset = Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.Health;
         IEntityFluidEffect healthFluidEffect = _refCache.Stats.GetFluidEffect( healthAsset );
-        float value = healthFluidEffect.GetValue(true);
-        float maxValue = healthFluidEffect.GetMaxValue();
-        return Mathf.Clamp01( value / maxValue );
+        float health = healthFluidEffect.GetValue(true);
+        float maxHealth = healthFluidEffect.GetMaxValue();
+        return Mathf.Clamp01( health / maxHealth );
     }
 
     private void UpdateSleepState()
@@ -374,18 +374,18 @@ public abstract class VehicleBase : RefTrackedBehavior<VehicleBase>, IVehicle,
     private void ApplyWaterFriction(float time)
     {
         Vector3 dragVelocity = _rigidbody.velocity;
-        var vm = dragVelocity.magnitude;
-        var mult = 0f;
-        var drag = vm;
-        mult += drag * WaterFriction * time;
+        var speed = dragVelocity.magnitude;
+        var speedLoss = 0f;
+        var drag = speed;
+        speedLoss += drag * WaterFriction * time;
         // Speed drops by speed × WaterFriction × time, floored at 0. For example, 10 m/s with
         // friction 5 over 0.02 s gives 10 − 1 = 9 m/s.
-        var newMagnitude = vm - mult;
+        var newMagnitude = speed - speedLoss;
         if (newMagnitude < 0.0f)
         {
             newMagnitude = 0.0f;
         }
-        newMagnitude /= vm;
+        newMagnitude /= speed;
         dragVelocity *= newMagnitude;
         // At zero speed the division above yields NaN, and this check leaves the velocity
         // untouched.
