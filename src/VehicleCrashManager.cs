@@ -151,16 +151,16 @@ public class VehicleCrashManager : HurtMonoBehavior
     {
         var initialVelocity = _vehicle.GetVelocity();
         var crashed = SpawnCrashVehicle();
-        var stats = EntityReferenceCache.GetByTransform( passenger.transform );
+        var refCache = EntityReferenceCache.GetByTransform( passenger.transform );
         // The seat exit begins before the passenger is moved into the crash body.
         _seatLookup[passenger].BeginExit();
-        stats.Motor.InitiateExitVehicle(crashed.transform.position);
+        refCache.Motor.InitiateExitVehicle(crashed.transform.position);
         // If the crash body refuses the passenger, velocity and the enter RPC are skipped, leaving
         // the spawned body empty.
         if (!crashed.GetComponent<VehiclePassenger>().SetPassenger(passenger))
             return;
         crashed.GetComponent<Rigidbody>().velocity = initialVelocity + additionalVelocity;
-        stats.RPC("EnterVehicle", uLink.RPCMode.All, crashed.HNetworkView().viewID);
+        refCache.RPC("EnterVehicle", uLink.RPCMode.All, crashed.HNetworkView().viewID);
     }
 
     public void SingleCrash(GameObject passenger, bool bypassImmunity = false)
@@ -203,13 +203,13 @@ public class VehicleCrashManager : HurtMonoBehavior
        
         _crashStatusLookup[_seatLookup[passenger]] = true;
         var initialVelocity = _vehicle.GetVelocity();
-        var stats = NetworkEntityManagerBase.GetByTransform(passenger.transform );
+        var entityManager = NetworkEntityManagerBase.GetByTransform(passenger.transform );
         // Spawns at the passenger's own position and does no line-of-sight check.
         var crash = Singleton<HNetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, CrashVehicle, passenger.transform.position, passenger.transform.rotation,GameManager.GetSceneTime(),UInt16.MaxValue,false);
         if (!crash.GetComponent<VehiclePassenger>().SetPassenger(passenger))
             return;
         crash.GetComponent<Rigidbody>().velocity = initialVelocity;
-        stats.RPC("EnterVehicle", uLink.RPCMode.All, crash.HNetworkView().viewID);
+        entityManager.RPC("EnterVehicle", uLink.RPCMode.All, crash.HNetworkView().viewID);
         if (_vehicle.IsEmpty())
         {
             FinalizeFullCrash();
@@ -252,17 +252,16 @@ public class VehicleCrashManager : HurtMonoBehavior
     {
         Vector3 spawnPos = !(_attachedBody != null) ? transform.TransformPoint(CrashVehicleSpawnPoint) : _attachedBody.AttachedBody.position;
         Quaternion rot = !(_attachedBody != null) ? transform.rotation : _attachedBody.AttachedBody.rotation;
-        var crashVehicle = Singleton<HNetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, CrashVehicle, spawnPos, rot,GameManager.GetSceneTime(),UInt16.MaxValue,false);
-        return crashVehicle;
+        return Singleton<HNetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, CrashVehicle, spawnPos, rot,GameManager.GetSceneTime(),UInt16.MaxValue,false);
     }
 
     private void KillPassenger(GameObject passenger)
     {
-        EntityReferenceCache stats = EntityReferenceCache.GetByTransform(passenger.transform);
-        if ( stats != null )
+        EntityReferenceCache refCache = EntityReferenceCache.GetByTransform(passenger.transform);
+        if ( refCache != null )
         {
             // Damage far beyond any health pool, recorded as fall damage.
-            stats.Stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage ).AddValue(100000000f, EntityEffectSourceData.FallDamage, true);
+            refCache.Stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage ).AddValue(100000000f, EntityEffectSourceData.FallDamage, true);
         }
     }
 
