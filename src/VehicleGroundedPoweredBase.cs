@@ -107,26 +107,26 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			_passengers[i].PostOnExit += OnExit;
 		}
 		DriverSeat.PostOnExit += SleepWheels;
-		Transform[] array = new Transform[2]
+		Transform[] clampTransforms = new Transform[2]
 		{
 			new GameObject("ParkClampA").transform,
 			new GameObject("ParkClampB").transform
 		};
 		_parkClamps = new ParkClamp[2];
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < clampTransforms.Length; j++)
 		{
-			Transform transform = array[j];
-			ParkClamp parkClamp = transform.gameObject.AddComponent<ParkClamp>();
+			Transform clampTransform = clampTransforms[j];
+			ParkClamp parkClamp = clampTransform.gameObject.AddComponent<ParkClamp>();
 			parkClamp.Init(this);
 			// The clamps are parented to the pool rather than to the vehicle, so they outlive it.
 			// OnDestroy removes them explicitly.
-			transform.parent = Singleton<NetworkObjectPool>.Instance.transform;
+			clampTransform.parent = Singleton<NetworkObjectPool>.Instance.transform;
 			_parkClamps[j] = parkClamp;
 		}
-		Inventory component = GetComponent<Inventory>();
-		if (component != null)
+		Inventory inventory = GetComponent<Inventory>();
+		if (inventory != null)
 		{
-			component.Invalidated += StorageOnInvalidated;
+			inventory.Invalidated += StorageOnInvalidated;
 		}
 		else
 		{
@@ -157,7 +157,7 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		{
 			return;
 		}
-		int num = 0;
+		int groundedWheels = 0;
 		InputControls currentInput = DriverSeat.CurrentInput;
 		for (int i = 0; i < _wheels.Length; i++)
 		{
@@ -168,28 +168,28 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			_wheels[i].Input.BrakeAmount = ((_wheels[i].ApplyHandbrake && currentInput.Sprint) ? 1 : 0);
 			if (_wheels[i].Output.IsGrounded)
 			{
-				num++;
+				groundedWheels++;
 			}
 		}
-		bool flag = currentInput.Forward || currentInput.Backward;
+		bool throttleInput = currentInput.Forward || currentInput.Backward;
 		// The vehicle parks only after more than 0.5 s at rest, with no throttle and someone
 		// aboard. Any throttle input breaks the clamps again.
-		if ((double)_timeAtRest > 0.5 && !flag && !IsEmpty())
+		if ((double)_timeAtRest > 0.5 && !throttleInput && !IsEmpty())
 		{
 			Park();
 		}
-		else if (_isParked && flag)
+		else if (_isParked && throttleInput)
 		{
 			UnPark();
 		}
-		float magnitude = GetVelocity().magnitude;
+		float speed = GetVelocity().magnitude;
 		// Static traction weight is 1 below StaticFrictionCutoffStart and falls to 0 at
 		// StaticFrictionCutoffEnd.
-		float num2 = 1f - Mathf.InverseLerp(VehicleConfig.StaticFrictionCutoffStart, VehicleConfig.StaticFrictionCutoffEnd, magnitude);
-		float num3 = ((!currentInput.Forward) ? ((!currentInput.Backward) ? 0f : (-1f)) : 1f);
-		int num4 = ((!currentInput.StrafeLeft || currentInput.StrafeRight) ? ((!currentInput.StrafeRight || currentInput.StrafeLeft) ? 0 : 1) : (-1));
-		Vector3 vector = base.transform.InverseTransformVector(GetVelocity());
-		if (num == 0)
+		float staticTractionWeight = 1f - Mathf.InverseLerp(VehicleConfig.StaticFrictionCutoffStart, VehicleConfig.StaticFrictionCutoffEnd, speed);
+		float throttle = ((!currentInput.Forward) ? ((!currentInput.Backward) ? 0f : (-1f)) : 1f);
+		int steer = ((!currentInput.StrafeLeft || currentInput.StrafeRight) ? ((!currentInput.StrafeRight || currentInput.StrafeLeft) ? 0 : 1) : (-1));
+		Vector3 localVelocity = base.transform.InverseTransformVector(GetVelocity());
+		if (groundedWheels == 0)
 		{
 			// With no wheel on the ground the normal starts as up. Blending it with a chassis
 			// contact normal then gives a halfway tilt.
@@ -202,17 +202,17 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		for (int j = 0; j < _wheels.Length; j++)
 		{
 			CustomWheelCollider customWheelCollider = _wheels[j];
-			customWheelCollider.Input.StaticTractionWeight = num2;
+			customWheelCollider.Input.StaticTractionWeight = staticTractionWeight;
 			if (customWheelCollider.AxleSibling != null)
 			{
-				customWheelCollider.Input.AntiRollCompressionAmount = customWheelCollider.AxleSibling.Output.SuspensionCompression * 1f;
+				customWheelCollider.Input.AntiRollCompressionAmount = customWheelCollider.AxleSibling.Output.SuspensionCompression * ANTI_ROLLBAR_RATIO;
 			}
 			customWheelCollider.ApplyForces();
 			if (!customWheelCollider.Output.IsGrounded)
 			{
 				// An airborne wheel spins toward the throttle direction at 400 RPM per second,
 				// capped at ±400, so wheels keep turning visibly in the air.
-				customWheelCollider.Output.RPM += num3 * Time.fixedDeltaTime * 400f;
+				customWheelCollider.Output.RPM += throttle * Time.fixedDeltaTime * 400f;
 				customWheelCollider.Output.RPM = Mathf.Clamp(customWheelCollider.Output.RPM, -400f, 400f);
 			}
 			else
@@ -223,14 +223,14 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		// Below 2 m/s, if the throttle opposes the current travel direction, steering is mirrored
 		// so reversing steers like a car. Sign(0) is 1, so from a standstill this applies only
 		// when reversing.
-		if (flag && Mathf.Abs(vector.z) < 2f && !Mathf.Approximately(Mathf.Sign(vector.z), Mathf.Sign(num3)))
+		if (throttleInput && Mathf.Abs(localVelocity.z) < 2f && !Mathf.Approximately(Mathf.Sign(localVelocity.z), Mathf.Sign(throttle)))
 		{
-			num4 = -num4;
+			steer = -steer;
 		}
 		bool chassisGroundedLastFrame = _chassisGroundedLastFrame;
 		// The vehicle still counts as grounded with no wheel down if the chassis touched something
 		// on the previous physics step.
-		_grounded = ((num > 0) ? true : chassisGroundedLastFrame);
+		_grounded = ((groundedWheels > 0) ? true : chassisGroundedLastFrame);
 		_groundedWeight = Mathf.MoveTowards(_groundedWeight, (!_grounded) ? 0 : 1, (!_grounded) ? (VehicleConfig.GroundedOffSpeed * Time.fixedDeltaTime) : (VehicleConfig.GroundedOnSpeed * Time.fixedDeltaTime));
 		_chassisGroundedLastFrame = false;
 		if (_grounded)
@@ -238,69 +238,67 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			// Chassis-only contact: the average is (up + contact normal) / 2. Otherwise the summed
 			// wheel normals are divided by the grounded wheel count, and that count is non-zero
 			// here.
-			if (chassisGroundedLastFrame && num == 0)
+			if (chassisGroundedLastFrame && groundedWheels == 0)
 			{
 				_averageNormal += _chassisContactNormal;
 				_averageNormal /= 2f;
 			}
 			else
 			{
-				_averageNormal /= (float)num;
+				_averageNormal /= (float)groundedWheels;
 			}
 		}
 		_rigidbody.angularDrag = Mathf.Lerp(VehicleConfig.AirAngularDrag, VehicleConfig.GroundAngularDrag, _groundedWeight);
 		// Speed is converted from m/s to km/h (×3.6) before normalising against MaxSpeed, so
 		// MaxSpeed is in km/h.
-		_normalizedSpeed = Mathf.InverseLerp(0f, VehicleConfig.MaxSpeed, Mathf.Abs(magnitude) * 3.6f);
-		if (IsDriveWheelGrounded() && flag && !currentInput.Sprint && _powered && _timeTillGearChange < 0f)
+		_normalizedSpeed = Mathf.InverseLerp(0f, VehicleConfig.MaxSpeed, Mathf.Abs(speed) * 3.6f);
+		if (IsDriveWheelGrounded() && throttleInput && !currentInput.Sprint && _powered && _timeTillGearChange < 0f)
 		{
-			bool num5 = num3 < 0f && vector.z < 0f;
-			if (num5)
+			if (throttle < 0f && localVelocity.z < 0f)
 			{
 				// When reversing while already moving backward, speed is scaled ×5. The
 				// acceleration curve therefore runs out at a fifth of MaxSpeed, e.g. MaxSpeed 100
 				// km/h gives 20 km/h in reverse.
 				_normalizedSpeed = Mathf.Clamp01(_normalizedSpeed * 5f);
 			}
-			float d = num3 * _maxThrottleTorque * VehicleConfig.AccelCurve.Evaluate(1f - _normalizedSpeed);
-			Vector3 normalized = Vector3.ProjectOnPlane(base.transform.forward, _averageNormal).normalized;
+			float driveAcceleration = throttle * _maxThrottleTorque * VehicleConfig.AccelCurve.Evaluate(1f - _normalizedSpeed);
+			Vector3 driveDirection = Vector3.ProjectOnPlane(base.transform.forward, _averageNormal).normalized;
 			float materialTractionModifier = GetMaterialTractionModifier();
-			_rigidbody.AddForceAtPosition(d * normalized * materialTractionModifier, base.transform.TransformPoint(VehicleConfig.AccelForcePoint), ForceMode.Acceleration);
+			_rigidbody.AddForceAtPosition(driveAcceleration * driveDirection * materialTractionModifier, base.transform.TransformPoint(VehicleConfig.AccelForcePoint), ForceMode.Acceleration);
 		}
-		if (_powered && _groundedWeight < 1f && (flag || num4 != 0))
+		if (_powered && _groundedWeight < 1f && (throttleInput || steer != 0))
 		{
-			Vector3 vector2 = new Vector3((0f - num3) * VehicleConfig.AirTorquePitch, num4 * VehicleConfig.AirTorqueYaw, (0f - num4) * VehicleConfig.AirTorqueRoll);
-			_rigidbody.AddRelativeTorque(vector2 * (1f - _groundedWeight), ForceMode.Acceleration);
+			Vector3 airTorque = new Vector3((0f - throttle) * VehicleConfig.AirTorquePitch, steer * VehicleConfig.AirTorqueYaw, (0f - steer) * VehicleConfig.AirTorqueRoll);
+			_rigidbody.AddRelativeTorque(airTorque * (1f - _groundedWeight), ForceMode.Acceleration);
 		}
-		if (num > 0 && num4 != 0 && _powered)
+		if (groundedWheels > 0 && steer != 0 && _powered)
 		{
 			// Steering assist ramps from 0 at rest to full at SteeringForcePeak m/s. It flips sign
 			// when moving backward.
-			float num6 = Mathf.InverseLerp(0f, VehicleConfig.SteeringForcePeak, magnitude) * Mathf.Sign(vector.z);
-			_rigidbody.AddTorque(_averageNormal * num4 * num6 * _steerAssistMaxTorque, ForceMode.Acceleration);
+			float steerAssist = Mathf.InverseLerp(0f, VehicleConfig.SteeringForcePeak, speed) * Mathf.Sign(localVelocity.z);
+			_rigidbody.AddTorque(_averageNormal * steer * steerAssist * _steerAssistMaxTorque, ForceMode.Acceleration);
 		}
-		UpdateSteering(num4, magnitude);
-		UpdateGears(_normalizedSpeed, num3);
+		UpdateSteering(steer, speed);
+		UpdateGears(_normalizedSpeed, throttle);
 	}
 
 	protected override void SendStateUpdate()
 	{
 		BitStreamPooled nonBufferedRPCLease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetNonBufferedRPCLease();
-		float value = Mathf.Abs(GetLateralSlip());
+		float slip = Mathf.Abs(GetLateralSlip());
 		if (DriverSeat.CurrentInput.Sprint)
 		{
-			value += Mathf.Abs(GetLongnitudinalSlip());
+			slip += Mathf.Abs(GetLongnitudinalSlip());
 		}
 		InputControls currentInput = DriverSeat.CurrentInput;
 		// Packed input byte: bits 0–1 strafe (0 left, 1 none or both, 2 right), bits 2–3 throttle
 		// (0 none, 1 forward, 2 back), bit 4 sprint, bit 5 slip over 4. Receivers must decode
 		// these same bit positions.
-		int num = ((!currentInput.Forward) ? (currentInput.Backward ? 2 : 0) : 1);
-		int num2 = ((!(value > 4f)) ? 0 : 1) << 5;
-		int num3 = ((!currentInput.Sprint) ? 0 : 1) << 4;
-		int num4 = (currentInput.StrafeLeft ? ((!currentInput.StrafeRight) ? 0 : 1) : (currentInput.StrafeRight ? 2 : 1));
-		byte value2 = (byte)(num4 + num * 4 + num3 + num2);
-		nonBufferedRPCLease.Stream.WriteByte(value2);
+		int throttleBits = ((!currentInput.Forward) ? (currentInput.Backward ? 2 : 0) : 1);
+		int slipBit = ((!(slip > 4f)) ? 0 : 1) << 5;
+		int sprintBit = ((!currentInput.Sprint) ? 0 : 1) << 4;
+		int strafeBits = (currentInput.StrafeLeft ? ((!currentInput.StrafeRight) ? 0 : 1) : (currentInput.StrafeRight ? 2 : 1));
+		nonBufferedRPCLease.Stream.WriteByte((byte)(strafeBits + throttleBits * 4 + sprintBit + slipBit));
 		nonBufferedRPCLease.Stream.WriteByte(QuantizeRPM(GetRearRPM()));
 		nonBufferedRPCLease.Stream.WriteByte(QuantizeRPM(GetFrontRPM()));
 		// Engine RPM goes out on the 0–5000 scale, so the quantised value only uses 125–250.
@@ -406,8 +404,8 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		if (!_isParked)
 		{
 			_isParked = true;
-			_parkClamps[0].SetClamp(Vector3.back, 0.5f);
-			_parkClamps[1].SetClamp(Vector3.forward, 0.5f);
+			_parkClamps[0].SetClamp(Vector3.back, PARK_CLAMP_MASS_RATIO);
+			_parkClamps[1].SetClamp(Vector3.forward, PARK_CLAMP_MASS_RATIO);
 		}
 	}
 
@@ -427,7 +425,7 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			_normalizedEngineRPM = 0f;
 			return;
 		}
-		int num = 0;
+		int targetGear = 0;
 		if (throttle > 0f)
 		{
 			// Under throttle the lowest gear whose band contains the speed wins; otherwise the
@@ -436,18 +434,18 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			{
 				if (normalizedSpeed < _gears[i].MaxSpeed && normalizedSpeed > _gears[i].MinSpeed)
 				{
-					num = i;
+					targetGear = i;
 					break;
 				}
 			}
 		}
 		else
 		{
-			for (int num2 = _gears.Count - 1; num2 >= 0; num2--)
+			for (int i = _gears.Count - 1; i >= 0; i--)
 			{
-				if (normalizedSpeed > _gears[num2].MinSpeed && normalizedSpeed < _gears[num2].MaxSpeed)
+				if (normalizedSpeed > _gears[i].MinSpeed && normalizedSpeed < _gears[i].MaxSpeed)
 				{
-					num = num2;
+					targetGear = i;
 					break;
 				}
 			}
@@ -471,7 +469,7 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 				_normalizedEngineRPM -= 0.4f * Time.fixedDeltaTime;
 				return;
 			}
-			_currentGear = num;
+			_currentGear = targetGear;
 		}
 		GearCache gearCache = _gears[_currentGear];
 		if (normalizedSpeed > gearCache.MinSpeed && normalizedSpeed < gearCache.MaxSpeed)
@@ -614,9 +612,9 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		{
 			return;
 		}
-		IVelocityProvider componentByInterfaceInAncestors = collision.transform.GetComponentByInterfaceInAncestors<IVelocityProvider>();
-		EntityStats componentInAncestors = collision.transform.GetComponentInAncestors<EntityStats>();
-		if (componentByInterfaceInAncestors != null)
+		IVelocityProvider velocityProvider = collision.transform.GetComponentByInterfaceInAncestors<IVelocityProvider>();
+		EntityStats entityStats = collision.transform.GetComponentInAncestors<EntityStats>();
+		if (velocityProvider != null)
 		{
 			Vector3 relativeVelocity = collision.relativeVelocity * -2f;
 			relativeVelocity.y = 0f;
@@ -624,7 +622,7 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 			{
 				if (relativeVelocity.sqrMagnitude > 225f)
 				{
-					relativeVelocity = relativeVelocity.normalized * 15f;
+					relativeVelocity = relativeVelocity.normalized * MAX_COLLISION_IMPULSE;
 				}
 			}
 		}
@@ -632,27 +630,25 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 		{
 			return;
 		}
-		Vector3 relativeVelocity2 = collision.relativeVelocity;
 		// Damage applies only above 10 m/s relative speed (sqrMagnitude 100). Entities alive under
 		// 20 s are skipped.
-		if (relativeVelocity2.sqrMagnitude > 100f && componentInAncestors != null)
+		if (collision.relativeVelocity.sqrMagnitude > 100f && entityStats != null)
 		{
-			IEntityFluidEffect fluidEffect = componentInAncestors.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.TimeAlive);
-			if (fluidEffect != null && fluidEffect.GetValue(true) < 20f)
+			IEntityFluidEffect timeAliveEffect = entityStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.TimeAlive);
+			if (timeAliveEffect != null && timeAliveEffect.GetValue(true) < 20f)
 			{
 				return;
 			}
-			Vector3 relativeVelocity3 = collision.relativeVelocity;
-			// Damage grows with speed above 5 m/s. At 15 m/s, num is 10, so 90 is removed from the
+			// Damage grows with speed above 5 m/s. At 15 m/s, excessSpeed is 10, so 90 is removed from the
 			// damage effect, and the source Value is −50.
-			float num = relativeVelocity3.magnitude - 5f;
-			IEntityFluidEffect fluidEffect2 = componentInAncestors.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage);
-			if (fluidEffect2 != null)
+			float excessSpeed = collision.relativeVelocity.magnitude - 5f;
+			IEntityFluidEffect damageEffect = entityStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage);
+			if (damageEffect != null)
 			{
-				CrashVehicle component = componentInAncestors.GetComponent<CrashVehicle>();
-				if (component != null)
+				CrashVehicle crashVehicle = entityStats.GetComponent<CrashVehicle>();
+				if (crashVehicle != null)
 				{
-					GameObject passenger = component.VehicleSeat.Passenger;
+					GameObject passenger = crashVehicle.VehicleSeat.Passenger;
 					// The previous driver of this vehicle, if sitting in the struck CrashVehicle,
 					// takes no damage.
 					if (passenger != null && passenger == DriverSeat.LastPassenger)
@@ -663,22 +659,21 @@ public abstract class VehicleGroundedPoweredBase : VehicleBase, IVehicleGrounded
 				_collisionDamageSourceData.EntitySource = ((DriverSeat.Passenger != null) ? DriverSeat.Passenger : gameObject);
 				_collisionDamageSourceData.Location = collision.contacts[0].point;
 				_collisionDamageSourceData.Normal = collision.contacts[0].normal;
-				_collisionDamageSourceData.Value = (0f - num) * 5f;
+				_collisionDamageSourceData.Value = (0f - excessSpeed) * 5f;
 				_collisionDamageSourceData.Velocity = collision.relativeVelocity * -100f;
-				fluidEffect2.AddValue((0f - num) * 9f, new EntityEffectSourceData
+				damageEffect.AddValue((0f - excessSpeed) * 9f, new EntityEffectSourceData
 				{
 					EntitySource = ((DriverSeat.Passenger != null) ? DriverSeat.Passenger : gameObject),
 					HasLocation = true,
 					Location = collision.contacts[0].point,
 					Normal = collision.contacts[0].normal,
-					Value = (0f - num) * 5f,
+					Value = (0f - excessSpeed) * 5f,
 					Velocity = collision.relativeVelocity * -100f,
 					SourceDescriptionKey = "EntityStats/Sources/a Vehicle Impact"
 				}, true, false);
 			}
 		}
-		Vector3 relativeVelocity4 = collision.relativeVelocity;
-		if (relativeVelocity4.sqrMagnitude > 30f)
+		if (collision.relativeVelocity.sqrMagnitude > 30f)
 		{
 			// The impact effect plays above about 5.5 m/s (sqrMagnitude 30). Its intensity
 			// saturates at sqrMagnitude 300.
