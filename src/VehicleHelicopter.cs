@@ -163,21 +163,21 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         {
             return;
         }
-        bool flag = DriverSeat.HasPassenger();
-        if (!flag && _engineSpeedNormalized <= 0f)
+        bool hasPilot = DriverSeat.HasPassenger();
+        if (!hasPilot && _engineSpeedNormalized <= 0f)
         {
             return;
         }
         ItemObject slot = InventoryExtensions.GetSlot(_refCache.Storage, EngineSlotKey);
         // With no engine item the power factor starts at 0.5; with one it follows durability, then
         // everything is scaled by spin-up, so a cold engine gives zero force.
-        float num = 0.5f;
+        float powerFactor = 0.5f;
         if (slot != null)
         {
-            ItemComponentDurabilityStorage component = slot.GetComponent<ItemComponentDurabilityStorage>();
-            num = Mathf.Clamp01(component.DurabilityValue / component.DurabilityMax + MAX_GROUNDED_DRAG);
+            ItemComponentDurabilityStorage engineDurability = slot.GetComponent<ItemComponentDurabilityStorage>();
+            powerFactor = Mathf.Clamp01(engineDurability.DurabilityValue / engineDurability.DurabilityMax + MAX_GROUNDED_DRAG);
         }
-        num *= _engineSpeedNormalized;
+        powerFactor *= _engineSpeedNormalized;
         // Stores the secondary trigger; fire detection below relies only on the primary trigger
         // edge.
         _lastUpdateTrigger = inputControls.SecondaryTrigger;
@@ -188,81 +188,81 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
             AttemptRocketFire();
         }
         _lastPrimaryTrigger = inputControls.Primary;
-        Vector3 to = Vector3.zero;
+        Vector3 localLift = Vector3.zero;
         if (inputControls.Forward)
         {
-            to += Vector3.up * FullThrottle * GlobalForceMultiplier;
+            localLift += Vector3.up * FullThrottle * GlobalForceMultiplier;
         }
         else if (inputControls.Backward)
         {
-            to += Vector3.up * DropThrottle * GlobalForceMultiplier;
+            localLift += Vector3.up * DropThrottle * GlobalForceMultiplier;
         }
         else
         {
-            to += Vector3.up * IdleThrottle * GlobalForceMultiplier;
+            localLift += Vector3.up * IdleThrottle * GlobalForceMultiplier;
         }
-        // Velocity of the rotor hub in local space; the downward component is used as descent
+        // Velocity of the rotor hub in local space; the downward engineDurability is used as descent
         // speed for rotor drag.
-        Vector3 vector = base.transform.InverseTransformVector(_rigidbody.GetRelativePointVelocity(ForceApplicationPoint));
-        float num2 = Vector3.Dot(vector, Vector3.down);
+        Vector3 hubVelocity = base.transform.InverseTransformVector(_rigidbody.GetRelativePointVelocity(ForceApplicationPoint));
+        float descentSpeed = Vector3.Dot(hubVelocity, Vector3.down);
         // Only falling produces drag lift; rising or level flight adds nothing here.
-        if (num2 > 0f)
+        if (descentSpeed > 0f)
         {
             if (inputControls.Backward)
             {
-                num2 *= RotorDragMultiplier * 0.3f;
+                descentSpeed *= RotorDragMultiplier * 0.3f;
             }
             else if (inputControls.Forward)
             {
-                num2 *= RotorDragMultiplier * ThrottleRotorDragMultiplier;
+                descentSpeed *= RotorDragMultiplier * ThrottleRotorDragMultiplier;
             }
             // Drag grows with the square of descent speed times the force multiplier: descent 2
             // and multiplier 10 give (2*10)^2 = 400 before the clamp and RotorDragMultiplier.
-            float num3 = num2 * GlobalForceMultiplier * num2 * GlobalForceMultiplier;
-            num3 = Mathf.Clamp(num3, 0f, MaxRotorDragForce);
-            to += Vector3.up * num3 * RotorDragMultiplier;
+            float rotorDrag = descentSpeed * GlobalForceMultiplier * descentSpeed * GlobalForceMultiplier;
+            rotorDrag = Mathf.Clamp(rotorDrag, 0f, MaxRotorDragForce);
+            localLift += Vector3.up * rotorDrag * RotorDragMultiplier;
         }
         // Lift and yaw are scaled by an altitude curve keyed on world Y, so force can fade with
         // height.
-        float num4 = AltitudeLiftMultiplier.Evaluate(base.transform.position.y);
-        to *= num4;
-        Vector3 vector2 = base.transform.TransformVector(to);
-        Vector3 vector3 = base.transform.TransformPoint(ForceApplicationPoint);
+        float altitudeMultiplier = AltitudeLiftMultiplier.Evaluate(base.transform.position.y);
+        localLift *= altitudeMultiplier;
+        Vector3 worldLift = base.transform.TransformVector(localLift);
+        Vector3 liftPoint = base.transform.TransformPoint(ForceApplicationPoint);
         if (_hasMainRotor)
         {
             // Lift is applied only with a main rotor fitted; without one the craft just falls.
-            _rigidbody.AddForceAtPosition(vector2 * num, vector3);
+            _rigidbody.AddForceAtPosition(worldLift * powerFactor, liftPoint);
         }
         if (inputControls.StrafeLeft && _hasTailRotor)
         {
-            _rigidbody.AddRelativeTorque(Vector3.down * YawMultiplier * GlobalForceMultiplier * num * num4);
+            _rigidbody.AddRelativeTorque(Vector3.down * YawMultiplier * GlobalForceMultiplier * powerFactor * altitudeMultiplier);
         }
         if (inputControls.StrafeRight && _hasTailRotor)
         {
-            _rigidbody.AddRelativeTorque(Vector3.up * YawMultiplier * GlobalForceMultiplier * num * num4);
+            _rigidbody.AddRelativeTorque(Vector3.up * YawMultiplier * GlobalForceMultiplier * powerFactor * altitudeMultiplier);
         }
         // Pitch and roll come from the look direction unless free-look is on; a near-zero
-        // direction is ignored because LookRotation needs a non-zero vector.
+        // direction is ignored because LookRotation needs a non-zero hubVelocity.
         if (!inputControls.Headlook && Vector3.Distance(inputControls.DirectionVector, Vector3.zero) > 0.01f)
         {
             bool inverted = false;
-            if (flag)
+            if (hasPilot)
             {
-                EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(DriverSeat.Passenger.transform);
-                inverted = byTransform.PlayerOptions.CurrentConfig.InvertHelicopterPitch;
+                EntityReferenceCache driverRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(DriverSeat.Passenger.transform);
+                inverted = driverRefCache.PlayerOptions.CurrentConfig.InvertHelicopterPitch;
             }
             Vector3 eulerAngles = Quaternion.LookRotation(inputControls.DirectionVector).eulerAngles;
-            // Euler angles come back in 0..360, so values over 180 are shifted to -180..180 before
+            // Euler angles come back in 0..360, so values over 180 are shifted localLift -180..180 before
             // the curves; pitch uses look X, roll uses look Y (yaw of the view), negated.
-            Vector3 vector4 = new Vector3(PitchCurve.Evaluate((!(eulerAngles.x > 180f)) ? eulerAngles.x : (eulerAngles.x - 360f)) * PitchMultiplier * ((!inverted) ? 1f : (-1)), 0f, (0f - RollCurve.Evaluate((!(eulerAngles.y > 180f)) ? eulerAngles.y : (eulerAngles.y - 360f))) * RollMultiplier);
-            _rigidbody.AddRelativeTorque(vector4 * GlobalForceMultiplier * num);
+            Vector3 lookTorque = new Vector3(PitchCurve.Evaluate((!(eulerAngles.x > 180f)) ? eulerAngles.x : (eulerAngles.x - 360f)) * PitchMultiplier * ((!inverted) ? 1f : (-1)), 0f, (0f - RollCurve.Evaluate((!(eulerAngles.y > 180f)) ? eulerAngles.y : (eulerAngles.y - 360f))) * RollMultiplier);
+            _rigidbody.AddRelativeTorque(lookTorque * GlobalForceMultiplier * powerFactor);
         }
         UpdateRotorCasts(Time.fixedDeltaTime);
         // With exactly one of the two rotors fitted, a constant spin torque is added; its sign
         // flips depending on which rotor is missing.
         if (_hasTailRotor != _hasMainRotor)
         {
-            _rigidbody.AddTorque(base.transform.TransformVector(new Vector3(0f, TailRotorMissingForce, 0f)) * GlobalForceMultiplier * num * ((!_hasTailRotor) ? 1f : (-1f)) * num4);
+            _rigidbody.AddTorque(base.transform.TransformVector(new Vector3(0f, TailRotorMissingForce, 0f)) * GlobalForceMultiplier * powerFactor * ((!_hasTailRotor) ? 1f : (-1f)) * altitudeMultiplier);
         }
     }
 
@@ -285,21 +285,21 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
             Singleton<AlertManager>.Instance.GenericTextNotificationServer("Vehicles/No Rockets Loaded", DriverSeat.Passenger.HNetworkView().Owner);
             return;
         }
-        NetworkInstantiateConfig component = RocketPrefab.GetComponent<NetworkInstantiateConfig>();
+        NetworkInstantiateConfig instantiateConfig = RocketPrefab.GetComponent<NetworkInstantiateConfig>();
         // Wraps the index before use so a changed array length cannot index past the end;
         // positions cycle in order.
         _nextRocketFire %= RocketFirePositions.Length;
-        Vector3 vector = RocketFirePositions[_nextRocketFire];
+        Vector3 firePosition = RocketFirePositions[_nextRocketFire];
         _nextRocketFire++;
         // Fire positions are local offsets rotated into world space; the rocket takes the
         // helicopter's rotation.
-        GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(component, base.transform.position + base.transform.rotation * vector, base.transform.rotation);
-        ExplosiveDynamicServer component2 = gameObject.GetComponent<ExplosiveDynamicServer>();
-        component2.Configuration = slot.GetComponent<ItemComponentRocektConfig>().ExplosionConfig;
-        component2.SourceObject = base.gameObject;
-        BasicRocket component3 = gameObject.GetComponent<BasicRocket>();
+        GameObject rocket = Singleton<HNetworkManager>.Instance.NetInstantiate(instantiateConfig, base.transform.position + base.transform.rotation * firePosition, base.transform.rotation);
+        ExplosiveDynamicServer explosive = rocket.GetComponent<ExplosiveDynamicServer>();
+        explosive.Configuration = slot.GetComponent<ItemComponentRocektConfig>().ExplosionConfig;
+        explosive.SourceObject = base.gameObject;
+        BasicRocket basicRocket = rocket.GetComponent<BasicRocket>();
         // The rocket ignores hits on its own helicopter so it cannot detonate at launch.
-        component3.IgnoreHitsAgainst = base.gameObject;
+        basicRocket.IgnoreHitsAgainst = base.gameObject;
         slot.ReduceStackSize(1);
     }
 
@@ -313,24 +313,24 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         Vector3 direction = Quaternion.Euler(0f, _rotorCastRotation, 0f) * Vector3.forward;
         if (_hasMainRotor)
         {
-            Vector3 origin = MainRotor.position;
-            Vector3 direction2 = MainRotor.transform.TransformDirection(direction);
-            if (Physics.Raycast(origin, direction2, out RaycastHit hitInfo, MainRotorRadius, (int)LayerMaskManager.PlayerLayers | (int)LayerMaskManager.TerrainConstructionsMachinesDefault))
+            Vector3 mainOrigin = MainRotor.position;
+            Vector3 mainDirection = MainRotor.transform.TransformDirection(direction);
+            if (Physics.Raycast(mainOrigin, mainDirection, out RaycastHit hitInfo, MainRotorRadius, (int)LayerMaskManager.PlayerLayers | (int)LayerMaskManager.TerrainConstructionsMachinesDefault))
             {
                 // Impact strength rises with hit distance: a hit at the blade tip gives 1, at the
                 // hub 0, then scaled by engine speed.
-                float num = Mathf.InverseLerp(0f, MainRotorRadius, hitInfo.distance) * _engineSpeedNormalized;
+                float impactPercent = Mathf.InverseLerp(0f, MainRotorRadius, hitInfo.distance) * _engineSpeedNormalized;
                 ImpulseEffectContext impulseEffectContext = new ImpulseEffectContext
                 {
                     HitEntity = networkView,
                     Hitbox = EHitboxItem.None,
                     HitLocal = false,
-                    ImpactPercent = num,
+                    ImpactPercent = impactPercent,
                     MaterialHit = EMaterialType.Metal,
                     Normal = hitInfo.normal,
                     Position = hitInfo.point,
                     SourceLocal = false,
-                    Velocity = MainRotor.transform.TransformDirection(Quaternion.Euler(0f, 90f, 0f) * direction * num * BladeImpactVelocity)
+                    Velocity = MainRotor.transform.TransformDirection(Quaternion.Euler(0f, 90f, 0f) * direction * impactPercent * BladeImpactVelocity)
                 };
                 // The reaction impulse pushes the helicopter away from what the blade struck.
                 _rigidbody.AddForceAtPosition(-impulseEffectContext.Velocity, hitInfo.point, ForceMode.Impulse);
@@ -338,22 +338,21 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
                 ItemObject slot = InventoryExtensions.GetSlot(_refCache.Storage, MainRotorSlotKey);
                 if (slot != null)
                 {
-                    ItemComponentDurabilityStorage component = slot.GetComponent<ItemComponentDurabilityStorage>();
-                    if (component != null)
+                    ItemComponentDurabilityStorage durability = slot.GetComponent<ItemComponentDurabilityStorage>();
+                    if (durability != null)
                     {
-                        component.TriggerWear(slot, num, hitInfo.point, EMaterialType.Metal);
+                        durability.TriggerWear(slot, impactPercent, hitInfo.point, EMaterialType.Metal);
                     }
                 }
                 EntityStats entityStats = null;
-                HitboxIdentifier component2 = hitInfo.transform.GetComponent<HitboxIdentifier>();
-                if (component2 != null)
+                HitboxIdentifier hitbox = hitInfo.transform.GetComponent<HitboxIdentifier>();
+                if (hitbox != null)
                 {
-                    entityStats = component2.Stats;
+                    entityStats = hitbox.Stats;
                 }
                 if (entityStats == null)
                 {
-                    EntityStats component3 = hitInfo.transform.GetComponent<EntityStats>();
-                    entityStats = component3;
+                    entityStats = hitInfo.transform.GetComponent<EntityStats>();
                 }
                 if (entityStats != null)
                 {
@@ -377,60 +376,59 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         {
             return;
         }
-        Vector3 origin2 = TailRotor.position;
-        Vector3 direction3 = TailRotor.transform.TransformDirection(direction);
-        if (Physics.Raycast(origin2, direction3, out RaycastHit hitInfo2, TailRotorRadius, (int)LayerMaskManager.PlayerLayers | (int)LayerMaskManager.TerrainConstructionsMachinesDefault))
+        Vector3 tailOrigin = TailRotor.position;
+        Vector3 tailDirection = TailRotor.transform.TransformDirection(direction);
+        if (Physics.Raycast(tailOrigin, tailDirection, out RaycastHit tailHitInfo, TailRotorRadius, (int)LayerMaskManager.PlayerLayers | (int)LayerMaskManager.TerrainConstructionsMachinesDefault))
         {
             // The tail strength is normalised by the main rotor radius, so tail hits stay below
             // TailRotorRadius/MainRotorRadius of full strength.
-            float num2 = Mathf.InverseLerp(0f, MainRotorRadius, hitInfo2.distance) * _engineSpeedNormalized;
-            ImpulseEffectContext impulseEffectContext2 = new ImpulseEffectContext
+            float tailImpactPercent = Mathf.InverseLerp(0f, MainRotorRadius, tailHitInfo.distance) * _engineSpeedNormalized;
+            ImpulseEffectContext tailImpulseEffectContext = new ImpulseEffectContext
             {
                 HitEntity = networkView,
                 Hitbox = EHitboxItem.None,
                 HitLocal = false,
-                ImpactPercent = num2,
+                ImpactPercent = tailImpactPercent,
                 MaterialHit = EMaterialType.Metal,
-                Normal = hitInfo2.normal,
-                Position = hitInfo2.point,
+                Normal = tailHitInfo.normal,
+                Position = tailHitInfo.point,
                 SourceLocal = false,
-                Velocity = TailRotor.transform.TransformDirection(Quaternion.Euler(0f, 90f, 0f) * direction * num2 * BladeImpactVelocity)
+                Velocity = TailRotor.transform.TransformDirection(Quaternion.Euler(0f, 90f, 0f) * direction * tailImpactPercent * BladeImpactVelocity)
             };
-            _rigidbody.AddForceAtPosition(-impulseEffectContext2.Velocity, hitInfo2.point, ForceMode.Impulse);
-            Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(RotorImpactEffect, impulseEffectContext2);
-            ItemObject slot2 = InventoryExtensions.GetSlot(_refCache.Storage, TailRotorSlotKey);
-            if (slot2 != null)
+            _rigidbody.AddForceAtPosition(-tailImpulseEffectContext.Velocity, tailHitInfo.point, ForceMode.Impulse);
+            Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(RotorImpactEffect, tailImpulseEffectContext);
+            ItemObject tailSlot = InventoryExtensions.GetSlot(_refCache.Storage, TailRotorSlotKey);
+            if (tailSlot != null)
             {
-                ItemComponentDurabilityStorage component4 = slot2.GetComponent<ItemComponentDurabilityStorage>();
-                if (component4 != null)
+                ItemComponentDurabilityStorage tailDurability = tailSlot.GetComponent<ItemComponentDurabilityStorage>();
+                if (tailDurability != null)
                 {
-                    component4.TriggerWear(slot2, num2, hitInfo2.point, EMaterialType.Metal);
+                    tailDurability.TriggerWear(tailSlot, tailImpactPercent, tailHitInfo.point, EMaterialType.Metal);
                 }
             }
-            EntityStats entityStats2 = null;
-            HitboxIdentifier component5 = hitInfo2.transform.GetComponent<HitboxIdentifier>();
-            if (component5 != null)
+            EntityStats tailStats = null;
+            HitboxIdentifier tailHitbox = tailHitInfo.transform.GetComponent<HitboxIdentifier>();
+            if (tailHitbox != null)
             {
-                entityStats2 = component5.Stats;
+                tailStats = tailHitbox.Stats;
             }
-            if (entityStats2 == null)
+            if (tailStats == null)
             {
-                EntityStats component6 = hitInfo2.transform.GetComponent<EntityStats>();
-                entityStats2 = component6;
+                tailStats = tailHitInfo.transform.GetComponent<EntityStats>();
             }
-            if (entityStats2 != null)
+            if (tailStats != null)
             {
                 EntityEffectSourceData fluidicValue = new EntityEffectSourceData
                 {
                     EntitySource = base.gameObject,
                     HasLocation = true,
-                    Location = hitInfo2.point,
-                    Normal = hitInfo2.normal,
-                    Velocity = impulseEffectContext2.Velocity,
+                    Location = tailHitInfo.point,
+                    Normal = tailHitInfo.normal,
+                    Velocity = tailImpulseEffectContext.Velocity,
                     SourceDescriptionKey = "EntityStats/Sources/a Vehicle Impact",
                     Value = 500f
                 };
-                entityStats2.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.Damage).AddValue(500f, fluidicValue);
+                tailStats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.Damage).AddValue(500f, fluidicValue);
             }
         }
     }
@@ -511,38 +509,36 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         {
             return;
         }
-        IVelocityProvider componentByInterfaceInAncestors = collision.transform.GetComponentByInterfaceInAncestors<IVelocityProvider>();
-        EntityStats componentInAncestors = collision.transform.GetComponentInAncestors<EntityStats>();
-        if (componentByInterfaceInAncestors != null)
+        IVelocityProvider velocityProvider = collision.transform.GetComponentByInterfaceInAncestors<IVelocityProvider>();
+        EntityStats entityStats = collision.transform.GetComponentInAncestors<EntityStats>();
+        if (velocityProvider != null)
         {
-            // This computed push vector is never applied to anything.
-            Vector3 vector = collision.relativeVelocity * -2f;
-            vector.y = 1f;
-            if ((IsEmpty() || !_powered) && vector.sqrMagnitude > 225f)
+            // This computed push pushVector is never applied to anything.
+            Vector3 pushVector = collision.relativeVelocity * -2f;
+            pushVector.y = 1f;
+            if ((IsEmpty() || !_powered) && pushVector.sqrMagnitude > 225f)
             {
-                vector = vector.normalized * 15f;
+                pushVector = pushVector.normalized * MAX_COLLISION_IMPULSE;
             }
         }
-        Vector3 relativeVelocity = collision.relativeVelocity;
-        if (relativeVelocity.sqrMagnitude > 100f && componentInAncestors != null)
+        if (collision.relativeVelocity.sqrMagnitude > 100f && entityStats != null)
         {
-            IEntityFluidEffect fluidEffect = componentInAncestors.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.TimeAlive);
+            IEntityFluidEffect timeAliveEffect = entityStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.TimeAlive);
             // Entities alive under 20 units of TimeAlive are not damaged by collisions.
-            if (fluidEffect != null && fluidEffect.GetValue() < 20f)
+            if (timeAliveEffect != null && timeAliveEffect.GetValue() < 20f)
             {
                 return;
             }
-            Vector3 relativeVelocity2 = collision.relativeVelocity;
             // Damage starts above 5 speed units; the check above already needs speed over 10
             // (sqrMagnitude 100), so the minimum damage base is 5.
-            float num = relativeVelocity2.magnitude - 5f;
-            IEntityFluidEffect fluidEffect2 = componentInAncestors.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage);
-            if (fluidEffect2 != null)
+            float excessSpeed = collision.relativeVelocity.magnitude - 5f;
+            IEntityFluidEffect damageEffect = entityStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Damage);
+            if (damageEffect != null)
             {
-                CrashVehicle component = componentInAncestors.GetComponent<CrashVehicle>();
-                if ((bool)component)
+                CrashVehicle crashVehicle = entityStats.GetComponent<CrashVehicle>();
+                if ((bool)crashVehicle)
                 {
-                    GameObject passenger = component.VehicleSeat.Passenger;
+                    GameObject passenger = crashVehicle.VehicleSeat.Passenger;
                     // A crash vehicle driven by this helicopter's last pilot is not damaged.
                     if ((bool)passenger && passenger == DriverSeat.LastPassenger)
                     {
@@ -554,63 +550,58 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
                 _collisionDamageSourceData.EntitySource = ((DriverSeat.Passenger != null) ? DriverSeat.Passenger : base.gameObject);
                 _collisionDamageSourceData.Location = collision.contacts[0].point;
                 _collisionDamageSourceData.Normal = collision.contacts[0].normal;
-                _collisionDamageSourceData.Value = (0f - num) * 5f;
+                _collisionDamageSourceData.Value = (0f - excessSpeed) * 5f;
                 _collisionDamageSourceData.Velocity = collision.relativeVelocity * -100f;
                 // The struck entity takes 9 per unit of speed above 5: speed 15 gives -90.
-                fluidEffect2.AddValue((0f - num) * 9f, new EntityEffectSourceData
+                damageEffect.AddValue((0f - excessSpeed) * 9f, new EntityEffectSourceData
                 {
                     EntitySource = ((DriverSeat.Passenger != null) ? DriverSeat.Passenger : base.gameObject),
                     HasLocation = true,
                     Location = collision.contacts[0].point,
                     Normal = collision.contacts[0].normal,
-                    Value = (0f - num) * 5f,
+                    Value = (0f - excessSpeed) * 5f,
                     Velocity = collision.relativeVelocity * -100f,
                     SourceDescriptionKey = "EntityStats/Sources/a Vehicle Impact"
                 }, true, false);
             }
         }
-        Vector3 relativeVelocity3 = collision.relativeVelocity;
-        if (relativeVelocity3.sqrMagnitude > 30f)
+        if (collision.relativeVelocity.sqrMagnitude > 30f)
         {
-            Vector3 point = collision.contacts[0].point;
-            Quaternion identity = Quaternion.identity;
-            Vector3 relativeVelocity4 = collision.relativeVelocity;
             // Effect intensity maps squared speed 0..300 to 0..1, so about speed 17.3 is full.
-            EffectManagerServer.CarImpactServer(point, identity, Mathf.InverseLerp(0f, 300f, relativeVelocity4.sqrMagnitude));
+            EffectManagerServer.CarImpactServer(collision.contacts[0].point, Quaternion.identity, Mathf.InverseLerp(0f, 300f, collision.relativeVelocity.sqrMagnitude));
         }
         // Contact point in local space picks the damage zone: behind z -2.4 is tail, below y 0.325
         // is skids, the rest is body.
-        Vector3 vector2 = base.transform.InverseTransformPoint(collision.contacts[0].point);
-        float num2 = collision.impulse.magnitude * ImpulseDamageMuliplier;
-        if (vector2.z < -2.4f)
+        Vector3 localContact = base.transform.InverseTransformPoint(collision.contacts[0].point);
+        float damage = collision.impulse.magnitude * ImpulseDamageMuliplier;
+        if (localContact.z < -2.4f)
         {
-            num2 = TailDamageCurve.Evaluate(num2);
-            if (num2 > 0f && _hasTailRotor)
+            damage = TailDamageCurve.Evaluate(damage);
+            if (damage > 0f && _hasTailRotor)
             {
                 ItemObject slot = InventoryExtensions.GetSlot(_refCache.Storage, TailRotorSlotKey);
                 if (slot != null)
                 {
-                    ItemComponentDurabilityStorage component2 = slot.GetComponent<ItemComponentDurabilityStorage>();
-                    if (component2 != null)
+                    ItemComponentDurabilityStorage durability = slot.GetComponent<ItemComponentDurabilityStorage>();
+                    if (durability != null)
                     {
                         // Tail rotor wear is the tail curve value divided by 50.
-                        component2.TriggerWear(slot, num2 / 50f, collision.contacts[0].point, EMaterialType.Metal);
+                        durability.TriggerWear(slot, damage / 50f, collision.contacts[0].point, EMaterialType.Metal);
                     }
                 }
             }
         }
-        else if (vector2.y < 0.325f)
+        else if (localContact.y < 0.325f)
         {
-            num2 = SkidDamageCurve.Evaluate(num2);
+            damage = SkidDamageCurve.Evaluate(damage);
         }
         else
         {
-            num2 = BodyDamageCurve.Evaluate(num2);
+            damage = BodyDamageCurve.Evaluate(damage);
         }
-        if (num2 > 0f)
+        if (damage > 0f)
         {
-            IEntityFluidEffect fluidEffect3 = _refCache.Stats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.DamageFalling);
-            fluidEffect3.AddValue(num2, _collisionDamageSourceData);
+            _refCache.Stats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.DamageFalling).AddValue(damage, _collisionDamageSourceData);
         }
     }
 
