@@ -112,10 +112,10 @@ public class VehicleHelicopterProxy : VehicleProxyBase, IVehicleProxy
         }
         // High-speed blade meshes spin at a lower RPM range that rises with engine speed; plain
         // blades use one fixed RPM.
-        float num = ((!_highSpeedAttachedMain) ? LowSpeedRotorRPM : Mathf.Lerp(HighSpeedRotorRPM_Min, HighSpeedRotorRPM_Max, EngineSpeedNormalized));
-        MainRotor.transform.rotation *= Quaternion.Euler(Vector3.up * num * 360f / 60f * Time.deltaTime * EngineSpeedNormalized);
+        float rotorRPM = ((!_highSpeedAttachedMain) ? LowSpeedRotorRPM : Mathf.Lerp(HighSpeedRotorRPM_Min, HighSpeedRotorRPM_Max, EngineSpeedNormalized));
+        MainRotor.transform.rotation *= Quaternion.Euler(Vector3.up * rotorRPM * 360f / 60f * Time.deltaTime * EngineSpeedNormalized);
         // The tail rotor spins at twice the main rotor rate around local X.
-        TailRotor.transform.rotation *= Quaternion.Euler(Vector3.right * num * 360f / 60f * 2f * Time.deltaTime * EngineSpeedNormalized);
+        TailRotor.transform.rotation *= Quaternion.Euler(Vector3.right * rotorRPM * 360f / 60f * 2f * Time.deltaTime * EngineSpeedNormalized);
         HandleHighSpeedAttachment(MainRotorHighSpeedAttachment, _hasMainRotor, ref _highSpeedAttachedMain);
         HandleHighSpeedAttachment(TailRotorHighSpeedAttachment, _hasTailRotor, ref _highSpeedAttachedTail);
     }
@@ -147,15 +147,15 @@ public class VehicleHelicopterProxy : VehicleProxyBase, IVehicleProxy
     {
         if (!uLink.Network.isServer)
         {
-            bool flag = stream.ReadBoolean();
-            bool flag2 = stream.ReadBoolean();
-            double num = stream.ReadDouble();
+            bool powered = stream.ReadBoolean();
+            bool lightsOn = stream.ReadBoolean();
+            double sentTime = stream.ReadDouble();
             // States older than 3 seconds of server time, such as buffered ones seen when joining,
             // start at full speed with no spin-up.
-            bool doSpinup = uLink.NetworkTime.serverTime - num < 3.0;
-            if (flag != Powered)
+            bool doSpinup = uLink.NetworkTime.serverTime - sentTime < 3.0;
+            if (powered != Powered)
             {
-                if (flag)
+                if (powered)
                 {
                     StartEngine(doSpinup);
                 }
@@ -163,15 +163,15 @@ public class VehicleHelicopterProxy : VehicleProxyBase, IVehicleProxy
                 {
                     StopEngine();
                 }
-                Powered = flag;
+                Powered = powered;
             }
-            if (flag2 != _lightsOn)
+            if (lightsOn != _lightsOn)
             {
                 for (int i = 0; i < LightObjectKeys.Length; i++)
                 {
-                    _attachmentManager.SetAttachmentVisible(LightObjectKeys[i], flag2);
+                    _attachmentManager.SetAttachmentVisible(LightObjectKeys[i], lightsOn);
                 }
-                _lightsOn = flag2;
+                _lightsOn = lightsOn;
                 for (int j = 0; j < _lights.Count; j++)
                 {
                     if (_lights[j] == null)
