@@ -62,10 +62,10 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
             this.DriverSeat.PostOnEnter += new SimpleDelegate(this.OnEnterVehicle);
         // Points every child hitbox at this vehicle's network view and stats so hits register
         // against the vehicle.
-        foreach (HitboxIdentifier componentsInChild in this.GetComponentsInChildren<HitboxIdentifier>(true))
+        foreach (HitboxIdentifier hitbox in this.GetComponentsInChildren<HitboxIdentifier>(true))
         {
-            componentsInChild.NetworkView = this.networkView;
-            componentsInChild.Stats = this.RefCache.Stats;
+            hitbox.NetworkView = this.networkView;
+            hitbox.Stats = this.RefCache.Stats;
         }
     }
 
@@ -111,8 +111,7 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
     {
         for (int index = 0; index < this._lights.Count; ++index)
         {
-            VehicleLight light = this._lights[index];
-            light.SetBraking(lightsOn);
+            this._lights[index].SetBraking(lightsOn);
         }
     }
 
@@ -128,16 +127,16 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
         }
         else
         {
-            EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(this.DriverSeat.Passenger.transform);
-            if ((UnityEngine.Object)byTransform == (UnityEngine.Object)null)
+            EntityReferenceCache driverRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(this.DriverSeat.Passenger.transform);
+            if ((UnityEngine.Object)driverRefCache == (UnityEngine.Object)null)
                 Debug.LogError((object)"Couldn't find refCache on passenger transform", (UnityEngine.Object)this.DriverSeat.Passenger.transform);
-            else if ((UnityEngine.Object)byTransform.RenderManager == (UnityEngine.Object)null)
+            else if ((UnityEngine.Object)driverRefCache.RenderManager == (UnityEngine.Object)null)
             {
                 Debug.LogError((object)"couldn't find renderManager");
             }
             else
             {
-                if (!((UnityEngine.Object)byTransform.RenderManager.AnimationInputs == (UnityEngine.Object)null))
+                if (!((UnityEngine.Object)driverRefCache.RenderManager.AnimationInputs == (UnityEngine.Object)null))
                     this._driverAnimationInputs = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(this.DriverSeat.Passenger.transform).RenderManager.AnimationInputs;
                 else
                     Debug.LogError((object)"couldn't find AnimationInputs");
@@ -155,13 +154,13 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
         if (uLink.Network.isServer)
             return;
         this.Powered = stream.ReadBoolean();
-        bool flag = stream.ReadBoolean();
-        if (flag == this._lightsOn)
+        bool lightsOn = stream.ReadBoolean();
+        if (lightsOn == this._lightsOn)
             return;
 
         for (int index = 0; index < this.LightObjectKeys.Length; ++index)
-            this._attachmentManager.SetAttachmentVisible(this.LightObjectKeys[index], flag);
-        this._lightsOn = flag;
+            this._attachmentManager.SetAttachmentVisible(this.LightObjectKeys[index], lightsOn);
+        this._lightsOn = lightsOn;
         for (int index = 0; index < this._lights.Count; ++index)
         {
             if ((UnityEngine.Object)this._lights[index] == (UnityEngine.Object)null)
@@ -205,9 +204,9 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
 
     public EntityStats Stats => this.RefCache.Stats;
 
-    public IUsable Usable => (IUsable)this.RefCache.UsableServer;
+    public IUsable Usable => this.RefCache.UsableServer;
 
-    public IUsableClient UsableClient => (IUsableClient)this.RefCache.UsableClient;
+    public IUsableClient UsableClient => this.RefCache.UsableClient;
 
     public void ResetDestroyTimer() => this.RPC("RPCResetDestroyTimer", uLink.NetworkPlayer.server);
 
@@ -220,18 +219,18 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
     {
         if ((UnityEngine.Object)bone == (UnityEngine.Object)null)
             return;
-        Transform bone1 = this.RefCache.VehicleAttachmentManager.MeshManager.Baker.GetBone(bone.BoneIndex);
-        if (!((UnityEngine.Object)bone1 != (UnityEngine.Object)null))
+        Transform boneTransform = this.RefCache.VehicleAttachmentManager.MeshManager.Baker.GetBone(bone.BoneIndex);
+        if (!((UnityEngine.Object)boneTransform != (UnityEngine.Object)null))
             return;
         // Reuses the light component on the bone if present. It starts in the current power state.
-        VehicleLight orAddComponent = bone1.gameObject.GetOrAddComponent<VehicleLight>();
-        orAddComponent.EmissionColor = emissionColor;
-        orAddComponent.EmissionLevel = emissionLevel;
-        orAddComponent.IsBrakeLight = isBrake;
-        orAddComponent.DisableRenderer = disableRendererUnpowered;
-        if (!this._lights.Contains(orAddComponent))
-            this._lights.Add(orAddComponent);
-        orAddComponent.SetPowered(this._lightsOn);
+        VehicleLight vehicleLight = boneTransform.gameObject.GetOrAddComponent<VehicleLight>();
+        vehicleLight.EmissionColor = emissionColor;
+        vehicleLight.EmissionLevel = emissionLevel;
+        vehicleLight.IsBrakeLight = isBrake;
+        vehicleLight.DisableRenderer = disableRendererUnpowered;
+        if (!this._lights.Contains(vehicleLight))
+            this._lights.Add(vehicleLight);
+        vehicleLight.SetPowered(this._lightsOn);
     }
 
     [uLink.RPC]
@@ -260,10 +259,10 @@ public abstract class VehicleProxyBase : HurtMonoBehavior, IMachine
     {
         if ((UnityEngine.Object)bone == (UnityEngine.Object)null)
             return;
-        Transform bone1 = this.RefCache.VehicleAttachmentManager.MeshManager.Baker.GetBone(bone.BoneIndex);
+        Transform boneTransform = this.RefCache.VehicleAttachmentManager.MeshManager.Baker.GetBone(bone.BoneIndex);
         for (int index = 0; index < this._lights.Count; ++index)
         {
-            if ((UnityEngine.Object)this._lights[index].transform == (UnityEngine.Object)bone1)
+            if ((UnityEngine.Object)this._lights[index].transform == (UnityEngine.Object)boneTransform)
             {
                 VehicleLight light = this._lights[index];
                 this._lights.RemoveAt(index);
