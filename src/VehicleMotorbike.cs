@@ -88,42 +88,40 @@ public class VehicleMotorbike : VehicleGroundedPoweredBase
 		}
 		UpdateAirStabilizer();
 		InputControls currentInput = DriverSeat.CurrentInput;
-		int num = ((!currentInput.StrafeLeft || currentInput.StrafeRight) ? ((!currentInput.StrafeRight || currentInput.StrafeLeft) ? 0 : 1) : (-1));
-		float num2 = ((!currentInput.Forward) ? ((!currentInput.Backward) ? 0f : (-1f)) : 1f);
-		UpdateRollBalance(num);
+		int steer = ((!currentInput.StrafeLeft || currentInput.StrafeRight) ? ((!currentInput.StrafeRight || currentInput.StrafeLeft) ? 0 : 1) : (-1));
+		float throttle = ((!currentInput.Forward) ? ((!currentInput.Backward) ? 0f : (-1f)) : 1f);
+		UpdateRollBalance(steer);
 		if (currentInput.Secondary)
 		{
-			UpdateMonoControl(num2);
+			UpdateMonoControl(throttle);
 		}
 		else
 		{
 			_monoWeight = Mathf.MoveTowards(_monoWeight, 0f, Time.fixedDeltaTime);
 			_monoTime = 0f;
 		}
-		bool flag = (WheelFront.Output.IsGrounded || WheelRear.Output.IsGrounded) && (!WheelFront.Output.IsGrounded || !WheelRear.Output.IsGrounded);
-		if (flag)
+		if ((WheelFront.Output.IsGrounded || WheelRear.Output.IsGrounded) && (!WheelFront.Output.IsGrounded || !WheelRear.Output.IsGrounded))
 		{
-			Vector3 vector = base.transform.InverseTransformVector(_rigidbody.angularVelocity);
-			vector.y *= 0.45f;
-			_rigidbody.angularVelocity = base.transform.TransformVector(vector);
+			Vector3 localAngularVelocity = base.transform.InverseTransformVector(_rigidbody.angularVelocity);
+			localAngularVelocity.y *= 0.45f;
+			_rigidbody.angularVelocity = base.transform.TransformVector(localAngularVelocity);
 		}
 	}
 
 	private void UpdateAirStabilizer()
 	{
-		Vector3 vector = (Vector3.ProjectOnPlane(base.transform.forward, Vector3.up)).normalized;
-		float value = Vector3.Angle(base.transform.forward, vector) * Mathf.Sign(Vector3.Dot(base.transform.forward, Vector3.up));
-		Vector3 vector2 = (Vector3.ProjectOnPlane(base.transform.up, vector)).normalized;
-		float value2 = Vector3.Angle(vector2, Vector3.up) * Mathf.Sign(0f - Vector3.Dot(base.transform.right, Vector3.up));
-		float num = Mathf.Clamp01(Vector3.Dot(base.transform.up, Vector3.up));
-		float num2 = _airRollStabilizer.Update(0f, value2, Time.fixedDeltaTime);
-		num2 = num2 * num * (1f - _groundedWeight);
-		num2 = Mathf.Clamp(num2, -_bikeConfig.AirStabilizerRollMax, _bikeConfig.AirStabilizerRollMax);
-		float num3 = _airPitchStabilizer.Update(0f - _bikeConfig.AirPitchNeutralOffset, value, Time.fixedDeltaTime);
-		num3 = num3 * num * (1f - _groundedWeight);
-		num3 = Mathf.Clamp(num3, -_bikeConfig.AirStabilizerPitchMax, _bikeConfig.AirStabilizerPitchMax);
-		Vector3 force = base.transform.forward * (0f - num2) + base.transform.right * (0f - num3);
-		_rigidbody.AddTorque(force, ForceMode.Acceleration);
+		Vector3 flatForward = (Vector3.ProjectOnPlane(base.transform.forward, Vector3.up)).normalized;
+		float pitchAngle = Vector3.Angle(base.transform.forward, flatForward) * Mathf.Sign(Vector3.Dot(base.transform.forward, Vector3.up));
+		Vector3 rollUp = (Vector3.ProjectOnPlane(base.transform.up, flatForward)).normalized;
+		float rollAngle = Vector3.Angle(rollUp, Vector3.up) * Mathf.Sign(0f - Vector3.Dot(base.transform.right, Vector3.up));
+		float upright = Mathf.Clamp01(Vector3.Dot(base.transform.up, Vector3.up));
+		float rollTorque = _airRollStabilizer.Update(0f, rollAngle, Time.fixedDeltaTime);
+		rollTorque = rollTorque * upright * (1f - _groundedWeight);
+		rollTorque = Mathf.Clamp(rollTorque, -_bikeConfig.AirStabilizerRollMax, _bikeConfig.AirStabilizerRollMax);
+		float pitchTorque = _airPitchStabilizer.Update(0f - _bikeConfig.AirPitchNeutralOffset, pitchAngle, Time.fixedDeltaTime);
+		pitchTorque = pitchTorque * upright * (1f - _groundedWeight);
+		pitchTorque = Mathf.Clamp(pitchTorque, -_bikeConfig.AirStabilizerPitchMax, _bikeConfig.AirStabilizerPitchMax);
+		_rigidbody.AddTorque(base.transform.forward * (0f - rollTorque) + base.transform.right * (0f - pitchTorque), ForceMode.Acceleration);
 	}
 
 	private void UpdateMonoControl(float throttleInput)
@@ -138,68 +136,66 @@ public class VehicleMotorbike : VehicleGroundedPoweredBase
 			_monoTime = 0f;
 			return;
 		}
-		Vector3 vector = Vector3.ProjectOnPlane(base.transform.forward, GetNormal());
-		float num = Vector3.Angle(vector, base.transform.forward) * Mathf.Sign(0f - Vector3.Dot(base.transform.forward, Vector3.up));
-		float num2 = Mathf.Abs(-40f - num);
-		if (num2 < 15f && Mathf.Approximately(0f, _monoTime))
+		Vector3 flatForward = Vector3.ProjectOnPlane(base.transform.forward, GetNormal());
+		float pitch = Vector3.Angle(flatForward, base.transform.forward) * Mathf.Sign(0f - Vector3.Dot(base.transform.forward, Vector3.up));
+		float pitchError = Mathf.Abs(MONO_TARGET_PITCH - pitch);
+		if (pitchError < 15f && Mathf.Approximately(0f, _monoTime))
 		{
 			_monoTime = Time.time;
 		}
-		bool flag = !Mathf.Approximately(0f, _monoTime);
-		float num3 = Mathf.Lerp(-40f, -90f, flag ? ((Time.time - _monoTime) / 4f) : 0f);
-		float num4 = _monoControl.Update(num3, num, Time.fixedDeltaTime);
-		if (IsGrounded() && (!flag || !(num4 > 0f)))
+		bool monoStarted = !Mathf.Approximately(0f, _monoTime);
+		float targetPitch = Mathf.Lerp(MONO_TARGET_PITCH, MONO_PITCH_DANGER, monoStarted ? ((Time.time - _monoTime) / 4f) : 0f);
+		float monoTorque = _monoControl.Update(targetPitch, pitch, Time.fixedDeltaTime);
+		if (IsGrounded() && (!monoStarted || !(monoTorque > 0f)))
 		{
-			_rigidbody.AddTorque(base.transform.right * num4 * _groundedWeight * throttleInput * _monoWeight, ForceMode.Acceleration);
+			_rigidbody.AddTorque(base.transform.right * monoTorque * _groundedWeight * throttleInput * _monoWeight, ForceMode.Acceleration);
 		}
 	}
 
 	private void UpdateRollBalance(float steerInput)
 	{
-		Vector3 vector = Vector3.ProjectOnPlane(GetNormal(), base.transform.forward);
-		vector.Normalize();
-		float num = Vector3.Dot(Vector3.up, base.transform.right);
-		num = Mathf.Sign(num);
-		Quaternion quaternion = Quaternion.LookRotation(base.transform.forward);
-		float num2 = Quaternion.Angle(quaternion, base.transform.rotation) * num;
-		float num3 = GetTargetRoll(vector, num, steerInput);
+		Vector3 camberUp = Vector3.ProjectOnPlane(GetNormal(), base.transform.forward);
+		camberUp.Normalize();
+		float leanSign = Vector3.Dot(Vector3.up, base.transform.right);
+		leanSign = Mathf.Sign(leanSign);
+		Quaternion forwardRotation = Quaternion.LookRotation(base.transform.forward);
+		float currentRoll = Quaternion.Angle(forwardRotation, base.transform.rotation) * leanSign;
+		float targetRoll = GetTargetRoll(camberUp, leanSign, steerInput);
 		if (GetVelocity().sqrMagnitude <= _bikeConfig.MinMovingSpeed * _bikeConfig.MinMovingSpeed)
 		{
-			num3 = Mathf.Lerp(num3, _bikeConfig.RestAngle, Mathf.InverseLerp(_bikeConfig.MinMovingSpeed * _bikeConfig.MinMovingSpeed, 0f, GetVelocity().sqrMagnitude));
+			targetRoll = Mathf.Lerp(targetRoll, _bikeConfig.RestAngle, Mathf.InverseLerp(_bikeConfig.MinMovingSpeed * _bikeConfig.MinMovingSpeed, 0f, GetVelocity().sqrMagnitude));
 		}
-		_targetBalance = Mathf.MoveTowards(_targetBalance, num3, _bikeConfig.MaxBalanceSpeed * Time.fixedDeltaTime);
+		_targetBalance = Mathf.MoveTowards(_targetBalance, targetRoll, _bikeConfig.MaxBalanceSpeed * Time.fixedDeltaTime);
 		_targetBalance = Mathf.Clamp(_targetBalance, (0f - _bikeConfig.MaxAdditiveLean) * 2f, _bikeConfig.MaxAdditiveLean * 2f);
-		float num4 = _balanceController.Update(_targetBalance, num2, Time.fixedDeltaTime) * _groundedWeight;
+		float balanceTorque = _balanceController.Update(_targetBalance, currentRoll, Time.fixedDeltaTime) * _groundedWeight;
 		if (_groundedWeight > 0f && !IsEmpty())
 		{
-			float t = Mathf.Clamp01(Vector3.Dot(base.transform.up, Vector3.up));
-			_rigidbody.AddRelativeTorque(Vector3.forward * num4 * _groundedWeight * t, ForceMode.Acceleration);
+			float upright = Mathf.Clamp01(Vector3.Dot(base.transform.up, Vector3.up));
+			_rigidbody.AddRelativeTorque(Vector3.forward * balanceTorque * _groundedWeight * upright, ForceMode.Acceleration);
 		}
 	}
 
 	private float GetTargetRoll(Vector3 camberUp, float leanSign, float steerInput)
 	{
-		float num = _bikeConfig.BalanceRate.Evaluate(GetNormalizedSpeed());
+		float balanceRate = _bikeConfig.BalanceRate.Evaluate(GetNormalizedSpeed());
 		float lateralSlip = GetLateralSlip();
-		float num2 = Mathf.Abs(lateralSlip) + Mathf.Abs(GetLongnitudinalSlip());
-		float num3 = ((!Mathf.Approximately(0f, num2)) ? (Mathf.Sign(lateralSlip) * (Mathf.Abs(lateralSlip) / num2)) : 0f);
-		float num4 = num3 * _bikeConfig.DriftCurve.Evaluate(num) * _bikeConfig.MaxDriftLean;
-		float num5 = Mathf.Max(_bikeConfig.MaxDriftLean, _bikeConfig.MaxAdditiveLean);
-		float num6 = Vector3.Angle(camberUp, Vector3.up);
+		float totalSlip = Mathf.Abs(lateralSlip) + Mathf.Abs(GetLongnitudinalSlip());
+		float lateralSlipShare = ((!Mathf.Approximately(0f, totalSlip)) ? (Mathf.Sign(lateralSlip) * (Mathf.Abs(lateralSlip) / totalSlip)) : 0f);
+		float driftLean = lateralSlipShare * _bikeConfig.DriftCurve.Evaluate(balanceRate) * _bikeConfig.MaxDriftLean;
+		float maxLean = Mathf.Max(_bikeConfig.MaxDriftLean, _bikeConfig.MaxAdditiveLean);
+		float camberAngle = Vector3.Angle(camberUp, Vector3.up);
 		if (!Mathf.Approximately(0f - leanSign, steerInput))
 		{
-			if (num6 <= 15f)
+			if (camberAngle <= 15f)
 			{
-				float num7 = (0f - steerInput) * _bikeConfig.MaxAdditiveLean * num;
-				float value = Mathf.Clamp(num7 + num4, 0f - num5, num5);
-				return value;
+				float steerLean = (0f - steerInput) * _bikeConfig.MaxAdditiveLean * balanceRate;
+				return Mathf.Clamp(steerLean + driftLean, 0f - maxLean, maxLean);
 			}
-			return (0f - steerInput) * (_bikeConfig.MaxAdditiveLean / 10f) * num;
+			return (0f - steerInput) * (_bikeConfig.MaxAdditiveLean / 10f) * balanceRate;
 		}
-		float num9 = Vector3.Angle(Vector3.up, camberUp) * leanSign;
-		float num10 = num9 + (0f - steerInput) * _bikeConfig.MaxAdditiveLean * num;
-		float value2 = Mathf.Clamp(num10 + num4, 0f - num5, num5);
-		return value2;
+		float camberLean = Vector3.Angle(Vector3.up, camberUp) * leanSign;
+		float lean = camberLean + (0f - steerInput) * _bikeConfig.MaxAdditiveLean * balanceRate;
+		return Mathf.Clamp(lean + driftLean, 0f - maxLean, maxLean);
 	}
 
 	private IEnumerator BalanceRoutine(float timer)
@@ -223,13 +219,13 @@ public class VehicleMotorbike : VehicleGroundedPoweredBase
 
 	private void BalanceRealign()
 	{
-		Vector3 vector = Vector3.ProjectOnPlane(Vector3.up, base.transform.forward);
-		float num = Vector3.Angle(base.transform.up, vector);
-		Vector3 vector2 = Vector3.Cross(base.transform.up, vector);
-		float num2 = Mathf.Sign(Vector3.Dot(vector2, base.transform.forward));
-		num *= num2;
-		float num3 = (0f - _getUpController.Update(0f, num, Time.fixedDeltaTime));
-		if (Mathf.Abs(num) < 3f)
+		Vector3 uprightTarget = Vector3.ProjectOnPlane(Vector3.up, base.transform.forward);
+		float rollAngle = Vector3.Angle(base.transform.up, uprightTarget);
+		Vector3 rollAxis = Vector3.Cross(base.transform.up, uprightTarget);
+		float rollSign = Mathf.Sign(Vector3.Dot(rollAxis, base.transform.forward));
+		rollAngle *= rollSign;
+		float realignTorque = (0f - _getUpController.Update(0f, rollAngle, Time.fixedDeltaTime));
+		if (Mathf.Abs(rollAngle) < 3f)
 		{
 			_rigidbody.angularVelocity = Vector3.zero;
 			Park();
@@ -239,7 +235,7 @@ public class VehicleMotorbike : VehicleGroundedPoweredBase
 		}
 		else
 		{
-			_rigidbody.AddRelativeTorque(Vector3.forward * num3, ForceMode.Acceleration);
+			_rigidbody.AddRelativeTorque(Vector3.forward * realignTorque, ForceMode.Acceleration);
 		}
 	}
 
@@ -323,17 +319,17 @@ public class VehicleMotorbike : VehicleGroundedPoweredBase
 
 	protected override void UpdateSteering(float steerInput, float speed)
 	{
-		float num = VehicleConfig.SteeringAngleAtSpeed.Evaluate(speed) * steerInput;
-		WheelFront.transform.localEulerAngles = new Vector3(0f, num, 0f);
+		float steerAngle = VehicleConfig.SteeringAngleAtSpeed.Evaluate(speed) * steerInput;
+		WheelFront.transform.localEulerAngles = new Vector3(0f, steerAngle, 0f);
 	}
 
 	protected override float GetMaterialTractionModifier()
 	{
-		float num = 0f;
+		float traction = 0f;
 		if (WheelRear.Output.IsGrounded)
 		{
-			num += GetTractionModifierForMaterial(WheelRear.Output.SurfaceMaterial);
+			traction += GetTractionModifierForMaterial(WheelRear.Output.SurfaceMaterial);
 		}
-		return num;
+		return traction;
 	}
 }
