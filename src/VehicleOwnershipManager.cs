@@ -46,13 +46,13 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 			Debug.LogErrorFormat(vehicle, "Couldn't determine vehicle type of {0}", vehicle.name);
 			return false;
 		}
-		List<VehicleOwnership> list;
+		List<VehicleOwnership> claims;
 		// Create container first
-		if(!_ownershipLookup.TryGetValue(identity, out list)) {
+		if(!_ownershipLookup.TryGetValue(identity, out claims)) {
 			// The empty list stays in the lookup even if payment fails below, which is why
 			// HasClaim also checks Count.
-			list = new List<VehicleOwnership>();
-			_ownershipLookup.Add(identity, list);
+			claims = new List<VehicleOwnership>();
+			_ownershipLookup.Add(identity, claims);
 		}
 		int amount = vehicle.StatManager.AmberInsuranceCost;
 		var amberItem = Singleton<RuntimeAssetManager>.Instance.RefList.AmberItem;
@@ -69,9 +69,9 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 			}
 		}
 		// Check if existing claims are a conflict and drop them
-		for(int i = 0; i < list.Count; i++) {
-			if(list[i].VehicleType == vehicle.VehicleType) {
-				VehicleOwnership conflict = list[i];
+		for(int i = 0; i < claims.Count; i++) {
+			if(claims[i].VehicleType == vehicle.VehicleType) {
+				VehicleOwnership conflict = claims[i];
 				// Unclaim removes from this same list; the break right after it keeps the loop
 				// from running on the shifted indices.
 				Unclaim(conflict);
@@ -79,7 +79,7 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 				break;
 			}
 		}
-		list.Add(vehicle);
+		claims.Add(vehicle);
 		_ownerLookup.Add(vehicle, identity);
 		vehicle.SetOwner(identity);
 		var statManager = RefTrackedBehavior<VehicleStatManager>.GetByTransform(vehicle.transform);
@@ -98,8 +98,8 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 
 		// The owner is read from the index before removal; GetOwner is read below only to pick who
 		// gets the sync.
-		var list = _ownershipLookup[_ownerLookup[vehicle]];
-		list.Remove(vehicle);
+		var claims = _ownershipLookup[_ownerLookup[vehicle]];
+		claims.Remove(vehicle);
 		_ownerLookup.Remove(vehicle);
 		vehicle.StatManager.OnUnclaim();
 		var identity = vehicle.GetOwner();
@@ -108,11 +108,11 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 	}
 
 	public bool HasClaim(PlayerIdentity identity) {
-		List<VehicleOwnership> list;
-		if(!_ownershipLookup.TryGetValue(identity, out list)) {
+		List<VehicleOwnership> claims;
+		if(!_ownershipLookup.TryGetValue(identity, out claims)) {
 			return false;
 		}
-		return list != null && list.Count > 0;
+		return claims != null && claims.Count > 0;
 	}
 
 	public List<VehicleOwnership> GetClaims(PlayerIdentity identity) {
@@ -120,9 +120,9 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 			Debug.LogError("VehicleOwnershipManager.GetClaims() called for null identity");
 			return null;
 		}
-		List<VehicleOwnership> list;
-		_ownershipLookup.TryGetValue(identity, out list);
-		return list;
+		List<VehicleOwnership> claims;
+		_ownershipLookup.TryGetValue(identity, out claims);
+		return claims;
 	}
 
 	/// <summary>
@@ -161,17 +161,17 @@ public class VehicleOwnershipManager : Singleton<VehicleOwnershipManager> {
 			return;
 		}
 		var lease = HNetworkManager.Instance.BitStreamPool.GetBufferedRPCLease(897651);
-		List<VehicleOwnership> list;
-		if(_ownershipLookup.TryGetValue(identity, out list)) {
-			lease.Stream.WriteByte((byte)list.Count);
-			for(int i = 0; i < list.Count; i++) {
-				lease.Stream.WriteHNetworkViewID(list[i].networkView.ViewID);
-				lease.Stream.WriteString(list[i].VehicleType);
+		List<VehicleOwnership> claims;
+		if(_ownershipLookup.TryGetValue(identity, out claims)) {
+			lease.Stream.WriteByte((byte)claims.Count);
+			for(int i = 0; i < claims.Count; i++) {
+				lease.Stream.WriteHNetworkViewID(claims[i].networkView.ViewID);
+				lease.Stream.WriteString(claims[i].VehicleType);
 				// Don't write destroy time for vehicles we aren't going to call RPCDestructionTimerSet on
-				bool destroyed = list[i].StatManager.Dead;
+				bool destroyed = claims[i].StatManager.Dead;
 				lease.Stream.WriteBoolean(destroyed);
 				if(!destroyed) {
-					lease.Stream.WriteSingle(list[i].ClaimedDestroyTime);
+					lease.Stream.WriteSingle(claims[i].ClaimedDestroyTime);
 				}
 			}
 		} else {
