@@ -104,10 +104,10 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		}
 		else
 		{
-			VehicleProxyBase componentInAncestors = transform.GetComponentInAncestors<VehicleProxyBase>();
-			if (componentInAncestors != null)
+			VehicleProxyBase vehicleProxy = transform.GetComponentInAncestors<VehicleProxyBase>();
+			if (vehicleProxy != null)
 			{
-				_vehicleTransform = componentInAncestors.transform;
+				_vehicleTransform = vehicleProxy.transform;
 			}
 			else
 			{
@@ -143,16 +143,16 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 			if (TicksTillExitAvailable == 0 && Passenger != null && Passenger.HNetworkView().networkView.isOwner)
 			{
 				string mapping = Singleton<OptionsManager>.Instance.ControlMappingQuery.GetMapping("Use");
-				string text = LocalizationUtilities.TryTranslation("UI/Vehicles/Exit Vehicle Tooltip");
-				Singleton<AlertPanelManager>.Instance.TipAlert("VehiclePassenger", text.SafeFormat(mapping), 999);
+				string tooltip = LocalizationUtilities.TryTranslation("UI/Vehicles/Exit Vehicle Tooltip");
+				Singleton<AlertPanelManager>.Instance.TipAlert("VehiclePassenger", tooltip.SafeFormat(mapping), 999);
 			}
 		}
 		// Each tick the server copies the vehicle velocity onto the seated rider's motor, so the
 		// rider carries the vehicle's momentum.
 		if (uLink.Network.isServer && Passenger != null)
 		{
-			EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
-			byTransform.Motor.Set_currentVelocity(_vehicle != null ? _vehicle.GetVelocity() : Vector3.zero);
+			EntityReferenceCache passengerRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
+			passengerRefCache.Motor.Set_currentVelocity(_vehicle != null ? _vehicle.GetVelocity() : Vector3.zero);
 		}
 	}
 
@@ -188,27 +188,27 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 			_playerAnimator.RegisterAnimator(animationInputs);
 			if (passenger.GetPerspective() == EPerspective.FirstPerson)
 			{
-				FPSInputController component = passenger.GetComponent<FPSInputController>();
-				if (component != null)
+				FPSInputController fpsInput = passenger.GetComponent<FPSInputController>();
+				if (fpsInput != null)
 				{
-					component.ResetViewAngle(Quaternion.identity);
+					fpsInput.ResetViewAngle(Quaternion.identity);
 				}
 			}
 		}
 		else
 		{
-			NetworkCullCellTrackerPlayerOwned component2 = passenger.GetComponent<NetworkCullCellTrackerPlayerOwned>();
-			if (component2 != null)
+			NetworkCullCellTrackerPlayerOwned playerCullTracker = passenger.GetComponent<NetworkCullCellTrackerPlayerOwned>();
+			if (playerCullTracker != null)
 			{
-				component2.SetParent(_cullTracker);
+				playerCullTracker.SetParent(_cullTracker);
 			}
 		}
 		// Collisions are turned off so the rider's controller does not push against the vehicle it
 		// is parented to.
-		CharacterController component3 = passenger.GetComponent<CharacterController>();
-		if (component3 != null)
+		CharacterController characterController = passenger.GetComponent<CharacterController>();
+		if (characterController != null)
 		{
-			component3.detectCollisions = false;
+			characterController.detectCollisions = false;
 		}
 		passenger.InsideVehicle = this;
 		// Any rotation lock other than the zero value forces the rider out of crouch.
@@ -256,13 +256,13 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 			passenger.LockPerspective(p: false);
 		}
 		_characterMotor = null;
-		EntityStats byTransform = RefTrackedBehavior<EntityStats>.GetByTransform(_vehicleTransform);
-		if (byTransform != null)
+		EntityStats vehicleStats = RefTrackedBehavior<EntityStats>.GetByTransform(_vehicleTransform);
+		if (vehicleStats != null)
 		{
-			IEntityFluidEffect fluidEffect = byTransform.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Weight);
-			if (fluidEffect != null)
+			IEntityFluidEffect weightEffect = vehicleStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Weight);
+			if (weightEffect != null)
 			{
-				fluidEffect.RemoveContinuousEffect(this);
+				weightEffect.RemoveContinuousEffect(this);
 			}
 		}
 		if (!uLink.Network.isServer)
@@ -277,10 +277,10 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		passenger.transform.rotation = Quaternion.identity;
 		if (!uLink.Network.isServer)
 		{
-			FPSInputController component = passenger.GetComponent<FPSInputController>();
-			if (component != null)
+			FPSInputController fpsInput = passenger.GetComponent<FPSInputController>();
+			if (fpsInput != null)
 			{
-				component.ResetViewAngle(Singleton<CameraManager>.Instance.transform.rotation);
+				fpsInput.ResetViewAngle(Singleton<CameraManager>.Instance.transform.rotation);
 			}
 		}
 		passenger.MotorRotationChangedFix();
@@ -291,10 +291,10 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		CurrentInput = EmptySeatInput;
 		if (uLink.Network.isServer)
 		{
-			NetworkCullCellTrackerPlayerOwned component2 = passenger.GetComponent<NetworkCullCellTrackerPlayerOwned>();
-			if (component2 != null)
+			NetworkCullCellTrackerPlayerOwned playerCullTracker = passenger.GetComponent<NetworkCullCellTrackerPlayerOwned>();
+			if (playerCullTracker != null)
 			{
-				component2.SetParent(null);
+				playerCullTracker.SetParent(null);
 			}
 		}
 		if (passenger.networkView.isOwner && uLink.Network.isClient)
@@ -336,14 +336,14 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	{
 		if (passenger != null)
 		{
-			EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(passenger.transform);
-			if (byTransform != null)
+			EntityReferenceCache passengerRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(passenger.transform);
+			if (passengerRefCache != null)
 			{
-				if (byTransform.PlayerStatManager != null && byTransform.PlayerStatManager.Dead)
+				if (passengerRefCache.PlayerStatManager != null && passengerRefCache.PlayerStatManager.Dead)
 				{
 					return false;
 				}
-				byTransform.Storage.DropHeavySlots();
+				passengerRefCache.Storage.DropHeavySlots();
 			}
 		}
 		if (Passenger == null)
@@ -360,12 +360,12 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		// the camera orbit ignores the vehicle's pitch and roll.
 		if (RotationLockLevel >= EVehicleRotationLockLevel.RootLocked)
 		{
-			float y = parentRotation.eulerAngles.y;
-			Quaternion quaternion = Quaternion.Euler(0f, y, 0f);
+			float yaw = parentRotation.eulerAngles.y;
+			Quaternion yawRotation = Quaternion.Euler(0f, yaw, 0f);
 			pivotPosition = base.transform.TransformPoint(CamPivotPoint) + Vector3.up * CamPivotYWorldSpaceOffset;
 			// The camera sits CamDistance behind the pivot along the look direction. For example,
 			// a distance of 4 and an identity look gives 4 units toward -Z.
-			position = pivotPosition + quaternion * lookDirection * Vector3.back * CamDistance;
+			position = pivotPosition + yawRotation * lookDirection * Vector3.back * CamDistance;
 			rotation = Quaternion.LookRotation(base.transform.TransformPoint(CamFocusPoint) - position, Vector3.up);
 		}
 		else
@@ -433,32 +433,31 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	/// </summary>
 	public bool GetExitPosition(out Vector3 position)
 	{
-		Vector3 position2 = base.transform.position;
-		Quaternion rotation = base.transform.rotation;
+		Vector3 seatPosition = base.transform.position;
+		Quaternion seatRotation = base.transform.rotation;
 		for (int i = 0; i < Exits.Count; i++)
 		{
-			VehicleExitPosition vehicleExitPosition = Exits[i];
-			Vector3 exitPosition = vehicleExitPosition.Position;
+			Vector3 exitPosition = Exits[i].Position;
 			if (Exits[i].CastToGround)
 			{
 				RaycastHit hitInfo;
-				Vector3 origin = position2 + rotation * exitPosition;
+				Vector3 origin = seatPosition + seatRotation * exitPosition;
 				// Snaps the exit to ground found within 1 unit below it, then raises it by 0.2 so
 				// the capsule check does not touch the floor.
 				if (Physics.Raycast(origin, Vector3.down, out hitInfo, 1f, (int)LayerMaskManager.PlayerGhost))
 				{
-					exitPosition = Quaternion.Inverse(rotation) * (hitInfo.point - position2) + Vector3.up * 0.2f;
+					exitPosition = Quaternion.Inverse(seatRotation) * (hitInfo.point - seatPosition) + Vector3.up * 0.2f;
 				}
 			}
-			if (IsSafeExit(position2, rotation, exitPosition))
+			if (IsSafeExit(seatPosition, seatRotation, exitPosition))
 			{
-				position = position2 + rotation * exitPosition;
+				position = seatPosition + seatRotation * exitPosition;
 				return true;
 			}
 		}
-		Vector3 vector = Vector3.up * MidBodyHeight + Vector3.up;
-		position = position2 + rotation * vector;
-		return IsSafeExit(position2, rotation, vector);
+		Vector3 fallbackPosition = Vector3.up * MidBodyHeight + Vector3.up;
+		position = seatPosition + seatRotation * fallbackPosition;
+		return IsSafeExit(seatPosition, seatRotation, fallbackPosition);
 	}
 
 	/// <summary>
@@ -468,24 +467,19 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 	/// </summary>
 	public bool IsSafeExit(Vector3 vehiclePosition, Quaternion vehicleRotation, Vector3 localExitPosition)
 	{
-		Vector3 vector = vehicleRotation * localExitPosition;
-		Vector3 point = vehiclePosition + vector + Vector3.up * 1.5f;
-		Vector3 point2 = vehiclePosition + vector + Vector3.up * 0.5f;
-		if (Physics.CheckCapsule(point, point2, 0.5f, (int)LayerMaskManager.PlayerGhost, QueryTriggerInteraction.Ignore))
+		Vector3 exitOffset = vehicleRotation * localExitPosition;
+		Vector3 capsuleTop = vehiclePosition + exitOffset + Vector3.up * 1.5f;
+		Vector3 capsuleBottom = vehiclePosition + exitOffset + Vector3.up * 0.5f;
+		if (Physics.CheckCapsule(capsuleTop, capsuleBottom, 0.5f, (int)LayerMaskManager.PlayerGhost, QueryTriggerInteraction.Ignore))
 		{
 			return false;
 		}
-		Vector3 vector2 = vehiclePosition + vector + Vector3.up;
-		Vector3 vector3 = vehiclePosition + vehicleRotation * SafetyExitCastSourcePosition;
-		LayerMask vehicleExit = LayerMaskManager.VehicleExit;
-		Vector3 a = vector3;
-		Vector3 vector4 = vector2 - vector3;
-		Vector3 vector5 = vector2 - vector3;
-		RaycastHit[] array = Physics.RaycastAll(a, vector4, vector5.magnitude, (int)vehicleExit, QueryTriggerInteraction.Ignore);
-		RaycastHit[] array2 = array;
-		foreach (RaycastHit raycastHit in array2)
+		Vector3 exitPoint = vehiclePosition + exitOffset + Vector3.up;
+		Vector3 castSource = vehiclePosition + vehicleRotation * SafetyExitCastSourcePosition;
+		RaycastHit[] hits = Physics.RaycastAll(castSource, exitPoint - castSource, (exitPoint - castSource).magnitude, (int)LayerMaskManager.VehicleExit, QueryTriggerInteraction.Ignore);
+		foreach (RaycastHit hit in hits)
 		{
-			if (LocalVehicleColliders.Contains(raycastHit.collider))
+			if (LocalVehicleColliders.Contains(hit.collider))
 			{
 				continue;
 			}
@@ -517,37 +511,37 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		if (Passenger != null)
 		{
 			Vector3 exitPosition;
-			bool flag = true;
+			bool hasExit = true;
 			if (uLink.Network.isServer)
 			{
-				flag = CanExit(out exitPosition, force: true);
+				hasExit = CanExit(out exitPosition, force: true);
 			}
 			else
 			{
 				GetExitPosition(out exitPosition);
 			}
-			if (flag && !killPassenger)
+			if (hasExit && !killPassenger)
 			{
 				Passenger.GetComponent<EquippedHandlerBase>().SetEquipOverride(isOverriden: false, weaponOnly: true);
 				ExitVehicle(Passenger.GetComponent<CharacterMotorSimple>(), GetVelocity(), exitPosition);
 			}
 			else
 			{
-				if (!flag)
+				if (!hasExit)
 				{
 					Debug.LogWarning("No legal exit found during VehiclePassenger.EnsureEmpty(), killing player", Passenger);
 				}
 				if (deathDropStorage != null)
 				{
-					Inventory component = Passenger.GetComponent<Inventory>();
-					List<ItemObject> inventoryDrop = Singleton<GameManager>.Instance.GameMode.GetInventoryDrop(Singleton<GameManager>.Instance.GetIdentity(Passenger.HNetworkView().owner), component, true);
+					Inventory passengerInventory = Passenger.GetComponent<Inventory>();
+					List<ItemObject> inventoryDrop = Singleton<GameManager>.Instance.GameMode.GetInventoryDrop(Singleton<GameManager>.Instance.GetIdentity(Passenger.HNetworkView().owner), passengerInventory, true);
 					for (int i = 0; i < inventoryDrop.Count; i++)
 					{
 						ItemObject itemObject = inventoryDrop[i];
 						// Each item is given to the storage and then removed from the rider, so
 						// the items are not duplicated by the later death drop.
 						deathDropStorage.GiveItemServer(itemObject, 0, int.MaxValue, false, true);
-						InventoryUtilities.RemoveItem(component, itemObject);
+						InventoryUtilities.RemoveItem(passengerInventory, itemObject);
 					}
 				}
 				// Applies -1000 damage from the vehicle-damage source to kill the trapped rider.
