@@ -21,12 +21,12 @@ public class VehiclePassengerCrash : VehiclePassenger
 	{
 		if (uLink.Network.isServer && Passenger != null)
 		{
-			EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
-			if (byTransform == null)
+			EntityReferenceCache passengerRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(Passenger.transform);
+			if (passengerRefCache == null)
 			{
 				Debug.LogWarningFormat(Passenger, "Passenger {0} wasn't null but didn't have ref cache? FUCKING HOW", Passenger.name);
 			}
-			byTransform.Motor.Set_currentVelocity(_vehicle.GetVelocity());
+			passengerRefCache.Motor.Set_currentVelocity(_vehicle.GetVelocity());
 		}
 	}
 
@@ -34,12 +34,12 @@ public class VehiclePassengerCrash : VehiclePassenger
 	public void ShowCrawlMessage()
 	{
 		ControlMappingQuery controlMappingQuery = Singleton<OptionsManager>.Instance.ControlMappingQuery;
-		string mapping = controlMappingQuery.GetMapping("MoveForwards");
-		string mapping2 = controlMappingQuery.GetMapping("MoveBackwards");
-		string mapping3 = controlMappingQuery.GetMapping("StrafeLeft");
-		string mapping4 = controlMappingQuery.GetMapping("StrafeRight");
-		string text = LocalizationUtilities.TryTranslation("UI/Vehicles/Crash Vehicle Tooltip");
+		string forwardKey = controlMappingQuery.GetMapping("MoveForwards");
+		string backwardKey = controlMappingQuery.GetMapping("MoveBackwards");
+		string leftKey = controlMappingQuery.GetMapping("StrafeLeft");
+		string rightKey = controlMappingQuery.GetMapping("StrafeRight");
+		string tooltip = LocalizationUtilities.TryTranslation("UI/Vehicles/Crash Vehicle Tooltip");
 		// The movement keys are passed to the format in the order forward, left, back, right.
-		Singleton<AlertPanelManager>.Instance.TipAlert("VehiclePassenger", text.SafeFormat(mapping, mapping3, mapping2, mapping4), 999);
+		Singleton<AlertPanelManager>.Instance.TipAlert("VehiclePassenger", tooltip.SafeFormat(forwardKey, leftKey, backwardKey, rightKey), 999);
 	}
 }
