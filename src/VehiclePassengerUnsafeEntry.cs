@@ -20,9 +20,9 @@ public class VehiclePassengerUnsafeEntry : VehiclePassenger
 	{
 		// Both static buffers hold 10 entries, so the hit counts are capped. Any single hit is
 		// enough to refuse entry.
-		int num = Physics.OverlapSphereNonAlloc(_vehicleTransform.position + _vehicleTransform.TransformVector(LocalHeadPosition), HeadCheckRadius, _colliderBuffer, (int)HeadCheckCollisionMask, QueryTriggerInteraction.Ignore);
-		num += Physics.RaycastNonAlloc(_vehicleTransform.position + _vehicleTransform.TransformVector(LocalHeadPosition) / 2f, _vehicleTransform.TransformVector(LocalHeadPosition), _hitBuffer, LocalHeadPosition.magnitude / 2f, (int)HeadCheckCollisionMask, QueryTriggerInteraction.Ignore);
-		if (num > 0)
+		int blockingHits = Physics.OverlapSphereNonAlloc(_vehicleTransform.position + _vehicleTransform.TransformVector(LocalHeadPosition), HeadCheckRadius, _colliderBuffer, (int)HeadCheckCollisionMask, QueryTriggerInteraction.Ignore);
+		blockingHits += Physics.RaycastNonAlloc(_vehicleTransform.position + _vehicleTransform.TransformVector(LocalHeadPosition) / 2f, _vehicleTransform.TransformVector(LocalHeadPosition), _hitBuffer, LocalHeadPosition.magnitude / 2f, (int)HeadCheckCollisionMask, QueryTriggerInteraction.Ignore);
+		if (blockingHits > 0)
 		{
 			VehicleMotorbike vehicleMotorbike = _vehicle as VehicleMotorbike;
 			if (vehicleMotorbike != null)
