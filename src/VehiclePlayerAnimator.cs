@@ -147,12 +147,11 @@ public class VehiclePlayerAnimator : HurtMonoBehavior
 		Speed = Mathf.Lerp(Speed, _targetSpeed, Time.deltaTime * SpeedChaseAmount);
 		_drift = Mathf.MoveTowards(_drift, _driftTarget, DriftBlendSpeed * Time.deltaTime);
 		_groundedWeight = Mathf.MoveTowards(_groundedWeight, (!_grounded) ? 0 : 1, (!_grounded) ? (GroundOffSpeed * Time.deltaTime) : (GroundOnSpeed * Time.deltaTime));
-		Vector3 vector = Vector3.ProjectOnPlane(base.transform.forward, Vector3.up);
+		Vector3 flatForward = Vector3.ProjectOnPlane(base.transform.forward, Vector3.up);
 		// Signed pitch, where a nose-down heading is positive, is mapped from -75..75 degrees onto
 		// -1..1. For example, 37.5 degrees gives 0.5.
-		float num = Vector3.Angle(vector, base.transform.forward) * Mathf.Sign(0f - Vector3.Dot(base.transform.forward, Vector3.up));
-		float num2 = Mathf.InverseLerp(-75f, 75f, num);
-		float value = num2 * 2f - 1f;
+		float pitch = Vector3.Angle(flatForward, base.transform.forward) * Mathf.Sign(0f - Vector3.Dot(base.transform.forward, Vector3.up));
+		float pitchBlend = Mathf.InverseLerp(-75f, 75f, pitch) * 2f - 1f;
 		for (int i = 0; i < _animators.Count; i++)
 		{
 			CharacterAnimationInputs characterAnimationInputs = _animators[i];
@@ -173,14 +172,14 @@ public class VehiclePlayerAnimator : HurtMonoBehavior
 			}
 			if (SetPitch)
 			{
-				characterAnimationInputs.SetFloat(PitchFloatName, value);
+				characterAnimationInputs.SetFloat(PitchFloatName, pitchBlend);
 			}
 			if (SetTurnRate)
 			{
 				// Steering comes from the driver seat input: left gives -1, right gives 1, none
 				// gives 0, and left wins over right.
-				int num3 = ((!_vehicleClient.DriverSeat.CurrentInput.StrafeLeft) ? (_vehicleClient.DriverSeat.CurrentInput.StrafeRight ? 1 : 0) : (-1));
-				_turnRate = Mathf.MoveTowards(_turnRate, num3, TurnRateBlendSpeed * Time.deltaTime);
+				int turnInput = ((!_vehicleClient.DriverSeat.CurrentInput.StrafeLeft) ? (_vehicleClient.DriverSeat.CurrentInput.StrafeRight ? 1 : 0) : (-1));
+				_turnRate = Mathf.MoveTowards(_turnRate, turnInput, TurnRateBlendSpeed * Time.deltaTime);
 				characterAnimationInputs.SetFloat(TurnRateFloatName, _turnRate);
 			}
 		}
