@@ -99,7 +99,7 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
         for (int index = 0; index < Wheels.Length; ++index)
         {
             ClientWheelData wheel = Wheels[index];
-            UpdateWheel(wheel.RendererTransform, wheel.WheelCache, !wheel.IsFront ? (float)_rearRPM : (float)_frontRPM, wheel.Radius, -wheel.ColliderTransform.up, wheel.IsFront, wheel.Flip);
+            UpdateWheel(wheel.RendererTransform, wheel.WheelCache, !wheel.IsFront ? _rearRPM : _frontRPM, wheel.Radius, -wheel.ColliderTransform.up, wheel.IsFront, wheel.Flip);
         }
         if (_averageNormal != Vector3.zero)
             _averageNormal /= (float)_groundedCount;
@@ -140,19 +140,19 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
             return;
         // Example flags byte 0x25 (37): steer 1 gives straight, 37%16=5 gives throttle 1, 37%32=5
         // gives lights off, 37>=32 gives skid on.
-        byte num1 = stream.ReadByte();
-        int num2 = (int)num1 % 4;
-        _throttleTarget = num1 % 16 < 8 ? (num1 % 16 < 4 ? 0 : 1) : -1;
-        _rearSkid = num1 < 32 ? 0 : 1;
-        _steerTarget = num2 != 0 ? (num2 != 1 ? SteeringRange : 0f) : -SteeringRange;
+        byte flags = stream.ReadByte();
+        int steerBits = (int)flags % 4;
+        _throttleTarget = flags % 16 < 8 ? (flags % 16 < 4 ? 0 : 1) : -1;
+        _rearSkid = flags < 32 ? 0 : 1;
+        _steerTarget = steerBits != 0 ? (steerBits != 1 ? SteeringRange : 0f) : -SteeringRange;
         _rearRPM = UnQuantizeRPM(stream.ReadByte(), 200f);
         _frontRPM = UnQuantizeRPM(stream.ReadByte(), 200f);
         _targetEngineRPM = UnQuantizeRPM(stream.ReadByte(), 6500f);
-        var flag = num1 % 32 >= 16;
+        var lightBit = flags % 32 >= 16;
         if (Powered)
         {
             // Brake lights come on for the light bit or for reverse throttle.
-            if (flag || (double)_throttleTarget < 0.0)
+            if (lightBit || (double)_throttleTarget < 0.0)
                 this.SetLights(true);
             else
                 this.SetLights(false);
@@ -171,8 +171,7 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
 
     public void SetWheelRadius(int wheelIndex, float radius)
     {
-        ClientWheelData wheel = Wheels[wheelIndex];
-        wheel.SetRadius(radius);
+        Wheels[wheelIndex].SetRadius(radius);
     }
 
     private void OnExitVehicle()
@@ -193,19 +192,18 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
     /// </summary>
     private void UpdateWheel(Transform wheel, WheelCache cache, float rpm, float radius, Vector3 suspensionDirection, bool steer = false, bool flip = false)
     {
-        float num = Vector3.Angle(this.transform.forward, suspensionDirection);
+        float suspensionAngle = Vector3.Angle(this.transform.forward, suspensionDirection);
         // Moves the ray origin back along forward so a tilted suspension axis still casts beneath
         // the wheel. For a suspension axis at 90 degrees to forward, tan is very large and the
         // offset is near zero.
-        float f = radius / Mathf.Tan(num * ((float)Math.PI / 180f));
-        var vector3_1 = suspensionDirection;
-        Vector3 vector3_2 = this.transform.rotation * cache.BasePosition + this._positionCache;
+        float rayBackOffset = radius / Mathf.Tan(suspensionAngle * ((float)Math.PI / 180f));
+        Vector3 restPosition = this.transform.rotation * cache.BasePosition + this._positionCache;
         RaycastHit hitInfo;
-        cache.LastGrounded = Physics.Raycast(vector3_2 + -this.transform.forward * f, vector3_1, out hitInfo, this.SuspensionDistance + radius, LayerMaskManager.VisualWheel);
-        Vector3 vector3_3;
+        cache.LastGrounded = Physics.Raycast(restPosition + -this.transform.forward * rayBackOffset, suspensionDirection, out hitInfo, this.SuspensionDistance + radius, LayerMaskManager.VisualWheel);
+        Vector3 targetPosition;
         if (cache.LastGrounded)
         {
-            vector3_3 = hitInfo.point + this.transform.up * radius;
+            targetPosition = hitInfo.point + this.transform.up * radius;
             this._grounded = true;
             this._averageNormal += hitInfo.normal;
             ++this._groundedCount;
@@ -214,24 +212,24 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
             // Anything without either counts as Dirt.
             if (hitInfo.collider is TerrainCollider)
             {
-                TerrainMaterialLookup component = ((Component)hitInfo.transform).GetComponent<TerrainMaterialLookup>();
-                if (component != null)
-                    cache.LastGroundMaterial = component.GetMaterialAtPoint(hitInfo.point);
+                TerrainMaterialLookup terrainLookup = ((Component)hitInfo.transform).GetComponent<TerrainMaterialLookup>();
+                if (terrainLookup != null)
+                    cache.LastGroundMaterial = terrainLookup.GetMaterialAtPoint(hitInfo.point);
                 else
                     cache.LastGroundMaterial = EMaterialType.Dirt;
             }
             else
             {
-                MaterialConfig component = ((Component)hitInfo.transform).GetComponent<MaterialConfig>();
-                if (component != null)
-                    cache.LastGroundMaterial = component.Material;
+                MaterialConfig materialConfig = ((Component)hitInfo.transform).GetComponent<MaterialConfig>();
+                if (materialConfig != null)
+                    cache.LastGroundMaterial = materialConfig.Material;
                 else
                     cache.LastGroundMaterial = EMaterialType.Dirt;
             }
         }
         else
-            vector3_3 = vector3_2 + vector3_1 * this.SuspensionDistance;
-        Vector3 localPosition = wheel.parent.InverseTransformPoint(vector3_3);
+            targetPosition = restPosition + suspensionDirection * this.SuspensionDistance;
+        Vector3 localPosition = wheel.parent.InverseTransformPoint(targetPosition);
         // Eases toward the target at 20*deltaTime so wheels do not snap over bumps.
         cache.LastPosition = Vector3.Lerp(cache.LastPosition, localPosition, 20f * Time.deltaTime);
         wheel.localPosition = cache.LastPosition;
@@ -264,43 +262,41 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
         for (int index = 0; index < Wheels.Length; ++index)
         {
             ClientWheelData wheel = Wheels[index];
-            UpdateWheelNonUpdate(wheel.RendererTransform, wheel.WheelCache, !wheel.IsFront ? (float)_rearRPM : (float)_frontRPM, wheel.Radius, -wheel.ColliderTransform.up, wheel.IsFront, wheel.Flip);
+            UpdateWheelNonUpdate(wheel.RendererTransform, wheel.WheelCache, !wheel.IsFront ? _rearRPM : _frontRPM, wheel.Radius, -wheel.ColliderTransform.up, wheel.IsFront, wheel.Flip);
         }
     }
 
     private void UpdateWheelNonUpdate(Transform wheel, WheelCache cache, float rpm, float radius, Vector3 suspensionDirection, bool steer = false, bool flip = false)
     {
-        float num = Vector3.Angle(this.transform.forward, suspensionDirection);
-        float f = radius / Mathf.Tan(num * ((float)Math.PI / 180f));
-        var vector3_1 = suspensionDirection;
-        Vector3 vector3_2 = this.transform.rotation * cache.BasePosition + this._positionCache;
+        float suspensionAngle = Vector3.Angle(this.transform.forward, suspensionDirection);
+        float rayBackOffset = radius / Mathf.Tan(suspensionAngle * ((float)Math.PI / 180f));
+        Vector3 restPosition = this.transform.rotation * cache.BasePosition + this._positionCache;
         RaycastHit hitInfo;
-        cache.LastGrounded = Physics.Raycast(vector3_2 + -this.transform.forward * f, vector3_1, out hitInfo, this.SuspensionDistance + radius, LayerMaskManager.VisualWheel);
-        Vector3 vector3_3;
+        cache.LastGrounded = Physics.Raycast(restPosition + -this.transform.forward * rayBackOffset, suspensionDirection, out hitInfo, this.SuspensionDistance + radius, LayerMaskManager.VisualWheel);
+        Vector3 targetPosition;
         if (cache.LastGrounded)
         {
-            vector3_3 = hitInfo.point + this.transform.up * radius;
+            targetPosition = hitInfo.point + this.transform.up * radius;
             if (hitInfo.collider is TerrainCollider)
             {
-                TerrainMaterialLookup component = ((Component)hitInfo.transform).GetComponent<TerrainMaterialLookup>();
-                if (component != null)
-                    cache.LastGroundMaterial = component.GetMaterialAtPoint(hitInfo.point);
+                TerrainMaterialLookup terrainLookup = ((Component)hitInfo.transform).GetComponent<TerrainMaterialLookup>();
+                if (terrainLookup != null)
+                    cache.LastGroundMaterial = terrainLookup.GetMaterialAtPoint(hitInfo.point);
                 else
                     cache.LastGroundMaterial = EMaterialType.Dirt;
             }
             else
             {
-                MaterialConfig component = ((Component)hitInfo.transform).GetComponent<MaterialConfig>();
-                if (component != null)
-                    cache.LastGroundMaterial = component.Material;
+                MaterialConfig materialConfig = ((Component)hitInfo.transform).GetComponent<MaterialConfig>();
+                if (materialConfig != null)
+                    cache.LastGroundMaterial = materialConfig.Material;
                 else
                     cache.LastGroundMaterial = EMaterialType.Dirt;
             }
         }
         else
-            vector3_3 = vector3_2 + vector3_1 * this.SuspensionDistance;
-        Vector3 vector3_4 = wheel.parent.InverseTransformPoint(vector3_3);
-        cache.LastPosition = vector3_4;
+            targetPosition = restPosition + suspensionDirection * this.SuspensionDistance;
+        cache.LastPosition = wheel.parent.InverseTransformPoint(targetPosition);
         wheel.localPosition = cache.LastPosition;
         cache.LastRotation += rpm / 60f * 360f * Time.deltaTime;
         wheel.localRotation = Quaternion.Euler(cache.LastRotation, !steer ? 0.0f : _steerAngle, !flip ? 0.0f : -180f);
@@ -320,29 +316,29 @@ public class VehiclePoweredGroundedProxy : VehicleProxyBase
             WheelCache wheelCache = Wheels[index].WheelCache;
             if (wheelCache.LastGrounded)
             {
-                int num;
-                if (VehicleProxyBase._materialCounter.TryGetValue(wheelCache.LastGroundMaterial, out num))
-                    VehicleProxyBase._materialCounter[wheelCache.LastGroundMaterial] = num + 1;
+                int count;
+                if (VehicleProxyBase._materialCounter.TryGetValue(wheelCache.LastGroundMaterial, out count))
+                    VehicleProxyBase._materialCounter[wheelCache.LastGroundMaterial] = count + 1;
                 else
                     VehicleProxyBase._materialCounter.Add(wheelCache.LastGroundMaterial, 1);
             }
         }
         if (VehicleProxyBase._materialCounter.Count == 0)
             return EMaterialType.Dirt;
-        EMaterialType key = EMaterialType.Dirt;
-        Dictionary<EMaterialType, int>.Enumerator enumerator = VehicleProxyBase._materialCounter.GetEnumerator();
-        int num1 = 0;
-        while (enumerator.MoveNext())
+        EMaterialType mostCommon = EMaterialType.Dirt;
+        Dictionary<EMaterialType, int>.Enumerator materialCounts = VehicleProxyBase._materialCounter.GetEnumerator();
+        int highestCount = 0;
+        while (materialCounts.MoveNext())
         {
-            KeyValuePair<EMaterialType, int> current = enumerator.Current;
-            if (current.Value > num1)
+            KeyValuePair<EMaterialType, int> current = materialCounts.Current;
+            if (current.Value > highestCount)
             {
-                current = enumerator.Current;
-                key = current.Key;
-                num1 = enumerator.Current.Value;
+                current = materialCounts.Current;
+                mostCommon = current.Key;
+                highestCount = materialCounts.Current.Value;
             }
         }
-        return key;
+        return mostCommon;
     }
 
     /// <summary>
