@@ -85,14 +85,14 @@ public class VehiclePoweredWaterProxy : VehicleProxyBase
     {
         if (!this.Powered || uLink.Network.isServer)
             return;
-        byte num = stream.ReadByte();
-        this._throttleTarget = (int)num % 16 < 8 ? ((int)num % 16 < 4 ? 0 : 1) : -1;
-        this._rearSkid = num >= (byte)32 ? 1 : 0;
+        byte flags = stream.ReadByte();
+        this._throttleTarget = (int)flags % 16 < 8 ? ((int)flags % 16 < 4 ? 0 : 1) : -1;
+        this._rearSkid = flags >= (byte)32 ? 1 : 0;
         this._targetEngineRPM = this.UnQuantizeRPM(stream.ReadByte(), 6500f);
-        bool flag = (int)num % 32 >= 16;
+        bool lightBit = (int)flags % 32 >= 16;
         if (this.Powered)
         {
-            if (flag || (double)this._throttleTarget < 0.0)
+            if (lightBit || (double)this._throttleTarget < 0.0)
                 this.SetLights(true);
             else
                 this.SetLights(false);
