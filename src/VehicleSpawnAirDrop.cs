@@ -24,12 +24,12 @@ public class VehicleSpawnAirDrop : AirDropMachine, IOwnershipReceiver {
                 }
             }
         }
-        VehicleOwnership component = spawnedGameObject.GetComponent<VehicleOwnership>();
-        if (component == null) {
+        VehicleOwnership vehicleOwnership = spawnedGameObject.GetComponent<VehicleOwnership>();
+        if (vehicleOwnership == null) {
             Debug.LogWarningFormat(spawnedGameObject, "VehicleSpawnAirDrop couldn't find VehicleOwnership on {0}", spawnedGameObject.name);
             return;
         }
-        Singleton<VehicleOwnershipManager>.Instance.Claim(_owner, component, true);
+        Singleton<VehicleOwnershipManager>.Instance.Claim(_owner, vehicleOwnership, true);
     }
 
     public void SetOwner(PlayerIdentity owner) {
