@@ -228,12 +228,11 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
     /// </summary>
     private void DisassembleVehicle()
     {
-        VehicleStatManager instance = this;
         this._vehicle.EnsureEmpty(false);
         this.Dead = true;
 
         List<ItemObject> lootItems = LootCalculator.Instance.RollConfig(this.LootConfig, this.gameObject).ToList();
-        Interface.CallHook("OnDisassembleVehicle", instance.gameObject, this, lootItems);
+        Interface.CallHook("OnDisassembleVehicle", this.gameObject, this, lootItems);
 
         Inventory drop = this._storage.DropAll();
         if (this.Owned)
@@ -348,15 +347,15 @@ public class VehicleStatManager : SlowUpdaterRefTracked<VehicleStatManager>, ICo
 
     private void TriggerSlotDamage(int slot, float multiplier = 1)
     {
-        ItemObject component = this._storage.GetSlot(slot);
+        ItemObject item = this._storage.GetSlot(slot);
 
-        if (component != null)
+        if (item != null)
         {
-            var durabilityStorageComponent = component.GetComponent<ItemComponentDurabilityStorage>(false);
+            var durabilityStorageComponent = item.GetComponent<ItemComponentDurabilityStorage>(false);
 
             if (durabilityStorageComponent != null)
             {
-                durabilityStorageComponent.TriggerWear(component, multiplier);
+                durabilityStorageComponent.TriggerWear(item, multiplier);
             }
         }
     }
