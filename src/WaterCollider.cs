@@ -104,11 +104,11 @@ public class WaterCollider : HurtMonoBehavior
         // found.
         if ( identifier != null && identifier.NetworkView != null )
         {
-            var component = identifier.NetworkView.GetComponentByInterface<IBuoyancyObject>();
+            var networkBuoyancy = identifier.NetworkView.GetComponentByInterface<IBuoyancyObject>();
 
-            if ( component != null )
+            if ( networkBuoyancy != null )
             {
-                outObj = component;
+                outObj = networkBuoyancy;
             }
         }
 
