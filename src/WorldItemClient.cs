@@ -49,10 +49,10 @@ public class WorldItemClient : HurtMonoBehavior, IPreBuildStep
     {
         int initialData = networkView.InitialData;
         // InitialDataPlus above zero enables the usable device on this item.
-        bool enabled = networkView.InitialDataPlus > 0;
+        bool deviceEnabled = networkView.InitialDataPlus > 0;
 
-        var component = gameObject.GetOrAddComponent<BaseUsableDeviceClient>();
-        component.enabled = enabled;
+        var usableDevice = gameObject.GetOrAddComponent<BaseUsableDeviceClient>();
+        usableDevice.enabled = deviceEnabled;
 
         _lastItemRequest = Time.time;
         CurrentItemId = initialData;
