@@ -174,10 +174,10 @@ public class WorldItemServer : HurtMonoBehavior, IRigidbodyInitialStateReceiver,
     /// </summary>
     public static float GetWorldItemScaleMultiplier(ItemObject obj)
     {
-        var storage = obj.GetComponentByInterface<ItemComponentWorldItemAttachmentBuilder>();
+        var attacher = obj.GetComponentByInterface<ItemComponentWorldItemAttachmentBuilder>();
         var modifier = 1f;
-        if (storage != null)
-            modifier = storage.ScaleMultiplier;
+        if (attacher != null)
+            modifier = attacher.ScaleMultiplier;
         return modifier;
     }
 
@@ -207,23 +207,23 @@ public class WorldItemServer : HurtMonoBehavior, IRigidbodyInitialStateReceiver,
         var attacher = item.GetComponentByInterface<ItemComponentWorldItemAttachmentBuilder>();
         if (attacher != null)
         {
-            var go = attacher.WorldItemPrefabOverride;
-            if (go != null)
-                prefab = go.GetComponent<NetworkInstantiateConfig>();
+            var prefabOverride = attacher.WorldItemPrefabOverride;
+            if (prefabOverride != null)
+                prefab = prefabOverride.GetComponent<NetworkInstantiateConfig>();
         }
-        GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(prefab, position, rotation, item.GetItemId(), interactable ? (ushort)65535 : (ushort)0);
-        var componentByInterface = gameObject.GetComponentByInterface<IRigidbodyInitialStateReceiver>();
-        if (componentByInterface != null)
-            componentByInterface.SetRigidbodyInitialState(position, velocity, rotation, UnityEngine.Random.insideUnitSphere * 3f, forceKinematic, attacher == null ? DefaultMass : attacher.Mass);
+        GameObject worldItem = Singleton<HNetworkManager>.Instance.NetInstantiate(prefab, position, rotation, item.GetItemId(), interactable ? (ushort)65535 : (ushort)0);
+        var stateReceiver = worldItem.GetComponentByInterface<IRigidbodyInitialStateReceiver>();
+        if (stateReceiver != null)
+            stateReceiver.SetRigidbodyInitialState(position, velocity, rotation, UnityEngine.Random.insideUnitSphere * 3f, forceKinematic, attacher == null ? DefaultMass : attacher.Mass);
         else
-            Debug.LogWarning("Worlditem was missing IRigidbodyInitialStateReceiver: " + gameObject, gameObject);
-        var inventory = gameObject.GetComponent<Inventory>();
+            Debug.LogWarning("Worlditem was missing IRigidbodyInitialStateReceiver: " + worldItem, worldItem);
+        var inventory = worldItem.GetComponent<Inventory>();
         if (inventory)
         {
             inventory.SetCapacity(1);
             inventory.GiveItemServer(item, 0, int.MaxValue, true);
         }
-        return gameObject;
+        return worldItem;
     }
 
     #region Implementation of IRigidbodyInitialStateReceiver
