@@ -72,8 +72,7 @@ public class WeatherSystem : RefTrackedBehavior<WeatherSystem>
 			}
 			// Age past the warning is normalised by the rolled lifetime, e.g. 150s into a 300s
 			// event evaluates the curve at 0.5.
-			float timeStrength = StrengthOverTime.Evaluate(Mathf.Clamp01((timeAlive - WarningTime) / _lifetime));
-			return timeStrength;
+			return StrengthOverTime.Evaluate(Mathf.Clamp01((timeAlive - WarningTime) / _lifetime));
 		}
 	}
 
