@@ -219,19 +219,19 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 	/// </summary>
 	private Vector3 GetRandomSpawnAveragePosition()
 	{
-		Dictionary<Transform, PlayerSpawnPoint>.Enumerator enumerator = PlayerSpawnPoint.GetEnumerator();
-		if (!enumerator.MoveNext())
+		Dictionary<Transform, PlayerSpawnPoint>.Enumerator spawnPoints = PlayerSpawnPoint.GetEnumerator();
+		if (!spawnPoints.MoveNext())
 		{
 			return Vector3.zero;
 		}
-		Vector3 val = enumerator.Current.Key.position;
-		while (enumerator.MoveNext())
+		Vector3 positionSum = spawnPoints.Current.Key.position;
+		while (spawnPoints.MoveNext())
 		{
-			val += enumerator.Current.Key.position;
+			positionSum += spawnPoints.Current.Key.position;
 		}
 		// This divides by GetObjectCount rather than by the number of points enumerated, so the
 		// two must agree.
-		return val / PlayerSpawnPoint.GetObjectCount();
+		return positionSum / PlayerSpawnPoint.GetObjectCount();
 	}
 
 	#region Loot Dropping
@@ -307,18 +307,18 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 
 		// The cache spawns 1 unit above the source storage. It is networked and stamped with the
 		// current scene time.
-		GameObject gameObject = HNetworkManager.Instance.NetInstantiate(Singleton<RuntimeAssetManager>.Instance.RefList.PlayerLootCache, sourceStorage.transform.position + Vector3.up * 1f, sourceStorage.transform.rotation, GameManager.GetSceneTime(), 65535);
-		Rigidbody component = gameObject.GetComponent<Rigidbody>();
+		GameObject cacheObject = HNetworkManager.Instance.NetInstantiate(Singleton<RuntimeAssetManager>.Instance.RefList.PlayerLootCache, sourceStorage.transform.position + Vector3.up * 1f, sourceStorage.transform.rotation, GameManager.GetSceneTime(), 65535);
+		Rigidbody body = cacheObject.GetComponent<Rigidbody>();
 
-		component.velocity = Vector3.zero;
+		body.velocity = Vector3.zero;
 
-		Inventory component2 = gameObject.GetComponent<Inventory>();
+		Inventory lootCache = cacheObject.GetComponent<Inventory>();
 
 		// Capacity is raised to the maximum before items are given, so that every item fits, and
 		// trimmed back afterwards.
-		component2.SetMaxCapacity();
+		lootCache.SetMaxCapacity();
 		//Hack, column count is set by container handler after instantiation
-		component2.ColumnCount = sourceStorage.ColumnCount;
+		lootCache.ColumnCount = sourceStorage.ColumnCount;
 
 		foreach (ItemObject item in itemList)
 		{
@@ -327,16 +327,16 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 				continue;
 			}
 
-			component2.GiveItemServer(item, 0, int.MaxValue, false, true);
+			lootCache.GiveItemServer(item, 0, int.MaxValue, false, true);
 			// Each item is given to the cache and then removed from its source storage, so the
 			// same item never stays in both.
 			InventoryUtilities.RemoveItem(sourceStorage, item);
 		}
 
-		component2.Invalidate(false);
-		component2.TrimCapacity();
+		lootCache.Invalidate(false);
+		lootCache.TrimCapacity();
 
-		MapMarkerObject mapMarkerObject = gameObject.GetComponent<MapMarkerObject>();
+		MapMarkerObject mapMarkerObject = cacheObject.GetComponent<MapMarkerObject>();
 		// The marker is private and shown only to the dead player. It expires 600 seconds of
 		// server time after the drop.
 		mapMarkerObject.Data.Global = false;
@@ -649,32 +649,32 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 		}
 
 		var identMap = GameManager.Instance.GetIdentifierMap();
-		var enumerator = identMap.GetEnumerator();
-		int sleepersCreated = 0, ghostesCreated = 0;
+		var identities = identMap.GetEnumerator();
+		int sleepersCreated = 0, ghostsCreated = 0;
 		// After loading, every identity with saved state and no sleeper gets one. Dead players get
 		// a ghost, living ones a sleeper at the saved pose.
-		while (enumerator.MoveNext())
+		while (identities.MoveNext())
 		{
-			if (enumerator.Current.Value.Sleeper != null)
+			if (identities.Current.Value.Sleeper != null)
 			{
 				continue;
 			}
 
-			if (enumerator.Current.Value.PlayerStateByes == null)
+			if (identities.Current.Value.PlayerStateByes == null)
 			{
 				continue;
 			}
 			
-			if (IsDead(enumerator.Current.Value))
+			if (IsDead(identities.Current.Value))
 			{
 				GameObject ghost = HNetworkManager.Instance.NetInstantiate(Singleton<RuntimeAssetManager>.Instance.RefList.GhostSleeperPrefab, Vector3.zero, Quaternion.identity, 0, 65535);
 				GhostSleeper ghostSleeper = ghost.GetComponent<GhostSleeper>();
-				ghostSleeper.LinkPlayer(enumerator.Current.Value);
-				ghostesCreated++;
+				ghostSleeper.LinkPlayer(identities.Current.Value);
+				ghostsCreated++;
 			}
 			else
 			{
-				BitStream state = new BitStream(enumerator.Current.Value.PlayerStateByes, false);
+				BitStream state = new BitStream(identities.Current.Value.PlayerStateByes, false);
 				// The saved state starts with a dead flag, followed by the position and rotation.
 				if (state.ReadBoolean())
 				{
@@ -687,11 +687,11 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 				if (position.IsNan())
 				{
 					//To avoid explosion, this could be the only state we have from last time and if we died offline we should avoid creating
-					Debug.LogError($"{enumerator.Current.Value.Name}'s position had NaN, skipping creating defensive sleeper\nid64:{enumerator.Current.Value.SteamId}");
+					Debug.LogError($"{identities.Current.Value.Name}'s position had NaN, skipping creating defensive sleeper\nid64:{identities.Current.Value.SteamId}");
 					continue;
 				}
 
-				SleeperServer.CreateSleeper(Configuration.GetSleeperInstantiateConfig(), enumerator.Current.Value, position, rotation);
+				SleeperServer.CreateSleeper(Configuration.GetSleeperInstantiateConfig(), identities.Current.Value, position, rotation);
 				//Defensive sleeper, used when we don't have a sleeper, such as after a server hard crash
 				sleepersCreated++;
 			}
@@ -700,17 +700,17 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 		// The summary is logged only when sleepers were made, so a run that created only ghosts
 		// logs nothing.
 		if (sleepersCreated > 0)
-			Debug.Log($"Created {sleepersCreated} sleepers and {ghostesCreated} ghosts defensively");
+			Debug.Log($"Created {sleepersCreated} sleepers and {ghostsCreated} ghosts defensively");
 	}
 
 	public override void OnLevelLoadedCommon()
 	{
 		//When maps are loaded update the player entity so that crafting works correctly
 		NetworkInstantiateConfig playerInstConfig = Singleton<RuntimeAssetManager>.Instance.RefList.PlayerEntity;
-		Crafter valueEntityRegenerationByProximityToPlayer = playerInstConfig.GetComponent<Crafter>();
-		if(valueEntityRegenerationByProximityToPlayer != null)
+		Crafter prefabCrafter = playerInstConfig.GetComponent<Crafter>();
+		if(prefabCrafter != null)
 		{
-			valueEntityRegenerationByProximityToPlayer.RecipeLists = new RecipeList[] { Configuration.HandcraftRecipeList };
+			prefabCrafter.RecipeLists = new RecipeList[] { Configuration.HandcraftRecipeList };
 			if(playerInstConfig.OwnerObject != null)
 			{
 				Crafter playerCrafter = playerInstConfig.OwnerObject.GetComponent<Crafter>();
@@ -727,11 +727,11 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 		// The count is written as a UInt16, so the format assumes no more than 65535 entries. Each
 		// entry is a SteamId followed by the key.
 		stream.WriteUInt16((ushort)_playerDeathInfo.Count);
-		var enumerator = _playerDeathInfo.GetEnumerator();
-		while (enumerator.MoveNext())
+		var deathEntries = _playerDeathInfo.GetEnumerator();
+		while (deathEntries.MoveNext())
 		{
-			var key = enumerator.Current.Key.SteamId.m_SteamID;
-			var value = enumerator.Current.Value;
+			var key = deathEntries.Current.Key.SteamId.m_SteamID;
+			var value = deathEntries.Current.Value;
 
 			stream.WriteUInt64(key);
 			stream.WriteString(value);
