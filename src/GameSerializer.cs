@@ -412,12 +412,12 @@ public class GameSerializer : Singleton<GameSerializer>
 		{
 			try
 			{
-				var obj = _serializationCache[i];
+				var serializer = _serializationCache[i];
 				// The Equals(null) check catches Unity objects that are destroyed but not yet
 				// garbage collected.
-				if (obj == null || obj.Equals(null))
+				if (serializer == null || serializer.Equals(null))
 					continue;
-				GameObjectSerializationContainer container = obj.GetContainer();
+				GameObjectSerializationContainer container = serializer.GetContainer();
 				if (container != null)
 					worldObjectList.Add(container);
 			}
@@ -748,14 +748,14 @@ public class GameSerializer : Singleton<GameSerializer>
 				Debug.LogError("Failed to find saved prefab with Guid " + container.Guid);
 				continue;
 			}
-			NetworkInstantiateConfig component = go.GetComponent<NetworkInstantiateConfig>();
-			if (component == null)
+			NetworkInstantiateConfig instantiateConfig = go.GetComponent<NetworkInstantiateConfig>();
+			if (instantiateConfig == null)
 			{
 				Debug.LogError("No NetworkInstantiateConfig found on serialized object " + go.name);
 				continue;
 			}
 			// Object network view ids are assigned in the spawn order set above.
-			var newGameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(component, container.Position.V3, container.Rotation.Q, GameManager.GetSceneTime(), ushort.MaxValue);
+			var newGameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(instantiateConfig, container.Position.V3, container.Rotation.Q, GameManager.GetSceneTime(), ushort.MaxValue);
 			GameObjectSerializer behaviour = newGameObject.GetComponent<GameObjectSerializer>();
 			if (behaviour == null)
 			{
