@@ -4,8 +4,8 @@ public class GenericRelationshipBuilder : RelationshipBuilderBase
 {
     public override AIIRelationship GenerateRelationship(ITrackedObject trackedObject)
     {
-        var gameObject = trackedObject.GetGameObject();
-        if (!gameObject)
+        var trackedGameObject = trackedObject.GetGameObject();
+        if (!trackedGameObject)
         {
             Debug.LogError(string.Format("Tracked Object {0}: GameObject was null.", trackedObject));
             return null;
@@ -15,13 +15,13 @@ public class GenericRelationshipBuilder : RelationshipBuilderBase
 
         // Objects are recognised as players by their GameObject name. Player relationships start
         // as Enemy with float.MinValue, which the first clamp raises to -100.
-        if (gameObject.name.Contains("PlayerServer"))
+        if (trackedGameObject.name.Contains("PlayerServer"))
         {
             return new AIRelationshipSingularCreature(uid, ERelationshipTag.Enemy, float.MinValue);
         }
 
         // Objects with no IPerceivableObject component get no relationship.
-        var perceivableObject = gameObject.GetComponentByInterface<IPerceivableObject>();
+        var perceivableObject = trackedGameObject.GetComponentByInterface<IPerceivableObject>();
         if (perceivableObject == null)
         {
             return null;
