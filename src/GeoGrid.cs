@@ -163,14 +163,14 @@ public class GeoGrid
 
 		// The old cell list is captured before removal so it can be released to the pool once
 		// empty.
-		PooledIntList list = _trackedObjects[oldGridPos];
+		PooledIntList oldCellList = _trackedObjects[oldGridPos];
 		_trackedObjects[oldGridPos].Remove(id);
 		_trackedObjects[newGridPos].Add(id);
 		_positionHistory[id] = newGridPos;
 
-		if (list.Count == 0)
+		if (oldCellList.Count == 0)
 		{
-			_classInstancePool.ReleaseInstance(list);
+			_classInstancePool.ReleaseInstance(oldCellList);
 			_trackedObjects.Remove(oldGridPos);
 		}
 	}
@@ -210,8 +210,8 @@ public class GeoGrid
 					continue;
 				}
 				
-				PooledIntList list;
-				if (!_trackedObjects.TryGetValue(gridPos2, out list) || list == null)
+				PooledIntList cellList;
+				if (!_trackedObjects.TryGetValue(gridPos2, out cellList) || cellList == null)
 				{
 					continue;
 				}
