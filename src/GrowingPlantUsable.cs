@@ -38,14 +38,14 @@ public class GrowingPlantUsable : BaseUsableDevice
             return;
         
         
-        List<ItemObject> list = LootCalculator.Instance.RollConfig(this.LootConfig, this.gameObject, false);
+        List<ItemObject> loot = LootCalculator.Instance.RollConfig(this.LootConfig, this.gameObject, false);
 
         // A hook may cancel after the roll; the plant is then kept and can be gathered again.
-        if (Interface.CallHook("OnPlantGather", this, player, list) != null) return;
+        if (Interface.CallHook("OnPlantGather", this, player, loot) != null) return;
 
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < loot.Count; i++)
         {
-            Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(list[i], player.GetComponent<Inventory>());
+            Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(loot[i], player.GetComponent<Inventory>());
         }
 
         // Gathering destroys the plant, so loot is given only once.
