@@ -703,10 +703,10 @@ public class HNetworkManager : Singleton<HNetworkManager>
 
     public void RegisterSpawnCallback(IClientSpawnCallback callback, HNetworkView view, bool postSpawn = false)
     {
-        List<IClientSpawnCallback> list = postSpawn ? view.PostSpawnCallbacks : view.PreSpawnCallbacks;
-        if (!list.Contains(callback))
+        List<IClientSpawnCallback> callbacks = postSpawn ? view.PostSpawnCallbacks : view.PreSpawnCallbacks;
+        if (!callbacks.Contains(callback))
         {
-            list.Add(callback);
+            callbacks.Add(callback);
         }
     }
 
