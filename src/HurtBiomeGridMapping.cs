@@ -14,26 +14,26 @@ public class HurtBiomeGridMapping : CompositionDictionary<int, byte>, IPaintable
 	public void SetValue(int cell, float val)
 	{
 		// Weights are clamped to 0..1 and quantised to 1/255. A zero weight removes the cell.
-		byte num = (byte) Mathfx.Clamp(UnityEngine.Mathf.RoundToInt(UnityEngine.Mathf.Clamp01(val) * 255f), 0, 255);
-		if (num == 0)
+		byte weight = (byte) Mathfx.Clamp(UnityEngine.Mathf.RoundToInt(UnityEngine.Mathf.Clamp01(val) * 255f), 0, 255);
+		if (weight == 0)
 		{
 			RemoveCell(cell);
 		}
 		else
 		{
 			// An unchanged value does not mark the mapping dirty.
-			if (ContainsKey(cell) && this[cell] == num)
+			if (ContainsKey(cell) && this[cell] == weight)
 				return;
-			this[cell] = num;
+			this[cell] = weight;
 			Dirty = true;
 		}
 	}
 
 	public IEnumerator<KeyValuePair<int, float>> AllValues()
 	{
-		var enumerator = GetEnumerator();
-		while (enumerator.MoveNext())
-			yield return new KeyValuePair<int, float>(enumerator.Current.Key, enumerator.Current.Value / (float) byte.MaxValue);
+		var entries = GetEnumerator();
+		while (entries.MoveNext())
+			yield return new KeyValuePair<int, float>(entries.Current.Key, entries.Current.Value / (float) byte.MaxValue);
 	}
 
 	public void RemoveCell(int cell)
@@ -44,9 +44,9 @@ public class HurtBiomeGridMapping : CompositionDictionary<int, byte>, IPaintable
 
 	public float GetValue(int cell)
 	{
-		byte num;
-		if (TryGetValue(cell, out num))
-			return ((int) num) / (float) byte.MaxValue;
+		byte weight;
+		if (TryGetValue(cell, out weight))
+			return ((int) weight) / (float) byte.MaxValue;
 		return 0f;
 	}
 
