@@ -93,17 +93,17 @@ public class HurtContextMenu : HurtMonoBehavior
                     button.onClick.AddListener(actionItem.Action);
                 }
 
-                var name = LocalizationUtilities.TryTranslation(actionItem.Name);
-                if (name.Length > NameLengthLimit)
+                var actionName = LocalizationUtilities.TryTranslation(actionItem.Name);
+                if (actionName.Length > NameLengthLimit)
                 {
                     // Names longer than 20 characters become 17 characters plus "...", 20 in
                     // total.
-                    name = name.Substring(0, NameLengthLimit - 3) + "...";
+                    actionName = actionName.Substring(0, NameLengthLimit - 3) + "...";
                 }
                 
-                var text = button.GetComponentInChildren<Text>();
-                text.color = actionItem.Disabled ? DisabledColorText : EnabledColorText;
-                text.text  = name;
+                var label = button.GetComponentInChildren<Text>();
+                label.color = actionItem.Disabled ? DisabledColorText : EnabledColorText;
+                label.text  = actionName;
                 actionButtonCount++;
             }
 
