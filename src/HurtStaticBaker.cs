@@ -356,18 +356,18 @@ public class HurtStaticBaker : MonoBehaviour
         Dictionary<EMaterialType, List<Mesh>> meshList = new Dictionary<EMaterialType, List<Mesh>>();
         foreach (var kvp in mbJobDict)
         {
-            List<Mesh> existhing;
-            if (!meshList.TryGetValue(kvp.Key, out existhing))
+            List<Mesh> existing;
+            if (!meshList.TryGetValue(kvp.Key, out existing))
             {
-                existhing = new List<Mesh>();
-                meshList.Add(kvp.Key, existhing);
+                existing = new List<Mesh>();
+                meshList.Add(kvp.Key, existing);
             }
 
-            foreach (var list in kvp.Value.CombineLists)
+            foreach (var combineList in kvp.Value.CombineLists)
             {
                 Mesh m = new Mesh();
-                m.CombineMeshes(list.ToArray());
-                existhing.Add(m);
+                m.CombineMeshes(combineList.ToArray());
+                existing.Add(m);
             }
         }
 
@@ -554,10 +554,10 @@ public class HurtStaticBaker : MonoBehaviour
             List<Mesh> meshList = new List<Mesh>();
             dict.Add(m, meshList);
 
-            foreach (var list in kvp.Value.CombineLists)
+            foreach (var combineList in kvp.Value.CombineLists)
             {
                 Mesh mesh = new Mesh();
-                mesh.CombineMeshes(list.ToArray());
+                mesh.CombineMeshes(combineList.ToArray());
                 meshList.Add(mesh);
             }
         }
@@ -657,23 +657,23 @@ public class HurtStaticBaker : MonoBehaviour
 
         for (int i = 0; i < mesh1.subMeshCount; i++)
         {
-            var list = new List<int>();
-            list.AddRange(mesh1.GetTriangles(i));
-            meshData.Tris.Add(list);
+            var tris = new List<int>();
+            tris.AddRange(mesh1.GetTriangles(i));
+            meshData.Tris.Add(tris);
         }
 
         var verticeOffset1 = mesh1.vertexCount;
 
         for (int i = 0; i < mesh2.subMeshCount; i++)
         {
-            var list = new List<int>();
-            list.AddRange(mesh2.GetTriangles(i));
-            for (int j = 0; j < list.Count; j++)
+            var tris = new List<int>();
+            tris.AddRange(mesh2.GetTriangles(i));
+            for (int j = 0; j < tris.Count; j++)
             {
-                list[j] += verticeOffset1;
+                tris[j] += verticeOffset1;
             }
 
-            meshData.Tris.Add(list);
+            meshData.Tris.Add(tris);
         }
 
         Mesh result = new Mesh();
