@@ -37,8 +37,7 @@ namespace Hurtworld
         /// <summary>Generates a random float in the range [0f - max].</summary>
         public float NextF(float max)
         {
-            double num = _random.NextDouble()*max;
-            return (float)num;
+            return (float)(_random.NextDouble()*max);
         }
 
         /// <summary>
