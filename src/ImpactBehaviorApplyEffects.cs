@@ -40,11 +40,11 @@ public class ImpactBehaviorApplyEffects : BaseImpactBehavior
 		_effectSource.HasLocation = true;
 		_effectSource.Velocity = context.Velocity.normalized * ImpactForce;
 		_effectSource.Hitbox = hitInfo.HitBox;
-		float num = Multiplier;
+		float effectMultiplier = Multiplier;
 		float magnitude = (point - context.SourcePosition).magnitude;
 		// Curve is evaluated at raw world distance from the source, for example 0.5 at 40 units
 		// halves every effect.
-		num *= DistanceFalloffMultiplier.Evaluate(magnitude);
+		effectMultiplier *= DistanceFalloffMultiplier.Evaluate(magnitude);
 		if (context.EntityEffects == null)
 		{
 			return;
@@ -53,11 +53,11 @@ public class ImpactBehaviorApplyEffects : BaseImpactBehavior
 		{
 			// Uses magnitude so healing and damage rank the same when picking the strongest effect
 			// for hit feedback.
-			float num2 = Mathf.Abs(context.EntityEffects[i].Apply(context.HitStats, _effectSource, hitInfo.HitBox, num));
-			if (context.MaxStatImpactPercentage < num2)
+			float impactPercentage = Mathf.Abs(context.EntityEffects[i].Apply(context.HitStats, _effectSource, hitInfo.HitBox, effectMultiplier));
+			if (context.MaxStatImpactPercentage < impactPercentage)
 			{
 				context.MaxStatImpactKey = context.EntityEffects[i].GetEffectKey();
-				context.MaxStatImpactPercentage = num2;
+				context.MaxStatImpactPercentage = impactPercentage;
 			}
 		}
 	}
@@ -82,11 +82,11 @@ public class ImpactBehaviorApplyEffects : BaseImpactBehavior
 			{
 				for (int i = 0; i < context.EntityEffects.Count; i++)
 				{
-					float num = context.EntityEffects[i].Apply(context.HitStats, _effectSource, hitInfo.HitBox, Multiplier);
-					if (context.MaxStatImpactPercentage < num)
+					float impactPercentage = context.EntityEffects[i].Apply(context.HitStats, _effectSource, hitInfo.HitBox, Multiplier);
+					if (context.MaxStatImpactPercentage < impactPercentage)
 					{
 						context.MaxStatImpactKey = context.EntityEffects[i].GetEffectKey();
-						context.MaxStatImpactPercentage = num;
+						context.MaxStatImpactPercentage = impactPercentage;
 					}
 				}
 			}
