@@ -17,22 +17,22 @@ public class ImpactBehaviorApplyForce : BaseImpactBehavior
 	public override void ImpactServer(ImpactDataContext context)
 	{
 		int layer = context.HitInfo.Layer;
-		int value = LayerMask.value;
+		int mask = LayerMask.value;
 		// OR-ing the layer bit into the mask leaves it unchanged only when the bit is already set,
 		// so layers outside the mask are ignored.
-		if ((value | (1 << layer)) != value)
+		if ((mask | (1 << layer)) != mask)
 		{
 			return;
 		}
-		Vector3 vector = (ApplyForceAtNormal ? context.HitInfo.Normal : (context.Velocity + Vector3.up * AddUpForce).normalized);
+		Vector3 forceDirection = (ApplyForceAtNormal ? context.HitInfo.Normal : (context.Velocity + Vector3.up * AddUpForce).normalized);
 		if (context.HitboxIdentifier != null && context.HitStats != null)
 		{
 			// An entity that controls its own movement gets a fixed force instead of rigidbody
 			// physics, with no mass term.
-			IVelocityProvider component = context.HitInfo.Transform.gameObject.GetComponentByInterface<IVelocityProvider>();
-			if (component != null)
+			IVelocityProvider velocityProvider = context.HitInfo.Transform.gameObject.GetComponentByInterface<IVelocityProvider>();
+			if (velocityProvider != null)
 			{
-				component.ApplyForce(vector * ForceAmountStatic);
+				velocityProvider.ApplyForce(forceDirection * ForceAmountStatic);
 				return;
 			}
 		}
@@ -41,8 +41,8 @@ public class ImpactBehaviorApplyForce : BaseImpactBehavior
 		{
 			// Force grows with mass, for example 300 plus 50 kg times 2 gives 400 along the
 			// direction.
-			float num = rigidbody.mass * ForceAmountMassCoeficient;
-			rigidbody.AddForceAtPosition(vector * (ForceAmountStatic + num), context.HitInfo.Point, ForceMode);
+			float massForce = rigidbody.mass * ForceAmountMassCoeficient;
+			rigidbody.AddForceAtPosition(forceDirection * (ForceAmountStatic + massForce), context.HitInfo.Point, ForceMode);
 		}
 	}
 }
