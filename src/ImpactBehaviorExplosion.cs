@@ -29,17 +29,17 @@ public class ImpactBehaviorExplosion : BaseImpactBehavior
 
 	public override void ImpactServer(ImpactDataContext context)
 	{
-		NetworkInstantiateConfig component = ExplosionPrefab.GetComponent<NetworkInstantiateConfig>();
-		if (component == null)
+		NetworkInstantiateConfig instantiateConfig = ExplosionPrefab.GetComponent<NetworkInstantiateConfig>();
+		if (instantiateConfig == null)
 		{
 			Debug.LogError("Couldn't find NetworkInstantiateConfig on ExplosionPrefab", ExplosionPrefab);
 			return;
 		}
 		Vector3 point = context.HitInfo.Point;
 		// Spawned at the impact point with no rotation, stamped with the current scene time.
-		GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(component, point, Quaternion.identity, GameManager.GetSceneTime(), ushort.MaxValue);
-		IExplosion component2 = gameObject.GetComponent<IExplosion>();
-		component2.SetData(ExplosionConfig);
-		component2.Explode();
+		GameObject explosionObject = Singleton<HNetworkManager>.Instance.NetInstantiate(instantiateConfig, point, Quaternion.identity, GameManager.GetSceneTime(), ushort.MaxValue);
+		IExplosion explosion = explosionObject.GetComponent<IExplosion>();
+		explosion.SetData(ExplosionConfig);
+		explosion.Explode();
 	}
 }
