@@ -24,14 +24,14 @@ public class ImpactBehaviorSpawnNetworkEntity : BaseImpactBehavior
 			rotation = Quaternion.LookRotation(context.Velocity.normalized) * rotation;
 			break;
 		}
-		Vector3 vector = context.HitInfo.Point + rotation * PositionOffset;
+		Vector3 position = context.HitInfo.Point + rotation * PositionOffset;
 		if (ServerPrefab == null)
 		{
 			Debug.LogWarning("Missing entity on spawning impact behavior " + context.SourceEntity.name);
 		}
 		else
 		{
-			Singleton<HNetworkManager>.Instance.NetInstantiate(ServerPrefab, vector, rotation);
+			Singleton<HNetworkManager>.Instance.NetInstantiate(ServerPrefab, position, rotation);
 		}
 	}
 }
