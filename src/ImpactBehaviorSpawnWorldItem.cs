@@ -21,19 +21,19 @@ public class ImpactBehaviorSpawnWorldItem : BaseImpactBehavior
 			break;
 		}
 		Vector3 point = context.HitInfo.Point + rotation * PositionOffset;
-		ItemProjectileManager component = context.CarrierEntity.GetComponent<ItemProjectileManager>();
-		if (component == null)
+		ItemProjectileManager projectileManager = context.CarrierEntity.GetComponent<ItemProjectileManager>();
+		if (projectileManager == null)
 		{
 			Debug.LogWarning("Spawn behavior on projectile with no ItemProjectileManager. Spawning nothing." + context.CarrierEntity.name);
 			return;
 		}
-		if (component.CurrentItem == null)
+		if (projectileManager.CurrentItem == null)
 		{
 			Debug.LogWarning("Spawn behavior on projectile with no Item assigned to ItemProjectileManager. Spawning nothing." + context.CarrierEntity.name);
 			return;
 		}
 		// An empty stack leaves nothing to drop.
-		if (component.CurrentItem.StackSize == 0)
+		if (projectileManager.CurrentItem.StackSize == 0)
 		{
 			return;
 		}
@@ -46,12 +46,12 @@ public class ImpactBehaviorSpawnWorldItem : BaseImpactBehavior
 		}
 		else
 		{
-			Rigidbody component2 = context.HitInfo.Transform.GetComponent<Rigidbody>();
-			if (component2 != null)
+			Rigidbody hitBody = context.HitInfo.Transform.GetComponent<Rigidbody>();
+			if (hitBody != null)
 			{
-				isKinematic = component2.isKinematic;
+				isKinematic = hitBody.isKinematic;
 			}
 		}
-		WorldItemServer.SpawnWorldItem(component.CurrentItem, point, Vector3.zero, rotation, isKinematic);
+		WorldItemServer.SpawnWorldItem(projectileManager.CurrentItem, point, Vector3.zero, rotation, isKinematic);
 	}
 }
