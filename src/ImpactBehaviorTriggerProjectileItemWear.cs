@@ -6,21 +6,21 @@ public class ImpactBehaviorTriggerProjectileItemWear : BaseImpactBehavior
 
 	public override void ImpactServer(ImpactDataContext context)
 	{
-		ItemProjectileManager component = context.CarrierEntity.GetComponent<ItemProjectileManager>();
-		if (component == null || component.CurrentItem == null)
+		ItemProjectileManager projectileManager = context.CarrierEntity.GetComponent<ItemProjectileManager>();
+		if (projectileManager == null || projectileManager.CurrentItem == null)
 		{
 			Debug.LogWarning("No item manager on projectile to apply wear");
 			return;
 		}
-		if (component.CurrentItem == null)
+		if (projectileManager.CurrentItem == null)
 		{
 			Debug.LogWarning("Trigger wear behavior on projectile with no Item assigned to ItemProjectileManager." + context.CarrierEntity.name);
 			return;
 		}
-		ItemComponentDurabilityStorage component2 = component.CurrentItem.GetComponent<ItemComponentDurabilityStorage>();
-		if (!(component2 == null))
+		ItemComponentDurabilityStorage durability = projectileManager.CurrentItem.GetComponent<ItemComponentDurabilityStorage>();
+		if (!(durability == null))
 		{
-			component2.TriggerWear(component.CurrentItem, Amount, context.HitInfo.Point);
+			durability.TriggerWear(projectileManager.CurrentItem, Amount, context.HitInfo.Point);
 		}
 	}
 }
