@@ -10,10 +10,10 @@ public class ImpactNotifyEquipItem : BaseImpactBehavior
 		// Fills HitStats before notifying, so the equipped item sees the struck stats.
 		context.HitStats = ((context.HitboxIdentifier == null) ? null : context.HitboxIdentifier.Stats) ?? RefTrackedBehavior<EntityStats>.GetByTransform(context.HitInfo.Transform);
 		// Expects the attacker to have a server equip session with a root item.
-		IItemNotifyImpact component = context.SourceRefCache.EquipHandlerServer.EquipSession.RootItem.GetComponentByInterface<IItemNotifyImpact>();
-		if (component != null)
+		IItemNotifyImpact listener = context.SourceRefCache.EquipHandlerServer.EquipSession.RootItem.GetComponentByInterface<IItemNotifyImpact>();
+		if (listener != null)
 		{
-			component.NotifyImpact(context);
+			listener.NotifyImpact(context);
 		}
 		else
 		{
