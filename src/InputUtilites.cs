@@ -178,10 +178,10 @@ public static class InputUtilites
     public static List<int> GetAllActionIds()
     {
         List<int> actionIds = new List<int>();
-        var list = ReInput.mapping.Actions;
-        for (int i = 0; i < list.Count; i++)
+        var actions = ReInput.mapping.Actions;
+        for (int i = 0; i < actions.Count; i++)
         {
-            actionIds.Add(list[i].id);
+            actionIds.Add(actions[i].id);
         }
 
         return actionIds;
