@@ -1113,8 +1113,8 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
         // Try to inject components
         if (InventoryExtensions.CanInsertItem(this, sourceInventory, targetSlot, sourceSlot))
         {
-            var component = targetItem.GetComponent<ItemComponentItemStorage>();
-            if (component.GiveItem(sourceItem, targetItem))
+            var itemStorage = targetItem.GetComponent<ItemComponentItemStorage>();
+            if (itemStorage.GiveItem(sourceItem, targetItem))
             {
                 // Remove from source inventory
                 sourceInventory.RemoveItem(sourceSlot, false);
@@ -1566,10 +1566,10 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
                     item.ChangeContainer(null);
                     continue;
                 }
-                var component = item.GetComponent<ItemComponentItemStorage>();
-                if (component != null)
+                var itemStorage = item.GetComponent<ItemComponentItemStorage>();
+                if (itemStorage != null)
                 {
-                    component.PurgeUnpopulatedItems();
+                    itemStorage.PurgeUnpopulatedItems();
                 }
             }
         }
