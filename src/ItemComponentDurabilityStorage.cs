@@ -32,11 +32,11 @@ public class ItemComponentDurabilityStorage : ItemComponentBase, IIconSlider
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentDurabilityStorage obj = new ItemComponentDurabilityStorage();
-        obj.DurabilityValue = this.DurabilityValue;
-        obj.DurabilityMax = this.DurabilityMax;
-        obj.DurabilityLossSpeed = this.DurabilityLossSpeed;
-        return obj;
+        ItemComponentDurabilityStorage clone = new ItemComponentDurabilityStorage();
+        clone.DurabilityValue = this.DurabilityValue;
+        clone.DurabilityMax = this.DurabilityMax;
+        clone.DurabilityLossSpeed = this.DurabilityLossSpeed;
+        return clone;
     }
 
     public void CopyTo(ItemComponentDurabilityStorage target)
