@@ -12,17 +12,17 @@ public class ItemComponentEquipMeshAttachments : ItemComponentMeshAttachmentsBas
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentEquipMeshAttachments obj = new ItemComponentEquipMeshAttachments();
+        ItemComponentEquipMeshAttachments clone = new ItemComponentEquipMeshAttachments();
         // The list comes pre-filled, so it is cleared before the groups are copied across.
-        obj.MeshAttachmentGroups.Clear();
+        clone.MeshAttachmentGroups.Clear();
         for (int i = 0; i < MeshAttachmentGroups.Count; i++)
         {
             // Clone shares each group object, whereas CopyTo clones every group with TryClone.
-            obj.MeshAttachmentGroups.Add(MeshAttachmentGroups[i]);
+            clone.MeshAttachmentGroups.Add(MeshAttachmentGroups[i]);
         }
-        obj.AddAsDefault = this.AddAsDefault;
-        obj.DefaultType = this.DefaultType;
-        return obj;
+        clone.AddAsDefault = this.AddAsDefault;
+        clone.DefaultType = this.DefaultType;
+        return clone;
     }
 
     public void CopyTo(ItemComponentEquipMeshAttachments target)
