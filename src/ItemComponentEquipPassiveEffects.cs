@@ -16,15 +16,15 @@ public class ItemComponentEquipPassiveEffects : ItemComponentBase, IItemComponen
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentEquipPassiveEffects obj = new ItemComponentEquipPassiveEffects();
-        obj.Effects.Clear();
+        ItemComponentEquipPassiveEffects clone = new ItemComponentEquipPassiveEffects();
+        clone.Effects.Clear();
         for (int i = 0; i < Effects.Count; i++)
         {
             // The effect instances are shared between clones, so changing one effect changes it
             // for every copy.
-            obj.Effects.Add(Effects[i]);
+            clone.Effects.Add(Effects[i]);
         }
-        return obj;
+        return clone;
     }
 
     public void CopyTo(ItemComponentEquipPassiveEffects target)
