@@ -23,16 +23,16 @@ public class ItemComponentEquipProvider : ItemComponentBase, IItemComponentPreSi
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentEquipProvider obj = new ItemComponentEquipProvider();
-        obj.AnimationWeaponType = this.AnimationWeaponType;
-        obj.IsSighted = this.IsSighted;
-        obj.FPSSightOffset = this.FPSSightOffset;
-        obj.FPSSightRotationOffset = this.FPSSightRotationOffset;
-        obj.StateMachineName = this.StateMachineName;
-        obj.CrosshairProfile = this.CrosshairProfile;
-        obj.CameraConfigOverride = this.CameraConfigOverride;
-        obj.SightedSpeed = this.SightedSpeed;
-        return obj;
+        ItemComponentEquipProvider clone = new ItemComponentEquipProvider();
+        clone.AnimationWeaponType = this.AnimationWeaponType;
+        clone.IsSighted = this.IsSighted;
+        clone.FPSSightOffset = this.FPSSightOffset;
+        clone.FPSSightRotationOffset = this.FPSSightRotationOffset;
+        clone.StateMachineName = this.StateMachineName;
+        clone.CrosshairProfile = this.CrosshairProfile;
+        clone.CameraConfigOverride = this.CameraConfigOverride;
+        clone.SightedSpeed = this.SightedSpeed;
+        return clone;
     }
 
     public void CopyTo(ItemComponentEquipProvider target)
