@@ -16,10 +16,10 @@ public class ItemComponentFuel : ItemComponentBase
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentFuel obj = new ItemComponentFuel();
-        obj.BurnSpeed = this.BurnSpeed;
-        obj.BurnTemperature = this.BurnTemperature;
-        return obj;
+        ItemComponentFuel clone = new ItemComponentFuel();
+        clone.BurnSpeed = this.BurnSpeed;
+        clone.BurnTemperature = this.BurnTemperature;
+        return clone;
     }
 
     public void CopyTo(ItemComponentFuel target)
