@@ -12,14 +12,14 @@ public class ItemComponentGearAttachPrefab : ItemComponentAttachPrefabBase
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentGearAttachPrefab obj = new ItemComponentGearAttachPrefab();
+        ItemComponentGearAttachPrefab clone = new ItemComponentGearAttachPrefab();
         // Clone shares the prefab and bone references, whereas CopyTo clones them with TryClone.
-        obj.Prefab = this.Prefab;
-        obj.TargetBone = this.TargetBone;
-        obj.OffsetPosition = this.OffsetPosition;
-        obj.OffsetRotation = this.OffsetRotation;
-        obj.MultiplyScale = this.MultiplyScale;
-        return obj;
+        clone.Prefab = this.Prefab;
+        clone.TargetBone = this.TargetBone;
+        clone.OffsetPosition = this.OffsetPosition;
+        clone.OffsetRotation = this.OffsetRotation;
+        clone.MultiplyScale = this.MultiplyScale;
+        return clone;
     }
 
     public void CopyTo(ItemComponentGearAttachPrefab target)
