@@ -12,16 +12,16 @@ public class ItemComponentGearMeshAttachments : ItemComponentMeshAttachmentsBase
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentGearMeshAttachments obj = new ItemComponentGearMeshAttachments();
-        obj.MeshAttachmentGroups.Clear();
+        ItemComponentGearMeshAttachments clone = new ItemComponentGearMeshAttachments();
+        clone.MeshAttachmentGroups.Clear();
         for (int i = 0; i < MeshAttachmentGroups.Count; i++)
         {
             // Clone shares the group objects, whereas CopyTo clones each group.
-            obj.MeshAttachmentGroups.Add(MeshAttachmentGroups[i]);
+            clone.MeshAttachmentGroups.Add(MeshAttachmentGroups[i]);
         }
-        obj.AddAsDefault = this.AddAsDefault;
-        obj.DefaultType = this.DefaultType;
-        return obj;
+        clone.AddAsDefault = this.AddAsDefault;
+        clone.DefaultType = this.DefaultType;
+        return clone;
     }
 
     public void CopyTo(ItemComponentGearMeshAttachments target)
