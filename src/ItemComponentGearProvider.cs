@@ -16,13 +16,13 @@ public class ItemComponentGearProvider : ItemComponentBase, IItemComponentCompar
 
     public override ItemComponentBase Clone()
     {
-        ItemComponentGearProvider obj = new ItemComponentGearProvider();
-        obj.Effects.Clear();
+        ItemComponentGearProvider clone = new ItemComponentGearProvider();
+        clone.Effects.Clear();
         for (int i = 0; i < Effects.Count; i++)
         {
-            obj.Effects.Add(Effects[i]);
+            clone.Effects.Add(Effects[i]);
         }
-        return obj;
+        return clone;
     }
 
     public void CopyTo(ItemComponentGearProvider target)
