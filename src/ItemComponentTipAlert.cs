@@ -13,10 +13,10 @@ public class ItemComponentTipAlert : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentTipAlert obj = new ItemComponentTipAlert();
-		obj.Key = Key;
-		obj.Content = Content;
-		return obj;
+		ItemComponentTipAlert clone = new ItemComponentTipAlert();
+		clone.Key = Key;
+		clone.Content = Content;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentTipAlert target)
