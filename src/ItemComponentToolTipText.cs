@@ -8,9 +8,9 @@ public class ItemComponentToolTipText : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentToolTipText obj = new ItemComponentToolTipText();
-		obj.TextKey = TextKey;
-		return obj;
+		ItemComponentToolTipText clone = new ItemComponentToolTipText();
+		clone.TextKey = TextKey;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentToolTipText target)
