@@ -14,9 +14,9 @@ public class ItemComponentVehicleInsuranceClaimer : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleInsuranceClaimer obj = new ItemComponentVehicleInsuranceClaimer();
-		obj.VehicleType = VehicleType;
-		return obj;
+		ItemComponentVehicleInsuranceClaimer clone = new ItemComponentVehicleInsuranceClaimer();
+		clone.VehicleType = VehicleType;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentVehicleInsuranceClaimer target)
