@@ -10,9 +10,9 @@ public class ItemComponentVehicleKeyedAttachment : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleKeyedAttachment obj = new ItemComponentVehicleKeyedAttachment();
-		obj.Key = Key;
-		return obj;
+		ItemComponentVehicleKeyedAttachment clone = new ItemComponentVehicleKeyedAttachment();
+		clone.Key = Key;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentVehicleKeyedAttachment target)
