@@ -31,15 +31,15 @@ public class ItemComponentVehicleLight : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleLight obj = new ItemComponentVehicleLight();
-		obj.TargetBone = TargetBone;
-		obj.EmissionColor = EmissionColor;
-		obj.EmissionLevel = EmissionLevel;
-		obj.IsBrakeLight = IsBrakeLight;
-		obj.DisableRendererWhenUnpowered = DisableRendererWhenUnpowered;
-		obj._light = _light;
-		obj._cheekyBoneRef = _cheekyBoneRef;
-		return obj;
+		ItemComponentVehicleLight clone = new ItemComponentVehicleLight();
+		clone.TargetBone = TargetBone;
+		clone.EmissionColor = EmissionColor;
+		clone.EmissionLevel = EmissionLevel;
+		clone.IsBrakeLight = IsBrakeLight;
+		clone.DisableRendererWhenUnpowered = DisableRendererWhenUnpowered;
+		clone._light = _light;
+		clone._cheekyBoneRef = _cheekyBoneRef;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentVehicleLight target)
