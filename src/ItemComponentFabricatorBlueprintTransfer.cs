@@ -8,8 +8,7 @@ using uLink;
 /// </summary>
 public class ItemComponentFabricatorBlueprintTransfer : ItemComponentBase, IConstructionDeployedCallback, IItemComponentNameProvider {
     public override ItemComponentBase Clone() {
-        var obj = new ItemComponentFabricatorBlueprintTransfer();
-        return obj;
+        return new ItemComponentFabricatorBlueprintTransfer();
     }
     
     public void CopyTo(ItemComponentFabricatorBlueprintTransfer target) {
