@@ -8,8 +8,7 @@ public class ItemComponentVanityItem : ItemComponentBase, IItemIconOverlay
 {
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVanityItem obj = new ItemComponentVanityItem();
-		return obj;
+		return new ItemComponentVanityItem();
 	}
 
 	public void CopyTo(ItemComponentVanityItem target)
