@@ -8,8 +8,7 @@ public class ItemComponentVehicleEngine : ItemComponentBase
 {
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleEngine obj = new ItemComponentVehicleEngine();
-		return obj;
+		return new ItemComponentVehicleEngine();
 	}
 
 	public void CopyTo(ItemComponentVehicleEngine target)
