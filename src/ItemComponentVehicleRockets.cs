@@ -8,8 +8,7 @@ public class ItemComponentVehicleRockets : ItemComponentBase
 {
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleRockets obj = new ItemComponentVehicleRockets();
-		return obj;
+		return new ItemComponentVehicleRockets();
 	}
 
 	public void CopyTo(ItemComponentVehicleRockets target)
