@@ -16,8 +16,8 @@ public class ItemComponentMuteHelicopterEffects : ItemComponentBase
 
 	public void CopyTo(ItemComponentMuteHelicopterEffects target)
 	{
-		ItemComponentMuteHelicopterEffects obj = target as ItemComponentMuteHelicopterEffects;
-		if (obj == null)
+		ItemComponentMuteHelicopterEffects copyTarget = target as ItemComponentMuteHelicopterEffects;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentMuteHelicopterEffects");
 		}
