@@ -24,15 +24,15 @@ public class ItemComponentMuzzleFlashPosition : ItemComponentBase
 
 	public void CopyTo(ItemComponentMuzzleFlashPosition target)
 	{
-		ItemComponentMuzzleFlashPosition obj = target as ItemComponentMuzzleFlashPosition;
-		if (obj == null)
+		ItemComponentMuzzleFlashPosition copyTarget = target as ItemComponentMuzzleFlashPosition;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentMuzzleFlashPosition");
 		}
 		else
 		{
-			obj.ThirdPersonOffset = ThirdPersonOffset;
-			obj.FirstPersonOffset = FirstPersonOffset;
+			copyTarget.ThirdPersonOffset = ThirdPersonOffset;
+			copyTarget.FirstPersonOffset = FirstPersonOffset;
 		}
 	}
 
