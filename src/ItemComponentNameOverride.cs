@@ -21,14 +21,14 @@ public class ItemComponentNameOverride : ItemComponentBase, IItemComponentNamePr
 
 	public void CopyTo(ItemComponentNameOverride target)
 	{
-		ItemComponentNameOverride obj = target as ItemComponentNameOverride;
-		if (obj == null)
+		ItemComponentNameOverride copyTarget = target as ItemComponentNameOverride;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentNameOverride");
 		}
 		else
 		{
-			obj.NameKey = NameKey.TryClone<string>();
+			copyTarget.NameKey = NameKey.TryClone<string>();
 		}
 	}
 
