@@ -31,18 +31,18 @@ public class ItemComponentOnUseEffects : ItemComponentBase, IItemComponentUseabl
 
 	public void CopyTo(ItemComponentOnUseEffects target)
 	{
-		ItemComponentOnUseEffects obj = target as ItemComponentOnUseEffects;
-		if (obj == null)
+		ItemComponentOnUseEffects copyTarget = target as ItemComponentOnUseEffects;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentOnUseEffects");
 		}
 		else
 		{
-			obj.ConsumeItemOnUse = ConsumeItemOnUse;
-			obj.Effects.Clear();
+			copyTarget.ConsumeItemOnUse = ConsumeItemOnUse;
+			copyTarget.Effects.Clear();
 			for (int i = 0; i < Effects.Count; i++)
 			{
-				obj.Effects.Add(Effects[i]);
+				copyTarget.Effects.Add(Effects[i]);
 			}
 		}
 	}
