@@ -89,14 +89,14 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
 
         if (context.HitboxIdentifier != null)
         {
-            EntityReferenceCache component = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(context.HitboxIdentifier.Stats.transform);
-            if (component != null && component.Motor != null)
+            EntityReferenceCache refCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(context.HitboxIdentifier.Stats.transform);
+            if (refCache != null && refCache.Motor != null)
             {
                 // A player already in a vehicle is tethered through that vehicle, not through the
                 // player.
-                if (component.Motor.InsideVehicle != null)
+                if (refCache.Motor.InsideVehicle != null)
                 {
-                    Transform vehicle = component.Motor.InsideVehicle.GetVehicleTransform();
+                    Transform vehicle = refCache.Motor.InsideVehicle.GetVehicleTransform();
 
                     IPhysicsTetherable tetherable = vehicle.gameObject.GetComponentByInterface<IPhysicsTetherable>();
                     AddTether(tetherable, context);
@@ -105,11 +105,11 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
                 else
                 {
                     // Spawned a third of a unit above the player, at the player's rotation.
-                    GameObject target = SpawnCrashVehicle(component.Transform.position + (Vector3.up / 3f), component.Transform.rotation);
+                    GameObject target = SpawnCrashVehicle(refCache.Transform.position + (Vector3.up / 3f), refCache.Transform.rotation);
 
                     // If seating fails, the spawned vehicle is left in place and no tether is
                     // made.
-                    if (!target.GetComponent<VehiclePassenger>().SetPassenger(component.gameObject))
+                    if (!target.GetComponent<VehiclePassenger>().SetPassenger(refCache.gameObject))
                     {
                         Debug.LogWarning("Tethered player unable to enter crash vehicle, ignoring.");
                         return;
@@ -117,17 +117,17 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
 
                     // The vehicle starts with the player's velocity from before the move, so the
                     // hit carries on the player's motion.
-                    target.GetComponent<Rigidbody>().velocity = component.Motor.State.PreMoveVelocity;
+                    target.GetComponent<Rigidbody>().velocity = refCache.Motor.State.PreMoveVelocity;
                     // Old buffered EnterVehicle calls are cleared first, so players who join later
                     // replay only this entry.
-                    component.RemoveRPCsByName("EnterVehicle");
-                    component.RPC("EnterVehicle", uLink.RPCMode.AllBuffered, new object[]
+                    refCache.RemoveRPCsByName("EnterVehicle");
+                    refCache.RPC("EnterVehicle", uLink.RPCMode.AllBuffered, new object[]
                     {
                         target.HNetworkView().viewID
                     });
 
-                    IPhysicsTetherable tetherable2 = target.GetComponentByInterface<IPhysicsTetherable>();
-                    AddTether(tetherable2, context);
+                    IPhysicsTetherable vehicleTetherable = target.GetComponentByInterface<IPhysicsTetherable>();
+                    AddTether(vehicleTetherable, context);
                     return;
                 }
             }
@@ -137,10 +137,10 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
         // object.
         if (context.HitStats != null)
         {
-            IPhysicsTetherable tetherable3 = context.HitStats.GetComponentByInterface<IPhysicsTetherable>();
-            if (tetherable3 != null)
+            IPhysicsTetherable hitTetherable = context.HitStats.GetComponentByInterface<IPhysicsTetherable>();
+            if (hitTetherable != null)
             {
-                AddTether(tetherable3, context);
+                AddTether(hitTetherable, context);
             }
         }
     }
@@ -152,7 +152,7 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
     /// </summary>
     private void AddTether(IPhysicsTetherable tetherObject, ImpactDataContext context)
     {
-        IPhysicsTetherable tetherObject2 = context.SourceEntity.GetComponentByInterface<IPhysicsTetherable>();
+        IPhysicsTetherable sourceTetherObject = context.SourceEntity.GetComponentByInterface<IPhysicsTetherable>();
 
         var storage = context.SourceItem.GetComponent<ItemComponentImpactEffectTetherStorage>(false);
         // Only an equipped item makes ropes. Hits after unequipping are ignored.
@@ -166,7 +166,7 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
                                                                      .GetComponent<PhysicsTether>();
         }
 
-        storage.TetherObject.AddTether(tetherObject, tetherObject2);
+        storage.TetherObject.AddTether(tetherObject, sourceTetherObject);
         if(storage.TetherObject.ConnectionCount == 2)
         {
             storage.TetherObject = null;
@@ -189,10 +189,7 @@ public class ItemComponentImpactEffectTether : ItemComponentBase, IItemNotifyImp
     /// </summary>
     private GameObject SpawnCrashVehicle(Vector3 position, Quaternion rotation)
     {
-        Vector3 position2 = position;
-        Quaternion rotation2 = rotation;
-        GameObject result = Singleton<HNetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, CrashVehicle,
-                                                                     position2, rotation2, GameManager.GetSceneTime(), ushort.MaxValue, false);
-        return result;
+        return Singleton<HNetworkManager>.Instance.NetInstantiate(uLink.NetworkPlayer.server, CrashVehicle,
+                                                                     position, rotation, GameManager.GetSceneTime(), ushort.MaxValue, false);
     }
 }
