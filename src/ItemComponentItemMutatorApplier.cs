@@ -52,20 +52,20 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 	/// </summary>
 	public void CopyTo(ItemComponentItemMutatorApplier target)
 	{
-		ItemComponentItemMutatorApplier obj = target as ItemComponentItemMutatorApplier;
-		if (obj == null)
+		ItemComponentItemMutatorApplier copyTarget = target as ItemComponentItemMutatorApplier;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentItemMutatorApplier");
 		}
 		else
 		{
-			obj.Mutator = Mutator.TryClone<ItemObjectMutatorStack>();
-			obj.UpgradeType = UpgradeType.TryClone<KeyObject>();
-			obj.AddToMutatorStack = AddToMutatorStack;
-			obj.UniqueUpgrade = UniqueUpgrade;
-			obj.RecycleReturnValue = RecycleReturnValue;
-			obj._upgradeCost = _upgradeCost;
-			obj.TooltipDescription = TooltipDescription.TryClone<string>();
+			copyTarget.Mutator = Mutator.TryClone<ItemObjectMutatorStack>();
+			copyTarget.UpgradeType = UpgradeType.TryClone<KeyObject>();
+			copyTarget.AddToMutatorStack = AddToMutatorStack;
+			copyTarget.UniqueUpgrade = UniqueUpgrade;
+			copyTarget.RecycleReturnValue = RecycleReturnValue;
+			copyTarget._upgradeCost = _upgradeCost;
+			copyTarget.TooltipDescription = TooltipDescription.TryClone<string>();
 		}
 	}
 
@@ -106,18 +106,18 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 			return;
 		}
 		// Only the first upgrade-points entry counts; later ones are ignored by the break.
-		bool flag = false;
+		bool foundUpgradePoints = false;
 		for (int i = 0; i < Mutator.Components.Count; i++)
 		{
 			ItemMutatorApplyUpgradePoints itemMutatorApplyUpgradePoints = Mutator.Components[i] as ItemMutatorApplyUpgradePoints;
 			if (itemMutatorApplyUpgradePoints != null)
 			{
-				flag = true;
+				foundUpgradePoints = true;
 				_upgradeCost = itemMutatorApplyUpgradePoints.UpgradePointAmount;
 				break;
 			}
 		}
-		if (!flag)
+		if (!foundUpgradePoints)
 		{
 			Debug.LogWarningFormat("Could not find ItemMutatorApplyUpgradePoints on {0}", item);
 		}
@@ -145,21 +145,21 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 			return false;
 		}
 
-		ItemComponentUpgradeConfig component = target.GetComponent<ItemComponentUpgradeConfig>();
-		if (component == null)
+		ItemComponentUpgradeConfig upgradeConfig = target.GetComponent<ItemComponentUpgradeConfig>();
+		if (upgradeConfig == null)
 		{
 			return false;
 		}
 
-		ItemComponentUpgradeStorage component2 = target.GetComponent<ItemComponentUpgradeStorage>();
-		if (component2 == null)
+		ItemComponentUpgradeStorage upgradeStorage = target.GetComponent<ItemComponentUpgradeStorage>();
+		if (upgradeStorage == null)
 		{
 			return false;
 		}
 
 		// Checked before type compatibility, so an item without enough upgrade capacity fails even
 		// when the type matches.
-		if (!component2.CanApply(_upgradeCost))
+		if (!upgradeStorage.CanApply(_upgradeCost))
 		{
 			return false;
 		}
@@ -182,9 +182,9 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 
 		// The drag icon is shown only when the final answer is true; every earlier false return
 		// leaves it null.
-		bool flag = component.CompatibleUpgradeTypes.Contains(UpgradeType);
-		icon = (flag ? Singleton<RuntimeAssetManager>.Instance.RefList.UIBuilder.ItemModifierDragSprite : null);
-		return flag;
+		bool compatible = upgradeConfig.CompatibleUpgradeTypes.Contains(UpgradeType);
+		icon = (compatible ? Singleton<RuntimeAssetManager>.Instance.RefList.UIBuilder.ItemModifierDragSprite : null);
+		return compatible;
 	}
 
 	public void ApplyToItem(ItemObject target, ItemObject parent)
@@ -250,7 +250,7 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 
 	public override List<ItemComponentBase.ContextMenuData> GetContextMenuItems(ItemObject parent)
 	{
-		List<ItemComponentBase.ContextMenuData> list = new List<ItemComponentBase.ContextMenuData>();
+		List<ItemComponentBase.ContextMenuData> menuItems = new List<ItemComponentBase.ContextMenuData>();
 		ItemComponentBase.ContextMenuData item = default(ItemComponentBase.ContextMenuData);
 		item.Action = Recycle;
 		item.ExecuteOnServer = true;
@@ -258,7 +258,7 @@ public class ItemComponentItemMutatorApplier : ItemComponentBase, IItemDragActio
 		item.Text = "UI/Context/Recycle";
 		// Shows the fragment yield per token, e.g. "(1)".
 		item.AdditionalData = $"({RecycleReturnValue})";
-		list.Add(item);
-		return list;
+		menuItems.Add(item);
+		return menuItems;
 	}
 }
