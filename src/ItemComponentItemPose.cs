@@ -25,16 +25,16 @@ public class ItemComponentItemPose : ItemComponentBase
 
 	public void CopyTo(ItemComponentItemPose target)
 	{
-		ItemComponentItemPose obj = target as ItemComponentItemPose;
-		if (obj == null)
+		ItemComponentItemPose copyTarget = target as ItemComponentItemPose;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentItemPose");
 		}
 		else
 		{
-			obj.RootPose = RootPose.TryClone<ItemPose>();
-			obj.FilterByContext = FilterByContext;
-			obj.Context = Context;
+			copyTarget.RootPose = RootPose.TryClone<ItemPose>();
+			copyTarget.FilterByContext = FilterByContext;
+			copyTarget.Context = Context;
 		}
 	}
 
@@ -67,23 +67,23 @@ public class ItemComponentItemPose : ItemComponentBase
 	/// </summary>
 	public ItemPoseData GetPose(Coord aspect, IItemComponentObject parent)
 	{
-		ItemComponentItemStorage component = parent.GetComponent<ItemComponentItemStorage>();
-		if (component != null)
+		ItemComponentItemStorage itemStorage = parent.GetComponent<ItemComponentItemStorage>();
+		if (itemStorage != null)
 		{
 			// Blueprints delegate to their first nested slot, which must therefore exist.
 			if (parent.IsBlueprint())
 			{
-				return GetPose(aspect, component.NestedItems[0]);
+				return GetPose(aspect, itemStorage.NestedItems[0]);
 			}
-			for (int i = 0; i < component.NestedItems.Length; i++)
+			for (int i = 0; i < itemStorage.NestedItems.Length; i++)
 			{
-				ItemObject itemObject = component.NestedItems[i];
-				if (itemObject != null)
+				ItemObject nestedItem = itemStorage.NestedItems[i];
+				if (nestedItem != null)
 				{
-					ItemComponentParentPoseOverride component2 = itemObject.GetComponent<ItemComponentParentPoseOverride>();
-					if (component2 != null)
+					ItemComponentParentPoseOverride poseOverride = nestedItem.GetComponent<ItemComponentParentPoseOverride>();
+					if (poseOverride != null)
 					{
-						ItemPoseData dataForAspect = component2.ItemPose.GetDataForAspect(aspect);
+						ItemPoseData dataForAspect = poseOverride.ItemPose.GetDataForAspect(aspect);
 						if (dataForAspect != null)
 						{
 							return dataForAspect;
