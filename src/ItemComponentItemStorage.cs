@@ -80,11 +80,11 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 			NestedItems[slot] = item;
 			if (storageSlotConfig.EquipGearInSlot)
 			{
-				ItemComponentItemMask component = item.GetComponent<ItemComponentItemMask>(false);
-				ItemComponentMaskStorage component2 = parent.GetComponent<ItemComponentMaskStorage>(false);
-				if (component != null && component2 != null && component.CanApplyToItem(parent, item, out var _))
+				ItemComponentItemMask itemMask = item.GetComponent<ItemComponentItemMask>(false);
+				ItemComponentMaskStorage maskStorage = parent.GetComponent<ItemComponentMaskStorage>(false);
+				if (itemMask != null && maskStorage != null && itemMask.CanApplyToItem(parent, item, out var _))
 				{
-					component.ApplyToItem(parent, item);
+					itemMask.ApplyToItem(parent, item);
 				}
 			}
 			Invalidate(parent, true);
@@ -211,10 +211,10 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 		bp.WriteToStream(stream);
 		for (int i = 0; i < NestedItems.Length; i++)
 		{
-			ItemObject itemObject2 = NestedItems[i];
-			if (!(itemObject2 == null))
+			ItemObject nestedItem = NestedItems[i];
+			if (!(nestedItem == null))
 			{
-				stream.WriteInt32(itemObject2.ItemId);
+				stream.WriteInt32(nestedItem.ItemId);
 			}
 		}
 	}
@@ -260,10 +260,10 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 			{
 				if ((bool)itemObject.Generator)
 				{
-					ItemComponentItemStorage component = itemObject.GetComponent<ItemComponentItemStorage>(false);
-					if (component != null)
+					ItemComponentItemStorage nestedStorage = itemObject.GetComponent<ItemComponentItemStorage>(false);
+					if (nestedStorage != null)
 					{
-						component.PurgeUnpopulatedItems();
+						nestedStorage.PurgeUnpopulatedItems();
 					}
 				}
 				else
@@ -288,7 +288,7 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 
 	public override List<ItemComponentBase.ContextMenuData> GetContextMenuItems(ItemObject parent)
 	{
-		ItemComponentBase.ContextMenuData item = new ItemComponentBase.ContextMenuData
+		ItemComponentBase.ContextMenuData inspectEntry = new ItemComponentBase.ContextMenuData
 		{
 			Action = delegate
 			{
@@ -298,7 +298,7 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 			ExecuteOnServer = false,
 			Text = "UI/Context/Inspect"
 		};
-		ItemComponentBase.ContextMenuData item2 = new ItemComponentBase.ContextMenuData
+		ItemComponentBase.ContextMenuData dismantleEntry = new ItemComponentBase.ContextMenuData
 		{
 			Text = "UI/Context/Dismantle",
 			AllowOnReadonly = false,
@@ -307,8 +307,8 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 		};
 		return new List<ItemComponentBase.ContextMenuData>
 		{
-			item,
-			item2
+			inspectEntry,
+			dismantleEntry
 		};
 	}
 
@@ -330,10 +330,10 @@ public class ItemComponentItemStorage : ItemComponentBase, IItemAppearanceModify
 					result = true;
 					continue;
 				}
-				ItemComponentItemStorage component = itemObject.GetComponent<ItemComponentItemStorage>(false);
-				if (component != null)
+				ItemComponentItemStorage nestedStorage = itemObject.GetComponent<ItemComponentItemStorage>(false);
+				if (nestedStorage != null)
 				{
-					result |= component.EnsureChildrenNonProxyItems();
+					result |= nestedStorage.EnsureChildrenNonProxyItems();
 				}
 			}
 		}
