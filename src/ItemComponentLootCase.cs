@@ -27,15 +27,15 @@ public class ItemComponentLootCase : ItemComponentBase
 
 	public void CopyTo(ItemComponentLootCase target)
 	{
-		ItemComponentLootCase obj = target as ItemComponentLootCase;
-		if (obj == null)
+		ItemComponentLootCase copyTarget = target as ItemComponentLootCase;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentLootCase");
 		}
 		else
 		{
-			obj.LootTree = LootTree.TryClone<LootTree>();
-			obj.ForceBlueprints = ForceBlueprints;
+			copyTarget.LootTree = LootTree.TryClone<LootTree>();
+			copyTarget.ForceBlueprints = ForceBlueprints;
 		}
 	}
 
@@ -103,13 +103,13 @@ public class ItemComponentLootCase : ItemComponentBase
 
 	public override List<ItemComponentBase.ContextMenuData> GetContextMenuItems(ItemObject parent)
 	{
-		List<ItemComponentBase.ContextMenuData> list = new List<ItemComponentBase.ContextMenuData>();
+		List<ItemComponentBase.ContextMenuData> menuItems = new List<ItemComponentBase.ContextMenuData>();
 		ItemComponentBase.ContextMenuData item = default(ItemComponentBase.ContextMenuData);
 		item.Action = OpenCase;
 		item.AllowOnReadonly = false;
 		item.ExecuteOnServer = true;
 		item.Text = "UI/Context/Open";
-		list.Add(item);
-		return list;
+		menuItems.Add(item);
+		return menuItems;
 	}
 }
