@@ -22,14 +22,14 @@ public class ItemComponentMaskStorage : ItemComponentBase, IItemAppearanceModify
 
 	public void CopyTo(ItemComponentMaskStorage target)
 	{
-		ItemComponentMaskStorage obj = target as ItemComponentMaskStorage;
-		if (obj == null)
+		ItemComponentMaskStorage copyTarget = target as ItemComponentMaskStorage;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentMaskStorage");
 		}
 		else
 		{
-			obj.Mask = Mask.TryClone<MeshAttachmentMask>();
+			copyTarget.Mask = Mask.TryClone<MeshAttachmentMask>();
 		}
 	}
 
@@ -47,8 +47,8 @@ public class ItemComponentMaskStorage : ItemComponentBase, IItemAppearanceModify
 
 	public override void ReadFrequent(BitStream stream)
 	{
-		string text = stream.ReadString();
-		Mask = ((!string.IsNullOrEmpty(text)) ? Singleton<RuntimeHurtDB>.Instance.GetObjectByGuid<MeshAttachmentMask>(text) : null);
+		string maskGuid = stream.ReadString();
+		Mask = ((!string.IsNullOrEmpty(maskGuid)) ? Singleton<RuntimeHurtDB>.Instance.GetObjectByGuid<MeshAttachmentMask>(maskGuid) : null);
 	}
 
 	public override void WriteFull(BitStream stream)
