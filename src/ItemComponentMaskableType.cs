@@ -28,16 +28,16 @@ public class ItemComponentMaskableType : ItemComponentBase
 
 	public void CopyTo(ItemComponentMaskableType target)
 	{
-		ItemComponentMaskableType obj = target as ItemComponentMaskableType;
-		if (obj == null)
+		ItemComponentMaskableType copyTarget = target as ItemComponentMaskableType;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentMaskableType");
 		}
 		else
 		{
-			obj.MaskType = MaskType.TryClone<KeyObject>();
-			obj.HideTooltip = HideTooltip;
-			obj.BlockDragAssignment = BlockDragAssignment;
+			copyTarget.MaskType = MaskType.TryClone<KeyObject>();
+			copyTarget.HideTooltip = HideTooltip;
+			copyTarget.BlockDragAssignment = BlockDragAssignment;
 		}
 	}
 
@@ -47,8 +47,8 @@ public class ItemComponentMaskableType : ItemComponentBase
 	/// </summary>
 	public override void ConstructRequiredComponents(ItemObject item)
 	{
-		ItemComponentMaskStorage component = item.GetComponent<ItemComponentMaskStorage>();
-		if (component == null)
+		ItemComponentMaskStorage maskStorage = item.GetComponent<ItemComponentMaskStorage>();
+		if (maskStorage == null)
 		{
             ItemComponentMaskStorage itemComponentMaskStorage = new ItemComponentMaskStorage();
             itemComponentMaskStorage.Reset();
