@@ -23,14 +23,14 @@ public class ItemComponentNameApplier : ItemComponentBase, IItemDragActionableSo
 
 	public void CopyTo(ItemComponentNameApplier target)
 	{
-		ItemComponentNameApplier obj = target as ItemComponentNameApplier;
-		if (obj == null)
+		ItemComponentNameApplier copyTarget = target as ItemComponentNameApplier;
+		if (copyTarget == null)
 		{
 			Debug.LogError("Mismatching type in overriden copy method ItemComponentNameApplier");
 		}
 		else
 		{
-			obj.NameComponentMutator = NameComponentMutator.TryClone<ItemObjectMutatorStack>();
+			copyTarget.NameComponentMutator = NameComponentMutator.TryClone<ItemObjectMutatorStack>();
 		}
 	}
 
@@ -85,8 +85,7 @@ public class ItemComponentNameApplier : ItemComponentBase, IItemDragActionableSo
 		// Client-side only: it uses the focused player's HUD and windows, which is why
 		// ShouldExecuteOnServer is false.
 		GameObject focusedPlayer = Singleton<GameManager>.Instance.FocusedPlayer;
-		PlayerHudManager component = focusedPlayer.GetComponent<PlayerHudManager>();
-		component.CloseAll();
+		focusedPlayer.GetComponent<PlayerHudManager>().CloseAll();
 		ItemNamerWindow window = WindowManager.GetWindow<ItemNamerWindow>();
 		window.ExecuteAction = delegate(string s)
 		{
