@@ -22,15 +22,15 @@ public class ItemComponentTransition : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentTransition obj = new ItemComponentTransition();
-		obj._config = _config;
-		obj.TransitionAccumulatorList.Clear();
+		ItemComponentTransition clone = new ItemComponentTransition();
+		clone._config = _config;
+		clone.TransitionAccumulatorList.Clear();
 		for (int i = 0; i < TransitionAccumulatorList.Count; i++)
 		{
-			obj.TransitionAccumulatorList.Add(TransitionAccumulatorList[i]);
+			clone.TransitionAccumulatorList.Add(TransitionAccumulatorList[i]);
 		}
-		obj.TransitionsActiveBitfield = TransitionsActiveBitfield;
-		return obj;
+		clone.TransitionsActiveBitfield = TransitionsActiveBitfield;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentTransition target)
@@ -77,9 +77,9 @@ public class ItemComponentTransition : ItemComponentBase
 
 	public override void ReadFull(uLink.BitStream stream)
 	{
-		int num = stream.ReadInt32();
+		int count = stream.ReadInt32();
 		TransitionAccumulatorList.Clear();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			TransitionAccumulatorList.Add(stream.ReadSingle());
 		}
@@ -140,12 +140,12 @@ public class ItemComponentTransition : ItemComponentBase
 			// Time accumulates only while the effect value is within MinValue..MaxValue, both ends
 			// inclusive.
 			float value = fluidEffect.GetValue(recalc: true);
-			float num = TransitionAccumulatorList[i];
+			float accumulated = TransitionAccumulatorList[i];
 			if (value <= entityStatResourceTransition.MaxValue && value >= entityStatResourceTransition.MinValue)
 			{
 				SetActiveFlag(i, active: true);
-				num += deltaTime;
-				if (num >= entityStatResourceTransition.RequiredDuration)
+				accumulated += deltaTime;
+				if (accumulated >= entityStatResourceTransition.RequiredDuration)
 				{
 					int stackSize = Item.StackSize;
 					if (entityStatResourceTransition.DestroySelf)
@@ -167,7 +167,7 @@ public class ItemComponentTransition : ItemComponentBase
 					TransitionAccumulatorList[i] = 0f;
 					return result;
 				}
-				TransitionAccumulatorList[i] = Mathf.Max(0f, num);
+				TransitionAccumulatorList[i] = Mathf.Max(0f, accumulated);
 				continue;
 			}
 			ProcessInactive(i, entityStatResourceTransition, deltaTime);
@@ -201,18 +201,18 @@ public class ItemComponentTransition : ItemComponentBase
 
 	private void ProcessInactive(int index, EntityStatResourceTransition transition, float deltaTime)
 	{
-		float num = TransitionAccumulatorList[index];
+		float accumulated = TransitionAccumulatorList[index];
 		// A positive FallOff drains time at FallOff per second, e.g. FallOff 2 over 0.5 s removes
 		// 1; a negative FallOff clears it at once; zero holds it.
-		if (transition.FallOff > 0f && num > 0f)
+		if (transition.FallOff > 0f && accumulated > 0f)
 		{
-			num -= deltaTime * transition.FallOff;
+			accumulated -= deltaTime * transition.FallOff;
 		}
 		else if (transition.FallOff < 0f)
 		{
-			num = 0f;
+			accumulated = 0f;
 		}
-		TransitionAccumulatorList[index] = Mathf.Max(0f, num);
+		TransitionAccumulatorList[index] = Mathf.Max(0f, accumulated);
 		SetActiveFlag(index, active: false);
 	}
 
