@@ -14,14 +14,14 @@ public class ItemComponentTransitionConfig : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentTransitionConfig obj = new ItemComponentTransitionConfig();
-		obj.Transitions.Clear();
+		ItemComponentTransitionConfig clone = new ItemComponentTransitionConfig();
+		clone.Transitions.Clear();
 		for (int i = 0; i < Transitions.Count; i++)
 		{
 			// Entries are shared by reference here, while CopyTo clones each one.
-			obj.Transitions.Add(Transitions[i]);
+			clone.Transitions.Add(Transitions[i]);
 		}
-		return obj;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentTransitionConfig target)
@@ -42,16 +42,16 @@ public class ItemComponentTransitionConfig : ItemComponentBase
 	public override void ConstructRequiredComponents(ItemObject item)
 	{
 		// Does nothing if the item already has a transition component, so it is never added twice.
-		ItemComponentTransition itemComponentTransition = item.GetComponent<ItemComponentTransition>();
-		if (itemComponentTransition != null)
+		ItemComponentTransition existing = item.GetComponent<ItemComponentTransition>();
+		if (existing != null)
 		{
 			return;
 		}
-		ItemComponentTransition itemComponentTransition2 = new ItemComponentTransition();
+		ItemComponentTransition transition = new ItemComponentTransition();
 		// Reset before adding, so the new component starts with no accumulators and no active
 		// flags.
-		itemComponentTransition2.Reset();
-		item.AddUniqueComponent(itemComponentTransition2);
+		transition.Reset();
+		item.AddUniqueComponent(transition);
 	}
 
 	public override void Reset()
