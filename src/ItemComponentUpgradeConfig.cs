@@ -19,15 +19,15 @@ public class ItemComponentUpgradeConfig : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentUpgradeConfig obj = new ItemComponentUpgradeConfig();
-		obj.CompatibleUpgradeTypes.Clear();
+		ItemComponentUpgradeConfig clone = new ItemComponentUpgradeConfig();
+		clone.CompatibleUpgradeTypes.Clear();
 		for (int i = 0; i < CompatibleUpgradeTypes.Count; i++)
 		{
 			// Keys are shared by reference here, while CopyTo clones each one.
-			obj.CompatibleUpgradeTypes.Add(CompatibleUpgradeTypes[i]);
+			clone.CompatibleUpgradeTypes.Add(CompatibleUpgradeTypes[i]);
 		}
-		obj.UpgradePointsLimit = UpgradePointsLimit;
-		return obj;
+		clone.UpgradePointsLimit = UpgradePointsLimit;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentUpgradeConfig target)
@@ -49,14 +49,14 @@ public class ItemComponentUpgradeConfig : ItemComponentBase
 	public override void ConstructRequiredComponents(ItemObject item)
 	{
 		// Adds the storage only when it is missing, so the component stays unique.
-		ItemComponentUpgradeStorage itemComponentUpgradeStorage = item.GetComponent<ItemComponentUpgradeStorage>();
-		if (itemComponentUpgradeStorage != null)
+		ItemComponentUpgradeStorage existingStorage = item.GetComponent<ItemComponentUpgradeStorage>();
+		if (existingStorage != null)
 		{
 			return;
 		}
-		ItemComponentUpgradeStorage itemComponentUpgradeStorage2 = new ItemComponentUpgradeStorage();
-		itemComponentUpgradeStorage2.Reset();
-		item.AddUniqueComponent(itemComponentUpgradeStorage2);
+		ItemComponentUpgradeStorage upgradeStorage = new ItemComponentUpgradeStorage();
+		upgradeStorage.Reset();
+		item.AddUniqueComponent(upgradeStorage);
 	}
 
 	public override void Reset()
