@@ -14,10 +14,10 @@ public class ItemComponentUpgradeStorage : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentUpgradeStorage obj = new ItemComponentUpgradeStorage();
-		obj.UpgradePointsLimit = UpgradePointsLimit;
-		obj.UpgradePointsCurrent = UpgradePointsCurrent;
-		return obj;
+		ItemComponentUpgradeStorage clone = new ItemComponentUpgradeStorage();
+		clone.UpgradePointsLimit = UpgradePointsLimit;
+		clone.UpgradePointsCurrent = UpgradePointsCurrent;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentUpgradeStorage target)
@@ -56,17 +56,17 @@ public class ItemComponentUpgradeStorage : ItemComponentBase
 
 	public override void Awake(ItemObject item, bool firstCreation)
 	{
-		ItemComponentUpgradeConfig component = item.GetComponent<ItemComponentUpgradeConfig>();
+		ItemComponentUpgradeConfig upgradeConfig = item.GetComponent<ItemComponentUpgradeConfig>();
 		// An item without the upgrade config throws here.
-		UpgradePointsLimit = component.UpgradePointsLimit;
+		UpgradePointsLimit = upgradeConfig.UpgradePointsLimit;
 	}
 
 	public bool CanApply(int upgradeCost)
 	{
 		// Worked in int so a byte current above the limit gives a negative remainder, e.g. limit
 		// 10, current 7 leaves 3, so cost 3 passes and cost 4 fails.
-		int num = UpgradePointsLimit - UpgradePointsCurrent;
-		return upgradeCost <= num;
+		int remaining = UpgradePointsLimit - UpgradePointsCurrent;
+		return upgradeCost <= remaining;
 	}
 
 	public override EToolTipPanel? GetTooltipPanel()
