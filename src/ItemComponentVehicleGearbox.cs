@@ -13,14 +13,14 @@ public class ItemComponentVehicleGearbox : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleGearbox obj = new ItemComponentVehicleGearbox();
-		obj.Gears.Clear();
+		ItemComponentVehicleGearbox clone = new ItemComponentVehicleGearbox();
+		clone.Gears.Clear();
 		for (int i = 0; i < Gears.Count; i++)
 		{
 			// The gear list is shared by reference here, while CopyTo clones each entry.
-			obj.Gears.Add(Gears[i]);
+			clone.Gears.Add(Gears[i]);
 		}
-		return obj;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentVehicleGearbox target)
@@ -66,18 +66,18 @@ public class ItemComponentVehicleGearbox : ItemComponentBase
 	{
 		if (session.ExecutionSource == EEventExecutionSource.StandardTickServer)
 		{
-			IVehiclePowered component = session.Handler.GetComponent<IVehiclePowered>();
-			component.SetHasGearbox(state: true);
+			IVehiclePowered poweredVehicle = session.Handler.GetComponent<IVehiclePowered>();
+			poweredVehicle.SetHasGearbox(state: true);
 			// Hands over this component's own list, so the vehicle holds the same instance.
-			component.SetGears(Gears);
+			poweredVehicle.SetGears(Gears);
 		}
 		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
 		{
 			// The client proxy can be missing, so it is null-checked, unlike the server component.
-			IVehicleProxy component2 = session.Handler.GetComponent<IVehicleProxy>();
-			if (component2 != null)
+			IVehicleProxy vehicleProxy = session.Handler.GetComponent<IVehicleProxy>();
+			if (vehicleProxy != null)
 			{
-				component2.SetHasGearbox(value: true);
+				vehicleProxy.SetHasGearbox(value: true);
 			}
 		}
 	}
@@ -91,10 +91,10 @@ public class ItemComponentVehicleGearbox : ItemComponentBase
 		}
 		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
 		{
-			IVehicleProxy component = session.Handler.GetComponent<IVehicleProxy>();
-			if (component != null)
+			IVehicleProxy vehicleProxy = session.Handler.GetComponent<IVehicleProxy>();
+			if (vehicleProxy != null)
 			{
-				component.SetHasGearbox(value: false);
+				vehicleProxy.SetHasGearbox(value: false);
 			}
 		}
 	}
