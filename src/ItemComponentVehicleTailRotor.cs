@@ -8,8 +8,7 @@ public class ItemComponentVehicleTailRotor : ItemComponentBase
 {
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleTailRotor obj = new ItemComponentVehicleTailRotor();
-		return obj;
+		return new ItemComponentVehicleTailRotor();
 	}
 
 	public void CopyTo(ItemComponentVehicleTailRotor target)
@@ -51,10 +50,10 @@ public class ItemComponentVehicleTailRotor : ItemComponentBase
 		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
 		{
 			// The client proxy may be missing, so it is checked before use.
-			IVehicleProxy component = session.Handler.GetComponent<IVehicleProxy>();
-			if (component != null)
+			IVehicleProxy vehicleProxy = session.Handler.GetComponent<IVehicleProxy>();
+			if (vehicleProxy != null)
 			{
-				component.SetHasTailRotor(value: true);
+				vehicleProxy.SetHasTailRotor(value: true);
 			}
 		}
 	}
@@ -68,10 +67,10 @@ public class ItemComponentVehicleTailRotor : ItemComponentBase
 		}
 		if (session.ExecutionSource == EEventExecutionSource.StandardTickClient)
 		{
-			IVehicleProxy component = session.Handler.GetComponent<IVehicleProxy>();
-			if (component != null)
+			IVehicleProxy vehicleProxy = session.Handler.GetComponent<IVehicleProxy>();
+			if (vehicleProxy != null)
 			{
-				component.SetHasTailRotor(value: false);
+				vehicleProxy.SetHasTailRotor(value: false);
 			}
 		}
 	}
