@@ -10,9 +10,9 @@ public class ItemComponentVehicleWheel : ItemComponentBase
 
 	public override ItemComponentBase Clone()
 	{
-		ItemComponentVehicleWheel obj = new ItemComponentVehicleWheel();
-		obj.Radius = Radius;
-		return obj;
+		ItemComponentVehicleWheel clone = new ItemComponentVehicleWheel();
+		clone.Radius = Radius;
+		return clone;
 	}
 
 	public void CopyTo(ItemComponentVehicleWheel target)
@@ -66,8 +66,8 @@ public class ItemComponentVehicleWheel : ItemComponentBase
 			vehiclePoweredGroundedProxy.ForceRecalcWheelPositions();
 			return;
 		}
-		IWheeledVehicle component = session.Handler.RefCache.GetComponent<IWheeledVehicle>();
-		CustomWheelCollider wheel = component.GetWheel(session.SlotNumber);
+		IWheeledVehicle wheeledVehicle = session.Handler.RefCache.GetComponent<IWheeledVehicle>();
+		CustomWheelCollider wheel = wheeledVehicle.GetWheel(session.SlotNumber);
 		if (wheel != null)
 		{
 			// The collider is 0.05 larger than the visual wheel, e.g. radius 0.4 gives 0.45.
