@@ -1018,8 +1018,7 @@ public class ItemDisplayDataManager : Singleton<ItemDisplayDataManager>
 
     public bool KeepAlive(BakeBuffer key)
     {
-        var result = _displayDataCache.KeepAlive(key);
-        return result;
+        return _displayDataCache.KeepAlive(key);
     }
 
     public override void OnDestroy()
