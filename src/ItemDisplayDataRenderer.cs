@@ -99,11 +99,11 @@ public class ItemDisplayDataRenderer : SlowUpdater
 	{
 		// Sub-renderers come from the shared object pool and are parented here at world origin
 		// before their data sets the local pose.
-		ItemDisplayDataSubRenderer component = Singleton<GameObjectPool>.Instance.GetPooledObject(Singleton<RuntimeAssetManager>.Instance.RefList.DataSubRendererPrefab.gameObject).GetComponent<ItemDisplayDataSubRenderer>();
-		component.transform.SetParent(transform);
-		component.transform.position = Vector3.zero;
-		component.Initialize(HasCollider);
-		_subRenderDummies.Add(component);
+		ItemDisplayDataSubRenderer subRenderer = Singleton<GameObjectPool>.Instance.GetPooledObject(Singleton<RuntimeAssetManager>.Instance.RefList.DataSubRendererPrefab.gameObject).GetComponent<ItemDisplayDataSubRenderer>();
+		subRenderer.transform.SetParent(transform);
+		subRenderer.transform.position = Vector3.zero;
+		subRenderer.Initialize(HasCollider);
+		_subRenderDummies.Add(subRenderer);
 	}
 
 	/// <summary>
@@ -186,11 +186,11 @@ public class ItemDisplayDataRenderer : SlowUpdater
 	{
 		// Null entries are skipped because Unity objects may already have been destroyed
 		// elsewhere; the list is then emptied so the next SetData creates fresh children.
-		for (int num = _subRenderDummies.Count - 1; num >= 0; num--)
+		for (int i = _subRenderDummies.Count - 1; i >= 0; i--)
 		{
-			if (_subRenderDummies[num] != null)
+			if (_subRenderDummies[i] != null)
 			{
-				Object.Destroy(_subRenderDummies[num].gameObject);
+				Object.Destroy(_subRenderDummies[i].gameObject);
 			}
 		}
 		_subRenderDummies.Clear();
