@@ -106,16 +106,16 @@ public class ItemDisplayDataSubRenderer : MonoBehaviour, IOnChildRenderReceiver
 			for (int i = 0; i < _colliderBuilders.Count; i++)
 			{
 				ColliderBuilder colliderBuilder = _colliderBuilders[i];
-				Bounds result2 = colliderBuilder.GetBounds(base.gameObject);
-				if (!(result2.size == Vector3.zero))
+				Bounds builderBounds = colliderBuilder.GetBounds(base.gameObject);
+				if (!(builderBounds.size == Vector3.zero))
 				{
 					if (i == 0)
 					{
-						result = result2;
+						result = builderBounds;
 					}
 					else
 					{
-						result.Encapsulate(result2);
+						result.Encapsulate(builderBounds);
 					}
 				}
 			}
@@ -175,11 +175,11 @@ public class ItemDisplayDataSubRenderer : MonoBehaviour, IOnChildRenderReceiver
 	/// </summary>
 	public void SetMaterialOverride(Material materialOverride)
 	{
-		Material[] array = new Material[_renderer.sharedMaterials.Length];
-		for (int i = 0; i < array.Length; i++)
+		Material[] materials = new Material[_renderer.sharedMaterials.Length];
+		for (int i = 0; i < materials.Length; i++)
 		{
-			array[i] = materialOverride;
+			materials[i] = materialOverride;
 		}
-		_renderer.sharedMaterials = array;
+		_renderer.sharedMaterials = materials;
 	}
 }
