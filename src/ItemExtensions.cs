@@ -90,11 +90,11 @@ public static class ItemExtensions
         {
             for (int i2 = 0; i2 < equipPassive.Effects.Count; i2++)
             {
-                IEntityEffect staticEffect2 = equipPassive.Effects[i2];
+                IEntityEffect passiveEffect = equipPassive.Effects[i2];
 
-                if (staticEffect2.GetEffectKey() == key)
+                if (passiveEffect.GetEffectKey() == key)
                 {
-                    return staticEffect2;
+                    return passiveEffect;
                 }
             }
         }
@@ -156,11 +156,11 @@ public static class ItemExtensions
             return "null";
         }
 
-        var component = item.GetComponentByInterface<IItemComponentNameProvider>();
+        var nameProvider = item.GetComponentByInterface<IItemComponentNameProvider>();
         
-        if (component != null)
+        if (nameProvider != null)
         {
-            return component.GetNameKey(item);
+            return nameProvider.GetNameKey(item);
         }
         else
         {
