@@ -9,8 +9,7 @@ public class ItemMutatorAddEquipMesh : ItemMutatorBase
 
   public override void ProcessBase(ItemObject item, SpawnEventSourceData sourceData, HurtRandom random)
   {
-    ItemComponentEquipMeshAttachments component = item.GetOrAddUniqueComponent<ItemComponentEquipMeshAttachments>();
-    component.MeshAttachmentGroups.Add(MeshGroup);
+    item.GetOrAddUniqueComponent<ItemComponentEquipMeshAttachments>().MeshAttachmentGroups.Add(MeshGroup);
   }
 
   public override string ToString()

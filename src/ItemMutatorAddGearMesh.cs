@@ -9,8 +9,7 @@ public class ItemMutatorAddGearMesh : ItemMutatorBase
 
   public override void ProcessBase(ItemObject item, SpawnEventSourceData sourceData, HurtRandom random)
   {
-    ItemComponentGearMeshAttachments component = item.GetOrAddUniqueComponent<ItemComponentGearMeshAttachments>();
-    component.MeshAttachmentGroups.Add(MeshGroup);
+    item.GetOrAddUniqueComponent<ItemComponentGearMeshAttachments>().MeshAttachmentGroups.Add(MeshGroup);
   }
 
   public override string ToString()
