@@ -155,10 +155,10 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 		_defaultIconObjects.Remove(item);
 		// Only the first pending job from this item is dropped, so its next request bakes again
 		// and is no longer forced to the default icon.
-		IEnumerator<RenderQueueItem> enumerator = _itemRenderQueue.GetEnumerator();
-		while (enumerator.MoveNext())
+		IEnumerator<RenderQueueItem> queueEntries = _itemRenderQueue.GetEnumerator();
+		while (queueEntries.MoveNext())
 		{
-			IItemRenderConsumer key = enumerator.Current.Consumer;
+			IItemRenderConsumer key = queueEntries.Current.Consumer;
 			if ((object)item != key.GetComponentSource())
 			{
 				continue;
