@@ -11,10 +11,10 @@ public class KillGroup
     /// </summary>
     public void KillAllAtTime(double scheduledTime)
     {
-        var enumerator = ActiveSessions.GetEnumerator();
-        while(enumerator.MoveNext())
+        var sessions = ActiveSessions.GetEnumerator();
+        while(sessions.MoveNext())
         {
-            AudioSourceSession  session = enumerator.Current;
+            AudioSourceSession  session = sessions.Current;
             double              scheduledEndTime = Mathfx.Max(scheduledTime, session.ScheduledTime + session.SoundConfig.MinLengthBeforeKill);
             // An end time is only moved earlier, or set when none exists (0 or less).
             if (session.ScheduledEnd <= 0.0 || session.ScheduledEnd > scheduledEndTime)
