@@ -38,10 +38,10 @@ public class LimitedDictionary<TK, TV>
     {
         if (_removeItemDelegate != null)
         {
-            var enumerator = GetEnumerator();
-            while (enumerator.MoveNext())
+            var entries = GetEnumerator();
+            while (entries.MoveNext())
             {
-                _removeItemDelegate(enumerator.Current.Key, enumerator.Current.Value);
+                _removeItemDelegate(entries.Current.Key, entries.Current.Value);
             }
         }
         
