@@ -71,8 +71,8 @@ public class LineOfSight : HurtMonoBehavior, ISensor
         Vector3 normalized = (position - this.Sensor.position).normalized;
         // FieldOfView is compared to the angle off forward, so it is a half-angle: 70 covers a 140
         // degree cone.
-        float num2 = Vector3.Angle(this._rotation * Vector3.forward, normalized);
-        if (num2 > this.FieldOfView)
+        float angle = Vector3.Angle(this._rotation * Vector3.forward, normalized);
+        if (angle > this.FieldOfView)
         {
             if (this.Debug)
             {
@@ -103,20 +103,19 @@ public class LineOfSight : HurtMonoBehavior, ISensor
         {
             return;
         }
-        Vector3 zero = Vector3.zero;
+        Vector3 previousEnd = Vector3.zero;
         Gizmos.DrawWireSphere(this.transform.position, this.VisualRange);
-        Vector3 vector3 = Vector3.zero;
-        for (float num2 = -3.141593f; num2 <= 3.455752f; num2 = num2 + 0.3141593f)
+        Vector3 rayOffset = Vector3.zero;
+        for (float angle = -3.141593f; angle <= 3.455752f; angle = angle + 0.3141593f)
         {
-            Vector3 vector2 = new Vector3(Mathf.Sin(num2) * this.FieldOfView, Mathf.Cos(num2) * this.FieldOfView, this.VisualRange);
-            Quaternion quaternion = this._rotation;
-            vector3 = quaternion * vector2;
-            Gizmos.DrawLine(this.Sensor.position, this.Sensor.position + vector3);
-            if (zero != Vector3.zero)
+            Vector3 localRay = new Vector3(Mathf.Sin(angle) * this.FieldOfView, Mathf.Cos(angle) * this.FieldOfView, this.VisualRange);
+            rayOffset = this._rotation * localRay;
+            Gizmos.DrawLine(this.Sensor.position, this.Sensor.position + rayOffset);
+            if (previousEnd != Vector3.zero)
             {
-                Gizmos.DrawLine(zero, this.Sensor.position + vector3);
+                Gizmos.DrawLine(previousEnd, this.Sensor.position + rayOffset);
             }
-            zero = this.Sensor.position + vector3;
+            previousEnd = this.Sensor.position + rayOffset;
         }
     }
 }
