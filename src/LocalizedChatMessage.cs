@@ -42,8 +42,7 @@ public class LocalizedChatMessage : IChatMessage
 		stream.WriteByte((byte)ParamsArray.Length);
 		for (int i = 0; i < ParamsArray.Length; i++)
 		{
-			string text = ParamsArray[i];
-			stream.WriteString(text);
+			stream.WriteString(ParamsArray[i]);
 		}
 	}
 
