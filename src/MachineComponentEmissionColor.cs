@@ -51,13 +51,13 @@ public class MachineComponentEmissionColor : HurtMonoBehavior, IClientMachineCom
     {
         // InverseLerp clamps to [0,1], so the curve is only evaluated over the transition window
         // and holds its end value afterwards.
-        float num = this.PowerTransitionCurve.Evaluate(Mathf.InverseLerp(this._powerSwitchTime, this._powerSwitchTime + this.PowerTransitionTime, time));
+        float weight = this.PowerTransitionCurve.Evaluate(Mathf.InverseLerp(this._powerSwitchTime, this._powerSwitchTime + this.PowerTransitionTime, time));
         if (!this._powered)
         {
             // Powering down plays the same curve in reverse, fading from the on colour back to
             // EmissionOffColor.
-            num = 1f - num;
+            weight = 1f - weight;
         }
-        return num;
+        return weight;
     }
 }
