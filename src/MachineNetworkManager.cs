@@ -317,8 +317,7 @@ public class MachineNetworkManager : Singleton<MachineNetworkManager>
 
     public byte RotateDirectionKey(byte key, Quaternion rotation)
     {
-        Vector3 result = rotation * AdjacentListVectors[key];
-        return GetDirectionKeyFromVector(result);
+        return GetDirectionKeyFromVector(rotation * AdjacentListVectors[key]);
     }
 
     /// <summary>
