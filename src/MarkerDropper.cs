@@ -24,9 +24,9 @@ public class MarkerDropper : HurtMonoBehavior
         _transform = transform;
         for (int i = 0; i < this.NumberOfMarkers; i++)
         {
-            var obj = Instantiate(this.MarkerPrefab);
-            this._buffer[i] = obj;
-            this._transBuffer[i] = obj.transform;
+            var marker = Instantiate(this.MarkerPrefab);
+            this._buffer[i] = marker;
+            this._transBuffer[i] = marker.transform;
         }
     }
 
