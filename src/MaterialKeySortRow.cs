@@ -25,23 +25,23 @@ public class MaterialKeySortRow : ConstructionSortRow<string>
         _rootMapping = mapping;
         SetHighlightPosition(CurrentlySelectedSprite.transform);
 
-        var enumerator = _rootMapping.GetEnumerator();
+        var entries = _rootMapping.GetEnumerator();
         var buttonCount = 0;
 
         // One or zero materials get no buttons; with one the value is picked automatically and the
         // row stays hidden.
         if (_rootMapping.Count > 1)
         {
-            while (enumerator.MoveNext())
+            while (entries.MoveNext())
             {
                 var button = GetButtonInstance(buttonCount);
-                button.Value = enumerator.Current.Key;
+                button.Value = entries.Current.Key;
                 button.OnPressAction.RemoveAllListeners();
-                button.SetSprite(GetSprite(enumerator.Current.Key));
+                button.SetSprite(GetSprite(entries.Current.Key));
                 button.OnPressAction.AddListener(SetValue);
 
                 button.SetParentSortRow(this);
-                if (enumerator.Current.Key.Equals(CurrentValue))
+                if (entries.Current.Key.Equals(CurrentValue))
                 {
                     button.SetSelected(true);
                     SetHighlightPosition(button.transform);
@@ -122,19 +122,19 @@ public class MaterialKeySortRow : ConstructionSortRow<string>
         // Advances to the key after the current one in the dictionary's own enumeration order and
         // wraps to the first after the last.
         bool wasNext = false;
-        var enumerator = _rootMapping.GetEnumerator();
+        var entries = _rootMapping.GetEnumerator();
 
         int index = 0;
 
-        while (enumerator.MoveNext())
+        while (entries.MoveNext())
         {
             if (wasNext)
             {
-                SetValue(enumerator.Current.Key);
+                SetValue(entries.Current.Key);
                 ConstructionBrowserCursor.SetTargetTransform(Buttons[index].transform);
                 return;
             }
-            else if (enumerator.Current.Key == GetCurrentValue())
+            else if (entries.Current.Key == GetCurrentValue())
             {
                 wasNext = true;
             }
