@@ -142,31 +142,31 @@ public class ItemSlotDragger : MonoBehaviour, IBeginDragHandler, IDragHandler, I
                     {
                         // Copied into a local per pass, so each lambda keeps its own entry rather
                         // than the last one.
-                        var keyValuePair = contextItems[i];
+                        var entry = contextItems[i];
                         // Server entries send only the item and the entry text, so the server must
                         // match on the untranslated Text, not the shown Name.
-                        if (keyValuePair.ExecuteOnServer)
+                        if (entry.ExecuteOnServer)
                         {
                             menu.Items.Add(new HurtContextMenuManager.Menu.ActionMenuItem
                             {
-                                Name = LocalizationUtilities.TryTranslation(keyValuePair.Text) + keyValuePair.AdditionalData,
+                                Name = LocalizationUtilities.TryTranslation(entry.Text) + entry.AdditionalData,
                                 Action = () =>
                                 {
-                                    Singleton<GlobalItemManager>.Instance.ExecuteItemContextMenuOnServer(item, keyValuePair.Text);
+                                    Singleton<GlobalItemManager>.Instance.ExecuteItemContextMenuOnServer(item, entry.Text);
                                 },
-                                Disabled = keyValuePair.Disabled
+                                Disabled = entry.Disabled
                             });
                         }
                         else
                         {
                             menu.Items.Add(new HurtContextMenuManager.Menu.ActionMenuItem
                             {
-                                Name = LocalizationUtilities.TryTranslation(keyValuePair.Text) + keyValuePair.AdditionalData,
+                                Name = LocalizationUtilities.TryTranslation(entry.Text) + entry.AdditionalData,
                                 Action = () =>
                                 {
-                                    keyValuePair.Action(item);
+                                    entry.Action(item);
                                 },
-                                Disabled = keyValuePair.Disabled
+                                Disabled = entry.Disabled
                             });
                         }
                     }
