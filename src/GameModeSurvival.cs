@@ -744,14 +744,14 @@ public class GameModeSurvival : GameModeBase<GameModeSurvivalConfiguration>, IPr
 		for (int i = 0; i < entries; i++)
 		{
 			var key = stream.ReadUInt64();
-			var val = stream.ReadString();
+			var deathKey = stream.ReadString();
 			var identity = GameManager.Instance.GetIdentity(key);
 			// Entries whose SteamId no longer maps to an identity are dropped.
 			if (identity == null)
 			{
 				continue;
 			}
-			_playerDeathInfo[identity] = val;
+			_playerDeathInfo[identity] = deathKey;
 		}
 	}
 
