@@ -181,7 +181,7 @@ public class GeoGrid
 	/// </summary>
 	public List<PooledIntList> RangeCull(Vector3 position, int range)
 	{
-		GridPos _ = new GridPos(position , Vector3.zero , _cellSize ); 
+		GridPos centerPos = new GridPos(position , Vector3.zero , _cellSize ); 
 		int negRange = range - 1;
 
 		if (negRange < 1)
@@ -201,9 +201,9 @@ public class GeoGrid
 		{
 			for (int y = -1*negRange; y <= negRange; y++)
 			{
-				GridPos gridPos2  = new GridPos(_.X + x, _.Y + y);
+				GridPos cellPos  = new GridPos(centerPos.X + x, centerPos.Y + y);
 
-				float tdist = GridPos.RealDistanceSqrd(_, gridPos2);
+				float tdist = GridPos.RealDistanceSqrd(centerPos, cellPos);
 
 				if (tdist > cullDistance)
 				{
@@ -211,12 +211,12 @@ public class GeoGrid
 				}
 				
 				PooledIntList cellList;
-				if (!_trackedObjects.TryGetValue(gridPos2, out cellList) || cellList == null)
+				if (!_trackedObjects.TryGetValue(cellPos, out cellList) || cellList == null)
 				{
 					continue;
 				}
 
-				_rangeCullBuffer.Add(_trackedObjects[gridPos2]);
+				_rangeCullBuffer.Add(_trackedObjects[cellPos]);
 			}
 		}
 		return _rangeCullBuffer;
