@@ -80,24 +80,24 @@ public class ItemComponentCustomColors : ItemComponentBase, IItemAppearanceModif
     /// </summary>
     public override void ReadFrequent(uLink.BitStream stream)
     {
-        Color32 c;
-        c.r = stream.ReadByte();
-        c.g = stream.ReadByte();
-        c.b = stream.ReadByte();
-        c.a = stream.ReadByte();
-        this.Color1 = c;
-        Color32 c2;
-        c2.r = stream.ReadByte();
-        c2.g = stream.ReadByte();
-        c2.b = stream.ReadByte();
-        c2.a = stream.ReadByte();
-        this.Color2 = c2;
-        Color32 c3;
-        c3.r = stream.ReadByte();
-        c3.g = stream.ReadByte();
-        c3.b = stream.ReadByte();
-        c3.a = stream.ReadByte();
-        this.Color3 = c3;
+        Color32 color1;
+        color1.r = stream.ReadByte();
+        color1.g = stream.ReadByte();
+        color1.b = stream.ReadByte();
+        color1.a = stream.ReadByte();
+        this.Color1 = color1;
+        Color32 color2;
+        color2.r = stream.ReadByte();
+        color2.g = stream.ReadByte();
+        color2.b = stream.ReadByte();
+        color2.a = stream.ReadByte();
+        this.Color2 = color2;
+        Color32 color3;
+        color3.r = stream.ReadByte();
+        color3.g = stream.ReadByte();
+        color3.b = stream.ReadByte();
+        color3.a = stream.ReadByte();
+        this.Color3 = color3;
 
     }
 
@@ -164,14 +164,14 @@ public class ItemComponentCustomColors : ItemComponentBase, IItemAppearanceModif
                 if (itemObject.GetUniqueComponent<ItemComponentCustomColors>() == null)
                     continue;
 
-                var eventSource = itemObject.GetUniqueComponent<ItemComponentCustomColors>();
-                eventSource.Color1 = this.Color1;
-                eventSource.Color2 = this.Color2;
-                eventSource.Color3 = this.Color3;
+                var nestedColors = itemObject.GetUniqueComponent<ItemComponentCustomColors>();
+                nestedColors.Color1 = this.Color1;
+                nestedColors.Color2 = this.Color2;
+                nestedColors.Color3 = this.Color3;
 
                 // Each nested item is invalidated separately, and the parent is invalidated after
                 // its children.
-                eventSource.Invalidate(itemObject);
+                nestedColors.Invalidate(itemObject);
             }
         }
        
