@@ -422,10 +422,10 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 	/// </summary>
 	private ItemRenderInfo GetFallbackItemIcon(IItemComponentObject producer, int width, int height)
 	{
-		ItemComponentIconAttachmentBuilder componentByInterface = producer.GetComponentByInterface<ItemComponentIconAttachmentBuilder>();
-		if (componentByInterface != null)
+		ItemComponentIconAttachmentBuilder iconBuilder = producer.GetComponentByInterface<ItemComponentIconAttachmentBuilder>();
+		if (iconBuilder != null)
 		{
-			Texture fallback = componentByInterface.Fallback;
+			Texture fallback = iconBuilder.Fallback;
 			if (fallback != null)
 			{
 				return new ItemRenderInfo
