@@ -262,7 +262,7 @@ public class GeoGrid
 
 	public List<ITrackedObject> FindAllByType<T>() where T : class, ITrackedObject
 	{
-		List<ITrackedObject> _ = new List<ITrackedObject>();
+		List<ITrackedObject> found = new List<ITrackedObject>();
 
 		foreach (KeyValuePair<GridPos, PooledIntList> pair in _trackedObjects)
 		{
@@ -270,16 +270,16 @@ public class GeoGrid
 			{
 				int uid =  pair.Value[j];
 
-				ITrackedObject itrackObj = FindByUID(uid);
+				ITrackedObject trackedObject = FindByUID(uid);
 
-				if (itrackObj is T)
+				if (trackedObject is T)
 				{
-					_.Add(itrackObj);
+					found.Add(trackedObject);
 				}
 			}
 		}
 
-		return _;
+		return found;
 	}
 
 	public List<int> GetTrackedObjectsInCell(GridPos gridPos)
