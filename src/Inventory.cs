@@ -136,10 +136,10 @@ public class Inventory : SlowUpdater, IComponentSerializable, IClientSpawnCallba
 
         if (StorageConfig == null)
         {
-            var l_hack = Singleton<RuntimeAssetManager>.Instance.RefList;
-            if (l_hack != null)
+            var refList = Singleton<RuntimeAssetManager>.Instance.RefList;
+            if (refList != null)
             {
-                StorageConfig = l_hack.DefaultStorageConfig;
+                StorageConfig = refList.DefaultStorageConfig;
             }
         }
     }
