@@ -136,7 +136,7 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 		_renderDummy.transform.SetParent(base.transform);
 		_renderDummy.InitializeSubRenderer += InitializeDummy;
 		// Layer 8 matches IconLayer; the dummy and every sub-renderer use it.
-		_renderDummy.gameObject.layer = 8;
+		_renderDummy.gameObject.layer = IconLayer;
 		DisplayDataManager = Singleton<ItemDisplayDataManager>.Instance;
 		_queueCoroutine = ProcessQueue();
 		Singleton<GameManager>.Instance.OnGameReset += OnGameReset;
@@ -213,7 +213,7 @@ public class ItemRenderManager : Singleton<ItemRenderManager>
 
 	private void InitializeDummy(ItemDisplayDataSubRenderer dummy)
 	{
-		dummy.gameObject.layer = 8;
+		dummy.gameObject.layer = IconLayer;
 	}
 
 	public string GetRenderKeyString(IItemRenderConsumer consumer)
