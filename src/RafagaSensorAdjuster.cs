@@ -19,7 +19,7 @@ public class RafagaSensorAdjuster : MonoBehaviour
 
     private void Update()
     {
-        float num = Mathf.Clamp(_motor.CurrentAltitude, 0f, 10f) / 10f;
-        _transform.localEulerAngles = new Vector3(num * 60f, 0f, 0f);
+        float altitudeNormalized = Mathf.Clamp(_motor.CurrentAltitude, 0f, 10f) / 10f;
+        _transform.localEulerAngles = new Vector3(altitudeNormalized * 60f, 0f, 0f);
     }
 }
