@@ -57,10 +57,10 @@ public class RecipeDefinition : ICraftable
         }
         // A nested generator is delivered as a blueprint inside the crafted item, only if that
         // item has item storage.
-        ItemComponentItemStorage component = itemObject.GetComponent<ItemComponentItemStorage>(false);
-        if (component != null)
+        ItemComponentItemStorage itemStorage = itemObject.GetComponent<ItemComponentItemStorage>(false);
+        if (itemStorage != null)
         {
-            component.GiveItem(ItemComponentBlueprintStorage.GenerateBlueprintForItem(Singleton<GlobalItemManager>.Instance.CreateItem(this.NestedItemGenerator, 1), new SpawnEventSourceData?(SpawnEventSourceData.Default), null), itemObject, false);
+            itemStorage.GiveItem(ItemComponentBlueprintStorage.GenerateBlueprintForItem(Singleton<GlobalItemManager>.Instance.CreateItem(this.NestedItemGenerator, 1), new SpawnEventSourceData?(SpawnEventSourceData.Default), null), itemObject, false);
         }
         return itemObject;
     }
