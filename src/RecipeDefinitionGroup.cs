@@ -54,10 +54,10 @@ public class RecipeDefinitionGroup : ICraftable
         {
             for (int i = 0; i < this.Recipes.Count; i++)
             {
-                RecipeDefinitionGroup.Recipe item = this.Recipes[i];
-                if (item.AdditionalMaterials != null)
+                RecipeDefinitionGroup.Recipe recipe = this.Recipes[i];
+                if (recipe.AdditionalMaterials != null)
                 {
-                    item.AdditionalMaterials.ExecuteLootRoll(HurtRandom.Global, item.Materials, SpawnEventSourceData.Default);
+                    recipe.AdditionalMaterials.ExecuteLootRoll(HurtRandom.Global, recipe.Materials, SpawnEventSourceData.Default);
                 }
             }
             this._additionalCostCalculated = true;
@@ -80,10 +80,10 @@ public class RecipeDefinitionGroup : ICraftable
         {
             return itemObject;
         }
-        ItemComponentItemStorage component = itemObject.GetComponent<ItemComponentItemStorage>(false);
-        if (component != null)
+        ItemComponentItemStorage itemStorage = itemObject.GetComponent<ItemComponentItemStorage>(false);
+        if (itemStorage != null)
         {
-            component.GiveItem(ItemComponentBlueprintStorage.GenerateBlueprintForItem(Singleton<GlobalItemManager>.Instance.CreateItem(this.NestedItemGenerator, 1), new SpawnEventSourceData?(SpawnEventSourceData.Default), null), itemObject, false);
+            itemStorage.GiveItem(ItemComponentBlueprintStorage.GenerateBlueprintForItem(Singleton<GlobalItemManager>.Instance.CreateItem(this.NestedItemGenerator, 1), new SpawnEventSourceData?(SpawnEventSourceData.Default), null), itemObject, false);
         }
         return itemObject;
     }
