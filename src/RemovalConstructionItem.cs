@@ -32,19 +32,19 @@ public class RemovalConstructionItem : ConstructionPrefabServer
 		newObject = null;
 		AttachmentPoint targetAttachmentPoint = Mover.GetTargetAttachmentPoint();
 		long cell = ConstructionUtilities.GetCell(targetAttachmentPoint.Position);
-		RotationKeyAttachmentMapping value;
+		RotationKeyAttachmentMapping removalPoints;
 		// A removal cell that is locked counts the same as one that does not exist.
-		if (!Singleton<ConstructionManager>.Instance.AttachmentPoints[AttachmentPointTypeManager.Get("RemovalPoint")].TryGetValue(cell, out value) || Singleton<ConstructionManager>.Instance.IsAttachmentLocked(cell))
+		if (!Singleton<ConstructionManager>.Instance.AttachmentPoints[AttachmentPointTypeManager.Get("RemovalPoint")].TryGetValue(cell, out removalPoints) || Singleton<ConstructionManager>.Instance.IsAttachmentLocked(cell))
 		{
 			Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Invalid Removal Point", networkView.owner);
 			return false;
 		}
-		if (value == null || value.GetCount() == 0)
+		if (removalPoints == null || removalPoints.GetCount() == 0)
 		{
 			return false;
 		}
-		StructureAttachmentPoint first = value.GetFirst();
-		Inventory component = OwnerPlayer.gameObject.GetComponent<Inventory>();
+		StructureAttachmentPoint first = removalPoints.GetFirst();
+		Inventory removerInventory = OwnerPlayer.gameObject.GetComponent<Inventory>();
 		// Authority is checked before the RPC and before any items move, so a refusal changes
 		// nothing.
 		if (!HasBuildAuthority())
@@ -53,15 +53,15 @@ public class RemovalConstructionItem : ConstructionPrefabServer
 			return false;
 		}
 		RPC("RPCOnDeploy", uLink.RPCMode.All);
-		Inventory component2 = first.Structure.GetGameObject().GetComponent<Inventory>();
-		if (component2 != null)
+		Inventory structureInventory = first.Structure.GetGameObject().GetComponent<Inventory>();
+		if (structureInventory != null)
 		{
-			component2.GiveAllTo(component, false);
+			structureInventory.GiveAllTo(removerInventory, false);
 		}
 		ItemObject itemObject = first.Structure.RemoveAttachmentServer(targetAttachmentPoint.Position, true);
 		if (itemObject != null)
 		{
-			Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(itemObject, component);
+			Singleton<GlobalItemManager>.Instance.GiveItemWithSpill(itemObject, removerInventory);
 		}
 		Mover.ResetInternal();
 		return true;
