@@ -37,7 +37,7 @@ public class RemovalConstructionItemMover : HurtMonoBehavior, IConstructionPrefa
 	public void UpdateGhostData(Vector3 eyePosition, Vector3 direction, float castLengthDelta)
 	{
 		RaycastHit hitInfo;
-		DynamicStructureProxy componentInParent;
+		DynamicStructureProxy dynamicStructureProxy;
 		if (!Physics.Raycast(eyePosition, direction, out hitInfo, 5f, 4259840))
 		{
 			ResetInternal();
@@ -51,14 +51,14 @@ public class RemovalConstructionItemMover : HurtMonoBehavior, IConstructionPrefa
 				Vector3 vectorFromCell = ConstructionUtilities.GetVectorFromCell(removalPointFromAttachmentData);
 				int ownershipCell = ConstructionUtilities.GetOwnershipCell(vectorFromCell);
 				StructureManagerProxy structureManagerProxy = Singleton<ConstructionManager>.Instance.GetStructureCellManager(vectorFromCell) as StructureManagerProxy;
-				bool flag = true;
+				bool isAuthorised = true;
 				if (structureManagerProxy != null)
 				{
 					// With no proxy manager for the cell, removal is shown as allowed; the server
 					// still checks authority in Deploy.
-					flag = structureManagerProxy.IsAuthorised(ownershipCell);
+					isAuthorised = structureManagerProxy.IsAuthorised(ownershipCell);
 				}
-				if (flag)
+				if (isAuthorised)
 				{
 					// _removalPoint is a struct field, so Position is changed in place.
 					_removalPoint.Position = vectorFromCell;
@@ -81,16 +81,16 @@ public class RemovalConstructionItemMover : HurtMonoBehavior, IConstructionPrefa
 				Debug.DrawLine(eyePosition, hitInfo.point, Color.red);
 			}
 		}
-		else if ((bool)(componentInParent = hitInfo.collider.GetComponentInParent<DynamicStructureProxy>()))
+		else if ((bool)(dynamicStructureProxy = hitInfo.collider.GetComponentInParent<DynamicStructureProxy>()))
 		{
-			long removalCell = componentInParent.GetRemovalCell();
-			Vector3 vectorFromCell2 = ConstructionUtilities.GetVectorFromCell(removalCell);
-			_removalPoint.Position = vectorFromCell2;
-			MoveToAttachmentPoint(vectorFromCell2, componentInParent.transform.rotation, false);
+			long removalCell = dynamicStructureProxy.GetRemovalCell();
+			Vector3 removalPosition = ConstructionUtilities.GetVectorFromCell(removalCell);
+			_removalPoint.Position = removalPosition;
+			MoveToAttachmentPoint(removalPosition, dynamicStructureProxy.transform.rotation, false);
 			if (_visualiser != null && !_visualiser.Equals(null))
 			{
 				_visualiser.ResetInternal();
-				InvalidateVisualisation(componentInParent.Visualisation, vectorFromCell2 - componentInParent.transform.position, componentInParent.transform.rotation, componentInParent.GetDeployTime());
+				InvalidateVisualisation(dynamicStructureProxy.Visualisation, removalPosition - dynamicStructureProxy.transform.position, dynamicStructureProxy.transform.rotation, dynamicStructureProxy.GetDeployTime());
 			}
 		}
 		else
@@ -105,28 +105,24 @@ public class RemovalConstructionItemMover : HurtMonoBehavior, IConstructionPrefa
 	private void InvalidateVisualisation(MeshTransform visualisation, Vector3 removalPointPos, Quaternion rot, float deployTime)
 	{
 		MeshTransform meshTransform = visualisation;
-		Vector3 position = removalPointPos;
 		// The mesh offset is shifted so the visual is placed relative to the removal point rather
 		// than the structure origin.
-		meshTransform.Offset = meshTransform.Offset - position;
+		meshTransform.Offset = meshTransform.Offset - removalPointPos;
 		_visualiser.SetOffsetScaleOverride(ScaleOverride);
 		_visualiser.SetAttachment(meshTransform);
 		// Shown as valid only inside the placement grace period after a recorded deploy time; a
 		// deploy time of 0 or less is never valid.
-		bool flag = deployTime > 0f && Time.time - deployTime < ConstructionManager.StructurePlacementGracePeriod;
-		_visualiser.SetValid(flag);
+		_visualiser.SetValid(deployTime > 0f && Time.time - deployTime < ConstructionManager.StructurePlacementGracePeriod);
 	}
 
 	private void InvalidateVisualisation(AttachmentData attachmentData)
 	{
-		ConstructionAttachmentProperties constructionAttachmentProperties = attachmentData.Prefab.GetConstructionAttachmentProperties();
-		MeshTransform meshTransform = constructionAttachmentProperties.PrefabVisualisation;
+		MeshTransform meshTransform = attachmentData.Prefab.GetConstructionAttachmentProperties().PrefabVisualisation;
 		Vector3 position = attachmentData.Prefab.GetRemovalPoint().Value.Position;
 		meshTransform.Offset = meshTransform.Offset - position;
 		_visualiser.SetOffsetScaleOverride(ScaleOverride);
 		_visualiser.SetAttachment(meshTransform);
-		bool flag = attachmentData.Properties.DeployTime > 0f && Time.time - attachmentData.Properties.DeployTime < ConstructionManager.StructurePlacementGracePeriod;
-		_visualiser.SetValid(flag);
+		_visualiser.SetValid(attachmentData.Properties.DeployTime > 0f && Time.time - attachmentData.Properties.DeployTime < ConstructionManager.StructurePlacementGracePeriod);
 	}
 
 	public AttachmentPoint GetTargetAttachmentPoint()
