@@ -85,7 +85,7 @@ public class ResourceNode : HurtMonoBehavior
 
     private void GenerateItems(Vector3 position, Vector3 normal, ref int spawnedCount, GameObject sourceObject)
     {
-        List<ItemObject> list = LootCalculator.Instance.RollConfig(LootConfig, gameObject);
+        List<ItemObject> rolledItems = LootCalculator.Instance.RollConfig(LootConfig, gameObject);
 
         Inventory sourceInv = null;
         if (sourceObject != null)
@@ -94,19 +94,19 @@ public class ResourceNode : HurtMonoBehavior
         }
 
         // Oxide plugins may change the rolled list before it is handed out.
-        Interface.CallHook("OnDispenserGather", sourceObject, this, list);
+        Interface.CallHook("OnDispenserGather", sourceObject, this, rolledItems);
 
-        for (int index = 0; index < list.Count; index++)
+        for (int index = 0; index < rolledItems.Count; index++)
         {
             // Items go into the miner's inventory only when it is near the hit point and accepts
             // them, otherwise they drop in the world.
-            if (sourceInv != null && Vector3.Distance(sourceInv.transform.position, position) < MaxAutocollectDistance && sourceInv.GiveItemServer(list[index]))
+            if (sourceInv != null && Vector3.Distance(sourceInv.transform.position, position) < MaxAutocollectDistance && sourceInv.GiveItemServer(rolledItems[index]))
             {
 
             }
             else
             {
-                GlobalItemManager.SpawnWorldItemNice(list[index], position);
+                GlobalItemManager.SpawnWorldItemNice(rolledItems[index], position);
             }
 
             spawnedCount += 1;
