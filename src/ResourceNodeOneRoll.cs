@@ -49,20 +49,20 @@ public class ResourceNodeOneRoll : HurtMonoBehavior
                     blockAmberDrop = cache.Stats.HasBinaryEffect(RuntimeAssetManager.Instance.RefList.EntityEffectDatabase.PovertyJuiceBinaryEffect);
             }
 
-            List<ItemObject> list = LootCalculator.Instance.RollConfig(LootConfig, gameObject);
+            List<ItemObject> rolledItems = LootCalculator.Instance.RollConfig(LootConfig, gameObject);
 
-            Interface.CallHook("OnDispenserGather", sourceData.EntitySource, this, list);
+            Interface.CallHook("OnDispenserGather", sourceData.EntitySource, this, rolledItems);
 
             ItemGeneratorAsset amberItem = RuntimeAssetManager.Instance.RefList.AmberItem;
             if (blockAmberDrop)
             {
                 // After RemoveAt the index is stepped back so the next item is not skipped.
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < rolledItems.Count; i++)
                 {
-                    ItemObject item = list[i];
+                    ItemObject item = rolledItems[i];
                     if (item.Generator != amberItem)
                     {
-                        list.RemoveAt(i);
+                        rolledItems.RemoveAt(i);
                         i--;
 
                         // Removed items are destroyed through the item manager, not just left out
@@ -78,16 +78,16 @@ public class ResourceNodeOneRoll : HurtMonoBehavior
                 }
             }
 
-            for (int i = 0; i < list.Count; i ++)
+            for (int i = 0; i < rolledItems.Count; i ++)
             {
                 if (inv != null && autocollect)
                 {
                     // Whatever does not fit in the inventory spills instead of being lost.
-                    GlobalItemManager.Instance.GiveItemWithSpill(list[i], inv);
+                    GlobalItemManager.Instance.GiveItemWithSpill(rolledItems[i], inv);
                 }
                 else
                 {
-                    GlobalItemManager.SpawnWorldItemNice(list[i], this.transform.position + _centerOfMassPoint);
+                    GlobalItemManager.SpawnWorldItemNice(rolledItems[i], this.transform.position + _centerOfMassPoint);
                 }
             }
 
