@@ -60,7 +60,7 @@ public class RotationKeyAttachmentMapping
 			_key1 = value;
 			break;
 		default:
-			Debug.LogError((object)("Unsupported rotation key: " + key));
+			Debug.LogError("Unsupported rotation key: " + key);
 			break;
 		}
 	}
@@ -85,7 +85,7 @@ public class RotationKeyAttachmentMapping
 			return _key1;
 		default:
 			// Unsupported keys return null, so ContainsKey reports false for them.
-			Debug.LogError((object)("Unsupported rotation key: " + key));
+			Debug.LogError("Unsupported rotation key: " + key);
 			return null;
 		}
 	}
@@ -105,32 +105,32 @@ public class RotationKeyAttachmentMapping
 	/// </summary>
 	public int GetCount()
 	{
-		int num = 0;
+		int count = 0;
 		if (_key0 != null)
 		{
-			num++;
+			count++;
 		}
 		if (_key8 != null)
 		{
-			num++;
+			count++;
 		}
 		if (_key12 != null)
 		{
-			num++;
+			count++;
 		}
 		if (_key4 != null)
 		{
-			num++;
+			count++;
 		}
 		if (_key3 != null)
 		{
-			num++;
+			count++;
 		}
 		if (_key1 != null)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
