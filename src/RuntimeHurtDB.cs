@@ -336,10 +336,10 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
         var type = typeof(T);
         while (objEnum.MoveNext())
         {
-            var val = objEnum.Current.Value;
-            if (type.IsAssignableFrom(val.Type))
+            var record = objEnum.Current.Value;
+            if (type.IsAssignableFrom(record.Type))
             {
-                ret.Add((T)val.Object);
+                ret.Add((T)record.Object);
             }
         }
         return ret;
@@ -362,10 +362,10 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
         var type = typeof(T);
         while (objEnum.MoveNext())
         {
-            var val = objEnum.Current.Value;
-            if (type.IsAssignableFrom(val.Type))
+            var record = objEnum.Current.Value;
+            if (type.IsAssignableFrom(record.Type))
             {
-                _sortBuffer.Add(val);
+                _sortBuffer.Add(record);
             }
         }
 
@@ -499,7 +499,7 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
         List<FieldInfo> fieldInfo = GetProxyFieldsForType(stype);
 
         // Loop over all fields and fixup the references
-        var sob = (object)obj;
+        var sob = obj;
         for (int i = 0; i < fieldInfo.Count; i++)
         {
             var fieldInfoData = fieldInfo[i];
@@ -767,7 +767,7 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
     }
 
     // Resolves arrays
-    private void ResolveProxyArray(Array list, FieldInfo fieldInfo, HashSet<object> processed)
+    private void ResolveProxyArray(Array elements, FieldInfo fieldInfo, HashSet<object> processed)
     {
         var fieldType = fieldInfo.FieldType;
         if (!fieldType.IsArray || !fieldType.HasElementType)
@@ -777,9 +777,9 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
 
         var typeElementType = fieldType.GetElementType();
         bool isUnityObject = typeof(UnityEngine.Object).IsAssignableFrom(typeElementType);
-        for (int i = 0; i < list.Length; i++)
+        for (int i = 0; i < elements.Length; i++)
         {
-            var dataObject = list.GetValue(i);
+            var dataObject = elements.GetValue(i);
 
             if (isUnityObject)
             {
@@ -787,7 +787,7 @@ public class RuntimeHurtDB : Singleton<RuntimeHurtDB>
                 if (!ReferenceEquals(resolved, dataObject))
                 {
                     _resolveCount++;
-                    list.SetValue(resolved, i);
+                    elements.SetValue(resolved, i);
                 }
 
                 GameObject go = dataObject as GameObject;
