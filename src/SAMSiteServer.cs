@@ -180,11 +180,11 @@ public class SAMSiteServer : SlowUpdater
 		}
 		this._volleyIndex++;
 
-        var explosive = go.GetComponent<BasicRocket>();
-	    var explosiveMono = explosive.GetComponent<ExplosiveDynamicServer>();
+        var rocket = go.GetComponent<BasicRocket>();
+	    var explosiveMono = rocket.GetComponent<ExplosiveDynamicServer>();
 		explosiveMono.Configuration = this.ExplosionConfig;
 		// Keeps the rocket from exploding on the launcher itself.
-		explosive.IgnoreHitsAgainst = this.gameObject;
+		rocket.IgnoreHitsAgainst = this.gameObject;
 	}
 
 	private void UpdateTargetRotations()
@@ -293,8 +293,7 @@ public class SAMSiteServer : SlowUpdater
         var enumerator = RefTrackedBehavior<VehicleBase>.GetEnumerator();
         while (enumerator.MoveNext())
         {
-            KeyValuePair<Transform, VehicleBase> keyValuePair = enumerator.Current;
-            var vehicle = keyValuePair.Value;
+            var vehicle = enumerator.Current.Value;
             var heli = vehicle as VehicleHelicopter;
             if (heli == null)
                 continue;
@@ -332,16 +331,16 @@ public class SAMSiteServer : SlowUpdater
 
         try
         {
-            var sam = this._totem;
+            var totem = this._totem;
             var passenger = target.DriverSeat.Passenger;
             if (passenger == null)
                 return true;
-            if (sam == null)
+            if (totem == null)
                 return false;
             var view = passenger.HNetworkView();
             var player = view.owner;
             var identity = Singleton<GameManager>.Instance.GetIdentity(player);
-            return sam.IsDoorAuthorized(identity, false);
+            return totem.IsDoorAuthorized(identity, false);
         }
         catch (Exception e)
         {
