@@ -39,8 +39,8 @@ public struct ServerChatMessage : IChatMessage
 
 	public string GetMessageString(out bool isComplete)
 	{
-		string text = (!ShowAnnouncementIcon) ? ("<color={0}>{1}</color>") : ("<quad class=\"servermessage\"><color={0}>{1}</color>");
+		string format = (!ShowAnnouncementIcon) ? ("<color={0}>{1}</color>") : ("<quad class=\"servermessage\"><color={0}>{1}</color>");
 		isComplete = true;
-		return string.Format(text, MessageColor.ToHexString(), Message);
+		return string.Format(format, MessageColor.ToHexString(), Message);
 	}
 }
