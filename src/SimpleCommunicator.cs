@@ -74,16 +74,15 @@ public class SimpleCommunicator : HurtMonoBehavior, AIICommunicator
     /// </summary>
     private Vector3 RandomVec()
     {
-        Vector3 vector = new Vector3(Flip(), 0f, Flip());
-        vector = vector * UnityEngine.Random.Range(1, 5);
-        return vector;
+        Vector3 offset = new Vector3(Flip(), 0f, Flip());
+        offset = offset * UnityEngine.Random.Range(1, 5);
+        return offset;
     }
 
     public static int Flip()
     {
         // Returns -1 for values above 0.5 and 1 otherwise.
-        float num = UnityEngine.Random.value;
-        if (num > 0.5f)
+        if (UnityEngine.Random.value > 0.5f)
         {
             return -1;
         }
