@@ -104,9 +104,7 @@ public class SimpleDeterministicRafaga : HurtMonoBehavior {
 		var xzRadius = CircleRadius + Mathf.Sin(clock * CircleFrequency) * CircleVariance;
 		// The height runs from 0 up to HeightVariance and never goes below zero.
 		var height = ((Mathf.Cos(clock * HeightFrequency) / 2f) + 0.5f) * HeightVariance;
-		var c = new Vector3(Mathf.Cos(clock) * xzRadius, height, Mathf.Sin(clock) * xzRadius);
-
-		return c;
+		return new Vector3(Mathf.Cos(clock) * xzRadius, height, Mathf.Sin(clock) * xzRadius);
 	}
 	
 	void OnDrawGizmos()
