@@ -289,15 +289,15 @@ public class SimpleProjectileManagerServer : HurtMonoBehavior, IChildSimulatedEn
 		Debug.DrawRay(ActualStart, ActualVelocity, Color.red, 100);
 		var goParent = new GameObject("Miss ");
 		goParent.transform.position = ExpectedPosition;
-		var child = Instantiate(hint.ServerHitboxConfig);
-		child.name = "antilag" + hint.TargetEntityTime;
-		child.transform.position = ExpectedPosition;
-		child.transform.parent = goParent.transform;
+		var antilagHitbox = Instantiate(hint.ServerHitboxConfig);
+		antilagHitbox.name = "antilag" + hint.TargetEntityTime;
+		antilagHitbox.transform.position = ExpectedPosition;
+		antilagHitbox.transform.parent = goParent.transform;
 
-		var child2 = Instantiate(hint.ServerHitboxConfig);
-		child2.name = "actual" + hint.HitboxManager.GetComponent<NetworkEntityManagerBase>().EntityTime;
-		child2.transform.position = hint.ServerTransform.position;
-		child2.transform.parent = goParent.transform;
+		var actualHitbox = Instantiate(hint.ServerHitboxConfig);
+		actualHitbox.name = "actual" + hint.HitboxManager.GetComponent<NetworkEntityManagerBase>().EntityTime;
+		actualHitbox.transform.position = hint.ServerTransform.position;
+		actualHitbox.transform.parent = goParent.transform;
 	}
     
     /// <summary>
