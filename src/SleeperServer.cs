@@ -52,8 +52,7 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
     {
         // Any non-null hook result cancels the default handling, including the death handling
         // below.
-        object obj = Interface.CallHook("IOnSleeperStatsChange", this, eventData, sourceData);
-        if (obj != null)
+        if (Interface.CallHook("IOnSleeperStatsChange", this, eventData, sourceData) != null)
         {
             return;
         }
@@ -75,8 +74,7 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
     {
         this._linkedPlayer = identity;
         BitStream bitStream = new BitStream(this._linkedPlayer.PlayerStateByes, false);
-        bool flag = bitStream.ReadBoolean();
-        if (!flag)
+        if (!bitStream.ReadBoolean())
         {
             bitStream.ReadVector3();
         }
@@ -84,10 +82,10 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
         this.OfflinePlayerInventory.ReadItemsFromStream(bitStream);
         this._equippedSlot = bitStream.ReadInt32();
         this.OfflinePlayerStats.ReadSaveDataServer(bitStream);
-        float value = this.OfflinePlayerStats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.WaterLevel).GetValue(true);
+        float waterLevel = this.OfflinePlayerStats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.WaterLevel).GetValue(true);
         // When the offline water level is above 0.4, a continuous -2 health effect is applied to
         // the sleeper.
-        if (value > 0.4f)
+        if (waterLevel > 0.4f)
         {
             this._sleeperStats.GetFluidEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.Health).AddContinuousEffect(this, -2f);
         }
@@ -112,14 +110,14 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
     {
         this.IsDead = true;
         Singleton<GameManager>.Instance.GameMode.PlayerKilled(this._linkedPlayer, sourceData);
-        BitStream bitStream2 = new BitStream(false);
-        bitStream2.WriteBoolean(true);
-        bitStream2.WriteQuaternion(Quaternion.identity);
-        this.OfflinePlayerInventory.WriteItemsToStream(bitStream2);
+        BitStream stateStream = new BitStream(false);
+        stateStream.WriteBoolean(true);
+        stateStream.WriteQuaternion(Quaternion.identity);
+        this.OfflinePlayerInventory.WriteItemsToStream(stateStream);
         // The slot is the sleeper's own, read when it was linked or loaded from the save.
-        bitStream2.WriteInt32(this._equippedSlot);
-        this.OfflinePlayerStats.WriteSaveData(bitStream2);
-        this._linkedPlayer.PlayerStateByes = bitStream2._data;
+        stateStream.WriteInt32(this._equippedSlot);
+        this.OfflinePlayerStats.WriteSaveData(stateStream);
+        this._linkedPlayer.PlayerStateByes = stateStream._data;
         this._linkedPlayer.Sleeper = null;
         // Items are cleared only after they have been written into the new state. Reversing these
         // steps would lose the gear.
@@ -140,38 +138,38 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
         }
         if (identity.Sleeper.Hidden)
         {
-            SleeperServer sleeper = identity.Sleeper;
+            SleeperServer hiddenSleeper = identity.Sleeper;
             identity.Sleeper = null;
-            Singleton<HNetworkManager>.Instance.NetDestroy(sleeper.networkView);
+            Singleton<HNetworkManager>.Instance.NetDestroy(hiddenSleeper.networkView);
             return;
         }
-        SleeperServer sleeper2 = identity.Sleeper;
-        Inventory offlinePlayerInventory = sleeper2.OfflinePlayerInventory;
-        EntityStats offlinePlayerStats = sleeper2.OfflinePlayerStats;
-        if (PhysicsHelpers.IsPlayerMachineOverlap(sleeper2.transform.position))
+        SleeperServer sleeper = identity.Sleeper;
+        Inventory offlinePlayerInventory = sleeper.OfflinePlayerInventory;
+        EntityStats offlinePlayerStats = sleeper.OfflinePlayerStats;
+        if (PhysicsHelpers.IsPlayerMachineOverlap(sleeper.transform.position))
         {
             string message = "Machine overlap (likely c4) detected for {0} {1}.\nKilling on spawn.";
-            object[] array = new object[2];
-            array[0] = identity.Name;
-            array[1] = identity.SteamId.m_SteamID.ToString();
-            Debug.LogWarningFormat(message, array);
+            object[] formatArgs = new object[2];
+            formatArgs[0] = identity.Name;
+            formatArgs[1] = identity.SteamId.m_SteamID.ToString();
+            Debug.LogWarningFormat(message, formatArgs);
             // A lethal amount is subtracted so the player spawns dead.
             offlinePlayerStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health).AddValue(-1E+12f, EntityEffectSourceData.None, false, false);
         }
         BitStream bitStream = new BitStream(false);
         // False means a position follows, so the player spawns where the sleeper lay.
         bitStream.WriteBoolean(false);
-        bitStream.WriteVector3(sleeper2.transform.position);
-        bitStream.WriteQuaternion(sleeper2.transform.rotation);
+        bitStream.WriteVector3(sleeper.transform.position);
+        bitStream.WriteQuaternion(sleeper.transform.rotation);
         offlinePlayerInventory.WriteItemsToStream(bitStream);
         // Cleared after writing so the items exist only in the player state, not on the destroyed
         // sleeper.
         InventoryUtilities.ClearItems(offlinePlayerInventory, false, 0, 500);
-        bitStream.WriteInt32(sleeper2._equippedSlot);
+        bitStream.WriteInt32(sleeper._equippedSlot);
         offlinePlayerStats.WriteSaveData(bitStream);
         identity.PlayerStateByes = bitStream._data;
         identity.Sleeper = null;
-        Singleton<HNetworkManager>.Instance.NetDestroy(sleeper2.networkView);
+        Singleton<HNetworkManager>.Instance.NetDestroy(sleeper.networkView);
     }
 
     public static void CreateSleeper(NetworkInstantiateConfig sleeperInstantiateConfig, PlayerIdentity identity, Vector3 position, Quaternion rotation)
@@ -182,15 +180,15 @@ public class SleeperServer : HurtMonoBehavior, IComponentSerializable
             Debug.LogError(string.Format("trying to create a sleeper for {0} when one already exists!", identity.SteamId));
             return;
         }
-        GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(sleeperInstantiateConfig, position, rotation, GameManager.GetSceneTime(), ushort.MaxValue);
-        SleeperServer component = gameObject.GetComponent<SleeperServer>();
-        if (component == null)
+        GameObject sleeperObject = Singleton<HNetworkManager>.Instance.NetInstantiate(sleeperInstantiateConfig, position, rotation, GameManager.GetSceneTime(), ushort.MaxValue);
+        SleeperServer sleeper = sleeperObject.GetComponent<SleeperServer>();
+        if (sleeper == null)
         {
-            Singleton<HNetworkManager>.Instance.NetDestroy(gameObject.HNetworkView());
+            Singleton<HNetworkManager>.Instance.NetDestroy(sleeperObject.HNetworkView());
             Debug.LogError("SleeperCrate component not found on sleeper prefab");
             return;
         }
-        component.SetLinkedPlayer(identity);
+        sleeper.SetLinkedPlayer(identity);
     }
 
     public static SleeperServer GetSleeper(PlayerIdentity identity)
