@@ -34,11 +34,11 @@ public class SoundFalloffProfile : ScriptableObject
             {
                 // 0.025 × 40 reaches 1, but the loop stops at 39, so the last step is t = 0.975.
                 float t = 0.025f * i;
-                float num3 = Mathf.Lerp(this.MinDistance, this.MaxDistance, t);
+                float distance = Mathf.Lerp(this.MinDistance, this.MaxDistance, t);
                 // Square of −log10 over a range from 0.1 to 1. For example, t = 0 gives 1 and t =
                 // 0.5 gives about 0.067.
-                float num4 = Mathf.Pow(-Mathf.Log(Mathf.Lerp(0.1f, 1f, t), 10f), 2f);
-                this._curve.AddKey(num3, num4);
+                float volume = Mathf.Pow(-Mathf.Log(Mathf.Lerp(0.1f, 1f, t), 10f), 2f);
+                this._curve.AddKey(distance, volume);
             }
             // Drops to silence just past MaxDistance.
             this._curve.AddKey(this.MaxDistance + 0.01f, 0f);
