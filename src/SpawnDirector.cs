@@ -72,11 +72,11 @@ public class SpawnDirector : LevelSingleton<SpawnDirector>, IActivityConsumer, I
         if (clearLevel)
         {
             List<int> cells = new List<int>();
-            foreach (KeyValuePair<int, float> item in Data.LevelMap)
+            foreach (KeyValuePair<int, float> entry in Data.LevelMap)
             {
-                if (rect.Contains(PainterGridManager.GetCellCenter(item.Key)))
+                if (rect.Contains(PainterGridManager.GetCellCenter(entry.Key)))
                 {
-                    cells.Add(item.Key);
+                    cells.Add(entry.Key);
                 }
             }
             for (int j = 0; j < cells.Count; j++)
@@ -96,34 +96,34 @@ public class SpawnDirector : LevelSingleton<SpawnDirector>, IActivityConsumer, I
         {
             // Configurations are matched by their Object reference; an unmatched one is added as
             // is, so the director then shares that instance with the caller.
-            SpawnConfiguration item = Data.Spawns.Find(configuration => configuration.Object == element.Object);
-            if (item == null)
+            SpawnConfiguration existing = Data.Spawns.Find(configuration => configuration.Object == element.Object);
+            if (existing == null)
             {
                 Data.Spawns.Add(element);
             }
             else
             {
-                List<int> cellsToRemove = null;
+                List<int> incomingCells = null;
                 lock (element.CellSpawnRates)
                 {
-                    cellsToRemove = element.CellSpawnRates.GetKeys();
+                    incomingCells = element.CellSpawnRates.GetKeys();
                 }
-                if (cellsToRemove != null)
+                if (incomingCells != null)
                 {
-                    for (int i = 0; i < cellsToRemove.Count; i++)
+                    for (int i = 0; i < incomingCells.Count; i++)
                     {
                         // Incoming rates overwrite existing ones per cell; cells the incoming
                         // configuration lacks keep their current rates.
-                        item.CellSpawnRates[cellsToRemove[i]] = element.CellSpawnRates[cellsToRemove[i]];
+                        existing.CellSpawnRates[incomingCells[i]] = element.CellSpawnRates[incomingCells[i]];
                     }
                 }
             }
         }
         if (levelMapping != null)
         {
-            foreach (KeyValuePair<int, float> item in levelMapping)
+            foreach (KeyValuePair<int, float> entry in levelMapping)
             {
-                Data.LevelMap[item.Key] = item.Value;
+                Data.LevelMap[entry.Key] = entry.Value;
             }
         }
         Debug.Log("Set spawn rect " + rect);
@@ -152,9 +152,9 @@ public class SpawnDirector : LevelSingleton<SpawnDirector>, IActivityConsumer, I
 
         Vector3 pos = point.transform.position;
         int cell = PainterGridManager.GetCell(pos);
-        CellSpawnRecord c = sc.GetCell(cell);
+        CellSpawnRecord cellRecord = sc.GetCell(cell);
         // Each registered point in the same painter cell raises that cell's density by one.
-        c.Density++;
+        cellRecord.Density++;
     }
 
     void Awake()
@@ -272,13 +272,13 @@ public class SpawnDirector : LevelSingleton<SpawnDirector>, IActivityConsumer, I
 
         // The loop runs once, matching CellsPerPlayerActivityCell of 1, so only offset index 0 is
         // applied.
-        for (int i = 0; i < 1; i++)
+        for (int i = 0; i < CellsPerPlayerActivityCell; i++)
         {
             Vector3 offset = SpawnUtilities.GetGridOffset(i) * PainterGridManager.GRID_SIZE;
-            int pos = PainterGridManager.GetCell(spawnPosition + offset);
+            int spawnCell = PainterGridManager.GetCell(spawnPosition + offset);
             for (int j = 0; j < Data.Spawns.Count; j++)
             {
-                Data.Spawns[j].ActivateCell(pos);
+                Data.Spawns[j].ActivateCell(spawnCell);
             }
         }
     }
@@ -288,13 +288,13 @@ public class SpawnDirector : LevelSingleton<SpawnDirector>, IActivityConsumer, I
         var activityPosition = Singleton<PlayerActivityGrid>.Instance.GridManager.GetCellCenter(cell.Cell).x0z(0);
         var spawnPosition = PainterGridManager.GetCellCenter(activityPosition).x0z(0);
 
-        for (int i = 0; i < 1; i++)
+        for (int i = 0; i < CellsPerPlayerActivityCell; i++)
         {
             Vector3 offset = SpawnUtilities.GetGridOffset(i) * PainterGridManager.GRID_SIZE;
-            int pos = PainterGridManager.GetCell(spawnPosition + offset);
+            int spawnCell = PainterGridManager.GetCell(spawnPosition + offset);
             for (int j = 0; j < Data.Spawns.Count; j++)
             {
-                Data.Spawns[j].DeActivateCell(pos);
+                Data.Spawns[j].DeActivateCell(spawnCell);
             }
         }
     }
