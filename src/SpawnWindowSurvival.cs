@@ -137,8 +137,7 @@ public class SpawnWindowSurvival : SpawnWindowBase {
                 // seconds.
                 _timeSpawnAvailable = Time.time + (deathTime - (float)uLink.NetworkTime.serverTime);
 
-                var spawnName = LocalizationUtilities.TryTranslation(stream.ReadString());
-                _spawnName = spawnName;
+                _spawnName = LocalizationUtilities.TryTranslation(stream.ReadString());
             } else {
                 // Without a bed spawn the buyback fields are reset so UpdateButtons hides both bed
                 // and buyback buttons.
@@ -161,18 +160,18 @@ public class SpawnWindowSurvival : SpawnWindowBase {
     private void UpdateButtons() {
 
         if (_hasSpawn) {
-            float roundedTimeLeft = _timeSpawnAvailable - Time.time;
+            float timeLeft = _timeSpawnAvailable - Time.time;
             BedSpawnButton.gameObject.SetActive(true);
 
             // Once the countdown reaches zero, the bed button is enabled and buyback is no longer
             // offered.
-            if (roundedTimeLeft <= 0) {
+            if (timeLeft <= 0) {
                 BedSpawnButton.GetComponentInChildren<Text>().text = _spawnName;
                 BuybackButton.gameObject.SetActive(false);
                 BedSpawnButton.interactable                        = true;
             } else {
                     
-                string seconds = LocalizationUtilities.TryTranslation("Misc/SecondsFormat").SafeFormat(Mathf.RoundToInt(roundedTimeLeft));
+                string seconds = LocalizationUtilities.TryTranslation("Misc/SecondsFormat").SafeFormat(Mathf.RoundToInt(timeLeft));
                 BedSpawnButton.GetComponentInChildren<Text>().text = _spawnName + " (" + seconds + ")";
 
                 BuybackButton.gameObject.SetActive(true);
@@ -182,15 +181,15 @@ public class SpawnWindowSurvival : SpawnWindowBase {
                 if (_amberStock >= 0) {
                     // The cost is based on the seconds still left, so it changes as the countdown
                     // runs down.
-                    var buybackCost = BedMachineServer.CalculateBuybackCost(roundedTimeLeft);
+                    var buybackCost = BedMachineServer.CalculateBuybackCost(timeLeft);
 
-                    var text = string.Format("{0}: {1}/{2} {3}",
+                    var buybackLabel = string.Format("{0}: {1}/{2} {3}",
                                              LocalizationUtilities.TryTranslation("UI/Buyback"), _amberStock,
                                              buybackCost,
                                              LocalizationUtilities.TryTranslation(Singleton<RuntimeAssetManager>
                                                                                      .Instance.RefList.AmberItem
                                                                                      .GetNameKey()));
-                    BuybackButton.GetComponentInChildren<Text>().text = text;
+                    BuybackButton.GetComponentInChildren<Text>().text = buybackLabel;
                     // The button stays visible but disabled when the player cannot afford it.
                     BuybackButton.interactable                        = buybackCost <= _amberStock;
                 } else {
