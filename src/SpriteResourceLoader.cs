@@ -19,9 +19,8 @@ public static class SpriteResourceLoader
 
     public static void Initialize()
     {
-        var gm = Singleton<GameManager>.Instance;
         // The Clear delegate is created once and reused for every subscription.
-        gm.OnGameReset += _boundClear ?? (_boundClear = Clear);
+        Singleton<GameManager>.Instance.OnGameReset += _boundClear ?? (_boundClear = Clear);
         LoadDefaultAssets();
     }
 
