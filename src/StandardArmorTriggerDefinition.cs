@@ -5,16 +5,16 @@ public class StandardArmorTriggerDefinition : FluidDerivativeTriggerDefinition
 {
 	public StandardArmorTriggerDefinition Clone()
 	{
-		StandardArmorTriggerDefinition obj = new StandardArmorTriggerDefinition();
+		StandardArmorTriggerDefinition clone = new StandardArmorTriggerDefinition();
 		
-		obj.EffectKey = this.EffectKey;
-		obj.ApplyPositive = this.ApplyPositive;
-		obj.ApplyNegative = this.ApplyNegative;
-		obj.EffectRangeMin = this.EffectRangeMin;
-		obj.EffectRangeMax = this.EffectRangeMax;
-		obj.IsActive = this.IsActive;
+		clone.EffectKey = this.EffectKey;
+		clone.ApplyPositive = this.ApplyPositive;
+		clone.ApplyNegative = this.ApplyNegative;
+		clone.EffectRangeMin = this.EffectRangeMin;
+		clone.EffectRangeMax = this.EffectRangeMax;
+		clone.IsActive = this.IsActive;
 		
-		return obj;					
+		return clone;					
 	}
 
 	/// <summary>
