@@ -433,8 +433,7 @@ public class StandardEntityFluidEffect : EntityFluidEffectBase, IEntityFluidEffe
         }
 
         // Returned as a fraction of the range, e.g. +25 on a 0-100 stat gives 0.25.
-        float actualRelativeValue = relativeValue / (MaxValue - MinValue);
-        return actualRelativeValue;
+        return relativeValue / (MaxValue - MinValue);
     }
 
     public override float GetVelocity(bool recalc = true)
@@ -799,8 +798,7 @@ public class StandardEntityFluidEffect : EntityFluidEffectBase, IEntityFluidEffe
     {
         StringBuilder stringBuilder = new StringBuilder();
 
-        float value = GetValue();
-        return stringBuilder.Append(value.ToString()).ToString();
+        return stringBuilder.Append(GetValue().ToString()).ToString();
     }
 
 
