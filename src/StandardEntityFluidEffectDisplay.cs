@@ -25,46 +25,46 @@ public class StandardEntityFluidEffectDisplay : StandardEntityFluidEffect, IFlui
 
 	public override IEntityFluidEffect Clone()
 	{
-		StandardEntityFluidEffectDisplay obj = new StandardEntityFluidEffectDisplay();
+		StandardEntityFluidEffectDisplay clone = new StandardEntityFluidEffectDisplay();
 
-		obj.Icon = Icon;
-    obj.Color = Color;
-    obj.DangerMin = DangerMin;
-		obj.DangerMax = DangerMax;
-		obj.DisplayInCharacterWindow = DisplayInCharacterWindow;
-		obj.DisplayInStatBar = DisplayInStatBar;
-		obj.DefaultValue = DefaultValue;
-		obj.DefaultVelocity = DefaultVelocity;
-		obj.MinValue = MinValue;
-		obj.MaxValue = MaxValue;
-		obj.MinVelocity = MinVelocity;
-		obj.MaxVelocity = MaxVelocity;
-		obj.ResetOnSpawn = ResetOnSpawn;
-		obj.VelocityStat = VelocityStat;
+		clone.Icon = Icon;
+    clone.Color = Color;
+    clone.DangerMin = DangerMin;
+		clone.DangerMax = DangerMax;
+		clone.DisplayInCharacterWindow = DisplayInCharacterWindow;
+		clone.DisplayInStatBar = DisplayInStatBar;
+		clone.DefaultValue = DefaultValue;
+		clone.DefaultVelocity = DefaultVelocity;
+		clone.MinValue = MinValue;
+		clone.MaxValue = MaxValue;
+		clone.MinVelocity = MinVelocity;
+		clone.MaxVelocity = MaxVelocity;
+		clone.ResetOnSpawn = ResetOnSpawn;
+		clone.VelocityStat = VelocityStat;
 
 		// The trigger lists are rebuilt with cloned entries, so editing the copy's triggers does
 		// not affect this effect.
-		obj.FluidDerivativeTriggers.Clear();
+		clone.FluidDerivativeTriggers.Clear();
 		for (int i = 0; i < FluidDerivativeTriggers.Count; i++)
 		{
-			obj.FluidDerivativeTriggers.Add(FluidDerivativeTriggers[i].TryClone());
+			clone.FluidDerivativeTriggers.Add(FluidDerivativeTriggers[i].TryClone());
 		}
 
-		obj.FluidEventTriggerDefinitions.Clear();
+		clone.FluidEventTriggerDefinitions.Clear();
 		for (int i = 0; i < FluidEventTriggerDefinitions.Count; i++)
 		{
-			obj.FluidEventTriggerDefinitions.Add(FluidEventTriggerDefinitions[i].TryClone());
+			clone.FluidEventTriggerDefinitions.Add(FluidEventTriggerDefinitions[i].TryClone());
 		}
 
-		obj.TriggerGroups.Clear();
+		clone.TriggerGroups.Clear();
 		for (int i = 0; i < TriggerGroups.Count; i++)
 		{
-			obj.TriggerGroups.Add(TriggerGroups[i].TryClone());
+			clone.TriggerGroups.Add(TriggerGroups[i].TryClone());
 		}
 
-		obj.EffectKey = EffectKey;
+		clone.EffectKey = EffectKey;
 
-		return obj;
+		return clone;
 	}
 
   /// <summary>
