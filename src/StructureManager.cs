@@ -546,8 +546,7 @@ public abstract class StructureManager : SlowUpdaterRefTracked<StructureManager>
             return null;
         }
 
-        var collider = structureManager.Collider;
-        return collider.GetAttachmentDataFromTri(meshCollider, (int)raycastHit.TriangleIndex);
+        return structureManager.Collider.GetAttachmentDataFromTri(meshCollider, raycastHit.TriangleIndex);
     }
 
     public float GetBuildLimitCost(EStructureCostType type)
