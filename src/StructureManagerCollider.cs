@@ -95,11 +95,11 @@ public class StructureManagerCollider : HurtMonoBehavior, IStructureComponent, I
             // Merges into submesh 0 and bakes each entry's transform. This keeps the triangle
             // order equal to the ColliderData order that GetAttachmentDataFromTri relies on.
             meshCollider.sharedMesh.CombineMeshes(combineInstances, true, true);
-            Mesh temp2 = meshCollider.sharedMesh;
+            Mesh combinedMesh = meshCollider.sharedMesh;
             // The shared mesh is cleared and reassigned so the collider picks up the new geometry
             // instead of the old cooked shape.
             meshCollider.sharedMesh = null;
-            meshCollider.sharedMesh = temp2;
+            meshCollider.sharedMesh = combinedMesh;
         }
         RecalculateComplexityCache();
         // The navmesh carve is refreshed only on the server and never on forced rebuilds.
@@ -302,11 +302,11 @@ public class StructureManagerCollider : HurtMonoBehavior, IStructureComponent, I
             // The matrix is world transform minus this object's position, with no rotation or
             // scale. Chunk objects sit at local zero, so this matches only if the structure root
             // is not rotated or scaled.
-            Matrix4x4 transform = Matrix4x4.TRS(-this.transform.position, Quaternion.identity, Vector3.one) * meshColliders[i].transform.localToWorldMatrix;
+            Matrix4x4 meshMatrix = Matrix4x4.TRS(-this.transform.position, Quaternion.identity, Vector3.one) * meshColliders[i].transform.localToWorldMatrix;
             OriginalColliderMeshData colliderMeshData = new OriginalColliderMeshData
             {
                 Mesh = new ConstructionMesh(mesh),
-                Transform = transform,
+                Transform = meshMatrix,
                 ChunkIndex = colliderChunk.ChunkIndex,
                 AttachmentData = attachmentData,
                 GridPos = colliderChunk.GridPos,
