@@ -99,10 +99,10 @@ public class StructureManagerProxy : StructureManager
 		{
             _lastAuthCheck = Time.time;
 			_isAuth = stream.ReadBoolean();
-			byte num = stream.ReadByte();
+			byte attachmentCount = stream.ReadByte();
 			// A count of zero means no initial attachments. Commands that were already buffered
 			// are processed right away.
-			if (num == 0)
+			if (attachmentCount == 0)
 			{
 				ProcessCommandBuffer();
 				return;
@@ -112,7 +112,7 @@ public class StructureManagerProxy : StructureManager
 			// for example through EndBatchModeRPC.
 			BeginBatchMode(false);
 			// The loop counter is a byte, so at most 255 attachments can come in one message.
-			for (byte i = 0; i < num; i++)
+			for (byte i = 0; i < attachmentCount; i++)
 			{
 				byte index = stream.ReadByte();
                 ConstructionAttachmentIdentifier prefabId = Singleton<ConstructionAttachmentManager>.Instance.GetIdentifierFromIndex(index);
