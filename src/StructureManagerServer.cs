@@ -419,8 +419,7 @@ public class StructureManagerServer : StructureManager, ILateUpdateCallback
         if (!ConstructionManager.Instance.AttachmentPoints[AttachmentPointTypeManager.Get("RemovalPoint")].ContainsKey(removalKey))
         {
             Debug.LogError("No removal point found at " + queriedPosition);
-            Vector3 pos = queriedPosition;
-            DebugHelper.DrawCube(pos, Vector3.one * 0.125f, Quaternion.identity, Color.red, 500);
+            DebugHelper.DrawCube(queriedPosition, Vector3.one * 0.125f, Quaternion.identity, Color.red, 500);
             return false;
         }
         // Zero health removes the piece, with no refund, and plays the destruction effect instead
