@@ -201,15 +201,15 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
         }
         // Disposal removes the chunk from every attachment mapping and grid list, so it is never
         // picked up for new pieces again.
-        var enumerator = _attachmentRenderMapping.GetEnumerator();
-        while(enumerator.MoveNext())
+        var mappingEnumerator = _attachmentRenderMapping.GetEnumerator();
+        while(mappingEnumerator.MoveNext())
         {
-            enumerator.Current.Value.Remove(originalRenderChunk);
+            mappingEnumerator.Current.Value.Remove(originalRenderChunk);
         }
-        var enumerator2 = _meshOriginals.GetEnumerator();
-        while(enumerator2.MoveNext())
+        var gridEnumerator = _meshOriginals.GetEnumerator();
+        while(gridEnumerator.MoveNext())
         {
-            enumerator2.Current.Value.Remove(originalRenderChunk);
+            gridEnumerator.Current.Value.Remove(originalRenderChunk);
         }
         _dirtyMeshes.Remove(originalRenderChunk);
         Destroy(originalRenderChunk.MeshFilter.sharedMesh);
@@ -274,17 +274,17 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
         }
         for (var i = 0; i < originalsList.Count; i++)
         {
-            var originalMeshData = originalsList[i];
+            var renderChunk = originalsList[i];
             List<OriginalRenderMeshData> attachmentMeshDatas = attachmentData.MeshRendererAttachments;
             for (int j = 0; j < attachmentMeshDatas.Count; j++)
             {
                 // VertCount is not reduced when a piece is removed, so a chunk can fill up earlier
                 // than its real vertex count would suggest.
-                originalMeshData.RenderData.Remove(attachmentMeshDatas[j]);
+                renderChunk.RenderData.Remove(attachmentMeshDatas[j]);
             }
-            if (!_dirtyMeshes.Contains(originalMeshData))
+            if (!_dirtyMeshes.Contains(renderChunk))
             {
-                _dirtyMeshes.Add(originalMeshData);
+                _dirtyMeshes.Add(renderChunk);
             }
         }
         _attachmentRenderMapping.Remove(attachmentData);
@@ -298,12 +298,12 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
         {
             Debug.LogError("Attachment Render Mapping already contained AttachmentData!");
         }
-        var values = new List<OriginalRenderChunk>();
+        var renderChunks = new List<OriginalRenderChunk>();
         for (var i = 0; i < meshFilters.Length; i++)
         {
             var filter = meshFilters[i];
-            var originalMeshData = GetRenderChunk(attachmentData.ObjectPosition, attachmentData.Prefab.GetMaterialFromFilter(filter));
-            if (originalMeshData == null)
+            var renderChunk = GetRenderChunk(attachmentData.ObjectPosition, attachmentData.Prefab.GetMaterialFromFilter(filter));
+            if (renderChunk == null)
                 continue;
             Mesh mesh = filter.sharedMesh;
             // The offset by the structure's position makes the combined mesh local, since chunk
@@ -318,46 +318,46 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
             var meshData = new OriginalRenderMeshData{
                 ConstructionMesh = new ConstructionMesh(mesh),
                 Transform = localToWorldMatrix,
-                ChunkIndex = originalMeshData.ChunkIndex,
+                ChunkIndex = renderChunk.ChunkIndex,
                 AttachmentData = attachmentData,
-                GridPos = originalMeshData.GridPos
+                GridPos = renderChunk.GridPos
             };
-            originalMeshData.RenderData.Add(meshData);
+            renderChunk.RenderData.Add(meshData);
             attachmentData.MeshRendererAttachments.Add(meshData);
-            originalMeshData.VertCount += meshData.ConstructionMesh.VertexCount;
-            if (!_dirtyMeshes.Contains(originalMeshData))
+            renderChunk.VertCount += meshData.ConstructionMesh.VertexCount;
+            if (!_dirtyMeshes.Contains(renderChunk))
             {
-                _dirtyMeshes.Add(originalMeshData);
+                _dirtyMeshes.Add(renderChunk);
             }
-            values.Add(originalMeshData);
+            renderChunks.Add(renderChunk);
         }
-        _attachmentRenderMapping[attachmentData] = values;
+        _attachmentRenderMapping[attachmentData] = renderChunks;
         Rebuild();
     }
 
     public OriginalRenderChunk GetRenderChunk(Vector3 position, Material material)
     {
         GridPos3 gridPos = GetGridPos(position);
-        List<OriginalRenderChunk> originalMeshData;
-        if (!_meshOriginals.TryGetValue(gridPos, out originalMeshData))
+        List<OriginalRenderChunk> gridChunks;
+        if (!_meshOriginals.TryGetValue(gridPos, out gridChunks))
         {
             _meshOriginals[gridPos] = new List<OriginalRenderChunk>();
-            originalMeshData = _meshOriginals[gridPos];
+            gridChunks = _meshOriginals[gridPos];
         }
         // A chunk is reused only when its material matches and it holds fewer than 10,000 counted
         // vertices; otherwise a new chunk is made.
-        for (var i = originalMeshData.Count - 1; i >= 0; i--)
+        for (var i = gridChunks.Count - 1; i >= 0; i--)
         {
-            var originalRenderChunk = originalMeshData[i];
-            if (originalRenderChunk.Material == material && originalRenderChunk.VertCount < 10000)
+            var originalRenderChunk = gridChunks[i];
+            if (originalRenderChunk.Material == material && originalRenderChunk.VertCount < ChunkMaxVerts)
             {
                 return originalRenderChunk;
             }
         }
-        return CreateNewRenderChunk(material, gridPos, originalMeshData);
+        return CreateNewRenderChunk(material, gridPos, gridChunks);
     }
 
-    private OriginalRenderChunk CreateNewRenderChunk(Material material, GridPos3 gridPos,List<OriginalRenderChunk> originalMeshData)
+    private OriginalRenderChunk CreateNewRenderChunk(Material material, GridPos3 gridPos,List<OriginalRenderChunk> gridChunks)
     {
         // A null material falls back to the error material. If that is also null, the mesh is
         // skipped.
@@ -370,19 +370,19 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
                 return null;
             }
         }
-        var chunkIndex = originalMeshData.Count;
-        var gameObject = new GameObject("RenderObject_" + gridPos + "_" + material.name);
+        var chunkIndex = gridChunks.Count;
+        var chunkObject = new GameObject("RenderObject_" + gridPos + "_" + material.name);
         // Every render chunk is placed on layer 22.
-        gameObject.gameObject.layer = 22;
-        gameObject.transform.SetParent(transform);
-        gameObject.transform.localPosition = Vector3.zero;
-        var meshFilter = gameObject.AddComponent<MeshFilter>();
+        chunkObject.gameObject.layer = 22;
+        chunkObject.transform.SetParent(transform);
+        chunkObject.transform.localPosition = Vector3.zero;
+        var meshFilter = chunkObject.AddComponent<MeshFilter>();
         meshFilter.sharedMesh = new Mesh();                 
         meshFilter.sharedMesh.RecalculateBounds();
-        var meshRenderer = gameObject.AddComponent<MeshRenderer>();
+        var meshRenderer = chunkObject.AddComponent<MeshRenderer>();
         meshRenderer.sharedMaterial = material;
         var renderData = new RenderMeshData(new ConstructionMesh(meshFilter.sharedMesh), Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one), material);
-        var originalMesh = new OriginalRenderChunk
+        var renderChunk = new OriginalRenderChunk
         {
             RenderData = new List<OriginalRenderMeshData>(),
             ChunkIndex = chunkIndex,
@@ -392,20 +392,19 @@ public class StructureRenderer : HurtMonoBehavior, IStructureComponent, IStructu
             MeshFilter = meshFilter
         };
         CombinedMeshes.Add(renderData);
-        originalMeshData.Add(originalMesh);
+        gridChunks.Add(renderChunk);
         if (OnRenderChunkCreated != null)
         {
-            OnRenderChunkCreated(originalMesh);
+            OnRenderChunkCreated(renderChunk);
         }
-        return originalMesh;
+        return renderChunk;
     }
 
     public void OnNetDestroy()
     {
         for (var i = 0; i < CombinedMeshes.Count; i++)
         {
-            var mesh = CombinedMeshes[i];
-            Destroy(mesh.ConstructionMesh.Mesh);
+            Destroy(CombinedMeshes[i].ConstructionMesh.Mesh);
         }
         CombinedMeshes.Clear();
         _dirtyMeshes.Clear();
