@@ -30,35 +30,35 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 		{
 			// The weights are not normalized, so an empty Stack gives 0 and weights summing to 2
 			// double the blended value.
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Size * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Size * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> sizeModifier in SizeModifiers)
 			{
-				SkyboxModifier<float> key2 = sizeModifier.Key;
-				float value2 = sizeModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = sizeModifier.Key;
+				float modifierWeight = sizeModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
 					// Add terms scale by weight: a +0.2 modifier at weight 0.5 adds 0.1.
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
 					// Weight lerps the factor toward full scaling: a factor of 1 with a x0.5
 					// modifier at weight 0.5 becomes 0.75. A weight above 1 extrapolates past the
 					// modifier value.
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
 			// Add is applied before Multiply, so the factor also scales added amounts: (2 + 1) *
 			// 0.5 = 1.5. Size never falls below 1 even when Stack is empty.
-			return Mathf.Clamp((num + num3) * num2, 1f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 1f, float.MaxValue);
 		}
 	}
 
@@ -66,31 +66,31 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Opacity * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Opacity * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> opacityModifier in OpacityModifiers)
 			{
-				SkyboxModifier<float> key2 = opacityModifier.Key;
-				float value2 = opacityModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = opacityModifier.Key;
+				float modifierWeight = opacityModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
 			// Opacity, Coverage, Sharpness, Attenuation and Saturation are clamped to 0..1, so any
 			// excess beyond that range from summed weights is lost.
-			return Mathf.Clamp((num + num3) * num2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -98,29 +98,29 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Coverage * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Coverage * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> coverageModifier in CoverageModifiers)
 			{
-				SkyboxModifier<float> key2 = coverageModifier.Key;
-				float value2 = coverageModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = coverageModifier.Key;
+				float modifierWeight = coverageModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return Mathf.Clamp((num + num3) * num2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -128,29 +128,29 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Sharpness * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Sharpness * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> sharpnessModifier in SharpnessModifiers)
 			{
-				SkyboxModifier<float> key2 = sharpnessModifier.Key;
-				float value2 = sharpnessModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = sharpnessModifier.Key;
+				float modifierWeight = sharpnessModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return Mathf.Clamp((num + num3) * num2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -158,29 +158,29 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Attenuation * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Attenuation * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> attenuationModifier in AttenuationModifiers)
 			{
-				SkyboxModifier<float> key2 = attenuationModifier.Key;
-				float value2 = attenuationModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = attenuationModifier.Key;
+				float modifierWeight = attenuationModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return Mathf.Clamp((num + num3) * num2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -188,29 +188,29 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Saturation * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Saturation * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> saturationModifier in SaturationModifiers)
 			{
-				SkyboxModifier<float> key2 = saturationModifier.Key;
-				float value2 = saturationModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = saturationModifier.Key;
+				float modifierWeight = saturationModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return Mathf.Clamp((num + num3) * num2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -218,30 +218,30 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Scattering * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Scattering * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> scatteringModifier in ScatteringModifiers)
 			{
-				SkyboxModifier<float> key2 = scatteringModifier.Key;
-				float value2 = scatteringModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = scatteringModifier.Key;
+				float modifierWeight = scatteringModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
 			// Scattering and Brightness have only a lower bound of 0.
-			return Mathf.Clamp((num + num3) * num2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -249,29 +249,29 @@ public class TOD_CloudParametersStack : SkyboxStackBase<TOD_CloudParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_CloudParameters, float> item in Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_CloudParameters, float> entry in Stack)
 			{
-				TOD_CloudParameters key = item.Key;
-				float value = item.Value;
-				num += key.Brightness * value;
+				TOD_CloudParameters parameters = entry.Key;
+				float weight = entry.Value;
+				blended += parameters.Brightness * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> brightnessModifier in BrightnessModifiers)
 			{
-				SkyboxModifier<float> key2 = brightnessModifier.Key;
-				float value2 = brightnessModifier.Value;
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = brightnessModifier.Key;
+				float modifierWeight = brightnessModifier.Value;
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return Mathf.Clamp((num + num3) * num2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 

@@ -42,198 +42,198 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 	{
 		// Starting from clear means an empty stack yields black with zero alpha before any
 		// modifiers are applied.
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.SunColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.SunColor.Evaluate(t) * weight;
 		}
 		// The multiply factor starts at white (identity), and additive offsets start at zero, so
 		// an empty modifier map leaves the blend unchanged.
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> sunColorModifier in SunColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = sunColorModifier.Key;
-			float value2 = SunColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = sunColorModifier.Key;
+			float modifierWeight = SunColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
 				// Each multiply modifier moves the factor toward factor * Value by its weight.
 				// With Value 0.5 and weight 0.5 the factor becomes 0.75. Weight 0 has no effect,
 				// and weights above 1 overshoot.
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
 		// Additive offsets are added before the factor is applied, so multiply modifiers also
 		// scale them. Base 0.4 plus offset 0.2, times 0.5, gives 0.3.
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color LightColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.LightColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.LightColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> lightColorModifier in LightColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = lightColorModifier.Key;
-			float value2 = LightColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = lightColorModifier.Key;
+			float modifierWeight = LightColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color RayColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.RayColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.RayColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> rayColorModifier in RayColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = rayColorModifier.Key;
-			float value2 = RayColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = rayColorModifier.Key;
+			float modifierWeight = RayColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color SkyColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.SkyColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.SkyColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> skyColorModifier in SkyColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = skyColorModifier.Key;
-			float value2 = SkyColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = skyColorModifier.Key;
+			float modifierWeight = SkyColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color CloudColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.CloudColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.CloudColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> cloudColorModifier in CloudColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = cloudColorModifier.Key;
-			float value2 = CloudColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = cloudColorModifier.Key;
+			float modifierWeight = CloudColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color FogColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.FogColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.FogColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> fogColorModifier in FogColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = fogColorModifier.Key;
-			float value2 = FogColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = fogColorModifier.Key;
+			float modifierWeight = FogColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	public Color AmbientColorEvaluate(float t)
 	{
-		Color color = Color.clear;
-		foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+		Color blended = Color.clear;
+		foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 		{
-			TOD_DayParameters key = item.Key;
-			float value = base.Stack[key];
-			color += key.AmbientColor.Evaluate(t) * value;
+			TOD_DayParameters parameters = entry.Key;
+			float weight = base.Stack[parameters];
+			blended += parameters.AmbientColor.Evaluate(t) * weight;
 		}
-		Color white = Color.white;
-		Color color2 = new Color(0f, 0f, 0f, 0f);
+		Color factor = Color.white;
+		Color added = new Color(0f, 0f, 0f, 0f);
 		foreach (KeyValuePair<SkyboxModifier<Color>, float> ambientColorModifier in AmbientColorModifiers)
 		{
-			SkyboxModifier<Color> key2 = ambientColorModifier.Key;
-			float value2 = AmbientColorModifiers[key2];
-			if (key2.Type == SkyboxModifierType.Add)
+			SkyboxModifier<Color> modifier = ambientColorModifier.Key;
+			float modifierWeight = AmbientColorModifiers[modifier];
+			if (modifier.Type == SkyboxModifierType.Add)
 			{
-				color2 += key2.Value * value2;
+				added += modifier.Value * modifierWeight;
 			}
-			else if (key2.Type == SkyboxModifierType.Multiply)
+			else if (modifier.Type == SkyboxModifierType.Multiply)
 			{
-				white = Color.Lerp(white, white * key2.Value, value2);
+				factor = Color.Lerp(factor, factor * modifier.Value, modifierWeight);
 			}
 		}
-		return (color + color2) * white;
+		return (blended + added) * factor;
 	}
 
 	/// <summary>
@@ -244,32 +244,32 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 			{
-				TOD_DayParameters key = item.Key;
-				float value = base.Stack[key];
-				num += key.LightIntensity * value;
+				TOD_DayParameters parameters = entry.Key;
+				float weight = base.Stack[parameters];
+				blended += parameters.LightIntensity * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> lightIntensityModifier in LightIntensityModifiers)
 			{
-				SkyboxModifier<float> key2 = lightIntensityModifier.Key;
-				float value2 = LightIntensityModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = lightIntensityModifier.Key;
+				float modifierWeight = LightIntensityModifiers[modifier];
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
 					// Multiply modifiers stack as chained lerps, so the order of the dictionary
 					// enumeration affects the factor only through compounding. Value 2 with weight
 					// 1 doubles the result.
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -277,29 +277,29 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 			{
-				TOD_DayParameters key = item.Key;
-				float value = base.Stack[key];
-				num += key.ShadowStrength * value;
+				TOD_DayParameters parameters = entry.Key;
+				float weight = base.Stack[parameters];
+				blended += parameters.ShadowStrength * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> shadowStrengthModifier in ShadowStrengthModifiers)
 			{
-				SkyboxModifier<float> key2 = shadowStrengthModifier.Key;
-				float value2 = ShadowStrengthModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = shadowStrengthModifier.Key;
+				float modifierWeight = ShadowStrengthModifiers[modifier];
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -307,29 +307,29 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 			{
-				TOD_DayParameters key = item.Key;
-				float value = base.Stack[key];
-				num += key.AmbientMultiplier * value;
+				TOD_DayParameters parameters = entry.Key;
+				float weight = base.Stack[parameters];
+				blended += parameters.AmbientMultiplier * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> ambientMultiplierModifier in AmbientMultiplierModifiers)
 			{
-				SkyboxModifier<float> key2 = ambientMultiplierModifier.Key;
-				float value2 = AmbientMultiplierModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = ambientMultiplierModifier.Key;
+				float modifierWeight = AmbientMultiplierModifiers[modifier];
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -337,29 +337,29 @@ public class TOD_DayParametersStack : SkyboxStackBase<TOD_DayParameters>
 	{
 		get
 		{
-			float num = 0f;
-			foreach (KeyValuePair<TOD_DayParameters, float> item in base.Stack)
+			float blended = 0f;
+			foreach (KeyValuePair<TOD_DayParameters, float> entry in base.Stack)
 			{
-				TOD_DayParameters key = item.Key;
-				float value = base.Stack[key];
-				num += key.ReflectionMultiplier * value;
+				TOD_DayParameters parameters = entry.Key;
+				float weight = base.Stack[parameters];
+				blended += parameters.ReflectionMultiplier * weight;
 			}
-			float num2 = 1f;
-			float num3 = 0f;
+			float factor = 1f;
+			float added = 0f;
 			foreach (KeyValuePair<SkyboxModifier<float>, float> reflectionMultiplierModifier in ReflectionMultiplierModifiers)
 			{
-				SkyboxModifier<float> key2 = reflectionMultiplierModifier.Key;
-				float value2 = ReflectionMultiplierModifiers[key2];
-				if (key2.Type == SkyboxModifierType.Add)
+				SkyboxModifier<float> modifier = reflectionMultiplierModifier.Key;
+				float modifierWeight = ReflectionMultiplierModifiers[modifier];
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					num3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					num2 = Mathf.Lerp(num2, num2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 			}
-			return (num + num3) * num2;
+			return (blended + added) * factor;
 		}
 	}
 

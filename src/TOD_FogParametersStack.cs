@@ -19,39 +19,39 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_FogParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_FogParameters, float> entry in Stack)
 			{
-				TOD_FogParameters key = current.Key;
+				TOD_FogParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.HeightBias * value;
+				blended += parameters.HeightBias * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
 			// Override modifiers add their value times weight on top of the blended base. Multiply
 			// modifiers compound into one factor that is applied last.
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in HeightBiasModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in HeightBiasModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
 					// The weight fades the factor from unchanged toward full multiply. Mathf.Lerp
 					// clamps its t to 0..1, so a weight above 1 acts like 1. Example: factor 1,
 					// modifier value 0.5, weight 0.5 gives 0.75.
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
@@ -59,7 +59,7 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 			// Overrides are added before the factor is applied, so multipliers scale them too.
 			// Example: base 0.4 plus override 0.2, times 0.75, gives 0.45, which is then clamped
 			// to 0..1.
-			return Mathf.Clamp((result + result3) * result2, 0f, 1f);
+			return Mathf.Clamp((blended + added) * factor, 0f, 1f);
 		}
 	}
 
@@ -67,41 +67,41 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_FogParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_FogParameters, float> entry in Stack)
 			{
-				TOD_FogParameters key = current.Key;
+				TOD_FogParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.StartFogDistance * value;
+				blended += parameters.StartFogDistance * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in StartFogDistanceModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in StartFogDistanceModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
 			// Unlike HeightBias, this value has no clamp, so a negative override or multiplier
 			// passes straight through.
-			return (result + result3) * result2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -109,39 +109,39 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_FogParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_FogParameters, float> entry in Stack)
 			{
-				TOD_FogParameters key = current.Key;
+				TOD_FogParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.EndFogDistance * value;
+				blended += parameters.EndFogDistance * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in EndFogDistanceModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in EndFogDistanceModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return (result + result3) * result2;
+			return (blended + added) * factor;
 		}
 	}
 
@@ -149,39 +149,39 @@ public class TOD_FogParametersStack : SkyboxStackBase<TOD_FogParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_FogParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_FogParameters, float> entry in Stack)
 			{
-				TOD_FogParameters key = current.Key;
+				TOD_FogParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.SkyboxFog * value;
+				blended += parameters.SkyboxFog * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in SkyboxFogModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in SkyboxFogModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return (result + result3) * result2;
+			return (blended + added) * factor;
 		}
 	}
 

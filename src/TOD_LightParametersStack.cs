@@ -16,41 +16,41 @@ public class TOD_LightParametersStack : SkyboxStackBase<TOD_LightParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_LightParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_LightParameters, float> entry in Stack)
 			{
-				TOD_LightParameters key = current.Key;
+				TOD_LightParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.UpdateInterval * value;
+				blended += parameters.UpdateInterval * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in UpdateIntervalModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in UpdateIntervalModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
 			// Clamped to zero or above with no upper bound. An empty stack with no modifiers gives
 			// 0.
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -62,41 +62,41 @@ public class TOD_LightParametersStack : SkyboxStackBase<TOD_LightParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_LightParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_LightParameters, float> entry in Stack)
 			{
-				TOD_LightParameters key = current.Key;
+				TOD_LightParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.MinimumHeight * value;
+				blended += parameters.MinimumHeight * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in MinimumHeightModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in MinimumHeightModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
 			// Clamped to -1..1. Example: base 0.8 plus override 0.4 is 1.2, times factor 1, which
 			// gives 1.
-			return Mathf.Clamp((result + result3) * result2, -1f, 1f);
+			return Mathf.Clamp((blended + added) * factor, -1f, 1f);
 		}
 	}
 

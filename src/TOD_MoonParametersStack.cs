@@ -19,43 +19,43 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_MoonParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_MoonParameters, float> entry in Stack)
 			{
-				TOD_MoonParameters key = current.Key;
+				TOD_MoonParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.MeshSize * value;
+				blended += parameters.MeshSize * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in MeshSizeModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in MeshSizeModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
 					// The weight is clamped to 0..1 by Mathf.Lerp, so it fades each multiplier in.
 					// Example: factor 1, value 2, weight 0.5 gives 1.5. A second modifier with
 					// value 2 at weight 1 then gives 3.
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
 			// Only negative results are clipped, to 0. There is no upper bound.
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -67,39 +67,39 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_MoonParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_MoonParameters, float> entry in Stack)
 			{
-				TOD_MoonParameters key = current.Key;
+				TOD_MoonParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.MeshBrightness * value;
+				blended += parameters.MeshBrightness * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in MeshBrightnessModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in MeshBrightnessModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -110,39 +110,39 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_MoonParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_MoonParameters, float> entry in Stack)
 			{
-				TOD_MoonParameters key = current.Key;
+				TOD_MoonParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.MeshContrast * value;
+				blended += parameters.MeshContrast * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in MeshContrastModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in MeshContrastModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -153,39 +153,39 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_MoonParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_MoonParameters, float> entry in Stack)
 			{
-				TOD_MoonParameters key = current.Key;
+				TOD_MoonParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.HaloSize * value;
+				blended += parameters.HaloSize * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in HaloSizeModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in HaloSizeModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
@@ -197,39 +197,39 @@ public class TOD_MoonParametersStack : SkyboxStackBase<TOD_MoonParameters>
 	{
 		get
 		{
-			float result = 0f;
+			float blended = 0f;
 
-			foreach (KeyValuePair<TOD_MoonParameters, float> current in Stack)
+			foreach (KeyValuePair<TOD_MoonParameters, float> entry in Stack)
 			{
-				TOD_MoonParameters key = current.Key;
+				TOD_MoonParameters parameters = entry.Key;
 
-				float value = current.Value;
+				float weight = entry.Value;
 
-				result += key.HaloBrightness * value;
+				blended += parameters.HaloBrightness * weight;
 			}
 
-			float result2 = 1f;
+			float factor = 1f;
 
-			float result3 = 0f;
+			float added = 0f;
 
-			foreach (KeyValuePair<SkyboxModifier<float>, float> current2 in HaloBrightnessModifiers)
+			foreach (KeyValuePair<SkyboxModifier<float>, float> modifierEntry in HaloBrightnessModifiers)
 			{
-				SkyboxModifier<float> key2 = current2.Key;
+				SkyboxModifier<float> modifier = modifierEntry.Key;
 
-				float value2 = current2.Value;
+				float modifierWeight = modifierEntry.Value;
 
-				if (key2.Type == SkyboxModifierType.Add)
+				if (modifier.Type == SkyboxModifierType.Add)
 				{
-					result3 += key2.Value * value2;
+					added += modifier.Value * modifierWeight;
 				}
-				else if (key2.Type == SkyboxModifierType.Multiply)
+				else if (modifier.Type == SkyboxModifierType.Multiply)
 				{
-					result2 = Mathf.Lerp(result2, result2 * key2.Value, value2);
+					factor = Mathf.Lerp(factor, factor * modifier.Value, modifierWeight);
 				}
 
 			}
 
-			return Mathf.Clamp((result + result3) * result2, 0f, float.MaxValue);
+			return Mathf.Clamp((blended + added) * factor, 0f, float.MaxValue);
 		}
 	}
 
