@@ -42,9 +42,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.MoonColor.Evaluate(t) * weight;
+			blended += parameters.MoonColor.Evaluate(t) * weight;
 		}
 		// The multiplier starts at white, so a Multiply modifier with weight 0 leaves the colour
 		// unchanged.
@@ -77,9 +77,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.LightColor.Evaluate(t) * weight;
+			blended += parameters.LightColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -105,9 +105,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.RayColor.Evaluate(t) * weight;
+			blended += parameters.RayColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -133,9 +133,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.SkyColor.Evaluate(t) * weight;
+			blended += parameters.SkyColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -161,9 +161,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.CloudColor.Evaluate(t) * weight;
+			blended += parameters.CloudColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -189,9 +189,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.FogColor.Evaluate(t) * weight;
+			blended += parameters.FogColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -217,9 +217,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 		Color blended = Color.clear;
 		foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 		{
-			TOD_NightParameters preset = entry.Key;
+			TOD_NightParameters parameters = entry.Key;
 			float weight = entry.Value;
-			blended += preset.AmbientColor.Evaluate(t) * weight;
+			blended += parameters.AmbientColor.Evaluate(t) * weight;
 		}
 		Color factor = new Color(1f, 1f, 1f, 1f);
 		Color added = new Color(0f, 0f, 0f, 0f);
@@ -249,9 +249,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters preset = entry.Key;
+				TOD_NightParameters parameters = entry.Key;
 				float weight = entry.Value;
-				blended += preset.LightIntensity * weight;
+				blended += parameters.LightIntensity * weight;
 			}
 			// The factor starts at 1, so Multiply modifiers with weight 0 have no effect.
 			float factor = 1f;
@@ -285,9 +285,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters preset = entry.Key;
+				TOD_NightParameters parameters = entry.Key;
 				float weight = entry.Value;
-				blended += preset.ShadowStrength * weight;
+				blended += parameters.ShadowStrength * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
@@ -316,9 +316,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters preset = entry.Key;
+				TOD_NightParameters parameters = entry.Key;
 				float weight = entry.Value;
-				blended += preset.AmbientMultiplier * weight;
+				blended += parameters.AmbientMultiplier * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
@@ -347,9 +347,9 @@ public class TOD_NightParametersStack : SkyboxStackBase<TOD_NightParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_NightParameters, float> entry in Stack)
 			{
-				TOD_NightParameters preset = entry.Key;
+				TOD_NightParameters parameters = entry.Key;
 				float weight = entry.Value;
-				blended += preset.ReflectionMultiplier * weight;
+				blended += parameters.ReflectionMultiplier * weight;
 			}
 			float factor = 1f;
 			float added = 0f;

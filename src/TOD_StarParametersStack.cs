@@ -19,9 +19,9 @@ public class TOD_StarParametersStack : SkyboxStackBase<TOD_StarParameters>
 			// blend to 6, not 3.
 			foreach (KeyValuePair<TOD_StarParameters, float> entry in base.Stack)
 			{
-				TOD_StarParameters preset = entry.Key;
+				TOD_StarParameters parameters = entry.Key;
 				float weight = base.Stack[entry.Key];
-				blended += preset.Size * weight;
+				blended += parameters.Size * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
@@ -54,9 +54,9 @@ public class TOD_StarParametersStack : SkyboxStackBase<TOD_StarParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_StarParameters, float> entry in base.Stack)
 			{
-				TOD_StarParameters preset = entry.Key;
+				TOD_StarParameters parameters = entry.Key;
 				float weight = base.Stack[entry.Key];
-				blended += preset.Brightness * weight;
+				blended += parameters.Brightness * weight;
 			}
 			float factor = 1f;
 			float added = 0f;

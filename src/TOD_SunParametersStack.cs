@@ -21,9 +21,9 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 			// sum to 1.
 			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters preset = entry.Key;
+				TOD_SunParameters parameters = entry.Key;
 				float weight = base.Stack[entry.Key];
-				blended += preset.MeshSize * weight;
+				blended += parameters.MeshSize * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
@@ -56,9 +56,9 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters preset = entry.Key;
+				TOD_SunParameters parameters = entry.Key;
 				float weight = base.Stack[entry.Key];
-				blended += preset.MeshBrightness * weight;
+				blended += parameters.MeshBrightness * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
@@ -87,9 +87,9 @@ public class TOD_SunParametersStack : SkyboxStackBase<TOD_SunParameters>
 			float blended = 0f;
 			foreach (KeyValuePair<TOD_SunParameters, float> entry in base.Stack)
 			{
-				TOD_SunParameters preset = entry.Key;
+				TOD_SunParameters parameters = entry.Key;
 				float weight = base.Stack[entry.Key];
-				blended += preset.MeshContrast * weight;
+				blended += parameters.MeshContrast * weight;
 			}
 			float factor = 1f;
 			float added = 0f;
