@@ -39,9 +39,9 @@ public class MeshAttachmentManager : MonoBehaviour
 		{
 			hashSet.Clear();
 		}
-		foreach (HashSet<MeshAttachmentConfigGroup> hashSet2 in this._activeConfigGroups.Values)
+		foreach (HashSet<MeshAttachmentConfigGroup> groupSet in this._activeConfigGroups.Values)
 		{
-			hashSet2.Clear();
+			groupSet.Clear();
 		}
 		this.ClearDefaults();
 	}
@@ -85,14 +85,14 @@ public class MeshAttachmentManager : MonoBehaviour
 			// filed under their own AttachBoneIndex, which may differ from the key they are listed
 			// under.
 			MeshAttachmentDefaults.RuntimeBoneDefaults runtimeBoneDefaults = this.DefaultConfig.GetRuntimeBoneDefaults();
-			foreach (KeyValuePair<int, List<MeshAttachmentDefaults.BoneBasedDefault>> keyValuePair2 in runtimeBoneDefaults)
+			foreach (KeyValuePair<int, List<MeshAttachmentDefaults.BoneBasedDefault>> keyValuePair in runtimeBoneDefaults)
 			{
-				List<MeshAttachmentDefaults.BoneBasedDefault> value = keyValuePair2.Value;
+				List<MeshAttachmentDefaults.BoneBasedDefault> value = keyValuePair.Value;
 				HashSet<SkinnedMeshAttachmentConfiguration> hashSet;
-				if (!this._activeConfigs.TryGetValue(keyValuePair2.Key, out hashSet))
+				if (!this._activeConfigs.TryGetValue(keyValuePair.Key, out hashSet))
 				{
 					hashSet = new HashSet<SkinnedMeshAttachmentConfiguration>();
-					this._activeConfigs.Add(keyValuePair2.Key, hashSet);
+					this._activeConfigs.Add(keyValuePair.Key, hashSet);
 				}
 				if (hashSet.Count == 0)
 				{
@@ -113,11 +113,11 @@ public class MeshAttachmentManager : MonoBehaviour
 				}
 			}
 		}
-		foreach (KeyValuePair<EDefaultMeshTypes, List<SkinnedMeshAttachmentConfiguration>> keyValuePair3 in this._defaults)
+		foreach (KeyValuePair<EDefaultMeshTypes, List<SkinnedMeshAttachmentConfiguration>> keyValuePair in this._defaults)
 		{
-			if (!this._activeMasks.Contains(keyValuePair3.Key))
+			if (!this._activeMasks.Contains(keyValuePair.Key))
 			{
-				this.TryAttachAll(keyValuePair3.Value, -1);
+				this.TryAttachAll(keyValuePair.Value, -1);
 			}
 		}
 	}
@@ -145,9 +145,9 @@ public class MeshAttachmentManager : MonoBehaviour
 
 	private void ClearDefaults()
 	{
-		foreach (List<SkinnedMeshAttachmentConfiguration> list in this._defaults.Values)
+		foreach (List<SkinnedMeshAttachmentConfiguration> configs in this._defaults.Values)
 		{
-			list.Clear();
+			configs.Clear();
 		}
 	}
 
@@ -157,17 +157,17 @@ public class MeshAttachmentManager : MonoBehaviour
 	/// </summary>
 	public void ClearAttachments()
 	{
-		List<MeshAttachmentConfigGroup> list = new List<MeshAttachmentConfigGroup>();
+		List<MeshAttachmentConfigGroup> groups = new List<MeshAttachmentConfigGroup>();
 		foreach (HashSet<MeshAttachmentConfigGroup> hashSet in this._activeConfigGroups.Values)
 		{
 			foreach (MeshAttachmentConfigGroup item in hashSet)
 			{
-				list.Add(item);
+				groups.Add(item);
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < groups.Count; i++)
 		{
-			MeshAttachmentConfigGroup configGroup = list[i];
+			MeshAttachmentConfigGroup configGroup = groups[i];
 			try
 			{
 				this.RemoveMeshConfigGroup(configGroup, -1);
@@ -198,40 +198,40 @@ public class MeshAttachmentManager : MonoBehaviour
 		{
 			if (configGroup.DisableDefaultTypes[i] != EDefaultMeshTypes.AlwaysShow && this._activeMasks.Add(configGroup.DisableDefaultTypes[i]))
 			{
-				List<SkinnedMeshAttachmentConfiguration> list;
-				if (this._defaults != null && this._defaults.TryGetValue(configGroup.DisableDefaultTypes[i], out list))
+				List<SkinnedMeshAttachmentConfiguration> typeDefaults;
+				if (this._defaults != null && this._defaults.TryGetValue(configGroup.DisableDefaultTypes[i], out typeDefaults))
 				{
-					for (int j = 0; j < list.Count; j++)
+					for (int j = 0; j < typeDefaults.Count; j++)
 					{
-						if (this._activeConfigs[-1].Remove(list[j]))
+						if (this._activeConfigs[-1].Remove(typeDefaults[j]))
 						{
-							this.Baker.RemoveAttachment(list[j], -1);
+							this.Baker.RemoveAttachment(typeDefaults[j], -1);
 						}
 					}
 				}
 				// Runtime defaults are tracked in the -1 set too, so they are removed from the
 				// same set as hand-added defaults.
-				if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeData().TryGetValue(configGroup.DisableDefaultTypes[i], out list))
+				if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeData().TryGetValue(configGroup.DisableDefaultTypes[i], out typeDefaults))
 				{
-					for (int k = 0; k < list.Count; k++)
+					for (int k = 0; k < typeDefaults.Count; k++)
 					{
-						if (this._activeConfigs[-1].Remove(list[k]))
+						if (this._activeConfigs[-1].Remove(typeDefaults[k]))
 						{
-							this.Baker.RemoveAttachment(list[k], -1);
+							this.Baker.RemoveAttachment(typeDefaults[k], -1);
 						}
 					}
 				}
 			}
 		}
-		List<MeshAttachmentDefaults.BoneBasedDefault> list2;
-		if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeBoneDefaults().TryGetValue(boneOverride, out list2))
+		List<MeshAttachmentDefaults.BoneBasedDefault> boneDefaults;
+		if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeBoneDefaults().TryGetValue(boneOverride, out boneDefaults))
 		{
-			for (int l = 0; l < list2.Count; l++)
+			for (int l = 0; l < boneDefaults.Count; l++)
 			{
 				HashSet<SkinnedMeshAttachmentConfiguration> hashSet;
-				if (this._activeConfigs.TryGetValue(list2[l].AttachBoneIndex, out hashSet) && hashSet.Remove(list2[l].Config))
+				if (this._activeConfigs.TryGetValue(boneDefaults[l].AttachBoneIndex, out hashSet) && hashSet.Remove(boneDefaults[l].Config))
 				{
-					this.Baker.RemoveAttachment(list2[l].Config, list2[l].AttachBoneIndex);
+					this.Baker.RemoveAttachment(boneDefaults[l].Config, boneDefaults[l].AttachBoneIndex);
 				}
 			}
 		}
@@ -244,26 +244,26 @@ public class MeshAttachmentManager : MonoBehaviour
 				Debug.LogError(string.Format("ConfigGroup:{0} has null config @ index:{1}", configGroup.name, m));
 				return;
 			}
-			HashSet<SkinnedMeshAttachmentConfiguration> hashSet2;
-			if (!this._activeConfigs.TryGetValue(boneOverride, out hashSet2))
+			HashSet<SkinnedMeshAttachmentConfiguration> configSet;
+			if (!this._activeConfigs.TryGetValue(boneOverride, out configSet))
 			{
-				hashSet2 = new HashSet<SkinnedMeshAttachmentConfiguration>();
-				this._activeConfigs.Add(boneOverride, hashSet2);
+				configSet = new HashSet<SkinnedMeshAttachmentConfiguration>();
+				this._activeConfigs.Add(boneOverride, configSet);
 			}
 			// Incompatible configs are skipped but the group is still recorded as active.
-			if (configGroup.Configs[m].IsCompatible(this.Character) && hashSet2.Add(configGroup.Configs[m]))
+			if (configGroup.Configs[m].IsCompatible(this.Character) && configSet.Add(configGroup.Configs[m]))
 			{
 				int maskIndex = configGroup.Configs[m].GetMaskIndex(mask);
 				this.Baker.AddAttachment(configGroup.Configs[m], maskIndex, boneOverride);
 			}
 		}
-		HashSet<MeshAttachmentConfigGroup> hashSet3;
-		if (!this._activeConfigGroups.TryGetValue(boneOverride, out hashSet3))
+		HashSet<MeshAttachmentConfigGroup> groupSet;
+		if (!this._activeConfigGroups.TryGetValue(boneOverride, out groupSet))
 		{
-			hashSet3 = new HashSet<MeshAttachmentConfigGroup>();
-			this._activeConfigGroups.Add(boneOverride, hashSet3);
+			groupSet = new HashSet<MeshAttachmentConfigGroup>();
+			this._activeConfigGroups.Add(boneOverride, groupSet);
 		}
-		hashSet3.Add(configGroup);
+		groupSet.Add(configGroup);
 	}
 
 	/// <summary>
@@ -283,48 +283,48 @@ public class MeshAttachmentManager : MonoBehaviour
 			for (int i = 0; i < configGroup.DisableDefaultTypes.Length; i++)
 			{
 				EDefaultMeshTypes edefaultMeshTypes = configGroup.DisableDefaultTypes[i];
-				bool flag = false;
+				bool stillDisabled = false;
 				foreach (MeshAttachmentConfigGroup meshAttachmentConfigGroup in hashSet)
 				{
 					for (int j = 0; j < meshAttachmentConfigGroup.DisableDefaultTypes.Length; j++)
 					{
 						if (edefaultMeshTypes == meshAttachmentConfigGroup.DisableDefaultTypes[j])
 						{
-							flag = true;
+							stillDisabled = true;
 							break;
 						}
 					}
-					if (flag)
+					if (stillDisabled)
 					{
 						break;
 					}
 				}
-				if (!flag && edefaultMeshTypes != EDefaultMeshTypes.AlwaysShow)
+				if (!stillDisabled && edefaultMeshTypes != EDefaultMeshTypes.AlwaysShow)
 				{
 					this._activeMasks.Remove(edefaultMeshTypes);
-					List<SkinnedMeshAttachmentConfiguration> list;
-					if (this._defaults.TryGetValue(edefaultMeshTypes, out list))
+					List<SkinnedMeshAttachmentConfiguration> typeDefaults;
+					if (this._defaults.TryGetValue(edefaultMeshTypes, out typeDefaults))
 					{
-						for (int k = 0; k < list.Count; k++)
+						for (int k = 0; k < typeDefaults.Count; k++)
 						{
 							// Restored defaults get their linked item's colours and mask
 							// reapplied, since re-adding presumably resets them in the baker;
 							// InitDefaults does not do this.
-							if (this._activeConfigs[-1].Add(list[k]))
+							if (this._activeConfigs[-1].Add(typeDefaults[k]))
 							{
-								this.Baker.AddAttachment(list[k], 0, -1);
-								this.TryDoDefaultCustomisation(list[k]);
+								this.Baker.AddAttachment(typeDefaults[k], 0, -1);
+								this.TryDoDefaultCustomisation(typeDefaults[k]);
 							}
 						}
 					}
-					if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeData().TryGetValue(edefaultMeshTypes, out list))
+					if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeData().TryGetValue(edefaultMeshTypes, out typeDefaults))
 					{
-						for (int l = 0; l < list.Count; l++)
+						for (int l = 0; l < typeDefaults.Count; l++)
 						{
-							if (this._activeConfigs[-1].Add(list[l]))
+							if (this._activeConfigs[-1].Add(typeDefaults[l]))
 							{
-								this.Baker.AddAttachment(list[l], 0, -1);
-								this.TryDoDefaultCustomisation(list[l]);
+								this.Baker.AddAttachment(typeDefaults[l], 0, -1);
+								this.TryDoDefaultCustomisation(typeDefaults[l]);
 							}
 						}
 					}
@@ -338,30 +338,30 @@ public class MeshAttachmentManager : MonoBehaviour
 				}
 				else
 				{
-					HashSet<SkinnedMeshAttachmentConfiguration> hashSet2;
+					HashSet<SkinnedMeshAttachmentConfiguration> configSet;
 					// The compatibility check mirrors the add path, so configs skipped on add are
 					// not removed here.
-					if (this._activeConfigs.TryGetValue(boneOverride, out hashSet2) && configGroup.Configs[m].IsCompatible(this.Character) && hashSet2.Remove(configGroup.Configs[m]))
+					if (this._activeConfigs.TryGetValue(boneOverride, out configSet) && configGroup.Configs[m].IsCompatible(this.Character) && configSet.Remove(configGroup.Configs[m]))
 					{
 						this.Baker.RemoveAttachment(configGroup.Configs[m], boneOverride);
 					}
 				}
 			}
-			List<MeshAttachmentDefaults.BoneBasedDefault> list2;
-			HashSet<SkinnedMeshAttachmentConfiguration> hashSet3;
+			List<MeshAttachmentDefaults.BoneBasedDefault> boneDefaults;
+			HashSet<SkinnedMeshAttachmentConfiguration> boneConfigSet;
 			// Bone defaults come back only once nothing remains active on this bone key.
-			if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeBoneDefaults().TryGetValue(boneOverride, out list2) && this._activeConfigs.TryGetValue(boneOverride, out hashSet3) && hashSet3.Count == 0)
+			if (this.DefaultConfig != null && this.DefaultConfig.GetRuntimeBoneDefaults().TryGetValue(boneOverride, out boneDefaults) && this._activeConfigs.TryGetValue(boneOverride, out boneConfigSet) && boneConfigSet.Count == 0)
 			{
-				for (int n = 0; n < list2.Count; n++)
+				for (int n = 0; n < boneDefaults.Count; n++)
 				{
-					if (!this._activeConfigs.TryGetValue(list2[n].AttachBoneIndex, out hashSet3))
+					if (!this._activeConfigs.TryGetValue(boneDefaults[n].AttachBoneIndex, out boneConfigSet))
 					{
-						hashSet3 = new HashSet<SkinnedMeshAttachmentConfiguration>();
-						this._activeConfigs.Add(list2[n].AttachBoneIndex, hashSet3);
+						boneConfigSet = new HashSet<SkinnedMeshAttachmentConfiguration>();
+						this._activeConfigs.Add(boneDefaults[n].AttachBoneIndex, boneConfigSet);
 					}
-					if (hashSet3.Add(list2[n].Config))
+					if (boneConfigSet.Add(boneDefaults[n].Config))
 					{
-						this.Baker.AddAttachment(list2[n].Config, 0, list2[n].AttachBoneIndex);
+						this.Baker.AddAttachment(boneDefaults[n].Config, 0, boneDefaults[n].AttachBoneIndex);
 					}
 				}
 			}
@@ -388,31 +388,31 @@ public class MeshAttachmentManager : MonoBehaviour
 			});
 			return;
 		}
-		ItemComponentCustomColors component = item.GetComponent<ItemComponentCustomColors>(false);
-		if (component != null)
+		ItemComponentCustomColors customColors = item.GetComponent<ItemComponentCustomColors>(false);
+		if (customColors != null)
 		{
-			this.Baker.SetColors(component.Color1, component.Color2, component.Color3, config, -1);
+			this.Baker.SetColors(customColors.Color1, customColors.Color2, customColors.Color3, config, -1);
 		}
-		ItemComponentMaskStorage component2 = item.GetComponent<ItemComponentMaskStorage>(false);
-		if (component2 != null && component2.Mask != null)
+		ItemComponentMaskStorage maskStorage = item.GetComponent<ItemComponentMaskStorage>(false);
+		if (maskStorage != null && maskStorage.Mask != null)
 		{
-			this.Baker.SetMask(config, config.GetMaskIndex(component2.Mask));
+			this.Baker.SetMask(config, config.GetMaskIndex(maskStorage.Mask));
 		}
 	}
 
 	public void SetColorsForAllAttachments(Color color1, Color color2, Color color3)
 	{
-		bool flag = false;
+		bool anySet = false;
 		foreach (KeyValuePair<int, HashSet<SkinnedMeshAttachmentConfiguration>> keyValuePair in this._activeConfigs)
 		{
 			foreach (SkinnedMeshAttachmentConfiguration config in keyValuePair.Value)
 			{
 				this.Baker.SetColors(color1, color2, color3, config, keyValuePair.Key);
-				flag = true;
+				anySet = true;
 			}
 		}
 		// Logs an error when nothing is active on any bone key.
-		if (!flag)
+		if (!anySet)
 		{
 			Debug.LogError("Didn't set any colors!", this);
 		}
@@ -465,19 +465,19 @@ public class MeshAttachmentManager : MonoBehaviour
 	/// </summary>
 	public void ClearAllAttachmentsOfType(EDefaultMeshTypes type)
 	{
-		List<SkinnedMeshAttachmentConfiguration> list;
-		if (!this._defaults.TryGetValue(type, out list))
+		List<SkinnedMeshAttachmentConfiguration> typeDefaults;
+		if (!this._defaults.TryGetValue(type, out typeDefaults))
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < typeDefaults.Count; i++)
 		{
-			SkinnedMeshAttachmentConfiguration skinnedMeshAttachmentConfiguration = list[i];
+			SkinnedMeshAttachmentConfiguration skinnedMeshAttachmentConfiguration = typeDefaults[i];
 			this.Baker.RemoveAttachment(skinnedMeshAttachmentConfiguration, -1);
 			this._activeConfigs[-1].Remove(skinnedMeshAttachmentConfiguration);
 			this._defaultItemLinks.Remove(skinnedMeshAttachmentConfiguration);
 		}
-		list.Clear();
+		typeDefaults.Clear();
 	}
 
 	/// <summary>
@@ -499,24 +499,24 @@ public class MeshAttachmentManager : MonoBehaviour
 		}
 		if (this.DefaultConfig != null)
 		{
-			foreach (List<SkinnedMeshAttachmentConfiguration> list in this.DefaultConfig.GetRuntimeData().Values)
+			foreach (List<SkinnedMeshAttachmentConfiguration> typeDefaults in this.DefaultConfig.GetRuntimeData().Values)
 			{
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < typeDefaults.Count; j++)
 				{
-					if (this._activeConfigs[-1].Remove(list[j]))
+					if (this._activeConfigs[-1].Remove(typeDefaults[j]))
 					{
-						this.Baker.RemoveAttachment(list[j], -1);
+						this.Baker.RemoveAttachment(typeDefaults[j], -1);
 					}
 				}
 			}
-			foreach (List<MeshAttachmentDefaults.BoneBasedDefault> list2 in this.DefaultConfig.GetRuntimeBoneDefaults().Values)
+			foreach (List<MeshAttachmentDefaults.BoneBasedDefault> boneDefaults in this.DefaultConfig.GetRuntimeBoneDefaults().Values)
 			{
-				for (int k = 0; k < list2.Count; k++)
+				for (int k = 0; k < boneDefaults.Count; k++)
 				{
 					HashSet<SkinnedMeshAttachmentConfiguration> hashSet;
-					if (this._activeConfigs.TryGetValue(list2[k].AttachBoneIndex, out hashSet) && hashSet.Remove(list2[k].Config))
+					if (this._activeConfigs.TryGetValue(boneDefaults[k].AttachBoneIndex, out hashSet) && hashSet.Remove(boneDefaults[k].Config))
 					{
-						this.Baker.RemoveAttachment(list2[k].Config, list2[k].AttachBoneIndex);
+						this.Baker.RemoveAttachment(boneDefaults[k].Config, boneDefaults[k].AttachBoneIndex);
 					}
 				}
 			}
@@ -532,13 +532,13 @@ public class MeshAttachmentManager : MonoBehaviour
 	/// </summary>
 	public void AddAsDefault(EDefaultMeshTypes type, SkinnedMeshAttachmentConfiguration attachmentConfig)
 	{
-		List<SkinnedMeshAttachmentConfiguration> list;
-		if (!this._defaults.TryGetValue(type, out list))
+		List<SkinnedMeshAttachmentConfiguration> typeDefaults;
+		if (!this._defaults.TryGetValue(type, out typeDefaults))
 		{
-			list = new List<SkinnedMeshAttachmentConfiguration>();
-			this._defaults.Add(type, list);
+			typeDefaults = new List<SkinnedMeshAttachmentConfiguration>();
+			this._defaults.Add(type, typeDefaults);
 		}
-		list.Add(attachmentConfig);
+		typeDefaults.Add(attachmentConfig);
 		if (!this._activeMasks.Contains(type) && this._activeConfigs[-1].Add(attachmentConfig))
 		{
 			this.Baker.AddAttachment(attachmentConfig, 0, -1);
@@ -555,8 +555,8 @@ public class MeshAttachmentManager : MonoBehaviour
 
 	public void RemoveAsDefault(EDefaultMeshTypes type, SkinnedMeshAttachmentConfiguration attachmentConfig)
 	{
-		List<SkinnedMeshAttachmentConfiguration> list;
-		if (this._defaults.TryGetValue(type, out list) && list.Remove(attachmentConfig) && !this._activeMasks.Contains(type) && this._activeConfigs[-1].Remove(attachmentConfig))
+		List<SkinnedMeshAttachmentConfiguration> typeDefaults;
+		if (this._defaults.TryGetValue(type, out typeDefaults) && typeDefaults.Remove(attachmentConfig) && !this._activeMasks.Contains(type) && this._activeConfigs[-1].Remove(attachmentConfig))
 		{
 			this.Baker.RemoveAttachment(attachmentConfig, -1);
 		}
@@ -598,9 +598,9 @@ public class MeshAttachmentManager : MonoBehaviour
 	{
 		EDefaultMeshTypesComparer comparer = new EDefaultMeshTypesComparer();
 		this._defaults = new Dictionary<EDefaultMeshTypes, List<SkinnedMeshAttachmentConfiguration>>(comparer);
-		foreach (object obj in Enum.GetValues(typeof(EDefaultMeshTypes)))
+		foreach (object value in Enum.GetValues(typeof(EDefaultMeshTypes)))
 		{
-			EDefaultMeshTypes key = (EDefaultMeshTypes)obj;
+			EDefaultMeshTypes key = (EDefaultMeshTypes)value;
 			this._defaults.Add(key, new List<SkinnedMeshAttachmentConfiguration>());
 		}
 		this._activeMasks = new HashSet<EDefaultMeshTypes>(comparer);
