@@ -63,12 +63,12 @@ public class MeshAttachmentMaterialManager
             // materials, in mask order.
             for (int i = 1; i < smac.CustomColorMasks.Count; i++)
             {
-                UberMaterialKey key2 = new UberMaterialKey(key);
-                key2.ColorMask = smac.CustomColorMasks[i];
-                if (!_deliveryLookup.TryGetValue(key2, out smacList))
+                UberMaterialKey maskKey = new UberMaterialKey(key);
+                maskKey.ColorMask = smac.CustomColorMasks[i];
+                if (!_deliveryLookup.TryGetValue(maskKey, out smacList))
                 {
                     smacList = new List<SkinnedMeshAttachmentConfiguration>();
-                    _deliveryLookup.Add(key2, smacList);
+                    _deliveryLookup.Add(maskKey, smacList);
                 }
 
                 smacList.Add(smac);
