@@ -208,8 +208,8 @@ public class MeshData
         if (size > overrides.Count)
         {
             // add remaining overrides with default_value
-            int num = size - overrides.Count;
-            for (int i = 0; i < num; i++)
+            int missing = size - overrides.Count;
+            for (int i = 0; i < missing; i++)
             {
                 overrides.Add(default_value);
             }
@@ -218,9 +218,9 @@ public class MeshData
         else if (size < overrides.Count)
         {
             // remove the ones at the start
-            int num = overrides.Count - size;
+            int excess = overrides.Count - size;
             // Trimming drops from the front, keeping the last values.
-            overrides.RemoveRange(0, num);
+            overrides.RemoveRange(0, excess);
         }
     }
 }
