@@ -46,23 +46,23 @@ public class MeteorEvent : HurtMonoBehavior, ILateUpdateCallback {
 		MapMarker.Position = transform.position;
 		Singleton<MapManagerServer>.Instance.RegisterMarker(MapMarker);
 
-		NetworkInstantiateConfig component = this.MeteorEventObject.GetComponent<NetworkInstantiateConfig>();
-        if(component == null) {
+		NetworkInstantiateConfig meteorNetConfig = this.MeteorEventObject.GetComponent<NetworkInstantiateConfig>();
+        if(meteorNetConfig == null) {
             return;
         }
         this.ApproachVector.Normalize();
         // Each axis tilts by up to half its AngleVariance either way; e.g. 20 gives ±10 degrees.
         this._actualApproachVector = Quaternion.Euler(this.AngleVariance.x * (UnityEngine.Random.value-0.5f), this.AngleVariance.y * (UnityEngine.Random.value-0.5f), this.AngleVariance.z * (UnityEngine.Random.value-0.5f)) * this.ApproachVector;
         // Start distance is ApproachDistance plus up to 1000 m more.
-        float num = this.ApproachDistance + (UnityEngine.Random.value * 1000f);
-        Vector3 position = this.transform.position + (-this._actualApproachVector * num);
+        float startDistance = this.ApproachDistance + (UnityEngine.Random.value * 1000f);
+        Vector3 position = this.transform.position + (-this._actualApproachVector * startDistance);
 	    Quaternion rotation = Quaternion.LookRotation(this._actualApproachVector);
-	    this._meteorInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(component, position, rotation, 0, 65535);
-	    ConstantMover orAddComponent = this._meteorInstance.GetOrAddComponent<ConstantMover>();
-        orAddComponent.Velocity = this._actualApproachVector * this.Speed;
+	    this._meteorInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(meteorNetConfig, position, rotation, 0, 65535);
+	    ConstantMover mover = this._meteorInstance.GetOrAddComponent<ConstantMover>();
+        mover.Velocity = this._actualApproachVector * this.Speed;
         // Impact is timed StrikeDelayOffset metres past the target, so the rock reaches the ground
         // before the strike fires.
-        this._timeToImpact = (num + this.StrikeDelayOffset) / this.Speed;
+        this._timeToImpact = (startDistance + this.StrikeDelayOffset) / this.Speed;
         this._startTime = Time.time;
         RPC("SetImpactTime", uLink.RPCMode.Others, this._timeToImpact, this._actualApproachVector, this._meteorInstance.HNetworkView().viewID);
     }
@@ -72,9 +72,8 @@ public class MeteorEvent : HurtMonoBehavior, ILateUpdateCallback {
             return;
         }
 
-        var num = Time.time;
         // Fires once; the object is removed 2 s later so clients can show the impact.
-        if(this._startTime + this._timeToImpact < num) {
+        if(this._startTime + this._timeToImpact < Time.time) {
             this._hasImpacted = true;
             Invoke("DelayDestroy", 2f);
             this.TriggerImpact();
@@ -97,37 +96,37 @@ public class MeteorEvent : HurtMonoBehavior, ILateUpdateCallback {
         SpawnObjectBuilder node = this.OverrideResourceNode ?? this.ResourceNode;
         if(node != null) {
 
-            var gameObject = node.Spawn(transform.position, Quaternion.identity, 1);
-            if(gameObject == null) {
+            var nodeObject = node.Spawn(transform.position, Quaternion.identity, 1);
+            if(nodeObject == null) {
                 // If the node fails to spawn, there is no explosion either.
                 return;
             }
 
-            entityStats = gameObject.GetComponent<EntityStats>();
-            MapMarkerObject mapMarkerObject = gameObject.GetComponent<MapMarkerObject>();
+            entityStats = nodeObject.GetComponent<EntityStats>();
+            MapMarkerObject mapMarkerObject = nodeObject.GetComponent<MapMarkerObject>();
             if(mapMarkerObject != null) {
                 mapMarkerObject.Data.Scale = (Vector3.one * this.ExplosionConfiguration.ExplosionRadius) * 2f;
                 mapMarkerObject.InvalidateInfrequent();
             }
 
-            DistanceFalloffEffectorZone component = gameObject.GetComponent<DistanceFalloffEffectorZone>();
-            if(component != null) {
-                component.Range = this.ExplosionConfiguration.ExplosionRadius;
+            DistanceFalloffEffectorZone falloffZone = nodeObject.GetComponent<DistanceFalloffEffectorZone>();
+            if(falloffZone != null) {
+                falloffZone.Range = this.ExplosionConfiguration.ExplosionRadius;
             }
         }
 
         if(this.Explosion != null) {
-            NetworkInstantiateConfig component2 = this.Explosion.GetComponent<NetworkInstantiateConfig>();
-            if(component2 != null) {
-                GameObject effectInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(component2, this.transform.position, Quaternion.identity, 0, 65535);
-                ExplosionServer component3 = effectInstance.GetComponent<ExplosionServer>();
-                if(component3 != null) {
-                    component3.SetData(ExplosionConfiguration);
+            NetworkInstantiateConfig explosionNetConfig = this.Explosion.GetComponent<NetworkInstantiateConfig>();
+            if(explosionNetConfig != null) {
+                GameObject effectInstance = Singleton<HNetworkManager>.Instance.NetInstantiate(explosionNetConfig, this.transform.position, Quaternion.identity, 0, 65535);
+                ExplosionServer explosionServer = effectInstance.GetComponent<ExplosionServer>();
+                if(explosionServer != null) {
+                    explosionServer.SetData(ExplosionConfiguration);
                     if(entityStats != null) {
                         // The new resource node is excluded so the blast does not damage it.
-                        component3.AddIgnoredEntity(entityStats);
+                        explosionServer.AddIgnoredEntity(entityStats);
                     }
-                    component3.Explode();
+                    explosionServer.Explode();
                 }                         
             }
         }
@@ -160,8 +159,8 @@ public class MeteorEvent : HurtMonoBehavior, ILateUpdateCallback {
         // Speed, which must match the server's.
         impactTimeDelta += 0.5f;
         _timeToImpact = Time.time + impactTimeDelta;
-        ConstantMover orAddComponent = _meteorInstance.GetOrAddComponent<ConstantMover>();
-        orAddComponent.Velocity = travelVector * Speed;
+        ConstantMover mover = _meteorInstance.GetOrAddComponent<ConstantMover>();
+        mover.Velocity = travelVector * Speed;
         // Schedules the whoosh 6 s before impact; shorter flights fire it at once.
         Invoke("DelayQueue", impactTimeDelta - 6f);
     }
