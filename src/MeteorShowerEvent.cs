@@ -66,8 +66,8 @@ public class MeteorShowerEvent : HurtMonoBehavior {
     }
 
     private void SpawnMeteor() {
-        NetworkInstantiateConfig component = this.MeteorEventObject.GetComponent<NetworkInstantiateConfig>();
-        if(component == null || this._dropPoints.Count == 0) {
+        NetworkInstantiateConfig meteorNetConfig = this.MeteorEventObject.GetComponent<NetworkInstantiateConfig>();
+        if(meteorNetConfig == null || this._dropPoints.Count == 0) {
             return;
         }
         var dropPoint = this._dropPoints[this._dropPoints.Count - 1] + UnityEngine.Vector3.up * 1000.0f;
@@ -80,7 +80,7 @@ public class MeteorShowerEvent : HurtMonoBehavior {
         }
 
         dropPoint = hit.point;
-        var target = Singleton<HNetworkManager>.Instance.NetInstantiate(component, dropPoint, Quaternion.identity, 0, 65535);
+        var target = Singleton<HNetworkManager>.Instance.NetInstantiate(meteorNetConfig, dropPoint, Quaternion.identity, 0, 65535);
         var meteorEvent = target.GetComponent<MeteorEvent>();
         if(meteorEvent != null) {
             meteorEvent.SetRadius(MeteorDangerRadius);
@@ -94,11 +94,11 @@ public class MeteorShowerEvent : HurtMonoBehavior {
             return;
         }
 
-        var num = Time.time;
+        var now = Time.time;
 
         // Loops so that long frames still catch up on every meteor that is due; e.g. 30 s over 20
         // meteors is one every 1.5 s.
-        while(_nextDrop < num) {
+        while(_nextDrop < now) {
             if(_dropPoints.Count == 0) {
                 // The shower ends once all points are used.
                 Singleton<HNetworkManager>.Instance.NetDestroy(networkView);
