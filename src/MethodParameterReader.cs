@@ -72,14 +72,14 @@ public class MethodParameterReader
 			BitStreamCodec bitStreamCodec = _codecs[i];
 			// Bit position is captured before decoding so the error log shows where the failure
 			// started.
-			int num = stream._bitIndex;
+			int startBit = stream._bitIndex;
 			try
 			{
 				_resultBuffer[i] = bitStreamCodec.deserializer(stream);
 			}
 			catch (Exception ex)
 			{
-				Debug.LogError("Error in params reader: " + ex.Message + " \n" + ex.StackTrace + "\nRead position bits was " + num + " length was " + stream._bitCount + " codec index was " + i);
+				Debug.LogError("Error in params reader: " + ex.Message + " \n" + ex.StackTrace + "\nRead position bits was " + startBit + " length was " + stream._bitCount + " codec index was " + i);
 				throw;
 			}
 		}
