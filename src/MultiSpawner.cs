@@ -42,7 +42,7 @@ public class MultiSpawner : SlowUpdater, IProxyResolutionCallback
         float timeCurveFactor = SpawnTimeFalloffByPlayerCount.Evaluate(playerCountRatio);
         // Base delay varies randomly between (1 - VariancePercent) and 1 times SecondsPerSpawn;
         // e.g. 5 seconds with 0.2 gives 4 to 5 seconds.
-        float itemSpawnTime = (float)(SecondsPerSpawn * VariancePercent * UnityEngine.Random.value + SecondsPerSpawn * (1 - VariancePercent));
+        float itemSpawnTime = SecondsPerSpawn * VariancePercent * UnityEngine.Random.value + SecondsPerSpawn * (1 - VariancePercent);
         // The result is an absolute time, measured from LastSpawn; the variance term is rerolled
         // on every call.
         float nextSpawnTime = (itemSpawnTime * timeCurveFactor * 2) + (this.LastSpawn);
@@ -149,8 +149,7 @@ public class MultiSpawner : SlowUpdater, IProxyResolutionCallback
 			v = new Vector3(v.x, 1000, v.y) + spawn.Position * scaleX;
 
 			RaycastHit hit;
-			Vector3 v2 = Vector3.down;
-			if (Physics.Raycast(v, v2, out hit, 2000f, 0x200000))
+			if (Physics.Raycast(v, Vector3.down, out hit, 2000f, 0x200000))
 			{
 				Debug.DrawLine(v, hit.point, Color.red, 5f);
 				// Only ground carrying a GroundMarker accepts a spawn; up to 10 points are tried.
@@ -176,7 +175,7 @@ public class MultiSpawner : SlowUpdater, IProxyResolutionCallback
 
 	public void ResolveProxyReferences()
 	{
-		List<NetworkInstantiateConfig> list = new List<NetworkInstantiateConfig>();
+		List<NetworkInstantiateConfig> configs = new List<NetworkInstantiateConfig>();
 
 		for (int i = 0; i < Spawnables.Length; i++)
 		{
@@ -194,9 +193,9 @@ public class MultiSpawner : SlowUpdater, IProxyResolutionCallback
 			if (config == null)
 				continue;
 
-			list.Add(config);
+			configs.Add(config);
 		}
 
-		_spawnables = list.ToArray();
+		_spawnables = configs.ToArray();
 	}
 }
