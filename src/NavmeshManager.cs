@@ -32,11 +32,11 @@ public class NavmeshManager : Singleton<NavmeshManager>
     /// </summary>
     public void UpdateNavmesh(Bounds bounds)
     {
-        List<NavMeshSurface> list = NavMeshSurface.activeSurfaces;
+        List<NavMeshSurface> surfaces = NavMeshSurface.activeSurfaces;
 
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < surfaces.Count; i++)
         {
-            NavMeshSurface surface = list[i];
+            NavMeshSurface surface = surfaces[i];
             this._operation = surface.UpdateNavMeshPartial(bounds);
             this._operation.allowSceneActivation = true;
         }
