@@ -16,21 +16,21 @@ public class NegationFluidDerivativeTriggerDefinition : FluidDerivativeTriggerDe
 
 	public NegationFluidDerivativeTriggerDefinition Clone()
 	{
-		NegationFluidDerivativeTriggerDefinition obj = new NegationFluidDerivativeTriggerDefinition();
+		NegationFluidDerivativeTriggerDefinition clone = new NegationFluidDerivativeTriggerDefinition();
 
-		obj.ModifierType = this.ModifierType;
-		obj.TriggerMinValue = this.TriggerMinValue;
-		obj.TriggerMaxValue = this.TriggerMaxValue;
-		obj.Value = this.Value;
+		clone.ModifierType = this.ModifierType;
+		clone.TriggerMinValue = this.TriggerMinValue;
+		clone.TriggerMaxValue = this.TriggerMaxValue;
+		clone.Value = this.Value;
 
-		obj.EffectKey = this.EffectKey;
-		obj.ApplyPositive = this.ApplyPositive;
-		obj.ApplyNegative = this.ApplyNegative;
-		obj.EffectRangeMin = this.EffectRangeMin;
-		obj.EffectRangeMax = this.EffectRangeMax;
-		obj.IsActive = this.IsActive;
+		clone.EffectKey = this.EffectKey;
+		clone.ApplyPositive = this.ApplyPositive;
+		clone.ApplyNegative = this.ApplyNegative;
+		clone.EffectRangeMin = this.EffectRangeMin;
+		clone.EffectRangeMax = this.EffectRangeMax;
+		clone.IsActive = this.IsActive;
 
-		return obj;
+		return clone;
 	}
 
 	/// <summary>
