@@ -58,18 +58,17 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 	{
 		// Splits fluid time into a tick and a fraction, e.g. 41.25 gives ticks 41 and 42 blended
 		// at 0.25.
-		int num = Math.Max(0, (int)EntityTimeFluid);
-		double num2 = EntityTimeFluid - (double)num;
+		int tick = Math.Max(0, (int)EntityTimeFluid);
+		double fraction = EntityTimeFluid - (double)tick;
 		VehiclePassenger insideVehicle = _refCache.Motor.InsideVehicle;
-		int time = num + 1;
-		int time2 = num;
-		NetMovementServerPlayerOwned.ServerOwnedState time3 = _serverOwnedHistory.GetTime(time2, true);
-		NetMovementServerPlayerOwned.ServerOwnedState time4 = _serverOwnedHistory.GetTime(time, true);
-		CharMotorRewindDependantState time5 = _rewindDependantHistory.GetTime(time2, true);
-		CharMotorRewindDependantState time6 = _rewindDependantHistory.GetTime(time, true);
+		int nextTick = tick + 1;
+		NetMovementServerPlayerOwned.ServerOwnedState serverState = _serverOwnedHistory.GetTime(tick, true);
+		NetMovementServerPlayerOwned.ServerOwnedState nextServerState = _serverOwnedHistory.GetTime(nextTick, true);
+		CharMotorRewindDependantState motorState = _rewindDependantHistory.GetTime(tick, true);
+		CharMotorRewindDependantState nextMotorState = _rewindDependantHistory.GetTime(nextTick, true);
 		// Rendering is skipped when the earlier tick has no state or both ticks resolve to the
 		// same entry.
-		if (time3 == null || time3 == time4)
+		if (serverState == null || serverState == nextServerState)
 		{
 			return;
 		}
@@ -78,13 +77,13 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 		float crouchHeight;
 		float sightedAmount;
 		float sprintAmount;
-		if (time4 != null)
+		if (nextServerState != null)
 		{
-			float num3 = (float)num2;
-			Vector3 vector = Vector3.Lerp(time3.Position, time4.Position, num3);
-			if (vector.IsNan())
+			float blend = (float)fraction;
+			Vector3 lerpedPosition = Vector3.Lerp(serverState.Position, nextServerState.Position, blend);
+			if (lerpedPosition.IsNan())
 			{
-				Debug.Log("_lastRenderPosition velocity nan" + vector);
+				Debug.Log("_lastRenderPosition velocity nan" + lerpedPosition);
 			}
 			if (_correctionOffset.IsNan())
 			{
@@ -93,32 +92,32 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 			}
 			if (insideVehicle == null)
 			{
-				renderPosition = vector + _correctionOffset;
+				renderPosition = lerpedPosition + _correctionOffset;
 			}
 			else
 			{
 				renderPosition = _refCache.Transform.position;
 			}
-			velocity = Vector3.Lerp(time5.PreMoveVelocity, time6.PreMoveVelocity, num3);
-			crouchHeight = Mathf.Lerp(time5.CrouchHeight, time6.CrouchHeight, num3);
-			sightedAmount = Mathf.Lerp(time5.SightedAmount, time6.SightedAmount, num3);
-			sprintAmount = Mathf.Lerp(time5.SprintAmount, time6.SprintAmount, num3);
+			velocity = Vector3.Lerp(motorState.PreMoveVelocity, nextMotorState.PreMoveVelocity, blend);
+			crouchHeight = Mathf.Lerp(motorState.CrouchHeight, nextMotorState.CrouchHeight, blend);
+			sightedAmount = Mathf.Lerp(motorState.SightedAmount, nextMotorState.SightedAmount, blend);
+			sprintAmount = Mathf.Lerp(motorState.SprintAmount, nextMotorState.SprintAmount, blend);
 		}
 		else
 		{
 			// Next tick not yet simulated: hold the latest state with no interpolation.
 			if (insideVehicle == null)
 			{
-				renderPosition = time3.Position + _correctionOffset;
+				renderPosition = serverState.Position + _correctionOffset;
 			}
 			else
 			{
 				renderPosition = _refCache.Transform.position;
 			}
-			velocity = time3.Velocity;
-			crouchHeight = time5.CrouchHeight;
-			sightedAmount = time5.SightedAmount;
-			sprintAmount = time5.SprintAmount;
+			velocity = serverState.Velocity;
+			crouchHeight = motorState.CrouchHeight;
+			sightedAmount = motorState.SightedAmount;
+			sprintAmount = motorState.SprintAmount;
 			DebugHelper.Dump("Capping out client buffer", 187, DebugLoggingLevel.High);
 		}
 		if (insideVehicle != null)
@@ -140,10 +139,10 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 		_movementOutputs.CrouchHeight = crouchHeight;
 		_movementOutputs.SightedAmount = sightedAmount;
 		_movementOutputs.Velocity = velocity;
-		_movementOutputs.IsGrounded = time5.IsGrounded;
-		_movementOutputs.IsInWater = time5.IsInWater;
+		_movementOutputs.IsGrounded = motorState.IsGrounded;
+		_movementOutputs.IsInWater = motorState.IsInWater;
 		// A jump counts as active for the first three ticks after it.
-		_movementOutputs.IsJump = time5.TicksSinceJump < 3;
+		_movementOutputs.IsJump = motorState.TicksSinceJump < 3;
 		_movementOutputs.SprintAmount = sprintAmount;
 		_refCache.RenderManager.UpdateMovementRendererData(_movementOutputs);
 	}
@@ -162,9 +161,9 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 	{
 		Vector3 p = stream.ReadVector3();
 		Vector3 v = stream.ReadVector3();
-		bool b = packer.ReadBit();
-		bool b2 = packer.ReadBit();
-		bool b3 = packer.ReadBit();
+		bool crouching = packer.ReadBit();
+		bool firstPerson = packer.ReadBit();
+		bool sighted = packer.ReadBit();
 		if (_refCache.Motor.InsideVehicle != null)
 		{
 			return;
@@ -172,10 +171,10 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 		int entityTime = NetworkManager.EntityTime;
 		// Rendered position before correction, used to compute the offset that keeps the view
 		// continuous.
-		Vector3 vector = _refCache.Transform.position + _correctionOffset;
-		int num = messageTime - entityTime;
+		Vector3 renderedPosition = _refCache.Transform.position + _correctionOffset;
+		int tickOffset = messageTime - entityTime;
 		// Too old to replay: adopt the server state directly without offset smoothing.
-		if (num < -100 || num < -_serverOwnedHistory.MaxHistory)
+		if (tickOffset < -100 || tickOffset < -_serverOwnedHistory.MaxHistory)
 		{
 			_refCache.Transform.position = p;
 			_refCache.Motor.CurrentVelocity = v;
@@ -184,32 +183,32 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 		NetMovementServerPlayerOwned.ServerOwnedState data = _serverOwnedHistory.GetForSave(messageTime).Data;
 		// Within 0.1 units in position and velocity with matching flags counts as agreement, so no
 		// rewind happens.
-		if ((data.Position - p).sqrMagnitude < 0.01f && (data.Velocity - v).sqrMagnitude < 0.01f && data.IsCrouching == b && data.IsFirstPerson == b2 && data.IsSighted == b3)
+		if ((data.Position - p).sqrMagnitude < 0.01f && (data.Velocity - v).sqrMagnitude < 0.01f && data.IsCrouching == crouching && data.IsFirstPerson == firstPerson && data.IsSighted == sighted)
 		{
 			return;
 		}
 		if (InstantDebug.IsDebug)
 		{
-			DebugHelper.Dump("Executing a correction: " + num, 12, DebugLoggingLevel.High);
+			DebugHelper.Dump("Executing a correction: " + tickOffset, 12, DebugLoggingLevel.High);
 		}
 		data.Position = p;
 		data.Velocity = v;
-		data.IsCrouching = b;
-		data.IsFirstPerson = b2;
-		data.IsSighted = b3;
+		data.IsCrouching = crouching;
+		data.IsFirstPerson = firstPerson;
+		data.IsSighted = sighted;
 		// History is patched first so the rewind starts from the authoritative state.
 		_networkManagerOwner.RewindMovement(messageTime);
 		_refCache.Transform.position = p;
 		_refCache.Motor.CurrentVelocity = v;
-		_refCache.Motor.State.IsCrouching = b;
-		_refCache.Motor.State.SightedState = b3;
-		_refCache.Motor.ChangePerspective(b2 ? EPerspective.FirstPerson : EPerspective.ThirdPerson);
+		_refCache.Motor.State.IsCrouching = crouching;
+		_refCache.Motor.State.SightedState = sighted;
+		_refCache.Motor.ChangePerspective(firstPerson ? EPerspective.FirstPerson : EPerspective.ThirdPerson);
 		// Replays ticks until entity time is back where it was before the rewind.
 		while (NetworkManager.EntityTime < entityTime)
 		{
 			_networkManagerOwner.ReplayMovement();
 		}
-		_correctionOffset = vector - _refCache.Transform.position;
+		_correctionOffset = renderedPosition - _refCache.Transform.position;
 		// Errors over 5 units are snapped rather than smoothed.
 		if (_correctionOffset.sqrMagnitude > 25f)
 		{
@@ -219,10 +218,10 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 
 	public void Rewind(int time)
 	{
-		CharMotorRewindDependantState time2 = _rewindDependantHistory.GetTime(time, false);
-		_refCache.Motor.State.SetValuesFrom(time2);
-		NetMovementServerPlayerOwned.ServerOwnedState time3 = _serverOwnedHistory.GetTime(time, false);
-		_refCache.Motor.CurrentVelocity = time3.Velocity;
+		CharMotorRewindDependantState rewindState = _rewindDependantHistory.GetTime(time, false);
+		_refCache.Motor.State.SetValuesFrom(rewindState);
+		NetMovementServerPlayerOwned.ServerOwnedState serverState = _serverOwnedHistory.GetTime(time, false);
+		_refCache.Motor.CurrentVelocity = serverState.Velocity;
 	}
 
 	public void SaveRewindState()
@@ -251,21 +250,20 @@ public class NetMovementClientOwner : NetworkEntityComponentBase
 		Vector3 position = _refCache.Transform.position;
 		_refCache.Motor.InputControls = input;
 		_refCache.Motor.Simulate(tickSize);
-		Vector3 position2 = _refCache.Transform.position;
-		Vector3 vector = position2 - position;
+		Vector3 moved = _refCache.Transform.position - position;
 		// Movement that heads into the offset consumes it per axis, so walking toward the
 		// corrected spot removes the visual gap; movement away leaves it unchanged.
-		if (Mathf.Abs(_correctionOffset.x) > Mathf.Abs(_correctionOffset.x + vector.x))
+		if (Mathf.Abs(_correctionOffset.x) > Mathf.Abs(_correctionOffset.x + moved.x))
 		{
-			_correctionOffset.x = Mathf.Max(Mathf.Abs(_correctionOffset.x) - Mathf.Abs(vector.x), 0f) * Mathf.Sign(_correctionOffset.x);
+			_correctionOffset.x = Mathf.Max(Mathf.Abs(_correctionOffset.x) - Mathf.Abs(moved.x), 0f) * Mathf.Sign(_correctionOffset.x);
 		}
-		if (Mathf.Abs(_correctionOffset.z) > Mathf.Abs(_correctionOffset.z + vector.z))
+		if (Mathf.Abs(_correctionOffset.z) > Mathf.Abs(_correctionOffset.z + moved.z))
 		{
-			_correctionOffset.z = Mathf.Max(Mathf.Abs(_correctionOffset.z) - Mathf.Abs(vector.z), 0f) * Mathf.Sign(_correctionOffset.z);
+			_correctionOffset.z = Mathf.Max(Mathf.Abs(_correctionOffset.z) - Mathf.Abs(moved.z), 0f) * Mathf.Sign(_correctionOffset.z);
 		}
-		if (Mathf.Abs(_correctionOffset.y) > Mathf.Abs(_correctionOffset.y + vector.y))
+		if (Mathf.Abs(_correctionOffset.y) > Mathf.Abs(_correctionOffset.y + moved.y))
 		{
-			_correctionOffset.y = Mathf.Max(Mathf.Abs(_correctionOffset.y) - Mathf.Abs(vector.y), 0f) * Mathf.Sign(_correctionOffset.y);
+			_correctionOffset.y = Mathf.Max(Mathf.Abs(_correctionOffset.y) - Mathf.Abs(moved.y), 0f) * Mathf.Sign(_correctionOffset.y);
 		}
 		// Saved after simulating, so each tick's history holds its post-move state, which is what
 		// replay compares against.
