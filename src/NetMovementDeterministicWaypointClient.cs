@@ -91,8 +91,8 @@ public class NetMovementDeterministicWaypointClient : NetMovementDeterministicWa
 			return;
 		}
 		// Hidden by LOD, rotation targets and animation inputs are skipped; position still moves.
-		bool flag = !(_lod == null || _lod.Visible);
-		if (!flag)
+		bool hiddenByLod = !(_lod == null || _lod.Visible);
+		if (!hiddenByLod)
 		{
 			if (TargetLock != null)
 			{
@@ -106,75 +106,74 @@ public class NetMovementDeterministicWaypointClient : NetMovementDeterministicWa
 		_hasOffset = !((_lastPosition - _targetPosition).sqrMagnitude / Time.deltaTime < 0.0001f && _rotationCompletionTime < time);
 		// Leaps snap height; otherwise height eases to the ground, x and z being taken directly.
 		float y = (!_currentPathIsLeap) ? Mathf.Lerp(_lastPosition.y, _targetPosition.y, PositionLerpCoeficient * Time.deltaTime) : _targetPosition.y;
-		Vector3 vector = new Vector3(_targetPosition.x, y, _targetPosition.z);
-		Quaternion quaternion = ((!(time > _rotationCompletionTime)) ? Quaternion.Slerp(_lastRotation, _targetRotation, Mathfx.EaseOutCurve(Mathf.InverseLerp(_rotationStartTime, _rotationCompletionTime, time))) : _targetRotation);
+		Vector3 newPosition = new Vector3(_targetPosition.x, y, _targetPosition.z);
+		Quaternion newRotation = ((!(time > _rotationCompletionTime)) ? Quaternion.Slerp(_lastRotation, _targetRotation, Mathfx.EaseOutCurve(Mathf.InverseLerp(_rotationStartTime, _rotationCompletionTime, time))) : _targetRotation);
 		if (!_hasOffset)
 		{
-			vector = _targetPosition;
-			quaternion = _targetRotation;
+			newPosition = _targetPosition;
+			newRotation = _targetRotation;
 			_hasOffset = false;
 			_velocity = Vector3.zero;
 		}
 		else
 		{
-			_velocity = (vector - position) / Time.deltaTime;
+			_velocity = (newPosition - position) / Time.deltaTime;
 		}
-		if (!flag && _animInputs != null)
+		if (!hiddenByLod && _animInputs != null)
 		{
 			// Yaw normalised to 0 to 360; a wrap across 0 shows as a large one-frame lean spike.
-			float y2 = (quaternion.eulerAngles.y + 360f) % 360f;
-			_animInputs.SetLean((y2 - _lastYRot) / Time.deltaTime);
+			float yaw = (newRotation.eulerAngles.y + 360f) % 360f;
+			_animInputs.SetLean((yaw - _lastYRot) / Time.deltaTime);
 			_animInputs.SetVelocity(_velocity);
-			_lastYRot = y2;
+			_lastYRot = yaw;
 		}
-		if (_lastPosition != vector)
+		if (_lastPosition != newPosition)
 		{
-			_lastPosition = vector;
+			_lastPosition = newPosition;
 			Transform.position = _lastPosition;
 		}
-		if (_lastRotation != quaternion)
+		if (_lastRotation != newRotation)
 		{
-			_lastRotation = quaternion;
+			_lastRotation = newRotation;
 			Transform.rotation = _lastRotation;
 		}
 	}
 
 	public void UpdateCharacterDirection()
 	{
-		Quaternion quaternion;
+		Quaternion yawRotation;
 		Vector3 eulerAngles = PathState.Rotation.eulerAngles;
-		quaternion = Quaternion.AngleAxis(eulerAngles.y, Vector3.up);
-		Quaternion quaternion2;
+		yawRotation = Quaternion.AngleAxis(eulerAngles.y, Vector3.up);
+		Quaternion newRotation;
 		if (AlignToGroundX)
 		{
 			// Ground alignment tilts only when the projected side vector is long enough to define
 			// an up direction.
-			Vector3 vector = Mathfx.QuakeClip(GroundNormal, quaternion * Vector3.left, 1.011f);
-			Quaternion quaternion3;
-			if (vector.sqrMagnitude < 0.0001f)
+			Vector3 groundSide = Mathfx.QuakeClip(GroundNormal, yawRotation * Vector3.left, 1.011f);
+			Quaternion groundTilt;
+			if (groundSide.sqrMagnitude < 0.0001f)
 			{
-				quaternion3 = Quaternion.identity;
+				groundTilt = Quaternion.identity;
 			}
 			else
 			{
-				Quaternion quaternion4 = Quaternion.FromToRotation(Vector3.up, vector);
-				quaternion3 = quaternion4;
+				groundTilt = Quaternion.FromToRotation(Vector3.up, groundSide);
 			}
-			quaternion2 = quaternion3;
+			newRotation = groundTilt;
 		}
 		else
 		{
-			quaternion2 = Quaternion.identity;
+			newRotation = Quaternion.identity;
 		}
-		quaternion2 *= quaternion;
-		float num = Quaternion.Angle(_targetRotation, quaternion2);
+		newRotation *= yawRotation;
+		float angle = Quaternion.Angle(_targetRotation, newRotation);
 		// Rotation changes under 0.1 degrees are ignored; larger ones take time proportional to
 		// angle, e.g. 90 degrees at 0.02 gives 1.8 s.
-		if (num > 0.1f)
+		if (angle > 0.1f)
 		{
 			_rotationStart = _lastRotation;
-			_targetRotation = quaternion2;
-			_rotationCompletionTime = Time.time + RotationLerpTimePerDegree * num;
+			_targetRotation = newRotation;
+			_rotationCompletionTime = Time.time + RotationLerpTimePerDegree * angle;
 			_rotationStartTime = Time.time;
 		}
 	}
