@@ -159,8 +159,7 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 		// usable direction.
 		if (PathState.CurrentPathNode < SmoothPath.Count - 1 && PathState.CurrentPathNode >= 0)
 		{
-			Vector3 lhs = SmoothPath[PathState.CurrentPathNode + 1] - SmoothPath[PathState.CurrentPathNode];
-			if (!Mathfx.Approx(lhs, Vector3.zero, 0.01f))
+			if (!Mathfx.Approx(SmoothPath[PathState.CurrentPathNode + 1] - SmoothPath[PathState.CurrentPathNode], Vector3.zero, 0.01f))
 			{
 				PathState.Rotation = Quaternion.LookRotation(SmoothPath[PathState.CurrentPathNode + 1] - SmoothPath[PathState.CurrentPathNode]);
 			}
@@ -210,8 +209,8 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 		}
 		PathState.CurrentPathNode++;
 		PathState.PrevNodeTime = PathState.NextNodeTime;
-		float magnitude = Vector3.Distance(SmoothPath[PathState.CurrentPathNode], SmoothPath[PathState.CurrentPathNode + 1]);
-		PathState.NextNodeTime += magnitude / _currentFullSpeed;
+		float segmentLength = Vector3.Distance(SmoothPath[PathState.CurrentPathNode], SmoothPath[PathState.CurrentPathNode + 1]);
+		PathState.NextNodeTime += segmentLength / _currentFullSpeed;
 		return true;
 	}
 
@@ -227,27 +226,27 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 			Debug.LogWarning("Got an append on a leap path, unexpected");
 		}
 		Vector3 position = PathState.Position;
-		float num = startTime;
-		int num2 = 0;
+		float nextNodeTime = startTime;
+		int joinNode = 0;
 		for (int i = 0; i < 4 && i < SmoothPath.Count - 1; i++)
 		{
 			// Joins at the first node reachable at MaxMoveSpeed before its scheduled time; if none
 			// of the first four is, it restarts from node 0 at startTime.
-			if ((SmoothPath[i] - position).magnitude / MaxMoveSpeed < num - Time.time)
+			if ((SmoothPath[i] - position).magnitude / MaxMoveSpeed < nextNodeTime - Time.time)
 			{
-				num2 = i;
+				joinNode = i;
 				break;
 			}
-			num += (SmoothPath[i] - SmoothPath[i + 1]).magnitude / _currentFullSpeed;
+			nextNodeTime += (SmoothPath[i] - SmoothPath[i + 1]).magnitude / _currentFullSpeed;
 		}
-		if (num2 == 0)
+		if (joinNode == 0)
 		{
-			num = startTime;
+			nextNodeTime = startTime;
 		}
-		SmoothPath.Insert(num2, position);
-		PathState.CurrentPathNode = num2;
+		SmoothPath.Insert(joinNode, position);
+		PathState.CurrentPathNode = joinNode;
 		PathState.PrevNodeTime = Time.time;
-		PathState.NextNodeTime = num;
+		PathState.NextNodeTime = nextNodeTime;
 		CheckSpeed();
 	}
 
@@ -297,12 +296,12 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 		SmoothPath = path;
 		SnapPath(SmoothPath);
 		AppendPath(pathStartTime);
-		float num = PathState.NextNodeTime;
+		float endTime = PathState.NextNodeTime;
 		for (int i = PathState.CurrentPathNode + 1; i < SmoothPath.Count - 1; i++)
 		{
-			num += Vector3.Distance(SmoothPath[i], SmoothPath[i + 1]) / _currentFullSpeed;
+			endTime += Vector3.Distance(SmoothPath[i], SmoothPath[i + 1]) / _currentFullSpeed;
 		}
-		return num - Time.time;
+		return endTime - Time.time;
 	}
 
 	private void SnapPath(List<Vector3> path)
@@ -322,8 +321,8 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 	/// </summary>
 	public float CalculateSpeed(EAIIntentionUrgency urgency)
 	{
-		float num = ((urgency != EAIIntentionUrgency.Urgent) ? ((urgency != EAIIntentionUrgency.Lazy) ? ((urgency == EAIIntentionUrgency.Leap) ? LeapSpeedMultipler : 1f) : LazySpeedMultiplier) : UrgentSpeedMultipler);
-		return num * ConstantSpeed;
+		float multiplier = ((urgency != EAIIntentionUrgency.Urgent) ? ((urgency != EAIIntentionUrgency.Lazy) ? ((urgency == EAIIntentionUrgency.Leap) ? LeapSpeedMultipler : 1f) : LazySpeedMultiplier) : UrgentSpeedMultipler);
+		return multiplier * ConstantSpeed;
 	}
 
 	/// <summary>
@@ -333,23 +332,23 @@ public class NetMovementDeterministicWaypointCommon : NetworkEntityComponentBase
 	{
 		Urgency = urgency;
 		_currentFullSpeed = CalculateSpeed(Urgency);
-		Vector3 vector = Transform.position - target;
-		float magnitude = vector.magnitude;
+		Vector3 away = Transform.position - target;
+		float magnitude = away.magnitude;
 		// A target at the current position gives a zero magnitude here.
-		Vector3 vector2 = vector / magnitude;
+		Vector3 awayDirection = away / magnitude;
 		_leapLengthMultiplier = magnitude;
 		_currentPathIsLeap = true;
 		_leapUpVector = Vector3.up;
-		float num = Mathf.Min(deadLine, magnitude / _currentFullSpeed + LeapConstantTimeAddition);
+		float duration = Mathf.Min(deadLine, magnitude / _currentFullSpeed + LeapConstantTimeAddition);
 		SmoothPath = Singleton<ClassInstancePool>.Instance.GetNewInstance<List<Vector3>>();
 		SmoothPath.Clear();
 		SmoothPath.Add(Transform.position);
 		SmoothPath.Add(target);
 		PathState.CurrentPathNode = 0;
 		PathState.PrevNodeTime = Time.time;
-		PathState.NextNodeTime = Time.time + num;
+		PathState.NextNodeTime = Time.time + duration;
 		SnapPath(SmoothPath);
-		return num;
+		return duration;
 	}
 
 	/// <summary>
