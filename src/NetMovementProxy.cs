@@ -65,11 +65,11 @@ public class NetMovementProxy : NetworkEntityComponentBase
 	/// </summary>
 	public void ReadServerUpdate(int time, uLink.BitStream stream, uLink.NetworkMessageInfo info)
 	{
-		Vector3 vector = stream.ReadVector3();
-		Vector3 vector2 = stream.ReadVector3();
+		Vector3 direction = stream.ReadVector3();
+		Vector3 position = stream.ReadVector3();
 		// The flag bits stay unread on early return; NaN positions or a missing animation input
 		// drop the whole update.
-		if (_refCache.RenderManager.AnimationInputs == null || float.IsNaN(vector2.x))
+		if (_refCache.RenderManager.AnimationInputs == null || float.IsNaN(position.x))
 		{
 			return;
 		}
@@ -85,8 +85,8 @@ public class NetMovementProxy : NetworkEntityComponentBase
 			forSave.IsCrouching = _packer.ReadBit();
 			forSave.IsSighted = _packer.ReadBit();
 			forSave.IsSwimming = _packer.ReadBit();
-			forSave.Position = vector2;
-			forSave.Direction = vector;
+			forSave.Position = position;
+			forSave.Direction = direction;
 		}
 	}
 
@@ -96,8 +96,8 @@ public class NetMovementProxy : NetworkEntityComponentBase
 	/// </summary>
 	public void UpdateToTick(double EntityTimeFluid)
 	{
-		int num = (int)EntityTimeFluid;
-		double frac = EntityTimeFluid - (double)num;
+		int tick = (int)EntityTimeFluid;
+		double frac = EntityTimeFluid - (double)tick;
 		// With a locked vehicle rotation the seat drives placement and snapshots are ignored.
 		if (_refCache.Motor.InsideVehicle != null && _refCache.Motor.InsideVehicle.GetRotationLockLevel() != EVehicleRotationLockLevel.Unrestricted)
 		{
@@ -119,16 +119,14 @@ public class NetMovementProxy : NetworkEntityComponentBase
 		}
 		else if (found)
 		{
-			double num2 = ((ch2 != ch1) ? (ch2.Time - ch1.Time) : 1.0);
+			double span = ((ch2 != ch1) ? (ch2.Time - ch1.Time) : 1.0);
 			// Velocity is position change over elapsed seconds, e.g. 1 m over 2 ticks is 1 / 0.1 =
 			// 10 m/s.
-			_currentVelocity = (ch2.Data.Position - ch1.Data.Position) / (float)(num2 * (double)_tickSize);
-			double num3 = num2;
-			double value = (double)num - ch1.Time;
-			double value2 = value + frac;
+			_currentVelocity = (ch2.Data.Position - ch1.Data.Position) / (float)(span * (double)_tickSize);
+			double elapsed = (double)tick - ch1.Time + frac;
 			// Fraction through the snapshot span, e.g. tick 11.5 between snapshots 10 and 12 gives
 			// 0.75.
-			float t = (float)(value2 / num3);
+			float t = (float)(elapsed / span);
 			_position = Vector3.Lerp(ch1.Data.Position, ch2.Data.Position, t);
 			_direction = Vector3.Lerp(ch1.Data.Direction, ch2.Data.Direction, t);
 			_isCrouching = ch1.Data.IsCrouching;
@@ -149,8 +147,8 @@ public class NetMovementProxy : NetworkEntityComponentBase
 			return;
 		}
 		// Tiny directions have no stable look rotation, so the current rotation is kept.
-		Quaternion quaternion = ((!(_direction.sqrMagnitude > 0.001f)) ? _refCache.Transform.rotation : Quaternion.LookRotation(_direction));
-		Vector3 eulerAngles = quaternion.eulerAngles;
+		Quaternion facing = ((!(_direction.sqrMagnitude > 0.001f)) ? _refCache.Transform.rotation : Quaternion.LookRotation(_direction));
+		Vector3 eulerAngles = facing.eulerAngles;
 		_refCache.Motor.State.IsCrouching = _isCrouching;
 		_refCache.Motor.HasSightedWeapon = _isSighted;
 		_refCache.Motor.InputControls.Secondary = _isSighted;
@@ -182,11 +180,11 @@ public class NetMovementProxy : NetworkEntityComponentBase
 		_refCache.Motor.InputControls.Secondary = _isSighted;
 		_refCache.Motor.State.IsSprinting = _isSprinting;
 		_refCache.Motor.IntegrateSprings(Time.deltaTime);
-		Quaternion quaternion = Quaternion.LookRotation(_direction);
-		Vector3 eulerAngles = quaternion.eulerAngles;
-		Transform transform = _refCache.Motor.InsideVehicle.transform;
+		Quaternion facing = Quaternion.LookRotation(_direction);
+		Vector3 eulerAngles = facing.eulerAngles;
+		Transform vehicleTransform = _refCache.Motor.InsideVehicle.transform;
 		Vector3 seatOffset = _refCache.Motor.InsideVehicle.GetSeatOffset();
-		Quaternion rotation = transform.rotation;
+		Quaternion rotation = vehicleTransform.rotation;
 		if (_refCache.Motor.InsideVehicle.GetRotationLockLevel() == EVehicleRotationLockLevel.Unrestricted)
 		{
 			_movementOutputs.RenderFacingDirection = rotation * Quaternion.AngleAxis(eulerAngles.y, Vector3.up);
@@ -197,7 +195,7 @@ public class NetMovementProxy : NetworkEntityComponentBase
 			_movementOutputs.RenderFacingDirection = rotation;
 			_movementOutputs.RenderUpDownRotation = eulerAngles.x;
 		}
-		_position = transform.position + transform.rotation * seatOffset;
+		_position = vehicleTransform.position + vehicleTransform.rotation * seatOffset;
 		_movementOutputs.IsInWater = false;
 		_movementOutputs.Position = _position;
 		_movementOutputs.CrouchHeight = _refCache.Motor.State.CrouchHeight;
