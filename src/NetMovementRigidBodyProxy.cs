@@ -31,15 +31,15 @@ public class NetMovementRigidBodyProxy : NetworkEntityComponentBase
 
 	public void ReadServerUpdate(int time, bool restFrame, uLink.BitStream stream, uLink.NetworkMessageInfo info)
 	{
-		Vector3 vector = stream.ReadVector3();
-		Quaternion quaternion = stream.ReadQuaternion();
-		if (!float.IsNaN(vector.x) && !float.IsNaN(vector.y) && !float.IsNaN(vector.z))
+		Vector3 position = stream.ReadVector3();
+		Quaternion rotation = stream.ReadQuaternion();
+		if (!float.IsNaN(position.x) && !float.IsNaN(position.y) && !float.IsNaN(position.z))
 		{
 			NetMovementRigidBodyProxyState forSave = _history.GetForSave(time);
 			if (forSave != null)
 			{
-				forSave.Position = vector;
-				forSave.Rotation = quaternion;
+				forSave.Position = position;
+				forSave.Rotation = rotation;
 				forSave.IsResting = restFrame;
 				// A moving frame after rest restarts interpolation from the current snapshot.
 				if (IsResting && !restFrame)
@@ -64,8 +64,8 @@ public class NetMovementRigidBodyProxy : NetworkEntityComponentBase
 
 	public void UpdateToTick(double EntityTimeFluid)
 	{
-		int num = (int)EntityTimeFluid;
-		double frac = EntityTimeFluid - (double)num;
+		int tick = (int)EntityTimeFluid;
+		double frac = EntityTimeFluid - (double)tick;
 		if (!IsResting)
 		{
 			if (_history.FindTime(EntityTimeFluid, out var ch, out var ch2) || (ch != null && ch2 != null))
@@ -78,13 +78,11 @@ public class NetMovementRigidBodyProxy : NetworkEntityComponentBase
 				else if (!(ch2.Data.Position.sqrMagnitude < 1f) && !(ch.Data.Position.sqrMagnitude < 1f))
 				{
 					double time = ch2.Time;
-					double value = (double)num - time;
-					double num2 = value + frac;
+					double elapsed = (double)tick - time + frac;
 					double duration = ch.Time - time;
 					// Here ch2 is the earlier snapshot, so t runs from it toward ch.
-					float t = (float)(num2 / duration);
-					Vector3 point2 = Vector3.Lerp(ch2.Data.Position, ch.Data.Position, t);
-					_transform.position = point2 + _correctionOffset;
+					float t = (float)(elapsed / duration);
+					_transform.position = Vector3.Lerp(ch2.Data.Position, ch.Data.Position, t) + _correctionOffset;
 					_transform.rotation = Quaternion.Lerp(ch2.Data.Rotation, ch.Data.Rotation, t);
 				}
 			}
