@@ -124,8 +124,7 @@ public class NetMovementRigidBodyServer : NetworkEntityComponentBase
 		{
 			return true;
 		}
-		bool flag = Quaternion.Angle(_lastUpdateRotation, _transform.rotation) < 2f && Vector3.SqrMagnitude(_transform.position - _lastUpdatePosition) < 0.003f;
-		if (flag)
+		if (Quaternion.Angle(_lastUpdateRotation, _transform.rotation) < 2f && Vector3.SqrMagnitude(_transform.position - _lastUpdatePosition) < 0.003f)
 		{
 			if (Time.time - _positionStampTime > 4f)
 			{
