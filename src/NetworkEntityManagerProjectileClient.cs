@@ -254,12 +254,12 @@ public class NetworkEntityManagerProjectileClient : HurtMonoBehavior, IProjectil
             // Only a lag above one second is replayed as a head start; smaller lag starts at zero.
             double initialTime = (NetworkTime.serverTime - info.rawServerTimestamp > 1f) ? NetworkTime.serverTime - info.rawServerTimestamp : 0;
             HNetworkView source = Singleton<HNetworkManager>.Instance.FindView(owner);
-            GameObject obj = null;
+            GameObject ownerObject = null;
             if (source != null)
             {
-                obj = source.gameObject;
+                ownerObject = source.gameObject;
             }
-            this.Launch(fromPosition, initialRotation, initialVelocity, obj, false, (float)initialTime);
+            this.Launch(fromPosition, initialRotation, initialVelocity, ownerObject, false, (float)initialTime);
         }
         
     }
