@@ -17,14 +17,14 @@ public class NetworkedMapTerritoryClient : HurtMonoBehavior
 
     private void OnNetInstantiate()
     {
-        var obj = Object.Instantiate(MapComponentPrefab);
-        _mapComponent = obj.GetComponent<TerritoryControlMapComponent>();
-        obj.transform.SetParent(_window.ComponentManager.transform);
-        obj.SetActive(true);
+        var componentObject = Object.Instantiate(MapComponentPrefab);
+        _mapComponent = componentObject.GetComponent<TerritoryControlMapComponent>();
+        componentObject.transform.SetParent(_window.ComponentManager.transform);
+        componentObject.SetActive(true);
         _mapComponent.SetInitialData(_window, transform.position);
         _mapComponent.enabled = true;
         // Registered as scalable so zoom changes rescale it like pooled markers.
-        _window.ComponentManager.AddLowLevelComponent((IMapMarkerScalable)_mapComponent);
+        _window.ComponentManager.AddLowLevelComponent(_mapComponent);
     }
 
     [RPC]
