@@ -46,12 +46,11 @@ public class OptionsConfiguration : IOptionProvider
 		foreach (FieldInfo fieldInfo in fields)
 		{
 			IEnumerable<object> customAttributes = fieldInfo.GetCustomAttributes(true);
-			using (IEnumerator<object> enumerator2 = customAttributes.GetEnumerator())
+			using (IEnumerator<object> attributeEnumerator = customAttributes.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (attributeEnumerator.MoveNext())
 				{
-					object obj = enumerator2.Current;
-					HurtworldOptionRangeAttribute hurtworldOptionRangeAttribute = obj as HurtworldOptionRangeAttribute;
+					HurtworldOptionRangeAttribute hurtworldOptionRangeAttribute = attributeEnumerator.Current as HurtworldOptionRangeAttribute;
 					if (hurtworldOptionRangeAttribute != null)
 					{
 						if (fieldInfo.FieldType == typeof(float))
@@ -62,8 +61,7 @@ public class OptionsConfiguration : IOptionProvider
 						{
 							// Ints are clamped through float and cast back; MaxQueuedFrames of 5
 							// becomes 3.
-							int num = (int)Mathf.Clamp((float)((int)fieldInfo.GetValue(this)), hurtworldOptionRangeAttribute.Min, hurtworldOptionRangeAttribute.Max);
-							fieldInfo.SetValue(this, num);
+							fieldInfo.SetValue(this, (int)Mathf.Clamp((float)((int)fieldInfo.GetValue(this)), hurtworldOptionRangeAttribute.Min, hurtworldOptionRangeAttribute.Max));
 						}
 						else
 						{
