@@ -183,12 +183,12 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 
 	private void UpdateUnderAttackStatus()
 	{
-		bool flag = this.IsUnderAttack();
+		bool underAttack = this.IsUnderAttack();
 		// The cached state only updates when someone listens, so a change is reported to the first
 		// subscriber that appears.
-		if (flag != this._isUnderAttack && this.OnUnderAttackChanged != null)
+		if (underAttack != this._isUnderAttack && this.OnUnderAttackChanged != null)
 		{
-				this._isUnderAttack = flag;
+				this._isUnderAttack = underAttack;
 				this.OnUnderAttackChanged();
 		}
 	}
@@ -302,9 +302,9 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		}
 		this.AuthorizedClans.Remove(clan);
 		this.InvalidateServer();
-		foreach (ulong num in clan.GetMemebers())
+		foreach (ulong memberId in clan.GetMemebers())
 		{
-			PlayerIdentity identity = Singleton<GameManager>.Instance.GetIdentity(num);
+			PlayerIdentity identity = Singleton<GameManager>.Instance.GetIdentity(memberId);
 			// Only connected members receive the status RPC; offline members have no session to
 			// send to.
 			if (!identity.FullyConnected())
@@ -341,8 +341,8 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 			if (this.IsTerritoryControlTotem)
 			{
 				// Iterates a copy because DeAuthClan removes from the set.
-				List<Clan> list = this.AuthorizedClans.ToList<Clan>();
-				foreach (Clan clan in list)
+				List<Clan> previousClans = this.AuthorizedClans.ToList<Clan>();
+				foreach (Clan clan in previousClans)
 				{
 					this.DeAuthClan(clan);
 				}
@@ -353,10 +353,10 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 			{
 				this.OnClanAuthorized(identity.Clan);
 			}
-			foreach (ulong num in identity.Clan.GetMemebers())
+			foreach (ulong memberId in identity.Clan.GetMemebers())
 			{
-				PlayerIdentity identity2 = Singleton<GameManager>.Instance.GetIdentity(num);
-				Singleton<PlayerSpawnManager>.Instance.InvalidateStakeAuth(identity2);
+				PlayerIdentity memberIdentity = Singleton<GameManager>.Instance.GetIdentity(memberId);
+				Singleton<PlayerSpawnManager>.Instance.InvalidateStakeAuth(memberIdentity);
 			}
 		}
 		else
@@ -478,10 +478,10 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 
 	public void DeSerializeForSave(uLink.BitStream stream)
 	{
-		int num = stream.ReadInt32();
+		int count = stream.ReadInt32();
 		if (this.IsClanTotem)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				// Clan ids are buffered until OnLevelLoadFinish, since clans may not exist yet
 				// during load.
@@ -490,7 +490,7 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		}
 		else
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < count; j++)
 			{
 				PlayerIdentity identity = Singleton<GameManager>.Instance.GetIdentity(stream.ReadUInt64());
 				// Unknown ids are skipped and duplicates ignored.
@@ -556,10 +556,10 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 	private bool HasAuthority(uLink.NetworkPlayer player)
 	{
 		GameObject playerEntity = GameManagerUtilities.GetPlayerEntity(player);
-		PlayerStatManager component = playerEntity.GetComponent<PlayerStatManager>();
+		PlayerStatManager statManager = playerEntity.GetComponent<PlayerStatManager>();
 		// The network owner passes without the usable check; everyone else needs IsAllowed. Dead
 		// players are always refused.
-		return !component.Dead && (!(this.networkView.owner != player) || this._usableBase.IsAllowed(component.RefCache.InteractServer));
+		return !statManager.Dead && (!(this.networkView.owner != player) || this._usableBase.IsAllowed(statManager.RefCache.InteractServer));
 	}
 
 	public void ItemUpdated(ItemObject item)
@@ -622,10 +622,10 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		}
 		data.Label = this.TerritoryName;
 		data.Color = ((!this.IsDestroying) ? Color.white : Color.red);
-		float num = (!this.IsTerritoryControlTotem) ? ((float)uLink.NetworkTime.serverTime + this.TimeTilDeauth) : -1f;
+		float expireTime = (!this.IsTerritoryControlTotem) ? ((float)uLink.NetworkTime.serverTime + this.TimeTilDeauth) : -1f;
 		// Expiry during decay uses the remaining decay time; e.g. DestroyTime 10800 and
 		// DestroyTimer -800 give 10000 s.
-		data.ExpireTime = ((!this.IsDestroying) ? num : ((float)uLink.NetworkTime.serverTime + Mathf.Abs(OwnershipStakeServer.DestroyTime + this.DestroyTimer)));
+		data.ExpireTime = ((!this.IsDestroying) ? expireTime : ((float)uLink.NetworkTime.serverTime + Mathf.Abs(OwnershipStakeServer.DestroyTime + this.DestroyTimer)));
 		data.MaxDistance = ((!this.IsDestroying) ? float.MaxValue : OwnershipStakeServer.UnderAttackCooldownTime);
 		this._mapMarkerObject.InvalidateAuth();
 		this._mapMarkerObject.InvalidateInfrequent();
@@ -639,10 +639,10 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 			this.InvalidateServer();
 			return;
 		}
-		EClanRank eclanRank = (EClanRank)rankIndex;
+		EClanRank requestedRank = (EClanRank)rankIndex;
 		// Rank bytes below Recruit are rejected; every rejection still rebroadcasts so the client
 		// dropdown resets.
-		if (eclanRank < EClanRank.Recruit)
+		if (requestedRank < EClanRank.Recruit)
 		{
 			this.InvalidateServer();
 			return;
@@ -661,13 +661,13 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		}
 		// A player can neither act below the current minimum nor set a minimum above their own
 		// rank.
-		if (this.MinBuildRank > clanRank || clanRank < eclanRank)
+		if (this.MinBuildRank > clanRank || clanRank < requestedRank)
 		{
 			Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Insufficient clan rank", info.sender);
 			this.InvalidateServer();
 			return;
 		}
-		this.MinBuildRank = eclanRank;
+		this.MinBuildRank = requestedRank;
 		this.InvalidateServer();
 	}
 
@@ -680,11 +680,11 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 			{
 				return true;
 			}
-			using (HashSet<Clan>.Enumerator enumerator = this.AuthorizedClans.GetEnumerator())
+			using (HashSet<Clan>.Enumerator clanEnumerator = this.AuthorizedClans.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (clanEnumerator.MoveNext())
 				{
-					if (enumerator.Current.GetMemebers().Contains(identity.SteamId.m_SteamID))
+					if (clanEnumerator.Current.GetMemebers().Contains(identity.SteamId.m_SteamID))
 					{
 						return true;
 					}
@@ -700,8 +700,8 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 		if (this.IsClanTotem)
 		{
 			// The rank check applies only to clan totems; ignoreRank skips it.
-			bool flag = ignoreRank || (identity.Clan != null && identity.Clan.GetClanRank(identity) >= this.MinBuildRank);
-			return this.IsDoorAuthorized(identity, true) && flag;
+			bool rankAllowed = ignoreRank || (identity.Clan != null && identity.Clan.GetClanRank(identity) >= this.MinBuildRank);
+			return this.IsDoorAuthorized(identity, true) && rankAllowed;
 		}
 		return this.IsDoorAuthorized(identity, true);
 	}
@@ -722,29 +722,29 @@ public class OwnershipStakeServer : SlowUpdaterRefTracked<OwnershipStakeServer>,
 	[UnityEngine.ContextMenu("Dump Authed Clans")]
 	public void DumpAuthedClans()
 	{
-		string text = string.Format("dumping {0} authed clans", this.AuthorizedClans.Count);
-		using (HashSet<Clan>.Enumerator enumerator = this.AuthorizedClans.GetEnumerator())
+		string dump = string.Format("dumping {0} authed clans", this.AuthorizedClans.Count);
+		using (HashSet<Clan>.Enumerator clanEnumerator = this.AuthorizedClans.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (clanEnumerator.MoveNext())
 			{
-				text += string.Format("\n{0}", enumerator.Current.ClanName);
+				dump += string.Format("\n{0}", clanEnumerator.Current.ClanName);
 			}
 		}
-		UnityEngine.Debug.Log(text);
+		UnityEngine.Debug.Log(dump);
 	}
 
 	[UnityEngine.ContextMenu("Dump Authed Players")]
 	public void DumpAuthedPlayers()
 	{
-		string text = string.Format("dumping {0} authed players", this.AuthorizedPlayers.Count);
-		using (HashSet<PlayerIdentity>.Enumerator enumerator = this.AuthorizedPlayers.GetEnumerator())
+		string dump = string.Format("dumping {0} authed players", this.AuthorizedPlayers.Count);
+		using (HashSet<PlayerIdentity>.Enumerator playerEnumerator = this.AuthorizedPlayers.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (playerEnumerator.MoveNext())
 			{
-				text += string.Format("\n{0}", enumerator.Current.SteamId);
+				dump += string.Format("\n{0}", playerEnumerator.Current.SteamId);
 			}
 		}
-		UnityEngine.Debug.Log(text);
+		UnityEngine.Debug.Log(dump);
 	}
 
 	public readonly HashSet<PlayerIdentity> AuthorizedPlayers = new HashSet<PlayerIdentity>();
