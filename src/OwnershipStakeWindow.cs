@@ -13,13 +13,13 @@ public class OwnershipStakeWindow : MachineWindow<OwnershipStakeClient>
 		this._territoryNameEditCanvasGroup = this.TerritoryNameEdit.GetComponent<CanvasGroup>();
 		this.Invalidated += new VoidEventHandler(this.OnInvalidated);
 		this.BuildPermissionDropdown.ClearOptions();
-		List<string> list = new List<string>
+		List<string> rankOptions = new List<string>
 		{
 			"RECRUIT",
 			"OFFICER",
 			"OWNER"
 		};
-		this.BuildPermissionDropdown.AddOptions(list);
+		this.BuildPermissionDropdown.AddOptions(rankOptions);
 		this.BuildPermissionDropdown.onValueChanged.AddListener(new UnityAction<int>(this.OnMinBuildPermissionChanged));
 	}
 
@@ -130,13 +130,13 @@ public class OwnershipStakeWindow : MachineWindow<OwnershipStakeClient>
 	public void ChangeTerritoryName()
 	{
 		this._updatingName = false;
-		string text = this.TerritoryNameEdit.text;
+		string newName = this.TerritoryNameEdit.text;
 		// An empty entry keeps the old name and leaves the field visible.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(newName))
 		{
 			return;
 		}
-		this.Target.ChangeTerritoryName(text);
+		this.Target.ChangeTerritoryName(newName);
 		this.TerritoryNameEdit.text = string.Empty;
 		this._territoryNameEditCanvasGroup.alpha = 0f;
 	}
