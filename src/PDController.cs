@@ -43,9 +43,9 @@ public class PDController
     public float Update(float target, float actual, float deltaTime)
     {
         float e = target - actual;
-        float num = (e - this._lastError) / deltaTime;
+        float derivative = (e - this._lastError) / deltaTime;
         this._lastError = e;
-        return this._px * e + this._dx * num;
+        return this._px * e + this._dx * derivative;
     }
 
     public void Clear()
