@@ -211,9 +211,9 @@ public class PlayerActivityGrid : Singleton<PlayerActivityGrid>
                             // cell object after the OnCellExpired call.
                             this.PlayerActivityCells.Remove(removal.Cell);
 
-                            for (int i2 = 0; i2 < this.Consumers.Count; i2++)
+                            for (int j = 0; j < this.Consumers.Count; j++)
                             {
-                                this.Consumers[i2].OnCellExpired(removal);
+                                this.Consumers[j].OnCellExpired(removal);
                             }
 
                             Singleton<ClassInstancePool>.Instance.ReleaseInstanceExplicit(removal);
