@@ -184,21 +184,21 @@ public class PlayerConstructionManager : HurtMonoBehavior
                 capacityString = "Misc/Infinite".TryTranslation();
             }
 
-            string text = "EquipmentHUD/Construction Menu Context".TryTranslation();
+            string tipFormat = "EquipmentHUD/Construction Menu Context".TryTranslation();
 
             string binding = Singleton<OptionsManager>.Instance.ControlMappingQuery.GetMapping("ConstructionMenu").TryTranslation();
             // 999 is used as the alert's display argument; the tip is removed explicitly when it
             // no longer applies.
-            AlertPanelManager.Instance.TipAlert("Construction", text.SafeFormat(limitConfig.Cost, limitConfig.Type.TryTranslation(), capacityString, binding), 999);
+            AlertPanelManager.Instance.TipAlert("Construction", tipFormat.SafeFormat(limitConfig.Cost, limitConfig.Type.TryTranslation(), capacityString, binding), 999);
         }
         else
         {
             ItemObject equippedItem = _equippedHandlerOwner.GetEquippedItem();
             if (equippedItem != null)
             {
-                string text = "EquipmentHUD/Construction Menu Item Context".TryTranslation();
+                string tipFormat = "EquipmentHUD/Construction Menu Item Context".TryTranslation();
                 string stackDisplay = equippedItem.StackSize.ToString();
-                AlertPanelManager.Instance.TipAlert("Construction", text.SafeFormat(limitConfig.Cost, limitConfig.Type.TryTranslation(), stackDisplay), 999);
+                AlertPanelManager.Instance.TipAlert("Construction", tipFormat.SafeFormat(limitConfig.Cost, limitConfig.Type.TryTranslation(), stackDisplay), 999);
             }
             else
             {
