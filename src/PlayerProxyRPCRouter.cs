@@ -17,9 +17,9 @@ public class PlayerProxyRPCRouter : HurtMonoBehavior
 
         GameObject itemHolder = gameObject;
 
-        IMovementResultHandler component = itemHolder.GetComponentByInterface<IMovementResultHandler>();
-        if (component != null)
-            component.Die();
+        IMovementResultHandler movementHandler = itemHolder.GetComponentByInterface<IMovementResultHandler>();
+        if (movementHandler != null)
+            movementHandler.Die();
 
         // Ragdoll
 
