@@ -34,11 +34,11 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
         // set's order is not defined.
         ISpawnPoint result = null;
         byte highestPriority = 0;
-        using (HashSet<ISpawnPoint>.Enumerator enumerator = _spawnPoints.GetEnumerator())
+        using (HashSet<ISpawnPoint>.Enumerator spawnPointEnumerator = _spawnPoints.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (spawnPointEnumerator.MoveNext())
             {
-                ISpawnPoint spawnPoint = enumerator.Current;
+                ISpawnPoint spawnPoint = spawnPointEnumerator.Current;
                 // The second check catches destroyed Unity objects behind the interface, which a
                 // plain null test misses.
                 if(spawnPoint == null || spawnPoint.Equals(null)) {
@@ -71,14 +71,14 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
     /// </summary>
     public List<ISpawnPoint> GetAllSpawns( PlayerIdentity identity )
     {
-        HashSet<ISpawnPoint>.Enumerator enumerator = this._spawnPoints.GetEnumerator();
+        HashSet<ISpawnPoint>.Enumerator spawnPointEnumerator = this._spawnPoints.GetEnumerator();
         List<ISpawnPoint> spawns = new List<ISpawnPoint>();
-        while (enumerator.MoveNext())
+        while (spawnPointEnumerator.MoveNext())
         {
             // PlayerSpawnPoints are the random fallback points, so they are left out here.
-            if (!(enumerator.Current is PlayerSpawnPoint) && enumerator.Current.CanSpawnPlayer( identity))
+            if (!(spawnPointEnumerator.Current is PlayerSpawnPoint) && spawnPointEnumerator.Current.CanSpawnPlayer( identity))
             {
-                spawns.Add(enumerator.Current);
+                spawns.Add(spawnPointEnumerator.Current);
             }
         }
         return spawns;
@@ -154,8 +154,8 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
 
         // A dead player keeps the given spawn position rather than the saved one, but the saved
         // stream is still read in order.
-        bool flag = Singleton<GameManager>.Instance.GameMode.IsDead(session.Identity);
-        Quaternion quaternion;
+        bool isDead = Singleton<GameManager>.Instance.GameMode.IsDead(session.Identity);
+        Quaternion spawnRotation;
         uLink.BitStream bitStream = null;
         // Restore the saved position and rotation from the stored player state, if any.
         PlayerIdentity identity = session.Identity;
@@ -168,21 +168,21 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
             if ( bitStream.ReadBoolean() == false )
             {
                 Vector3 savedPosition = bitStream.ReadVector3();
-                if ( ! flag )
+                if ( ! isDead )
                     spawnPosition = savedPosition;
             }
 
-            quaternion = bitStream.ReadQuaternion();
+            spawnRotation = bitStream.ReadQuaternion();
         }
         else
         {
-            quaternion = Quaternion.identity;
+            spawnRotation = Quaternion.identity;
         }
 
         //now stitch together player entity
 
         //allocate the physical entity - set player, position, rotation, and use a a 'local' scene time, (networking = game time, local = Time.time)
-        netPlayer.localData = Singleton<HNetworkManager>.Instance.NetInstantiate(netPlayer, Singleton<RuntimeAssetManager>.Instance.RefList.PlayerEntity, spawnPosition, quaternion, Singleton<GameManager>.Instance._sceneTime, 65535, false);
+        netPlayer.localData = Singleton<HNetworkManager>.Instance.NetInstantiate(netPlayer, Singleton<RuntimeAssetManager>.Instance.RefList.PlayerEntity, spawnPosition, spawnRotation, Singleton<GameManager>.Instance._sceneTime, 65535, false);
 
         // player owner of network entity
         GameObject playerNetObject = (GameObject)netPlayer.localData;
@@ -225,10 +225,10 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
         Singleton<GlobalItemManager>.Instance.OnPlayerAuthedToStorage(identity.ConnectedSession.Player, inventory);
         inventory.Invalidate(true);
 
-        refCache.gameObject.GetComponent<FPSInputControllerServer>().ResetViewAngleServer(quaternion);
+        refCache.gameObject.GetComponent<FPSInputControllerServer>().ResetViewAngleServer(spawnRotation);
         // The equipped slot is read here to keep the stream order, and only picked after stats and
         // the override are done.
-        int num = bitStream.ReadInt32();
+        int equippedSlot = bitStream.ReadInt32();
 
         EntityStats stats = refCache.Stats;
         stats.ReInitialize(true);
@@ -242,7 +242,7 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
           Debug.LogException(ex);
         }
 
-        if (flag)
+        if (isDead)
           stats.ReInitialize(false);
 
         IEntityFluidEffect fluidEffect = stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.TimeAlive);
@@ -254,7 +254,7 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
         }
         refCache.Storage.FireLateUpdate();
         refCache.EquipHandlerServer.SetEquipOverride(false, false);
-        refCache.EquipHandlerServer.SelectSlot(num);
+        refCache.EquipHandlerServer.SelectSlot(equippedSlot);
       }
 
       session.WorldPlayerEntity.RPC("UpdateName", uLink.RPCMode.OthersExceptOwnerBuffered, new object[1]
@@ -349,18 +349,18 @@ public class PlayerSpawnManager : Singleton<PlayerSpawnManager>
 
   private bool HasBedSpawn( PlayerIdentity identity )
     {
-    var enumerator = RefTrackedBehavior<BedMachineServer>.GetEnumerator();
-    while (enumerator.MoveNext())
-      if (enumerator.Current.Value.CanSpawnPlayer(identity))
+    var bedEnumerator = RefTrackedBehavior<BedMachineServer>.GetEnumerator();
+    while (bedEnumerator.MoveNext())
+      if (bedEnumerator.Current.Value.CanSpawnPlayer(identity))
         return true;
     return false;
   }
 
   private bool HasStakeAuth(PlayerIdentity identity)
   {
-    var enumerator = RefTrackedBehavior<OwnershipStakeServer>.GetEnumerator();
-    while (enumerator.MoveNext())
-      if (enumerator.Current.Value.IsDoorAuthorized(identity, false))
+    var stakeEnumerator = RefTrackedBehavior<OwnershipStakeServer>.GetEnumerator();
+    while (stakeEnumerator.MoveNext())
+      if (stakeEnumerator.Current.Value.IsDoorAuthorized(identity, false))
         return true;
     return false;
   }
