@@ -523,9 +523,9 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>, IPlayerS
                     RefCache.Stats = GetComponent<EntityStats>();
                     // A -1000 damage value sourced as fall damage, meant to kill a player found
                     // under the terrain.
-                    EntityEffectFluid fullOxygen = new EntityEffectFluid(EntityFluidEffectKeyDatabase.Instance.Damage, 
+                    EntityEffectFluid fatalDamage = new EntityEffectFluid(EntityFluidEffectKeyDatabase.Instance.Damage, 
                         EEntityEffectFluidModifierType.AddValuePure, -1000f, 0, false, true, true, float.MinValue, float.MaxValue);
-                    fullOxygen.OverrideSourceData(EntityEffectSourceData.FallDamage).Apply(this.RefCache.Stats, EHitboxItem.None);
+                    fatalDamage.OverrideSourceData(EntityEffectSourceData.FallDamage).Apply(this.RefCache.Stats, EHitboxItem.None);
                 }
                 fluidEffect = RefCache.Stats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.StorageCapacity);
 
@@ -571,20 +571,20 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>, IPlayerS
 
                 accuracyFluid.SetValue(AccuracyStatToInnacuracyCurve.Evaluate(accuracyStat.GetValue()));
 
-                // Despite the name, this is the fraction submerged, and it feeds the water level
+                // This is the fraction submerged, and it feeds the water level
                 // stat.
-                float waterTemperature = RefCache.Motor.PercentInWater;
+                float percentInWater = RefCache.Motor.PercentInWater;
 
                 EntityFluidEffectKey waterTempEffect = Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.WaterTemperature;
                 EntityFluidEffectKey waterLevelEffect = Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.WaterLevel;
-                RefCache.Stats.GetFluidEffect(waterLevelEffect).SetValue(waterTemperature);
+                RefCache.Stats.GetFluidEffect(waterLevelEffect).SetValue(percentInWater);
                 // Wading above 20% makes the player wet; only above 55% does water temperature
                 // drive outside temperature.
-                if (waterTemperature > 0.2f)
+                if (percentInWater > 0.2f)
                 {
                     RefCache.Stats.AddBinaryEffect(Singleton<RuntimeAssetManager>.Instance.RefList.EntityEffectDatabase.WetBinaryEffect, 60, 60);
                 }
-                if (waterTemperature > 0.55f)
+                if (percentInWater > 0.55f)
                 {
                     IEntityFluidEffect effect = RefCache.Stats.GetFluidEffect(waterTempEffect);
                     ExternalTemperatureEffect.AddContinuousEffect(waterTempEffect, effect.GetValue());
@@ -636,14 +636,14 @@ public class PlayerStatManager : RefTrackedBehavior<PlayerStatManager>, IPlayerS
 
     bool IsBelowGround()
     {
-        var enumerator = RefTrackedBehavior<TerrainSettingsManager>.GetEnumerator();
+        var terrainEnumerator = RefTrackedBehavior<TerrainSettingsManager>.GetEnumerator();
         // Checked one unit above the feet so standing on the surface does not count as below
         // ground.
         Vector3 checkPosition = transform.position + Vector3.up;
 
-        while (enumerator.MoveNext())
+        while (terrainEnumerator.MoveNext())
         {
-            if (enumerator.Current.Value.IsBelowGround(checkPosition))
+            if (terrainEnumerator.Current.Value.IsBelowGround(checkPosition))
             {
                 return true;
             }
