@@ -49,35 +49,34 @@ public class PlayerVisibilityConstructionPrefabValidator : ConstructionPrefabVal
 			Singleton<ConstructionVisibilityIndicator>.Instance.SetEnabled(false);
 			return true;
 		}
-		EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(OwnerTransform);
-		if (byTransform == null)
+		EntityReferenceCache ownerRefCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(OwnerTransform);
+		if (ownerRefCache == null)
 		{
-			Debug.LogError((object)("Failed to get pivot on object " + OwnerTransform.name), OwnerTransform);
+			Debug.LogError("Failed to get pivot on object " + OwnerTransform.name, OwnerTransform);
 			return false;
 		}
-		Vector3 camPivotWorldSpace = byTransform.PlayerCamera.SimData.CamPivotWorldSpace;
+		Vector3 camPivotWorldSpace = ownerRefCache.PlayerCamera.SimData.CamPivotWorldSpace;
 		DebugHelper.DrawCube(camPivotWorldSpace, Vector3.one * 0.15f, Quaternion.identity, Color.blue, 5f);
 		LayerMask mask = raycastValidationConfiguration.Mask;
 		// The indicator is only driven on clients; the check itself runs the same on both sides.
-		bool num = uLink.Network.isClient;
-		bool flag = false;
+		bool isClient = uLink.Network.isClient;
+		bool anyVisible = false;
 		for (int i = 0; i < raycastValidationConfiguration.Positions.Count; i++)
 		{
-			Vector3 vector = raycastValidationConfiguration.Positions[i];
-			Vector3 vector2 = transform.position + transform.rotation * vector;
+			Vector3 worldPoint = transform.position + transform.rotation * raycastValidationConfiguration.Positions[i];
 			// Rays reach at most 10 units toward a point. A point 15 units away counts as visible
 			// when the first 10 units are clear.
-			Vector3 vector3 = Vector3.ClampMagnitude(vector2 - camPivotWorldSpace, 10f);
-			float magnitude = vector3.magnitude;
-			Vector3 direction = vector3.normalized;
+			Vector3 toPoint = Vector3.ClampMagnitude(worldPoint - camPivotWorldSpace, 10f);
+			float magnitude = toPoint.magnitude;
+			Vector3 direction = toPoint.normalized;
 			RaycastHit hitInfo;
 			if (Physics.Raycast(camPivotWorldSpace, direction, out hitInfo, magnitude, mask.value))
 			{
 				Debug.DrawLine(camPivotWorldSpace, hitInfo.point, Color.red, 1f);
-				if (num)
+				if (isClient)
 				{
 					Singleton<ConstructionVisibilityIndicator>.Instance.SetEnabled(true);
-					Singleton<ConstructionVisibilityIndicator>.Instance.SetTarget(vector2);
+					Singleton<ConstructionVisibilityIndicator>.Instance.SetTarget(worldPoint);
 				}
 				// Without Any, the first blocked point fails placement and the indicator stays
 				// pointed at it.
@@ -88,20 +87,20 @@ public class PlayerVisibilityConstructionPrefabValidator : ConstructionPrefabVal
 			}
 			else
 			{
-				flag = true;
+				anyVisible = true;
 			}
 		}
-		if (num)
+		if (isClient)
 		{
 			// The indicator is hidden when the overall check passed.
-			if ((raycastValidationConfiguration.Any && flag) || !raycastValidationConfiguration.Any)
+			if ((raycastValidationConfiguration.Any && anyVisible) || !raycastValidationConfiguration.Any)
 			{
 				Singleton<ConstructionVisibilityIndicator>.Instance.SetEnabled(false);
 			}
 		}
 		if (raycastValidationConfiguration.Any)
 		{
-			return flag;
+			return anyVisible;
 		}
 		return true;
 	}
