@@ -80,15 +80,15 @@ public class PlayerIdentity
 
   public PlayerIdentity Clone()
   {
-    PlayerIdentity playerIdentity = new PlayerIdentity();
-    playerIdentity.Name = this.Name;
-    playerIdentity.StarterBaseCount = this.StarterBaseCount;
-    playerIdentity.SteamId = this.SteamId;
+    PlayerIdentity copy = new PlayerIdentity();
+    copy.Name = this.Name;
+    copy.StarterBaseCount = this.StarterBaseCount;
+    copy.SteamId = this.SteamId;
     // The state bytes are copied so the clone and the original never share one buffer; Sleeper
     // and Clan are not copied.
-    playerIdentity.PlayerStateByes = this.PlayerStateByes != null ? (byte[])this.PlayerStateByes.Clone() : null;
-    playerIdentity.Customisation = this.Customisation;
-    return playerIdentity;
+    copy.PlayerStateByes = this.PlayerStateByes != null ? (byte[])this.PlayerStateByes.Clone() : null;
+    copy.Customisation = this.Customisation;
+    return copy;
   }
 
   public void OnDeserialize()
@@ -103,7 +103,7 @@ public class PlayerIdentity
 
   public void ChangeNameServer( string playerName )
   {
-    GameManager instance = Singleton<GameManager>.Instance;
+    GameManager gameManager = Singleton<GameManager>.Instance;
     // Cut to 32 characters before cleanup, so the final name can be shorter still.
     if(playerName.Length > MAX_CHARACTER_NAME_LENGTH) {
       playerName = playerName.Substring( 0, MAX_CHARACTER_NAME_LENGTH );
@@ -114,9 +114,9 @@ public class PlayerIdentity
     if (this.Name.Length == 0)
     {
       this.Name = "Cheater Dick";
-      PlayerSession playerSession = instance.GetIdentity(new CSteamID?(this.SteamId)).ConnectedSession;
+      PlayerSession playerSession = gameManager.GetIdentity(new CSteamID?(this.SteamId)).ConnectedSession;
       if (playerSession != null)
-        instance.KickPlayer(playerSession, "Invalid Name");
+        gameManager.KickPlayer(playerSession, "Invalid Name");
     }
   }
   public static void SetAllPlayersBaselineDirty( ItemObject item )
