@@ -11,5 +11,5 @@ public interface AIIRaycastAvoidanceSensors
 
 	float DistanceLimit { get; }
 
-	RaycastHit HitAt(Vector3 vector3, bool p);
+	RaycastHit HitAt(Vector3 dir, bool localRotation);
 }

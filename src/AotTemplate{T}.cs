@@ -331,9 +331,9 @@ public class AotTemplate<T>
         Append("}");
     }
 
-    protected void AddUsing(string p)
+    protected void AddUsing(string namespaceName)
     {
-        Append(string.Format("using {0};", p));
+        Append(string.Format("using {0};", namespaceName));
     }
 
     protected void Append(string line)

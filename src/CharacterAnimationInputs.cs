@@ -534,9 +534,9 @@ public class CharacterAnimationInputs : RefTrackedBehavior<CharacterAnimationInp
 		}
 	}
 	
-	public bool CheckRange (float num, float min, float max)
+	public bool CheckRange (float value, float min, float max)
 	{
-		return ((num > min) && (num < max));
+		return ((value > min) && (value < max));
 	}
 
 	public void SetupMuzzleFlash (Vector3 gunOffset, Vector3 gunFpsOffset)
@@ -600,7 +600,7 @@ public class CharacterAnimationInputs : RefTrackedBehavior<CharacterAnimationInp
 	{
 	}
 
-	public void SetLean (float p)
+	public void SetLean (float lean)
 	{
 	}
 
@@ -752,16 +752,16 @@ public class CharacterAnimationInputs : RefTrackedBehavior<CharacterAnimationInp
 	private float _sprintAllowedLerpTime = 3.0f;
 	private float _sprintAllowedLerp;
 
-	public void SetSprintAmount (float p)
+	public void SetSprintAmount (float amount)
 	{
 		// Input below about 0.29 gives no sprint; 1 gives 1 and 0.5 gives 0.3.
-		_sprintAmount = Mathf.Clamp01 (p * 1.4f - 0.4f);
+		_sprintAmount = Mathf.Clamp01 (amount * 1.4f - 0.4f);
 	}
 
-	public void ImpactHit (Vector3 vector)
+	public void ImpactHit (Vector3 hitDirection)
 	{
 		// The hit direction is turned into look space, with Z flipped for the animator.
-		var blocalVector = Quaternion.Inverse(RotationToLook) * vector;
+		var blocalVector = Quaternion.Inverse(RotationToLook) * hitDirection;
 		blocalVector.Normalize();
 		SetFloat("HitX", blocalVector.x);
 		SetFloat("HitZ", -blocalVector.z);

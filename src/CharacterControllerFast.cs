@@ -197,7 +197,7 @@ public class CharacterControllerFast : NetworkEntityComponentBase
 		return Vector3.zero;
 	}
 
-	public void SetHeight(float p)
+	public void SetHeight(float height)
 	{
 	}
 

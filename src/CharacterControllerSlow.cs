@@ -163,15 +163,15 @@ public class CharacterControllerSlow : NetworkEntityComponentBase, ICharacterCon
 		this._characterController.center = Vector3.up * centreY;
 	}
 
-	public bool CanStandUp(float p)
+	public bool CanStandUp(float height)
 	{
 		LayerMask playerStandUp = LayerMaskManager.PlayerStandUp;
 		float radius = this._characterController.radius;
 		Vector3 origin = this._transform.position + this._characterController.center - Vector3.up * this._characterController.height / 2f + Vector3.up * radius;
 		GameObject ownObject = base.gameObject;
-		// Casts the bottom sphere up by p minus the diameter, so a clear cast means a capsule p
-		// tall fits; hits on this object are ignored.
-		int hitCount = Physics.SphereCastNonAlloc(origin, radius, Vector3.up, CharacterControllerSlow._hitBuffer, p - radius * 2f, playerStandUp, QueryTriggerInteraction.Ignore);
+		// Casts the bottom sphere up by height minus the diameter, so a clear cast means a capsule
+		// that tall fits; hits on this object are ignored.
+		int hitCount = Physics.SphereCastNonAlloc(origin, radius, Vector3.up, CharacterControllerSlow._hitBuffer, height - radius * 2f, playerStandUp, QueryTriggerInteraction.Ignore);
 		for (int i = 0; i < hitCount; i++)
 		{
 			if (CharacterControllerSlow._hitBuffer[i].collider.gameObject != ownObject)

@@ -954,9 +954,9 @@ public class CharacterMotorSimple : NetworkEntityComponentBase, IVelocityProvide
 		return val ? 1 : 0;
 	}
 
-	public void LockPerspective(bool p)
+	public void LockPerspective(bool locked)
 	{
-		_lockPerspective = p;
+		_lockPerspective = locked;
 	}
 
 	internal void MotorRotationChangedFix()

@@ -33,7 +33,7 @@ public class RafagaAnimationInputs : HurtMonoBehavior, IMovementResultHandler
             Animator = GetComponentInChildren<Animator>();
     }
 
-    public void SetLean(float p)
+    public void SetLean(float lean)
     {
     }
 

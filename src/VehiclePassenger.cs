@@ -227,7 +227,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		if (ForceThirdPersonCamera)
 		{
 			passenger.ChangePerspective(EPerspective.ThirdPerson);
-			passenger.LockPerspective(p: true);
+			passenger.LockPerspective(locked: true);
 		}
 		if (this.PostOnEnter != null)
 		{
@@ -253,7 +253,7 @@ public partial class VehiclePassenger : HurtMonoBehavior, INotifyBeforeDisabled
 		Oxide.Core.Interface.CallHook("IOnExitVehicle", passenger.networkView.Owner, this);
 		if (ForceThirdPersonCamera)
 		{
-			passenger.LockPerspective(p: false);
+			passenger.LockPerspective(locked: false);
 		}
 		_characterMotor = null;
 		EntityStats vehicleStats = RefTrackedBehavior<EntityStats>.GetByTransform(_vehicleTransform);
