@@ -33,10 +33,10 @@ public static class PhysicsHelpers
 		return new Vector3(x, y, z);
 	}
 
-	public static RaycastHit? RaycastScene(GameObject localRoot, Vector3 origin, Vector3 vector, float distance)
+	public static RaycastHit? RaycastScene(GameObject localRoot, Vector3 origin, Vector3 direction, float distance)
 	{
 		// RaycastAll results are unsorted, so the loop below tracks the nearest hit.
-		RaycastHit[] hits = Physics.RaycastAll(origin, vector, distance, -537006081);
+		RaycastHit[] hits = Physics.RaycastAll(origin, direction, distance, (int)LayerMaskManager.WeaponHit);
 		RaycastHit? closest = null;
 		double closestDistance = double.MaxValue;
 		for (int i = 0; i < hits.Length; i++)
@@ -354,7 +354,7 @@ public static class PhysicsHelpers
 		float bottom = centerHeight - height / 2f;
 		Vector3 start = position + Vector3.up * (bottom + radius);
 		Vector3 end = start + Vector3.up * (height - 2f * radius);
-		return Physics.CheckCapsule(start, end, radius, 65536, QueryTriggerInteraction.Ignore);
+		return Physics.CheckCapsule(start, end, radius, (int)LayerMaskManager.Machines, QueryTriggerInteraction.Ignore);
 	}
 
 	/// <summary>
