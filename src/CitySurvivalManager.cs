@@ -137,7 +137,7 @@ public class CitySurvivalManager : SlowUpdater {
 
 	public GameObject FindEmptyLocation(List<GameObject> markers) {
 
-		// Up to 100 random tries for a marker with nothing on layer mask 65536 within 3 units;
+		// Up to 100 random tries for a marker with nothing on the Machines layer mask within 3 units;
 		// gives null if all of them are blocked.
 		if (markers.Count == 0) {
 
