@@ -6,6 +6,5 @@ using UnityEngine;
 [SDKScript]
 public interface IEffectZoneBuilder
 {
-	// Token: 0x06000F7D RID: 3965
 	EffectZoneConfiguration GetEffect();
 }
