@@ -115,10 +115,10 @@ namespace Lansatia.Game
                     explosion.Explode();
                 }
 
-                Inventory inventory2 = gameObject.GetComponent<Inventory>();
-                if (inventory2 != null)
+                Inventory ownInventory = gameObject.GetComponent<Inventory>();
+                if (ownInventory != null)
                 {
-                    inventory2.DropAll(null, false, -1f);
+                    ownInventory.DropAll(null, false, -1f);
                 }
                 Singleton<HNetworkManager>.Instance.NetDestroy(networkView);
             }
