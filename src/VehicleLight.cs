@@ -60,21 +60,21 @@ public class VehicleLight : HurtMonoBehavior, IOnChildRenderReceiver
 
 	public void ProcessBlock(MaterialPropertyBlock block)
 	{
-		float value = 0f;
-		Color value2;
+		float gain = 0f;
+		Color color;
 		if (_powered)
 		{
-			value2 = EmissionColor;
+			color = EmissionColor;
 			if (_braking || !IsBrakeLight)
 			{
-				value = EmissionLevel;
+				gain = EmissionLevel;
 			}
 		}
 		else
 		{
-			value2 = Color.black;
+			color = Color.black;
 		}
-		block.SetFloat("_EmissionGain", value);
-		block.SetVector("_EmissionColor", value2);
+		block.SetFloat("_EmissionGain", gain);
+		block.SetVector("_EmissionColor", color);
 	}
 }
