@@ -50,11 +50,11 @@ public class ItemComponentCustomColorsConfig : ItemComponentBase, IItemAppearanc
         ItemComponentCustomColors itemComponentCustomColors = item.GetComponent<ItemComponentCustomColors>();
         if (itemComponentCustomColors == null)
         {
-            ItemComponentCustomColors itemComponentCustomColors2 = (new ItemComponentCustomColors());
+            ItemComponentCustomColors newColors = (new ItemComponentCustomColors());
             // Reset before adding, so the new component starts from default colours rather than
             // uninitialised state.
-            itemComponentCustomColors2.Reset();
-            item.AddUniqueComponent(itemComponentCustomColors2);
+            newColors.Reset();
+            item.AddUniqueComponent(newColors);
         }
     }
 
