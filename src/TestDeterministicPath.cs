@@ -30,9 +30,9 @@ public class TestDeterministicPath : HurtMonoBehavior
         if (this._waypoint != null && this._waypoint.SmoothPath != null)
         {
             Gizmos.color = Color.red;
-            foreach (Vector3 center2 in this._waypoint.SmoothPath)
+            foreach (Vector3 pathPoint in this._waypoint.SmoothPath)
             {
-                Gizmos.DrawSphere(center2, 0.1f);
+                Gizmos.DrawSphere(pathPoint, 0.1f);
             }
         }
     }
