@@ -19,17 +19,17 @@ public class ImpactBehaviorPlayImpulseEffect : BaseImpactBehavior
 		ImpulseEffectAsset impulseEffectAsset = ((context.ImpactResponse != ECastImpactResult.Standard) ? PlayPredictedOnSourceOwner : (PlayPredictedOnSourceOwnerSuccessHitOverride ?? PlayPredictedOnSourceOwner));
 		if (impulseEffectAsset != null)
 		{
-			ImpulseEffectContext context2 = default(ImpulseEffectContext);
-			context2.SetFromImpact(context);
-			context2.SourceLocal = true;
-			impulseEffectAsset.Trigger(context2);
+			ImpulseEffectContext effectContext = default(ImpulseEffectContext);
+			effectContext.SetFromImpact(context);
+			effectContext.SourceLocal = true;
+			impulseEffectAsset.Trigger(effectContext);
 		}
 	}
 
 	public override void ImpactServer(ImpactDataContext context)
 	{
-		ImpulseEffectContext context2 = default(ImpulseEffectContext);
-		context2.SetFromImpact(context);
+		ImpulseEffectContext effectContext = default(ImpulseEffectContext);
+		effectContext.SetFromImpact(context);
 		// The attacker's owner is skipped because it already played the predicted effect locally.
 		NetworkPlayer? skipTarget = null;
 		if (context.SourceRefCache != null)
@@ -39,12 +39,12 @@ public class ImpactBehaviorPlayImpulseEffect : BaseImpactBehavior
 		ImpulseEffectAsset impulseEffectAsset = ((context.ImpactResponse != ECastImpactResult.Standard) ? PlayOnProxy : (PlayOnProxySuccessHitOverride ?? PlayOnProxy));
 		if (impulseEffectAsset != null)
 		{
-			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(impulseEffectAsset, context2, skipTarget);
+			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(impulseEffectAsset, effectContext, skipTarget);
 		}
 		if (PlaySerializedOnSourceOwner != null)
 		{
 			// This copy is sent only to the attacker's owner, not to proxies.
-			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(PlaySerializedOnSourceOwner, context2, skipTarget, playOnSource: true, playOnProxies: false);
+			Singleton<EffectManagerServer>.Instance.TriggerEffectAsset(PlaySerializedOnSourceOwner, effectContext, skipTarget, playOnSource: true, playOnProxies: false);
 		}
 	}
 }
