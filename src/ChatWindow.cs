@@ -87,8 +87,8 @@ public class ChatWindow : SimpleWindow<ChatWindow>, IPointerEnterHandler, IPoint
 			{
 				return;
 			}
-			ConsoleUIManager window2 = WindowManager.GetWindow<ConsoleUIManager>(false);
-			if (!window2.HasFocus())
+			ConsoleUIManager consoleWindow = WindowManager.GetWindow<ConsoleUIManager>(false);
+			if (!consoleWindow.HasFocus())
 			{
 				if (IsChatting)
 				{
@@ -111,48 +111,48 @@ public class ChatWindow : SimpleWindow<ChatWindow>, IPointerEnterHandler, IPoint
 			return;
 		}
 		_dirty = false;
-		int num = 0;
-        for (int num2 = chatHistory.Count - 1; num2 >= 0; num2--)
-			if (chatHistory[num2] is PlayerChatMessage && Singleton<ChatManagerClient>.Instance.IsMuted(((PlayerChatMessage)chatHistory[num2]).SteamID))
+		int shownCount = 0;
+        for (int historyIndex = chatHistory.Count - 1; historyIndex >= 0; historyIndex--)
+			if (chatHistory[historyIndex] is PlayerChatMessage && Singleton<ChatManagerClient>.Instance.IsMuted(((PlayerChatMessage)chatHistory[historyIndex]).SteamID))
 			{
 				continue;
             }
-            else if (Singleton<ChatManagerClient>.Instance.ConnectionMessagesDisabled && (chatHistory[num2] is PlayerConnectionMessage || chatHistory[num2] is PlayerDisconnectionMessage))
+            else if (Singleton<ChatManagerClient>.Instance.ConnectionMessagesDisabled && (chatHistory[historyIndex] is PlayerConnectionMessage || chatHistory[historyIndex] is PlayerDisconnectionMessage))
 			{
 				continue;
             }
-            else if (Singleton<ChatManagerClient>.Instance.DeathMessagesDisabled && chatHistory[num2] is PlayerDeathMessage)
+            else if (Singleton<ChatManagerClient>.Instance.DeathMessagesDisabled && chatHistory[historyIndex] is PlayerDeathMessage)
 
 			{
 				continue;
             }
             else
 			{
-				if (num > 40)
+				if (shownCount > ChatWindowMessageLimit)
 				{
 					break;
                 }
                 else
 				{
 					ChatWindowMessage chatWindowMessage;
-					if (_messagePrefabs.Count <= num)
+					if (_messagePrefabs.Count <= shownCount)
 					{
 						chatWindowMessage = Instantiate(MessagePrefab);
 						_messagePrefabs.Add(chatWindowMessage);
                     }
                     else
 					{
-						chatWindowMessage = _messagePrefabs[num];
+						chatWindowMessage = _messagePrefabs[shownCount];
 					}
 
-					num++;
+					shownCount++;
 					chatWindowMessage.gameObject.SetActive(true);
 					chatWindowMessage.transform.SetParent(MessageContainer);
 					chatWindowMessage.transform.SetAsFirstSibling();
-					chatWindowMessage.SetData(chatHistory[num2]);
+					chatWindowMessage.SetData(chatHistory[historyIndex]);
 				}
 			}
-		for (int i = num; i < _messagePrefabs.Count; i++)
+		for (int i = shownCount; i < _messagePrefabs.Count; i++)
 		{
 			_messagePrefabs[i].gameObject.SetActive(false);
 		}
@@ -171,8 +171,7 @@ public class ChatWindow : SimpleWindow<ChatWindow>, IPointerEnterHandler, IPoint
 		{
 			return;
 		}
-		string text = ChatInput.text;
-		Singleton<ChatManagerClient>.Instance.SendPlayerMessage(text);
+		Singleton<ChatManagerClient>.Instance.SendPlayerMessage(ChatInput.text);
 		ChatInput.text = string.Empty;
 		StopChatting();
 	}
@@ -240,8 +239,8 @@ public class ChatWindow : SimpleWindow<ChatWindow>, IPointerEnterHandler, IPoint
 			return;
 		}
 
-		GameObject gameObject = (!(Singleton<EventSystemManager>.Instance.EventSystem != null)) ? null : Singleton<EventSystemManager>.Instance.EventSystem.currentSelectedGameObject;
-		if (!_mouseIsOver && _openTimer > 0.25f && IsChatting && (gameObject == null || (gameObject != base.gameObject && !gameObject.transform.IsChildOf(base.transform))))
+		GameObject selected = (!(Singleton<EventSystemManager>.Instance.EventSystem != null)) ? null : Singleton<EventSystemManager>.Instance.EventSystem.currentSelectedGameObject;
+		if (!_mouseIsOver && _openTimer > 0.25f && IsChatting && (selected == null || (selected != base.gameObject && !selected.transform.IsChildOf(base.transform))))
 		{
 			StopChatting();
 		}
