@@ -28,8 +28,8 @@ public class ColorButtonBordered : MonoBehaviour
 
 	public void SetColor(UnityEngine.Color color)
 	{
-		float num = 1f - color.a;
-		TranparentBackground.color = new UnityEngine.Color(num, num, num);
+		float transparency = 1f - color.a;
+		TranparentBackground.color = new UnityEngine.Color(transparency, transparency, transparency);
 		Color.color = color;
 	}
 }
