@@ -24,34 +24,34 @@ public class CompassDisplay : HurtMonoBehavior
     /// </summary>
     public MapComponentMarker CreateMapMarkerComponent(MapMarkerData data)
     {
-        MapComponentMarker component;
-        if (_markerLookup.TryGetValue(data, out component))
+        MapComponentMarker marker;
+        if (_markerLookup.TryGetValue(data, out marker))
         {
-            component.InvalidateAll();
-            return component;
+            marker.InvalidateAll();
+            return marker;
         }
 
-        var gameObject = Singleton<GameObjectPool>.Instance.GetPooledObject(data.Prefab);
-        component = gameObject.GetComponent<MapComponentMarker>();
-        gameObject.transform.SetParent(Container);
-        (component as SlowUpdater).enabled = true;
-        component.SetData(Window, data, true);
+        var markerObject = Singleton<GameObjectPool>.Instance.GetPooledObject(data.Prefab);
+        marker = markerObject.GetComponent<MapComponentMarker>();
+        markerObject.transform.SetParent(Container);
+        (marker as SlowUpdater).enabled = true;
+        marker.SetData(Window, data, true);
 
-        _markerLookup[data] = component;
-        return component;
+        _markerLookup[data] = marker;
+        return marker;
     }
 
     public void DestroyMapMarkerComponent(MapMarkerData data)
     {
-        MapComponentMarker component;
-        if (!_markerLookup.TryGetValue(data, out component))
+        MapComponentMarker marker;
+        if (!_markerLookup.TryGetValue(data, out marker))
         {
             Debug.LogWarning("Map marker not active");
             return;
         }
 
         _markerLookup.Remove(data);
-        Singleton<GameObjectPool>.Instance.ReturnObject(component.gameObject);
+        Singleton<GameObjectPool>.Instance.ReturnObject(marker.gameObject);
     }
 
     /// <summary>
@@ -82,11 +82,11 @@ public class CompassDisplay : HurtMonoBehavior
             _characterMotor = GameManagerUtilities.PlayerComponent<CharacterMotorSimple>();
         }
 
-        var mask = worldPosition.xz().x0z(0);
+        var flatPosition = worldPosition.xz().x0z(0);
         var camRot = _characterMotor.RefCache.PlayerCamera.SimData.CamRotationWorldSpace;
         var playerPos = _characterMotor.transform.position;
         var a = (camRot*Vector3.forward).Flatten().normalized;
-        var b = (mask - playerPos.Flatten()).normalized;
+        var b = (flatPosition - playerPos.Flatten()).normalized;
         // Vector3.Angle is unsigned, so the cross product's y sign tells left from right.
         var angle = Vector3.Angle(a, b)*(Vector3.Cross(a, b).y < 0 ? -1 : 1);
         return new Vector2(angle/AngleDiff*Width, 0);
@@ -102,8 +102,8 @@ public class CompassDisplay : HurtMonoBehavior
 
         foreach (var mapMarkerComponent in _markerLookup)
         {
-            var component = mapMarkerComponent.Value;
-            component.RectTransform.anchoredPosition = WorldToCompassPosition(component.WorldPosition);
+            var marker = mapMarkerComponent.Value;
+            marker.RectTransform.anchoredPosition = WorldToCompassPosition(marker.WorldPosition);
         }
 	}
 }
