@@ -6,42 +6,42 @@ public static class ConsoleUtilities
 {
 	public static string[] SplitArgs(string command)
 	{
-		int num = command.IndexOf('"');
-		if (num < 0)
+		int quoteStart = command.IndexOf('"');
+		if (quoteStart < 0)
 		{
 			return command.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		}
-		List<string> list = new List<string>();
-		bool flag = false;
-		list.AddRange(command.Substring(0, num).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+		List<string> args = new List<string>();
+		bool inQuotes = false;
+		args.AddRange(command.Substring(0, quoteStart).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		StringBuilder stringBuilder = new StringBuilder();
-		for (int i = num; i < command.Length; i++)
+		for (int i = quoteStart; i < command.Length; i++)
 		{
 			if (command[i] == '"')
 			{
-				if (flag)
+				if (inQuotes)
 				{
-					int num2 = i - num;
-					if (num2 > 0)
+					int quotedLength = i - quoteStart;
+					if (quotedLength > 0)
 					{
-						list.Add(command.Substring(num, num2).Trim());
+						args.Add(command.Substring(quoteStart, quotedLength).Trim());
 					}
-					flag = false;
+					inQuotes = false;
 				}
 				else
 				{
-					num = i + 1;
-					flag = true;
+					quoteStart = i + 1;
+					inQuotes = true;
 				}
 				continue;
 			}
-			if (!flag)
+			if (!inQuotes)
 			{
 				if (command[i] == ' ')
 				{
 					if (stringBuilder.Length > 0)
 					{
-						list.Add(stringBuilder.ToString().Trim());
+						args.Add(stringBuilder.ToString().Trim());
 					}
 					stringBuilder.Length = 0;
 					continue;
@@ -51,8 +51,8 @@ public static class ConsoleUtilities
 		}
 		if (stringBuilder.Length > 0)
 		{
-			list.Add(stringBuilder.ToString().Trim());
+			args.Add(stringBuilder.ToString().Trim());
 		}
-		return list.ToArray();
+		return args.ToArray();
 	}
 }
