@@ -265,8 +265,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
 
                 // Only "true" or "1" turn the option on. Any other value, even "yes", turns it
                 // off.
-                bool val = splitList[1] == "true" || splitList[1] == "1";
-                GameManager.Instance.ServerConfig.MapEnabled = val;
+                bool mapEnabled = splitList[1] == "true" || splitList[1] == "1";
+                GameManager.Instance.ServerConfig.MapEnabled = mapEnabled;
                 GameManager.Instance.InvalidateServerConfig();
             }
             catch
@@ -284,8 +284,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                     return;
                 }
 
-                bool val = splitList[1] == "true" || splitList[1] == "1";
-                GameManager.Instance.ServerConfig.ReliableVoicePackets = val;
+                bool reliable = splitList[1] == "true" || splitList[1] == "1";
+                GameManager.Instance.ServerConfig.ReliableVoicePackets = reliable;
                 GameManager.Instance.InvalidateServerConfig();
             }
             catch
@@ -566,8 +566,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             {
                 // Takes the raw 64-bit Steam ID. A player's own ID can be printed with the
                 // playerid command.
-                var raw0 = Convert.ToUInt64(splitList[1]);
-                GameManager.Instance.SetAdmin(new CSteamID(raw0));
+                var steamId = Convert.ToUInt64(splitList[1]);
+                GameManager.Instance.SetAdmin(new CSteamID(steamId));
                 Debug.Log("Admin user added: " + splitList[1]);
             }
             catch
@@ -579,8 +579,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                var raw0 = Convert.ToUInt64(splitList[1]);
-                GameManager.Instance.SetReserved(new CSteamID(raw0));
+                var steamId = Convert.ToUInt64(splitList[1]);
+                GameManager.Instance.SetReserved(new CSteamID(steamId));
                 Debug.Log("Reserved slot user added: " + splitList[1]);
             }
             catch
@@ -694,8 +694,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                var val = (int)uint.Parse(splitList[1]);
-                uLink.Network.config.timeoutDelay = val;
+                var delay = (int)uint.Parse(splitList[1]);
+                uLink.Network.config.timeoutDelay = delay;
                 Debug.Log("Set timeout delay to " + uLink.Network.config.timeoutDelay);
             }
             catch
@@ -707,9 +707,9 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                float val = float.Parse(splitList[1]);
-                GameManager.Instance.ServerConfig.AfkKickTime = val;
-                Debug.Log("Set AFK kick time to " + val);
+                float kickTime = float.Parse(splitList[1]);
+                GameManager.Instance.ServerConfig.AfkKickTime = kickTime;
+                Debug.Log("Set AFK kick time to " + kickTime);
             }
             catch
             {
@@ -772,8 +772,8 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
 
             try
             {
-                var raw0 = Convert.ToUInt64(splitList[1]);
-                if (!GameManager.Instance.JumpQueue(new CSteamID(raw0)))
+                var steamId = Convert.ToUInt64(splitList[1]);
+                if (!GameManager.Instance.JumpQueue(new CSteamID(steamId)))
                 {
                     Debug.Log("Player not in queue");
                 }
@@ -793,19 +793,19 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             {
                 // Admins cannot be banned. The ban is stored before the kick, so a quick reconnect
                 // is already refused. The chat notice does not name the player.
-                var raw0 = Convert.ToUInt64(splitList[1]);
-                if (GameManager.Instance.IsAdmin(new CSteamID(raw0)))
+                var steamId = Convert.ToUInt64(splitList[1]);
+                if (GameManager.Instance.IsAdmin(new CSteamID(steamId)))
                 {
                     Debug.Log("Can't ban an admin");
                     return;
                 }
 
-                BanManager.Instance.AddBan(raw0);
+                BanManager.Instance.AddBan(steamId);
                 // KickPlayer gets the ID as text. The kick command also passes the start of an ID
                 // as text.
-                GameManager.Instance.KickPlayer(raw0.ToString(), "Banned from server");
+                GameManager.Instance.KickPlayer(steamId.ToString(), "Banned from server");
                 ChatManagerServer.Instance.SendChatMessage(new ServerChatMessage("Player Banned", Color.red, true));
-                Debug.Log("User banned " + raw0);
+                Debug.Log("User banned " + steamId);
             }
             catch
             {
@@ -816,10 +816,10 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                var raw0 = Convert.ToUInt64(splitList[1]);
+                var steamId = Convert.ToUInt64(splitList[1]);
                 // RemoveBan returns false if the ID had no ban, and then "User not found" is
                 // printed.
-                if (BanManager.Instance.RemoveBan(raw0))
+                if (BanManager.Instance.RemoveBan(steamId))
                 {
                     Debug.Log("User unbanned");
                 }
@@ -1761,18 +1761,18 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                 items = items.Where(x => x.DataProvider.NameKey.ToLower().Contains(splitList[1])).ToList();
             }
 
-            StringBuilder text = new StringBuilder();
+            StringBuilder generatorList = new StringBuilder();
             foreach (var item in items)
             {
-                text.AppendLine(string.Format("{0} : {1}", item.GeneratorId, item.DataProvider.NameKey.CleanUp()));
+                generatorList.AppendLine(string.Format("{0} : {1}", item.GeneratorId, item.DataProvider.NameKey.CleanUp()));
             }
-            Debug.Log(text.ToString());
+            Debug.Log(generatorList.ToString());
 
             // A TextEditor is used here to put the list on the system clipboard: select all, then
             // copy.
             var te = new TextEditor
             {
-                text = text.ToString()
+                text = generatorList.ToString()
             };
             te.SelectAll();
             te.Copy();
@@ -2150,19 +2150,19 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             }
 
             HNetworkView[] views = FindObjectsOfType<HNetworkView>();
-            int num = 0;
+            int destroyedCount = 0;
             foreach (var v in views)
             {
                 // Matches are case-insensitive substrings of the object name, so a short pattern
                 // can match many objects. Only active and enabled views are destroyed.
                 if (v.isActiveAndEnabled && v.name.ToLower().Contains(splitList[1].ToLower()))
                 {
-                    num++;
+                    destroyedCount++;
                     HNetworkManager.Instance.NetDestroy(v);
                 }
             }
 
-            Debug.Log("Destroyed " + num + " objects");
+            Debug.Log("Destroyed " + destroyedCount + " objects");
         }
         else if (splitList[0] == "count")
         {
@@ -2179,16 +2179,16 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             }
 
             HNetworkView[] views = FindObjectsOfType<HNetworkView>();
-            int num = 0;
+            int matchCount = 0;
             foreach (var v in views)
             {
                 if (v.isActiveAndEnabled && v.name.ToLower().Contains(splitList[1].ToLower()))
                 {
-                    num++;
+                    matchCount++;
                 }
             }
 
-            Debug.Log("Found " + num + " objects");
+            Debug.Log("Found " + matchCount + " objects");
         }
         else if (splitList[0] == "kill")
         {
@@ -2286,14 +2286,14 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                 List<SpawnObjectBuilder> builderObjs = new List<SpawnObjectBuilder>();
                 RuntimeHurtDB.Instance.GetOrderedAssetsAssignableToType<SpawnObjectBuilder>(builderObjs);
 
-                foreach (var obj in builderObjs)
+                foreach (var builder in builderObjs)
                 {
-                    if (splitList.Length > 1 && !obj.name.ToLower().Contains(splitList[1]))
+                    if (splitList.Length > 1 && !builder.name.ToLower().Contains(splitList[1]))
                     {
                         continue;
                     }
 
-                    Debug.Log(RuntimeHurtDB.Instance.GetTypeInstanceIndex(obj) + " " + obj.name);
+                    Debug.Log(RuntimeHurtDB.Instance.GetTypeInstanceIndex(builder) + " " + builder.name);
                 }
             }
             catch (Exception)
@@ -2308,8 +2308,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
                 Debug.Log("Invalid use of debug - format is `debug 1` or `debug 0`");
             }
 
-            var val = splitList[1];
-            switch (val)
+            switch (splitList[1])
             {
                 case "1":
                     InstantDebug.Instance.SetEnabled(true);
@@ -2339,8 +2338,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
 
             Debug.LogWarning("Alternate loot modes are currently experimental and may not work properly.");
             var survModeConfig = GameManager.Instance.GetGameMode<GameModeSurvival>();
-            var val = splitList[1];
-            switch (val)
+            switch (splitList[1])
             {
                 case "0":
                     survModeConfig.Configuration.LootMode = EServerPlayerLootMode.Everything;
@@ -2425,14 +2423,14 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         }
         else if (splitList[0] == "dumpcmdargs")
         {
-            string text = "Command line arguments:";
+            string output = "Command line arguments:";
             string[] args = Environment.GetCommandLineArgs();
             for (int i = 0; i < args.Length; i++)
             {
-                text += string.Format("\n{0}", args[i]);
+                output += string.Format("\n{0}", args[i]);
             }
 
-            Debug.Log(text);
+            Debug.Log(output);
         }
         else if (splitList[0] == "time")
         {
