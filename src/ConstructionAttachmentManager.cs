@@ -83,8 +83,7 @@ public class ConstructionAttachmentManager : Singleton<ConstructionAttachmentMan
         Singleton<RuntimeHurtDB>.Instance.GetOrderedGameObjectsWithComponent(attachments);
         for (int i = 0; i < attachments.Count; i++)
         {
-            IConstructionAttachment attachment = attachments[i];
-            AddConstructionAttachment(attachment);
+            AddConstructionAttachment(attachments[i]);
         }
     }
 
@@ -159,8 +158,8 @@ public class ConstructionAttachmentManager : Singleton<ConstructionAttachmentMan
 
     private void SetupSpecialConstructionItems()
     {
-        var list = Singleton<RuntimeAssetManager>.Instance.RefList;
-        if (list == null)
+        var refList = Singleton<RuntimeAssetManager>.Instance.RefList;
+        if (refList == null)
         {
             return;
         }
@@ -251,8 +250,8 @@ public class ConstructionAttachmentManager : Singleton<ConstructionAttachmentMan
 
     public NetworkInstantiateConfig GetAttachmentPrefab(ConstructionAttachmentIdentifier prefabIdentifier)
     {
-        NetworkInstantiateConfig name;
-        if (!_attachmentPrefabMapping.TryGetValue(prefabIdentifier, out name))
+        NetworkInstantiateConfig prefab;
+        if (!_attachmentPrefabMapping.TryGetValue(prefabIdentifier, out prefab))
         {
             Debug.LogError($"Failed to find Attachment Prefab name for identifier {prefabIdentifier}. IsEmpty: {prefabIdentifier.IsEmpty()}");
             return null;
