@@ -54,18 +54,18 @@ public class ConstructionBrowserWindow : SimpleWindow<ConstructionBrowserWindow>
 
         _init = true;
 
-        var value = Singleton<ConstructionAttachmentManager>.Instance.BrowserAttachmentIdentifiers;
+        var identifiers = Singleton<ConstructionAttachmentManager>.Instance.BrowserAttachmentIdentifiers;
 
         // Throws if the manager has no browser identifiers.
-        CurrentIdentifier = value[0];
+        CurrentIdentifier = identifiers[0];
 
         _mapper.Clear();
 
         // Mapping is keyed by prefab, placement mode, size and material, one nested level per row.
-        for (var i = 0; i < value.Count; i++)
+        for (var i = 0; i < identifiers.Count; i++)
         {
-            var v = value[i];
-            _mapper.AddMapping(v.PrefabKey, v.PlacementMode, v.SizeKey, v.MaterialKey, v);
+            var identifier = identifiers[i];
+            _mapper.AddMapping(identifier.PrefabKey, identifier.PlacementMode, identifier.SizeKey, identifier.MaterialKey, identifier);
         }
 
         CurrentIdentifier = Singleton<ConstructionAttachmentManager>.Instance.BrowserAttachmentIdentifiers[0];
