@@ -59,7 +59,7 @@ public class ConstructionConfiguration : ScriptableObject, ISerializationCallbac
         foreach (var component in Components)
         {
             if (component is T target)
-                return target as T;
+                return target;
         }
 
         return null;
@@ -73,7 +73,7 @@ public class ConstructionConfiguration : ScriptableObject, ISerializationCallbac
         foreach (var component in Components)
         {
             if (component is T target)
-                cache.Add(target as T);
+                cache.Add(target);
         }
 
         return cache;
@@ -86,16 +86,16 @@ public class ConstructionConfiguration : ScriptableObject, ISerializationCallbac
     public void OnBeforeSerialize()
     {
         ComponentsJSON.Clear();
-        foreach (var targetter in Components)
+        foreach (var component in Components)
         {
             var row = new DerivedComponentJsonDataRow()
             {
-                AssemblyQualifiedName = targetter.GetType().AssemblyQualifiedName
+                AssemblyQualifiedName = component.GetType().AssemblyQualifiedName
             };
 
             // The type recorded here must be resolvable by Type.GetType on load, so renaming or
             // moving a component class breaks assets that were already saved.
-            row.JsonText = JSONSerializer.Serialize(targetter.GetType(), targetter, false, row.SerializedObjects);
+            row.JsonText = JSONSerializer.Serialize(component.GetType(), component, false, row.SerializedObjects);
             ComponentsJSON.Add(row);
         }
     }
@@ -107,14 +107,14 @@ public class ConstructionConfiguration : ScriptableObject, ISerializationCallbac
         Components.Clear();
         foreach (DerivedComponentJsonDataRow row in ComponentsJSON)
         {
-            var obj = JSONSerializer.Deserialize
+            var component = JSONSerializer.Deserialize
             (
                 Type.GetType(row.AssemblyQualifiedName),
                 row.JsonText,
                 row.SerializedObjects
             );
 
-            Components.Add((IConstructionConfigurationComponent)obj);
+            Components.Add((IConstructionConfigurationComponent)component);
         }
     }
 }
