@@ -343,10 +343,10 @@ public class ConstructionManager : Singleton<ConstructionManager>
         }
         _structureManagerCache.Clear();
 
-        var structureEnumator = RefTrackedBehavior<StructureManager>.GetEnumerator();
-        while (structureEnumator.MoveNext())
+        var structureEnumerator = RefTrackedBehavior<StructureManager>.GetEnumerator();
+        while (structureEnumerator.MoveNext())
         {
-            _structureManagerCache.Add(structureEnumator.Current.Value);
+            _structureManagerCache.Add(structureEnumerator.Current.Value);
         }
 
         for (var i = 0; i < _structureManagerCache.Count; i++)
@@ -554,16 +554,14 @@ public class ConstructionManager : Singleton<ConstructionManager>
 
     public void LockAttachment(AttachmentData data)
     {
-        var attachmentData = data;
         // Lock and unlock use the same removal point cell key. Only locking logs when the point is
         // missing; a missing point gives Int64.MaxValue as the key.
-        _lockedAttachments.Add(ConstructionUtilities.GetRemovalPointFromAttachmentData(attachmentData));
+        _lockedAttachments.Add(ConstructionUtilities.GetRemovalPointFromAttachmentData(data));
     }
 
     public void UnlockAttachment(AttachmentData data)
     {
-        var attachmentData = data;
-        _lockedAttachments.Remove(ConstructionUtilities.GetRemovalPointFromAttachmentData(attachmentData, true));
+        _lockedAttachments.Remove(ConstructionUtilities.GetRemovalPointFromAttachmentData(data, true));
     }
 
     public bool IsAttachmentLocked(long removalPointCell)
@@ -573,8 +571,7 @@ public class ConstructionManager : Singleton<ConstructionManager>
 
     public bool IsAttachmentLocked(AttachmentData data)
     {
-        var attachmentData = data;
-        return _lockedAttachments.Contains(ConstructionUtilities.GetRemovalPointFromAttachmentData(attachmentData, true));
+        return _lockedAttachments.Contains(ConstructionUtilities.GetRemovalPointFromAttachmentData(data, true));
     }
 
     public void ForcePreloadPlayerStructures(PlayerIdentity ident, Vector3 position)
