@@ -27,24 +27,24 @@ public class ConstructionPrefabBiomeValidator : ConstructionPrefabValidatorBase
 		{
 			return true;
 		}
-		bool flag = false;
+		bool biomeFound = false;
 		// The shared static buffer is refilled on every call, so results must be read before the
 		// next check.
 		LevelSingleton<BiomeManager>.LevelInstance.FillGenerateBiomeData(transform.position.xz(), _data);
 		for (int i = 0; i < _biomeRestrictionConfiguration.Biomes.Count; i++)
 		{
-			HurtBiome result = _biomeRestrictionConfiguration.Biomes[i];
+			HurtBiome restrictedBiome = _biomeRestrictionConfiguration.Biomes[i];
 			foreach (KeyValuePair<HurtBiome, BiomeCellData.BiomeStrengthData> item in _data.Result)
 			{
 				HurtBiome key = item.Key;
 				// Strengths below 0.5 are ignored; exactly 0.5 counts as present.
 				if (!(item.Value.Value < 0.5f))
 				{
-					if (result == key)
+					if (restrictedBiome == key)
 					{
-						flag = true;
+						biomeFound = true;
 						// This break leaves only the inner loop; the outer loop keeps going, but
-						// the flag can no longer be cleared.
+						// biomeFound can no longer be cleared.
 						break;
 					}
 				}
@@ -52,9 +52,9 @@ public class ConstructionPrefabBiomeValidator : ConstructionPrefabValidatorBase
 		}
 		if (_biomeRestrictionConfiguration.Inverse)
 		{
-			flag = !flag;
+			biomeFound = !biomeFound;
 		}
-		return flag;
+		return biomeFound;
 	}
 
 	public override void AddAttachment(IConstructionAttachment attachment)
