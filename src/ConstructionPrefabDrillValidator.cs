@@ -26,8 +26,8 @@ public class ConstructionPrefabDrillValidator : ConstructionPrefabValidatorBase
 	private bool CheckProximity()
 	{
 		// The buffer holds 50 colliders; any beyond that are not seen.
-		int num = Physics.OverlapSphereNonAlloc(transform.position, ExclusionDistance, _colliders, 65536);
-		for (int i = 0; i < num; i++)
+		int hitCount = Physics.OverlapSphereNonAlloc(transform.position, ExclusionDistance, _colliders, 65536);
+		for (int i = 0; i < hitCount; i++)
 		{
 			if (_colliders[i] == null)
 			{
