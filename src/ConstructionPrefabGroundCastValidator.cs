@@ -31,8 +31,8 @@ public class ConstructionPrefabGroundCastValidator : ConstructionPrefabValidator
 		}
 		Vector3 position = transform.position;
 		Quaternion rotation = transform.rotation;
-		int num = 0;
-		int num2 = 0;
+		int hitsBelowPoint = 0;
+		int hitsAbovePoint = 0;
 		// A zero mask means unset in the configuration, so the defaults are written back into it
 		// and persist.
 		if (groundCastValidationConfiguration.CollideMask == 0)
@@ -45,33 +45,32 @@ public class ConstructionPrefabGroundCastValidator : ConstructionPrefabValidator
 		}
 		// Each ray starts BelowGroundTolerance above its point, so the reach is extended by the
 		// same amount. Example: distance 1 and tolerance 0.25 give a 1.25 ray.
-		float num3 = groundCastValidationConfiguration.PositiveGroundCastDistance + groundCastValidationConfiguration.BelowGroundTolerance;
+		float castDistance = groundCastValidationConfiguration.PositiveGroundCastDistance + groundCastValidationConfiguration.BelowGroundTolerance;
 		for (int i = 0; i < groundCastValidationConfiguration.Casts.Count; i++)
 		{
-			Vector3 vector = groundCastValidationConfiguration.Casts[i];
-			Vector3 vector2 = position + rotation * vector + Vector3.up * groundCastValidationConfiguration.BelowGroundTolerance;
-			Debug.DrawLine(vector2, Vector3.down * num3, Color.white);
+			Vector3 castOffset = groundCastValidationConfiguration.Casts[i];
+			Vector3 castOrigin = position + rotation * castOffset + Vector3.up * groundCastValidationConfiguration.BelowGroundTolerance;
+			Debug.DrawLine(castOrigin, Vector3.down * castDistance, Color.white);
 			RaycastHit hitInfo;
 			// A hit only counts when the struck layer is inside ValidMask; OR-ing its bit must
 			// leave the mask unchanged.
-			if (Physics.Raycast(vector2, Vector3.down, out hitInfo, num3, groundCastValidationConfiguration.CollideMask.value) && groundCastValidationConfiguration.ValidMask.value == (groundCastValidationConfiguration.ValidMask.value | (1 << hitInfo.transform.gameObject.layer)))
+			if (Physics.Raycast(castOrigin, Vector3.down, out hitInfo, castDistance, groundCastValidationConfiguration.CollideMask.value) && groundCastValidationConfiguration.ValidMask.value == (groundCastValidationConfiguration.ValidMask.value | (1 << hitInfo.transform.gameObject.layer)))
 			{
-				Debug.DrawLine(vector2, hitInfo.point, Color.green);
+				Debug.DrawLine(castOrigin, hitInfo.point, Color.green);
 				// A hit exactly at the tolerance distance adds to both counters.
 				if (hitInfo.distance >= groundCastValidationConfiguration.BelowGroundTolerance)
 				{
-					num++;
+					hitsBelowPoint++;
 				}
 				if (hitInfo.distance <= groundCastValidationConfiguration.BelowGroundTolerance)
 				{
-					num2++;
+					hitsAbovePoint++;
 				}
 			}
 		}
 		// Needs at least one ray at or below the surface, and allows at most one cast to miss.
 		// Example: with 4 casts, 3 counted hits are enough.
-		bool flag = num >= 1 && !(num + num2 < groundCastValidationConfiguration.Casts.Count - 1);
-		return flag;
+		return hitsBelowPoint >= 1 && !(hitsBelowPoint + hitsAbovePoint < groundCastValidationConfiguration.Casts.Count - 1);
 	}
 
 	public override void AddAttachment(IConstructionAttachment attachment)
