@@ -171,7 +171,8 @@ public class ChatWindow : SimpleWindow<ChatWindow>, IPointerEnterHandler, IPoint
 		{
 			return;
 		}
-		Singleton<ChatManagerClient>.Instance.SendPlayerMessage(ChatInput.text);
+		string text = ChatInput.text;
+		Singleton<ChatManagerClient>.Instance.SendPlayerMessage(text);
 		ChatInput.text = string.Empty;
 		StopChatting();
 	}
