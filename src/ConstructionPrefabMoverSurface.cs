@@ -27,23 +27,23 @@ public class ConstructionPrefabMoverSurface : ConstructionPrefabMover
 		}
 		if (this._nextUpdateTime < Time.time)
 		{
-			int value = this.DefaultConfiguration.Mask.value;
+			int layerMask = this.DefaultConfiguration.Mask.value;
 			SurfacePrefabConfiguration surfacePrefabConfiguration = this.ConstructionPrefab.CurrentAttachments[this.ConstructionPrefab.CurrentFocusedType].GetConstructionAttachmentProperties().Configuration as SurfacePrefabConfiguration;
 			if (surfacePrefabConfiguration != null)
 			{
-				value = surfacePrefabConfiguration.Mask.value;
+				layerMask = surfacePrefabConfiguration.Mask.value;
 			}
-			RaycastHit[] array = Physics.RaycastAll(eyePosition, direction, 4f + castLengthDelta, value);
+			RaycastHit[] hits = Physics.RaycastAll(eyePosition, direction, 4f + castLengthDelta, layerMask);
 			RaycastHit? raycastHit = default(RaycastHit?);
-			double num = double.MaxValue;
-			for (int i = 0; i < array.Length; i++)
+			double closestDistance = double.MaxValue;
+			for (int i = 0; i < hits.Length; i++)
 			{
-				if (!array[i].collider.isTrigger)
+				if (!hits[i].collider.isTrigger)
 				{
-					if ((double)array[i].distance < num)
+					if (hits[i].distance < closestDistance)
 					{
-						raycastHit = new RaycastHit?(array[i]);
-						num = (double)array[i].distance;
+						raycastHit = new RaycastHit?(hits[i]);
+						closestDistance = hits[i].distance;
 					}
 				}
 			}
@@ -68,8 +68,8 @@ public class ConstructionPrefabMoverSurface : ConstructionPrefabMover
 					this.TargetAttachmentPoint.Rotation = Quaternion.LookRotation(raycastHit.Value.normal, Vector3.up);
 				}
 			}
-			Vector3 sqrMagnitude = this.TargetAttachmentPoint.Position - this.LastPlacementPosition;
-			if (sqrMagnitude.sqrMagnitude < 0.2f && this.VisibleTimeout > Time.time)
+			Vector3 placementOffset = this.TargetAttachmentPoint.Position - this.LastPlacementPosition;
+			if (placementOffset.sqrMagnitude < 0.2f && this.VisibleTimeout > Time.time)
 			{
 				this.TargetAttachmentPoint.Rotation = Quaternion.identity;
 				this.TargetAttachmentPoint.Position = Vector3.zero;

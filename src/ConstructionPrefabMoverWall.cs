@@ -23,18 +23,18 @@ public class ConstructionPrefabMoverWall : ConstructionPrefabMover
 		if (this.NextUpdateTime < Time.time)
 		{
 			int layerMask = (int)this.CastLayerMask;
-			RaycastHit[] array = Physics.RaycastAll(eyePosition, direction, 4f + castLengthDelta, layerMask);
+			RaycastHit[] hits = Physics.RaycastAll(eyePosition, direction, 4f + castLengthDelta, layerMask);
 			RaycastHit? raycastHit = default(RaycastHit?);
-			double num = double.MaxValue;
+			double closestDistance = double.MaxValue;
 			int i;
-			for (i = 0; i < array.Length; i++)
+			for (i = 0; i < hits.Length; i++)
 			{
-				if (!array[i].collider.isTrigger)
+				if (!hits[i].collider.isTrigger)
 				{
-					if ((double)array[i].distance < num)
+					if (hits[i].distance < closestDistance)
 					{
-						raycastHit = new RaycastHit?(array[i]);
-						num = (double)array[i].distance;
+						raycastHit = new RaycastHit?(hits[i]);
+						closestDistance = hits[i].distance;
 					}
 				}
 			}
@@ -50,8 +50,8 @@ public class ConstructionPrefabMoverWall : ConstructionPrefabMover
 				this.TargetAttachmentPoint.Position = raycastHit.Value.point;
 				this.TargetAttachmentPoint.Rotation = Quaternion.LookRotation(-raycastHit.Value.normal, Vector3.up);
 			}
-			Vector3 sqrMagnitude = this.TargetAttachmentPoint.Position - this.LastPlacementPosition;
-			if (sqrMagnitude.sqrMagnitude < 0.2f && this.VisibleTimeout > Time.time)
+			Vector3 placementOffset = this.TargetAttachmentPoint.Position - this.LastPlacementPosition;
+			if (placementOffset.sqrMagnitude < 0.2f && this.VisibleTimeout > Time.time)
 			{
 				this.TargetAttachmentPoint.Rotation = Quaternion.identity;
 				this.TargetAttachmentPoint.Position = Vector3.zero;
