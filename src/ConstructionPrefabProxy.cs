@@ -74,9 +74,9 @@ public class ConstructionPrefabProxy : ConstructionPrefab
 		{
 			return dynamicStructure;
 		}
-		DynamicStructure component = ((GameObject)Resources.Load(prefabName)).GetComponent<DynamicStructure>();
-		ConstructionManager.DynamicStructureManagerCache.Add(prefabName, component);
-		return component;
+		DynamicStructure loadedStructure = ((GameObject)Resources.Load(prefabName)).GetComponent<DynamicStructure>();
+		ConstructionManager.DynamicStructureManagerCache.Add(prefabName, loadedStructure);
+		return loadedStructure;
 	}
 	
 	private void LateDestroy()
@@ -96,8 +96,8 @@ public class ConstructionPrefabProxy : ConstructionPrefab
 		{
 			BuildLimitCost buildLimitConfig = constructionAttachment.GetBuildLimitConfig();
 			EStructureCostType type = buildLimitConfig.Type;
-			float num = structureCellManager.GetBuildLimitCost(buildLimitConfig.Type) / ConstructionManager.StructureCostLimits[type];
-			if ((double)num >= 1.0)
+			float usedFraction = structureCellManager.GetBuildLimitCost(buildLimitConfig.Type) / ConstructionManager.StructureCostLimits[type];
+			if (usedFraction >= 1.0)
 			{
 				return false;
 			}
