@@ -16,9 +16,9 @@ public class ConstructionPrefabServer : ConstructionPrefab
 		{
 			return dynamicStructure;
 		}
-		DynamicStructure component = ((GameObject)Resources.Load(prefabName)).GetComponent<DynamicStructure>();
-		ConstructionManager.DynamicStructureManagerCache.Add(prefabName, component);
-		return component;
+		DynamicStructure loadedStructure = ((GameObject)Resources.Load(prefabName)).GetComponent<DynamicStructure>();
+		ConstructionManager.DynamicStructureManagerCache.Add(prefabName, loadedStructure);
+		return loadedStructure;
 	}
 
 	private void LateDestroy()
@@ -41,12 +41,12 @@ public class ConstructionPrefabServer : ConstructionPrefab
 		Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue(ConstructionUtilities.GetOwnershipCell(this.Mover.GetTargetAttachmentPoint().Position), out ownershipStakeServer);
 		if (ownershipStakeServer == null)
 		{
-			bool flag = (currentPlacementProperties.AllowOnUnclaimedLand && this.AllowInNeutral) || currentPlacementProperties.NeutralPlacementOverride;
-			if (!flag)
+			bool allowed = (currentPlacementProperties.AllowOnUnclaimedLand && this.AllowInNeutral) || currentPlacementProperties.NeutralPlacementOverride;
+			if (!allowed)
 			{
 				Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Land Not Owned", base.networkView.owner);
 			}
-			return flag;
+			return allowed;
 		}
 		PlayerIdentity identity = Singleton<GameManager>.Instance.GetIdentity(base.networkView.owner);
 		if (ownershipStakeServer.IsTerritoryControlTotem)
@@ -79,12 +79,12 @@ public class ConstructionPrefabServer : ConstructionPrefab
 		{
 			BuildLimitCost buildLimitConfig = constructionAttachment.GetBuildLimitConfig();
 			EStructureCostType type = buildLimitConfig.Type;
-			float num = structureCellManager.GetBuildLimitCost(buildLimitConfig.Type) / ConstructionManager.StructureCostLimits[type];
-			if ((double)num > 0.75 && (double)num < 1.0)
+			float usedFraction = structureCellManager.GetBuildLimitCost(buildLimitConfig.Type) / ConstructionManager.StructureCostLimits[type];
+			if (usedFraction > 0.75 && usedFraction < 1.0)
 			{
 				Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Approaching Build Limit", base.networkView.owner);
 			}
-			else if ((double)num >= 1.0)
+			else if (usedFraction >= 1.0)
 			{
 				Singleton<AlertManager>.Instance.GenericTextNotificationServer("Alerts/Build Limit Reached", base.networkView.owner);
 				return false;
@@ -115,8 +115,7 @@ public class ConstructionPrefabServer : ConstructionPrefab
 		}
 		newObject = this.DeployWithStructure();
 		base.RPC("RPCOnDeploy", uLink.RPCMode.All, new object[0]);
-		PlayerConstructionManager playerConstructionManager = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(base.OwnerPlayer).PlayerConstructionManager;
-		playerConstructionManager.SetDirty();
+		RefTrackedBehavior<EntityReferenceCache>.GetByTransform(base.OwnerPlayer).PlayerConstructionManager.SetDirty();
 		this.PostDeploy(newObject);
 		return true;
 	}
@@ -126,8 +125,7 @@ public class ConstructionPrefabServer : ConstructionPrefab
 		IConstructionAttachment constructionAttachment = this.CurrentAttachments[this.CurrentFocusedType];
 		if (constructionAttachment is DynamicStructure)
 		{
-			NetworkInstantiateConfig config = constructionAttachment.GetGameObject().GetComponent<NetworkInstantiateConfig>();
-			return this.AttachDynamicObject(config);
+			return this.AttachDynamicObject(constructionAttachment.GetGameObject().GetComponent<NetworkInstantiateConfig>());
 		}
 		AttachmentPoint targetAttachmentPoint = this.Mover.GetTargetAttachmentPoint();
 		StructureManagerServer structureManagerServer = Singleton<ConstructionManager>.Instance.GetOrCreateStructureCellManager(targetAttachmentPoint.Position) as StructureManagerServer;
@@ -143,23 +141,23 @@ public class ConstructionPrefabServer : ConstructionPrefab
 	{
 		AttachmentPoint targetAttachmentPoint = this.Mover.GetTargetAttachmentPoint();
 		Vector3 position = targetAttachmentPoint.Position;
-		Quaternion quaternion = targetAttachmentPoint.Rotation;
+		Quaternion rotation = targetAttachmentPoint.Rotation;
 		List<AttachmentPoint> currentLocalPoints = this.GetCurrentLocalPoints();
 		if (currentLocalPoints != null && currentLocalPoints.Count > 0)
 		{
-			AttachmentPoint attachmentPoint = currentLocalPoints[(int)this.Mover.GetCurrentLocalAttachmentIndex()];
-			quaternion *= attachmentPoint.Rotation;
-			position -= quaternion * attachmentPoint.Position;
+			AttachmentPoint attachmentPoint = currentLocalPoints[this.Mover.GetCurrentLocalAttachmentIndex()];
+			rotation *= attachmentPoint.Rotation;
+			position -= rotation * attachmentPoint.Position;
 		}
-		GameObject gameObject = Singleton<HNetworkManager>.Instance.NetInstantiate(networkInstantiateConfig, position, quaternion, GameManager.GetSceneTime(), ushort.MaxValue);
+		GameObject deployedObject = Singleton<HNetworkManager>.Instance.NetInstantiate(networkInstantiateConfig, position, rotation, GameManager.GetSceneTime(), ushort.MaxValue);
 		if (base.networkView.owner != uLink.NetworkPlayer.server)
 		{
-			DynamicStructure component = gameObject.GetComponent<DynamicStructure>();
-			if (component != null)
+			DynamicStructure dynamicStructure = deployedObject.GetComponent<DynamicStructure>();
+			if (dynamicStructure != null)
 			{
-				component.OwnerIdentity = Singleton<GameManager>.Instance.GetIdentity(base.networkView.owner);
+				dynamicStructure.OwnerIdentity = Singleton<GameManager>.Instance.GetIdentity(base.networkView.owner);
 			}
 		}
-		return gameObject;
+		return deployedObject;
 	}
 }
