@@ -12,13 +12,13 @@ public class ConstructionPrefabTerritoryControlValidator : ConstructionPrefabVal
 	/// </summary>
 	public override bool IsValid()
 	{
-		float num = 40f;
+		float cellSize = ConstructionUtilities.OWNERSHIP_GRID_SIZE;
 		Vector3 position = transform.position;
 		for (int i = -1; i < 2; i++)
 		{
 			for (int j = -1; j < 2; j++)
 			{
-				OwnershipStakeServer ownerStake = Singleton<ConstructionManager>.Instance.GetOwnerStake(position + Vector3.forward * (float)i * num + Vector3.left * (float)j * num);
+				OwnershipStakeServer ownerStake = Singleton<ConstructionManager>.Instance.GetOwnerStake(position + Vector3.forward * (float)i * cellSize + Vector3.left * (float)j * cellSize);
 				if (ownerStake != null && ownerStake.IsTerritoryControlTotem)
 				{
 					return true;
