@@ -36,13 +36,12 @@ public class ConstructionPrefabWorldCastValidator : ConstructionPrefabValidatorB
 		for (int i = 0; i < worldRaycastRestrictionCollection.WorldRaycastRestrictions.Count; i++)
 		{
 			WorldRaycastRestriction worldRaycastRestriction = worldRaycastRestrictionCollection.WorldRaycastRestrictions[i];
-			Vector3 vector = position + rotation * worldRaycastRestriction.LocalPosition;
+			Vector3 castOrigin = position + rotation * worldRaycastRestriction.LocalPosition;
 			// Direction is local to the prefab and is rotated with it; its length does not change
 			// the cast distance, which comes from Length.
-			Vector3 vector2 = rotation * worldRaycastRestriction.Direction;
+			Vector3 castDirection = rotation * worldRaycastRestriction.Direction;
 			RaycastHit hitInfo;
-			bool num = Physics.Raycast(vector, vector2, out hitInfo, worldRaycastRestriction.Length, (int)worldRaycastRestriction.CollisionMask);
-			if (!num)
+			if (!Physics.Raycast(castOrigin, castDirection, out hitInfo, worldRaycastRestriction.Length, (int)worldRaycastRestriction.CollisionMask))
 			{
 				// A ray that is not required may miss, but if it hits something its layer is still
 				// checked.
@@ -50,14 +49,14 @@ public class ConstructionPrefabWorldCastValidator : ConstructionPrefabValidatorB
 				{
 					continue;
 				}
-				Debug.DrawLine(vector, vector + vector2, Color.red, 10f);
+				Debug.DrawLine(castOrigin, castOrigin + castDirection, Color.red, 10f);
 				return false;
 			}
 			// The struck layer's bit must already be in ValidMask, otherwise the hit fails
 			// placement.
 			if ((int)worldRaycastRestriction.ValidMask != ((int)worldRaycastRestriction.ValidMask | (1 << hitInfo.transform.gameObject.layer)))
 			{
-				Debug.DrawLine(vector, hitInfo.point, Color.red, 10f);
+				Debug.DrawLine(castOrigin, hitInfo.point, Color.red, 10f);
 				return false;
 			}
 		}
