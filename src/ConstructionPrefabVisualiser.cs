@@ -42,10 +42,10 @@ public class ConstructionPrefabVisualiser : HurtMonoBehavior, IConstructionPrefa
 	{
 		this._scaleTransform = new GameObject("Scaler").transform;
 		this._scaleTransform.SetParent(base.transform);
-		GameObject gameObject = new GameObject("Renderer");
-		this._renderer = gameObject.AddComponent<MeshRenderer>();
-		this._meshFilter = gameObject.AddComponent<MeshFilter>();
-		this._rendererTransform = gameObject.transform;
+		GameObject rendererObject = new GameObject("Renderer");
+		this._renderer = rendererObject.AddComponent<MeshRenderer>();
+		this._meshFilter = rendererObject.AddComponent<MeshFilter>();
+		this._rendererTransform = rendererObject.transform;
 		this._rendererTransform.SetParent(this._scaleTransform);
 	}
 
