@@ -12,34 +12,34 @@ public class ControlMappingQuery
 	/// </summary>
 	public string GetMapping(string actionName)
 	{
-		string text;
-		if (!this._mappings.TryGetValue(actionName, out text))
+		string mapping;
+		if (!this._mappings.TryGetValue(actionName, out mapping))
 		{
 			try
 			{
 				// Includes disabled maps; only the first binding found is used.
-				List<ActionElementMap> list = Enumerable.ToList<ActionElementMap>(Singleton<GameManager>.Instance.CurrentPlayerInput.controllers.maps.ButtonMapsWithAction(actionName, true));
-				if (list.Count > 0)
+				List<ActionElementMap> buttonMaps = Enumerable.ToList<ActionElementMap>(Singleton<GameManager>.Instance.CurrentPlayerInput.controllers.maps.ButtonMapsWithAction(actionName, true));
+				if (buttonMaps.Count > 0)
 				{
-					ActionElementMap actionElementMap = list[0];
+					ActionElementMap actionElementMap = buttonMaps[0];
 					this._mappings.Add(actionName, actionElementMap.elementIdentifierName);
 					this._mappingActions.Add(actionName, actionElementMap);
-					text = actionElementMap.elementIdentifierName;
+					mapping = actionElementMap.elementIdentifierName;
 				}
 				else
 				{
 					// Missing and failed lookups are not cached, so they are retried on every
 					// call.
-					text = "NO MAPPING";
+					mapping = "NO MAPPING";
 				}
 			}
 			catch (Exception ex)
 			{
 				Debug.LogException(ex);
-				text = "ERROR";
+				mapping = "ERROR";
 			}
 		}
-		return text;
+		return mapping;
 	}
 
 	/// <summary>
@@ -52,13 +52,13 @@ public class ControlMappingQuery
 		{
 			try
 			{
-				List<ActionElementMap> list = Enumerable.ToList<ActionElementMap>(Singleton<GameManager>.Instance.CurrentPlayerInput.controllers.maps.ButtonMapsWithAction(actionName, true));
-				if (list.Count > 0)
+				List<ActionElementMap> buttonMaps = Enumerable.ToList<ActionElementMap>(Singleton<GameManager>.Instance.CurrentPlayerInput.controllers.maps.ButtonMapsWithAction(actionName, true));
+				if (buttonMaps.Count > 0)
 				{
-					ActionElementMap actionElementMap2 = list[0];
-					this._mappings.Add(actionName, actionElementMap2.elementIdentifierName);
-					this._mappingActions.Add(actionName, actionElementMap2);
-					actionElementMap = actionElementMap2;
+					ActionElementMap firstMap = buttonMaps[0];
+					this._mappings.Add(actionName, firstMap.elementIdentifierName);
+					this._mappingActions.Add(actionName, firstMap);
+					actionElementMap = firstMap;
 				}
 				else
 				{
