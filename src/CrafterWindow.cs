@@ -10,12 +10,12 @@ public class CrafterWindow : MachineWindow<Crafter>
 
     public void SetCraftCount(string count)
     {
-        int num = 0;
+        int craftCount = 0;
         // Non-numeric text falls back to 1; the crafter clamps zero and negative values to 1 as
         // well.
-        if (int.TryParse(count, out num))
+        if (int.TryParse(count, out craftCount))
         {
-            base.Target.SetCraftCount(num);
+            base.Target.SetCraftCount(craftCount);
         }
         else
         {
