@@ -61,8 +61,7 @@ public class CrafterWindowRecipeButton : MonoBehaviour, IPointerUpHandler, IEven
 		this._buttonColorLerp.Invalidate();
 		// At speed 10 the height moves 10 units per second, so 32 to 48 takes about 1.6 seconds.
 		this._layoutElement.preferredHeight = Mathf.MoveTowards(this._layoutElement.preferredHeight, this._targetPreferredHeight, Time.deltaTime * this.HeightChangeSpeed);
-		string text = LocalizationUtilities.TryTranslation(this.Recipe.GetItemNameKey());
-		this.ItemName.text = text;
+		this.ItemName.text = LocalizationUtilities.TryTranslation(this.Recipe.GetItemNameKey());
 		this._slider.gameObject.SetActive(false);
 	}
 
@@ -75,8 +74,7 @@ public class CrafterWindowRecipeButton : MonoBehaviour, IPointerUpHandler, IEven
 		this.Initialise();
 		this.Recipe = recipe;
 		this.DisplaySlot.Slot.SetGenerator(recipe.GetGeneratorAsset(), recipe.GetStackSize());
-		string text = LocalizationUtilities.TryTranslation(recipe.GetGeneratorAsset().DataProvider.NameKey);
-		this.ItemName.text = text;
+		this.ItemName.text = LocalizationUtilities.TryTranslation(recipe.GetGeneratorAsset().DataProvider.NameKey);
 		this.RemoveButton.gameObject.SetActive(false);
 	}
 
