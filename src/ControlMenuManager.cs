@@ -73,7 +73,7 @@ public class ControlMenuManager : HurtMonoBehavior
 
         InvertYToggle.isOn = GetYInversion();
 
-        var actionEnabled = 0;
+        var shownCount = 0;
         for (var actionIndex = 0; actionIndex < _actions.Count; actionIndex++)
         {
             var currentAction = _actions[actionIndex];
@@ -103,18 +103,18 @@ public class ControlMenuManager : HurtMonoBehavior
                 _assigners.Add(assigner);
             }
 
-            assigner = _assigners[actionEnabled];
+            assigner = _assigners[shownCount];
             assigner.gameObject.SetActive(true);
             assigner.Manager = this;
             assigner.Map = FindMap(currentAction.id);
 
-            actionEnabled++;
+            shownCount++;
 
             assigner.SetData(currentAction.descriptiveName, currentAction);
         }
 
         // Rows left over from an earlier, longer load are hidden, not destroyed.
-        for(var assignerIndex = actionEnabled; assignerIndex < _assigners.Count; assignerIndex++)
+        for(var assignerIndex = shownCount; assignerIndex < _assigners.Count; assignerIndex++)
         {
             _assigners[assignerIndex].gameObject.SetActive(false);
         }
@@ -380,7 +380,7 @@ public class ControlMenuManager : HurtMonoBehavior
     /// Sets the flag on every mouse element map for action 30. Setting it has no effect if none
     /// exist.
     /// </summary>
-    private void SetYInversion(bool b)
+    private void SetYInversion(bool inverted)
     {
         var allMaps = _mouseMap.AllMaps;
 
@@ -388,7 +388,7 @@ public class ControlMenuManager : HurtMonoBehavior
         {
             if (map.actionId == 30)
             {
-                map.invert = b;
+                map.invert = inverted;
             }
         }
     }
