@@ -31,7 +31,7 @@ public partial class Crafter : BaseMachine<Crafter>
         base.Awake();
         // Builds CraftableItems, skipping null lists and entries; recipes without a generator are
         // logged and left out, so list indices can differ from positions within RecipeLists.
-        for (int i = 0; i < (int)this.RecipeLists.Length; i++)
+        for (int i = 0; i < this.RecipeLists.Length; i++)
         {
             if (!(this.RecipeLists[i] == null))
             {
@@ -47,7 +47,7 @@ public partial class Crafter : BaseMachine<Crafter>
                         }
                         else
                         {
-                            Debug.LogError(string.Format("Missing generator on {0}[{1}]", ((RecipeList)this.RecipeLists[i]).name, j));
+                            Debug.LogError(string.Format("Missing generator on {0}[{1}]", this.RecipeLists[i].name, j));
                         }
                     }
                 }
@@ -64,9 +64,9 @@ public partial class Crafter : BaseMachine<Crafter>
         BitStreamPooled bufferedRPCLease = Singleton<HNetworkManager>.Instance.BitStreamPool.GetBufferedRPCLease(76873);
         // Count and indices are written as UInt16, so more than 65535 lists or DB indices would
         // wrap.
-        bufferedRPCLease.Stream.WriteUInt16((ushort)((int)lists.Length));
+        bufferedRPCLease.Stream.WriteUInt16((ushort)lists.Length);
         RecipeList[] recipeListArray = lists;
-        for (int i = 0; i < (int)recipeListArray.Length; i++)
+        for (int i = 0; i < recipeListArray.Length; i++)
         {
             bufferedRPCLease.Stream.WriteUInt16(Singleton<RuntimeHurtDB>.Instance.GetTypeInstanceIndex<RecipeList>(recipeListArray[i]));
         }
@@ -98,7 +98,7 @@ public partial class Crafter : BaseMachine<Crafter>
         // Clearing first keeps a rebuild from duplicating entries; the selected index is not
         // reset, so it may point at a different recipe afterwards.
         this.CraftableItems.Clear();
-        for (int i = 0; i < (int)this.RecipeLists.Length; i++)
+        for (int i = 0; i < this.RecipeLists.Length; i++)
         {
             if (!(this.RecipeLists[i] == null))
             {
@@ -114,7 +114,7 @@ public partial class Crafter : BaseMachine<Crafter>
                         }
                         else
                         {
-                            Debug.LogError(string.Format("Missing generator on {0}[{1}]", ((RecipeList)this.RecipeLists[i]).name, j));
+                            Debug.LogError(string.Format("Missing generator on {0}[{1}]", this.RecipeLists[i].name, j));
                         }
                     }
                 }
@@ -235,22 +235,20 @@ public partial class Crafter : BaseMachine<Crafter>
 
     private void CreateAndGiveItem(ICraftable recipe)
     {
-        KeyValuePair<ItemObjectMutatorStack, ItemGeneratorConfigurationBlock> keyValuePair;
-        KeyValuePair<ItemObjectMutatorStack, ItemGeneratorConfigurationBlock> key;
         ItemObject itemObject = recipe.GenerateItem();
-        ItemGeneratorDynamicAsset itemGeneratorDynamicAsset = recipe.GetUpgradeSource();
+        ItemGeneratorDynamicAsset upgradeSource = recipe.GetUpgradeSource();
         ItemObjectMutatorStack postUpgradeMutator = recipe.GetPostUpgradeMutator();
-        if (itemGeneratorDynamicAsset != null)
+        if (upgradeSource != null)
         {
             ItemObject slot = null;
-            int num = 0;
+            int slotIndex = 0;
             // Takes the first storage slot whose generator matches the upgrade source.
-            while (num < this.Storage.Capacity)
+            while (slotIndex < this.Storage.Capacity)
             {
-                ItemObject item = this.Storage.GetSlot(num);
-                if (item == null || !(item.Generator == itemGeneratorDynamicAsset))
+                ItemObject item = this.Storage.GetSlot(slotIndex);
+                if (item == null || !(item.Generator == upgradeSource))
                 {
-                    num++;
+                    slotIndex++;
                 }
                 else
                 {
@@ -270,40 +268,34 @@ public partial class Crafter : BaseMachine<Crafter>
             {
                 for (int i = 0; i < modifierStack.Count; i++)
                 {
-                    ItemObject itemObject1 = itemObject;
-                    keyValuePair = modifierStack[i];
-                    ItemObjectMutatorStack key1 = keyValuePair.Key;
-                    key = modifierStack[i];
-                    itemObject1.AddMutator(key1, key.Value);
+                    itemObject.AddMutator(modifierStack[i].Key, modifierStack[i].Value);
                 }
             }
             if (postUpgradeMutator != null)
             {
-                ItemObject itemObject2 = itemObject;
-                ItemObjectMutatorStack itemObjectMutatorStack = postUpgradeMutator;
                 ItemGeneratorConfigurationBlockSpawnSource itemGeneratorConfigurationBlock = new ItemGeneratorConfigurationBlockSpawnSource();
                 // The post-upgrade mutator gets a fresh seed, so its result is rolled anew each
                 // craft.
                 itemGeneratorConfigurationBlock.Seed = LootCalculator.Instance.GenerateItemSeed();
                 itemGeneratorConfigurationBlock.SourceData = SpawnEventSourceData.Default;
-                itemObject2.AddMutator(itemObjectMutatorStack, itemGeneratorConfigurationBlock);
+                itemObject.AddMutator(postUpgradeMutator, itemGeneratorConfigurationBlock);
             }
-            ItemComponentNameOverride component = slot.GetComponent<ItemComponentNameOverride>(false);
-            if (component != null)
+            ItemComponentNameOverride sourceNameOverride = slot.GetComponent<ItemComponentNameOverride>(false);
+            if (sourceNameOverride != null)
             {
                 ItemComponentNameOverride itemComponentNameOverride = itemObject.GetComponent<ItemComponentNameOverride>(false);
                 if (itemComponentNameOverride != null)
                 {
-                    itemComponentNameOverride.NameKey = component.NameKey;
+                    itemComponentNameOverride.NameKey = sourceNameOverride.NameKey;
                 }
             }
             ItemComponentAmberProtectionStorage itemComponentAmberProtectionStorage = slot.GetComponent<ItemComponentAmberProtectionStorage>(false);
             if (itemComponentAmberProtectionStorage != null && itemComponentAmberProtectionStorage.IsProtected > 0)
             {
-                ItemComponentAmberProtectionStorage itemComponentAmberProtectionStorage1 = itemObject.GetComponent<ItemComponentAmberProtectionStorage>(false);
-                if (itemComponentAmberProtectionStorage1 != null)
+                ItemComponentAmberProtectionStorage craftedAmberProtection = itemObject.GetComponent<ItemComponentAmberProtectionStorage>(false);
+                if (craftedAmberProtection != null)
                 {
-                    itemComponentAmberProtectionStorage1.IsProtected = 1;
+                    craftedAmberProtection.IsProtected = 1;
                 }
             }
         }
@@ -315,7 +307,7 @@ public partial class Crafter : BaseMachine<Crafter>
             InventoryUtilities.ConsumeItem(this.Storage, craftingMaterials[j].Item, craftingMaterials[j].Count);
         }
         // If storage is full the item is dropped into the world instead of being lost.
-        if (!this.Storage.GiveItemServer(itemObject, 0, 2147483647, false, false))
+        if (!this.Storage.GiveItemServer(itemObject, 0, int.MaxValue, false, false))
         {
             GlobalItemManager.SpawnWorldItem(itemObject, this.Storage);
         }
@@ -328,10 +320,10 @@ public partial class Crafter : BaseMachine<Crafter>
             return false;
         }
         // The index is sent as a byte, so recipes past index 255 would wrap to a different one.
-        byte num = (byte)this.CraftableItems.IndexOf(recipe);
+        byte recipeIndex = (byte)this.CraftableItems.IndexOf(recipe);
         // The client only requests; the server checks authority and materials again before
         // crafting.
-        this.RPC("RPCBeginCraftingServer", uLink.RPCMode.Server, new object[] { num, this._recipeSubIndex, this._craftCount });
+        this.RPC("RPCBeginCraftingServer", uLink.RPCMode.Server, new object[] { recipeIndex, this._recipeSubIndex, this._craftCount });
         // Invalidated is raised right away so the UI refreshes without waiting for the server.
         if (this.Invalidated != null)
         {
