@@ -81,9 +81,9 @@ public class CrafterWindowMaterialRequirements : MonoBehaviour, IMachineUICompon
 		{
 			// The count box only appears for stackable outputs; non-stackables always show it
 			// hidden.
-			bool flag = this._currentCraftable.GetGeneratorAsset().IsStackable();
-			this.CraftCountInput.gameObject.SetActive(flag);
-			if (flag)
+			bool stackable = this._currentCraftable.GetGeneratorAsset().IsStackable();
+			this.CraftCountInput.gameObject.SetActive(stackable);
+			if (stackable)
 			{
 				this.CraftCountInput.text = currentCraftCount.ToString();
 			}
@@ -106,7 +106,7 @@ public class CrafterWindowMaterialRequirements : MonoBehaviour, IMachineUICompon
 		}
 		// Needs scale with craft count: 3 per craft at count 4 shows 12.
 		List<LootConfigSimple> craftingMaterials = this._currentCraftable.GetCraftingMaterials();
-		int num = 0;
+		int usedSlots = 0;
 		for (int i = 0; i < craftingMaterials.Count; i++)
 		{
 			LootConfigSimple lootConfigSimple = craftingMaterials[i];
@@ -114,13 +114,13 @@ public class CrafterWindowMaterialRequirements : MonoBehaviour, IMachineUICompon
 			// materials than slots would overrun the list.
 			if (lootConfigSimple.Item != null)
 			{
-				this._materialSlots[num].SetGenerator(lootConfigSimple.Item, lootConfigSimple.Count * currentCraftCount);
-				ItemSlotPing.Clear(this._materialSlots[num].RectTransform);
-				num++;
+				this._materialSlots[usedSlots].SetGenerator(lootConfigSimple.Item, lootConfigSimple.Count * currentCraftCount);
+				ItemSlotPing.Clear(this._materialSlots[usedSlots].RectTransform);
+				usedSlots++;
 			}
 		}
 		// Clears leftover slots from a previous recipe with more materials.
-		for (int j = num; j < this._materialSlots.Count; j++)
+		for (int j = usedSlots; j < this._materialSlots.Count; j++)
 		{
 			this._materialSlots[j].Clear();
 			ItemSlotPing.Clear(this._materialSlots[j].RectTransform);
