@@ -16,12 +16,12 @@ public class CrashVehicleProxy : VehicleProxyBase
     [uLink.RPC]
     public void GetUpFromCrash()
     {
-        float num = Vector3.Dot(transform.forward, Vector3.up);
-        bool flag = num < 0f;
+        float forwardDotUp = Vector3.Dot(transform.forward, Vector3.up);
+        bool noseDown = forwardDotUp < 0f;
         // Picks animation index 8 when the body's forward points below horizontal, else 7.
         if (_driverAnimationInputs != null)
         {
-            _driverAnimationInputs.SetInt("vehicleindex", ((!flag) ? 7 : 8));
+            _driverAnimationInputs.SetInt("vehicleindex", ((!noseDown) ? 7 : 8));
         }
     }
 }
