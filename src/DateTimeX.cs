@@ -25,25 +25,25 @@ public static class DateTimeX
 	/// </summary>
 	public static string ToApproximateString(this TimeSpan t, bool roundUp)
 	{
-		int num = 0;
+		int extra = 0;
 		if (roundUp)
 		{
-			num = 1;
+			extra = 1;
 		}
-		double num2 = Math.Floor(t.TotalDays);
-		if (num2 > 0.0)
+		double days = Math.Floor(t.TotalDays);
+		if (days > 0.0)
 		{
-			return string.Format("{0}d", num2 + (double)num);
+			return string.Format("{0}d", days + extra);
 		}
-		double num3 = Math.Floor(t.TotalHours);
-		if (num3 > 0.0)
+		double hours = Math.Floor(t.TotalHours);
+		if (hours > 0.0)
 		{
-			return string.Format("{0}h", num3 + (double)num);
+			return string.Format("{0}h", hours + extra);
 		}
-		double num4 = Math.Floor(t.TotalMinutes);
-		if (num4 > 0.0)
+		double minutes = Math.Floor(t.TotalMinutes);
+		if (minutes > 0.0)
 		{
-			return string.Format("{0}m", num4 + (double)num);
+			return string.Format("{0}m", minutes + extra);
 		}
 		return string.Format("{0}s", Math.Floor(t.TotalSeconds));
 	}
