@@ -57,7 +57,7 @@ public class DestroyInTime : HurtMonoBehavior
         Component component = this;
         // Rays run from half a metre above the object to 1.05 m above each player; only terrain
         // and constructions block the view.
-        Vector3 vector = component.transform.position + Vector3.up * 0.5f;
+        Vector3 origin = component.transform.position + Vector3.up * 0.5f;
         LayerMask terrainAndConstructions = LayerMaskManager.TerrainAndConstructions;
         System.Collections.Generic.List<uLink.NetworkPlayer> subscribedPlayers = Singleton<HNetworkManager>.Instance.GetNetworkGroupData(base.networkView).SubscribedPlayers;
         for (int i = 0; i < subscribedPlayers.Count; i++)
@@ -68,9 +68,9 @@ public class DestroyInTime : HurtMonoBehavior
                 // Players without a session or spawned entity count as unable to see.
                 continue;
             }
-            Transform transform = session.WorldPlayerEntity.Transform;
-            Vector3 end = transform.position + Vector3.up * 1.05f;
-            if (!Physics.Raycast(vector, end - vector, (end - vector).magnitude, (int)terrainAndConstructions))
+            Transform playerTransform = session.WorldPlayerEntity.Transform;
+            Vector3 end = playerTransform.position + Vector3.up * 1.05f;
+            if (!Physics.Raycast(origin, end - origin, (end - origin).magnitude, (int)terrainAndConstructions))
             {
                 return true;
             }
