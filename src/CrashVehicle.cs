@@ -81,10 +81,10 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         }
         // Swaps the serialized effect for its runtime counterpart when one resolves; otherwise
         // keeps the assigned one.
-        EntityBinaryEffect entityBinaryEffect = Singleton<RuntimeHurtDB>.Instance.ResolveProxy(BrokenLegEffect) as EntityBinaryEffect;
-        if (entityBinaryEffect != null)
+        EntityBinaryEffect resolvedEffect = Singleton<RuntimeHurtDB>.Instance.ResolveProxy(BrokenLegEffect) as EntityBinaryEffect;
+        if (resolvedEffect != null)
         {
-            BrokenLegEffect = entityBinaryEffect;
+            BrokenLegEffect = resolvedEffect;
         }
         // Leaving the seat destroys this whole network object.
         VehicleSeat.PostOnExit += OnExit;
@@ -127,14 +127,14 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
                 // Crawling persists; from now on each step goes to CrawlUpdate, which keeps
                 // retrying the stand-up test.
                 _crawling = true;
-                HNetworkView hNetworkView = TryGetPassengerNetworkView();
-                if(hNetworkView == null)
+                HNetworkView passengerView = TryGetPassengerNetworkView();
+                if(passengerView == null)
                 {
                     Debug.LogWarningFormat(VehicleSeat.Passenger, "Couldn't find networkView for passenger {0}, Couldn't send crawl message", (object)VehicleSeat.Passenger.name);
                 } else
-                if (!hNetworkView.Owner.isServer)
+                if (!passengerView.Owner.isServer)
                 {
-                    this.RPC("ShowCrawlMessage", hNetworkView.Owner);
+                    this.RPC("ShowCrawlMessage", passengerView.Owner);
                 }
             }
         }
@@ -167,23 +167,23 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
 
             // Crawl axes lie in the last contact surface: forward is the body's up flattened onto
             // it, sideways is perpendicular to both.
-            Vector3 vector = Vector3.ProjectOnPlane(transform.up, _lastNormal).normalized;
-            Vector3 vector2 = Vector3.Cross(_lastNormal, vector);
+            Vector3 crawlForward = Vector3.ProjectOnPlane(transform.up, _lastNormal).normalized;
+            Vector3 crawlSideways = Vector3.Cross(_lastNormal, crawlForward);
             if (VehicleSeat.CurrentInput.Forward)
             {
-                _rigidbody.AddForce(vector * CrawlPower);
+                _rigidbody.AddForce(crawlForward * CrawlPower);
             }
             else if (VehicleSeat.CurrentInput.Backward)
             {
-                _rigidbody.AddForce(vector * (0f - CrawlPower));
+                _rigidbody.AddForce(crawlForward * (0f - CrawlPower));
             }
             if (VehicleSeat.CurrentInput.StrafeLeft)
             {
-                _rigidbody.AddForce(vector2 * (0f - CrawlPower));
+                _rigidbody.AddForce(crawlSideways * (0f - CrawlPower));
             }
             else if (VehicleSeat.CurrentInput.StrafeRight)
             {
-                _rigidbody.AddForce(vector2 * CrawlPower);
+                _rigidbody.AddForce(crawlSideways * CrawlPower);
             }
         }
     }
@@ -194,64 +194,64 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
     /// </summary>
     private bool CanGetUp()
     {
-        float num = 2f;
-        float num2 = 0.36f;
+        float columnHeight = 2f;
+        float sphereRadius = 0.36f;
         // Column centre sits 1.1 above the pivot, so the spheres are centred at 0.46, 1.1 and
         // 1.74.
-        Vector3 vector = transform.position + Vector3.up * 1.1f;
-        if (PhysicsHelpers.IsInRock(vector, debug: false))
+        Vector3 columnCentre = transform.position + Vector3.up * 1.1f;
+        if (PhysicsHelpers.IsInRock(columnCentre, debug: false))
         {
             return false;
         }
-        Vector3 position = vector - Vector3.up * (num / 2f) + Vector3.up * num2;
-        Vector3 position3 = vector + Vector3.up * (num / 2f) - Vector3.up * num2;
-        int num3 = Physics.OverlapSphereNonAlloc(position, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
+        Vector3 bottomCentre = columnCentre - Vector3.up * (columnHeight / 2f) + Vector3.up * sphereRadius;
+        Vector3 topCentre = columnCentre + Vector3.up * (columnHeight / 2f) - Vector3.up * sphereRadius;
+        int bottomHits = Physics.OverlapSphereNonAlloc(bottomCentre, sphereRadius, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
         // Hits on the body's own colliders are subtracted so only outside geometry blocks
         // standing.
-        for (int i = num3 - 1; i >= 0; i--)
+        for (int i = bottomHits - 1; i >= 0; i--)
         {
             for (int j = 0; j < _localColliders.Length; j++)
             {
                 if (PhysicsHelpers.ColliderBuffer[i] == _localColliders[j])
                 {
-                    num3--;
+                    bottomHits--;
                     break;
                 }
             }
         }
-        if (num3 > 0)
+        if (bottomHits > 0)
         {
             return false;
         }
-        int num4 = Physics.OverlapSphereNonAlloc(vector, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
-        for (int k = num4 - 1; k >= 0; k--)
+        int middleHits = Physics.OverlapSphereNonAlloc(columnCentre, sphereRadius, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
+        for (int k = middleHits - 1; k >= 0; k--)
         {
             for (int l = 0; l < _localColliders.Length; l++)
             {
                 if (PhysicsHelpers.ColliderBuffer[k] == _localColliders[l])
                 {
-                    num4--;
+                    middleHits--;
                     break;
                 }
             }
         }
-        if (num4 > 0)
+        if (middleHits > 0)
         {
             return false;
         }
-        int num5 = Physics.OverlapSphereNonAlloc(position3, num2, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
-        for (int m = num5 - 1; m >= 0; m--)
+        int topHits = Physics.OverlapSphereNonAlloc(topCentre, sphereRadius, PhysicsHelpers.ColliderBuffer, LayerMaskManager.CrashVehicleStandUp, QueryTriggerInteraction.Ignore);
+        for (int m = topHits - 1; m >= 0; m--)
         {
             for (int n = 0; n < _localColliders.Length; n++)
             {
                 if (PhysicsHelpers.ColliderBuffer[m] == _localColliders[n])
                 {
-                    num5--;
+                    topHits--;
                     break;
                 }
             }
         }
-        if (num5 > 0)
+        if (topHits > 0)
         {
             return false;
         }
@@ -260,9 +260,9 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
 
     private void Exit()
     {
-        EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
+        EntityReferenceCache passengerCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
         // Places the rider at the seat offset rotated into the body's current frame.
-        byTransform.Motor.InitiateExitVehicle(transform.position + transform.TransformVector(VehicleSeat.GetSeatOffset()));
+        passengerCache.Motor.InitiateExitVehicle(transform.position + transform.TransformVector(VehicleSeat.GetSeatOffset()));
     }
 
     private IEnumerator Exit(float timeToExit)
@@ -305,9 +305,9 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         if (entityStats != null)
         {
             // Sign is dropped because the shared effect is expected to carry a positive amount.
-            float amount2 = Mathf.Abs(amount);
+            float absAmount = Mathf.Abs(amount);
             _dmgEffect.OverrideSourceData(EntityEffectSourceData.FallDamage);
-            _dmgEffect.SetAmount(amount2);
+            _dmgEffect.SetAmount(absAmount);
             _dmgEffect.Apply(entityStats, EHitboxItem.None, 1f);
         }
         else
@@ -336,13 +336,13 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         {
             return null;
         }
-        EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
-        if (byTransform == null)
+        EntityReferenceCache passengerCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
+        if (passengerCache == null)
         {
             Debug.LogWarningFormat(VehicleSeat.Passenger, "Passenger {0} was missing EntityReferenceCache, returning null EntityStats", (object)VehicleSeat.Passenger.name);
             return null;
         }
-        return byTransform.Stats;
+        return passengerCache.Stats;
     }
 
     private HNetworkView TryGetPassengerNetworkView()
@@ -351,13 +351,13 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         {
             return null;
         }
-        EntityReferenceCache byTransform = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
-        if (byTransform == null)
+        EntityReferenceCache passengerCache = RefTrackedBehavior<EntityReferenceCache>.GetByTransform(VehicleSeat.Passenger.transform);
+        if (passengerCache == null)
         {
             Debug.LogWarningFormat(VehicleSeat.Passenger, "Passenger {0} was missing EntityReferenceCache, returning null networkView", (object)VehicleSeat.Passenger.name);
             return null;
         }
-        return byTransform.networkView;
+        return passengerCache.networkView;
     }
 
     private void OnExit()
@@ -461,8 +461,8 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
         }
         if (sqrMagnitude > MinLegBreakImpulse)
         {
-            float t2 = Mathf.InverseLerp(MinLegBreakImpulse, MaxLegBreakImpulse, sqrMagnitude);
-            float timeBroken = Mathf.Lerp(MinLegBreakTime, MaxLegBreakTime, t2);
+            float legBreakT = Mathf.InverseLerp(MinLegBreakImpulse, MaxLegBreakImpulse, sqrMagnitude);
+            float timeBroken = Mathf.Lerp(MinLegBreakTime, MaxLegBreakTime, legBreakT);
             BreakLeg(timeBroken);
         }
     }
