@@ -136,17 +136,17 @@ public class CustomWheelCollider : HurtMonoBehavior
     public void Awake()
     {
         _transform = base.transform;
-        GameObject gameObject = new GameObject("TireTrans");
-        _tireTransform = gameObject.transform;
+        GameObject tireObject = new GameObject("TireTrans");
+        _tireTransform = tireObject.transform;
         _tireTransform.parent = _transform;
         _tireTransform.localPosition = Vector3.zero;
         _tireTransform.localRotation = Quaternion.identity;
-        GameObject gameObject2 = new GameObject("SleepCollider");
-        gameObject2.layer = 13;
-        gameObject2.transform.parent = _transform;
-        gameObject2.transform.localPosition = Vector3.zero;
-        gameObject2.transform.localRotation = Quaternion.identity;
-        _sleepCollider = gameObject2.AddComponent<SphereCollider>();
+        GameObject sleepColliderObject = new GameObject("SleepCollider");
+        sleepColliderObject.layer = 13;
+        sleepColliderObject.transform.parent = _transform;
+        sleepColliderObject.transform.localPosition = Vector3.zero;
+        sleepColliderObject.transform.localRotation = Quaternion.identity;
+        _sleepCollider = sleepColliderObject.AddComponent<SphereCollider>();
         // Just under SleepColliderRadius, and bounceless so a resting vehicle does not hop.
         _sleepCollider.radius = 0.09f;
         _sleepCollider.enabled = false;
@@ -197,15 +197,15 @@ public class CustomWheelCollider : HurtMonoBehavior
         _cachedDownVector = -_transform.up;
         LayerMask collisionMask = LayerMaskManager.WheelCollider;
         Output.IsGrounded = Physics.Raycast(_cachedPosition, _cachedDownVector, out _cachedGroundHit, SuspensionDistance + Radius, collisionMask);
-        bool flag = false;
+        bool usedRearCast = false;
         if (!Output.IsGrounded && UseBackwardsCastAsFallback)
         {
             RearCast();
-            flag = true;
+            usedRearCast = true;
         }
         if (Output.IsGrounded)
         {
-            if (!flag)
+            if (!usedRearCast)
             {
                 // Distance becomes tyre-to-ground gap, floored at 0.01 so compression never
                 // reaches exactly 1; e.g. hit 0.7, radius 0.5, travel 0.5 gives gap 0.2 and
@@ -220,14 +220,14 @@ public class CustomWheelCollider : HurtMonoBehavior
                 _cachedGroundHit.distance = Radius;
                 Output.SuspensionCompression = 0f;
             }
-            Vector3 vector = _tireTransform.InverseTransformDirection(_cachedGroundHit.normal);
+            Vector3 localNormal = _tireTransform.InverseTransformDirection(_cachedGroundHit.normal);
             _velocityAtWheel = _rigidbody.GetPointVelocity(_cachedPosition);
             Output.GroundNormal = _cachedGroundHit.normal;
             // Ground normal rotated a quarter turn about the tyre's x axis gives a forward tangent
             // on the surface.
-            _surfaceForward = new Vector3(0f, 0f - vector.z, vector.y);
+            _surfaceForward = new Vector3(0f, 0f - localNormal.z, localNormal.y);
             Output.SurfaceForward = _tireTransform.TransformVector(_surfaceForward);
-            Output.SurfaceAlignmentFactor = Mathf.Clamp01(Vector3.Dot(vector, Vector3.up));
+            Output.SurfaceAlignmentFactor = Mathf.Clamp01(Vector3.Dot(localNormal, Vector3.up));
             _localWheelVelocity = _tireTransform.InverseTransformDirection(_velocityAtWheel);
             Output.TireSlip = _localWheelVelocity;
             Output.SurfaceMaterial = EMaterialType.Dirt;
@@ -305,23 +305,23 @@ public class CustomWheelCollider : HurtMonoBehavior
 
     private Vector3 GetRoadForceSimple()
     {
-        Vector3 zero = Vector3.zero;
-        Vector3 vector = new Vector3(_localWheelVelocity.x, 0f, _localWheelVelocity.z);
+        Vector3 force = Vector3.zero;
+        Vector3 planarVelocity = new Vector3(_localWheelVelocity.x, 0f, _localWheelVelocity.z);
         // Under braking friction opposes all planar sliding; otherwise only sideways slip is
         // resisted.
         if (Input.BrakeAmount > 0.5f)
         {
-            float magnitude = vector.magnitude;
+            float magnitude = planarVelocity.magnitude;
             if (!Mathf.Approximately(magnitude, 0f))
             {
-                zero += vector.normalized * GetFrictionForceAmount(magnitude);
+                force += planarVelocity.normalized * GetFrictionForceAmount(magnitude);
             }
         }
         else
         {
-            zero += Vector3.right * GetFrictionForceAmount(_localWheelVelocity.x);
+            force += Vector3.right * GetFrictionForceAmount(_localWheelVelocity.x);
         }
-        return _tireTransform.TransformDirection(zero);
+        return _tireTransform.TransformDirection(force);
     }
 
     public float GetFrictionForceAmount(float velocity, float tractionOffset = 0f)
@@ -336,18 +336,18 @@ public class CustomWheelCollider : HurtMonoBehavior
 
     public Vector3 GetSuspensionForce()
     {
-        float compression = _compression;
+        float previousCompression = _compression;
         _compression = 1f - Mathf.Clamp01(_cachedGroundHit.distance / SuspensionDistance);
         // Damping uses change in compression since the last call, so it must run once per step.
-        float num = (compression - _compression) * SuspensionDistance / Time.deltaTime * SuspensionDampening;
+        float dampingForce = (previousCompression - _compression) * SuspensionDistance / Time.deltaTime * SuspensionDampening;
         // Anti-roll ratio is clamped to 0.1..1.1 and its divisor floored at 0.01 to avoid dividing
         // by zero.
-        float num2 = _compression * Mathf.Clamp(_compression / Mathf.Max(0.01f, Input.AntiRollCompressionAmount), 0.1f, 1.1f);
-        float num3 = num2 * SuspensionSpring;
+        float antiRollCompression = _compression * Mathf.Clamp(_compression / Mathf.Max(0.01f, Input.AntiRollCompressionAmount), 0.1f, 1.1f);
+        float springForce = antiRollCompression * SuspensionSpring;
         // Divided by 1000 because the force is applied as acceleration.
-        Vector3 vector = (num3 - num) * ((!UseTerrainNormal) ? _rigidbody.transform.up : Vector3.ProjectOnPlane(_cachedGroundHit.normal, _transform.right).normalized) / 1000f;
-        Output.SuspensionForceAmount = vector.magnitude;
-        return vector * Input.SuspensionScale;
+        Vector3 force = (springForce - dampingForce) * ((!UseTerrainNormal) ? _rigidbody.transform.up : Vector3.ProjectOnPlane(_cachedGroundHit.normal, _transform.right).normalized) / 1000f;
+        Output.SuspensionForceAmount = force.magnitude;
+        return force * Input.SuspensionScale;
     }
 
     public void OnDrawGizmosSelected()
@@ -400,9 +400,9 @@ public class CustomWheelCollider : HurtMonoBehavior
     /// </summary>
     public void CalculateAndSetForceApplicationPoint(float centerOfMassHeight, Transform vehicleTransform)
     {
-        Vector3 vector = vehicleTransform.InverseTransformPoint(base.transform.position);
-        vector.y = centerOfMassHeight;
-        Vector3 position = vehicleTransform.TransformPoint(vector);
+        Vector3 localPoint = vehicleTransform.InverseTransformPoint(base.transform.position);
+        localPoint.y = centerOfMassHeight;
+        Vector3 position = vehicleTransform.TransformPoint(localPoint);
         _forceApplicationPoint = base.transform.InverseTransformPoint(position);
     }
 
