@@ -89,18 +89,18 @@ public class DrillMachine : BaseMachine<DrillMachine>
 		{
 			return;
 		}
-		List<ItemObject> list = LootCalculator.Instance.RollConfig(this.LootConfig, base.gameObject, false);
+		List<ItemObject> loot = LootCalculator.Instance.RollConfig(this.LootConfig, base.gameObject, false);
 		Interface.CallHook("OnDrillDispenserGather", new object[]
 		{
 			drill.gameObject,
 			drill,
-			list
+			loot
 		});
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < loot.Count; i++)
 		{
 			// Only the last item's result is kept, so the flag reflects whether the final roll fit
 			// into storage.
-			this._resourceFailed = !this.Storage.GiveItemServer(list[i], 0, int.MaxValue, false, false);
+			this._resourceFailed = !this.Storage.GiveItemServer(loot[i], 0, int.MaxValue, false, false);
 		}
 		if (!this._resourceFailed)
 		{
@@ -141,8 +141,8 @@ public class DrillMachine : BaseMachine<DrillMachine>
 			ItemObject slot = this.Storage.GetSlot(0);
 			if (slot != null && slot.StackSize > 0)
 			{
-				ItemComponentFuel component = slot.GetComponent<ItemComponentFuel>(false);
-				this.FuelPerSecond = component.BurnSpeed;
+				ItemComponentFuel fuel = slot.GetComponent<ItemComponentFuel>(false);
+				this.FuelPerSecond = fuel.BurnSpeed;
 				// Each unit buys 1 / BurnSpeed seconds; with BurnSpeed 0.2 one unit lasts 5
 				// seconds. Adding instead of assigning carries any overshoot below zero into the
 				// next unit.
@@ -160,17 +160,17 @@ public class DrillMachine : BaseMachine<DrillMachine>
 
 	private void DoClientUpdate()
 	{
-		float num = this._currentAnimationOffset + Time.deltaTime * this.AnimationSpeed;
-		float num2 = this.DrillbitAnimationCurve.Evaluate(num);
-		if ((this._resourceFailed && num2 > 0.45f) || !base.Powered)
+		float animationOffset = this._currentAnimationOffset + Time.deltaTime * this.AnimationSpeed;
+		float drillBitHeight = this.DrillbitAnimationCurve.Evaluate(animationOffset);
+		if ((this._resourceFailed && drillBitHeight > 0.45f) || !base.Powered)
 		{
 			ParticleSystemExtensions.SetEmissionRate(this.FumeParticles, 0f);
 			return;
 		}
-		this.DrillBit.localPosition = new Vector3(this.DrillBit.localPosition.x, num2, this.DrillBit.localPosition.z);
+		this.DrillBit.localPosition = new Vector3(this.DrillBit.localPosition.x, drillBitHeight, this.DrillBit.localPosition.z);
 		ParticleSystemExtensions.SetEmissionRate(this.FumeParticles, 0f);
-		this._currentAnimationOffset = num;
-		if (num2 < 0.1f)
+		this._currentAnimationOffset = animationOffset;
+		if (drillBitHeight < 0.1f)
 		{
 			if (!this._hasDoneParticles)
 			{
@@ -206,8 +206,8 @@ public class DrillMachine : BaseMachine<DrillMachine>
 		// FuelPerSecond is not saved, so it is restored from whatever fuel sits in the slot.
 		if (slot != null && slot.StackSize > 0)
 		{
-			ItemComponentFuel component = slot.GetComponent<ItemComponentFuel>(false);
-			this.FuelPerSecond = component.BurnSpeed;
+			ItemComponentFuel fuel = slot.GetComponent<ItemComponentFuel>(false);
+			this.FuelPerSecond = fuel.BurnSpeed;
 		}
 		if (this.Invalidated != null)
 		{
