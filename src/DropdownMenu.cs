@@ -26,8 +26,8 @@ public class DropdownMenu : HurtMonoBehavior, IPointerClickHandler, IPointerExit
 
             dropdownButton.transform.SetParent(MenuContainer.transform);
 
-            var text = dropdownButton.GetComponentInChildren<Text>();
-            text.text = optStr;
+            var label = dropdownButton.GetComponentInChildren<Text>();
+            label.text = optStr;
 
             var button = dropdownButton.GetComponent<Button>();
 
