@@ -103,8 +103,7 @@ public class DynamicStructure : ConstructionAttachmentBase, IStructureManager, I
 
     public void OnNetDestroy()
     {
-        var cell = GetRemovalPoint();
-        if (cell.HasValue)
+        if (GetRemovalPoint().HasValue)
         {
             Singleton<ConstructionManager>.Instance.UnRegisterAllAttachmentPoints(_attachmentCell, AttachmentPointTypeManager.Get("RemovalPoint"));
         }
