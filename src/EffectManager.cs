@@ -40,8 +40,7 @@ public class EffectManager : Singleton<EffectManager>
 	public static bool AccumEffect()
 	{
 		Singleton<EffectManager>.Instance.EffectAccum++;
-		bool mayAccum = Singleton<EffectManager>.Instance.EffectAccum < Singleton<EffectManager>.Instance.EffectsPerFrame;
-		return mayAccum;
+		return Singleton<EffectManager>.Instance.EffectAccum < Singleton<EffectManager>.Instance.EffectsPerFrame;
 	}
 	public void Update()
 	{
@@ -227,8 +226,7 @@ public class EffectManager : Singleton<EffectManager>
 		//see if this event already has an effect this frame
 		count++;
 		_overlapEventCount[eventHash] = count;
-		bool acceptable = count <= max;
-		return acceptable;
+		return count <= max;
 	}
 
 	public EMaterialType GetMaterial(HitInfo hit)

@@ -64,8 +64,7 @@ public class EffectManagerServer : Singleton<EffectManagerServer>
 		//see if this event already has an effect this frame
 		count++;
 		_overlapEventCount[eventHash] = count;
-		bool acceptable = count <= max;
-		return acceptable;
+		return count <= max;
 	}
 
 	public void SetCrosshairWipe(float value, float alpha, float velocity, NetworkPlayer player)
