@@ -294,8 +294,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
                 Dictionary<EntityBinaryEffect, BinaryEffectInstance>.Enumerator enumerator = _binaryEffects.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    BinaryEffectInstance value = enumerator.Current.Value;
-                    value.Think(deltaTime);
+                    enumerator.Current.Value.Think(deltaTime);
                 }
             }
 
@@ -410,8 +409,8 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
     /// </summary>
     public void ReadOwnerUpdate(uLink.BitStream stream)
     {
-        byte numfll = stream.ReadByte();
-        for (int i = 0; i < numfll; ++i)
+        byte fluidCount = stream.ReadByte();
+        for (int i = 0; i < fluidCount; ++i)
         {
             EntityFluidEffectKey type = RuntimeHurtDB.Instance.GetTypeInstanceFromIndex<EntityFluidEffectKey>(stream.ReadUInt16());
             IEntityFluidEffect effect;
@@ -427,8 +426,8 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
             }
         }
         bool needsAlert = false;
-        byte numbinary = stream.ReadByte();
-        for (int i = 0; i < numbinary; i++)
+        byte binaryCount = stream.ReadByte();
+        for (int i = 0; i < binaryCount; i++)
         {
             needsAlert = true;
             EntityBinaryEffect type = RuntimeHurtDB.Instance.GetTypeInstanceFromIndex<EntityBinaryEffect>(stream.ReadUInt16());
@@ -452,9 +451,9 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
             }
         }
 
-        numbinary = stream.ReadByte();
+        binaryCount = stream.ReadByte();
 
-        for (int i = 0; i < numbinary; i++)
+        for (int i = 0; i < binaryCount; i++)
         {
             needsAlert = true;
             EntityBinaryEffect type = RuntimeHurtDB.Instance.GetTypeInstanceFromIndex<EntityBinaryEffect>(stream.ReadUInt16());
@@ -724,8 +723,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
         
         for (int i = 0; i < _removedBinaryItems.Count; i++)
         {
-            EntityBinaryEffect type = _removedBinaryItems[i];
-            _binaryEffects.Remove(type);
+            _binaryEffects.Remove(_removedBinaryItems[i]);
         }
         
         if (_removedBinaryItems.Count > 0)
@@ -865,8 +863,7 @@ public class EntityStats : RefTrackedBehavior<EntityStats>, ISlowUpdatable
         
         if (effect is EntityFluidEffectProxy)
         {
-            EntityFluidEffectKey target = effect.ResolveTargetType();
-            return ResolveType(target);
+            return ResolveType(effect.ResolveTargetType());
         }
             
         Debug.LogError("Type was not resolved!");
