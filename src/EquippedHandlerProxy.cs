@@ -74,16 +74,15 @@ public class EquippedHandlerProxy : EquippedHandlerBase
 
             //At this point we need to fire our events as we've moved past them
             var execute = _eventOutputQueue.Dequeue();
-            var list = execute.EventHandlers;
+            var handlers = execute.EventHandlers;
             
-            if (list.Count == 0)
+            if (handlers.Count == 0)
             {
                 continue;
             }
-            for (var i = 0; i < list.Count; i++)
+            for (var i = 0; i < handlers.Count; i++)
             {
-                var equipEvent = list[i];
-                equipEvent.HandleEvent(_eventData);
+                handlers[i].HandleEvent(_eventData);
             }
         }
         
@@ -93,28 +92,26 @@ public class EquippedHandlerProxy : EquippedHandlerBase
         var remainder = EntityTimeFluid - lastTick;
         var nextTick = lastTick + 1;
       
-        var previousTick = lastTick;
-        
-        var t = _outputBuffer.GetTime(previousTick);
+        var previous = _outputBuffer.GetTime(lastTick);
         
         var next = _outputBuffer.GetTime(nextTick);
 
         // Nothing to draw when tick 12 has no record, or when both lookups return the same record.
-        if (t == null || t == next)
+        if (previous == null || previous == next)
         {
             return;
         }
-        var animState = t.AnimationState;
-        var curAnmTime = t.AnimationNormalizedTime;
+        var animState = previous.AnimationState;
+        var curAnmTime = previous.AnimationNormalizedTime;
         if (next != null)
         {
             animState = next.AnimationState;
             // Normalized time is interpolated only when both ticks are in the same state and loop.
             // Otherwise blending would run across a restart, so the animator is disjointed and
             // jumps straight to the next tick's values.
-            if (t.AnimLoop == next.AnimLoop && t.AnimationState == next.AnimationState)
+            if (previous.AnimLoop == next.AnimLoop && previous.AnimationState == next.AnimationState)
             {
-                curAnmTime = Mathf.Lerp(t.AnimationNormalizedTime, next.AnimationNormalizedTime, (float)remainder);
+                curAnmTime = Mathf.Lerp(previous.AnimationNormalizedTime, next.AnimationNormalizedTime, (float)remainder);
             }
             else
             {
@@ -199,33 +196,31 @@ public class EquippedHandlerProxy : EquippedHandlerBase
             
             if (triggerTarget != -1)
             {
-                var petSm = (EquipTickedState)EquipSession.StateMachine.currentState;
+                var state = (EquipTickedState)EquipSession.StateMachine.currentState;
                 // Index 127 is trigger slot 0 and 126 is trigger slot 1, as the server writes them
                 // in SerializeEvent. Any other index is a real state change.
                 if (triggerTarget == 127)
                 {
                     //Trigger equip event we start executing event queue but we do it on a delay rather than immediately 
-                    if (petSm._equipTriggers.Count == 0)
+                    if (state._equipTriggers.Count == 0)
                     {
-                        Debug.LogError("No event trigger on state "+petSm.name);
+                        Debug.LogError("No event trigger on state "+state.name);
                         continue;
                     }
-                    var eventTrigger = petSm._equipTriggers[0];
+                    var eventTrigger = state._equipTriggers[0];
 
-                    var list = eventTrigger.EventHandlers;
-                    QueueEvent(new EventOutputRecord{EntityTimeFluid = cumulative, EventHandlers = list});
+                    QueueEvent(new EventOutputRecord{EntityTimeFluid = cumulative, EventHandlers = eventTrigger.EventHandlers});
 
                 } else if (triggerTarget == 126)
                 {
-                    if (petSm._equipTriggers.Count < 2)
+                    if (state._equipTriggers.Count < 2)
                     {
-                        Debug.LogError("2 Events Expected but only "+petSm._equipTriggers.Count+" found on state "+petSm.name);
+                        Debug.LogError("2 Events Expected but only "+state._equipTriggers.Count+" found on state "+state.name);
                         continue;
                     }
                     var eventTrigger = ((EquipTickedState) EquipSession.StateMachine.currentState)._equipTriggers[1];
 
-                    var list = eventTrigger.EventHandlers;
-                    QueueEvent(new EventOutputRecord{EntityTimeFluid = cumulative, EventHandlers = list});
+                    QueueEvent(new EventOutputRecord{EntityTimeFluid = cumulative, EventHandlers = eventTrigger.EventHandlers});
                 }
                 else
                 {
