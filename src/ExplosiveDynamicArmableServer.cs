@@ -62,8 +62,7 @@ public class ExplosiveDynamicArmableServer : ExplosiveDynamicServer
 
 	public void StartUse(WorldItemInteractServer usedBy)
 	{
-		float num = Time.time;
-		this._actionTime = num + this.ArmDiffuseTime;
+		this._actionTime = Time.time + this.ArmDiffuseTime;
 		this.UpdateInteractDisplayData();
 	}
 
