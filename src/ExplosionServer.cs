@@ -248,12 +248,12 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
             {
                 if (tags.Contains(ETrackedObject.Creature) || tags.Contains(ETrackedObject.Trap))
                 {
-                    float num5 = GetNormalizedDamageAmount(0, 0f);
-                    if (num5 < MinimumDamageAmount)
+                    float damageAmount = GetNormalizedDamageAmount(0, 0f);
+                    if (damageAmount < MinimumDamageAmount)
                     {
                         continue;
                     }
-                    _entityDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -num5);
+                    _entityDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -damageAmount);
                 }
             }
         }
@@ -395,8 +395,8 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
         {
             return false;
         }
-        float num = GetNormalizedDamageAmount(hitCount, normalisedTotalDistance);
-        if (num < MinimumDamageAmount)
+        float damageAmount = GetNormalizedDamageAmount(hitCount, normalisedTotalDistance);
+        if (damageAmount < MinimumDamageAmount)
         {
             return false;
         }
@@ -411,16 +411,16 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
         }
         var isPlayer = referenceCache != null && referenceCache.Motor != null;
         // Damage is applied as a negative value. Players get it scaled by PlayerDamageScaling.
-        float damageValue = _entityDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -num * (!isPlayer ? 1 : _configuration.PlayerDamageScaling));
-        float num3 = _miningDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, num);
-        if (Mathf.Abs(damageValue) > 0 || Mathf.Abs(num3) > 0)
+        float damageValue = _entityDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -damageAmount * (!isPlayer ? 1 : _configuration.PlayerDamageScaling));
+        float miningValue = _miningDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, damageAmount);
+        if (Mathf.Abs(damageValue) > 0 || Mathf.Abs(miningValue) > 0)
         {
             _ignoredEntityStats.Add(entityStats);
         }
 
         // Structure damage is applied to the entity every time, whether or not it was marked
         // ignored above.
-        _structureDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -num);
+        _structureDamageEffect.Apply(entityStats, _sourceData, EHitboxItem.None, -damageAmount);
         IEntityFluidEffect fluidEffect = entityStats.GetFluidEffect(EntityFluidEffectKeyDatabase.Instance.Health);
         if (fluidEffect != null)
         {
@@ -470,15 +470,14 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
         }
 
         // Batch mode starts on a manager's first hit; Scan ends it for all of them at the end.
-        bool batchMode = _batchedStructureManagers.Add(attachment.Structure);
-        if (batchMode)
+        if (_batchedStructureManagers.Add(attachment.Structure))
         {
             structureManager.BeginBatchMode(true);
         }
         // For example, with falloff 0.8, dampen 0.5, one prior impact and 100 structure damage,
-        // num = 0.8*0.5*100 = 40.
-        float num = GetNormalizedDamageAmount(impactCount, normalisedTotalDistance) * _configuration.StructureDamage;
-        attachment.DoDamage(num, 1f);
+        // structureDamage = 0.8*0.5*100 = 40.
+        float structureDamage = GetNormalizedDamageAmount(impactCount, normalisedTotalDistance) * _configuration.StructureDamage;
+        attachment.DoDamage(structureDamage, 1f);
         if (structureManager.UpdateAttachmentServer(attachment))
         {
             _destroyedDatas.Add(attachment);
@@ -498,12 +497,12 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
     {
         // The curve is read from 0 at the centre to 1 at full radius. It is then multiplied by
         // ImpactDampenAmount for each earlier structure impact.
-        float num = _configuration.DamageFalloff.Evaluate(normalisedTotalDistance);
+        float amount = _configuration.DamageFalloff.Evaluate(normalisedTotalDistance);
         for (int i = 0; i < hitCount; i++)
         {
-            num *= _configuration.ImpactDampenAmount;
+            amount *= _configuration.ImpactDampenAmount;
         }
-        return num;
+        return amount;
     }
 
     public void LateUpdate()
@@ -523,15 +522,15 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
 
         // Latitude indices run from 0 to nbLat-2 while the divisor is nbLat+1, so the rings do not
         // reach the south pole area evenly. The explicit pole vectors cover both ends.
-        var values = Enumerable.Range(0, nbLat - 1).OrderBy(x => Random.value);
-        foreach (var lat in values)
+        var latitudes = Enumerable.Range(0, nbLat - 1).OrderBy(x => Random.value);
+        foreach (var lat in latitudes)
         {
             var a1 = _pi * (lat + 1) / (nbLat + 1);
             var sin1 = Mathf.Sin(a1);
             var cos1 = Mathf.Cos(a1);
 
-            var values2 = Enumerable.Range(0, nbLong).OrderBy(x => Random.value);
-            foreach (var lon in values2)
+            var longitudes = Enumerable.Range(0, nbLong).OrderBy(x => Random.value);
+            foreach (var lon in longitudes)
             {
                 // lon never equals nbLong here, so this is always lon/nbLong of a full turn.
                 var a2 = _2pi * (lon == nbLong ? 0 : lon) / nbLong;
