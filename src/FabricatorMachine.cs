@@ -43,29 +43,29 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 		{
 			return false;
 		}
-		ItemComponentBlueprintStorage component = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
-		if (component == null)
+		ItemComponentBlueprintStorage blueprint = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
+		if (blueprint == null)
 		{
 			Debug.LogError("Item in blueprint slot didn't have ItemComponentBlueprintStorage!");
 			return false;
 		}
-		bool flag = true;
-		for (int i = 0; i < component.ResearchCost.Count; i++)
+		bool hasIngredients = true;
+		for (int i = 0; i < blueprint.ResearchCost.Count; i++)
 		{
-			BlueprintIngredient blueprintIngredient = component.ResearchCost[i];
+			BlueprintIngredient blueprintIngredient = blueprint.ResearchCost[i];
 			ItemGeneratorAsset itemGeneratorAsset;
 			// An ingredient with an unknown generator is logged and skipped, so it never blocks
 			// crafting.
-			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue((int)blueprintIngredient.GeneratorId, out itemGeneratorAsset))
+			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue(blueprintIngredient.GeneratorId, out itemGeneratorAsset))
 			{
 				Debug.LogError(string.Format("Failed to find generator for recipe! GeneratorID was {0}", blueprintIngredient.GeneratorId));
 			}
 			else
 			{
-				flag &= InventoryExtensions.HasItem(this.Storage, itemGeneratorAsset, (int)blueprintIngredient.StackSize);
+				hasIngredients &= InventoryExtensions.HasItem(this.Storage, itemGeneratorAsset, blueprintIngredient.StackSize);
 			}
 		}
-		if (!flag)
+		if (!hasIngredients)
 		{
 			if (uLink.Network.isServer)
 			{
@@ -83,7 +83,7 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 				AlertManager.Instance.GenericTextClient("Alerts/Insufficient Resources");
 			}
 		}
-		return flag;
+		return hasIngredients;
 	}
 
 	public float GetProgress()
@@ -128,7 +128,7 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 			this._startCraftTime = uLink.NetworkTime.serverTime;
 			// The curve is sampled at 0, then scaled by rarity; a 10-second Rare craft takes 20
 			// seconds.
-			this._endCraftTime = this._startCraftTime + (double)this.Settings.GetCraftTime(0f, recipeObject.GetRarity());
+			this._endCraftTime = this._startCraftTime + this.Settings.GetCraftTime(0f, recipeObject.GetRarity());
 			base.Powered = true;
 			this.InvalidateServer();
 			while (uLink.NetworkTime.serverTime < this._endCraftTime)
@@ -140,12 +140,12 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 			{
 				if (!(itemObject == null))
 				{
-					ItemObject itemObject2 = Singleton<GlobalItemManager>.Instance.CloneItem(itemObject);
+					ItemObject clone = Singleton<GlobalItemManager>.Instance.CloneItem(itemObject);
 					// Each clone is offered to storage, and items that do not fit are dropped into
 					// the world.
-					if (!this.Storage.GiveItemServer(itemObject2, 1, 1, true, false))
+					if (!this.Storage.GiveItemServer(clone, 1, 1, true, false))
 					{
-						GlobalItemManager.SpawnWorldItem(itemObject2, this.Storage);
+						GlobalItemManager.SpawnWorldItem(clone, this.Storage);
 					}
 				}
 			}
@@ -164,12 +164,12 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 
 	private void ConsumeItems(ItemObject recipeObject)
 	{
-		ItemComponentBlueprintStorage component = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
-		for (int i = 0; i < component.ResearchCost.Count; i++)
+		ItemComponentBlueprintStorage blueprint = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
+		for (int i = 0; i < blueprint.ResearchCost.Count; i++)
 		{
-			BlueprintIngredient blueprintIngredient = component.ResearchCost[i];
+			BlueprintIngredient blueprintIngredient = blueprint.ResearchCost[i];
 			ItemGeneratorAsset itemGeneratorAsset;
-			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue((int)blueprintIngredient.GeneratorId, out itemGeneratorAsset))
+			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue(blueprintIngredient.GeneratorId, out itemGeneratorAsset))
 			{
 				Debug.LogError(string.Format("Failed to find generator for recipe! GeneratorID was {0}", blueprintIngredient.GeneratorId));
 			}
@@ -186,12 +186,12 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 	/// </summary>
 	private void RefundItems(ItemObject recipeObject)
 	{
-		ItemComponentBlueprintStorage component = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
-		for (int i = 0; i < component.ResearchCost.Count; i++)
+		ItemComponentBlueprintStorage blueprint = recipeObject.GetComponent<ItemComponentBlueprintStorage>(false);
+		for (int i = 0; i < blueprint.ResearchCost.Count; i++)
 		{
-			BlueprintIngredient blueprintIngredient = component.ResearchCost[i];
+			BlueprintIngredient blueprintIngredient = blueprint.ResearchCost[i];
 			ItemGeneratorAsset itemGeneratorAsset;
-			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue((int)blueprintIngredient.GeneratorId, out itemGeneratorAsset))
+			if (!Singleton<GlobalItemManager>.Instance.ItemGenerators.TryGetValue(blueprintIngredient.GeneratorId, out itemGeneratorAsset))
 			{
 				Debug.LogError(string.Format("Failed to find generator for recipe! GeneratorID was {0}", blueprintIngredient.GeneratorId));
 			}
@@ -244,23 +244,23 @@ public class FabricatorMachine : BaseMachine<FabricatorMachine>
 		public float GetCraftTime(float diff, ERarity rarity)
 		{
 			// Common and any unlisted rarity keep the unscaled curve value.
-			float num = this.CraftTime.Evaluate(diff);
+			float time = this.CraftTime.Evaluate(diff);
 			switch (rarity)
 			{
 			case ERarity.Uncommon:
-				num *= this.UncommonMultiplier;
+				time *= this.UncommonMultiplier;
 				break;
 			case ERarity.Rare:
-				num *= this.RareMultiplier;
+				time *= this.RareMultiplier;
 				break;
 			case ERarity.Legendary:
-				num *= this.LegendaryMultiplier;
+				time *= this.LegendaryMultiplier;
 				break;
 			case ERarity.Unique:
-				num *= this.UniqueMultiplier;
+				time *= this.UniqueMultiplier;
 				break;
 			}
-			return num;
+			return time;
 		}
 
 		public AnimationCurve CraftTime;
