@@ -721,11 +721,11 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             // Adds one identifier and looks up a second one built separately with the same
             // PrefabKey. It prints whether the two count as the same dictionary key.
             var id = new ConstructionAttachmentIdentifier() { PrefabKey = "C4Test" };
-            var id2 = new ConstructionAttachmentIdentifier() { PrefabKey = "C4Test" };
+            var otherId = new ConstructionAttachmentIdentifier() { PrefabKey = "C4Test" };
 
             var test = new Dictionary<ConstructionAttachmentIdentifier, bool>() { { id, true } }; 
 
-            Debug.Log(test.ContainsKey(id2));
+            Debug.Log(test.ContainsKey(otherId));
         }
         else if (splitList[0] == "monitorloadbalancer")
         {
