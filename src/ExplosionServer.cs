@@ -525,19 +525,19 @@ public class ExplosionServer : HurtMonoBehavior, IExplosion
         var latitudes = Enumerable.Range(0, nbLat - 1).OrderBy(x => Random.value);
         foreach (var lat in latitudes)
         {
-            var a1 = _pi * (lat + 1) / (nbLat + 1);
-            var sin1 = Mathf.Sin(a1);
-            var cos1 = Mathf.Cos(a1);
+            var latAngle = _pi * (lat + 1) / (nbLat + 1);
+            var sinLat = Mathf.Sin(latAngle);
+            var cosLat = Mathf.Cos(latAngle);
 
             var longitudes = Enumerable.Range(0, nbLong).OrderBy(x => Random.value);
             foreach (var lon in longitudes)
             {
                 // lon never equals nbLong here, so this is always lon/nbLong of a full turn.
-                var a2 = _2pi * (lon == nbLong ? 0 : lon) / nbLong;
-                var sin2 = Mathf.Sin(a2);
-                var cos2 = Mathf.Cos(a2);
+                var lonAngle = _2pi * (lon == nbLong ? 0 : lon) / nbLong;
+                var sinLon = Mathf.Sin(lonAngle);
+                var cosLon = Mathf.Cos(lonAngle);
 
-                yield return (new Vector3(sin1 * cos2, cos1, sin1 * sin2) * radius).normalized;
+                yield return (new Vector3(sinLat * cosLon, cosLat, sinLat * sinLon) * radius).normalized;
             }
         }
 
