@@ -167,7 +167,7 @@ public class CustomWheelCollider : HurtMonoBehavior
         _isEnabled = true;
         _currentSleepState = false;
         // Disabling zeroes Radius and resets outputs; the wheel stays off until SetEnabled(true).
-        SetEnabled(p: false);
+        SetEnabled(isEnabled: false);
         EndSleep();
     }
 
@@ -363,9 +363,9 @@ public class CustomWheelCollider : HurtMonoBehavior
         Gizmos.DrawLine(_cachedGroundHit.point, _cachedGroundHit.point + _roadForce * Input.TractionScale);
     }
 
-    internal void SetEnabled(bool p)
+    internal void SetEnabled(bool isEnabled)
     {
-        _isEnabled = p;
+        _isEnabled = isEnabled;
         if (!_isEnabled)
         {
             // Zero radius means an enabled-again wheel casts over suspension distance only until

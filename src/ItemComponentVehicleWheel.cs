@@ -72,7 +72,7 @@ public class ItemComponentVehicleWheel : ItemComponentBase
 		{
 			// The collider is 0.05 larger than the visual wheel, e.g. radius 0.4 gives 0.45.
 			wheel.Radius = Radius + 0.05f;
-			wheel.SetEnabled(p: true);
+			wheel.SetEnabled(isEnabled: true);
 		}
 	}
 
@@ -84,7 +84,7 @@ public class ItemComponentVehicleWheel : ItemComponentBase
 			CustomWheelCollider wheel = session.Handler.RefCache.GetComponent<VehicleGroundedPoweredBase>().GetWheel(session.SlotNumber);
 			if (wheel != null)
 			{
-				wheel.SetEnabled(p: false);
+				wheel.SetEnabled(isEnabled: false);
 			}
 		}
 	}
