@@ -224,8 +224,7 @@ public class GeoGrid
 
 	public GridPos[] GetGridPosArray()
 	{
-		GridPos[] _ = _trackedObjects.Keys.ToArray();
-		return _;
+		return _trackedObjects.Keys.ToArray();
 	}
 
 	public int GetPopulation(GridPos position)
