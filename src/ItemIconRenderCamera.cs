@@ -18,9 +18,9 @@ public class ItemIconRenderCamera : MonoBehaviour
 
 	private List<Light> _lights = new List<Light>();
 
-	private FieldInfo _canvasFuckedHackField;
+	private FieldInfo _willRenderCanvasesField;
 
-	private object _canvasFuckedHackObject;
+	private object _savedWillRenderCanvases;
 
 	private SENaturalBloomAndDirtyLens _bloomComponent;
 
@@ -38,8 +38,8 @@ public class ItemIconRenderCamera : MonoBehaviour
 		Camera.eventMask = 0;
 		// Holds the private static Canvas.willRenderCanvases callback through reflection, so that
 		// it can be cleared during icon renders and restored afterwards.
-		_canvasFuckedHackField = typeof(Canvas).GetField("willRenderCanvases", BindingFlags.Static | BindingFlags.NonPublic);
-		_canvasFuckedHackObject = _canvasFuckedHackField.GetValue(null);
+		_willRenderCanvasesField = typeof(Canvas).GetField("willRenderCanvases", BindingFlags.Static | BindingFlags.NonPublic);
+		_savedWillRenderCanvases = _willRenderCanvasesField.GetValue(null);
 		_bloomComponent = GetComponent<SENaturalBloomAndDirtyLens>();
 		Singleton<OptionsManager>.Instance.OnInvalidated.AddListener(OnOptionsInvalidated);
 	}
@@ -63,7 +63,7 @@ public class ItemIconRenderCamera : MonoBehaviour
 	/// </summary>
 	public void WarmUp(ItemPoseData poseData)
 	{
-		_canvasFuckedHackField.SetValue(null, null);
+		_willRenderCanvasesField.SetValue(null, null);
 		RenderConfig.Apply();
 		ItemPoseLightingSnapshot itemPoseLightingSnapshot = poseData.LightingSnapshotOverride ?? Singleton<RuntimeAssetManager>.Instance.RefList.UIBuilder.DefaultIconLightingData;
 		itemPoseLightingSnapshot.RestoreSnapshot(Camera, _lights);
@@ -76,7 +76,7 @@ public class ItemIconRenderCamera : MonoBehaviour
 	public void TearDown()
 	{
 		_renderStateCache.Apply();
-		_canvasFuckedHackField.SetValue(null, _canvasFuckedHackObject);
+		_willRenderCanvasesField.SetValue(null, _savedWillRenderCanvases);
 		Camera.ResetAspect();
 		for (int i = 0; i < _lights.Count; i++)
 		{
