@@ -2,7 +2,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using System.Collections.Generic;
-using UnityEngine.UI;
 
 /// <summary>
 /// Territory marker UI: authorisation toggle, territory name, authorised names and minimum build
