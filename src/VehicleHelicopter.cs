@@ -201,7 +201,7 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         {
             localLift += Vector3.up * IdleThrottle * GlobalForceMultiplier;
         }
-        // Velocity of the rotor hub in local space; the downward engineDurability is used as descent
+        // Velocity of the rotor hub in local space; the downward component is used as descent
         // speed for rotor drag.
         Vector3 hubVelocity = base.transform.InverseTransformVector(_rigidbody.GetRelativePointVelocity(ForceApplicationPoint));
         float descentSpeed = Vector3.Dot(hubVelocity, Vector3.down);
@@ -242,7 +242,7 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
             _rigidbody.AddRelativeTorque(Vector3.up * YawMultiplier * GlobalForceMultiplier * powerFactor * altitudeMultiplier);
         }
         // Pitch and roll come from the look direction unless free-look is on; a near-zero
-        // direction is ignored because LookRotation needs a non-zero hubVelocity.
+        // direction is ignored because LookRotation needs a non-zero vector.
         if (!inputControls.Headlook && Vector3.Distance(inputControls.DirectionVector, Vector3.zero) > 0.01f)
         {
             bool inverted = false;
@@ -252,7 +252,7 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
                 inverted = driverRefCache.PlayerOptions.CurrentConfig.InvertHelicopterPitch;
             }
             Vector3 eulerAngles = Quaternion.LookRotation(inputControls.DirectionVector).eulerAngles;
-            // Euler angles come back in 0..360, so values over 180 are shifted localLift -180..180 before
+            // Euler angles come back in 0..360, so values over 180 are shifted to -180..180 before
             // the curves; pitch uses look X, roll uses look Y (yaw of the view), negated.
             Vector3 lookTorque = new Vector3(PitchCurve.Evaluate((!(eulerAngles.x > 180f)) ? eulerAngles.x : (eulerAngles.x - 360f)) * PitchMultiplier * ((!inverted) ? 1f : (-1)), 0f, (0f - RollCurve.Evaluate((!(eulerAngles.y > 180f)) ? eulerAngles.y : (eulerAngles.y - 360f))) * RollMultiplier);
             _rigidbody.AddRelativeTorque(lookTorque * GlobalForceMultiplier * powerFactor);
@@ -513,7 +513,7 @@ public class VehicleHelicopter : VehicleBase, IVehiclePowered, IVehicle
         EntityStats entityStats = collision.transform.GetComponentInAncestors<EntityStats>();
         if (velocityProvider != null)
         {
-            // This computed push pushVector is never applied to anything.
+            // This computed push vector is never applied to anything.
             Vector3 pushVector = collision.relativeVelocity * -2f;
             pushVector.y = 1f;
             if ((IsEmpty() || !_powered) && pushVector.sqrMagnitude > 225f)
