@@ -38,6 +38,25 @@ public sealed class Site : IDisposable
         return go;
     }
 
+    /// <summary>
+    /// A piece as the attachment registry holds it, added to the registry: it deploys the given prefab (itself when
+    /// none is given) onto an adjacent foundation point.
+    /// </summary>
+    public static StaticConstructionAttachment RegisteredPiece(string name, GameObject prefab, params AttachmentPoint[] attachmentPoints)
+    {
+        var piece = Inactive(name, g =>
+        {
+            var a = g.AddComponent<StaticConstructionAttachment>();
+            a.Identifier = new ConstructionAttachmentIdentifier(name);
+            a.ConstructionConfiguration.ConstructionPrefab = prefab ?? g;
+            a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
+            a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
+            a.AttachmentPoints = new List<AttachmentPoint>(attachmentPoints);
+        }).GetComponent<StaticConstructionAttachment>();
+        ConstructionAttachmentManager.Instance.AddConstructionAttachment(piece);
+        return piece;
+    }
+
     public GameObject Device(int viewId, Vector3 position, Action<GameObject> build)
     {
         var manual = Inactive("Device" + viewId, go =>
@@ -183,16 +202,7 @@ public class BuildingTests
             go.SendMessage("OnNetInstantiate", SendMessageOptions.DontRequireReceiver);
             var kit = go.GetComponent<ConstructionPrefabStructureDeployer>();
             // The starter base the kit places, as the attachment registry holds it.
-            var starterBase = Site.Inactive("StarterBase", g =>
-            {
-                var a = g.AddComponent<StaticConstructionAttachment>();
-                a.Identifier = new ConstructionAttachmentIdentifier("StarterBase");
-                a.ConstructionConfiguration.ConstructionPrefab = go;
-                a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
-                a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
-                a.AttachmentPoints = new List<AttachmentPoint>();
-            }).GetComponent<StaticConstructionAttachment>();
-            ConstructionAttachmentManager.Instance.AddConstructionAttachment(starterBase);
+            var starterBase = Site.RegisteredPiece("StarterBase", go);
             kit.SetAttachmentIdentifier(starterBase.Identifier);
             // The placement the player's client sends as it aims the kit.
             site.Send(go.GetComponent<ConstructionPrefabMover>(), "UpdatePositionServer",

@@ -147,16 +147,7 @@ public class PersistenceTests
             // The level load start, which lays out the construction manager's attachment point tables.
             site.Lobby.Game.OnLevelLoadStart();
             // A wall as the attachment registry holds it, and the cell manager its saved piece loads into.
-            var wall = Site.Inactive("Wall", g =>
-            {
-                var a = g.AddComponent<StaticConstructionAttachment>();
-                a.Identifier = new ConstructionAttachmentIdentifier("Wall");
-                a.ConstructionConfiguration.ConstructionPrefab = g;
-                a.LocalAttachmentPointTypeKey = "AdjacentFoundation";
-                a.LocalAttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { Rotation = Quaternion.identity } };
-                a.AttachmentPoints = new List<AttachmentPoint> { new AttachmentPoint { TypeKey = "RemovalPoint", Rotation = Quaternion.identity } };
-            }).GetComponent<StaticConstructionAttachment>();
-            ConstructionAttachmentManager.Instance.AddConstructionAttachment(wall);
+            var wall = Site.RegisteredPiece("Wall", null, new AttachmentPoint { TypeKey = "RemovalPoint", Rotation = Quaternion.identity });
             var position = new Vector3(100, 5, 100);
             var cell = Site.Inactive("Cell", g => g.AddComponent<StructureManagerServer>()).GetComponent<StructureManagerServer>();
             ConstructionManager.Instance.RegisterStructureManager(ConstructionUtilities.GetOwnershipCell(position), cell);
