@@ -307,11 +307,7 @@ public class ConsoleCommandTests
     {
         using (var world = new ItemWorld())
         {
-            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
-            builder.name = "Crate";
-            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("CratePrefab");
-            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
-            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "crate-builder", Name = "Crate", Object = builder, Type = builder.GetType() });
+            WorldTests.RegisteredBuilder("Crate", "CratePrefab").name = "Crate";
             AdminInWorld(world);
             NetworkObjectPool.Instance.InitializePools(true);
             world.Server.Run("spawnb crate 0 5");

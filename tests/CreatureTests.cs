@@ -211,10 +211,7 @@ public class CreatureTests
         using (var world = new ItemWorld())
         {
             world.Host();
-            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
-            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("Car");
-            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
-            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "car-builder", Name = "Car", Object = builder, Type = builder.GetType() });
+            var builder = WorldTests.RegisteredBuilder("Car", "Car");
             var config = WorldTests.NetworkPrefab<AirDropMachine>("Crate").GetComponent<NetworkInstantiateConfig>();
             config.GetComponent<AirDropMachine>().SpawnOnLanding = builder;
             NetworkObjectPool.Instance.InitializePools(true);
@@ -241,10 +238,7 @@ public class CreatureTests
         using (var world = new ItemWorld())
         {
             world.Host();
-            var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
-            builder.Prefab = WorldTests.NetworkPrefab<SpawnObject>("Boar");
-            builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
-            RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "boar-builder", Name = "Boar", Object = builder, Type = builder.GetType() });
+            var builder = WorldTests.RegisteredBuilder("Boar", "Boar");
             // Up to level 10 the picker's slot is left empty: no variant, the builder's own prefab. From level 11 the elite one.
             var elite = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
             elite.Prefab = WorldTests.NetworkPrefab<SpawnObject>("EliteBoar");

@@ -302,6 +302,16 @@ public class WorldTests
         return prefab;
     }
 
+    /// <summary>A spawn builder for a server-pooled prefab, registered in the asset database as "name-builder".</summary>
+    internal static SpawnObjectBuilder RegisteredBuilder(string name, string prefabName)
+    {
+        var builder = ScriptableObject.CreateInstance<SpawnObjectBuilder>();
+        builder.Prefab = NetworkPrefab<SpawnObject>(prefabName);
+        builder.Prefab.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+        RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = name.ToLowerInvariant() + "-builder", Name = name, Object = builder, Type = builder.GetType() });
+        return builder;
+    }
+
     [Fact]
     public void TownEventDirectorStartsTheFirstEventAfterFourIntervalsAndCyclesOnCommand()
     {
