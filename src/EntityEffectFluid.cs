@@ -170,16 +170,7 @@ public class EntityEffectFluid : IEntityEffect, IRefCounted
 			}
 		}
 
-		IEntityFluidEffect fluidEffect;
-		// Per-hitbox lookup is used only for the add-value modifiers.
-		if (hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods)
-		{
-			fluidEffect = target.GetFluidEffect(EffectType);
-		}
-		else
-		{
-			fluidEffect = target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
-		}
+		IEntityFluidEffect fluidEffect = GetTargetEffect(target, hitbox);
 
 		// The override is applied after the friendly-fire check, so that check uses the caller's
 		// source and not the override.
@@ -225,20 +216,25 @@ public class EntityEffectFluid : IEntityEffect, IRefCounted
 	}
 
 	/// <summary>
+	/// Per-hitbox lookup is used only for the add-value modifiers, falling back to the whole-entity
+	/// effect when the hitbox has none.
+	/// </summary>
+	private IEntityFluidEffect GetTargetEffect(EntityStats target, EHitboxItem hitbox)
+	{
+		if (hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods)
+		{
+			return target.GetFluidEffect(EffectType);
+		}
+		return target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
+	}
+
+	/// <summary>
 	/// Removes the effect from the target specified.
 	/// </summary>
 	/// <param name="target">The entity stats the effect ie to be removed from.</param>
 	public void Remove(EntityStats target, EntityEffectSourceData sourceData, EHitboxItem hitbox = EHitboxItem.None )
 	{
-		IEntityFluidEffect fluidEffect;
-		if ( hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods )
-		{
-			fluidEffect = target.GetFluidEffect(EffectType);
-		}
-		else
-		{
-			fluidEffect = target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
-		}
+		IEntityFluidEffect fluidEffect = GetTargetEffect(target, hitbox);
 		
 		if ( fluidEffect != null )
 		{

@@ -131,18 +131,7 @@ public class EntityEffectFluidBasic : IEntityEffect, IRefCounted
 			}
 		}
 
-		IEntityFluidEffect fluidEffect;
-		// Only the add-value modifiers go per hitbox; all other modifiers always act on the
-		// whole-entity effect.
-		if ( hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods )
-		{
-			fluidEffect = target.GetFluidEffect(EffectType);
-		}
-		else
-		{
-			// Falls back to the whole-entity effect when the hitbox has none.
-			fluidEffect = target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
-		}
+		IEntityFluidEffect fluidEffect = GetTargetEffect(target, hitbox);
 
 		// Value records the unweighted Amount even though Amount * weight is applied.
 		if (sourceData!=null)
@@ -181,20 +170,25 @@ public class EntityEffectFluidBasic : IEntityEffect, IRefCounted
 
 
 	/// <summary>
+	/// Only the add-value modifiers go per hitbox, falling back to the whole-entity effect when the
+	/// hitbox has none; all other modifiers always act on the whole-entity effect.
+	/// </summary>
+	private IEntityFluidEffect GetTargetEffect(EntityStats target, EHitboxItem hitbox)
+	{
+		if ( hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods )
+		{
+			return target.GetFluidEffect(EffectType);
+		}
+		return target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
+	}
+
+	/// <summary>
 	/// Removes the effect from the target specified.
 	/// </summary>
 	/// <param name="target">The entity stats the effect ie to be removed from.</param>
 	public void Remove (EntityStats target, EntityEffectSourceData sourceData, EHitboxItem hitbox = EHitboxItem.None)
 	{
-		IEntityFluidEffect fluidEffect;
-		if ( hitbox == EHitboxItem.None || ModifierType != EEntityEffectFluidModifierType.AddValuePure && ModifierType != EEntityEffectFluidModifierType.AddValueWithMods )
-		{
-			fluidEffect = target.GetFluidEffect(EffectType);
-		}
-		else
-		{
-			fluidEffect = target.GetFluidEffectForHitbox(EffectType, hitbox) ?? target.GetFluidEffect(EffectType);
-		}
+		IEntityFluidEffect fluidEffect = GetTargetEffect(target, hitbox);
 		
 		if ( fluidEffect != null )
 		{
