@@ -9,8 +9,6 @@ public class TownEventDirector : SingletonSlowUpdater<TownEventDirector> {
 	protected List<BaseTownEvent> _eventList = new List<BaseTownEvent>();
 	public BaseTownEvent CurrentEvent;
 
-	private bool _isInitialized = false;
-
 	/// <summary>
 	/// Builds the event list once the game is hosting. On a client the component disables itself.
 	/// </summary>
@@ -19,7 +17,8 @@ public class TownEventDirector : SingletonSlowUpdater<TownEventDirector> {
 			enabled = false;
 			return;
 		}
-		if ( _isInitialized )
+		// Init keeps retrying until an event is created.
+		if ( _eventList.Count > 0 )
 			return;
 
 		if ( Singleton<GameManager>.Instance.GameState != EGameState.Hosting )
@@ -37,16 +36,12 @@ public class TownEventDirector : SingletonSlowUpdater<TownEventDirector> {
 
 			var tevent = dataContainer.CreateNetworkVersion();
 			_eventList.Add( tevent );
-
-			// Set only when an event is created, so init keeps retrying while none qualify.
-			_isInitialized = true;
 		}
 	}
 
 	public void OnEnable() {
 		// The first event waits four intervals, for example 240 seconds by default.
 		_nextEventActivation = Time.time + ( TimeBetweenEvents * 4 ); // Sometimes we miss the game start via apply callback, so give this a good cooldown period
-		_isInitialized = _eventList.Count > 0;
 	}
 
 	public override float SlowUpdate( float tickSizes ) {
