@@ -117,25 +117,10 @@ public class EquipmentCameraConfiguration : HurtDataBaseScriptableObject
 			position = Vector3.Lerp(normalPosition, sightedPosition, crouchingAmount);
 
 
-			if (fps)
-			{
-				// Mid-crouch first-person blends skip the rotation blend when all rotations are equal.
-				rotation = FPSRotationEqual
-					? normal.NormalRotationQuaternion
-					: Quaternion.Lerp(normalRotation, sightedRotation, crouchingAmount);
-			}
-			else
-			{
-				if (TPSRotationEqual)
-				{
-					rotation = normal.NormalRotationQuaternion;
-				}
-				else
-				{
-					
-					rotation = Quaternion.Lerp(normalRotation, sightedRotation, crouchingAmount);
-				}
-			}
+			// Mid-crouch blends skip the rotation blend when all rotations of the perspective are equal.
+			rotation = (fps ? FPSRotationEqual : TPSRotationEqual)
+				? normal.NormalRotationQuaternion
+				: Quaternion.Lerp(normalRotation, sightedRotation, crouchingAmount);
 		}
 
 
