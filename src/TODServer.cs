@@ -67,9 +67,8 @@ public class TODServer : Singleton<TODServer> {
         int day = 0;
 
         TimeManager time = Singleton<TimeManager>.Instance;
-        float rawHours = time.GetBiasedTime();
         // The biased time is what feeds both the day number and the sidereal angle.
-        float hours = rawHours;
+        float hours = time.GetBiasedTime();
 
         // Day number including the fraction of the current hour. For example, 12 hours adds 0.5
         // day.
