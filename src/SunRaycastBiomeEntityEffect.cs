@@ -49,8 +49,7 @@ public class SunRaycastBiomeEntityEffect : BiomeEntityEffect {
             _cache[stats] = cachedData;
         }
 
-        if (InvertCast == false && cachedData.Result == false
-            || InvertCast == true && cachedData.Result == true) {
+        if (cachedData.Result == InvertCast) {
             Effect.Apply(stats, EHitboxItem.None, strength);
         }
         else {
