@@ -88,7 +88,6 @@ public class CrosshairScope : HurtMonoBehavior, ICrosshair
     private void ActivateScope(EntityReferenceCache focusedPlayer, CrosshairReticle fallbackReticle)
     {
         fallbackReticle.Deactivate(focusedPlayer);
-        _canvasGroup.alpha = 1f;
         var zoomAmount = GetZoomAmount(focusedPlayer);
         // Sensitivity is divided by the zoom, e.g. 4x zoom gives 0.25, so screen movement per
         // input feels about the same.
