@@ -38,7 +38,7 @@ public class AIControlAdapterCombatMelee : HurtMonoBehavior, IAIControlCombatAda
             return;
 
         // The facing check compares both vectors projected onto the ground plane (x and z).
-        var angle = Vector3.Angle(new Vector3(distanceVector.x, 0f, distanceVector.z), new Vector3(this.transform.forward.x, 0f, this.transform.forward.z));
+        var angle = Vector3.Angle(distanceVector.Flatten(), this.transform.forward.Flatten());
         if (angle > RestrictAngle)
             return;
 

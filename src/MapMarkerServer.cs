@@ -43,7 +43,7 @@ public class MapMarkerServer : HurtMonoBehavior,ILateUpdateCallback {
 
     public void RecalculateRandomness() {
         var variance = Random.insideUnitCircle;
-        _calculatedVariance = new Vector3(RandomVariance.x * variance.x, 0f, RandomVariance.y * variance.y);
+        _calculatedVariance = Vector2.Scale(RandomVariance, variance).x0z();
     }
 
     public void FireLateUpdate() {

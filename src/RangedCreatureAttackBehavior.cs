@@ -198,7 +198,7 @@ public class RangedCreatureAttackBehavior : NetworkEntityComponentBase, ICreatur
     {
         target += Vector3.up * this.TargetYOffset;
         var difference = target - source;
-        var diffMag = new Vector3(difference.x, 0f, difference.z).magnitude;
+        var diffMag = difference.Flatten().magnitude;
         var xTime = diffMag / this.XVelocityTarget;
         var zVelocity = diffMag / xTime;
         var gravity = this._cachedGravity;
