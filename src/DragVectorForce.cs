@@ -56,10 +56,11 @@ public class DragVectorForce : HurtMonoBehavior
         }
 
         // drag applied to the rigidbody when its velocity is on the force normal is strong 
-        float vDotN = Vector3.Dot(transform.rotation * DragForceNormal, forcePointVelocity);
+        Vector3 worldNormal = transform.rotation * DragForceNormal;
+        float vDotN = Vector3.Dot(worldNormal, forcePointVelocity);
         // Extra drag applies only while the force point moves against the rotated normal, e.g.
         // falling for an upward normal.
         if (vDotN < 0) // or > 0 if we swap vel and norm
-            _rigidbody.AddForceAtPosition(-(transform.rotation * DragForceNormal) * vDotN * Multiplier, forcePoint);
+            _rigidbody.AddForceAtPosition(-worldNormal * vDotN * Multiplier, forcePoint);
     }
 }
