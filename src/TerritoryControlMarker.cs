@@ -110,9 +110,9 @@ public class TerritoryControlMarker : SlowUpdater, IComponentSerializable, IPlay
         int ownershipCell = ConstructionUtilities.GetOwnershipCell( pos + new Vector3( x, 0, y ) );
         // Existing non-null claims are never taken over. On release, only cells this stake owns are
         // cleared, and they are set to null rather than removed.
-        if ( Singleton<ConstructionManager>.Instance.OwnershipCells.ContainsKey( ownershipCell )
-             && Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] != null ) {
-            if ( !register && Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] == Stake ) {
+        OwnershipStakeServer owner;
+        if ( Singleton<ConstructionManager>.Instance.OwnershipCells.TryGetValue( ownershipCell, out owner ) && owner != null ) {
+            if ( !register && owner == Stake ) {
                 Singleton<ConstructionManager>.Instance.OwnershipCells[ownershipCell] = null;
             }
         } else {
