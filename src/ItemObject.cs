@@ -37,10 +37,8 @@ public class ItemObject:IItemComponentObject,IComponentizedObject<ItemComponentB
 		ItemObject item=new ItemObject();
 		item.Generator=Generator;
 		// The empty constructor does not assign UniqueComponents, so the list is created here
-		// before it is cleared and filled.
-		if(item.UniqueComponents==null)
-			item.UniqueComponents=new List<ItemComponentBase>();
-		item.UniqueComponents.Clear();
+		// before it is filled.
+		item.UniqueComponents=new List<ItemComponentBase>();
 		for(int i=0;i<UniqueComponents.Count;i++)
 			item.UniqueComponents.Add(UniqueComponents[i]);
 		item.ItemId=ItemId;
