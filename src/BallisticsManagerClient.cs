@@ -84,11 +84,12 @@ public class BallisticsManagerClient : BallisticsManagerBase {
     /// the number of entries that follow.
     /// </summary>
     public override void WriteEventHints(uLink.BitStream stream, int messageTime) {
-        stream.WriteByte((byte)Math.Min(EventHints.Count, 255));
-        if (EventHints.Count > 255) {
+        int count = Math.Min(EventHints.Count, 255);
+        stream.WriteByte((byte)count);
+        if (EventHints.Count > count) {
             Debug.LogWarning("Too many hints for frame " + EventHints.Count);
         }
-        for (int i = 0; i < EventHints.Count && i < 255; i++) {
+        for (int i = 0; i < count; i++) {
             var hint = EventHints[i];
             stream.WriteHNetworkViewID(hint.ViewId);
             // Entity time is sent relative to messageTime and biased by 128, so differences from
