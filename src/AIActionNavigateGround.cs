@@ -17,8 +17,8 @@ public class AIActionNavigateGround : AIBaseAction, IIntentionNavigate
     private EAIIntentionUrgency _urgency;
     private Vector3 _legEnd;
 
-    // The move gives up past about 22.4 units (500 squared) from where it measures, so a leg is
-    // at most 20.
+    // The move gives up past about 22.4 units (500 in squared distance) from where it measures, so
+    // a leg is at most 20.
     private const float _legLength = 20f;
 
     public Vector3 Target
