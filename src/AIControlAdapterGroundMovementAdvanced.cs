@@ -282,7 +282,6 @@ public class AIControlAdapterGroundMovementAdvanced : HurtMonoBehavior, IAIContr
             {
                 return false;
             }
-            return true;
         }
         return true;
     }
