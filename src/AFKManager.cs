@@ -60,10 +60,10 @@ public class AFKManager : Singleton<AFKManager>, IPlayerSpawnedCallback, IPlayer
         {
             return;
         }
+        _trackedSessions.Remove(session);
+        _playerMemoryObjects.Remove(session);
         if (session.WorldPlayerEntity == null)
         {
-            _trackedSessions.Remove(session);
-            _playerMemoryObjects.Remove(session);
             return;
         }
         MemoryObjectPlayer memoryPlayer = session.WorldPlayerEntity.GetComponent<MemoryObjectPlayer>();
@@ -71,8 +71,6 @@ public class AFKManager : Singleton<AFKManager>, IPlayerSpawnedCallback, IPlayer
         {
             Debug.LogError("Failed to get memory object on player!", session.WorldPlayerEntity.gameObject);
         }
-        _trackedSessions.Remove(session);
-        _playerMemoryObjects.Remove(session);
     }
 
     IEnumerator CheckAfk()
