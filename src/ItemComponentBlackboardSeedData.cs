@@ -16,10 +16,7 @@ public class ItemComponentBlackboardSeedData : ItemComponentBase {
 
     public override ItemComponentBase Clone() {
         var newComp = new ItemComponentBlackboardSeedData();
-        newComp.BlackboardSeedValues.Clear();
-        for (int i = 0; i < BlackboardSeedValues.Count; i++) {
-            newComp.BlackboardSeedValues.Add(BlackboardSeedValues[i].TryClone());
-        } 
+        CopyTo(newComp);
         return newComp;
     }
 
@@ -31,7 +28,7 @@ public class ItemComponentBlackboardSeedData : ItemComponentBase {
         }
         casted.BlackboardSeedValues.Clear();
         for (int i = 0; i < BlackboardSeedValues.Count; i++) {
-            // CopyTo gives each seed its own clone, as Clone does.
+            // Each seed gets its own clone, in copies and clones alike.
             casted.BlackboardSeedValues.Add(BlackboardSeedValues[i].TryClone());
         } 
     }
