@@ -8,6 +8,20 @@ using Xunit;
 /// </summary>
 public class CombatTests
 {
+    /// <summary>An entity with stats that hold the given fluid effects, each initialised on it.</summary>
+    internal static EntityStats Entity(params StandardEntityFluidEffect[] effects)
+    {
+        var entity = new GameObject("Entity");
+        entity.AddComponent<HNetworkView>();
+        var stats = entity.AddComponent<EntityStats>();
+        foreach (var effect in effects)
+        {
+            stats.AddFluidEffect(effect);
+            effect.Initialise(stats);
+        }
+        return stats;
+    }
+
     static EntityEffectFluid Fluid(EntityFluidEffectKey key, EEntityEffectFluidModifierType type, float amount)
     {
         return new EntityEffectFluid(key, type, amount);
@@ -21,13 +35,9 @@ public class CombatTests
             try
             {
                 uLink.Network.isServer = true;
-                var entity = new GameObject("Entity");
-                entity.AddComponent<HNetworkView>();
-                var stats = entity.AddComponent<EntityStats>();
                 var key = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
                 var health = new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = key };
-                stats.AddFluidEffect(health);
-                health.Initialise(stats);
+                var stats = Entity(health);
 
                 // Bleeding drains health while it lasts; its start event goes through HandleEvent.
                 var bleeding = ScriptableObject.CreateInstance<AppliedEntityBinaryEffect>();

@@ -177,19 +177,8 @@ public class PersistenceTests
             RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "health-guid", Name = "Health", Object = health, Type = typeof(EntityFluidEffectKey) });
             RuntimeHurtDB.Instance.RegisterAsset(new HurtAssetDatabaseRecord { Guid = "bleeding-guid", Name = "Bleeding", Object = bleeding, Type = typeof(AppliedEntityBinaryEffect) });
             var unlisted = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
-            EntityStats Stats()
-            {
-                var player = new GameObject("Player");
-                player.AddComponent<HNetworkView>();
-                var stats = player.AddComponent<EntityStats>();
-                foreach (var key in new[] { unlisted, health })
-                {
-                    var effect = new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = key };
-                    stats.AddFluidEffect(effect);
-                    effect.Initialise(stats);
-                }
-                return stats;
-            }
+            EntityStats Stats() => CombatTests.Entity(new[] { unlisted, health }
+                .Select(key => new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = key }).ToArray());
             var saved = Stats();
             saved.GetFluidEffect(health).SetValue(40f);
             saved.AddBinaryEffect(bleeding, 30f);

@@ -59,13 +59,10 @@ public class WeatherTests
     {
         using (var server = new HeadlessServer())
         {
-            var entity = new GameObject("Entity");
-            entity.AddComponent<HNetworkView>();
-            var stats = entity.AddComponent<EntityStats>();
             var key = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
             var warmth = new StandardEntityFluidEffect(0f, 0f) { MinValue = -100f, MaxValue = 100f, EffectKey = key };
-            stats.AddFluidEffect(warmth);
-            warmth.Initialise(stats);
+            var stats = CombatTests.Entity(warmth);
+            var entity = stats.gameObject;
 
             // Shelter warms only under cover: inverted, it holds while the cast is blocked. Nothing blocks it here.
             var effect = new EntityEffectFluid(key, EEntityEffectFluidModifierType.Continuous, 2f);
