@@ -41,7 +41,7 @@ namespace Lansatia.Game
             {
                 if(!Dead)
                 {
-                    // An undefined event type is treated as fatal, as an overheat is.
+                    // Dying and overheating are both fatal.
                     if(eventTypeEventData.EventType == EEntityEventType.Die || eventTypeEventData.EventType == EEntityEventType.Overheat)
                     {
                         DieServer();
