@@ -26,6 +26,7 @@ public class AIActionExploreGround : AIBaseAction, IIntentionExplore
         {
             return;
         }
+        moveAction.SetData(pos, 2, EAIIntentionUrgency.Normal);
         DestroyAction(_childAction);
         _childAction = moveAction;
     }

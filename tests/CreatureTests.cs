@@ -138,6 +138,12 @@ public class CreatureTests
             // A unit or more closer, unless it started within the 2 units its move counts as arrived.
             Assert.True(Vector3.Distance(entity.Transform.position, target) < Mathf.Max(before - 1f, 2f));
             Assert.DoesNotContain(server.Log, line => line.Contains("Gave up on move action") || line.Contains("Exception"));
+
+            // An explicit request 30 units behind it, on the ground, becomes the navigate action's target.
+            var exploring = (AIActionExploreGround)CurrentIntention(entity);
+            var requested = Vector3.Scale(entity.Transform.position + (entity.Transform.position - target).normalized * 30f, new Vector3(1, 0, 1));
+            exploring.ExplicitExplore(requested + Vector3.up * 500f);
+            Assert.Equal(requested, ((IIntentionNavigate)Read(typeof(AIBaseAction), exploring, "_childAction")).Target);
         }
     }
 
