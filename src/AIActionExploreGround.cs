@@ -44,7 +44,7 @@ public class AIActionExploreGround : AIBaseAction, IIntentionExplore
 
         // The child is kept only while it is still running; any finished or impossible child is
         // destroyed and cleared below.
-        if (_childAction.GetStatus() == EAIActionStatus.Running)
+        if (_childAction != null && _childAction.GetStatus() == EAIActionStatus.Running)
         {
             return _childAction.Think(deltaTime);
         }
