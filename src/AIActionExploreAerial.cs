@@ -27,7 +27,7 @@ public class AIActionExploreAerial : AIBaseAction, IIntentionExplore
             _magnitude = 0.2f;
             _childAction = GetWanderAction();
         }
-        if (_childAction.GetStatus() != EAIActionStatus.Running)
+        if (_childAction == null || _childAction.GetStatus() != EAIActionStatus.Running)
         {
             DestroyAction(_childAction);
             _childAction = null;
