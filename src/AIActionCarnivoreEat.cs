@@ -21,18 +21,18 @@ internal class AIActionCarnivoreEat : AIBaseAction, IIntentionEat
 
     public override EThinkSpeed Think(float deltaTime)
     {
-        if (_status == EAIActionStatus.Running && _target != null)
+        if (_childAction != null && _childAction.GetStatus() == EAIActionStatus.Completed)
+        {
+            Success();
+            return EThinkSpeed.Frame;
+        }
+        else if (_status == EAIActionStatus.Running && _target != null)
         {
             if (_childAction == null)
             {
                 _childAction = GetNextAction();
             }
             return _childAction.Think(deltaTime);
-        }
-        else if (_childAction != null && _childAction.GetStatus() == EAIActionStatus.Completed)
-        {
-            Success();
-            return EThinkSpeed.Frame;
         }
         return EThinkSpeed.Normal;
     }
