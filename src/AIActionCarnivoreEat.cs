@@ -31,6 +31,10 @@ internal class AIActionCarnivoreEat : AIBaseAction, IIntentionEat
             if (_childAction == null)
             {
                 _childAction = GetNextAction();
+                if (_childAction == null)
+                {
+                    return EThinkSpeed.Normal;
+                }
             }
             return _childAction.Think(deltaTime);
         }
