@@ -1015,7 +1015,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                GameManager.Instance.PrivateServerKey = splitList[1];
+                GameManager.Instance.PrivateServerKey = raw[1];
                 Debug.Log("Set privatekey");
             }
             catch (Exception)

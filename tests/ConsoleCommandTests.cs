@@ -119,6 +119,7 @@ public class ConsoleCommandTests
             { "structuredecaydamage 2 8", "Set StructureDecayDamage to 2-8", g => ConstructionManager.StructureDecayDamage, new Vector2(2, 8) },
             { "sendbuffersize 20000", "Set sendbuffersize to 20000", g => Network.config.sendBufferSize, 20000 },
             { "networkloglevel debug", "Network log level set to: DEBUG", g => NetworkLog.minLevel, NetworkLogLevel.Debug },
+            { "privatekey AbC123xYz", "Set privatekey", g => g.PrivateServerKey, "AbC123xYz" },
         };
 
     [Theory]
