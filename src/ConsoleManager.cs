@@ -1039,7 +1039,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
         {
             try
             {
-                GameManager.Instance.ServerConfig.ServerAccountToken = splitList[1];
+                GameManager.Instance.ServerConfig.ServerAccountToken = raw[1];
                 Debug.Log("Set serveraccounttoken");
             }
             catch (Exception)

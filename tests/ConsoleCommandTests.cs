@@ -120,6 +120,7 @@ public class ConsoleCommandTests
             { "sendbuffersize 20000", "Set sendbuffersize to 20000", g => Network.config.sendBufferSize, 20000 },
             { "networkloglevel debug", "Network log level set to: DEBUG", g => NetworkLog.minLevel, NetworkLogLevel.Debug },
             { "privatekey AbC123xYz", "Set privatekey", g => g.PrivateServerKey, "AbC123xYz" },
+            { "serveraccounttoken 9F3aB7cD", "Set serveraccounttoken", g => g.ServerConfig.ServerAccountToken, "9F3aB7cD" },
         };
 
     [Theory]
