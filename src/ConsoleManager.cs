@@ -1032,7 +1032,7 @@ public class ConsoleManager : Singleton<ConsoleManager>, UnityEngine.EventSystem
             }
             catch (Exception)
             {
-                Debug.LogError("Error! Expected: privatekey <value>");
+                Debug.LogError("Error! Expected: posturl <value>");
             }
         }
         else if (splitList[0] == "serveraccounttoken")

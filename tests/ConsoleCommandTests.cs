@@ -24,6 +24,7 @@ public class ConsoleCommandTests
     [InlineData("savepath \"C:/My Saves/\"", "Set savepath to C:/My Saves/")]
     [InlineData("kick 7656 \"bad name\"", "Must be executed on the server")]
     [InlineData("maxplayers lots", "Exception executing command: ")]
+    [InlineData("posturl", "Error! Expected: posturl <value>")]
     public void DispatcherMatchesCaseInsensitivelyKeepsQuotedArgsAndReportsUnknownAndFailingCommands(string command, string expected)
     {
         using (var server = ConsoleScene.Start())
