@@ -108,10 +108,10 @@ public class EquipTaskEventTrigger : ActionTask
     public override void OnCorrection()
     {
         // Marks the trigger as already fired so it is not fired again after a correction.
-        if (Mode == ETaskEventTriggerMode.Trigger && _state.GetNormalizedTime() > _triggerValueTemp)
+        if (Mode == ETaskEventTriggerMode.Trigger && _state.TickTimeElapsed > _triggerValueTemp)
         {
             _hasFired = true;
-        } else if (Mode == ETaskEventTriggerMode.Between && _state.GetNormalizedTime() > _triggerValueEndTemp)
+        } else if (Mode == ETaskEventTriggerMode.Between && _state.TickTimeElapsed > _triggerValueEndTemp)
         {
             _hasFired = true;
         }

@@ -110,4 +110,25 @@ public class EquipTests
         // Reached at 0.62 s, 0.12 s (2.4 ticks) before tick 100: 0.6 into the tick before 98.
         Assert.Equal(new byte[] { 127 + 128, 76 }, ProxyUpdate(handler));
     }
+
+    /// <summary>
+    /// A correction sets the state and its progress, then marks a trigger whose point is already past as fired: a 2 s
+    /// state corrected to 1.5 s is past its 1 s point, a 0.5 s state corrected to 0.15 s is short of its 0.25 s point.
+    /// </summary>
+    [Theory]
+    [InlineData(2f, 0.75f, false)]
+    [InlineData(0.5f, 0.3f, true)]
+    public void CorrectionMarksTheTimedTriggerFiredOnlyWhenItsPointIsPast(float duration, float normalized, bool fires)
+    {
+        var trigger = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, Scope = ETaskEventExecutionScope.ServerOwnerProxySerialized, TriggerValue = new BBParameter<float> { value = 0.5f } };
+        var actions = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
+        actions.actions.Add(trigger);
+        var (fsm, session, handler) = Machine(f => ((EquipTickedState)f.allNodes[0]).actionList = actions, ("fire", duration), ("idle", 5f));
+
+        fsm.SetStateData(1, normalized);
+        fsm.OnCorrection();
+        fsm.Think(0.15f, session);
+
+        Assert.Equal(fires, ProxyUpdate(handler).Length > 0);
+    }
 }
