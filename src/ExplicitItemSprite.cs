@@ -31,20 +31,20 @@ public class ExplicitItemSprite : SlowUpdater, IItemRenderConsumer, IItemUpdateS
     }
 
     /// <summary>
-    /// Drops the old subscription before the identity check, so setting the same object again
-    /// leaves it unsubscribed until the next change.
+    /// Setting the object already shown changes nothing and keeps its subscription; otherwise the
+    /// old subscription is dropped first.
     /// </summary>
     public void SetItem(IItemComponentObject obj)
     {
+        if ((object)_object == (object)obj)
+        {
+            return;
+        }
+
         ItemObject existingItemObject = _object as ItemObject;
         if (existingItemObject != null)
         {
             Singleton<GlobalItemManager>.Instance.UnSubscribeToItem(this, existingItemObject);
-        }
-
-        if ((object)_object == (object)obj)
-        {
-            return;
         }
 
         _object = obj;

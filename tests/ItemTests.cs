@@ -139,4 +139,24 @@ public class ItemTests
             Assert.Contains("Checked 1 subscription sets, 0 errors", world.Server.Run("checkitemsubpooling"));
         }
     }
+
+    [Fact]
+    public void ItemIconSetToItsRecolouredItemAgainStaysSubscribedToIt()
+    {
+        using (var world = new ItemWorld())
+        {
+            var storage = world.Storage(10);
+            world.Host(storage);
+            var item = world.Stack(storage, 0, 1);
+            // Custom colours give the item its own look, so the icon follows the item, not its generator.
+            item.GetOrAddUniqueComponent<ItemComponentCustomColors>();
+            RuntimeAssetManager.Instance.RefList.UIBuilder = ScriptableObject.CreateInstance<HurtUIBuilder>();
+            var icon = new GameObject("Icon", typeof(RectTransform)).AddComponent<ExplicitItemSprite>();
+
+            // As a tooltip refreshes with the item it already shows.
+            icon.SetItem(item);
+            icon.SetItem(item);
+            Assert.Contains(item + ": 1", string.Join("\n", world.Server.Run("dumpitemsubs")));
+        }
+    }
 }
