@@ -376,11 +376,11 @@ public class CrashVehicle : HurtMonoBehavior, IVehicle
     }
 
     /// <summary>
-    /// Returns true when there IS a driver, the same as HasDriver.
+    /// Returns true when there is no driver, the opposite of HasDriver.
     /// </summary>
     public bool IsEmpty()
     {
-        return HasDriver();
+        return !HasDriver();
     }
 
     public void EnsureEmpty(bool killPassengers = false, Inventory deathDropStorage = null)

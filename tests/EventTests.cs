@@ -179,27 +179,34 @@ public class EventTests
         }
     }
 
+    /// <summary>A four-wheeled vehicle with one seat and a crash manager that spawns the given crash body.</summary>
+    static VehicleCrashManager Quad(out VehiclePassenger seat, NetworkInstantiateConfig crashBody = null)
+    {
+        VehiclePassenger driverSeat = null;
+        var crash = Site.Inactive("Quad", g =>
+        {
+            g.AddComponent<HNetworkView>();
+            g.AddComponent<Rigidbody>();
+            g.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
+            var quad = g.AddComponent<Vehicle4Wheeled>();
+            quad.VehicleConfig = ScriptableObject.CreateInstance<VehicleGroundedConfiguration>();
+            CustomWheelCollider Wheel() { var w = new GameObject("Wheel").AddComponent<CustomWheelCollider>(); w.transform.parent = g.transform; return w; }
+            (quad.WheelFrontLeft, quad.WheelFrontRight, quad.WheelRearLeft, quad.WheelRearRight) = (Wheel(), Wheel(), Wheel(), Wheel());
+            driverSeat = quad.DriverSeat = new GameObject("Seat").AddComponent<VehiclePassenger>();
+            driverSeat.transform.parent = g.transform;
+            g.AddComponent<VehicleCrashManager>().CrashVehicle = crashBody;
+        }).GetComponent<VehicleCrashManager>();
+        seat = driverSeat;
+        return Peer.Bind(crash, 60);
+    }
+
     [Fact]
     public void ARiderBoardingAVehicleEveryoneHasLeftGetsANewCrashImmunityWindow()
     {
         using (var world = new Survival())
         {
             var motor = world.Entity(world.Join()).Motor;
-            VehiclePassenger seat = null;
-            var crash = Site.Inactive("Quad", g =>
-            {
-                g.AddComponent<HNetworkView>();
-                g.AddComponent<Rigidbody>();
-                g.AddComponent<Inventory>().StorageConfig = ScriptableObject.CreateInstance<StorageConfig>();
-                var quad = g.AddComponent<Vehicle4Wheeled>();
-                quad.VehicleConfig = ScriptableObject.CreateInstance<VehicleGroundedConfiguration>();
-                CustomWheelCollider Wheel() { var w = new GameObject("Wheel").AddComponent<CustomWheelCollider>(); w.transform.parent = g.transform; return w; }
-                (quad.WheelFrontLeft, quad.WheelFrontRight, quad.WheelRearLeft, quad.WheelRearRight) = (Wheel(), Wheel(), Wheel(), Wheel());
-                seat = quad.DriverSeat = new GameObject("Seat").AddComponent<VehiclePassenger>();
-                seat.transform.parent = g.transform;
-                g.AddComponent<VehicleCrashManager>();
-            }).GetComponent<VehicleCrashManager>();
-            Peer.Bind(crash, 60);
+            var crash = Quad(out var seat);
             // The seat reserved, then entered, as the vehicle's use and the rider's EnterVehicle call do.
             void Board() { seat.SetPassenger(motor.gameObject); seat.EnterVehicle(motor); }
             void Seconds(int s) { for (int i = 0; i < s * 10; i++) EngineLoop.RunFrame(0.1f); }
@@ -213,6 +220,27 @@ public class EventTests
             Seconds(5);
             Board();
             Assert.True(crash.IsImmune());
+        }
+    }
+
+    [Fact]
+    public void ARiderWhoBailsSitsInACrashBodyThatIsNotEmpty()
+    {
+        using (var world = new Survival())
+        {
+            var motor = world.Entity(world.Join()).Motor;
+            var body = WorldTests.NetworkPrefab<Rigidbody>("CrashBody");
+            body.AddComponent<CrashVehicle>().VehicleSeat = body.AddComponent<VehiclePassenger>();
+            body.GetComponent<NetworkInstantiateConfig>().PoolServer = true;
+            NetworkObjectPool.Instance.InitializePools(true);
+            var quad = Quad(out var seat, body.GetComponent<NetworkInstantiateConfig>());
+            seat.SetPassenger(motor.gameObject);
+            seat.EnterVehicle(motor);
+
+            quad.BailCrash(motor.gameObject);
+            IVehicle crash = Object.FindObjectsOfType<CrashVehicle>().Single();
+            Assert.Same(motor.gameObject, crash.GetDriver());
+            Assert.False(crash.IsEmpty());
         }
     }
 }
