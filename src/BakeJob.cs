@@ -94,7 +94,10 @@ public class BakeJob
         if (BakeJobCache.HasCache(Key))
         {
             // For a cached mesh the material array is sized by the cached mesh's submesh count.
-            Material[] materials = new Material[BakeJobCache.GetMesh(Key).subMeshCount];
+            // GetMesh takes a reference, which is handed back as only the count is read here.
+            Mesh cachedMesh = BakeJobCache.GetMesh(Key);
+            BakeJobCache.DeregisterMeshReference(cachedMesh);
+            Material[] materials = new Material[cachedMesh.subMeshCount];
             try
             {
                 var refs = BakeJobCache.GetConfigRefs(Key);

@@ -159,4 +159,38 @@ public class ItemTests
             Assert.Contains(item + ": 1", string.Join("\n", world.Server.Run("dumpitemsubs")));
         }
     }
+
+    [Fact]
+    public void WornMeshBakedForASecondWearerFromTheCacheIsFreedOnceBothLetGo()
+    {
+        // A worn item's attachment config, its high-detail mesh set as the asset loads it.
+        var config = ScriptableObject.CreateInstance<SkinnedMeshAttachmentConfiguration>();
+        typeof(SkinnedMeshAttachmentConfiguration).GetField("_meshAttachmentHigh", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(config, ScriptableObject.CreateInstance<StaticMeshAttachment>());
+        config.OverrideMaterial = new Material((Shader)null);
+        BakeJob Job(MeshRenderReference wearer)
+        {
+            var job = MeshCombiner.CreateJob(wearer, ELODState.High, new Mesh());
+            job.AddToJob(config);
+            return job;
+        }
+        var first = new MeshRenderReference(new GameObject("First"));
+        var second = new MeshRenderReference(new GameObject("Second"));
+
+        // As MeshCombiner.DispatchJob caches the first bake and hands its mesh to the first wearer.
+        var baked = Job(first);
+        baked.TargetMesh.subMeshCount = 1;
+        var materials = baked.GetMaterials();
+        BakeJobCache.AddCache(baked);
+        first.Set(baked.TargetMesh, materials);
+        var key = baked.Key;
+        // The second wearer's bake is a cache hit.
+        MeshCombiner.SubmitJob(Job(second));
+        Assert.Same(baked.TargetMesh, second.Filter.sharedMesh);
+
+        // As MeshAttachmentBaker releases each wearer's mesh before baking a new one.
+        BakeJobCache.DeregisterMeshReference(first.Filter.sharedMesh);
+        BakeJobCache.DeregisterMeshReference(second.Filter.sharedMesh);
+        Assert.Equal(0, key.ReferenceCount);
+    }
 }
