@@ -230,18 +230,6 @@ public class ItemCustomisationWindow : InteractionWindowBase<ItemCustomisationWi
       mask = maskStorageComponent.Mask;
     }
 
-    Baker.Clear(true);
-    // This dereferences character, so the item or its nested items must contribute at least one
-    // attachment config.
-    Baker.SetSkeleton(character.Skeleton, true);
-
-    Baker.SkinsTransform.GetComponent<SkinnedMeshRenderer>().updateWhenOffscreen = true;
-    // Parks the rig far below the scene on layer 8, where only the preview camera is expected to
-    // draw it.
-    Baker.transform.position = Vector3.down * 1000f;
-    Baker.SetLOD(ELODState.High);
-    Baker.transform.SetLayerRecursive(8);
-
     // Attachments of nested items are added too, filtered by the same character.
     ItemComponentItemStorage potentialItemStorageComponent = target.GetComponent<ItemComponentItemStorage>();
 
@@ -287,6 +275,18 @@ public class ItemCustomisationWindow : InteractionWindowBase<ItemCustomisationWi
         }
       }
     }
+
+    Baker.Clear(true);
+    // This dereferences character, so the item or its nested items must contribute at least one
+    // attachment config.
+    Baker.SetSkeleton(character.Skeleton, true);
+
+    Baker.SkinsTransform.GetComponent<SkinnedMeshRenderer>().updateWhenOffscreen = true;
+    // Parks the rig far below the scene on layer 8, where only the preview camera is expected to
+    // draw it.
+    Baker.transform.position = Vector3.down * 1000f;
+    Baker.SetLOD(ELODState.High);
+    Baker.transform.SetLayerRecursive(8);
 
     foreach (SkinnedMeshAttachmentConfiguration attachmentConfig in _attachmentCache)
     {

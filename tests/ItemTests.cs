@@ -193,4 +193,34 @@ public class ItemTests
         BakeJobCache.DeregisterMeshReference(second.Filter.sharedMesh);
         Assert.Equal(0, key.ReferenceCount);
     }
+
+    [Fact]
+    public void RecolourPreviewOfAnItemShownByItsNestedItemsSetsUpOnTheirCharactersSkeleton()
+    {
+        using (var world = new ItemWorld())
+        {
+            var character = ScriptableObject.CreateInstance<Character>();
+            character.Skeleton = ScriptableObject.CreateInstance<Skeleton>();
+            character.Skeleton.Bones = new[] { new Bone { Name = "Root" } };
+            var config = ScriptableObject.CreateInstance<SkinnedMeshAttachmentConfiguration>();
+            config.CompatibleCharacters = new[] { character };
+            var group = ScriptableObject.CreateInstance<MeshAttachmentConfigGroup>();
+            group.Configs = new[] { config };
+            // A holder with no look of its own, showing the part nested in it.
+            var part = GlobalItemManager.Instance.CreateItem(world.Rope);
+            part.GetOrAddUniqueComponent<ItemComponentEquipMeshAttachments>().MeshAttachmentGroups.Add(group);
+            var holder = GlobalItemManager.Instance.CreateItem(CraftingTests.Gen("Holder", 1, new ItemComponentHasStorage()));
+            holder.GetComponent<ItemComponentItemStorage>().NestedItems[0] = part;
+            var window = Site.Inactive("Recolour", go =>
+            {
+                var w = go.AddComponent<ItemCustomisationWindow>();
+                w.ColorButtons = new ColorButtonBordered[3];
+                w.Baker = new GameObject("Baker").AddComponent<MeshAttachmentBaker>();
+                w.PreviewCamera = new GameObject("Camera").AddComponent<Camera>();
+            }).GetComponent<ItemCustomisationWindow>();
+
+            window.SetTarget(holder);
+            Assert.Same(character.Skeleton, window.Baker.Skeleton);
+        }
+    }
 }
