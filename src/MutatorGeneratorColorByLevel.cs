@@ -9,7 +9,7 @@ public class MutatorGeneratorColorByLevel : IMutatorGenerator<Color>
 
   public Color GenerateValue(SpawnEventSourceData source, HurtRandom random, float weight)
   {
-    // A Unity gradient clamps times outside 0 to 1, so every level from 1 up gets the last color.
-    return LevelGradient.Evaluate(source.Level);
+    // A gradient runs from 0 to 1, so the level is taken as a share of the highest level.
+    return LevelGradient.Evaluate(source.Level / SpawnDirector.MaxLevel);
   }
 }

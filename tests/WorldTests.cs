@@ -289,6 +289,29 @@ public class WorldTests
         }
     }
 
+    [Fact]
+    public void ColourByLevelSpreadsTheSpawnLevelsOfARolledItemOverItsGradient()
+    {
+        using (var server = new HeadlessServer())
+        {
+            // A mutator stack as its asset loads it: the first custom colour from a black to white gradient by level.
+            var stack = ScriptableObject.CreateInstance<ItemObjectMutatorStack>();
+            stack.ComponentsJson.Add(new DerivedComponentJsonDataRow
+            {
+                AssemblyQualifiedName = typeof(ItemMutatorSetCustomColors).AssemblyQualifiedName,
+                JsonText = "{\"Color1Generator\":{\"$type\":\"MutatorGeneratorColorByLevel\",\"LevelGradient\":{\"m_ColorKeys\":["
+                    + "{\"color\":{\"r\":0,\"g\":0,\"b\":0,\"a\":1},\"time\":0},{\"color\":{\"r\":1,\"g\":1,\"b\":1,\"a\":1},\"time\":1}]}}}",
+            });
+            stack.OnAfterDeserialize();
+            var dye = ScriptableObject.CreateInstance<ItemGeneratorDynamicAsset>();
+            dye.DataProvider.MaxStackSize = 1;
+            dye.MutatorStack.Add(stack);
+
+            var loot = Calculator(server).RollConfig(Tree(1, true, Drop(dye, 1, 1)), new SpawnEventSourceData(500, ERarity.Common, Vector3.zero));
+            Assert.Equal(0.5f, Assert.Single(loot).GetComponent<ItemComponentCustomColors>().Color1.r, 3);
+        }
+    }
+
     #endregion
     #region Town events
 
