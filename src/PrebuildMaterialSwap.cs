@@ -78,18 +78,18 @@ public class PrebuildMaterialSwap : MonoBehaviour, ILevelPreBuildStepCallback
                             isFound = true;
                         }
                     }
+                }
 
-                    // True while the running total is below 128. The base biome's replacement then
-                    // overrides the choice made so far, and later biomes can still override it.
-                    if (byte.MaxValue - totalWeight > totalWeight)
+                // The base biome holds the rest of the weight; its replacement wins when that rest is
+                // more than all painted biomes together, i.e. when their total is below 128.
+                if (byte.MaxValue - totalWeight > totalWeight)
+                {
+                    foreach (MaterialBiomePair pair in Replacements)
                     {
-                        foreach (MaterialBiomePair pair in Replacements)
+                        if (pair.Biome == biomeManagerSingleton.Data.BaseHurtBiome)
                         {
-                            if (pair.Biome == biomeManagerSingleton.Data.BaseHurtBiome)
-                            {
-                                materials[i] = pair.Material;
-                                isFound = true;
-                            }
+                            materials[i] = pair.Material;
+                            isFound = true;
                         }
                     }
                 }

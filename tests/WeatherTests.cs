@@ -52,6 +52,45 @@ public class WeatherTests
         }
     }
 
+    [Fact]
+    public void PrebuildMaterialSwapTakesTheHighestBiomeOnceThePaintedBiomesCoverMostOfTheCell()
+    {
+        EngineLoop.Reset();
+        try
+        {
+            var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
+            var data = ScriptableObject.CreateInstance<BiomeManagerData>();
+            data.GridSize = 10;
+            data.BaseHurtBiome = Biome("Base");
+            manager.Data = data;
+            manager.Initialize();
+
+            var rock = new GameObject("Rock").AddComponent<MeshRenderer>();
+            rock.transform.position = new Vector3(25f, 0f, -35f);
+            int cell = manager.GridManager.GetCell(rock.transform.position);
+            // 100 + 60 of 255: the painted biomes cover most of the cell, the forest the most of them.
+            var forest = Biome("Forest");
+            data.BiomeGridDictionary.Add(forest, Mapping(HurtBiomeGridMapping.EBiomeBlendMode.Normalize, cell, 100));
+            data.BiomeGridDictionary.Add(Biome("Desert"), Mapping(HurtBiomeGridMapping.EBiomeBlendMode.Normalize, cell, 60));
+            var swap = new GameObject("Swap").AddComponent<PrebuildMaterialSwap>();
+            swap.Original = new Material((Shader)null);
+            var forestRock = new Material((Shader)null);
+            swap.Replacements = new System.Collections.Generic.List<PrebuildMaterialSwap.MaterialBiomePair>
+            {
+                new PrebuildMaterialSwap.MaterialBiomePair { Biome = forest, Material = forestRock },
+                new PrebuildMaterialSwap.MaterialBiomePair { Biome = data.BaseHurtBiome, Material = new Material((Shader)null) },
+            };
+            rock.sharedMaterials = new[] { swap.Original };
+
+            swap.OnLevelPreBuildStep();
+            Assert.Same(forestRock, rock.sharedMaterials[0]);
+        }
+        finally
+        {
+            EngineLoop.Reset();
+        }
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
