@@ -139,13 +139,12 @@ public class ItemComponentAmmoStorage : ItemComponentBase, IItemComponentPreSimu
     }
 
     public void PostSimulateEquip(float delta, ref InputControls input, EquipSession session) {
-        // When the ammo UI is hidden this returns early, so the blackboard counts are not copied
-        // back into the server-owned state either.
+        session.ServerOwnedState.WeaponAmmoCount = session.WeaponAmmoCountVariable.GetValue();
+        session.ServerOwnedState.StorageAmmoCount = session.StorageAmmoCountVariable.GetValue();
+        // When the ammo UI is hidden only the display update below is skipped.
         if (this.AmmoConfig.HideAmmoUI) {
             return;
         }
-        session.ServerOwnedState.WeaponAmmoCount = session.WeaponAmmoCountVariable.GetValue();
-        session.ServerOwnedState.StorageAmmoCount = session.StorageAmmoCountVariable.GetValue();
 
         if (!this.AmmoConfig.HideAmmoUI && session.ExecutionSource == EEventExecutionSource.StandardTickClient) {
             // With MaxAmmo 0 the panel shows min(1, stored) out of stored, so 5 in storage shows

@@ -28,9 +28,8 @@ public class EquipTests
     /// transition to the next (the last to the first) with the state as its source, and the engine reads it back as it
     /// loads the asset. setup then edits the loaded graph before it starts.
     /// </summary>
-    static (EquipFSM fsm, EquipSession session, EquippedHandlerServer handler) Machine(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
+    static EquipFSM Graph(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
     {
-        EngineLoop.Reset();
         var written = new HashSet<int>();
         string Node(int i) => !written.Add(i) ? $"{{\"$ref\":\"{i}\"}}" :
             $"{{\"$id\":\"{i}\",\"$type\":\"EquipTickedState\",\"_name\":\"{states[i].name}\",\"Duration\":{{\"_value\":{states[i].duration.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}," +
@@ -39,6 +38,13 @@ public class EquipTests
         var fsm = ScriptableObject.CreateInstance<EquipFSM>();
         JsonUtility.FromJsonOverwrite("{\"_serializedGraph\":" + Newtonsoft.Json.JsonConvert.ToString(graph) + "}", fsm);
         setup?.Invoke(fsm);
+        return fsm;
+    }
+
+    static (EquipFSM fsm, EquipSession session, EquippedHandlerServer handler) Machine(System.Action<EquipFSM> setup, params (string name, float duration)[] states)
+    {
+        EngineLoop.Reset();
+        var fsm = Graph(setup, states);
         var entity = new GameObject("equip");
         entity.AddComponent<Inventory>();
         entity.AddComponent<NetworkEntityManagerBase>().EntityTime = 100;
@@ -130,5 +136,47 @@ public class EquipTests
         fsm.Think(0.15f, session);
 
         Assert.Equal(fires, ProxyUpdate(handler).Length > 0);
+    }
+
+    /// <summary>
+    /// A weapon equipped on the server from slot 0, whose machine reloads at 0.1 s from the ammo in the entity's
+    /// inventory; the count loaded is kept on the item when it is unequipped, whether or not the ammo display is hidden.
+    /// </summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AReloadedWeaponKeepsItsLoadedAmmoWhenUnequipped(bool hideAmmoUI)
+    {
+        using (var world = new ItemWorld())
+        {
+            var reload = new EquipTaskEventTrigger { Mode = ETaskEventTriggerMode.Trigger, Scope = ETaskEventExecutionScope.ServerOwnerProxyPredicted, TriggerValue = new BBParameter<float> { value = 0.5f } };
+            reload.EventHandlers.Add(new ReloadClipEventHandler());
+            var actions = new ActionList { executionMode = ActionList.ActionsExecutionMode.ActionsRunInParallel };
+            actions.actions.Add(reload);
+            var fsm = Graph(f =>
+            {
+                ((EquipTickedState)f.allNodes[0]).actionList = actions;
+                f.localBlackboard.AddVariable<int>("WeaponAmmoCount");
+                f.localBlackboard.AddVariable<int>("StorageAmmoCount");
+            }, ("reload", 0.2f), ("idle", 5f));
+            var rifle = ScriptableObject.CreateInstance<ItemGeneratorStaticAsset>();
+            rifle.Components.Add(new ItemComponentEquipProvider { StateMachineName = fsm });
+            rifle.Components.Add(new ItemComponentAmmoConfig { AmmoType = world.Rope, DefaultMaxAmmo = 5, HideAmmoUI = hideAmmoUI });
+            var storage = world.Storage(20);
+            foreach (var type in new[] { typeof(EntityReferenceCache), typeof(NetworkEntityManagerBase), typeof(CharacterMotorSimple), typeof(PlayerCamera), typeof(EquippedHandlerServer) })
+                storage.gameObject.AddComponent(type);
+            world.Host(storage);
+            var weapon = GlobalItemManager.Instance.CreateItem(rifle);
+            storage.SetSlot(0, weapon);
+            world.Stack(storage, 1, 20);
+            var handler = storage.GetComponent<EquippedHandlerServer>();
+
+            var motor = storage.GetComponent<CharacterMotorSimple>();
+            for (int i = 0; i < 6; i++) handler.Think(0.05f, ref motor.InputControls);
+            handler.TryUnEquipItem();
+
+            Assert.Equal(5, weapon.GetComponent<ItemComponentAmmoStorage>().CurrentAmmo);
+            Assert.Equal(15, storage.GetSlot(1).StackSize);
+        }
     }
 }
