@@ -47,6 +47,7 @@ public class AIControlAdapterCombatMelee : HurtMonoBehavior, IAIControlCombatAda
         if (entityStats != null)
         {
             _effectSourceData.Velocity = (this.transform.position - target.GetCachedPosition()).normalized;
+            new EntityEffectFluid(EntityFluidEffectKeyDatabase.Instance.Damage, EEntityEffectFluidModifierType.AddValueWithMods, -DamageAmount).Apply(entityStats, _effectSourceData);
             var motor = target.GetGameObject().GetComponentByInterface<CharacterMotorSimple>();
             if (motor != null && !motor.Equals(null))
             {

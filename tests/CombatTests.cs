@@ -66,6 +66,35 @@ public class CombatTests
         }
     }
 
+    [Fact]
+    public void MeleeCreatureAttackDamagesATargetInReachInFrontOfIt()
+    {
+        using (var server = new HeadlessServer())
+        {
+            new GameObject("Tracker").AddComponent<EntityTracker>();
+            server.Frames(1);
+            // The level's script reference list with the damage key, resolved as level loading does.
+            var refs = ScriptableObject.CreateInstance<HackyScriptReferencesList>();
+            var keys = refs.EntityEffectDatabase = ScriptableObject.CreateInstance<EntityFluidEffectKeyDatabase>();
+            keys.Damage = ScriptableObject.CreateInstance<EntityFluidEffectKey>();
+            RuntimeAssetManager.Instance.RefListProxy = refs;
+            RuntimeAssetManager.Instance.ResolveProxies();
+            var health = new StandardEntityFluidEffect(100f, 0f) { MinValue = 0f, MaxValue = 100f, EffectKey = keys.Damage };
+            var target = Entity(health).gameObject.AddComponent<MemoryObject>();
+            target.transform.position = new Vector3(0f, 0f, 0.5f);
+            var creature = new GameObject("Creature");
+            creature.AddComponent<HNetworkView>();
+            var melee = creature.AddComponent<AIControlAdapterCombatMelee>();
+            creature.AddComponent<MemoryObject>().ResetEntity();
+            target.ResetEntity();
+            server.Frames(1);
+
+            // Half a unit straight ahead, within its reach of 1: the default 70 is taken.
+            melee.AttackTarget(target);
+            Assert.Equal(30f, health.Value);
+        }
+    }
+
     [Theory]
     [InlineData(256, 0, 0, 1)]
     public void AntilagHintHashesOfDifferentShotsInOneTickDiffer(int viewA, int eventA, int viewB, int eventB)
