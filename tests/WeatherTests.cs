@@ -20,18 +20,25 @@ public class WeatherTests
         return mapping;
     }
 
+    /// <summary>A biome manager on a grid of 10, with a base biome and no painted biomes yet.</summary>
+    static BiomeManager Manager()
+    {
+        var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
+        manager.Data = ScriptableObject.CreateInstance<BiomeManagerData>();
+        manager.Data.GridSize = 10;
+        manager.Data.BaseHurtBiome = Biome("Base");
+        manager.Initialize();
+        return manager;
+    }
+
     [Fact]
     public void NormalizeBiomeSharesOnlyWhatTheGreedyBiomeLeavesInACell()
     {
         EngineLoop.Reset();
         try
         {
-            var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
-            var data = ScriptableObject.CreateInstance<BiomeManagerData>();
-            data.GridSize = 10;
-            data.BaseHurtBiome = Biome("Base");
-            manager.Data = data;
-            manager.Initialize();
+            var manager = Manager();
+            var data = manager.Data;
 
             var position = new Vector2(25f, -35f);
             int cell = manager.GridManager.GetCell(position.x0z());
@@ -58,12 +65,8 @@ public class WeatherTests
         EngineLoop.Reset();
         try
         {
-            var manager = new GameObject("Biomes").AddComponent<BiomeManager>();
-            var data = ScriptableObject.CreateInstance<BiomeManagerData>();
-            data.GridSize = 10;
-            data.BaseHurtBiome = Biome("Base");
-            manager.Data = data;
-            manager.Initialize();
+            var manager = Manager();
+            var data = manager.Data;
 
             var rock = new GameObject("Rock").AddComponent<MeshRenderer>();
             rock.transform.position = new Vector3(25f, 0f, -35f);
